@@ -1,0 +1,10 @@
+namespace Alvevo.Arclight.Base.Core.ItemViewModels {
+    /// <summary>
+    /// Views a cart item editor can switch between.
+    /// </summary>
+    public enum EditCartItemMode {
+        Overview,
+        Annotation,
+        Delivery
+    }
+}

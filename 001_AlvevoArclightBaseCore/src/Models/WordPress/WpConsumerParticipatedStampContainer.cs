@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Alvevo.Arclight.Base.Core.Models.WordPress
+{
+    public class WpConsumerParticipatedStampContainer
+    {
+        [JsonProperty("data")]
+        public WpConsumerParticipatedStamp Data { get; set; }
+    }
+}

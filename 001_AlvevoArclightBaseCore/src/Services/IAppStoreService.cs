@@ -1,0 +1,10 @@
+namespace Alvevo.Arclight.Base.Core.Services
+{
+    /// <summary>
+    /// Opens the platform store listing for this app.
+    /// </summary>
+    public interface IAppStoreService
+    {
+        void LaunchAppStore();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Alvevo.Arclight.Base.Core.Services
+{
+    /// <summary>
+    /// Contract for where the release notes can be read.
+    /// </summary>
+    public interface IReleaseNotesService
+    {
+        string GetReleaseNotesUrl();
+    }
+}

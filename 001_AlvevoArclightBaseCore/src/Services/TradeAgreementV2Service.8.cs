@@ -1,0 +1,6 @@
+namespace Alvevo.Arclight.Base.Core.Services
+{
+    public partial class TradeAgreementV2Service : ITradeAgreementV2Service
+    {
+    }
+}

@@ -1,0 +1,483 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using Alvevo.Arclight.Base.Core.Models.Arclight;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Presentation;
+using Alvevo.Arclight.Base.Core.Resources.Localization;
+using Alvevo.Arclight.Base.Core.Resources.Localization.Core;
+using Alvevo.Arclight.Base.Core.Resources.Localization.Extensions;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using FFImageLoading;
+using MvvmCross;
+using MvvmCross.Commands;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms.Internals;
+using Alvevo.Arclight.Base.Core.Models;
+using Alvevo.Arclight.Base.Core.ViewModels.States;
+using Alvevo.Arclight.Base.Core.Resources.Localization.Serialization;
+using static Alvevo.SharedLibrary.Constants;
+using Humanizer;
+using static Alvevo.Arclight.Base.Core.Permissions.AppPermissions;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using Alvevo.Arclight.Base.Core.Services.Data;
+using Alvevo.Arclight.Base.Core.Services.Dependency;
+using Alvevo.Arclight.Base.Core.Services.Navigation;
+using Alvevo.Arclight.Base.Core.Services.Platform;
+using Alvevo.Arclight.Base.Core.ViewModels.Order;
+using Alvevo.Arclight.Base.Core.ViewModels.ResultParameters;
+using Syncfusion.SfChart.XForms;
+using static Alvevo.Arclight.Base.Core.Constants.AppEnums;
+using static Alvevo.Arclight.Base.Core.Constants.ApplicationConstants;
+using static Alvevo.Arclight.Base.Core.ViewModels.States.CartViewModelControlProperties;
+using static Alvevo.SharedLibrary.Constants.Path;
+using ESCPOS_NET;
+using ESCPOS_NET.Emitters;
+using Polly;
+using PhoneNumbers;
+using Newtonsoft.Json;
+using Alvevo.Arclight.Base.Core.Models.Wordpress;
+using PhoneNumber = PhoneNumbers.PhoneNumber;
+using Xamarin.Forms;
+using Alvevo.Arclight.Base.Core.Models.Wordpress.Customer;
+using LiteDB;
+using MoreLinq;
+using Plugin.BLE.Abstractions;
+using Alvevo.Arclight.Base.Core.Services.Account;
+using Syncfusion.XForms.Buttons;
+using Alvevo.Arclight.Base.Core.Constants;
+using Alvevo.Arclight.Base.Core.ViewModels.Controls;
+using Application = Xamarin.Forms.Application;
+using Analytics = Microsoft.AppCenter.Analytics.Analytics;
+using Alvevo.SharedLibrary.Services;
+using Alvevo.SharedLibrary.Utils;
+using Alvevo.Arclight.Base.Core.Services.Consumer;
+using ReactiveUI;
+
+namespace Alvevo.Arclight.Base.Core.ViewModels
+{
+    public partial class CartViewModel :
+        BasePriceViewModel<CartParameter>,
+        IAddToCartContainer,
+        IPriceEditorConsumer
+    {
+        /// <summary>
+        /// Builds the cart screen from the stored cart named CartName. Sales-return carts take a
+        /// shorter path with no document-type choice, shipping, coupons or multi-payment setup; all
+        /// other carts get the full checkout pipeline and the reactive subscriptions that keep the
+        /// stored cart in step with the screen.
+        /// </summary>
+        async Task PrepareCartAsync()
+        {
+            var cartName = CartName;
+            // A cart opened from a restored order must not be reinitialized, so that flag is set
+            // first and the local-database check below can only turn prevention on, never off.
+            ShouldPreventInitialize = InitialParameter.IsFromRestoreOrder;
+
+            if (!ShouldPreventInitialize && SelectedUser.User != null && !IsSelectedUserChanged)
+            {
+                var cart = _cart.GetCartFromLocalDatabase(cartName); 
+                // An empty stored cart leaves the flag as set from the parameter; otherwise any
+                // restored line item is enough to block reinitialization.
+                if (cart.Items.Count > 0)
+                    ShouldPreventInitialize = cart.Items.Any(i => i.IsRestoreLineItem);
+            }
+
+            FetchAndCacheOutstandingInvoicesForSelectedUser();
+            RefreshLatestSelectedCustomerData();                          
+            await UpdateStockQuantityAsync();   
+            await InitializeAvailableProductLicensesAsync();
+            // Read before the branch because both paths and GetFromBranch at the end depend on it;
+            // InitializeDocumentTypeSelection may replace it with a default when the stored value
+            // is empty.
+            SelectedDocumentType = _cart.GetCartDocumentType(cartName);
+
+            if (!IsSalesReturnMode)
+            {
+                if (!IsEditMode && !IsRedeemMode && !IsSubmissionMode)
+                {
+                    InitializeDocumentTypeSelection();
+                }
+                else
+                    ShouldShowDocumentType = false;
+
+                var cartCustomer = _cart.GetCartCustomer(cartName);
+                if (IsEditMode)
+                {
+                    await AnnotateEditModeCustomerProductLicensesDataAsync(cartCustomer);
+                    Session.SetSelectedCustomer(cartCustomer);
+                }                        
+                // A user who differs from the stored cart customer means the cart belongs to
+                // someone else, so that user's outstanding invoices are fetched and the cart
+                // customer is overwritten. Edit mode keeps the cart's own customer, which was
+                // pushed into the session just above.
+                if (!IsEditMode && SelectedUser.User?.Id != cartCustomer?.Id)
+                {
+                    FetchAndCacheOutstandingInvoicesForSelectedUser(); 
+                    _cart.UpdateCartCustomer(SelectedUser.User, cartName, true);
+                }
+
+                var isAvantPetCustomizationEnabled = Settings.CloudSettings?.Site?.MobileCustomization?.IsAvantPetCustomizationEnabled == true;
+
+                // Items must be rebuilt and line information refreshed before payments, delivery,
+                // add-ons and shipping are set up, since those read the item totals.
+                UpdateItems(IsRebuildForced, true, isAvantPetCustomizationEnabled);
+                UpdateAllCartLineItemsInformation();
+                InitializeMultiPaymentMethods();
+                UpdatePaymentMethodAndMultiPaymentMethods();
+                InitializeDeliveryAddress();
+                CheckoutAddOns = _checkoutAddonService.InitializeForCart(cartName, InitialCartStatusSlug, SelectedDocumentType);
+                HasCheckoutAddOns = CheckoutAddOns.Any();
+                InitializePdfTemplateSelectedTermsConditions(); 
+                InitializePreferredDeliveryDate();
+                if (HasCustomer)
+                {
+                    await UpdateShippingInsuranceRelatedDetailsAsync();
+                }
+                InitializeMixedGroupVolumePricing();
+                InitializeDiscountItems();
+                if (IsCouponEnabled)
+                {
+                    // Returns a Task that is not awaited, so the deduction below may run before
+                    // the applied coupons are loaded.
+                    InitializeAppliedCouponsAsync();
+                    CalculateCouponsDeductionAmount();
+                }
+                // Shipping lines are recalculated after discounts and coupons so the table-rate
+                // fee sees the current totals, then saved to the cart before the selected lines
+                // and insurance lines are read back.
+                await UpdateCartShippingLinesAsync();
+                UpdateShippingMethodProgressUi();               
+                await SaveAllShippingAndInsuranceRelatedDetailsToCartAsync();
+                await UpdateSelectedShippingLinesAsync();
+                InsuranceLines = _cart.GetInsuranceLines(cartName);
+                // The payment split below reads TotalAfterDiscount, so that total has to be
+                // updated first.
+                UpdateTotalAfterDiscount();
+                CalculatePaymentNeededToPayAndExceededAmount();
+                SaveCheckoutAddonThenValidateOrderViaApi();
+                UpdateCartUiState();
+                await RaisePropertyChanged(() => HasRoundingAdjustment);
+
+                // WhenAnyValue emits the current value as soon as it is subscribed, so every
+                // handler below also runs once right away, on top of the explicit setup above.
+                this.WhenAnyValue(x => x.TotalAfterDiscount).Subscribe(x => {
+                    InitializeDeliveryAddress();
+                    UpdateCartShippingLinesDebounce();
+                });
+
+                this.WhenAnyValue(x => x.PaymentMethod, x => x.PaymentValueDate).Subscribe(x =>
+                {
+                    SaveCheckoutAddonThenValidateOrderViaApi();
+                    UpdateCartShippingLinesDebounce();
+                });
+
+                this.WhenAnyValue(x => x.DeliveryWpAddress).Subscribe(x =>
+                {
+                    UpdateShippingInsuranceRelatedDetailsDebounce();
+                    SaveCheckoutAddonThenValidateOrderViaApi();
+                });
+
+                this.WhenAnyValue(x => x.SelectedShippingLineOption).Subscribe(x =>
+                {
+                    UpdateShippingMethodProgressUi();
+                    SaveCheckoutAddonThenValidateOrderViaApi();
+                    UpdatePickupDetails();
+                    UpdateInsuranceRelatedProgressUi();
+                    // This call appears twice in a row; the second call adds nothing unless the
+                    // method depends on state changed by the first.
+                    UpdateInsuranceRelatedProgressUi();
+                    UpdateSelectedShippingLinesDebounce();
+                });
+
+                this.WhenAnyValue(x => x.SelectedTermsConditions).Subscribe(x => 
+                { 
+                    _cart.UpdateTermsConditionsForPdfGeneration(cartName, SelectedTermsConditions);
+                });
+
+
+                SubscribeCheckoutUiStateChanges();
+                SubscribeUpdatePickupDetailsAndOrderNote();
+                SubscribeOrderNoteChanges();
+                SubscribeProceedButtonUiStateChanges();
+                this.WhenAnyValue(x => x.SelectedDocumentType).Subscribe(x =>
+                {
+                    RefreshLatestSelectedCustomerData();
+                }
+                );
+                // The status from the screen is always stored first. For a customer ordering for
+                // themselves, Draft and Json are then stored as AwaitingPayment, so that
+                // customer's cart never stays in either status.
+                this.WhenAnyValue(x => x.CartStatus).Subscribe(x =>
+                {
+                    _cart.UpdateCartStatus(cartName, x);
+                    if (RoleUtil.IsCustomerIsMe(Session))
+                    {
+                        switch (x)
+                        {
+                            case Wordpress.OrderStatus.Draft:
+                                _cart.UpdateCartStatus(cartName, Wordpress.OrderStatus.AwaitingPayment);
+                                break;
+                            case Wordpress.OrderStatus.Json:
+                                _cart.UpdateCartStatus(cartName, Wordpress.OrderStatus.AwaitingPayment);
+                                break;
+                            default:
+                                _cart.UpdateCartStatus(cartName, x);
+                                break;
+                        }
+                    }
+                });
+                this.WhenAnyValue(x => x.AppliedCoupons).Subscribe(x =>
+                {
+                    _cart.UpdateCartAppliedCoupons(cartName, x);
+                });
+
+                this.WhenAnyValue(x => x.SelectedUser).Subscribe(x =>
+                {
+                   _cart.UpdateCartCustomer(SelectedUser.User, cartName, false);
+
+                    AssignCurrentSelectedUserDeliveryAddresses();
+
+                });
+            }
+            else
+            {
+                var existingCartDocumentType = _cart.GetCartDocumentType(cartName);
+
+                // If the configured initial sales-return status is one of the credit-note related
+                // slugs, the cart document type becomes "Credit Note"; otherwise the cart gets its
+                // initial order status. existingCartDocumentType is not read afterwards.
+                if (Settings.CloudSettings.Ordering.GetSalesReturnInitialOrderStatus()
+                    .IsInEnumerable(WpOrderStatuses.SalesReturnCreditNoteRelatedStatusSlugs))
+                {
+                    _cart.UpdateCartDocumentType("Credit Note", cartName);
+                }
+                else
+                {
+                    _cart.SetInitialOrderStatus(cartName);
+                }
+
+                ShouldShowDocumentType = false;    
+                UpdatePaymentMethodAndMultiPaymentMethods();
+                if (!IsEditMode)
+                {
+                    FetchAndCacheOutstandingInvoicesForSelectedUser();
+                    _cart.UpdateCartCustomer(SelectedUser.User, cartName);
+                }
+                InitializeForToLocations();
+                UpdateItemsSalesReturn(true);
+                UpdateAllCartLineItemsInformation();
+                InitializeDeliveryAddress();
+                var statusSlug = _cart.GetStatusSlug(cartName);
+                CheckoutAddOns = _checkoutAddonService.InitializeForCart(cartName, statusSlug, SelectedDocumentType); 
+                HasCheckoutAddOns = CheckoutAddOns.Any();
+                SaveCheckoutAddonThenValidateOrderViaApi();
+                UpdateCartUiState();
+                if (IsPriceAvailableSalesReturn)
+                {
+                    // Totals are computed only when prices are available for sales returns;
+                    // otherwise the sales-return totals and rounding adjustment stay as they were.
+                    CalculateTotalSalesReturn();
+                }
+
+                this.WhenAnyValue(x => x.SelectedUser).Subscribe(x =>
+                {
+                    _cart.UpdateCartCustomer(SelectedUser.User, cartName);
+                    AssignCurrentSelectedUserDeliveryAddresses();
+                });
+
+
+                this.WhenAnyValue(x => x.DeliveryWpAddress).Subscribe(x =>
+                {
+                   ApplySelectedDeliveryOptionToCart(); 
+                });
+            }
+
+            AssignCurrentSelectedUserDeliveryAddresses();
+
+            // Any change in any checkout add-on re-prices shipping and revalidates the order, on
+            // both paths.
+            if(HasCheckoutAddOns)
+                CheckoutAddOns.ToObservable()
+                .SelectMany(x => x.GetObservable())
+                .Subscribe(x =>
+                {
+                    UpdateCartShippingLinesDebounce();
+                    SaveCheckoutAddonThenValidateOrderViaApi();
+                });
+
+            GetFromBranch(SelectedDocumentType);
+            // Saved last so the stored cart holds every value written during preparation.
+            _cart.SaveLastCartToLocalDataBase(CartName);
+        }
+
+        /// <summary>
+        /// "Sales Order" is always offered and comes first, so it is the fallback choice when the
+        /// cart has no document type. The other types depend on the current user's permissions.
+        /// </summary>
+        private List<string> InitializePossibleDocumentTypes ()
+        {
+            List<string> possibleDocumentTypes = new List<string> { "Sales Order" };
+            if (CanCreateQuotations)
+                possibleDocumentTypes.Add("Quotation");
+            var canCreateCashSales = Session.CurrentUser.Can("create_cash_sales");
+            var canCreateInvoice = Session.CurrentUser.Can("create_invoices");
+            if (canCreateCashSales)
+                possibleDocumentTypes.Add("Cash Sales");
+            if (canCreateInvoice)
+                possibleDocumentTypes.Add("Invoice");
+            return possibleDocumentTypes;
+        }
+
+        /// <summary>
+        /// Splits TotalAfterDiscount against the outstanding amounts of the multi-payment items.
+        /// For example, a total of 100 with 120 selected gives PaymentNeededToPay 0 and
+        /// ExceededPaymentAmount 20; with 80 selected it gives 20 and 0. Neither value can be
+        /// negative.
+        /// </summary>
+        void CalculatePaymentNeededToPayAndExceededAmount()
+        {
+            var totalSelectedOutstandingAmount = MultiPaymentMethodItems.Sum(i => i.OutstandingAmount);           
+            var paymentDiff = TotalAfterDiscount - totalSelectedOutstandingAmount;       
+
+            PaymentNeededToPay = paymentDiff < 0 ? 0 : paymentDiff;
+            ExceededPaymentAmount = paymentDiff < 0 ? paymentDiff * -1 : 0;
+            RaisePropertyChanged(() => IsPaymentExceeded);
+        }
+
+
+        /// <summary>
+        /// In document-binding mode the items are cast to SalesReturnCartItemViewModel and summed
+        /// by TotalPrice, so every item must be of that type or the cast throws. Otherwise the
+        /// items' Total is summed.
+        /// </summary>
+        void CalculateTotalSalesReturn()
+        {
+            if (IsSalesReturnDocumentBindingMode)
+            {
+                TotalSalesReturn = Items.Cast<SalesReturnCartItemViewModel>().Sum(x => x.TotalPrice);
+            }
+            else
+            {
+                TotalSalesReturn = Items.Sum(x => x.Total);
+            }
+
+
+            // Both the tax-inclusive and the plain totals are rounded to five cents when rounding
+            // adjustments are enabled. RoundingAdjustment is the rounded value minus the raw one,
+            // taken from whichever total is displayed, and is 0 when rounding is off.
+            TotalSalesReturnTaxInclusiveAfterRoundingAdjustment = EnableRoundingAdjustments ? MathUtil.RoundToFiveCents(TaxInclusiveTotal) : TaxInclusiveTotal;
+            TotalSalesReturnAfterRoundingAdjustment = EnableRoundingAdjustments ? MathUtil.RoundToFiveCents(TotalSalesReturn) : TotalSalesReturn;
+            RoundingAdjustment = ShouldDisplayPriceInclusiveOfTax ?
+                TotalSalesReturnTaxInclusiveAfterRoundingAdjustment - TaxInclusiveTotal :
+                TotalSalesReturnAfterRoundingAdjustment - TotalSalesReturn;
+        }
+
+        /// <summary>
+        /// Raises change notifications for the pickup properties before CartPickupDetails is
+        /// written to the cart, then stores the pickup time as an ISO 8601 custom field. A null
+        /// PickupDateTime stores null.
+        /// </summary>
+        void UpdatePickupDetails()
+        {
+            RaisePropertyChanged(() => SelectedBranch);
+            RaisePropertyChanged(() => HasSelectedPickupDateTime);
+            RaisePropertyChanged(() => HasPickupSelectedBranch);
+            RaisePropertyChanged(() => CartPickupDetails);
+
+            _cart.UpdatePickupDetails(CartName, CartPickupDetails);
+            _cart.AddOrUpdateCustomField("Pickup Date/Time", CartPickupDetails.PickupDateTime?.ToIso8601Format(), CartName);
+            SaveCheckoutAddonThenValidateOrderViaApi();
+        }
+
+        void InitializeDocumentTypeSelection()
+        {
+            SelectedDocumentType = _cart.GetCartDocumentType(CartName);
+
+            // A credit note's type is fixed, so the selector stays hidden.
+            if (SelectedDocumentType == "Credit Note")
+            {
+                ShouldShowDocumentType = false;
+                return;
+            }
+            if (PossibleDocumentTypes.Count > 1)
+            {
+                // The selector is shown only when there is more than one choice, and never for
+                // minimum-stock-holding carts or goods received notes. A goods received note also
+                // turns off the shipping progress bar and delivery-date selection.
+                ShouldShowDocumentType = !IsMinimumStockHoldingCart && !IsDocumentTypeGoodsReceivedNote;
+                if (IsDocumentTypeGoodsReceivedNote)
+                {
+                    ShouldShowShippingProgressBar = false;
+                    CanSelectDeliveryDate = false;
+                }
+            }
+            if (string.IsNullOrEmpty(SelectedDocumentType))
+                SelectedDocumentType = PossibleDocumentTypes.First();
+        }
+
+        async Task UpdateShippingInsuranceRelatedDetailsAsync() 
+        {
+            await UpdateCartShippingLinesAsync();
+            InitializeShippingLinesOptions(false);
+            InitializeSelectedShippingLines();
+            CartPickupDetails = GetPickupDateTime();
+            InsuranceLines = _cart.GetInsuranceLines(CartName);
+        }
+
+        /// <summary>
+        /// In edit mode, when no delivery date can be selected, the existing PreferredDeliveryDate
+        /// is left as it is. Outside edit mode it is cleared. In both modes a selectable date falls
+        /// back to today when the cart has none.
+        /// </summary>
+        void InitializePreferredDeliveryDate()
+        {
+            if (IsEditMode)
+            {
+                if (CanSelectDeliveryDate)
+                {
+                    var cartPreferredDeliveryDate = _cart.GetPreferredDeliveryDate(CartName);
+                    PreferredDeliveryDate = cartPreferredDeliveryDate ?? DateTime.Today;
+                }
+                return;
+            }
+            
+            if (CanSelectDeliveryDate)
+            {
+                var cartPreferredDeliveryDate = _cart.GetPreferredDeliveryDate(CartName);
+                PreferredDeliveryDate = cartPreferredDeliveryDate ?? DateTime.Today;
+            }
+            else
+                PreferredDeliveryDate = null;
+        }
+     
+
+        async Task UpdateCartShippingLinesAsync()
+        {
+            // Pickup uses the stored lines unchanged. Any other method recalculates the table-rate
+            // fee from the cloud, replacing the stored lines with the result.
+            if (IsPickupMethodSelected)
+            {
+                CartShippingLines = _cart.GetCartShippingLines(CartName);
+            }
+            else
+            {
+                CartShippingLines =  _cart.GetCartShippingLines(CartName);
+                CartShippingLines = await CalculateTableRateShippingFeeFromCloudAsync(CartShippingLines);                 
+            }
+        }
+    }
+
+}

@@ -1,0 +1,630 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
+using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
+using Alvevo.Arclight.Base.Core.Presentation;
+using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services.HistoryStrategy;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.ViewModels.Results;
+using DynamicData;
+using Humanizer;
+using MvvmCross;
+using MvvmCross.Commands;
+using Syncfusion.ListView.XForms;
+using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+
+namespace Alvevo.Arclight.Base.Core.ViewModels
+{
+    public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryParameter, OrdersResult>
+    {
+        /// <summary>
+        /// Loads pending and draft orders from the local database, runs the strategy's extra load,
+        /// then fetches the documents for the selected view in the background. Everything goes into
+        /// the same source cache, so the local and the fetched results merge by key.
+        /// </summary>
+        public async override Task ReloadAsync()
+        {
+            GetPendingOrdersFromLocalDatabase();
+
+            // E.g.: Add additional data that we need to fetch before loading the data
+            // this will be executed within the background, so it wouldn't block the UI
+            RunInBackground(() => { _historyStrategy.AdditionalLoadAsync(this); });
+
+            // The direct-customer ageing fetches run in parallel and both finish before any
+            // document branch runs.
+            RunInBackground(async () =>
+            {
+                if (IsDirect)
+                {
+                    await Task.WhenAll(new List<Task>
+                    {
+                        Task.Run(async () => await FetchDirectCustomerAgeingFromCloudAsync()),
+                        Task.Run(async () => await FetchDirectCustomerAgeingDetailAsync()),
+                    });
+                }
+
+                // The branches below are exclusive: stock count, then task views, then trip views,
+                // and every other view falls back to orders.
+                if (SelectedDocumentView.Code == "stock_count")
+                {
+                    var events = await _stockCountRepository.FetchAndCacheStockCountEventsAsync(CurrentSupplier);
+                    if (HasSelectedCustomer)
+                    {
+                        // Events with no branch are dropped. With a selected customer, only events
+                        // whose branch belongs to that customer are kept.
+                        var filteredEvents = events.Where(x => x.Branch != null && x.Branch.CustomerId == UserToQuery.Id);
+
+                        _sourceCache.AddOrUpdate(filteredEvents);
+                    }
+                    else
+                    {
+                        // Without a selected customer, only events at branches visible to the
+                        // current user are kept.
+                        var visibleBranchIds = _branchRepository.GetUserVisibleBranches(CurrentSupplier, Session.CurrentUser).Select(b => b.Id);
+
+                        //if branches are empty, do not query
+                        if (visibleBranchIds.IsNullOrEmpty()) return;
+
+                        var orders = events.Where(x => x.Branch != null && visibleBranchIds.Contains(x.Branch.Id));
+
+                        _sourceCache.AddOrUpdate(orders);
+                    }
+                }
+                else if (IsTaskRelatedDocumentView)
+                {
+                    // Tasks are fetched only after this short delay.
+                    await Task.Delay(100);
+                    _sourceCache.AddOrUpdate(await FetchAndCacheLatestTasksByRepresentativeIdAsync(CurrentSupplier));
+                }
+                else if (IsTripRelatedDocumentView)
+                {
+                    _sourceCache.AddOrUpdate(await FetchAndCacheAndGetTripDocumentsByRepresentativeIdAsync(CurrentSupplier));
+                }
+                else
+                {
+                    // Local orders come first, with invalid orders and drafts filtered out. A null
+                    // result becomes an empty list so the merge below always has a list.
+                    var localOrders = await GetOrdersAsync(filterInvalidsAndDrafts: true);
+                    var orders = localOrders ?? new List<WpOrder>();
+                    try
+                    {
+                        // Latest orders for the selected statuses, up to FetchMoreQuantityLimit,
+                        // dated from now.
+                        var latestOrders = await _historyStrategy.FetchAndCacheAsync(this, CurrentSupplier, DateTime.Now, SelectedDocumentStatuses, FetchMoreQuantityLimit);
+                        var fetchedOrderIds = latestOrders.Select(o => o.Id);
+
+                        // A fetched order replaces the local copy with the same Id, so each Id
+                        // appears once. For example, local {1,2,3} and fetched {3,4} give
+                        // {1,2,3,4} with order 3 taken from the fetch.
+                        orders = orders.Where(o => !fetchedOrderIds.Contains(o.Id)).ToList();
+                        orders.AddRange(latestOrders);
+                    }
+                    finally
+                    {
+                        // This runs in finally, so local orders still reach the cache when the
+                        // fetch throws. The exception then still propagates.
+                        _sourceCache.AddOrUpdate(orders);
+                    }
+                }
+
+                // The select-all state and checkbox selection are refreshed only after the cache
+                // has been updated.
+                UpdateUiForSelectAllDocumentSelection();
+
+                RaiseCheckBoxEvent();
+            });
+        }
+
+        private void GetPendingOrdersFromLocalDatabase()
+        {
+            RunInBackground(() =>
+            {
+                var userId = UserToQuery?.Id;
+                // A null user Id is passed through when no user is being queried.
+                var orders = _orderRepository.GetPendingAndDraftOrders(CurrentSupplier, userId, "");
+                _sourceCache.AddOrUpdate(orders);
+            });
+        }
+
+        public ICommand SelectItemCommand => new Command<ItemTappedEventArgs>(async item => await SelectItemAsync(item));
+
+        public bool IsRedemptionCouponPopupVisible
+        {
+            // The setter also raises IsPopupBackgroundVisible, so the background follows the
+            // coupon popup.
+            get => jtp;
+            private set
+            {
+                if (jtp == value) return;
+                jtp = value;
+
+                RaisePropertyChanged(() => IsPopupBackgroundVisible);
+                RaisePropertyChanged(() => IsRedemptionCouponPopupVisible);
+            }
+        }
+
+        internal DateTime RedemptionDate
+        {
+            get => jtq;
+            set
+            {
+                if (jtq == value) return;
+                jtq = value;
+                // RedemptionDateText is derived from this date, so it is raised on every change.
+                RaisePropertyChanged(() => RedemptionDateText);
+                RaisePropertyChanged(() => RedemptionDate);
+            }
+        }
+
+        public string CouponCode
+        {
+            get => jtr;
+            private set
+            {
+                if (string.Equals(jtr, value, StringComparison.Ordinal)) return;
+                jtr = value;
+                RaisePropertyChanged(() => CouponCode);
+            }
+        }
+
+        public string CouponName
+        {
+            get => jts;
+            private set
+            {
+                if (string.Equals(jts, value, StringComparison.Ordinal)) return;
+                jts = value;
+                RaisePropertyChanged(() => CouponName);
+            }
+        }
+
+        public string DateRangeText
+        {
+            get => jtt;
+            private set
+            {
+                if (string.Equals(jtt, value, StringComparison.Ordinal)) return;
+                jtt = value;
+                RaisePropertyChanged(() => DateRangeText);
+            }
+        }
+
+        public string TileImageUrl
+        {
+            get => jtu;
+            private set
+            {
+                if (string.Equals(jtu, value, StringComparison.Ordinal)) return;
+                jtu = value;
+                RaisePropertyChanged(() => TileImageUrl);
+            }
+        }
+
+        public string DiscountText
+        {
+            get => jtv;
+            private set
+            {
+                if (string.Equals(jtv, value, StringComparison.Ordinal)) return;
+                jtv = value;
+                RaisePropertyChanged(() => DiscountText);
+            }
+        }
+
+        public string CouponStatus
+        {
+            get => jtw;
+            private set
+            {
+                if (string.Equals(jtw, value, StringComparison.Ordinal)) return;
+                jtw = value;
+                RaisePropertyChanged(() => CouponStatus);
+            }
+        }
+
+        public string MinimumSpendingText
+        {
+            get => jtx;
+            private set
+            {
+                if (string.Equals(jtx, value, StringComparison.Ordinal)) return;
+                jtx = value;
+                RaisePropertyChanged(() => MinimumSpendingText);
+            }
+        }
+
+        public string RedemptionDateText => RedemptionDate.ToString(AppResource.CouponDateFormat);
+
+        /// <summary>
+        /// Copies the redeemed coupon's details into the popup properties and shows it. Returns
+        /// false when the coupon is null, and true otherwise.
+        /// </summary>
+        internal async Task<bool> ShowRedemptionPopupAsync(ConsumerRedeemedCouponItem coupon)
+        {
+            if (coupon == null) return false;
+
+            // A missing currency symbol becomes an empty string, so the coupon's currency is never
+            // null.
+            var currency = Settings.CurrencySymbol ?? string.Empty;
+            coupon.Currency = currency;
+
+            IsRedemptionCouponPopupVisible = true;
+            RedemptionDate = coupon.UsedAt;
+            CouponCode = coupon.Code;
+            CouponName = coupon.Name;
+            DateRangeText = coupon.DateRangeText;
+            TileImageUrl = coupon.TileImageUrl;
+            DiscountText = coupon.DiscountText;
+            CouponStatus = coupon.Status;
+            MinimumSpendingText = coupon.MinimumSpendingText;
+
+            return await UpdateUiAsync();
+        }
+
+        private async Task<bool> UpdateUiAsync()
+        {
+            // Each property is raised again even if its setter already raised it, so the view
+            // refreshes when values are unchanged.
+            await RaisePropertyChanged(() => IsRedemptionCouponPopupVisible); // This is for if we need to toggle on / off the popup
+            await RaisePropertyChanged(() => RedemptionDate);
+            await RaisePropertyChanged(() => CouponCode);
+            await RaisePropertyChanged(() => CouponName);
+            await RaisePropertyChanged(() => DateRangeText);
+            await RaisePropertyChanged(() => TileImageUrl);
+            await RaisePropertyChanged(() => DiscountText);
+            await RaisePropertyChanged(() => CouponStatus);
+            await RaisePropertyChanged(() => RedemptionDateText);
+            await RaisePropertyChanged(() => IsRedemptionCouponPopupVisible); // This is for if we need to toggle on / off the popup
+            await RaisePropertyChanged(() => IsPopupBackgroundVisible);
+            return true;
+        }
+
+        private async Task SelectItemAsync(ItemTappedEventArgs item) => await EnsureSingleNavigationAsync(async () =>
+        {
+            // Taps on items that are not history items are ignored.
+            if (item.ItemData is not HistoryItemViewModel historyItemViewModel) return;
+
+            await _historyStrategy.SelectItemAsync(this, historyItemViewModel);
+            await RaisePropertyChanged(() => IsRedemptionCouponPopupVisible); // This is for if we need to toggle on / off the popup
+        });
+
+        public bool IsMenuButtonVisible
+        {
+            get => jty;
+            set
+            {
+                if (jty == value) return;
+
+                jty = value;
+                RaisePropertyChanged(() => IsMenuButtonVisible);
+            }
+        }
+
+        public bool IsMultiSelectToggleEnabled
+        {
+            get => jtz;
+            set
+            {
+                if (jtz == value) return;
+
+                jtz = value;
+                RaisePropertyChanged(() => IsMultiSelectVisible);
+                RaisePropertyChanged(() => ToggleMultiSelectCommand);
+                RaisePropertyChanged(() => IsMultiSelectToggleEnabled);
+            }
+        }
+
+        /// <summary>
+        /// Multi-select shows only while the toggle is on and the current view group code contains
+        /// "documents", case-insensitively.
+        /// </summary>
+        public bool IsMultiSelectVisible => IsMultiSelectToggleEnabled &&
+            SelectedDocumentViewGroup.Code.Contains("documents", StringComparison.OrdinalIgnoreCase);
+
+        public bool IsSelectedAll
+        {
+            get => jua;
+            set
+            {
+                if (jua == value) return;
+
+                jua = value;
+                RaisePropertyChanged(() => ToggleMultiSelectCommand);
+                RaisePropertyChanged(() => IsSelectedAll);
+            }
+        }
+
+        public bool MultipleStatusesInSelectedOrders
+        {
+            get => jub;
+            set
+            {
+                if (jub == value) return;
+                jub = value;
+                RaisePropertyChanged(() => MultipleStatusesInSelectedOrders);
+            }
+        }
+
+        /// <summary>
+        /// Any change-status validation message blocks the change.
+        /// </summary>
+        public bool IsValidationFailing => ChangeStatusErrorMessages.Any();
+        /// <summary>
+        /// True only when not busy, at least one order is selected and validation passes.
+        /// </summary>
+        public bool CanChangeStatus
+        {
+            get
+            {
+                //Stop command from triggered if API is executing something else
+                if (IsBusy) return false;
+
+                //If no orders selected or validation fails, it cannot proceed    
+                if (!SelectedOrders.Any() || IsValidationFailing) return false;
+
+                return true;
+            }
+        }
+
+        public ObservableCollection<string> ChangeStatusErrorMessages
+        {
+            get => juc;
+            set
+            {
+                if (Equals(ChangeStatusErrorMessages, value)) return;
+
+                juc = value;
+                RaisePropertyChanged(() => IsValidationFailing);
+                RaisePropertyChanged(() => CanChangeStatus);
+                RaisePropertyChanged(() => ToggleBulkStatusChangeDetailsCommand);
+                RaisePropertyChanged(() => DisplayErrorItemsString);
+                RaisePropertyChanged(() => ChangeStatusErrorMessages);
+            }
+        }
+
+        public ObservableCollection<string> DisplaySelectedOrderStatuses
+        {
+            get => jud;
+            set
+            {
+                if (Equals(DisplaySelectedOrderStatuses, value)) return;
+                jud = value;
+                RaisePropertyChanged(() => DisplaySelectedOrderStatuses);
+            }
+        }
+
+        public List<WpOrder> SelectedOrders
+        {
+            get => jue;
+            set
+            {
+                if (Equals(SelectedOrders, value)) return;
+
+                jue = value;
+                RaisePropertyChanged(() => CanChangeStatus);
+                RaisePropertyChanged(() => ToggleBulkStatusChangeDetailsCommand);
+                RaisePropertyChanged(() => DisplayIsSelectedCount);
+                RaisePropertyChanged(() => SelectedOrders);
+            }
+        }
+
+        public WpDocumentBulkModel DocumentBulkStatusChange
+        {
+            get => juf;
+            set
+            {
+                if (Equals(juf, value)) return;
+
+                juf = value;
+                RaisePropertyChanged(() => DocumentBulkStatusChange);
+            }
+        }
+
+        public IList<string> CurrentErrorMessages
+        {
+            get => jug;
+            set
+            {
+                if (Equals(CurrentErrorMessages, value)) return;
+
+                jug = value;
+                RaisePropertyChanged(() => CurrentErrorMessages);
+            }
+        }
+
+        public List<string> BlankStatusNameList
+        {
+            get => juh;
+            set
+            {
+                if (Equals(BlankStatusNameList, value)) return;
+                juh = value;
+                RaisePropertyChanged(() => BlankStatusNameList);
+            }
+        }
+
+        public string SelectedOrdersOriginalStatusSlug
+        {
+            get => jui;
+            set
+            {
+                if (string.Equals(jui, value, StringComparison.Ordinal)) return;
+
+                jui = value;
+                RaisePropertyChanged(() => SelectedOrdersOriginalStatusSlug);
+            }
+        }
+
+        public string SelectedNewStatusSlug
+        {
+            get => juj;
+            set
+            {
+                if (string.Equals(juj, value, StringComparison.Ordinal)) return;
+                juj = value;
+                RaisePropertyChanged(() => SelectedNewStatusSlug);
+            }
+        }
+
+        public string SelectedNewStatus
+        {
+            get => juk;
+            set
+            {
+                if (string.Equals(juk, value, StringComparison.Ordinal)) return;
+                juk = value;
+                RaisePropertyChanged(() => SelectedNewStatus);
+            }
+        }
+
+        public string PopupSelectedStatus
+        {
+            get => jul;
+            set
+            {
+                if (string.Equals(jul, value, StringComparison.Ordinal)) return;
+                jul = value;
+                RaisePropertyChanged(() => PopupSelectedStatus);
+            }
+        }
+
+        /// <summary>
+        /// Humanizer makes the count phrase, so 1 gives " (1 item)" and 3 gives " (3 items)".
+        /// </summary>
+        public string DisplayErrorItemsString => " (" + "item".ToQuantity(ChangeStatusErrorMessages.Count) + ")";
+
+        public string DisplayIsSelectedCount => AppResource.ChangeStatus + $" ({SelectedOrders.Count})";
+
+        public ICommand ChangeStatusCommand => new Command(async param => await ChangeStatusAsync(param));
+
+        public ICommand ToggleMultiSelectCommand => new Command(() => ToggleMultiSelect());
+
+        public ICommand ToggleErrorDetailsCommand => new Command(() => ToggleErrorDetailsPopup());
+
+        public ICommand ToggleBulkStatusChangeDetailsCommand => new Command(() => ToggleBulkStatusChangeDetailsPopup());
+
+        /// <summary>
+        /// Toggling bulk mode always resets select-all to false and pushes that to the strategy
+        /// before the filters are reapplied, so items never stay selected across modes.
+        /// </summary>
+        private void ToggleMultiSelect()
+        {
+            IsMultiSelectToggleEnabled = !IsMultiSelectToggleEnabled;
+
+            (_historyStrategy as BaseHistoryStrategy).IsBulkStatusChange = IsMultiSelectToggleEnabled;
+
+            IsSelectedAll = false; //whenever toggle bulk selection, reset selected all to false
+
+            _historyStrategy.SetSelectAllItems(this, IsSelectedAll);
+
+            ApplyFilters();
+
+            IsMenuVisible = false;
+        }
+
+        private void ToggleErrorDetailsPopup()
+        {
+            CurrentBottomPopup = PopupType.ErrorDetails;
+            IsPopupVisible = !IsPopupVisible;
+        }
+
+        private void ToggleBulkStatusChangeDetailsPopup()
+        {
+            if (!CanChangeStatus) return;
+
+            CurrentBottomPopup = PopupType.BulkStatusChangeDetails;
+            IsPopupVisible = !IsPopupVisible;
+        }
+
+        /// <summary>
+        /// Rebuilds the selection from the item view models that are checked. It does nothing
+        /// outside multi-select mode.
+        /// </summary>
+        private void RaiseCheckBoxEvent()
+        {
+            if (IsMultiSelectToggleEnabled)
+            {
+                // A null item source gives an empty selection rather than null.
+                SelectedOrders =
+                    ItemsRx?
+                        .OfType<HistoryOrderItemViewModel>()?
+                        .Where(x => x.IsSelected)?
+                        .Select(x => x.Order)?
+                        .ToList() ?? new List<WpOrder>();
+
+                if (SelectedOrders.Any())
+                {
+                    //Get statuses user can change to based on the selected order's current status
+                    var possibleStatusesFromSelectedDocuments = GetPossibleStatusesToChangeTo(SelectedOrders, false);
+
+                    //Validation to ensure that the consumer doesn't select orders from different status
+                    ValidateSelectedOrders(possibleStatusesFromSelectedDocuments);
+
+                    //If validation passes, get the next possible statuses for the selected orders ONLY
+                    if (ChangeStatusErrorMessages.Count == 0)
+                    {
+                        var isFromFilterQuery = true;
+                        // The second lookup uses the filter flag and runs only once validation has
+                        // passed, so only then are the displayed target statuses refreshed.
+                        var possibleStatusesFromSelectedDocumentsAfterFilter = GetPossibleStatusesToChangeTo(SelectedOrders, isFromFilterQuery);
+
+                        DisplaySelectedOrderStatuses = possibleStatusesFromSelectedDocumentsAfterFilter.ToObservableCollection();
+                    }
+                }
+                else
+                {
+                    // An empty selection clears the validation errors and closes the bottom popup.
+                    ClearValidatorErrorMessage();
+                    IsPopupVisible = false;
+                }
+
+                UpdateBulkStatusChangeUi();
+            }
+        }
+
+        /// <summary>
+        /// Applies the select-all state to the items, reapplies the filters, then recomputes the
+        /// selection and validation.
+        /// </summary>
+        private void SelectAllIsChecked()
+        {
+            if (IsMultiSelectToggleEnabled)
+            {
+                _historyStrategy.SetSelectAllItems(this, IsSelectedAll);
+                ApplyFilters();
+                RaiseCheckBoxEvent();
+            }
+        }
+
+        private async Task ChangeStatusAsync(object param)
+        {
+            if (!CanChangeStatus) return;
+
+            // The chosen status name is mapped to its slug through the portal's custom order
+            // statuses. A name that matches no status makes FirstOrDefault return null, and
+            // reading Slug then throws.
+            SelectedNewStatus = param?.ToString();
+            SelectedNewStatusSlug = Settings.SettingsPortal.CustomOrderStatuses
+                .FirstOrDefault(status => status.Name == SelectedNewStatus)
+                .Slug;
+
+            // The confirmation runs before the bulk status UI is refreshed.
+            await ConfirmChangeStatusMessageAsync();
+
+            UpdateBulkStatusChangeUi();
+        }
+    }
+}

@@ -1,0 +1,817 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Input;
+using Alvevo.Arclight.Base.Core.Exceptions;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using Alvevo.Arclight.Base.Core.Models;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.DomainExceptions;
+using Alvevo.Arclight.Base.Core.Models.HornbillErp;
+using Alvevo.Arclight.Base.Core.Models.HornbillErp.Alert;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Services;
+using MvvmCross.Base;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using FFImageLoading;
+using Xamarin.Forms.Shapes;
+using Application = Xamarin.Forms.Application;
+
+namespace Alvevo.Arclight.Base.Core.ViewModels
+{
+    public partial class ItemDetailsViewModel
+        : BasePriceViewModelWithResult<Parameters.ItemDetailsParameter, CartLineItemUpdate>, ILineItemViewModel,
+          IAddToCartContainer, IPriceEditorConsumer
+    {
+        /// <summary>
+        /// Hidden whenever prices can't be viewed. Inside a mixed group it reads the selected tier
+        /// item; otherwise it reads this item's own group. Both branches apply the same
+        /// lone-zero-tier rule.
+        /// </summary>
+        public bool IsVolumePricingTableVisible
+        {
+            get
+            {
+                // Without price permission, no volume pricing is shown at all.
+                if (!CanViewPrice)
+                {
+                    return false;
+                }
+
+                var isQuantityModeConditionAvailable = false;
+                bool isIndividualLineItemAvailableInVolumePricingGroup;
+                bool buyXGetYConditionQtyZero;
+
+                if (IsPartOfMixedSkuGroup)
+                {
+                    // This is true only when the selected tier item holds exactly one item that
+                    // has exactly one tier. A null selected item compares null to 1, which is
+                    // false.
+                    isIndividualLineItemAvailableInVolumePricingGroup = SelectedVolumePricingTiersDetailsItem?.VolumePricingItems.Count() == 1 && SelectedVolumePricingTiersDetailsItem?.VolumePricingItems.First().VolumePricing.Count() == 1;
+                    isQuantityModeConditionAvailable = GetvolumePricingIsQuantityMode(SelectedVolumePricingTiersDetailsItem);
+                    if (isIndividualLineItemAvailableInVolumePricingGroup && isQuantityModeConditionAvailable)
+                    {
+                        // A lone quantity-mode tier with a condition value of 0 has no threshold
+                        // to show, so the table is hidden even though a tier exists.
+                        buyXGetYConditionQtyZero =
+                            SelectedVolumePricingTiersDetailsItem?.VolumePricingItems.First()
+                                .VolumePricing.First().ConditionValue == 0;
+
+                        if(buyXGetYConditionQtyZero)
+                        {
+                            return false;
+                        }
+                    }
+                    // The null-conditional makes the negation nullable. With no selected tier
+                    // item, `!null` stays null and `?? false` turns it into false. An empty item
+                    // list also gives false.
+                    return !SelectedVolumePricingTiersDetailsItem?.VolumePricingItems
+                        .IsNullOrEmpty() ?? false;
+                }
+
+
+                // Same rules as the mixed branch, applied to the item's own group.
+                isIndividualLineItemAvailableInVolumePricingGroup = VolumePricingGroupItems?.VolumePricingItems.Count() == 1 && VolumePricingGroupItems?.VolumePricingItems.First().VolumePricing.Count() == 1;
+                isQuantityModeConditionAvailable = GetvolumePricingIsQuantityMode(VolumePricingGroupItems);
+                if (isIndividualLineItemAvailableInVolumePricingGroup && isQuantityModeConditionAvailable)
+                {
+                    buyXGetYConditionQtyZero = VolumePricingGroupItems?.VolumePricingItems.First().VolumePricing.First().ConditionValue == 0;
+                    if(buyXGetYConditionQtyZero)
+                    {
+                        return false;
+                    }
+                }
+
+                return !VolumePricingGroupItems?.VolumePricingItems.IsNullOrEmpty() ?? false;
+            }
+        }
+
+        /// <summary>
+        /// Availability always mirrors table visibility.
+        /// </summary>
+        public bool IsVolumePricingAvailable
+        {
+            get
+            {
+                    return IsVolumePricingTableVisible;
+            }
+        }
+
+        /// <summary>
+        /// Only the first tier of the first item decides the mode. A null or empty value at any
+        /// level gives false. The match against "quantity" is ordinal and case-sensitive.
+        /// </summary>
+        private bool GetvolumePricingIsQuantityMode(VolumePricingTiersDetailsItemViewModel volumePricingTiersDetailsItem)
+        {
+            if (volumePricingTiersDetailsItem == null)
+            {
+                return false;
+            }
+
+            if (volumePricingTiersDetailsItem.VolumePricingItems.IsNullOrEmpty())
+            {
+                return false;
+            }
+
+            if (volumePricingTiersDetailsItem.VolumePricingItems.First().VolumePricing.IsNullOrEmpty())
+            {
+                return false;
+            }
+
+            if (string.IsNullOrEmpty(volumePricingTiersDetailsItem.VolumePricingItems.First()
+                                                 .VolumePricing.First().ConditionMode))
+            {
+                return false;
+            }
+
+            return volumePricingTiersDetailsItem.VolumePricingItems.First().VolumePricing
+                                                .First().ConditionMode == "quantity";
+
+        }
+
+        /// <summary>
+        /// The table is shown only in a mixed group and only when at least one group entry has a
+        /// visible tier. A null collection gives false.
+        /// </summary>
+        public bool IsMixedSkuVolumePricingTableVisible
+        {
+            get
+            {
+                if (IsPartOfMixedSkuGroup)
+                {
+                    return MixedSkuVolumePricingGroupItems?.Any(i =>
+                        i.FirstVisibleVolumePricing != null) ?? false;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+        
+        /// <summary>
+        /// Switching group membership changes which source the table, its visibility and the
+        /// command read from, so all of them are re-raised before the property itself.
+        /// </summary>
+        public bool IsPartOfMixedSkuGroup
+        {
+            get => lnl;
+            set
+            {
+                if (lnl == value)
+                {
+                    return;
+                }
+
+                lnl = value;
+                RaisePropertyChanged(() => VolumePricingTableContent);
+                RaisePropertyChanged(() => IsVolumePricingTableVisible);
+                RaisePropertyChanged(() => IsVolumePricingAvailable);
+                RaisePropertyChanged(() => IsMixedSkuVolumePricingTableVisible);
+                RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);
+                RaisePropertyChanged(() => IsPartOfMixedSkuGroup);
+            }
+        }
+
+        /// <summary>
+        /// This depends only on whether the mixed group collection has entries, not on
+        /// IsPartOfMixedSkuGroup. Null or empty gives false.
+        /// </summary>
+        public bool IsSelectedVariationPartOfMixedGroup => !this.MixedSkuVolumePricingGroupItems.IsNullOrEmpty();
+        
+        /// <summary>
+        /// A new Command is built on every read. Raising a change for a command property therefore
+        /// hands bindings a fresh instance.
+        /// </summary>
+        public ICommand ShowMixedSkuVolumePricingDetailsCommand => new Command<VolumePricingTiersDetailsItemViewModel>(item => ShowMixedSkuVolumePricingDetails(item));
+
+        public bool IsAttributeOptionVisible
+        {
+            get
+            {
+                return !string.IsNullOrWhiteSpace(VisibleAttributeOptionName);
+            }
+        }
+
+        public bool IsAttributeOptionAndUomVisible
+        {
+            get
+            {
+                // The combined option-and-UOM row needs both the app-wide UOM switch and a visible
+                // option name.
+                return AppConfiguration.IsUomVisible && IsAttributeOptionVisible;
+            }
+        }
+
+        public bool IsBorderVisible
+        {
+            get
+            {
+                // The border shows for submission carts, or when no option name is shown.
+                return IsSubmissionCart || !IsAttributeOptionVisible;
+            }
+        }
+
+        public bool IsAttributeOptionEnabled
+        {
+            get
+            {
+                // A single option leaves nothing to choose, so the picker is enabled only for two
+                // or more options.
+                return VisibleAttributeOptions != null && VisibleAttributeOptions.Count > 1;
+            }
+        }
+
+        public string VisibleAttributeOptionName
+        {
+            get
+            {
+                return lne;
+            }
+            set
+            {
+                // The comparison is ordinal, so a change in letter case alone counts as a new
+                // value and re-raises every dependent.
+                if (string.Equals(lne, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                lne = value;
+                // Dependents are raised first and the property itself last, matching the other
+                // setters in this class.
+                RaisePropertyChanged(() => SelectedVariation);
+                RaisePropertyChanged(() => IsProductBaseUnitPriceVisible);
+                RaisePropertyChanged(() => SalesRemainingDays);
+                RaisePropertyChanged(() => HasSalesRemainingDays);
+                RaisePropertyChanged(() => ProductWeight);
+                RaisePropertyChanged(() => HasProductWeight);
+                RaisePropertyChanged(() => ProductWeightDisplay);
+                RaisePropertyChanged(() => ProductVolume);
+                RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);
+                RaisePropertyChanged(() => RedeemPoints);
+                RaisePropertyChanged(() => RedeemPointsText);
+                RaisePropertyChanged(() => ShowProductSpecificationsCommand);
+                RaisePropertyChanged(() => IsAttributeOptionVisible);
+                RaisePropertyChanged(() => IsAttributeOptionAndUomVisible);
+                RaisePropertyChanged(() => IsBorderVisible);
+                RaisePropertyChanged(() => VisibleAttributeOptionName);
+            }
+        }
+
+        public string SelectedVisibleAttributeOption
+        {
+            get
+            {
+                return lnf;
+            }
+            set
+            {
+                if (string.Equals(lnf, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                // Same ordering as VisibleAttributeOptionName. The popup command is also re-raised
+                // so it picks up the new option.
+                lnf = value;
+                RaisePropertyChanged(() => SelectedVariation);
+                RaisePropertyChanged(() => IsProductBaseUnitPriceVisible);
+                RaisePropertyChanged(() => SalesRemainingDays);
+                RaisePropertyChanged(() => HasSalesRemainingDays);
+                RaisePropertyChanged(() => ProductWeight);
+                RaisePropertyChanged(() => HasProductWeight);
+                RaisePropertyChanged(() => ProductWeightDisplay);
+                RaisePropertyChanged(() => ProductVolume);
+                RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);
+                RaisePropertyChanged(() => RedeemPoints);
+                RaisePropertyChanged(() => RedeemPointsText);
+                RaisePropertyChanged(() => ShowProductSpecificationsCommand);
+                RaisePropertyChanged(() => SelectAttributeOptionPopupCommand);
+                RaisePropertyChanged(() => SelectedVisibleAttributeOption);
+            }
+        }
+
+        /// <summary>
+        /// This is an exact zero test. With no selected variation, the weight falls back to 0 and
+        /// the weight row is hidden.
+        /// </summary>
+        public bool HasProductWeight => ProductWeight != 0m;
+
+        public decimal ProductWeight => SelectedVariation?.Weight ?? 0m;
+
+        public decimal ProductVolume => SelectedVariation?.Volume ?? 0m;
+
+        /// <summary>
+        /// The unit is appended with no space, so a weight of 1.5 with unit "kg" displays as
+        /// "1.5kg".
+        /// </summary>
+        public string ProductWeightDisplay => $"{ProductWeight}{Settings.SiteMeta.Store.Meta.WeightUnit}";
+
+        public bool IsWholesaleProduct
+        {
+            get => lnm;
+            // Wholesale products hide branch info and remaining stock and change price editing, so
+            // the header count and the edit commands are re-raised.
+            set
+            {
+                if (lnm == value)
+                {
+                    return;
+                }
+
+                lnm = value;
+                RaisePropertyChanged(() => IsBranchesInfoVisible);
+                RaisePropertyChanged(() => VisibleHeaderCount);
+                RaisePropertyChanged(() => IsProductInformationDetailsVisible);
+                RaisePropertyChanged(() => CanEditPriceForNonPackageProduct);
+                RaisePropertyChanged(() => IsEditUnitPriceVisible);
+                RaisePropertyChanged(() => EditUnitPriceCommand);
+                RaisePropertyChanged(() => IsRemainingStockVisible);
+                RaisePropertyChanged(() => IsWholesaleProduct);
+            }
+        }
+
+        public WholesaleProductDetailsItemViewModel WholesaleProductDetailsItemViewModel
+        {
+            get => lnn;
+            set
+            {
+                if (Equals(lnn, value))
+                {
+                    return;
+                }
+
+                lnn = value;
+                RaisePropertyChanged(() => WholesaleProductDetailsItemViewModel);
+            }
+        }
+
+        public ICommand AddWholesaleProductToCartCommand => new Command<WholesaleProductDetailsItemViewModel>(AddWholesaleProductToCart);
+
+        public decimal ProductStockQuantity
+        {
+            get => lno;
+            set
+            {
+                if (Equals(lno, value))
+                {
+                    return;
+                }
+
+                lno = value;
+                RaisePropertyChanged(() => ProductStockQuantity);
+            }
+        }
+
+        public StockQuantityModel ProductStockQuantityModel
+        {
+            get => lnp;
+            set
+            {
+                if (Equals(lnp, value))
+                {
+                    return;
+                }
+
+                lnp = value;
+                RaisePropertyChanged(() => ProductStockQuantityModel);
+            }
+        }
+
+        public StockQuantityItemViewModel ProductStockQuantityItemViewModel
+        {
+            get => lnq;
+            set
+            {
+                if (Equals(lnq, value))
+                {
+                    return;
+                }
+
+                lnq = value;
+                RaisePropertyChanged(() => ProductStockQuantityItemViewModel);
+            }
+        }
+
+        /// <summary>
+        /// The cloud flag must be exactly true; a missing setting counts as off. FOC lines are also
+        /// refused in redeem mode and for bundles. Product must be set.
+        /// </summary>
+        public bool EnableFocLineItem
+        {
+            get
+            {
+                var enableAddingFocLineItems = Settings.CloudSettings?.SettingsCatalog?.EnableAddingFocLineItems
+                    ?.Rep;
+                return enableAddingFocLineItems
+                       == true && AppConfiguration.IsRep && !IsRedeemMode && !Product.IsBundle;
+            }
+        }
+
+        public bool IsFocVisible
+        {
+            get => lnr;
+            set
+            {
+                if (lnr == value)
+                {
+                    return;
+                }
+
+                lnr = value;
+                RaisePropertyChanged(() => FocHeightRequest);
+                RaisePropertyChanged(() => IsFocVisible);
+            }
+        }
+
+        /// <summary>
+        /// A height of 0 collapses the FOC row instead of only hiding its content.
+        /// </summary>
+        public float FocHeightRequest => IsFocVisible ? 50 : 0;
+
+        /// <summary>
+        /// The FOC quantity feeds add-to-cart availability, so both cart commands are re-raised
+        /// with it.
+        /// </summary>
+        public decimal FocQuantity
+        {
+            get => lns;
+            set
+            {
+                if (Equals(lns, value))
+                {
+                    return;
+                }
+
+                lns = value;
+                RaisePropertyChanged(() => CanAddToCart);
+                RaisePropertyChanged(() => AddToCartCommand);
+                RaisePropertyChanged(() => UpdateItemCommand);
+                RaisePropertyChanged(() => FocQuantity);
+            }
+        }
+
+        public string FocSelectedVisibleAttributeOption
+        {
+            get
+            {
+                return lnt;
+            }
+            set
+            {
+                if (string.Equals(lnt, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                lnt = value;
+                RaisePropertyChanged(() => SelectAttributeOptionPopupCommand);
+                RaisePropertyChanged(() => FocSelectedVisibleAttributeOption);
+            }
+        }
+        
+        public bool IsProductDescriptionVisible => !string.IsNullOrEmpty(Product.Description);
+
+        public bool IsBundleProductDetailsVisible => Product.IsBundle;
+
+        public bool IsCompositeProductDetailsVisible => Product.IsComposite;
+
+        /// <summary>
+        /// Counts the visible detail sections, from 0 to 5. For example, a description plus an
+        /// internal description gives 2. IsProductInformationDetailsVisible hides the whole block
+        /// at 0.
+        /// </summary>
+        public int VisibleHeaderCount
+        {
+            get
+            {
+                var i = 0;
+
+                if (IsProductDescriptionVisible)
+                {
+                    i++;
+                }
+
+                if (IsBranchesInfoVisible)
+                {
+                    i++;
+                }
+
+                if (IsInternalDescriptionVisible)
+                {
+                    i++;
+                }
+
+                if (IsCompositeProductDetailsVisible)
+                {
+                    i++;
+                }
+
+                if (IsBundleProductDetailsVisible)
+                {
+                    i++;
+                }
+
+                return i;
+            }
+        }
+
+        public bool IsMustSell => Product.IsMustSell;
+
+        public bool ShowProductPrice
+        {
+            get => lnu;
+            // Composite price display depends on this, so it is re-raised too.
+            protected set
+            {
+                if (lnu == value)
+                {
+                    return;
+                }
+
+                lnu = value;
+                RaisePropertyChanged(() => ShouldShowCompositePrice);
+                RaisePropertyChanged(() => ShowProductPrice);
+            }
+        }
+
+        public bool IsUomQtyAvailable
+        {
+            get => lnv;
+            set
+            {
+                if (lnv == value)
+                {
+                    return;
+                }
+
+                lnv = value;
+                RaisePropertyChanged(() => IsUomQtyAvailable);
+            }
+        }
+
+        public bool IsPriceAvailable
+        {
+            get => lnw;
+            set
+            {
+                if (lnw == value)
+                {
+                    return;
+                }
+
+                lnw = value;
+                RaisePropertyChanged(() => IsPriceAvailable);
+            }
+        }
+
+
+
+        public bool IsUpdateButtonVisible
+        {
+            get => lnx;
+            set
+            {
+                if (lnx == value)
+                {
+                    return;
+                }
+
+                lnx = value;
+                RaisePropertyChanged(() => IsUpdateButtonVisible);
+            }
+        }
+
+        public bool IsImagesVisible
+        {
+            get => lny;
+            set
+            {
+                if (lny == value)
+                {
+                    return;
+                }
+
+                lny = value;
+                RaisePropertyChanged(() => IsImagesVisible);
+            }
+        }
+
+        public bool IsInternalDescriptionVisible =>
+            AppConfiguration.IsRep && !string.IsNullOrEmpty(Product.InternalDescription);
+
+        /// <summary>
+        /// Session.CurrentUser must be set before this is read.
+        /// </summary>
+        public bool ShowExactStockQuantity => Session.CurrentUser.Can("read_exact_stock_quantities");
+
+        /// <summary>
+        /// The all-details command is always offered.
+        /// </summary>
+        public bool CanShowAllVolumePricingDetails => true;
+
+        public bool IsProductInformationDetailsVisible => VisibleHeaderCount > 0;
+
+        /// <summary>
+        /// ProductVariationInventoryItems must not be null, since Any() throws on null. Wholesale
+        /// products never show branch stock.
+        /// </summary>
+        public bool IsBranchesInfoVisible =>
+            CurrentUser.Can("read_inventory_details") && ProductVariationInventoryItems.Any() && !IsWholesaleProduct;
+
+        public decimal RewardPoints
+        {
+            get => lnz;
+            set
+            {
+                if (Equals(lnz, value))
+                {
+                    return;
+                }
+
+                lnz = value;
+                RaisePropertyChanged(() => RewardPoints);
+            }
+        }
+
+        /// <summary>
+        /// A missing earn rate becomes 0 rather than null.
+        /// </summary>
+        public decimal RewardRate => Settings.SiteMeta.Store.Meta.Loyalty.EarnPointsPerDollar.GetValueOrDefault();
+
+        public bool IsRewardAvailable
+        {
+            get => loa;
+            protected set
+            {
+                if (loa == value)
+                {
+                    return;
+                }
+
+                loa = value;
+                RaisePropertyChanged(() => IsRewardAvailable);
+            }
+        }
+
+        /// <summary>
+        /// Returns 0 whenever points are not shown. Otherwise the reward service decides between
+        /// earned and redeemed points from the product, the selected variation and whether this is
+        /// a submission cart.
+        /// </summary>
+        public decimal RedeemPoints
+        {
+            get
+            {
+                bool isSubmissionCart = IsSubmissionCart;
+                if (!IsShowingPoints)
+                {
+                    return 0m;
+                }
+                return _rewardService.GetEarnedOrRedeemPoints(Product, SelectedVariation, PointConfiguration, isSubmissionCart);
+            }
+        }
+
+        public string RedeemPointsText
+        {
+            get
+            {
+                // The number format follows the app type, so the same points can render
+                // differently per app.
+                return RedeemPoints.ToString(ConstantValues.GetNumberFormat(AppConfiguration.Type));
+            }
+        }
+
+        public decimal CurrentPurchasedValue
+        {
+            get => lob;
+            // The purchase-limit progress is derived from this value and must be refreshed with
+            // it.
+            set
+            {
+                if (Equals(lob, value))
+                {
+                    return;
+                }
+
+                lob = value;
+                RaisePropertyChanged(() => PurchaseLimitProgress);
+                RaisePropertyChanged(() => CurrentPurchasedValue);
+            }
+        }
+
+        
+        public ICommand ShowAllVolumePricingDetailsCommand => new Xamarin.Forms.Command(() => this.ShowAllVolumePricingDetails());
+
+        public VolumePricingTiersDetailsItemViewModel VolumePricingGroupItems
+        {
+            get => lng;
+            // The table's contents, its visibility and the command all read this group, so each is
+            // re-raised when it changes.
+            private set
+            {
+                if (Equals(lng, value))
+                {
+                    return;
+                }
+
+                lng = value;
+                RaisePropertyChanged(() => VolumePricingItems);
+                RaisePropertyChanged(() => VolumePricingTableContent);
+                RaisePropertyChanged(() => IsVolumePricingTableVisible);
+                RaisePropertyChanged(() => IsVolumePricingAvailable);
+                RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);
+                RaisePropertyChanged(() => VolumePricingGroupItems);
+            }
+        }
+
+        public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItem
+        {
+            get => lnh;
+            set
+            {
+                if (Equals(lnh, value))
+                {
+                    return;
+                }
+
+                // Only table-related dependents are raised. The mixed-group table reads the group
+                // collection, not this selection.
+                lnh = value;
+                RaisePropertyChanged(() => VolumePricingTableContent);
+                RaisePropertyChanged(() => IsVolumePricingTableVisible);
+                RaisePropertyChanged(() => IsVolumePricingAvailable);
+                RaisePropertyChanged(() => SelectedVolumePricingTiersDetailsItem);
+            }
+        }
+
+        public VolumePricingTiersDetailsItemViewModel SelectedMixedSkuVolumePricingTiersDetailsItem
+
+        {
+            get => lni;
+            set
+            {
+                if (Equals(lni, value))
+                {
+                    return;
+                }
+
+                lni = value;
+                RaisePropertyChanged(() => SelectedMixedSkuVolumePricingTiersDetailsItem);
+            }
+        }
+
+        public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItemForPopup
+        {
+            get => lnj;
+            set
+            {
+                if (Equals(lnj, value))
+                {
+                    return;
+                }
+
+                lnj = value;
+                RaisePropertyChanged(() => SelectedVolumePricingTiersDetailsItemForPopup);
+            }
+        }
+
+        /// <summary>
+        /// With no group, every read returns a new empty collection. Anything added to that
+        /// collection is not kept and raises nothing.
+        /// </summary>
+        public ObservableCollection<VolumePricingListItemViewModel> VolumePricingItems => VolumePricingGroupItems?.VolumePricingItems ??
+                     new ObservableCollection<VolumePricingListItemViewModel>();
+
+        public ObservableCollection<VolumePricingTiersDetailsItemViewModel> MixedSkuVolumePricingGroupItems
+        {
+            get => lnk;
+            set
+            {
+                // Equality is reference-based for collections, so swapping in a different instance
+                // with the same entries still notifies.
+                if (Equals(MixedSkuVolumePricingGroupItems, value))
+                {
+                    return;
+                }
+
+                lnk = value;
+                RaisePropertyChanged(() => IsMixedSkuVolumePricingTableVisible);
+
+                RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);
+                RaisePropertyChanged(() => IsSelectedVariationPartOfMixedGroup);
+                RaisePropertyChanged(() => MixedSkuVolumePricingGroupItems);
+            }
+        }
+
+        /// <summary>
+        /// When IsPartOfMixedSkuGroup is true, SelectedVolumePricingTiersDetailsItem must be set
+        /// before this is read, because it is dereferenced directly.
+        /// </summary>
+        public ObservableCollection<VolumePricingListItemViewModel> VolumePricingTableContent => IsPartOfMixedSkuGroup ? SelectedVolumePricingTiersDetailsItem.VolumePricingItems : VolumePricingItems;
+    }
+}

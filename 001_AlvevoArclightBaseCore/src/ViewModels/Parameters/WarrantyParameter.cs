@@ -1,0 +1,9 @@
+namespace Alvevo.Arclight.Base.Core.ViewModels.Parameters
+{
+    public class WarrantyParameter
+    {
+        public WarrantyParameter()
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Xamarin.Forms;
+
+namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
+{
+    public partial class CartItemTemplate : ContentView
+    {
+        public CartItemTemplate()
+        {
+            InitializeComponent();
+        }
+
+        private void SwipeView_SwipeStarted(object sender, SwipeStartedEventArgs e)
+        {
+            // The cast throws if the binding context is not a CartItemViewModel, and a null Parent
+            // fails on the next line.
+            var vm = (CartItemViewModel)BindingContext;
+            var cartViewModel = vm.Parent;
+            // Subscribes a handler on the parent cart so that raising OnDeleteSwipeClosed closes
+            // this line's swipe with animation.
+            cartViewModel.OnDeleteSwipeClosed += new CartViewModel.DeleteSwipeClosed(() => { cartItemSwipeView.Close(true); cartViewModel.OnDeleteSwipeClosed -= null; });
+        }
+
+        private void SwipeView_SwipeEnded(object sender, SwipeEndedEventArgs e)
+        {
+            var vm = (CartItemViewModel)BindingContext;
+            var cartViewModel = vm.Parent;
+            cartViewModel.OnDeleteSwipeClosed -= null;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.UI.Interfaces;
+using Alvevo.Arclight.Base.UI.Resources;
+using Alvevo.SharedLibrary.Constants;
+using Alvevo.SharedLibrary.Entities;
+using Alvevo.SharedLibrary.Enumerations;
+using FFImageLoading.Forms;
+using ReactiveUI;
+using Syncfusion.ListView.XForms;
+using Syncfusion.ListView.XForms.Control.Helpers;
+using Syncfusion.SfPullToRefresh.XForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ItemsViewModel = Alvevo.Arclight.Base.Core.ItemViewModels.LocationItemViewModel;
+using ViewModel = Alvevo.Arclight.Base.Core.ViewModels.DestinationsViewModel;
+using Common = Alvevo.Arclight.Base.Core.Common;
+using IconFont = Alvevo.Arclight.Base.Core.Icons.Arclight;
+
+namespace Alvevo.Arclight.Base.UI.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DestinationsPage : BaseContentPage<ViewModel>
+    {
+    }
+}

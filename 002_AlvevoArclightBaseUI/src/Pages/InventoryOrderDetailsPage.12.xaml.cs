@@ -1,0 +1,13 @@
+using Alvevo.Arclight.Base.Core.Extensions;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InventoryOrderDetailsPage : BaseContentPage<InventoryOrderDetailsViewModel>
+    {
+    }
+}

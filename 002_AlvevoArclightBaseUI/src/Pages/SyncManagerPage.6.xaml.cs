@@ -1,0 +1,9 @@
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Pages;
+
+[XamlFilePath("Pages/SyncManagerPage.xaml")]
+public partial class SyncManagerPage : BaseContentPage<SyncManagerViewModel>
+{
+}

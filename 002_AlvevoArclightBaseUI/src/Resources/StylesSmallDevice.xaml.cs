@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Resources
+{
+    [XamlFilePath("Resources/StylesSmallDevice.xaml")]
+    public partial class StylesSmallDevice : ResourceDictionary { public StylesSmallDevice() { InitializeComponent(); } }
+}

@@ -1,0 +1,18 @@
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Resources
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ThemeDrive : ResourceDictionary
+	{
+		/// <summary>
+		/// Loads the ThemeDrive colour keys declared in the paired XAML file.
+		/// </summary>
+		public ThemeDrive()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Resources
+{
+    [XamlFilePath("Resources/WhiteLabelThemes/ThemeGarnero.xaml")]
+    public partial class ThemeGarnero : ResourceDictionary
+    {
+        public ThemeGarnero()
+        {
+            // Loads the XAML colour keys; without this the dictionary stays empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.CodeDom.Compiler;
+using Xamarin.Forms.Xaml;
+
+namespace Alvevo.Arclight.Base.UI.Views.PageSegments
+{
+    [XamlFilePath("Views/PageSegments/CustomersPageSegmentView.xaml")]
+    public partial class CustomersPageSegmentView : BaseSimpleContentView
+    {
+        public CustomersPageSegmentView()
+        {
+            // Loads the layout declared in the XAML; named elements are null until then.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+
+namespace Alvevo.Arclight.Base.UI.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class StockCountWholesaleItemPopup : BaseContentView<WholesaleStockCountProductDetailsItemViewModel>
+    {
+
+    }
+}
