@@ -410,7 +410,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 {
                     // Description is matched by a lambda over the raw value rather than a
                     // lowercase index expression.
-                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Where("Description", desc => desc.ToString().ToLower().Contains(filterText), 1).ToQuery());
+                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains("Description", filterText).ToQuery());
                 }
 
                 if (toFilterByName)

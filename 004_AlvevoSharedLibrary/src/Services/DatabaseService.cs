@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace Alvevo.SharedLibrary.Services
 {
@@ -99,7 +100,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// <summary>
 		/// Always resolves to the shared file, whatever project database is currently open.
 		/// </summary>
-		public LiteCollection<T> GetSharedCollection<T>() where T : ILiteObject
+		public ILiteCollection<T> GetSharedCollection<T>() where T : ILiteObject
 		{
 			var db = GetOrCreateDatabaseIfNeeded();
 
@@ -117,7 +118,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// A project key differing from the cached one reopens the project database, so alternating
 		/// keys reopens the file on each switch.
 		/// </summary>
-		public LiteCollection<T> GetProjectCollection<T>(string projectKey) where T : ILiteObject
+		public ILiteCollection<T> GetProjectCollection<T>(string projectKey) where T : ILiteObject
 		{
 			var db = GetOrCreateDatabaseIfNeeded(projectKey);
 
@@ -137,7 +138,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// The suffixed collection gets no indexes, because the index pass only ensures the plain
 		/// or attribute name.
 		/// </summary>
-		public LiteCollection<T> GetProjectCollection<T>(string projectKey, string key) where T : ILiteObject
+		public ILiteCollection<T> GetProjectCollection<T>(string projectKey, string key) where T : ILiteObject
 		{
 			var collectionKey = GetCollectionKey<T>(key, useV2CollectionName: this.IsFfm(projectKey));
 			var db = GetOrCreateDatabaseIfNeeded(projectKey);
@@ -157,10 +158,12 @@ namespace Alvevo.SharedLibrary.Services
 			// attribute, class name "Item" gives "Item-42".
 			var collectionName = GetCollectionNameFromAttribute(typeof(T), useV2CollectionName);
 
+			// LiteDB 5 takes only letters, digits, _ and $ in a collection name, so "Orders-42"
+			// is stored as "Orders_42".
 			if (!string.IsNullOrEmpty(collectionName))
-				return $"{collectionName}-{key}";
+				return Regex.Replace($"{collectionName}-{key}", @"[^\w$]", "_");
 
-			return $"{typeof(T).Name}-{key}";
+			return Regex.Replace($"{typeof(T).Name}-{key}", @"[^\w$]", "_");
 		}
 		#endregion
 
@@ -168,13 +171,13 @@ namespace Alvevo.SharedLibrary.Services
 		/// <summary>
 		/// Empty or whitespace project keys fall through to the shared database instead.
 		/// </summary>
-		public bool Exist<T>(string projectKey, Query query) where T : ILiteObject
+		public bool Exist<T>(string projectKey, BsonExpression query) where T : ILiteObject
 		{
 			var collection = GetProjectCollection<T>(projectKey);
 			return collection.Exists(query);
 		}
 
-		public bool Exist<T>(string projectKey, string key, Query query) where T : ILiteObject
+		public bool Exist<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject
 		{
 			var collection = GetProjectCollection<T>(projectKey, key);
 			return collection.Exists(query);
@@ -255,7 +258,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// <summary>
 		/// limit defaults to int.MaxValue so callers get every match unless they page.
 		/// </summary>
-		public List<T> Get<T>(string projectKey, Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
+		public List<T> Get<T>(string projectKey, BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
 		{
 			try
 			{
@@ -274,7 +277,7 @@ namespace Alvevo.SharedLibrary.Services
 			}
 		}
 
-		public List<T> Get<T>(Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
+		public List<T> Get<T>(BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
 		{
 			try
 			{
@@ -298,7 +301,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
 		/// <returns></returns>
-		public List<T> Get<T>(string projectKey, string key, Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
+		public List<T> Get<T>(string projectKey, string key, BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject
 		{
 			try
 			{
@@ -320,7 +323,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// <summary>
 		/// Returns default (null for classes) both when nothing matches and when the read failed.
 		/// </summary>
-		public T GetOne<T>(string projectKey, Query query) where T : ILiteObject
+		public T GetOne<T>(string projectKey, BsonExpression query) where T : ILiteObject
 		{
 			try
 			{
@@ -344,7 +347,7 @@ namespace Alvevo.SharedLibrary.Services
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
 		/// <returns></returns>
-		public T GetOne<T>(string projectKey, string key, Query query) where T : ILiteObject
+		public T GetOne<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject
 		{
 			try
 			{
@@ -415,12 +418,12 @@ namespace Alvevo.SharedLibrary.Services
 			return GetProjectCollection<T>(projectKey).Count();
 		}
 
-		public int Count<T>(string projectKey, Query query) where T : ILiteObject
+		public int Count<T>(string projectKey, BsonExpression query) where T : ILiteObject
 		{
 			return GetProjectCollection<T>(projectKey).Count(query);
 		}
 
-		public int Count<T>(Query query) where T : ILiteObject
+		public int Count<T>(BsonExpression query) where T : ILiteObject
 		{
 			return GetSharedCollection<T>().Count(query);
 		}
@@ -572,7 +575,7 @@ namespace Alvevo.SharedLibrary.Services
 		{
 			var collection = GetSharedCollection<T>();
 			// remove original data
-			collection.Delete(Query.All(Query.Ascending));
+			collection.DeleteAll();
 
 			// add new data
 			if (replaceDocs != null)
@@ -589,7 +592,7 @@ namespace Alvevo.SharedLibrary.Services
 			// remove original data
 			try
 			{
-				collection.Delete(Query.All(Query.Ascending));
+				collection.DeleteAll();
 			}
 			catch // in case delete fail
 			{
@@ -619,7 +622,7 @@ namespace Alvevo.SharedLibrary.Services
 		{
 			var collection = GetProjectCollection<T>(projectKey, key);
 			// remove original data
-			collection.Delete(Query.All(Query.Ascending));
+			collection.DeleteAll();
 
 			// add new data
 			if (replaceDocs != null)
@@ -643,12 +646,12 @@ namespace Alvevo.SharedLibrary.Services
 					var removeDocs = existingDocs.Where(ed => !replaceDocs.Any(rd => rd.LiteDbId == ed.LiteDbId));
 
 					if (removeDocs != null && removeDocs.Any())
-						collection.Delete(Query.In("_id", removeDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+						collection.DeleteMany(Query.In("_id", removeDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 				}
 				collection.Upsert(replaceDocs);
 			}
 			else if (existingDocs != null && existingDocs.Any())
-				collection.Delete(Query.In("_id", existingDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+				collection.DeleteMany(Query.In("_id", existingDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 		}
 
 		public void ReplaceBulk<T>(string projectKey, string key, IEnumerable<T> existingDocs, IEnumerable<T> replaceDocs) where T : ILiteObject
@@ -662,19 +665,19 @@ namespace Alvevo.SharedLibrary.Services
 					var removeDocs = existingDocs.Where(ed => !replaceDocs.Any(rd => rd.LiteDbId == ed.LiteDbId));
 
 					if (removeDocs != null && removeDocs.Any())
-						collection.Delete(Query.In("_id", removeDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+						collection.DeleteMany(Query.In("_id", removeDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 				}
 				collection.Upsert(replaceDocs);
 			}
 			else if (existingDocs != null && existingDocs.Any())
-				collection.Delete(Query.In("_id", existingDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+				collection.DeleteMany(Query.In("_id", existingDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 		}
 		#endregion
 
 		#region Deleters
 		public void DeleteAll<T>() where T : ILiteObject
 		{
-			GetSharedCollection<T>().Delete(Query.All(Query.Ascending));
+			GetSharedCollection<T>().DeleteAll();
 		}
 
 		/// <summary>
@@ -684,12 +687,12 @@ namespace Alvevo.SharedLibrary.Services
 		/// <param name="key"></param>
 		public void DeleteAll<T>(string projectKey, string key) where T : ILiteObject
 		{
-			GetProjectCollection<T>(projectKey, key).Delete(Query.All(Query.Ascending));
+			GetProjectCollection<T>(projectKey, key).DeleteAll();
 		}
 
 		public void DeleteAll<T>(string projectKey) where T : ILiteObject
 		{
-			GetProjectCollection<T>(projectKey).Delete(Query.All(Query.Ascending));
+			GetProjectCollection<T>(projectKey).DeleteAll();
 		}
 
 		public void DeleteById<T>(string projectKey, BsonValue id) where T : ILiteObject
@@ -710,17 +713,17 @@ namespace Alvevo.SharedLibrary.Services
 		public void Delete<T>(string projectKey, IEnumerable<T> deleteDocs) where T : ILiteObject
 		{
 			if (deleteDocs != null && deleteDocs.Any())
-				GetProjectCollection<T>(projectKey).Delete(Query.In("_id", deleteDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+				GetProjectCollection<T>(projectKey).DeleteMany(Query.In("_id", deleteDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 		}
 
-		public void Delete<T>(Query query) where T : ILiteObject
+		public void Delete<T>(BsonExpression query) where T : ILiteObject
 		{
-			GetSharedCollection<T>().Delete(query);
+			GetSharedCollection<T>().DeleteMany(query);
 		}
 
-		public void Delete<T>(string projectKey, Query query) where T : ILiteObject
+		public void Delete<T>(string projectKey, BsonExpression query) where T : ILiteObject
 		{
-			GetProjectCollection<T>(projectKey).Delete(query);
+			GetProjectCollection<T>(projectKey).DeleteMany(query);
 		}
 
 		/// <summary>
@@ -728,9 +731,9 @@ namespace Alvevo.SharedLibrary.Services
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
 		/// <returns></returns>
-		public void Delete<T>(string projectKey, string key, Query query) where T : ILiteObject
+		public void Delete<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject
 		{
-			GetProjectCollection<T>(projectKey, key).Delete(query);
+			GetProjectCollection<T>(projectKey, key).DeleteMany(query);
 		}
 
 		/// <summary>
@@ -741,7 +744,7 @@ namespace Alvevo.SharedLibrary.Services
 		public void Delete<T>(string projectKey, string key, IEnumerable<T> deleteDocs) where T : ILiteObject
 		{
 			if (deleteDocs != null && deleteDocs.Any())
-				GetProjectCollection<T>(projectKey, key).Delete(Query.In("_id", deleteDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
+				GetProjectCollection<T>(projectKey, key).DeleteMany(Query.In("_id", deleteDocs.Select(x => new BsonValue(x.LiteDbId)).ToArray()));
 		}
 		#endregion
 

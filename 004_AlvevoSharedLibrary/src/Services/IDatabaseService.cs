@@ -16,14 +16,14 @@ namespace Alvevo.SharedLibrary.Services
         /// <summary>
         /// All generic methods here are limited to ILiteObject types.
         /// </summary>
-        LiteCollection<T> GetSharedCollection<T>() where T : ILiteObject;
+        ILiteCollection<T> GetSharedCollection<T>() where T : ILiteObject;
 
-        LiteCollection<T> GetProjectCollection<T>(string projectKey) where T : ILiteObject;
+        ILiteCollection<T> GetProjectCollection<T>(string projectKey) where T : ILiteObject;
 
-        LiteCollection<T> GetProjectCollection<T>(string projectKey, string key) where T : ILiteObject;
+        ILiteCollection<T> GetProjectCollection<T>(string projectKey, string key) where T : ILiteObject;
 
-        bool Exist<T>(string projectKey, Query query) where T : ILiteObject;
-        bool Exist<T>(string projectKey, string key, Query query) where T : ILiteObject;
+        bool Exist<T>(string projectKey, BsonExpression query) where T : ILiteObject;
+        bool Exist<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject;
         bool ExistById<T>(string projectKey, int id) where T : ILiteObject;
         bool ExistById<T>(string projectKey, long id) where T : ILiteObject;
         bool ExistById<T>(string projectKey, string id) where T : ILiteObject;
@@ -37,11 +37,11 @@ namespace Alvevo.SharedLibrary.Services
         /// Query from LiteDbQueryBuilder.ToQuery fits here, and an empty builder gives Query.All,
         /// which matches every document.
         /// </summary>
-        List<T> Get<T>(Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
-        List<T> Get<T>(string projectKey, Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
-        List<T> Get<T>(string projectKey, string key, Query query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
-        T GetOne<T>(string projectKey, Query query) where T : ILiteObject;
-        T GetOne<T>(string projectKey, string key, Query query) where T : ILiteObject;
+        List<T> Get<T>(BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
+        List<T> Get<T>(string projectKey, BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
+        List<T> Get<T>(string projectKey, string key, BsonExpression query, int skip = 0, int limit = int.MaxValue) where T : ILiteObject;
+        T GetOne<T>(string projectKey, BsonExpression query) where T : ILiteObject;
+        T GetOne<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject;
         /// <summary>
         /// The id is a BsonValue, so int, long and string ids convert to it implicitly.
         /// </summary>
@@ -49,8 +49,8 @@ namespace Alvevo.SharedLibrary.Services
         T GetById<T>(string projectKey, string key, BsonValue id) where T : ILiteObject;
 
         int CountAll<T>(string projectKey) where T : ILiteObject;
-        int Count<T>(string projectKey, Query query) where T : ILiteObject;
-        int Count<T>(Query query) where T : ILiteObject;
+        int Count<T>(string projectKey, BsonExpression query) where T : ILiteObject;
+        int Count<T>(BsonExpression query) where T : ILiteObject;
 
         /// <summary>
         /// T selects the collection, and TR is the type the field value is returned as.
@@ -78,9 +78,9 @@ namespace Alvevo.SharedLibrary.Services
         void DeleteAll<T>(string projectKey) where T : ILiteObject;
         void DeleteAll<T>(string projectKey, string key) where T : ILiteObject;
         void Delete<T>(string projectKey, IEnumerable<T> deleteDocs) where T : ILiteObject;
-        void Delete<T>(Query query) where T : ILiteObject;
-        void Delete<T>(string projectKey, Query query) where T : ILiteObject;
-        void Delete<T>(string projectKey, string key, Query query) where T : ILiteObject;
+        void Delete<T>(BsonExpression query) where T : ILiteObject;
+        void Delete<T>(string projectKey, BsonExpression query) where T : ILiteObject;
+        void Delete<T>(string projectKey, string key, BsonExpression query) where T : ILiteObject;
         void Delete<T>(string projectKey, string key, IEnumerable<T> deleteDocs) where T : ILiteObject;
         void DeleteById<T>(string projectKey, BsonValue id) where T : ILiteObject;
         void DeleteById<T>(string projectKey, string key, BsonValue id) where T : ILiteObject;

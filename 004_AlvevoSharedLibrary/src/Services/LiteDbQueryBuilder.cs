@@ -52,7 +52,7 @@ namespace Alvevo.SharedLibrary.Services
         /// <summary>
         /// Each condition method appends one entry here; ToQuery joins all entries with AND.
         /// </summary>
-        readonly IList<Query> Queries = new List<Query>();
+        readonly IList<BsonExpression> Queries = new List<BsonExpression>();
 
         /// <summary>
         /// The constructor is private, so a builder can only be created through NewQuery.
@@ -160,7 +160,7 @@ namespace Alvevo.SharedLibrary.Services
         {
             // With both flags at their default of true, the bounds are included: Between("Age",
             // 18, 65) matches 18 and 65.
-            this.Queries.Add(Query.Between(name, startValue, endValue, startEqual, endEqual));
+            this.Queries.Add(Query.And(startEqual ? Query.GTE(name, startValue) : Query.GT(name, startValue), endEqual ? Query.LTE(name, endValue) : Query.LT(name, endValue)));
             return this;
         }
 
@@ -192,14 +192,12 @@ namespace Alvevo.SharedLibrary.Services
         /// <summary>
         /// The query a value with a mathematical equation (like GT or LT)
         /// </summary>
-        /// <param name="name">Document Field to query</param>
-        /// <param name="predicate">The predicate of the query. Ex: c => c &lt; 100 OR c => c.Value &lt; 100;</param>
-        /// <param name="order">Order of execution for the query relative to other queries to test. Default(1)</param>
+        /// <param name="predicate">The predicate of the query, a LiteDB expression. Ex: Query.LT("Price", 100)</param>
         /// <returns>The correct instance of LiteDbQueryBuilder</returns>
-        public LiteDbQueryBuilder Where(string name, Func<BsonValue, bool> predicate, int order = 1)
+        public LiteDbQueryBuilder Where(BsonExpression predicate)
         {
-            // The order value is passed to LiteDB unchanged.
-            this.Queries.Add(Query.Where(name, predicate, order));
+            // LiteDB 5 takes predicates as expressions, not delegates.
+            this.Queries.Add(predicate);
             return this;
         }
 
@@ -208,7 +206,7 @@ namespace Alvevo.SharedLibrary.Services
         /// </summary>
         /// <param name="queries">One or more queries</param>
         /// <returns></returns>
-        public LiteDbQueryBuilder And(params Query[] queries)
+        public LiteDbQueryBuilder And(params BsonExpression[] queries)
         {
             // A null or empty argument adds nothing, so And() with no queries leaves the builder
             // as it was.
@@ -235,7 +233,7 @@ namespace Alvevo.SharedLibrary.Services
         /// </summary>
         /// <param name="queries">One or more queries</param>
         /// <returns></returns>
-        public LiteDbQueryBuilder Or(params Query[] queries)
+        public LiteDbQueryBuilder Or(params BsonExpression[] queries)
         {
             // A null or empty argument adds nothing.
             if (queries != null && queries.Any())
@@ -262,7 +260,7 @@ namespace Alvevo.SharedLibrary.Services
         /// </summary>
         /// <param name="query"></param>
         /// <returns></returns>
-        public LiteDbQueryBuilder Add(Query query)
+        public LiteDbQueryBuilder Add(BsonExpression query)
         {
             // The query is added as given and ANDed with the other entries.
             this.Queries.Add(query);
@@ -273,15 +271,15 @@ namespace Alvevo.SharedLibrary.Services
         /// Builds the queries added and returns it as a single combined query
         /// </summary>
         /// <returns>A single query combing all the queries added to the builder with ANDs</returns>
-        public Query ToQuery() => this.GetCombinedQuery();
+        public BsonExpression ToQuery() => this.GetCombinedQuery();
 
-        Query GetCombinedQuery()
+        BsonExpression GetCombinedQuery()
         {
-            // An empty builder returns Query.All, so it matches every document, not none.
+            // An empty builder matches every document (every _id), not none.
             if (this.Queries == null || this.Queries.Count() == 0)
             {
                 // All
-                return Query.All(Query.Ascending);
+                return Query.GTE("_id", BsonValue.MinValue);
             }
             else if (this.Queries.Count() == 1)
             {
@@ -299,9 +297,9 @@ namespace Alvevo.SharedLibrary.Services
         /// <summary>
         /// This negates the whole query; Not(name, value) above compares a single field.
         /// </summary>
-        public LiteDbQueryBuilder Not(Query query)
+        public LiteDbQueryBuilder Not(BsonExpression query)
         {
-            this.Queries.Add(Query.Not(query, Query.Ascending));
+            this.Queries.Add(BsonExpression.Create($"({query.Source}) = false", query.Parameters));
             return this;
         }
     }
