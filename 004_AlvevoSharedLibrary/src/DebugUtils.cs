@@ -23,7 +23,7 @@ namespace Alvevo.SharedLibrary
         {
         }
 
-        public static void PrintDebugInfo(Exception x)
+        public static void PrintDebugInfo(this Exception x)
         {
         }
 

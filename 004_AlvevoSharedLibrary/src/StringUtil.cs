@@ -41,7 +41,7 @@ namespace Alvevo.SharedLibrary
         /// For example, "ORDER_ID" becomes "ORDER ID", because ToTitleCase leaves words in all
         /// capitals unchanged. The result also depends on the current culture.
         /// </summary>
-        public static string CapitalizationFromSnakeCase(string str)
+        public static string CapitalizationFromSnakeCase(this string str)
         {
             str = str.ReplaceAll("_", " ", StringComparison.OrdinalIgnoreCase);
             return System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(str);

@@ -32,7 +32,7 @@ namespace System
             return DateTime.Now.ToString(LongTimePortionFormat);
         }
 
-        public static DateTime GetLocalDateFromUtcDate(DateTime utcDate)
+        public static DateTime GetLocalDateFromUtcDate(this DateTime utcDate)
         {
             utcDate = utcDate;
 

@@ -4,7 +4,7 @@ namespace Alvevo.SharedLibrary.Utils
 {
     public static class CurrencyUtil
     {
-        public static string GetValueWithCurrency(decimal value, string currencySymbol)
+        public static string GetValueWithCurrency(this decimal value, string currencySymbol)
         {
             currencySymbol = currencySymbol ?? string.Empty;
 
@@ -16,7 +16,7 @@ namespace Alvevo.SharedLibrary.Utils
             return value.ToString("N").Insert(isFrontCurrency ? 0 : 1, currencySymbol);
         }
 
-        public static decimal GetValueFromStringWithCurrency(string valueWithCurrencySymbol)
+        public static decimal GetValueFromStringWithCurrency(this string valueWithCurrencySymbol)
         {
             // https://stackoverflow.com/a/2422476
             var regex = new Regex(@"[^-\d\n.]+");

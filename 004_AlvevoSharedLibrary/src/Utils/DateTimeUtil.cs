@@ -8,7 +8,7 @@ namespace Alvevo.SharedLibrary.Utils
     {
         private const string DateStringFormat = "dd/MM/yyyy";
 
-        public static DateTime? Parse(string value, DateTime? defaultValue)
+        public static DateTime? Parse(this string value, DateTime? defaultValue)
         {
             DateTime d;
 
@@ -21,7 +21,7 @@ namespace Alvevo.SharedLibrary.Utils
             return d;
         }
 
-        public static DateTime? Parse(string value, DateTime? defaultValue, params string[] dateFormats)
+        public static DateTime? Parse(this string value, DateTime? defaultValue, params string[] dateFormats)
         {
             // Formats are tried in order and the first exact match wins. With no formats,
             // defaultValue is returned.
@@ -40,18 +40,18 @@ namespace Alvevo.SharedLibrary.Utils
             return defaultValue;
         }
 
-        public static string ToDateAndTimeDisplay(DateTime dateTime)
+        public static string ToDateAndTimeDisplay(this DateTime dateTime)
         {
             // Uses 12-hour time with AM/PM and current-culture month names.
             return dateTime.ToString("dd MMM yyyy hh:mm tt");
         }
 
-        public static string ToDateDisplay(DateTime dateTime)
+        public static string ToDateDisplay(this DateTime dateTime)
         {
             return dateTime.ToString("dd MMM yyyy");
         }
 
-        public static string ToTimeDisplay(DateTime dateTime)
+        public static string ToTimeDisplay(this DateTime dateTime)
         {
             return dateTime.ToString("hh:mm tt");
         }
@@ -68,7 +68,7 @@ namespace Alvevo.SharedLibrary.Utils
             return null;
         }
 
-        public static string ToDateString(DateTime? date)
+        public static string ToDateString(this DateTime? date)
         {
             return date?.ToString(DateStringFormat);
         }

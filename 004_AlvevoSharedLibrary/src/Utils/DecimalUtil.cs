@@ -2,13 +2,13 @@ namespace Alvevo.SharedLibrary.Utils
 {
     public static class DecimalUtil
     {
-        public static decimal Parse(string value)
+        public static decimal Parse(this string value)
         {
             // Falls back to 0, so an unparseable string is indistinguishable from "0".
             return Parse(value, default(decimal)).Value;
         }
 
-        public static decimal? Parse(string value, decimal? defaultValue)
+        public static decimal? Parse(this string value, decimal? defaultValue)
         {
             decimal d;
             // Parses with the current culture.

@@ -30,7 +30,7 @@ namespace Alvevo.SharedLibrary.Utils
             return source[key];
         }
 
-        public static string GetString(IDictionary<string, string> customFields, string key, string defaultValue = null)
+        public static string GetString(this IDictionary<string, string> customFields, string key, string defaultValue = null)
         {
             // A key mapped to null returns null, not defaultValue.
             return (customFields != null && customFields.ContainsKey(key)) ? customFields[key] : defaultValue;
@@ -58,7 +58,7 @@ namespace Alvevo.SharedLibrary.Utils
             return DateTimeUtil.Parse(s, defaultValue);
         }
 
-        public static decimal GetDecimal(IDictionary<string, string> customFields, string key, decimal defaultValue = default(decimal))
+        public static decimal GetDecimal(this IDictionary<string, string> customFields, string key, decimal defaultValue = default(decimal))
         {
             decimal d;
             if (customFields != null && customFields.ContainsKey(key) && decimal.TryParse(customFields[key], out d))
@@ -103,7 +103,7 @@ namespace Alvevo.SharedLibrary.Utils
             return defaultValue;
         }
 
-        public static int GetInt(IDictionary<string, string> customFields, string key, int defaultValue = default(int))
+        public static int GetInt(this IDictionary<string, string> customFields, string key, int defaultValue = default(int))
         {
             int d;
             if (customFields != null && customFields.ContainsKey(key) && int.TryParse(customFields[key], out d))
@@ -114,7 +114,7 @@ namespace Alvevo.SharedLibrary.Utils
             return defaultValue;
         }
 
-        public static IList<string> GetStringListFromCommaSeparatedString(IDictionary<string, string> customFields, string key, IList<string> defaultValue = null)
+        public static IList<string> GetStringListFromCommaSeparatedString(this IDictionary<string, string> customFields, string key, IList<string> defaultValue = null)
         {
             // Empty entries are dropped, as in SafeSplit.
             return (customFields != null && customFields.ContainsKey(key)) ? customFields[key].SafeSplit(",") : defaultValue;
@@ -156,7 +156,7 @@ namespace Alvevo.SharedLibrary.Utils
         }
 
 
-        public static bool GetNumberStringAsBool(IDictionary<string, string> customFields, string key)
+        public static bool GetNumberStringAsBool(this IDictionary<string, string> customFields, string key)
         {
             // Only the exact string "1" is true, so "true" or " 1" give false.
             if (customFields != null && customFields.ContainsKey(key) && customFields[key].Equals("1"))
@@ -169,7 +169,7 @@ namespace Alvevo.SharedLibrary.Utils
         #endregion
 
         #region Set
-        public static void SetString(IDictionary<string, string> customFields, string key, string value, bool isCreatingCollectionIfNull = false)
+        public static void SetString(this IDictionary<string, string> customFields, string key, string value, bool isCreatingCollectionIfNull = false)
         {
             // A dictionary created here is local and is never returned, so the caller's reference
             // stays null.
@@ -204,7 +204,7 @@ namespace Alvevo.SharedLibrary.Utils
             SetString(customFields, key, (value?.ToIso8601Format()));
         }
 
-        public static void SetDecimal(IDictionary<string, string> customFields, string key, decimal value)
+        public static void SetDecimal(this IDictionary<string, string> customFields, string key, decimal value)
         {
             SetNullableDecimal(customFields, key, value);
         }
@@ -215,17 +215,17 @@ namespace Alvevo.SharedLibrary.Utils
             SetString(customFields, key, (value.HasValue ? value.GetValueOrDefault().ToString() : null));
         }
 
-        public static void SetInt(IDictionary<string, string> customFields, string key, int value)
+        public static void SetInt(this IDictionary<string, string> customFields, string key, int value)
         {
             SetString(customFields, key, value.ToString());
         }
 
-        public static void SetInt(IDictionary<string, string> customFields, string key, int? value)
+        public static void SetInt(this IDictionary<string, string> customFields, string key, int? value)
         {
             SetString(customFields, key, (value.HasValue ? value.GetValueOrDefault().ToString() : null));
         }
 
-        public static void SetStringList(IDictionary<string, string> customFields, string key, IEnumerable<string> value)
+        public static void SetStringList(this IDictionary<string, string> customFields, string key, IEnumerable<string> value)
         {
             SetString(customFields, key, value?.SafeJoin(","));
         }

@@ -10,11 +10,11 @@ namespace Alvevo.SharedLibrary.Utils {
         {
             return (int)Math.Round(value, MidpointRounding.AwayFromZero);
         }
-        public static decimal Round(decimal value, int decimalPoints)
+        public static decimal Round(this decimal value, int decimalPoints)
         {
             return Math.Round(value, decimalPoints, MidpointRounding.AwayFromZero);
         }
-        public static decimal RoundToFiveCents(decimal value)
+        public static decimal RoundToFiveCents(this decimal value)
         {
             // Scales to a count of 0.05 steps, rounds that count and scales back. For example,
             // 1.23 / 0.05 = 24.6, which rounds to 25, giving 1.25.
