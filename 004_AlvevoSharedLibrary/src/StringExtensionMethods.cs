@@ -199,6 +199,11 @@ namespace Alvevo.SharedLibrary
                                  StringComparison.OrdinalIgnoreCase);
         }
 
+        public static bool IsInEnumerable(this string value, IEnumerable<string> values)
+        {
+            return values != null && values.Contains(value);
+        }
+
         public static string DefaultIfEmpty(this string value, string defaultValue)
         {
             // Whitespace-only strings also count as empty here.
@@ -219,7 +224,7 @@ namespace Alvevo.SharedLibrary
             return x;
         }
 
-        public static double ConvertToDouble(object source, double defaultValue)
+        public static double ConvertToDouble(this object source, double defaultValue)
         {
             double _result;
             // Formats the object with the current culture and parses it back. Null formats to "",
