@@ -178,7 +178,7 @@ namespace Alvevo.Arclight.Base.Core
         /// Closes this page before moving to point history. When asked, the page then initializes
         /// again after navigating.
         /// </summary>
-        protected bool GoToPointHistoryPage(bool isRefreshingAfterwards)
+        protected bool GoToPointHistoryPage(bool isRefreshingAfterwards = false)
         {
             Dialog.ShowLoading(string.Empty);
             RunInBackground(async () =>
@@ -321,7 +321,7 @@ namespace Alvevo.Arclight.Base.Core
                 UpdateUi();
             });
         }
-        protected void GoToMyRewardPage(bool isRefreshing)
+        protected void GoToMyRewardPage(bool isRefreshing = false)
         {
             RunInBackground(async () =>
             {

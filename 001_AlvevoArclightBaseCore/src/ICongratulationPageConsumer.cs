@@ -31,5 +31,6 @@ public enum NorroVoEnum
     ByFulfiller,
     ByCustomer,
     PhoneIsUsedInBoDirect,
-    CustomerCheckoutAddon
+    CustomerCheckoutAddon,
+    NorroVoLockPoints
 }

@@ -1,6 +1,7 @@
 using System;
 using MvvmCross.Navigation;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -216,7 +217,7 @@ using Alvevo.Arclight.Base.Core.ViewModels.Results;
             return await navigationService.GoToOrderDetailPageAsync(param);
         }
 
-        public static async Task<bool> GoToPointHistoryPageAsync(this IMvxNavigationService navigationService, bool isClearingNavigation)
+        public static async Task<bool> GoToPointHistoryPageAsync(this IMvxNavigationService navigationService, bool isClearingNavigation = false)
         {
             return isClearingNavigation
                 ? await navigationService.Navigate<RewardPointsHistoryViewModel>(Presentation.ClearNavigationStack) : await navigationService.Navigate<RewardPointsHistoryViewModel>();
@@ -271,7 +272,7 @@ using Alvevo.Arclight.Base.Core.ViewModels.Results;
             return true;
         }
 
-        public static async Task<bool> GoToSignInWithPhonePageAsync(this IMvxNavigationService navigationService, PhonePageParameter parameter, bool isClearingNavigation)
+        public static async Task<bool> GoToSignInWithPhonePageAsync(this IMvxNavigationService navigationService, PhonePageParameter parameter = null, bool isClearingNavigation = false)
         {
             return isClearingNavigation
                 ? await navigationService.Navigate<SignInWithPhoneViewModel, PhonePageParameter>(parameter, Presentation.ClearNavigationStack) : await navigationService.Navigate<SignInWithPhoneViewModel, PhonePageParameter>(parameter);

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Collections;
-using Alvevo.Arclight.Base.Core.Converters;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Views;
-using Alvevo.Arclight.Base.Core.Views.DataTemplates;
 using FFImageLoading;
 using MvvmCross.Navigation;
 using Plugin.BLE.Abstractions.Contracts;
@@ -101,7 +96,7 @@ namespace Alvevo.Arclight.Base.Core
         /// Matches "SubmissionCart" ignoring case and surrounding spaces. A null cart name counts
         /// as an empty name, so it never matches.
         /// </summary>
-        internal static bool IsSubmissionCart(IAddToCartContainer source)
+        internal static bool IsSubmissionCart(this IAddToCartContainer source)
         {
             return (source.CartName?? "").Trim().Equals("SubmissionCart", StringComparison.OrdinalIgnoreCase);
         }
@@ -166,7 +161,7 @@ namespace Alvevo.Arclight.Base.Core
         /// Any parse failure is logged and replaced by defaultValue. Valid JSON such as "null"
         /// still returns null rather than the default.
         /// </summary>
-        public static T Deserialize<T>(string json, T defaultValue) where T: class
+        public static T Deserialize<T>(string json, T defaultValue = null) where T: class
         {
             try
             {

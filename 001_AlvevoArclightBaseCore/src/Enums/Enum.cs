@@ -273,7 +273,7 @@ namespace Alvevo.Arclight.Base.Core.Enums
 		Rejected
 	}
 
-    public enum CartProgressStatus { Default, Pending, InProgress, Completed }
+    public enum CartProgressStatus { Default, Pending, InProgress, Completed, Success, Unsuccess, Warning, High }
 
     /// <summary>
     /// Separates internet failures and underpayments from generic failures and user cancellation.
@@ -427,7 +427,8 @@ namespace Alvevo.Arclight.Base.Core.Enums
 		RawMaterial,
 		FinishGood,
 		MinimumPriceApproved,
-		MinimumPriceRejected
+		MinimumPriceRejected,
+		Queue, OutOfPurchaseLimit, PurchaseLimitApprovalRejected
 	}
 
     public enum LocationOperations 
@@ -512,7 +513,8 @@ namespace Alvevo.Arclight.Base.Core.Enums
     public enum FeeLinesType
     {
         Shipping,
-        Insurance
+        Insurance,
+        Cart
     }
 
     public enum OrderUpdatingResultEnum 
@@ -566,7 +568,9 @@ namespace Alvevo.Arclight.Base.Core.Enums
         None,
         NoneWithPrice,
         Basic,
-        DocumentBinding
+        DocumentBinding,
+        // Named by CartViewModel.15 (branch-validated sales returns); nothing sets it in this version.
+        Branch
     }
 
     public enum DetailsMode 

@@ -21,7 +21,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
             {
                 return null;
             }
-            return data[ActionInvalidCode];
+            return data[ActionInvalidCode]?.ToString();
         }
 
         public static string GetErrorMessage(this WpException exception)
@@ -31,7 +31,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
             {
                 return null;
             }
-            return data[ErrorMessageCode];
+            return data[ErrorMessageCode]?.ToString();
         }
     }
 }

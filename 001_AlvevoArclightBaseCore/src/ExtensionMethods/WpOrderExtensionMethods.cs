@@ -212,7 +212,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
             return order.CreatedByEmail;
         }
 
-        internal static bool IsStockItemAssembly(WpOrder order)
+        internal static bool IsStockItemAssembly(this WpOrder order)
         {
             var statusSlug = order?.StatusSlug ?? "";
             return WpOrderStatuses.StockItemAssemblyStatuses.Contains(statusSlug, StringComparison.OrdinalIgnoreCase);

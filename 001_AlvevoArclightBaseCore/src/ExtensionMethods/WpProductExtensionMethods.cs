@@ -63,7 +63,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
         /// A null product or a missing UOM attribute gives an empty collection, never null.
         /// </summary>
         internal static ObservableCollection<UomConversionItem> GetUomConversionItems(
-            WpProduct product
+            this WpProduct product
         )
         {
             var items = new ObservableCollection<UomConversionItem>();
@@ -159,7 +159,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
         /// <summary>
         /// Matches the variation's "Variations" attribute against the UOM text, ignoring case.
         /// </summary>
-        internal static WpVariation GetVariationByUom(WpProduct product, string uom)
+        internal static WpVariation GetVariationByUom(this WpProduct product, string uom)
         {
             return (product.Variations ?? new List<WpVariation>())
                 .FirstOrDefault(i => i.HasAttributeOption("Variations", uom));

@@ -75,10 +75,16 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         }
 
         /// <summary>
+        /// Watches one of this item's own properties; see the overload taking the object to watch.
+        /// </summary>
+        public IDisposable OnChanged<T>(Expression<Func<T>> property, Action action, bool toRunImmediately = false)
+            => OnChanged(this, property, action, toRunImmediately);
+
+        /// <summary>
         /// When toRunImmediately is true, the action also runs once before subscribing. Dispose the
         /// result to detach the handler; a null obj never raises.
         /// </summary>
-        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately)
+        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately = false)
         {
             if (toRunImmediately)
             {

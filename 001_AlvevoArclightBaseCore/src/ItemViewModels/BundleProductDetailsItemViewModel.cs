@@ -44,9 +44,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
                 // BundleProductQuantityDetails and MinimumQuantity derive from BundleProduct, so
                 // bindings are told to re-read them whenever it changes.
-                RaisePropertyChanged(of => of.BundleProductQuantityDetails);
-                RaisePropertyChanged(of => of.MinimumQuantity);
-                RaisePropertyChanged(of => of.BundleProduct);
+                RaisePropertyChanged(() => BundleProductQuantityDetails);
+                RaisePropertyChanged(() => MinimumQuantity);
+                RaisePropertyChanged(() => BundleProduct);
             }
         }
 
@@ -61,9 +61,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
                 // Weight and volume come from the variation, so they are re-raised whenever it
                 // changes.
-                RaisePropertyChanged(of => of.ProductWeight);
-                RaisePropertyChanged(of => of.ProductVolume);
-                RaisePropertyChanged(of => of.AllowedVariation);
+                RaisePropertyChanged(() => ProductWeight);
+                RaisePropertyChanged(() => ProductVolume);
+                RaisePropertyChanged(() => AllowedVariation);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 if (Equals(_productStockQuantityItemViewModel, value)) return;
 
                 _productStockQuantityItemViewModel = value;
-                RaisePropertyChanged(of => of.ProductStockQuantityItemViewModel);
+                RaisePropertyChanged(() => ProductStockQuantityItemViewModel);
             }
         }
 

@@ -13,7 +13,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Engagement;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Resources;

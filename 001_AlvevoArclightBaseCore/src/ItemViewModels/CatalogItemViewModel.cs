@@ -1,16 +1,10 @@
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Models.Analytics;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.NonPersistent;
-using Alvevo.Arclight.Base.Core.Models.Requests;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Environments;
-using Alvevo.Arclight.Base.Core.Services.Repositories;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -142,7 +136,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels {
                                                                                             CalculateRedeemPoints();
                                                                                             CalculateRewardPoints();
                                                                                 }
-                                                                    }, silent: true);
+                                                                    });
                            
                                                 // The handler is attached with silent set to false.
                                                 // Changing the quantity reprices the item, which
@@ -188,7 +182,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels {
 
                                                                                             CalculateRewardPoints();
                                                                                 }
-                                                                    }, silent: false);
+                                                                    });
                         
                                     }
                                     else
@@ -1539,8 +1533,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels {
                                                                                                               Name = VisibleAttributeOptionName,
                                                                                                               Options = VisibleAttributeOptions
                                                                                                   }, SelectedVisibleAttributeOption,
-                                                                                                  Discounts,
-                                                                                                  pointsToRedeem: IsRedeemMode ? RedeemPoints : decimal.Zero);
+                                                                                                  Discounts, redeemPoints: IsRedeemMode ? RedeemPoints : decimal.Zero, salesReturnMode: Mode.DefaultView);
 
                                     // For a free-of-charge line, the built item is converted using
                                     // the free-of-charge quantity and the option chosen for it,

@@ -36,7 +36,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                                               bool isEditable = false,
                                               bool shouldAddTopSpacing = false,
                                               bool shouldAddBottomSpacing = false) : base(name: name,
-                                                                                          wpCheckoutAddOn: checkoutAddOn,
+                                                                                          checkoutAddOn: checkoutAddOn,
                                                                                           isRequired: false,
                                                                                           isEditable: isEditable)
         {
@@ -203,7 +203,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
         async Task GoToQrScanningPageAsync()
         {
-            var scanBarcodeResult = await _barcodeScanner.ScanOnceAsync(useOverlay: false);
+            var scanBarcodeResult = await _barcodeScanner.ScanOnceAsync();
 
             // A cancelled scan returns quietly, while a scan that returns empty text is reported
             // as invalid.

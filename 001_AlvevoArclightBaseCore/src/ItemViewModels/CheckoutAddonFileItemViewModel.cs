@@ -270,11 +270,11 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     if (File.Exists(path))
                     {
                         var stream = new MemoryStream(File.ReadAllBytes(path));
-                        result = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, stream, candelete: candelete);
+                        result = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, stream, canDelete: candelete);
                     }
                     else if (path == media.ImageUrl)
                     {
-                        result = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, path, candelete: candelete);
+                        result = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, path, canDelete: candelete);
                     }
                     else
                     {

@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Enumerations;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;

@@ -1,8 +1,5 @@
-using Alvevo.Arclight.Base.Core.Enumerations;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

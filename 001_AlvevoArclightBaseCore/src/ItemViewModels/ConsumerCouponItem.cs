@@ -1,5 +1,4 @@
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Views;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

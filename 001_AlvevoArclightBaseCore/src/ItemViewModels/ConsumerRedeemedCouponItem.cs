@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels;

@@ -7,7 +7,6 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Utilities;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Xamarin.Forms;
 
@@ -480,7 +479,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         /// and so does a known status with a null or empty label. Both Status and
         /// LineItemStatusLabel raise this property for that reason.
         /// </summary>
-        public bool IsStatusLabelVisible => !string.IsNullOrEmpty(LineItemStatusLabel) && Status != LineItemStatus.Unknown;
+        public bool IsStatusLabelVisible => !string.IsNullOrEmpty(LineItemStatusLabel) && Status != LineItemStatus.Default;
 
         public bool? IsApprovedSelected
         {
@@ -524,12 +523,12 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         /// Unknown means this kind of approval does not apply to the line. Any other status,
         /// approved or rejected, shows the price approval section.
         /// </summary>
-        public bool HasPriceApproval => PriceApprovalStatus != LineItemStatus.Unknown;
+        public bool HasPriceApproval => PriceApprovalStatus != LineItemStatus.Default;
 
         /// <summary>
         /// Follows the same rule as HasPriceApproval, applied to the purchase limit status.
         /// </summary>
-        public bool HasPurchaseLimitApproval => PurchaseLimitApprovalStatus != LineItemStatus.Unknown;
+        public bool HasPurchaseLimitApproval => PurchaseLimitApprovalStatus != LineItemStatus.Default;
 
         public string PurchaseLimitValueMode
         {

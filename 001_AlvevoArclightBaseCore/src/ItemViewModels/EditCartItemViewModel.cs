@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CartItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -1054,10 +1053,10 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     ProductUnitPrice = _cart.GetCartItemRegularPriceWithDiscounts(cartItemViewModel, Quantity);
                 }
                 UpdateConfirmButtonText();
-            }, notify: false);
+            });
             // The label shows 1 in serial number mode, so switching the option has to refresh it
             // as well.
-            this.OnChanged(this, () => EditCartItemOverviewOptions, UpdateConfirmButtonText, notify: false);
+            this.OnChanged(this, () => EditCartItemOverviewOptions, UpdateConfirmButtonText);
         }
 
         public EditCartItemViewModel()

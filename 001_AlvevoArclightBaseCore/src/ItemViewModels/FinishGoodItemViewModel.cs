@@ -72,8 +72,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // Registered before the public constructors assign Quantity, so their initial
             // assignment already runs OnChangingFinishGoodQuantity. That handler reaches Parent,
             // so both public constructors set Parent before Quantity.
-            this.OnChanged(me: this, property: () => Quantity, action: OnChangingFinishGoodQuantity);
-            this.OnChanged(me: this, property: () => RawMaterialMetaSearchText, action: OnChangingMetaSearchText);
+            this.OnChanged(obj: this, property: () => Quantity, action: OnChangingFinishGoodQuantity);
+            this.OnChanged(obj: this, property: () => RawMaterialMetaSearchText, action: OnChangingMetaSearchText);
         }
 
         /// <summary>
@@ -153,13 +153,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             {
                 var rawLineItem = lineItems[i];
                 var rawItem = new RawMaterialItemViewModel(
-                    parent: this,
-                    session: cartSupplier,
+                    finishGoodParent: this,
+                    supplier: cartSupplier,
                     source: rawLineItem,
-                    parentProduct: Product,
-                    actualIncompletedQuantity: Quantity,
+                    finishGoodProduct: Product,
+                    finishGoodQuantity: Quantity,
                     isGuidedByBom: false,
-                    isContainingBom: isContainingBom);
+                    canEditRawMaterial: CanEditFinishGood);
                 RawMaterialItems.Add(rawItem);
             }
             RawMaterialItems = RawMaterialItems;
@@ -725,7 +725,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
             catch (Exception ex)
             {
-                await Parent.HandleExceptionAsync(ex, showSupportMessage: false);
+                await Parent.HandleExceptionAsync(ex);
                 return false;
             }
         }
@@ -805,15 +805,15 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 switch (popupType)
                 {
                     case PopupType.Overview:
-                        return await Parent.ShowFinishGoodPopupAsync(this, selectedTabHeaderIndex: ConstantValues.IndexOfManufactureOverviewTab);
+                        return await Parent.ShowFinishGoodPopupAsync(this, finishGoodTabIndex: ConstantValues.IndexOfManufactureOverviewTab);
                     case PopupType.Attachments:
-                        return await Parent.ShowFinishGoodPopupAsync(this, selectedTabHeaderIndex: ConstantValues.IndexOfManufactureAttachmentTab);
+                        return await Parent.ShowFinishGoodPopupAsync(this, finishGoodTabIndex: ConstantValues.IndexOfManufactureAttachmentTab);
                 }
                 return false;
             }
             catch (Exception ex)
             {
-                await Parent.HandleExceptionAsync(ex, showSupportMessage: false);
+                await Parent.HandleExceptionAsync(ex);
                 return false;
             }
         }
@@ -911,12 +911,12 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 RawMaterialLocationList = GetRawMaterialLocationList(editedRawMaterial: null);
                 var toAddRawMaterials = BillOfMaterials
                     .Select(i => new RawMaterialItemViewModel(
-                        parent: this,
+                        finishGoodParent: this,
                         source: i,
-                        isGuidedByBom: true,
-                        actualIncompletedQuantity: Quantity,
-                        defaultLocations: RawMaterialLocationList,
-                        isContainingBom: true)).ToList();
+                        isGuided: true,
+                        finishGoodQuantity: Quantity,
+                        locationList: RawMaterialLocationList,
+                        canEdit: CanEditFinishGood)).ToList();
                 RawMaterialItems.AddRange(toAddRawMaterials);
                 RawMaterialItems = RawMaterialItems;
                 return true;
@@ -924,7 +924,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             catch (Exception ex)
             {
                 PrintingService.PrintDebugInfo(ex);
-                Parent?.HandleException(ex, showSupportMessage: false);
+                Parent?.HandleException(ex);
                 return false;
             }
         }
@@ -973,7 +973,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
             catch (Exception ex)
             {
-                return await Parent.HandleExceptionAsync(ex, showSupportMessage: false);
+                return await Parent.HandleExceptionAsync(ex);
             }
         }
 
@@ -1109,7 +1109,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
             catch (Exception ex)
             {
-                Parent.HandleException(ex, showSupportMessage: false);
+                Parent.HandleException(ex);
             }
         }
 
@@ -1152,8 +1152,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                         var isEditable = true;
                         const PopupType popupType = PopupType.LocationsView;
 
-                        return new LocationBatchItemViewModel(this, branch: branch, product: null, name: name,
-                        code: code, quantity: quantity, uom: uom, isEditable: isEditable, popupType: popupType);
+                        return new LocationBatchItemViewModel(this, source: branch, product: null, name: name,
+                        code: code, stock: quantity, uom: uom, isArrowVisible: isEditable, popupType: popupType);
                     }).ToObservableCollection();
                 }
 
@@ -1161,8 +1161,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 // product.
                 var product = editedRawMaterial.Product ?? _productRepository.GetProductBySkuOrVariationSku(
                     CurrentSupplier, 
-                    sku: editedRawMaterial.ProductSku, 
-                    shouldFetchDataBaseAgain: true);
+                    sku: editedRawMaterial.ProductSku);
 
                 var rawMaterialUom = editedRawMaterial.Uom;
 
@@ -1179,8 +1178,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                         var isEditable = true;
                         const PopupType popupType = PopupType.LocationsView;
 
-                        return new LocationBatchItemViewModel(this, branch: branch, product: null, name: name,
-                            code: code, quantity: quantity, uom: uom, isEditable: isEditable, popupType: popupType);
+                        return new LocationBatchItemViewModel(this, source: branch, product: null, name: name,
+                            code: code, stock: quantity, uom: uom, isArrowVisible: isEditable, popupType: popupType);
                     }).ToObservableCollection();
                 }
                 else if ((product?.Variations ?? new List<WpVariation>()).Count <= 0)
@@ -1196,8 +1195,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                         var isEditable = true;
                         const PopupType popupType = PopupType.LocationsView;
 
-                        return new LocationBatchItemViewModel(this, branch: branch, product: null, name: name,
-                            code: code, quantity: quantity, uom: uom, isEditable: isEditable, popupType: popupType);
+                        return new LocationBatchItemViewModel(this, source: branch, product: null, name: name,
+                            code: code, stock: quantity, uom: uom, isArrowVisible: isEditable, popupType: popupType);
                     }).ToObservableCollection();
                 }
                 // A variation keyed by "uom" is tried first, then one keyed by "variations", both
@@ -1217,8 +1216,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                         var isEditable = true;
                         const PopupType popupType = PopupType.LocationsView;
 
-                        return new LocationBatchItemViewModel(this, branch: branch, product: null, name: name, 
-                            code: code, quantity: quantity, uom: uom, isEditable: isEditable, popupType: popupType);
+                        return new LocationBatchItemViewModel(this, source: branch, product: null, name: name, 
+                            code: code, stock: quantity, uom: uom, isArrowVisible: isEditable, popupType: popupType);
                     }).ToObservableCollection();
                 }
                 return locationList.Select(i =>
@@ -1232,8 +1231,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     var isEditable = true;
                     const PopupType popupType = PopupType.LocationsView;
 
-                    return new LocationBatchItemViewModel(this, branch: branch, product: product, name: name,
-                    code: code, quantity: quantity, uom: uom, isEditable: isEditable, popupType: popupType);
+                    return new LocationBatchItemViewModel(this, source: branch, product: product, name: name,
+                    code: code, stock: quantity, uom: uom, isArrowVisible: isEditable, popupType: popupType);
                 }).ToObservableCollection();
             }
             catch (Exception ex)

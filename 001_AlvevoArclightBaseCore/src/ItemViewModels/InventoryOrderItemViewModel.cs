@@ -163,7 +163,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             return new InventoryOrderItemViewModel
             {
                 Date = order.CreatedAt,
-                DisplayDocumentNumbers = order.GetDisplayDocumentNumbers(abbreviateDocumentOrderType: true),
+                DisplayDocumentNumbers = order.GetDisplayDocumentNumbers(),
                 DisplayFromLocation = $"{AppResource.From} {fromBranch?.LocationCode}",
                 DisplayToLocation = $"{AppResource.To} {toBranch?.LocationCode}",
                 Order = order,

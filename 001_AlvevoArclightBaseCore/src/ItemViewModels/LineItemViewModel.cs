@@ -1733,11 +1733,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 async () =>
                     {
                         await _lineItemPriceExecutor.ViewPriceHistoryAsync(
-                            lineItemViewModel: lineItemViewModel,
-                            isRedeemExistingPointsVisible: true,
-                            isAfterDiscountVisible: false,
-                            isDetailsScrollable: true,
-                            isRedeemFieldsVisible: false);
+                            lineItemViewModel: lineItemViewModel);
                     });
         }
 

@@ -4,7 +4,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.Core.ViewModels.Converters;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
 using MvvmCross;
 using System;

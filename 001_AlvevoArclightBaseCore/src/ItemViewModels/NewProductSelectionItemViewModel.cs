@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Constants;
-using Alvevo.Arclight.Base.Core.Constants.Common;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -13,10 +12,8 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
-using Alvevo.Arclight.Base.Core.ViewModels.Executors.Interfaces;
 using MvvmCross.Forms.Commands;
 using Xamarin.Forms;
-using Ext = Alvevo.Arclight.Base.Core.Extensions.Extensions;
 
 #endregion
 

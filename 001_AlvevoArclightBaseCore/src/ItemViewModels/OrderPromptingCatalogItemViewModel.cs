@@ -7,7 +7,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
-using Alvevo.Arclight.Base.Core.ViewModels.Services;
 using Syncfusion.XForms.Buttons;
 using System;
 using System.Collections.Generic;
@@ -870,7 +869,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
                 // The stock display uses the variation's backorder flag with stock management
                 // forced on and backorder selection off.
-                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantity, SelectedVariation.BackordersAllowed, manageStock: true, isInStock: false, canSelectBackorders: false, _sessionService, _settingsService);
+                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantity, SelectedVariation.BackordersAllowed, manageStock: true, inStock: false, backorderAllowedValueIsOverwritten: false, _sessionService, _settingsService);
                 // When counts are prefilled, the counted quantity starts at the branch stock of
                 // the counted variation. The method then returns before the product-level figures
                 // below are applied.

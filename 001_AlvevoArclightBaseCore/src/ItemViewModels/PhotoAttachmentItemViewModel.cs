@@ -2,7 +2,6 @@ using System;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
-using Alvevo.Arclight.Base.Core.Presentation;
 
 namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {

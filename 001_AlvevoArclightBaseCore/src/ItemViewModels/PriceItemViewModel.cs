@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 

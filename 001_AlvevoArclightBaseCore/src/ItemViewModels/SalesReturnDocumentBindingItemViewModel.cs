@@ -15,7 +15,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels;
 /// price are shown in the unit of measure currently selected, and they are always derived from the
 /// stored history item rather than from the previously shown values.
 /// </summary>
-public class SalesReturnDocumentBindingItemViewModel : BaseItemViewModel
+public partial class SalesReturnDocumentBindingItemViewModel : BaseItemViewModel
 {
     private Services.IProductIntegrityService? _productIntegrity;
     private Services.ISettingsService? _settings;

@@ -13,6 +13,7 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Force.DeepCloner;
 using MvvmCross;
+using CartType = Alvevo.Arclight.Base.Core.Models.Alvevo.AddToCartItemModel;
 using MvvmCross.Binding.Bindings;
 using MvvmCross.Navigation;
 using Xamarin.Forms;

@@ -6,9 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.Factories;
-using Alvevo.Arclight.Base.Core.Globals;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
@@ -31,7 +28,6 @@ using Point = Xamarin.Forms.Point;
 using Xamarin.Essentials;
 using Syncfusion.DataSource.Extensions;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Validators;
 
 namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {

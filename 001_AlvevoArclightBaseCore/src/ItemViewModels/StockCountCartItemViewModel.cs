@@ -38,10 +38,10 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         private decimal _productBaseUnitPrice;
 
         /// <summary>
-        /// The constructor is private, so instances come only from code inside this class; the
-        /// settings service is resolved from the MvvmCross container rather than injected.
+        /// Rows are built by StockCountCartViewModel with an object initializer; the settings
+        /// service is resolved from the MvvmCross container rather than injected.
         /// </summary>
-        StockCountCartItemViewModel()
+        public StockCountCartItemViewModel()
         {
             _settingsService = Mvx.IoCProvider.Resolve<ISettingsService>();
         }

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -259,7 +258,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         public ICommand EditUnitPriceCommand =>
             new Command(async () =>
             {
-                await _lineItemPriceExecutor.EditPriceRequestAsync(this);
+                await _lineItemPriceExecutor.EditPriceRequestAsync(this, null, null);
             }, () => IsEditUnitPriceVisible);
 
         /// <summary>
@@ -1302,7 +1301,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(
                     ProductStockQuantity,
                     SelectedVariation.BackordersAllowed,
-                    true);
+                    true, false);
             }
             else
             {
@@ -1428,5 +1427,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 }
             }
         }
+        // Line item members a stock count row has no use for: it never edits prices, remarks or serial numbers.
+        public bool IsEditMode => false;
+        public bool IsPriceChangedDisabled { get; set; }
+        public TradeAgreementValidationModel TradeAgreementValidationModel { get; set; }
+        public PriceApprovalType PriceApprovalType { get; set; }
+        public PriceApprovalStatusModel PriceApprovalStatus { get; set; }
+        public string Remark { get; set; }
+        public string SerialNumber { get; set; }
     }
 }

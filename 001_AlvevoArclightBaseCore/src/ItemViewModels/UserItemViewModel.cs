@@ -90,8 +90,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             Remark = user.Remark;
             // Empty when there are no price tags or the list is null; otherwise the joined tags
             // are wrapped in parentheses, e.g. "(A, B)".
-            PriceTagsString = user.PriceTags?.Any() == true ? $"({user.PriceTags.SafeJoin(", ", sortCharacters: false)})" : string.Empty;
-            RolesString = user.Roles?.Select(role => role.Name).SafeJoin(", ", sortCharacters: false);
+            PriceTagsString = user.PriceTags?.Any() == true ? $"({user.PriceTags.SafeJoin(", ")})" : string.Empty;
+            RolesString = user.Roles?.Select(role => role.Name).SafeJoin(", ");
             Parent = parent;
             IsToggleSelectionEnabled = isToggleSelectionEnabled;
             Sender = sender;

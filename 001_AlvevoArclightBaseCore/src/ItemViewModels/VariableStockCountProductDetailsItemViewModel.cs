@@ -263,7 +263,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         private void AddNewImageFile(string filePath)
         {
             var newImageFile = new MediaAttachmentItemViewModel(
-                                    filePath: filePath
+                                    imageToUploadPath: filePath
                                );
 
             var imageFiles = HasDamagedItemPhotos ? DamagedItemPhotos.ToList() : new List<MediaAttachmentItemViewModel>();

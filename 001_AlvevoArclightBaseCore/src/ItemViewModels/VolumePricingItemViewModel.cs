@@ -1,12 +1,10 @@
 using MvvmCross;
 using FFImageLoading;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Factories;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.SharedLibrary.Enums;
 using Alvevo.SharedLibrary.Utils;
 using System;
 using Xamarin.Forms;

@@ -1,12 +1,10 @@
 namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
-	using Alvevo.Arclight.Base.Core.Extensions;
 	using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 	using Alvevo.Arclight.Base.Core.Resources;
 	using Alvevo.Arclight.Base.Core.Services;
 	using Alvevo.Arclight.Base.Core.ViewModels;
 	using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-	using Alvevo.Utilities;
 	using MvvmCross.Navigation;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;

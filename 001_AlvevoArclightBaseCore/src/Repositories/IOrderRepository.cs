@@ -96,7 +96,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// Setting isForced asks for a fetch even when cached history exists; null dates leave the
         /// range open.
         /// </summary>
-        Task<IList<WpPriceHistoryItem>> FetchAndCachePriceHistoryAsync(Supplier supplier, string debtorCode, DateTime? startDate = null, DateTime? endDate = null, bool isForced = false);
+        Task<IList<WpPriceHistoryItem>> FetchAndCachePriceHistoryAsync(Supplier supplier, string debtorCode = null, DateTime? startDate = null, DateTime? endDate = null, bool isForced = false);
 
         /// <summary>
         /// A null productSku returns history for all products of the debtor.

@@ -178,7 +178,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// <param name="sku"></param>
         /// <param name="shouldAnnotateAdditionaInformation"></param>
         /// <returns></returns>
-        WpProduct GetProductBySkuOrVariationSku(Supplier supplier, string sku, bool shouldAnnotateAdditionaInformation);
+        WpProduct GetProductBySkuOrVariationSku(Supplier supplier, string sku, bool shouldAnnotateAdditionaInformation = false);
 
         /// <summary>
         /// Get products by tag id
@@ -376,7 +376,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// <param name="input"></param>
         /// <param name="shouldFilterProducts"></param>
         /// <returns></returns>
-        IList<WpProduct> GetProductsByBarcodeOrSku(Supplier supplier, string input, bool shouldFilterProducts);
+        IList<WpProduct> GetProductsByBarcodeOrSku(Supplier supplier, string input, bool shouldFilterProducts = false);
 
         /// <summary>
         /// Get raw products by search text

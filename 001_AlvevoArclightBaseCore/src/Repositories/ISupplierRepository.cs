@@ -54,7 +54,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// <param name="supplierSubdomain"></param>
         /// <param name="isFilteringDirectOnly"></param>
         /// <returns></returns>
-        Supplier GetDirectWhiteLabelSupplier(string supplierSubdomain, bool isFilteringDirectOnly);
+        Supplier GetDirectWhiteLabelSupplier(string supplierSubdomain, bool isFilteringDirectOnly = false);
 
         /// <summary>
         /// Gets the cached Supplier from the provided subdomain

@@ -54,7 +54,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// fetch.
         /// </summary>
         Task FetchAndCacheAllTaskHistoryAsync(Supplier supplier, int visitorId, DateTime date, bool canPerformTask, DateTime? toTimestamp = null);
-        Task FetchAndCacheTaskHistoryBasedOnCustomerAsync(Supplier supplier, int visitorId, int visiteeId, DateTime dates, bool isUserToVisit);
+        Task FetchAndCacheTaskHistoryBasedOnCustomerAsync(Supplier supplier, int visitorId, int visiteeId, DateTime dates, bool isUserToVisit = false);
         Task FetchAndCacheTaskHistoryBasedOnCustomerForLvJourneyPlanAsync(Supplier supplier, int visitorId, int visiteeId, DateTime date, bool isUserToVisit, LvJourneyPlan journeyPlan, int journeyPlanId);
         /// <summary>
         /// Fetches from the cloud, stores the result in the local cache and returns what it

@@ -75,7 +75,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// <summary>
         /// A null tripId checks the user against the visit list for that date without a trip.
         /// </summary>
-        bool ShouldUserBeVisited(Supplier supplier, DateTime date, int userId, int? tripId);
+        bool ShouldUserBeVisited(Supplier supplier, DateTime date, int userId, int? tripId = null);
         Task<WpUser> UpdateUserDetailsAsync(Supplier supplier, WpUser currentUser, WpUser existingUser = null);
         Task<WpUser> AddNewUserAsync(Supplier supplier, WpUser newUser);
         Task FetchAndCacheRepresentativesAsync(Supplier supplier);

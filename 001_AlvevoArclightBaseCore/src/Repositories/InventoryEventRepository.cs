@@ -5,6 +5,7 @@ using Alvevo.Arclight.Base.Core.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LiteDB;
 using System.Threading.Tasks;
 
 namespace Alvevo.Arclight.Base.Core.Repositories
@@ -49,7 +50,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 queryBuilder.LessThanOrEqual(nameof(WpInventoryEvent.Timestamp), toTimestamp);
             }
             if (!actions.IsNullOrEmpty())
-                queryBuilder.Where(nameof(WpInventoryEvent.PhysicalAction), x => actions.Any(action => string.Compare(action, x, true) == 0));
+                queryBuilder.In(nameof(WpInventoryEvent.PhysicalAction), actions.Select(v => new BsonValue(v)).ToArray());
 
             IList<WpInventoryEvent> storedData = _database.Get<WpInventoryEvent>(supplier.Subdomain, queryBuilder.ToQuery(), 0, int.MaxValue).ToList();
             return storedData;

@@ -1,13 +1,11 @@
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.JourneyPlan;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.SharedLibrary.Services;
 using DynamicData;
-using Essential.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Managers;
 using Alvevo.Arclight.Base.Core.Models.Adapter;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.NativeInsights;

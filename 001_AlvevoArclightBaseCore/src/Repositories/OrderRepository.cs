@@ -1,5 +1,4 @@
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Tasks;
@@ -7,7 +6,6 @@ using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.SharedLibrary.Enums;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using Alvevo.SharedLibrary.Services;
 using LiteDB;
@@ -59,7 +57,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         {
             var qb = LiteDbQueryBuilder.NewQuery();
             qb.Equals(nameof(WpOrder.DocumentNumber), documentNumber);
-            qb.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.TripSaveValidStatusSlugs.Any(status => status == x), 1);
+            qb.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.TripSaveValidStatusSlugs.Select(v => new BsonValue(v)).ToArray());
             return _database.Get<WpOrder>(supplier.Subdomain, qb.ToQuery());
         }
 
@@ -74,7 +72,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 LiteDbQueryBuilder queryBuilder = LiteDbQueryBuilder.NewQuery();
                 queryBuilder.Not(nameof(WpOrder.InvoiceId), string.Empty);
                 queryBuilder.Not(nameof(WpOrder.InvoiceId), null);
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.InvoiceRelatedStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.InvoiceRelatedStatusSlugs.Select(v => new BsonValue(v)).ToArray());
                 var query = queryBuilder.ToQuery();
                 return _database.Get<WpOrder>(supplier.Subdomain, query);
             }
@@ -89,7 +87,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 LiteDbQueryBuilder queryBuilder = LiteDbQueryBuilder.NewQuery();
                 queryBuilder.Not(nameof(WpOrder.TemporaryReceiptNumber), string.Empty);
                 queryBuilder.Not(nameof(WpOrder.TemporaryReceiptNumber), null);
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.PaymentRelatedStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.PaymentRelatedStatusSlugs.Select(v => new BsonValue(v)).ToArray());
                 var query = queryBuilder.ToQuery();
                 return _database.Get<WpOrder>(supplier.Subdomain, query);
             }
@@ -104,7 +102,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 LiteDbQueryBuilder queryBuilder = LiteDbQueryBuilder.NewQuery();
                 queryBuilder.Not(nameof(WpOrder.CreditNoteId), string.Empty);
                 queryBuilder.Not(nameof(WpOrder.CreditNoteId), null);
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.CreditNoteRelatedStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.CreditNoteRelatedStatusSlugs.Select(v => new BsonValue(v)).ToArray());
                 var query = queryBuilder.ToQuery();
                 return _database.Get<WpOrder>(supplier.Subdomain, query);
             }
@@ -123,7 +121,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 LiteDbQueryBuilder queryBuilder = LiteDbQueryBuilder.NewQuery();
                 queryBuilder.Not(nameof(WpOrder.InvoiceId), string.Empty);
                 queryBuilder.Not(nameof(WpOrder.InvoiceId), null);
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.InvoiceStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.InvoiceStatusSlugs.Select(v => new BsonValue(v)).ToArray());
 
                 var query = queryBuilder.ToQuery();
                 return _database.Get<WpOrder>(supplier.Subdomain, query);
@@ -148,8 +146,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 if (statusSlugs != null && statusSlugs.Any())
                 {
-                    queryBuilder.Where(nameof(WpOrder.StatusSlug),
-                        x => statusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                    queryBuilder.In(nameof(WpOrder.StatusSlug),
+                        statusSlugs.Select(v => new BsonValue(v)).ToArray());
                 }
 
                 return _database.Count<WpOrder>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -193,8 +191,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             if (statusSlugs != null && statusSlugs.Any())
             {
-                queryBuilder.Where(nameof(WpOrder.StatusSlug),
-                    x => statusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug),
+                    statusSlugs.Select(v => new BsonValue(v)).ToArray());
             }
 
             // The text is lower-cased to match the lower-case expression fields. It matches when
@@ -233,7 +231,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             if (statusSlugs != null && statusSlugs.Any())
             {
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => statusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), statusSlugs.Select(v => new BsonValue(v)).ToArray());
             }
 
             if (startDate != null)
@@ -248,12 +246,12 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             if (reps != null && reps.Any())
             {
-                queryBuilder.Where(nameof(WpOrder.CreatedByEmail), x => reps.Any(email => email.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.CreatedByEmail), reps.Select(v => new BsonValue(v)).ToArray());
             }
 
             if (driversEmail != null && driversEmail.Any())
             {
-                queryBuilder.Where(nameof(WpOrder.TripDriverEmail), x => driversEmail.Any(email => email.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.TripDriverEmail), driversEmail.Select(v => new BsonValue(v)).ToArray());
             }
 
             if (!string.IsNullOrEmpty(filterText))
@@ -279,12 +277,12 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             if (includeStatusSlugs != null)
             {
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => includeStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+                queryBuilder.In(nameof(WpOrder.StatusSlug), includeStatusSlugs.Select(v => new BsonValue(v)).ToArray());
             }
 
             if (excludeStatusSlugs != null)
             {
-                queryBuilder.Where(nameof(WpOrder.StatusSlug), x => excludeStatusSlugs.All(status => !status.CompareIgnoreCase(x)), 1);
+                queryBuilder.Not(Query.In(nameof(WpOrder.StatusSlug), excludeStatusSlugs.Select(v => new BsonValue(v)).ToArray()));
             }
 
             List<WpOrder> listOfOrders;
@@ -710,7 +708,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 Task.WaitAll(tasks.ToArray());
                 UpsertOrders(supplier, documents);
 
-                _orderFetching.SetIsLatestPaymentOrderFetched(supplier, isFetched: true);
+                _orderFetching.SetIsLatestPaymentOrderFetched(supplier, isLatestPaymentOrderFetched: true);
             }
             catch (Exception e) when (e.IsWebException())
             {
@@ -775,7 +773,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                         }
                     }
 
-                    _orderFetching.SetIsLatestPaymentOrderFetched(supplier, isFetched: true);
+                    _orderFetching.SetIsLatestPaymentOrderFetched(supplier, isLatestPaymentOrderFetched: true);
                 }
             }
             catch (Exception e) when (e.IsWebException())
@@ -983,8 +981,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 supplier,
                 customerId,
                 statuses: null,
-                createdAtStartDate: createdAtStartDate,
-                createdAtEndDate: createdAtEndDate);
+                createdAtMin: createdAtStartDate,
+                createdAtMax: createdAtEndDate);
 
             UpsertOrders(supplier, orders);
             MessagingCenter.Send<object>(this, "OrderCacheUpdated");
@@ -998,8 +996,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 supplier,
                 customerId,
                 statuses: null,
-                createdAtStartDate: createdAtStartDate,
-                createdAtEndDate: createdAtEndDate);
+                createdAtMin: createdAtStartDate,
+                createdAtMax: createdAtEndDate);
 
             UpsertOrders(supplier, orders);
 
@@ -1012,8 +1010,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 supplier,
                 representativeId,
                 statuses: null,
-                createdAtStartDate: createdAtStartDate,
-                createdAtEndDate: createdAtEndDate);
+                createdAtMin: createdAtStartDate,
+                createdAtMax: createdAtEndDate);
 
             UpsertOrders(supplier, orders);
             MessagingCenter.Send<object>(this, "OrderCacheUpdated");
@@ -1041,12 +1039,12 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 IList<WpOrder> orders = await _fetch.GetRepresentativeOrdersBasedOnDateFromCachedApiV4PaginationAsync(
                     supplier,
                     representativeId,
-                    paginationLimit: 0,
-                    limit: documentApiFetchLimit,
-                    updatedAtOrderBy: updatedAtOrderBy,
+                    pageIndex: 0,
+                    pageSize: documentApiFetchLimit,
+                    orderBy: updatedAtOrderBy,
                     updatedAtMin: updatedAtMin,
-                    createdAtStartDate: createdAtStartDate,
-                    createdAtEndDate: createdAtEndDate);
+                    createdAtMin: createdAtStartDate,
+                    createdAtMax: createdAtEndDate);
 
                 // The supplier session can change while a page is loading. If it no longer
                 // matches, the loop stops before writing this supplier's data.
@@ -1106,8 +1104,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 supplier,
                 representativeId,
                 statuses: statuses,
-                createdAtStartDate: createdAtStartDate,
-                createdAtEndDate: createdAtEndDate);
+                createdAtMin: createdAtStartDate,
+                createdAtMax: createdAtEndDate);
 
             UpsertOrders(supplier, orders);
             MessagingCenter.Send<object>(this, "OrderCacheUpdated");
@@ -1222,12 +1220,12 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             IList<WpOrder> fetchedData = await _fetch.GetUserOrdersAsync(
                 supplier,
                 userId,
-                startingFrom: null,
-                paymentTypes: loanType,
-                orderBy: "Outstanding",
-                filterValue: 0.ToString(),
-                filterOperand: ">",
-                filterValueType: "decimal(30, 2)");
+                minimumUpdatedAt: null,
+                status: loanType,
+                customOrderFieldKey: "Outstanding",
+                customOrderFieldValue: 0.ToString(),
+                customOrderFieldCompare: ">",
+                customOrderFieldType: "decimal(30, 2)");
 
             ReplaceBulkOrders(supplier, existingData, fetchedData);
         }
@@ -1282,7 +1280,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// fetch is skipped or returns nothing, the cached history is returned instead. A missing
         /// startDate is sent as DateTime.MinValue.
         /// </summary>
-        public async Task<IList<WpPriceHistoryItem>> FetchAndCachePriceHistoryAsync(Supplier supplier, string debtorCode, DateTime? startDate = null, DateTime? endDate = null, bool isForced = false)
+        public async Task<IList<WpPriceHistoryItem>> FetchAndCachePriceHistoryAsync(Supplier supplier, string debtorCode = null, DateTime? startDate = null, DateTime? endDate = null, bool isForced = false)
         {
             var currentData = GetPriceHistory(supplier, debtorCode);
             var newData = await _cooldown.Run(supplier, $"price_history_{debtorCode}", async () =>
@@ -1470,7 +1468,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         public IList<WpOrder> GetPaymentOrders(Supplier supplier, DateTime startDate, DateTime endDate)
         {
             var q = LiteDbQueryBuilder.NewQuery();
-            q.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.PaymentRelatedStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+            q.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.PaymentRelatedStatusSlugs.Select(v => new BsonValue(v)).ToArray());
             q.GreaterThanOrEqual(nameof(WpOrder.CreatedAt), startDate.Date);
             q.LessThan(nameof(WpOrder.CreatedAt), endDate.Date.AddDays(1));
 
@@ -1516,7 +1514,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             }
 
             var documentOrders = orders.Where(o => o != null)
-                .Where(i => WpOrderStatuses.DocumentStatusSlugs.Any(status => status.CompareIgnoreCase(i.StatusSlug)))
+                .Where(i => WpOrderStatuses.DocumentStatusSlugs.Any(status => status.EqualsIgnoreCase(i.StatusSlug)))
                 .ToList();
 
             // Every identifier kind is gathered into one flat list, because a temporary record may
@@ -1553,17 +1551,17 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
 
-            queryBuilder.Where(nameof(WpOrder.StatusSlug), x => WpOrderStatuses.DocumentStatusSlugs.Any(status => status.CompareIgnoreCase(x)), 1);
+            queryBuilder.In(nameof(WpOrder.StatusSlug), WpOrderStatuses.DocumentStatusSlugs.Select(v => new BsonValue(v)).ToArray());
             var isDocumentNumberFound = LiteDbQueryBuilder.NewQuery()
-                .Where(nameof(WpOrder.DocumentNumber), x => documentNumbers.Any(number => number.CompareIgnoreCase(x)), 1);
+                .In(nameof(WpOrder.DocumentNumber), documentNumbers.Select(v => new BsonValue(v)).ToArray());
             var isInvoiceNumberFound = LiteDbQueryBuilder.NewQuery()
-                .Where(nameof(WpOrder.InvoiceId), x => documentNumbers.Any(number => number.CompareIgnoreCase(x)), 1);
+                .In(nameof(WpOrder.InvoiceId), documentNumbers.Select(v => new BsonValue(v)).ToArray());
             var isCreditNoteFound = LiteDbQueryBuilder.NewQuery()
-                .Where(nameof(WpOrder.CreditNoteId), x => documentNumbers.Any(number => number.CompareIgnoreCase(x)), 1);
+                .In(nameof(WpOrder.CreditNoteId), documentNumbers.Select(v => new BsonValue(v)).ToArray());
             var isPaymentIdFound = LiteDbQueryBuilder.NewQuery()
-                .Where(nameof(WpOrder.PaymentId), x => documentNumbers.Any(number => number.CompareIgnoreCase(x)), 1);
+                .In(nameof(WpOrder.PaymentId), documentNumbers.Select(v => new BsonValue(v)).ToArray());
             var isTemporaryNumberFound = LiteDbQueryBuilder.NewQuery()
-                .Where(nameof(WpOrder.TemporaryReceiptNumber), x => documentNumbers.Any(number => number.CompareIgnoreCase(x)), 1);
+                .In(nameof(WpOrder.TemporaryReceiptNumber), documentNumbers.Select(v => new BsonValue(v)).ToArray());
             queryBuilder.Or(
                 isDocumentNumberFound.ToQuery(),
                 isInvoiceNumberFound.ToQuery(),

@@ -55,7 +55,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     _memoryCache.SetObject("price_book", priceBooks);
                     _database.ReplaceAll(supplier.Subdomain, priceBooks);
 
-                }, expiryMinutes: 30, isForced: isForced);
+                }, cooldownMinutes: 30, isForced: isForced);
             }
         }
 
@@ -107,7 +107,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 _memoryCache.SetObject("product_visibilities", productvisibilityLists);
                 _database.ReplaceAll(supplier.Subdomain, productvisibilityLists);
-            }, expiryMinutes: 30, isForced: isForced);
+            }, cooldownMinutes: 30, isForced: isForced);
         }
 
 
@@ -229,7 +229,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 _memoryCache.SetObject("product_trade_agreements", productTradeAgreements);
                 _database.ReplaceAll(supplier.Subdomain, productTradeAgreements);
-            }, expiryMinutes: 30, isForced: isForced);
+            }, cooldownMinutes: 30, isForced: isForced);
         }
 
         private async Task FetchAndCacheProductTradeAgreementsV2Async(Supplier supplier, bool isForced = false)
@@ -249,7 +249,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 _memoryCache.SetObject("product_trade_agreements_v2", productTradeAgreements);
                 _database.ReplaceAll(supplier.Subdomain, productTradeAgreements);
-            }, expiryMinutes: 30, isForced: isForced);
+            }, cooldownMinutes: 30, isForced: isForced);
         }
 
         private List<ProductTradeAgreement> GetProductTradeAgreementsV2(IList<WpProductTradeAgreement> wpProductTradeAgreements, IList<WpProductTradeAgreementItem> wpProductTradeAgreementItems)
@@ -488,7 +488,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 // Upsert is used instead of ReplaceAll, so limits fetched for other users or
                 // product sets stay in the database.
                 _database.Upsert(supplier.Subdomain, itemsFromApi);
-            }, expiryMinutes: 30, isForced: isForced);
+            }, cooldownMinutes: 30, isForced: isForced);
         }
 
         private void AnnotatePurchaseLimit(WpProductPurchaseLimit item, WpUser user)
@@ -507,7 +507,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 _memoryCache.SetObject("category_visibilities", fetchedData);
                 _database.ReplaceAll(supplier.Subdomain, fetchedData);
-            }, expiryMinutes: 30, isForced: isForced);
+            }, cooldownMinutes: 30, isForced: isForced);
         }
 
         public IList<ProductPriceBook> GetPriceBooks(Supplier supplier)

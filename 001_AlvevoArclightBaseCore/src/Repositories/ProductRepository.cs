@@ -399,7 +399,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             {
                 filterText = filterText.ToLower();
 
-                var orQueryBuilder = new List<Query>();
+                var orQueryBuilder = new List<BsonExpression>();
 
                 if (toFilterByBarcode)
                 {
@@ -476,7 +476,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// The variation SKU is tried first, so a SKU shared by a variation and a product resolves
         /// to the product that owns the variation.
         /// </summary>
-        public WpProduct GetProductBySkuOrVariationSku(Supplier supplier, string sku, bool shouldAnnotateAdditionaInformation)
+        public WpProduct GetProductBySkuOrVariationSku(Supplier supplier, string sku, bool shouldAnnotateAdditionaInformation = false)
         {
             if (sku.IsNullOrEmpty())
             {
@@ -612,7 +612,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         /// Uses substring matching on product and variation barcodes and SKUs. Results are
         /// de-duplicated by id because one product can match several branches.
         /// </summary>
-        public IList<WpProduct> GetProductsByBarcodeOrSku(Supplier supplier, string input, bool shouldFilterProducts)
+        public IList<WpProduct> GetProductsByBarcodeOrSku(Supplier supplier, string input, bool shouldFilterProducts = false)
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             string name = input.ToLower();

@@ -128,9 +128,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                         // 3rd to the 8th.
                         var salesOrders = await _fetch.GetRepresentativeOrdersBasedOnDateFromCachedApiV4Async(supplier,
                             representativeId: representativeId,
-                            orderStatusSlugs: WpOrderStatuses.SalesOrderStatusSlugs,
-                            startDate: approvedStockCountEventList.Min(x => x.StartedAt.Date),
-                            endDate: approvedStockCountEventList.Max(x => x.StartedAt.Date.AddDays(1)));
+                            statuses: WpOrderStatuses.SalesOrderStatusSlugs,
+                            createdAtMin: approvedStockCountEventList.Min(x => x.StartedAt.Date),
+                            createdAtMax: approvedStockCountEventList.Max(x => x.StartedAt.Date.AddDays(1)));
 
                         var fetchedData = new List<WpOrderPromptHistory>();
                         var productAndVariationsTable = new List<ProductAndVariationIds>();

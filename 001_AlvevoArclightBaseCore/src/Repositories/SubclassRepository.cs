@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
-using Alvevo.Arclight.Base.Core.Models.Tasks.Exceptions;
 using Alvevo.Arclight.Base.Core.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -15,7 +15,6 @@ using System.Reflection;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.SharedLibrary.Services;
-using Alvevo.SharedLibrary.Services.Azure;
 
 namespace Alvevo.Arclight.Base.Core.Repositories {
     public class SupplierRepository : ISupplierRepository {
@@ -174,7 +173,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories {
             return supplier.Supplier.Subdomain != "norrovos";
         }
 
-        public Supplier GetDirectWhiteLabelSupplier(string supplierSubdomain, bool isFilteringDirectOnly) {
+        public Supplier GetDirectWhiteLabelSupplier(string supplierSubdomain, bool isFilteringDirectOnly = false) {
             var suppliers = this.GetSupplierCustomers();
 
             if (isFilteringDirectOnly) {

@@ -494,7 +494,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
         }
 
-        public async Task FetchAndCacheTaskHistoryBasedOnCustomerAsync(Supplier supplier, int visitorId, int visiteeId, DateTime date, bool isUserToVisit)
+        public async Task FetchAndCacheTaskHistoryBasedOnCustomerAsync(Supplier supplier, int visitorId, int visiteeId, DateTime date, bool isUserToVisit = false)
         {
             var availableTasks = GetAvailableEnabledTask();
 

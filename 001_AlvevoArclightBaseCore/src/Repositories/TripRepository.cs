@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Extensions.IEnumerableExtensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
@@ -52,7 +51,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                     return trips;
                 },
-                cooldownInSeconds: 30,
+                cooldownMinutes: 1,
                 isForced: isForced);
         }
 
@@ -76,7 +75,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                     return trips;
                 },
-                cooldownInSeconds: 30,
+                cooldownMinutes: 1,
                 isForced: isForced);
         }
 
@@ -98,7 +97,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                     return trip;
                 },
-                cooldownInSeconds: 30,
+                cooldownMinutes: 1,
                 isForced: isForced);
         }
 

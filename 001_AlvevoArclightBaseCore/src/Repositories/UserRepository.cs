@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Annotations;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Containers;
@@ -700,17 +699,17 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 var userToVisits = lvUserToVisit.UserIds.Select((userIdContainer, i) => new UserToVisit(
                     date:lvUserToVisit.Date, 
                     index:i, 
-                    c:fetchedData.Users.First (x => x.Id == userIdContainer.Id), 
-                    journeyId:lvUserToVisit.JourneyPlanId ?? 0, 
+                    user:fetchedData.Users.First (x => x.Id == userIdContainer.Id), 
+                    journeyPlanId:lvUserToVisit.JourneyPlanId ?? 0, 
                     tripId:lvUserToVisit.TripId,
-                    FromRepresentativeId:FromRepresentativeId));
+                    fromRepresentativeId:FromRepresentativeId));
                 list.AddRange(userToVisits);
             }
             
             _database.ReplaceBulk(supplier.Subdomain, currentData, list);
         }
 
-        public bool ShouldUserBeVisited(Supplier supplier, DateTime date, int userId, int? tripId)
+        public bool ShouldUserBeVisited(Supplier supplier, DateTime date, int userId, int? tripId = null)
         {
             var collection = _database.GetProjectCollection<UserToVisit>(supplier.Subdomain);
             // Visits are found by a composite id built from date, user and trip, so the same user
@@ -819,7 +818,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                         var fetchedData = new List<WpUser>();
 
 
-                        var apiResult = await _fetch.GetUsersFromCachedApiV4Async(supplier, new List<string> { "driver" });
+                        var apiResult = await _fetch.GetUsersFromCachedApiV4Async(supplier, new List<string> { "driver" }, false);
                         fetchedData = new List<WpUser>(apiResult);
 
                         _userIntegrity.Annotate(fetchedData);

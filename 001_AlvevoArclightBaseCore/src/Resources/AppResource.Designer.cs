@@ -1421,5 +1421,1692 @@ namespace Alvevo.Arclight.Base.Core.Resources {
                 return ResourceManager.GetString("ConfirmStockRequest", resourceCulture);
             }
         }
+
+        
+        public static string ProformaInvoiceInvalidCombinationTitle {
+            get {
+                return ResourceManager.GetString("ProformaInvoiceInvalidCombinationTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ProformaInvoiceInvalidPaymentAmountMessage {
+            get {
+                return ResourceManager.GetString("ProformaInvoiceInvalidPaymentAmountMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ProformaInvoiceInvalidPaymentAmountTitle {
+            get {
+                return ResourceManager.GetString("ProformaInvoiceInvalidPaymentAmountTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ProformaInvoicePaymentStatus {
+            get {
+                return ResourceManager.GetString("ProformaInvoicePaymentStatus", resourceCulture);
+            }
+        }
+
+
+        public static string Project {
+            get {
+                return ResourceManager.GetString("Project", resourceCulture);
+            }
+        }
+
+
+        public static string Promama {
+            get {
+                return ResourceManager.GetString("Promama", resourceCulture);
+            }
+        }
+
+
+        public static string PromoCompliance {
+            get {
+                return ResourceManager.GetString("PromoCompliance", resourceCulture);
+            }
+        }
+
+
+        public static string ProofOfDamage {
+            get {
+                return ResourceManager.GetString("ProofOfDamage", resourceCulture);
+            }
+        }
+
+
+        public static string ProofOfDelivery {
+            get {
+                return ResourceManager.GetString("ProofOfDelivery", resourceCulture);
+            }
+        }
+
+
+        public static string ProofOfDeliverySmallCase {
+            get {
+                return ResourceManager.GetString("ProofOfDeliverySmallCase", resourceCulture);
+            }
+        }
+
+
+        public static string ProofOfPayment {
+            get {
+                return ResourceManager.GetString("ProofOfPayment", resourceCulture);
+            }
+        }
+
+
+        public static string Pts {
+            get {
+                return ResourceManager.GetString("Pts", resourceCulture);
+            }
+        }
+
+
+        public static string PublicHoliday {
+            get {
+                return ResourceManager.GetString("PublicHoliday", resourceCulture);
+            }
+        }
+
+
+        public static string Publish {
+            get {
+                return ResourceManager.GetString("Publish", resourceCulture);
+            }
+        }
+
+
+        public static string PublishingTrip {
+            get {
+                return ResourceManager.GetString("PublishingTrip", resourceCulture);
+            }
+        }
+
+
+        public static string PurchaseDate {
+            get {
+                return ResourceManager.GetString("PurchaseDate", resourceCulture);
+            }
+        }
+
+
+        public static string PurchasedFrom {
+            get {
+                return ResourceManager.GetString("PurchasedFrom", resourceCulture);
+            }
+        }
+
+
+        public static string PurchaseFrom {
+            get {
+                return ResourceManager.GetString("PurchaseFrom", resourceCulture);
+            }
+        }
+
+
+        public static string PurchaseLimit {
+            get {
+                return ResourceManager.GetString("PurchaseLimit", resourceCulture);
+            }
+        }
+
+
+        public static string PurchaseOrder {
+            get {
+                return ResourceManager.GetString("PurchaseOrder", resourceCulture);
+            }
+        }
+
+
+        public static string QRCode {
+            get {
+                return ResourceManager.GetString("QRCode", resourceCulture);
+            }
+        }
+
+
+        public static string Quantity {
+            get {
+                return ResourceManager.GetString("Quantity", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityExceeded {
+            get {
+                return ResourceManager.GetString("QuantityExceeded", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityExceededMessage {
+            get {
+                return ResourceManager.GetString("QuantityExceededMessage", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityExceedsSalesReutrn {
+            get {
+                return ResourceManager.GetString("QuantityExceedsSalesReutrn", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityIsGreaterThanOrderedQuestion {
+            get {
+                return ResourceManager.GetString("QuantityIsGreaterThanOrderedQuestion", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityPerOneFinishGoodFormat {
+            get {
+                return ResourceManager.GetString("QuantityPerOneFinishGoodFormat", resourceCulture);
+            }
+        }
+
+
+        public static string QuantityVariance {
+            get {
+                return ResourceManager.GetString("QuantityVariance", resourceCulture);
+            }
+        }
+
+
+        public static string Question {
+            get {
+                return ResourceManager.GetString("Question", resourceCulture);
+            }
+        }
+
+
+        public static string QuickScan {
+            get {
+                return ResourceManager.GetString("QuickScan", resourceCulture);
+            }
+        }
+
+
+        public static string Quotation {
+            get {
+                return ResourceManager.GetString("Quotation", resourceCulture);
+            }
+        }
+
+
+        public static string RawMaterials {
+            get {
+                return ResourceManager.GetString("RawMaterials", resourceCulture);
+            }
+        }
+
+
+        public static string RawMaterialsAreSaved {
+            get {
+                return ResourceManager.GetString("RawMaterialsAreSaved", resourceCulture);
+            }
+        }
+
+
+        public static string ReadyToPlanning {
+            get {
+                return ResourceManager.GetString("ReadyToPlanning", resourceCulture);
+            }
+        }
+
+
+        public static string ReceiptNumber {
+            get {
+                return ResourceManager.GetString("ReceiptNumber", resourceCulture);
+            }
+        }
+
+
+        public static string Received {
+            get {
+                return ResourceManager.GetString("Received", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedAt {
+            get {
+                return ResourceManager.GetString("ReceivedAt", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedAtLatitude {
+            get {
+                return ResourceManager.GetString("ReceivedAtLatitude", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedAtLongitude {
+            get {
+                return ResourceManager.GetString("ReceivedAtLongitude", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedBy {
+            get {
+                return ResourceManager.GetString("ReceivedBy", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedByESignature {
+            get {
+                return ResourceManager.GetString("ReceivedByESignature", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedByIdentificationNumber {
+            get {
+                return ResourceManager.GetString("ReceivedByIdentificationNumber", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedByPhone {
+            get {
+                return ResourceManager.GetString("ReceivedByPhone", resourceCulture);
+            }
+        }
+
+
+        public static string ReceivedQuantity {
+            get {
+                return ResourceManager.GetString("ReceivedQuantity", resourceCulture);
+            }
+        }
+
+
+        public static string ReceiverESignature {
+            get {
+                return ResourceManager.GetString("ReceiverESignature", resourceCulture);
+            }
+        }
+
+
+        public static string ReceiverIc {
+            get {
+                return ResourceManager.GetString("ReceiverIc", resourceCulture);
+            }
+        }
+
+
+        public static string ReceiverName {
+            get {
+                return ResourceManager.GetString("ReceiverName", resourceCulture);
+            }
+        }
+
+
+        public static string Redeem {
+            get {
+                return ResourceManager.GetString("Redeem", resourceCulture);
+            }
+        }
+
+
+        public static string RedeemCoupon {
+            get {
+                return ResourceManager.GetString("RedeemCoupon", resourceCulture);
+            }
+        }
+
+
+        public static string Redeemed {
+            get {
+                return ResourceManager.GetString("Redeemed", resourceCulture);
+            }
+        }
+
+
+        public static string RedeemWith {
+            get {
+                return ResourceManager.GetString("RedeemWith", resourceCulture);
+            }
+        }
+
+
+        public static string Redemption {
+            get {
+                return ResourceManager.GetString("Redemption", resourceCulture);
+            }
+        }
+
+
+        public static string ReferAFriendAmpGetReward {
+            get {
+                return ResourceManager.GetString("ReferAFriendAmpGetReward", resourceCulture);
+            }
+        }
+
+
+        public static string ReferAFriendProgram {
+            get {
+                return ResourceManager.GetString("ReferAFriendProgram", resourceCulture);
+            }
+        }
+
+
+        public static string Reference {
+            get {
+                return ResourceManager.GetString("Reference", resourceCulture);
+            }
+        }
+
+
+        public static string ReferencePrice {
+            get {
+                return ResourceManager.GetString("ReferencePrice", resourceCulture);
+            }
+        }
+
+
+        public static string ReferFriend {
+            get {
+                return ResourceManager.GetString("ReferFriend", resourceCulture);
+            }
+        }
+
+
+        public static string Referral {
+            get {
+                return ResourceManager.GetString("Referral", resourceCulture);
+            }
+        }
+
+
+        public static string ReferralCode {
+            get {
+                return ResourceManager.GetString("ReferralCode", resourceCulture);
+            }
+        }
+
+
+        public static string ReferralProgram {
+            get {
+                return ResourceManager.GetString("ReferralProgram", resourceCulture);
+            }
+        }
+
+
+        public static string RefreshSchedule {
+            get {
+                return ResourceManager.GetString("RefreshSchedule", resourceCulture);
+            }
+        }
+
+
+        public static string Register {
+            get {
+                return ResourceManager.GetString("Register", resourceCulture);
+            }
+        }
+
+
+        public static string RegisterDescriptionPhone {
+            get {
+                return ResourceManager.GetString("RegisterDescriptionPhone", resourceCulture);
+            }
+        }
+
+
+        public static string RegisterNewUser {
+            get {
+                return ResourceManager.GetString("RegisterNewUser", resourceCulture);
+            }
+        }
+
+
+        public static string RegisterNow {
+            get {
+                return ResourceManager.GetString("RegisterNow", resourceCulture);
+            }
+        }
+
+
+        public static string Registration {
+            get {
+                return ResourceManager.GetString("Registration", resourceCulture);
+            }
+        }
+
+
+        public static string Reject {
+            get {
+                return ResourceManager.GetString("Reject", resourceCulture);
+            }
+        }
+
+
+        public static string RejectQuestion {
+            get {
+                return ResourceManager.GetString("RejectQuestion", resourceCulture);
+            }
+        }
+
+
+        public static string Reload {
+            get {
+                return ResourceManager.GetString("Reload", resourceCulture);
+            }
+        }
+
+
+        public static string Remain {
+            get {
+                return ResourceManager.GetString("Remain", resourceCulture);
+            }
+        }
+
+
+        public static string Remark {
+            get {
+                return ResourceManager.GetString("Remark", resourceCulture);
+            }
+        }
+
+
+        public static string Remark2 {
+            get {
+                return ResourceManager.GetString("Remark2", resourceCulture);
+            }
+        }
+
+
+        public static string RemarkIsRequired {
+            get {
+                return ResourceManager.GetString("RemarkIsRequired", resourceCulture);
+            }
+        }
+
+
+        public static string RemarkOptional {
+            get {
+                return ResourceManager.GetString("RemarkOptional", resourceCulture);
+            }
+        }
+
+
+        public static string RemarkRequired {
+            get {
+                return ResourceManager.GetString("RemarkRequired", resourceCulture);
+            }
+        }
+
+
+        public static string Remove {
+            get {
+                return ResourceManager.GetString("Remove", resourceCulture);
+            }
+        }
+
+
+        public static string RemoveCouponMessage {
+            get {
+                return ResourceManager.GetString("RemoveCouponMessage", resourceCulture);
+            }
+        }
+
+
+        public static string Renew {
+            get {
+                return ResourceManager.GetString("Renew", resourceCulture);
+            }
+        }
+
+
+        public static string Report {
+            get {
+                return ResourceManager.GetString("Report", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsence {
+            get {
+                return ResourceManager.GetString("ReportAbsence", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsenceDuplicateMessage {
+            get {
+                return ResourceManager.GetString("ReportAbsenceDuplicateMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsenceDuplicateTitle {
+            get {
+                return ResourceManager.GetString("ReportAbsenceDuplicateTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsenceSuccessfulMessage {
+            get {
+                return ResourceManager.GetString("ReportAbsenceSuccessfulMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsenceSuccessfulTitle {
+            get {
+                return ResourceManager.GetString("ReportAbsenceSuccessfulTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsent {
+            get {
+                return ResourceManager.GetString("ReportAbsent", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsentForPastDate {
+            get {
+                return ResourceManager.GetString("ReportAbsentForPastDate", resourceCulture);
+            }
+        }
+
+
+        public static string ReportAbsentQuestion {
+            get {
+                return ResourceManager.GetString("ReportAbsentQuestion", resourceCulture);
+            }
+        }
+
+
+        public static string ReportForwardStock {
+            get {
+                return ResourceManager.GetString("ReportForwardStock", resourceCulture);
+            }
+        }
+
+
+        public static string ReportNnd {
+            get {
+                return ResourceManager.GetString("ReportNnd", resourceCulture);
+            }
+        }
+
+
+        public static string ReportProblem {
+            get {
+                return ResourceManager.GetString("ReportProblem", resourceCulture);
+            }
+        }
+
+
+        public static string Representative {
+            get {
+                return ResourceManager.GetString("Representative", resourceCulture);
+            }
+        }
+
+
+        public static string RepViewOnly {
+            get {
+                return ResourceManager.GetString("RepViewOnly", resourceCulture);
+            }
+        }
+
+
+        public static string Request {
+            get {
+                return ResourceManager.GetString("Request", resourceCulture);
+            }
+        }
+
+
+        public static string RequestedQuantityExceedsPhysicalQuantityFor {
+            get {
+                return ResourceManager.GetString("RequestedQuantityExceedsPhysicalQuantityFor", resourceCulture);
+            }
+        }
+
+
+        public static string RequestedQuantityExceedsSellableQuantityFor {
+            get {
+                return ResourceManager.GetString("RequestedQuantityExceedsSellableQuantityFor", resourceCulture);
+            }
+        }
+
+
+        public static string RequestedQuantityExceedsStockAvailabilityFor {
+            get {
+                return ResourceManager.GetString("RequestedQuantityExceedsStockAvailabilityFor", resourceCulture);
+            }
+        }
+
+
+        public static string RequestPurchaseLimitApproval {
+            get {
+                return ResourceManager.GetString("RequestPurchaseLimitApproval", resourceCulture);
+            }
+        }
+
+
+        public static string Resend {
+            get {
+                return ResourceManager.GetString("Resend", resourceCulture);
+            }
+        }
+
+
+        public static string ResendOtp {
+            get {
+                return ResourceManager.GetString("ResendOtp", resourceCulture);
+            }
+        }
+
+
+        public static string ResendVerificationCode {
+            get {
+                return ResourceManager.GetString("ResendVerificationCode", resourceCulture);
+            }
+        }
+
+
+        public static string Reset {
+            get {
+                return ResourceManager.GetString("Reset", resourceCulture);
+            }
+        }
+
+
+        public static string ResetAll {
+            get {
+                return ResourceManager.GetString("ResetAll", resourceCulture);
+            }
+        }
+
+
+        public static string ResetBulkEditMessage {
+            get {
+                return ResourceManager.GetString("ResetBulkEditMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ResetBulkEditTitle {
+            get {
+                return ResourceManager.GetString("ResetBulkEditTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ResetFee {
+            get {
+                return ResourceManager.GetString("ResetFee", resourceCulture);
+            }
+        }
+
+
+        public static string ResetPrice {
+            get {
+                return ResourceManager.GetString("ResetPrice", resourceCulture);
+            }
+        }
+
+
+        public static string ResetToDefault {
+            get {
+                return ResourceManager.GetString("ResetToDefault", resourceCulture);
+            }
+        }
+
+
+        public static string RestoreToCart {
+            get {
+                return ResourceManager.GetString("RestoreToCart", resourceCulture);
+            }
+        }
+
+
+        public static string RestoreToCartQuestion {
+            get {
+                return ResourceManager.GetString("RestoreToCartQuestion", resourceCulture);
+            }
+        }
+
+
+        public static string RetakePhoto {
+            get {
+                return ResourceManager.GetString("RetakePhoto", resourceCulture);
+            }
+        }
+
+
+        public static string Retry {
+            get {
+                return ResourceManager.GetString("Retry", resourceCulture);
+            }
+        }
+
+
+        public static string RetryPaymentConfirmationMessage {
+            get {
+                return ResourceManager.GetString("RetryPaymentConfirmationMessage", resourceCulture);
+            }
+        }
+
+
+        public static string Return {
+            get {
+                return ResourceManager.GetString("Return", resourceCulture);
+            }
+        }
+
+
+        public static string Returned {
+            get {
+                return ResourceManager.GetString("Returned", resourceCulture);
+            }
+        }
+
+
+        public static string ReturnList {
+            get {
+                return ResourceManager.GetString("ReturnList", resourceCulture);
+            }
+        }
+
+
+        public static string ReturnReason {
+            get {
+                return ResourceManager.GetString("ReturnReason", resourceCulture);
+            }
+        }
+
+
+        public static string Reward {
+            get {
+                return ResourceManager.GetString("Reward", resourceCulture);
+            }
+        }
+
+
+        public static string Rewards {
+            get {
+                return ResourceManager.GetString("Rewards", resourceCulture);
+            }
+        }
+
+
+        public static string RewardsHistoryRestrictionMessage {
+            get {
+                return ResourceManager.GetString("RewardsHistoryRestrictionMessage", resourceCulture);
+            }
+        }
+
+
+        public static string RM {
+            get {
+                return ResourceManager.GetString("RM", resourceCulture);
+            }
+        }
+
+
+        public static string RoundingAdjustment {
+            get {
+                return ResourceManager.GetString("RoundingAdjustment", resourceCulture);
+            }
+        }
+
+
+        public static string S_N {
+            get {
+                return ResourceManager.GetString("S/N", resourceCulture);
+            }
+        }
+
+
+        public static string S26 {
+            get {
+                return ResourceManager.GetString("S26", resourceCulture);
+            }
+        }
+
+
+        public static string S26ProgressGoldProgress {
+            get {
+                return ResourceManager.GetString("S26ProgressGoldProgress", resourceCulture);
+            }
+        }
+
+
+        public static string S26PromiseGoldPromise {
+            get {
+                return ResourceManager.GetString("S26PromiseGoldPromise", resourceCulture);
+            }
+        }
+
+
+        public static string Sales {
+            get {
+                return ResourceManager.GetString("Sales", resourceCulture);
+            }
+        }
+
+
+        public static string Salesman {
+            get {
+                return ResourceManager.GetString("Salesman", resourceCulture);
+            }
+        }
+
+
+        public static string SalesOrder {
+            get {
+                return ResourceManager.GetString("SalesOrder", resourceCulture);
+            }
+        }
+
+
+        public static string SalesRep {
+            get {
+                return ResourceManager.GetString("SalesRep", resourceCulture);
+            }
+        }
+
+
+        public static string SalesReport {
+            get {
+                return ResourceManager.GetString("SalesReport", resourceCulture);
+            }
+        }
+
+
+        public static string SalesReturn {
+            get {
+                return ResourceManager.GetString("SalesReturn", resourceCulture);
+            }
+        }
+
+
+        public static string SalesSummary {
+            get {
+                return ResourceManager.GetString("SalesSummary", resourceCulture);
+            }
+        }
+
+
+        public static string SaturdayAbbreviation {
+            get {
+                return ResourceManager.GetString("SaturdayAbbreviation", resourceCulture);
+            }
+        }
+
+
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+
+
+        public static string SaveAllEdits {
+            get {
+                return ResourceManager.GetString("SaveAllEdits", resourceCulture);
+            }
+        }
+
+
+        public static string SaveAllEditsMessage {
+            get {
+                return ResourceManager.GetString("SaveAllEditsMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SaveAsDraft {
+            get {
+                return ResourceManager.GetString("SaveAsDraft", resourceCulture);
+            }
+        }
+
+
+        public static string SaveAsDraftConfirmationMessage {
+            get {
+                return ResourceManager.GetString("SaveAsDraftConfirmationMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SaveDetails {
+            get {
+                return ResourceManager.GetString("SaveDetails", resourceCulture);
+            }
+        }
+
+
+        public static string Scan {
+            get {
+                return ResourceManager.GetString("Scan", resourceCulture);
+            }
+        }
+
+
+        public static string ScanCoupon {
+            get {
+                return ResourceManager.GetString("ScanCoupon", resourceCulture);
+            }
+        }
+
+
+        public static string ScanItemBarcodeOrAddFromCatalog {
+            get {
+                return ResourceManager.GetString("ScanItemBarcodeOrAddFromCatalog", resourceCulture);
+            }
+        }
+
+
+        public static string ScannedAmountExceedMessage {
+            get {
+                return ResourceManager.GetString("ScannedAmountExceedMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ScannedAmountExceedTitle {
+            get {
+                return ResourceManager.GetString("ScannedAmountExceedTitle", resourceCulture);
+            }
+        }
+
+
+        public static string ScannedItemAbsentMessage {
+            get {
+                return ResourceManager.GetString("ScannedItemAbsentMessage", resourceCulture);
+            }
+        }
+
+
+        public static string ScanningTest {
+            get {
+                return ResourceManager.GetString("ScanningTest", resourceCulture);
+            }
+        }
+
+
+        public static string ScanProduct {
+            get {
+                return ResourceManager.GetString("ScanProduct", resourceCulture);
+            }
+        }
+
+
+        public static string ScanSku {
+            get {
+                return ResourceManager.GetString("ScanSku", resourceCulture);
+            }
+        }
+
+
+        public static string Schedule {
+            get {
+                return ResourceManager.GetString("Schedule", resourceCulture);
+            }
+        }
+
+
+        public static string Search {
+            get {
+                return ResourceManager.GetString("Search", resourceCulture);
+            }
+        }
+
+
+        public static string SearchIsNowReadyToUse {
+            get {
+                return ResourceManager.GetString("SearchIsNowReadyToUse", resourceCulture);
+            }
+        }
+
+
+        public static string Select {
+            get {
+                return ResourceManager.GetString("Select", resourceCulture);
+            }
+        }
+
+
+        public static string SelectAll {
+            get {
+                return ResourceManager.GetString("SelectAll", resourceCulture);
+            }
+        }
+
+
+        public static string SelectALocation {
+            get {
+                return ResourceManager.GetString("SelectALocation", resourceCulture);
+            }
+        }
+
+
+        public static string SelectBatch {
+            get {
+                return ResourceManager.GetString("SelectBatch", resourceCulture);
+            }
+        }
+
+
+        public static string SelectCoupon {
+            get {
+                return ResourceManager.GetString("SelectCoupon", resourceCulture);
+            }
+        }
+
+
+        public static string SelectCustomer {
+            get {
+                return ResourceManager.GetString("SelectCustomer", resourceCulture);
+            }
+        }
+
+
+        public static string SelectCustomerToAccessAllTasksMessage {
+            get {
+                return ResourceManager.GetString("SelectCustomerToAccessAllTasksMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SelectDate {
+            get {
+                return ResourceManager.GetString("SelectDate", resourceCulture);
+            }
+        }
+
+
+        public static string SelectDeliveryAddress {
+            get {
+                return ResourceManager.GetString("SelectDeliveryAddress", resourceCulture);
+            }
+        }
+
+
+        public static string Selected {
+            get {
+                return ResourceManager.GetString("Selected", resourceCulture);
+            }
+        }
+
+
+        public static string SelectedCustomer {
+            get {
+                return ResourceManager.GetString("SelectedCustomer", resourceCulture);
+            }
+        }
+
+
+        public static string SelectedDateMustBeInFuture {
+            get {
+                return ResourceManager.GetString("SelectedDateMustBeInFuture", resourceCulture);
+            }
+        }
+
+
+        public static string SelectedDateMustBeWithinThisMonth {
+            get {
+                return ResourceManager.GetString("SelectedDateMustBeWithinThisMonth", resourceCulture);
+            }
+        }
+
+
+        public static string SelectedDateMustBeWithinThisWeek {
+            get {
+                return ResourceManager.GetString("SelectedDateMustBeWithinThisWeek", resourceCulture);
+            }
+        }
+
+
+        public static string SelectedDocumentsUpdatedMessage {
+            get {
+                return ResourceManager.GetString("SelectedDocumentsUpdatedMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SelectFinancialProduct {
+            get {
+                return ResourceManager.GetString("SelectFinancialProduct", resourceCulture);
+            }
+        }
+
+
+        public static string SelectIncotermFrom {
+            get {
+                return ResourceManager.GetString("SelectIncotermFrom", resourceCulture);
+            }
+        }
+
+
+        public static string SelectIncotermTo {
+            get {
+                return ResourceManager.GetString("SelectIncotermTo", resourceCulture);
+            }
+        }
+
+
+        public static string SelectIncotermType {
+            get {
+                return ResourceManager.GetString("SelectIncotermType", resourceCulture);
+            }
+        }
+
+
+        public static string SelectLanguage {
+            get {
+                return ResourceManager.GetString("SelectLanguage", resourceCulture);
+            }
+        }
+
+
+        public static string SelectLocation {
+            get {
+                return ResourceManager.GetString("SelectLocation", resourceCulture);
+            }
+        }
+
+
+        public static string SelectLocationAndBatch {
+            get {
+                return ResourceManager.GetString("SelectLocationAndBatch", resourceCulture);
+            }
+        }
+
+
+        public static string SelectOutlet {
+            get {
+                return ResourceManager.GetString("SelectOutlet", resourceCulture);
+            }
+        }
+
+
+        public static string SelectPaymentMethod {
+            get {
+                return ResourceManager.GetString("SelectPaymentMethod", resourceCulture);
+            }
+        }
+
+
+        public static string SelectPerson {
+            get {
+                return ResourceManager.GetString("SelectPerson", resourceCulture);
+            }
+        }
+
+
+        public static string SelectUserLinkedToEmailMessage {
+            get {
+                return ResourceManager.GetString("SelectUserLinkedToEmailMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SelectUserLinkedToPhoneMessage {
+            get {
+                return ResourceManager.GetString("SelectUserLinkedToPhoneMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SelectVariation {
+            get {
+                return ResourceManager.GetString("SelectVariation", resourceCulture);
+            }
+        }
+
+
+        public static string SelfPickup {
+            get {
+                return ResourceManager.GetString("SelfPickup", resourceCulture);
+            }
+        }
+
+
+        public static string SelfPickupOrderProgressText {
+            get {
+                return ResourceManager.GetString("SelfPickupOrderProgressText", resourceCulture);
+            }
+        }
+
+
+        public static string SendingEmailIsNotSupportedOnThisDevice {
+            get {
+                return ResourceManager.GetString("SendingEmailIsNotSupportedOnThisDevice", resourceCulture);
+            }
+        }
+
+
+        public static string SendVerificationCode {
+            get {
+                return ResourceManager.GetString("SendVerificationCode", resourceCulture);
+            }
+        }
+
+
+        public static string SendVerificationLink {
+            get {
+                return ResourceManager.GetString("SendVerificationLink", resourceCulture);
+            }
+        }
+
+
+        public static string SerialNumber {
+            get {
+                return ResourceManager.GetString("SerialNumber", resourceCulture);
+            }
+        }
+
+
+        public static string SerialNumberFeatureNotEnabled {
+            get {
+                return ResourceManager.GetString("SerialNumberFeatureNotEnabled", resourceCulture);
+            }
+        }
+
+
+        public static string SerialNumberIsNotAvailable {
+            get {
+                return ResourceManager.GetString("SerialNumberIsNotAvailable", resourceCulture);
+            }
+        }
+
+
+        public static string SerialNumberUsedMoreThanOnceMessage {
+            get {
+                return ResourceManager.GetString("SerialNumberUsedMoreThanOnceMessage", resourceCulture);
+            }
+        }
+
+
+        public static string Settings {
+            get {
+                return ResourceManager.GetString("Settings", resourceCulture);
+            }
+        }
+
+
+        public static string Share {
+            get {
+                return ResourceManager.GetString("Share", resourceCulture);
+            }
+        }
+
+
+        public static string ShareOfShelf {
+            get {
+                return ResourceManager.GetString("ShareOfShelf", resourceCulture);
+            }
+        }
+
+
+        public static string SharePaymentLinkSettings {
+            get {
+                return ResourceManager.GetString("SharePaymentLinkSettings", resourceCulture);
+            }
+        }
+
+
+        public static string SharePaymnetLink {
+            get {
+                return ResourceManager.GetString("SharePaymnetLink", resourceCulture);
+            }
+        }
+
+
+        public static string SharingImage {
+            get {
+                return ResourceManager.GetString("SharingImage", resourceCulture);
+            }
+        }
+
+
+        public static string Shipped {
+            get {
+                return ResourceManager.GetString("Shipped", resourceCulture);
+            }
+        }
+
+
+        public static string ShippedQuantity {
+            get {
+                return ResourceManager.GetString("ShippedQuantity", resourceCulture);
+            }
+        }
+
+
+        public static string Shipping {
+            get {
+                return ResourceManager.GetString("Shipping", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingAddress {
+            get {
+                return ResourceManager.GetString("ShippingAddress", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingDetails {
+            get {
+                return ResourceManager.GetString("ShippingDetails", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingEmail {
+            get {
+                return ResourceManager.GetString("ShippingEmail", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingFee {
+            get {
+                return ResourceManager.GetString("ShippingFee", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingMethods {
+            get {
+                return ResourceManager.GetString("ShippingMethods", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingOptions {
+            get {
+                return ResourceManager.GetString("ShippingOptions", resourceCulture);
+            }
+        }
+
+
+        public static string ShippingPhone {
+            get {
+                return ResourceManager.GetString("ShippingPhone", resourceCulture);
+            }
+        }
+
+
+        public static string Shortcuts {
+            get {
+                return ResourceManager.GetString("Shortcuts", resourceCulture);
+            }
+        }
+
+
+        public static string ShowAll {
+            get {
+                return ResourceManager.GetString("ShowAll", resourceCulture);
+            }
+        }
+
+
+        public static string ShowCreditInfo {
+            get {
+                return ResourceManager.GetString("ShowCreditInfo", resourceCulture);
+            }
+        }
+
+
+        public static string ShowLess {
+            get {
+                return ResourceManager.GetString("ShowLess", resourceCulture);
+            }
+        }
+
+
+        public static string ShowLocations {
+            get {
+                return ResourceManager.GetString("ShowLocations", resourceCulture);
+            }
+        }
+
+
+        public static string ShowMore {
+            get {
+                return ResourceManager.GetString("ShowMore", resourceCulture);
+            }
+        }
+
+
+        public static string ShowProductWith0CountQuantity {
+            get {
+                return ResourceManager.GetString("ShowProductWith0CountQuantity", resourceCulture);
+            }
+        }
+
+
+        public static string ShowQr {
+            get {
+                return ResourceManager.GetString("ShowQr", resourceCulture);
+            }
+        }
+
+
+        public static string Sign {
+            get {
+                return ResourceManager.GetString("Sign", resourceCulture);
+            }
+        }
+
+
+        public static string Signature {
+            get {
+                return ResourceManager.GetString("Signature", resourceCulture);
+            }
+        }
+
+
+        public static string SignatureDescription {
+            get {
+                return ResourceManager.GetString("SignatureDescription", resourceCulture);
+            }
+        }
+
+
+        public static string SignIn {
+            get {
+                return ResourceManager.GetString("SignIn", resourceCulture);
+            }
+        }
+
+
+        public static string SignInDescription {
+            get {
+                return ResourceManager.GetString("SignInDescription", resourceCulture);
+            }
+        }
+
+
+        public static string SignInDescriptionEmail {
+            get {
+                return ResourceManager.GetString("SignInDescriptionEmail", resourceCulture);
+            }
+        }
+
+
+        public static string SignInDescriptionOnlyEmail {
+            get {
+                return ResourceManager.GetString("SignInDescriptionOnlyEmail", resourceCulture);
+            }
+        }
+
+
+        public static string SignInDescriptionOnlyPhone {
+            get {
+                return ResourceManager.GetString("SignInDescriptionOnlyPhone", resourceCulture);
+            }
+        }
+
+
+        public static string SignInDescriptionPhone {
+            get {
+                return ResourceManager.GetString("SignInDescriptionPhone", resourceCulture);
+            }
+        }
+
+
+        public static string SignInMessage {
+            get {
+                return ResourceManager.GetString("SignInMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SignInMessageDescription {
+            get {
+                return ResourceManager.GetString("SignInMessageDescription", resourceCulture);
+            }
+        }
+
+
+        public static string SignInWithEmail {
+            get {
+                return ResourceManager.GetString("SignInWithEmail", resourceCulture);
+            }
+        }
+
+
+        public static string SignInWithPhone {
+            get {
+                return ResourceManager.GetString("SignInWithPhone", resourceCulture);
+            }
+        }
+
+
+        public static string SignOut {
+            get {
+                return ResourceManager.GetString("SignOut", resourceCulture);
+            }
+        }
+
+
+        public static string SignOutConfirmationMessage {
+            get {
+                return ResourceManager.GetString("SignOutConfirmationMessage", resourceCulture);
+            }
+        }
+
+
+        public static string SignUp {
+            get {
+                return ResourceManager.GetString("SignUp", resourceCulture);
+            }
+        }
+
+
+        public static string Similac {
+            get {
+                return ResourceManager.GetString("Similac", resourceCulture);
+            }
+        }
+
+
+        public static string SimilacGainPlusGainKid {
+            get {
+                return ResourceManager.GetString("SimilacGainPlusGainKid", resourceCulture);
+            }
+        }
+
+
+        public static string SimilacIntelliPro {
+            get {
+                return ResourceManager.GetString("SimilacIntelliPro", resourceCulture);
+            }
+        }
+
+
+        public static string SimilacMum {
+            get {
+                return ResourceManager.GetString("SimilacMum", resourceCulture);
+            }
+        }
+
+
+        public static string Sku {
+            get {
+                return ResourceManager.GetString("Sku", resourceCulture);
+            }
+        }
+
+
+        public static string SomethingWentWrong {
+            get {
+                return ResourceManager.GetString("SomethingWentWrong", resourceCulture);
+            }
+        }
+
+
+        public static string SortBy {
+            get {
+                return ResourceManager.GetString("SortBy", resourceCulture);
+            }
+        }
+
+
+        public static string Stamp {
+            get {
+                return ResourceManager.GetString("Stamp", resourceCulture);
+            }
+        }
+
+
+        public static string StampingProgram {
+            get {
+                return ResourceManager.GetString("StampingProgram", resourceCulture);
+            }
+        }
+
+
+        public static string StampProgram {
+            get {
+                return ResourceManager.GetString("StampProgram", resourceCulture);
+            }
+        }
+
+
+        public static string StampProgramSmall {
+            get {
+                return ResourceManager.GetString("StampProgramSmall", resourceCulture);
+            }
+        }
+
+
+        public static string StampProgress {
+            get {
+                return ResourceManager.GetString("StampProgress", resourceCulture);
+            }
+        }
+
+
+        public static string StampRewardQuantityFormat {
+            get {
+                return ResourceManager.GetString("StampRewardQuantityFormat", resourceCulture);
+            }
+        }
     }
 }

@@ -8,7 +8,6 @@ using AngleSharp;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.ProductCatalog;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Utils;
@@ -20,11 +19,9 @@ using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Grid;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Utils.ViewModel.Object.WordPress;
 using FFImageLoading;
 using Alvevo.SharedLibrary.Utils;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.Repositories.WordPress;
 namespace Alvevo.Arclight.Base.Core.Services
 {
     public class AgeingReportService : IAgeingReportService
@@ -371,7 +368,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var days = statement.DocumentDays;
                 var dayUnit = AppResource.Day.ToQuantity(days);
-                dataTable.Rows.Add(new object[] { statement.DocumentNumber, statement.DocumentDate.ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
+                dataTable.Rows.Add(new object[] { statement.DocumentNumber, ((DateTime?)statement.DocumentDate).ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
             }
 
             dataTable.Rows.Add(new object[] { AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Total), string.Empty, string.Empty, CurrencyUtil.GetValueWithCurrency(totalCreditNoteAmount, _settings.CurrencySymbol), string.Empty });
@@ -412,7 +409,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var days = statement.DocumentDays;
                 var dayUnit = AppResource.Day.ToQuantity(days);
-                dataTable.Rows.Add(new object[] { statement.DocumentNumber, statement.DocumentDate.ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
+                dataTable.Rows.Add(new object[] { statement.DocumentNumber, ((DateTime?)statement.DocumentDate).ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
             }
 
             dataTable.Rows.Add(new object[] { AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Total), string.Empty, string.Empty, CurrencyUtil.GetValueWithCurrency(totalPaymentAmount, _settings.CurrencySymbol), string.Empty });
@@ -455,7 +452,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var days = statement.DocumentDays;
                 var dayUnit = AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Day).ToQuantity(days);
-                dataTable.Rows.Add(new object[] { statement.DocumentNumber, statement.DocumentDate.ToDateString(), dayUnit, statement.DocumentIsOverdue ? AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Overdue) : AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Unpaid), CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
+                dataTable.Rows.Add(new object[] { statement.DocumentNumber, ((DateTime?)statement.DocumentDate).ToDateString(), dayUnit, statement.DocumentIsOverdue ? AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Overdue) : AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Unpaid), CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
             }
 
             dataTable.Rows.Add(new object[] { AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Total), string.Empty, string.Empty, string.Empty, CurrencyUtil.GetValueWithCurrency(totalInvoiceAmount, _settings.CurrencySymbol), string.Empty });
@@ -518,7 +515,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var days = statement.DocumentDays;
                 var dayUnit = AppResource.Day.ToQuantity(days);
-                dataTable.Rows.Add(new object[] { statement.DocumentNumber, statement.DocumentDate.ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
+                dataTable.Rows.Add(new object[] { statement.DocumentNumber, ((DateTime?)statement.DocumentDate).ToDateString(), dayUnit, CurrencyUtil.GetValueWithCurrency(statement.DocumentAmount, _settings.CurrencySymbol), statement.DocumentRemark });
             }
 
             dataTable.Rows.Add(new object[] { AppResourceUtil.TranslateToAmericanEnglishIfPossible(AppResource.Total), string.Empty, string.Empty, CurrencyUtil.GetValueWithCurrency(totalDebitNoteAmount, _settings.CurrencySymbol), string.Empty });

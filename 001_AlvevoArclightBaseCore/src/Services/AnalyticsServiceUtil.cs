@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.Models.SharedLibrary;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
@@ -15,6 +14,7 @@ using Xamarin.Essentials;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.SharedLibrary.Utils;
 using DeviceInfo = Xamarin.Essentials.DeviceInfo;
+using Alvevo.Arclight.Base.Core.Services;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {
@@ -616,5 +616,131 @@ namespace Alvevo.Arclight.Base.Core.Services
 			
 			analytics.TrackEvent(ReportAbsentEventName, data);
 		}
+
+        public static void TrackOrderPlaced(this IAnalyticsService analytics, WpOrder order)
+        {
+            analytics.TrackOrderDetails(order, "Order placed");
+        }
+
+
+        public static void TrackOrderRequest(this IAnalyticsService analytics, WpOrder order)
+        {
+            analytics.TrackOrderDetails(order, "Order request");
+        }
+
+
+        public static void TrackOrderUpdateRequest(this IAnalyticsService analytics, WpOrder order)
+        {
+            analytics.TrackOrderDetails(order, "Order update request");
+        }
+
+
+        /// <summary>
+        /// Shared payload for every order event. The event name comes from the caller.
+        /// </summary>
+        private static void TrackOrderDetails(this IAnalyticsService analytics, WpOrder order, string eventName)
+        {
+            // Two repository lookups per event. An unknown branch ID only nulls the name and
+            // location code, while the raw ID is still sent.
+            var fromBranch = GetBranch(order.FromBranchId);
+            var toBranch = GetBranch(order.ToBranchId);
+            // Only the "pending" slug counts as pending payment.
+            var isPendingPayment = order.StatusSlug == "pending";
+            var paymentMethodFactory = Mvx.IoCProvider.Resolve<IPaymentMethodFactory>();
+            // The result may be null, and the processing fee then falls back to 0.
+            var paymentMethod = paymentMethodFactory.GetPaymentMethodFromSlug(order.PaymentMethodSlug, order.User);
+            string remark = string.Empty;
+            // CheckoutAddOns may be null, and "Remark" may be absent. Both cases give an empty
+            // remark rather than null.
+            if(order.CheckoutAddOns != null)
+            {
+                remark = order.CheckoutAddOns.ContainsKey("Remark") ? order.CheckoutAddOns["Remark"].Value : string.Empty;
+            }
+            // "Created at" uses a fixed pattern, for example 2024-03-05 14:07:09, with 24-hour
+            // time and no time zone.
+            analytics.TrackEvent(eventName, new Dictionary<string, object>
+            {
+                { "Created at", order.CreatedAt.ToString("yyyy-MM-dd HH:mm:ss") },
+                { "From branch", fromBranch?.Name },
+                { "From branch ID", order.FromBranchId },
+                { "From location code", fromBranch?.LocationCode },
+                { "Is pending payment", isPendingPayment },
+                { "Number of line items", order.GetLineItemsCount() },
+                { "Order ID", order.Id },
+                { "Document No.", order.DocumentNumber },
+                { "Payment method", order.PaymentMethodSlug },
+                { "Processing fee", paymentMethod?.GetCharges(order.GetTotalAfterDiscount()) ?? 0},
+                { "Reference", order.Reference },
+                { "Remark", remark },
+                { "Shipping fee", order.GetShippingLinesTotal() },
+                { "Status", !string.IsNullOrEmpty(order.Status) ? order.Status : order.StatusSlug },
+                { "Summary", order.GetSummary() },
+                { "To branch", toBranch?.Name },
+                { "To branch ID", order.ToBranchId },
+                { "To location code", toBranch?.LocationCode },
+                { "Total", order.GetTotalAfterDiscount() },
+                { "Total quantity", order.GetTotalQuantity() },
+                { "Total tax", order.GetTotalTax() }
+            });
+        }
+
+
+        public static void TrackViewOrderConfirmation(this IAnalyticsService analytics, WpOrder order)
+        {
+            analytics.TrackOrderDetails(order, "View Order Confirmation");
+        }
+
+
+        public static void TrackPlacingOrderAgain(this IAnalyticsService analytics, WpOrder order)
+        {
+            analytics.TrackOrderDetails(order, "Placing Order Again");
+        }
+
+
+        /// <summary>
+        /// The event name is supplied by the caller so one payload can serve each stock count
+        /// action.
+        /// </summary>
+        public static void TrackStockCount(this IAnalyticsService analytics, string eventName, WpStockCountEvent stockCountEvent)
+        {
+            var branch = GetBranch(stockCountEvent.BranchId);
+
+            analytics.TrackEvent(eventName, new Dictionary<string, object>
+            {
+                { "Branch", branch?.Name },
+                { "Branch ID", stockCountEvent.BranchId },
+                { "Location code", branch?.LocationCode },
+                { "Stock count event ID", stockCountEvent.Id }
+            });
+        }
+
+
+        /// <summary>
+        /// The label is translated again here so the "Task Name" property matches the event-name
+        /// suffix.
+        /// </summary>
+        private static Dictionary<string, object> GetTaskInformation(this IAnalyticsService analytics, ITask task)
+        {
+            var translatedLabel = AppResourceUtil.TranslateToAmericanEnglishIfPossible(task.TaskLabel);
+            var taskInformation = new Dictionary<string, object>
+            {
+                { "Task Name", translatedLabel },
+                { "Completed time", task.CompletedAt?.ToLocalTime().Truncate(TimeSpan.TicksPerSecond) },
+                { "Scheduled date", task.ScheduledDate },
+                { "Visitee ID", task.VisiteeId },
+                { "Visitor ID", task.VisitorId },
+                { "Type", task.GetType().Name }
+            };
+
+            // Only check-in tasks carry coordinates. A missing location gives null latitude and
+            // longitude, not missing keys.
+            if (task is CheckInTask checkInTask)
+            {
+                taskInformation.Add("Latitude", checkInTask.Location?.Latitude);
+                taskInformation.Add("Longitude", checkInTask.Location?.Longitude);
+            }
+
+            return taskInformation;
+        }
 	}
 }

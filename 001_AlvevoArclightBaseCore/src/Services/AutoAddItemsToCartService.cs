@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
-using Alvevo.Arclight.Base.Core.Models.WordPress.StockCheck;
 using Alvevo.Arclight.Base.Core.Repositories;
 
 namespace Alvevo.Arclight.Base.Core.Services

@@ -221,7 +221,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
         }
 
-        private User SignedInUserInPreference => _fastPreferencesService.GetObject<User>(UserKey);
+        private User SignedInUserInPreference => _fastPreferencesService.GetObject<User>(UserKey, null);
 
         /// <summary>
         /// Any one of the three sources is enough. A user cached in preferences still counts as

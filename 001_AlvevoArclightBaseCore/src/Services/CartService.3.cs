@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Core.ApiServices;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.HelperObjects;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
-using Alvevo.Arclight.Base.Core.ViewServices;
 using DynamicData;
 
 namespace Alvevo.Arclight.Base.Core.Services
@@ -191,7 +188,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             // This is an exact, case-sensitive match. Any other method name, including null, is
             // restored as normal shipping.
             var isFreeShippingOrder = order.ShippingMethod == "Click and pick";
-            var shippingMethod = isFreeShippingOrder ? ShippingMethodOption.SelfPickUp : ShippingMethodOption.NormalShipping;
+            var shippingMethod = isFreeShippingOrder ? ShippingMethodOption.SelfPickUp : ShippingMethodOption.Delivery;
 
             // The cart is saved before the shipping and insurance update, which receives the cart
             // name rather than this cart object.
@@ -242,7 +239,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             var cartSubtotal = default(decimal);
             foreach (var item in cart.Items)
             {
-                var subtotal = item.GetTotal(includeTax: false);
+                var subtotal = item.GetTotal();
                 cartSubtotal += subtotal;
             }
 
@@ -318,7 +315,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 {
                     // Swaps the first stored shipping line for the newly chosen method, so the
                     // cart keeps one active shipping method in the same position.
-                    shippingLines.Replace(firstShippingMethod, newSelectedMethod);
+                    ListEx.Replace(shippingLines, firstShippingMethod, newSelectedMethod);
                 }
             }
 
@@ -431,7 +428,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             SetTotalAndSubtotalInOrderItemsForSubmission(updated.LineItems, isForPostingOrders: true, pointConfiguration);
         }
 
-        internal static void SetTotalAndSubtotalInOrderItemsForSubmission<T>(IList<T> lineItems, bool isForPostingOrders, WpPointConfiguration pointConfiguration)
+        internal static void SetTotalAndSubtotalInOrderItemsForSubmission<T>(IList<T> lineItems, bool isForPostingOrders, WpPointConfiguration pointConfiguration = null)
             where T : IRedeemPointItem
         {
             // A null list is replaced locally with an empty one, so nothing is updated and the

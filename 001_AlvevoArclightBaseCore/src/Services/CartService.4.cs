@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Enums;
@@ -686,7 +685,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             // Status is written in kebab case, and never for lines going through minimum price
             // approval.
-            if (item.Status != LineItemStatus.None && item.PriceApprovalType != PriceApprovalType.MinimumPriceApproval)
+            if (item.Status != LineItemStatus.Default && item.PriceApprovalType != PriceApprovalType.MinimumPriceApproval)
             {
                 result.Add(new WpLineItemMeta("status", item.Status.ToString().Kebaberize(), false));
             }

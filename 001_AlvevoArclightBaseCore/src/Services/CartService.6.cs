@@ -531,7 +531,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             switch (returnCountMode)
             {
-                case ReturnCountMode.Quantity:
+                case ReturnCountMode.Sku:
                     if (editSalesReturnCartItemViewModel.Quantity == 0) return false;
                     break;
                 case ReturnCountMode.SerialNumber:

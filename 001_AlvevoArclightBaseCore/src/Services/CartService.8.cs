@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.ViewModels.Alvevo.Cart;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Caching.Specialized;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Models;
 using MvvmCross.ViewModels;

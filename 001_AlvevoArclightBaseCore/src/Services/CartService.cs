@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Exceptions;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Discounts;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Fee;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
@@ -414,7 +410,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// <param name="userref">Customer object to update cart with. A copy of it is stored in the cart</param>
         /// <param name="cartName">Name of the cart</param>
         /// <param name="resetBranch">Indicates whether to reset the branch ids of the cart</param>
-        public void UpdateCartCustomer(WpUser userref, string cartName, bool resetBranch, bool forceSetCustomer = false, bool forceUpdateAllShippingAndInsuranceRelatedDetails = true)
+        public void UpdateCartCustomer(WpUser userref, string cartName, bool resetBranch = false, bool forceSetCustomer = false, bool forceUpdateAllShippingAndInsuranceRelatedDetails = true)
         {
             // The customer is deep-cloned so later changes to the caller's object do not leak into
             // the stored cart.
@@ -608,7 +604,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             _inMemoryCarts.Clear();
         }
 
-        public bool SaveCartIntoLocalDatabase(Cart cart, bool isSavingToLocalDatabase)
+        public bool SaveCartIntoLocalDatabase(Cart cart, bool isSavingToLocalDatabase = true)
         {
             try
             {

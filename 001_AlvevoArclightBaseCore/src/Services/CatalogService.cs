@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -110,19 +109,20 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var options = wpAddon.Options;
                 return new CheckoutAddonSelectionItemViewModel(
-                    title: addonName,
-                    wpAddon: wpCheckoutAddon,
+                    name: addonName,
+                    checkoutAddOn: wpCheckoutAddon,
                     options: options,
-                    isCompulsoryField: isCompulsory);
+                    isRequired: isCompulsory);
             }
             else if (addonType.Equals("customer", StringComparison.OrdinalIgnoreCase))
             {
                 return new CheckoutAddonCustomerItemViewModel(
-                        title: addonName,
-                        wpAddon: wpCheckoutAddon,
-                        isCompulsoryField: isCompulsory,
+                        name: addonName,
+                        checkoutAddOn: wpCheckoutAddon,
+                        isRequired: isCompulsory,
                         cartName: cartName,
-                        mustShowCustomerAddon: DummyMustShowCustomerAddon
+                        order: null,
+                        isVisible: DummyMustShowCustomerAddon
                     );
             }
             else if (addonType == "file")
@@ -144,16 +144,16 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             return new CheckoutAddonTextItemViewModel(
-                title: addonName,
-                wpAddon: wpCheckoutAddon,
-                isCompulsoryField: isCompulsory);
+                name: addonName,
+                checkoutAddOn: wpCheckoutAddon,
+                isRequired: isCompulsory);
         }
 
         /// <summary>
         /// Builds a view model for an addon already stored on an order. Every branch passes false
         /// for compulsory, so these fields are not required here.
         /// </summary>
-        public T ConvertToCheckOutAddon<T>(KeyValuePair<string, WpCheckoutAddOn> orderAddon, WpOrder order)
+        public T ConvertToCheckOutAddon<T>(KeyValuePair<string, WpCheckoutAddOn> orderAddon, WpOrder order = null)
             where T : BaseCheckoutAddonItemViewModel
         {
             var key = orderAddon.Key;
@@ -162,7 +162,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             if (addonType == "file")
             {
-                return new CheckoutAddonFileItemViewModel(key, addonImpl, _navigation, _pdfExecutor, _dialogs, false) as T;
+                return new CheckoutAddonFileItemViewModel(key, addonImpl, _photo, _camera, _navigation, _pdfExecutor, _filePickingService, _dialogs, false) as T;
             }
             if (addonType.Equals("customer", StringComparison.OrdinalIgnoreCase))
             {
@@ -211,7 +211,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 WpCheckoutAddOn wpAddon)
             {
                 var addonType = wpAddon.Type ?? "";
-                return new CheckoutAddonFileItemViewModel(wpAddonKey, wpAddon, _navigation, _pdfExecutor, _dialogs, false);
+                return new CheckoutAddonFileItemViewModel(wpAddonKey, wpAddon, _photo, _camera, _navigation, _pdfExecutor, _filePickingService, _dialogs, false);
             }
 
             var addonItems = new List<BaseCheckoutAddonItemViewModel>();
@@ -243,10 +243,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var options = wpAddon.Options;
                 return new CheckoutAddonSelectionItemViewModel(
-                    title: addonName,
-                    wpAddon: wpCheckoutAddon,
+                    name: addonName,
+                    checkoutAddOn: wpCheckoutAddon,
                     options: options,
-                    isCompulsoryField: isCompulsory);
+                    isRequired: isCompulsory);
             }
             else if (addonType == "file")
             {
@@ -805,20 +805,21 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 var options = wpAddon.Options;
                 return new CheckoutAddonSelectionItemViewModel(
-                    title: addonName,
-                    wpAddon: wpCheckoutAddon,
+                    name: addonName,
+                    checkoutAddOn: wpCheckoutAddon,
                     options: options,
-                    isCompulsoryField: isCompulsory,
+                    isRequired: isCompulsory,
                     isEditable: isEditable);
             }
             else if (addOnType == CheckoutAddonTypes.CustomerType)
             {
                 return new CheckoutAddonCustomerItemViewModel(
-                        title: addonName,
-                        wpAddon: wpCheckoutAddon,
-                        isCompulsoryField: isCompulsory,
+                        name: addonName,
+                        checkoutAddOn: wpCheckoutAddon,
+                        isRequired: isCompulsory,
                         cartName: cartName,
-                        mustShowCustomerAddon: DummyMustShowCustomerAddon,
+                        order: null,
+                        isVisible: DummyMustShowCustomerAddon,
                         isEditable: isEditable
                     );
             }
@@ -845,9 +846,9 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             return new CheckoutAddonTextItemViewModel(
-                title: addonName,
-                wpAddon: wpCheckoutAddon,
-                isCompulsoryField: isCompulsory,
+                name: addonName,
+                checkoutAddOn: wpCheckoutAddon,
+                isRequired: isCompulsory,
                 isEditable: isEditable);
         }
     }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using Alvevo.Arclight.Base.Core.Interfaces.CodeExecution;
-using Alvevo.Arclight.Base.Core.Services.Preference;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {
@@ -24,7 +22,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public IList<Cookie> GetCookies()
         {
-            return _preferencesService.GetObject<List<Cookie>>(Cookies);
+            return _preferencesService.GetObject<List<Cookie>>(Cookies, null);
         }
 
         public void SetCookies(IList<Cookie> cookies)
@@ -34,7 +32,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public Uri GetCookieDomainUri()
         {
-            return _preferencesService.GetObject<Uri>(CookiesDomain);
+            return _preferencesService.GetObject<Uri>(CookiesDomain, null);
         }
 
         public void SetCookieDomainUri(Uri baseAddress)

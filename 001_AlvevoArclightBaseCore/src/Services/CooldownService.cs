@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Services.Preference;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {

@@ -92,7 +92,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 if (!_settings.CloudSettings.Product.FetchProductWithPagination)
                     products = await _productRepository.FetchAndCacheProductsAsync(supplier, true);
                 else
-                    products = await _productRepository.FetchAndCacheProductFromCachedPaginationApiV4Async(supplier, createdLaterThan: default);
+                    products = await _productRepository.FetchAndCacheProductFromCachedPaginationApiV4Async(supplier, updatedAtMin: default);
 
                 downloadProductsTask.Progress = 0.7f;
 
@@ -193,7 +193,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 }
                 else
                 {
-                    await _userRepository.FetchAndCacheRepresentativeUsersAsync(supplier, _session.CurrentUser.Id, createdLaterThan: default);
+                    await _userRepository.FetchAndCacheRepresentativeUsersAsync(supplier, _session.CurrentUser.Id, updatedAtMin: default);
                 }
                 downloadCustomersTask.Progress = 0.7f;
 
@@ -256,7 +256,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     downloadPriceHistoryTask.Progress = 0.2f;
                     downloadPriceHistoryTask.Progress = 0.3f;
                     await _orderRepository.FetchAndCacheRepresentativeOrdersByDateFromCachedPaginationApiV4Async(supplier, 
-                        _session.CurrentUser.Id, startDate, endDate, createdLaterThan: default);
+                        _session.CurrentUser.Id, startDate, endDate, updatedAtMin: default);
                 }
                 downloadPriceHistoryTask.Progress = 0.5f;
 

@@ -79,7 +79,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             switch (shippingMethodOption)
             {
-                case ShippingMethodOption.HomeDelivery:
+                case ShippingMethodOption.Delivery:
 
                     decimal flatRateMethodMinAmount = 0;
                     decimal freeShippingMethodMinAmount = 0;

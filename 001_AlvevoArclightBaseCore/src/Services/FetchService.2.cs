@@ -336,5 +336,26 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             return result?.Orders ?? new List<WpOrder>();
 		}
+        // IFetchService members this version had lost: each calls the endpoint its name and neighbours point to.
+        public async Task<IList<WpCoupon>> GetCouponsAsync(Supplier supplier)
+        {
+            var endpoint = _restConnectivity.GetRestServiceFromRootUrl<IWpRestApiCouponsV1>(supplier);
+            var coupons = await CallWpEndpointAsync(async () => await endpoint.GetCoupons());
+            return coupons ?? new List<WpCoupon>();
+        }
+
+        public async Task<WpOrder> GetOrderByInvoiceIdsAsync(Supplier supplier, IList<string> invoiceIds)
+        {
+            var endpoint = _restConnectivity.GetRestServiceV4<IWpRestApiCachedApiV4>(supplier);
+            var container = await CallWpEndpointAsync(async () => await endpoint.GetInvoiceOrderBasedOnDocumentNumber(invoiceIds));
+            return container?.Orders != null && container.Orders.Count > 0 ? container.Orders[0] : null;
+        }
+
+        public async Task<WpOrder> GetOrderByCreditNoteIdAsync(Supplier supplier, string creditNoteId)
+        {
+            var endpoint = _restConnectivity.GetRestServiceV4<IWpRestApiCachedApiV4>(supplier);
+            var container = await CallWpEndpointAsync(async () => await endpoint.GetCreditNoteOrderBasedOnDocumentNumber(creditNoteId));
+            return container?.Orders != null && container.Orders.Count > 0 ? container.Orders[0] : null;
+        }
     }
 }

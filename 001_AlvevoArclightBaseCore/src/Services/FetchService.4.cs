@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Config;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Endpoint;
 using Alvevo.Arclight.Base.Core.Models.Laravel;

@@ -1,13 +1,8 @@
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Endpoint;
 using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Containers;
-using WpAttendanceRecord = Alvevo.Arclight.Base.Core.Models.WordPress.Attendances.WpAttendanceRecord;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Remunerations;
-using Alvevo.Arclight.Base.Core.Models.WordPress.SiebelIntegrations;
-using WpProductReview = Alvevo.Arclight.Base.Core.Models.WordPress.PostReview.WpProductReview;
 using WpProductTradeAgreement = Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement;
 using WpProductTradeAgreementItem = Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreementItem;
 using WpProductPurchaseLimit = Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductPurchaseLimit;

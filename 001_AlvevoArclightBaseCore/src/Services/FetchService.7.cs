@@ -18,6 +18,7 @@ using Alvevo.SharedLibrary.Models.Exceptions;
 using Newtonsoft.Json;
 using Refit;
 using System.IO;
+using Supplier = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {
@@ -279,7 +280,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         #region web and retailer
 
-        public async Task<WpUsersContainer> GetCustomersByPhoneAndRole(Supplier supplier, string normalizedPhoneNumber, string role)
+        public async Task<WpUsersContainer> GetCustomersByPhoneAndRole(Supplier supplier, string normalizedPhoneNumber, string role = null)
         {
             // URL-encoding is required because a phone number in the "+..." form would otherwise
             // have its "+" read as a space in the query string.

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using SharedLibrary.Extensions;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Models.Api.Supplier;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Endpoint;
 using Alvevo.Arclight.Base.Core.Models.WordPress;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Models.Error;
 using Alvevo.Arclight.Base.Core.Resources;
 using Microsoft.AppCenter.Analytics;
 using Plugin.Media.Abstractions;

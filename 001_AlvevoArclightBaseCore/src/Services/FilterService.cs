@@ -1,4 +1,3 @@
-using Essential.Interfaces;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -6,28 +5,16 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.GeneratedCode;
-using Alvevo.Arclight.Base.Core.Infrastructures;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
-using Alvevo.Arclight.Base.Core.Models.Arclight;
-using Alvevo.Arclight.Base.Core.Industry;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Modification;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.PlatformFee;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.ModificationItem;
-using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings.White_Label;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Plugin.Media.Abstractions;
-using Alvevo.Arclight.Base.Core.Infrastructure.Database;
-using Alvevo.Arclight.Base.Core.Helpers;
 using System.ComponentModel.Design;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Products;
-using Alvevo.Arclight.Base.Core.Industry.MeatInspections.Models;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {

@@ -16,7 +16,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// value.
         /// </summary>
         Task ScanContinuouslyAsync(Action<string> resultHandler);
-        Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon);
+        Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon = false);
         Task<ScannedBarcodeResult> ScanOnceAsync(string cartName);
         Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon, int delayBetweenAnalyzingFramesValue, int initialDelayBeforeAnalyzingFramesValue);
         MobileBarcodeScanningOptions GetAdjustableScanningOptions();

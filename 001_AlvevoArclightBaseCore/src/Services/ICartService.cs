@@ -67,14 +67,14 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// resetBranch is required, so every customer change must decide about the branch. By
         /// default, shipping and insurance details are updated along with the customer.
         /// </summary>
-        void UpdateCartCustomer(WpUser user, string cartName, bool resetBranch, bool forceSetCustomer = false, bool forceUpdateAllShippingAndInsuranceRelatedDetails = true);
+        void UpdateCartCustomer(WpUser user, string cartName, bool resetBranch = false, bool forceSetCustomer = false, bool forceUpdateAllShippingAndInsuranceRelatedDetails = true);
 
         Cart GetCartFromLocalDatabase(string cartName);
 
         /// <summary>
         /// The flag is passed per call here, separate from ShouldPreventSavingCartToDatabase.
         /// </summary>
-        bool SaveCartIntoLocalDatabase(Cart cart, bool isSavingToLocalDatabase);
+        bool SaveCartIntoLocalDatabase(Cart cart, bool isSavingToLocalDatabase = true);
 
         void AddOrUpdateCustomField(string key, string value, string cartName);
 

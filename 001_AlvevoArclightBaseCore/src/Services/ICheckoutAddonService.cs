@@ -67,7 +67,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// <summary>
         /// Builds a typed item view model from one stored add-on entry of the order.
         /// </summary>
-        T ConvertToCheckOutAddon<T>(KeyValuePair<string, WpCheckoutAddOn> orderAddon, WpOrder order) where T : BaseCheckoutAddonItemViewModel;
+        T ConvertToCheckOutAddon<T>(KeyValuePair<string, WpCheckoutAddOn> orderAddon, WpOrder order = null) where T : BaseCheckoutAddonItemViewModel;
 
         ObservableCollection<BaseCheckoutAddonItemViewModel> InitializeForEpod();
 

@@ -17,7 +17,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         List<CreditApprovalDataItemViewModel> GetCreditApprovals(Supplier supplier, int userId);
         bool IsCreditApproval(string orderStatusSlug);
-        (string AverageTermsDurationText, double AverageTermsDurationInDays) GetAveragePaymentTimelinessTextAndAverageDays(List<CreditApprovalDataItemViewModel> items);
+        (string AveragePaymentTimelinessText, double AveragePaymentTimelinessDays) GetAveragePaymentTimelinessTextAndAverageDays(List<CreditApprovalDataItemViewModel> items);
         ObservableCollection<CreditApprovalItemViewModel> ToCreditApprovalItems(List<CreditApprovalDataItemViewModel> items, string currencySymbol);
         /// <summary>
         /// Text combines outstanding amount and limit, formatted with the given currency symbol.

@@ -416,7 +416,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// <summary>
         /// Expects a phone number already normalized by the caller, filtered by role.
         /// </summary>
-        Task<WpUsersContainer> GetCustomersByPhoneAndRole(Supplier currentSupplier, string normalizedPhoneNumber, string role);
+        Task<WpUsersContainer> GetCustomersByPhoneAndRole(Supplier currentSupplier, string normalizedPhoneNumber, string role = null);
 
         /// <summary>
         /// Get Trip and jss using a tripid

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Azure;
+using Supplier = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
 namespace Alvevo.Arclight.Base.Core.Services
 {
 	/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Notification = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Notification;
 namespace Alvevo.Arclight.Base.Core.Services
 {
 	/// <summary>

@@ -64,7 +64,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 		/// </summary>
 		LineItemViewModel ToLineItemViewModel(Supplier currentSupplier, OrderViewModel parentOrder, Mode mode, bool isSalesReturnOrder, bool isRedeemMode, bool canViewPrice, bool isRewardAvailable, bool isPriceAvailableSalesReturn, bool shouldShowPricesRelatedInformation, string currencySymbol, WpLineItem lineItem, IEnumerable<WpLineItem> childItems, IList<WpBranch> branches = null, bool canForceViewPrice = false, bool isStatusLabelDisabled = false);
 		LineItemViewModel CreateLineItemViewModel(Supplier currentSupplier, OrderViewModel parentOrder, Mode mode, bool isSalesReturnOrder, bool isRedeemMode, bool canViewPrice, bool isRewardAvailable, bool isPriceAvailableSalesReturn, bool shouldShowPricesRelatedInformation, string currencySymbol, WpLineItem lineItem, WpProduct product, IList<WpBranch> branches = null, bool canForceViewPrice = false, bool isStatusLabelDisabled = false);
-		(IList<ShipmentStockDetailItemViewModel> shipmentList, IList<ShipmentDetailItemViewModel> receiveList) GetShipmentHistory(IList<WpPartialOrderDetail> partialOrders);
+		(IList<ShipmentStockDetailItemViewModel> overallShippingItemDetails, IList<ShipmentDetailItemViewModel> shipmentDetails) GetShipmentHistory(IList<WpPartialOrderDetail> partialOrders);
 		IList<ShipmentStockDetailItemViewModel> GetShippingDetails(WpPartialOrderDetail shippingDetail);
 		PriceApprovalType GetLineItemPriceApprovalType(WpLineItem lineItem);
 	}

@@ -66,9 +66,9 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// branchIdsToShareOverwrite lists extra branches whose stock is taken into account for
         /// branchId.
         /// </summary>
-        decimal GetStockQuantityBasedOnBranchId(WpProduct product, int branchId, IList<int> branchIdsToShareOverwrite);
+        decimal GetStockQuantityBasedOnBranchId(WpProduct product, int branchId, IList<int> branchIdsToShareOverwrite = null);
 
-        decimal GetStockQuantityBasedOnBranchId(WpVariation variation, int branchId, IList<int> branchIdsToShareOverwrite);
+        decimal GetStockQuantityBasedOnBranchId(WpVariation variation, int branchId, IList<int> branchIdsToShareOverwrite = null);
 
         /// <summary>
         /// Returns sellable and physical stock together as two separate figures.
@@ -160,7 +160,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         IList<WpProductTableRatePricingItem> GetNextVolumePricingsForVariationV2(TradeAgreementDependentVariableModel tradeAgreementDependentVariableModel, int? requiredVolumePricingInformationCount = null, bool includeCurrentTier = true);
 
-        IList<CompositeComponentRequirement> GetRequirementsOfCompositeComponents(WpCompositeComponent component, IList<CatalogItemViewModel> selectedProducts, CompositeComponentRequirement originalMinimumOrderRequirement);
+        IList<CompositeComponentRequirement> GetRequirementsOfCompositeComponents(WpCompositeComponent component, IList<CatalogItemViewModel> selectedProducts, CompositeComponentRequirement originalMinimumOrderRequirement = null);
 
         string GetCompleteDiscountText(string currency, decimal price, IList<WpDiscount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage);
         
@@ -168,7 +168,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         string GetDiscountListText(string currency, IList<Discount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage);
 
-        string GetDiscountListTextForVolumePricing(string currency, IList<Discount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage);
+        string GetDiscountListTextForVolumePricing(string currency, IList<Discount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage = null);
 
         /// <summary>
         /// compositeDiscountPercentage is optional and sits beside the item's own discounts.
@@ -191,6 +191,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         void InitializeSelectedProductItemViewModel(SelectedProductItemViewModel selectedProductItemViewModel, WpProduct product, IBoCatalogItemViewModel catalogItem, IList<UomConversionItem> uomConversionItems);
 
         ProductLicenseVariableModel GetProductLicenseExpiryDate(WpUser selectedUser, WpProduct selectedProduct, IList<ProductLicenseTypeModel> availableProductLicenses, bool isProductGroupMatch, System.DateTime? productLicenseExpiryDate, ProductLicenseModel selectedProductLicense, ProductLicenseTypeModel selectedProductGroupMatchModel);
+        Xamarin.Forms.Color GetProductLicenseWarningColor(ProductLicenseTypeModel selectedProductGroupMatchModel, bool isProductLicenseWarningVisible);
 
         PriceAndTradeAgreementInfo GetDefaultPrice(TradeAgreementDependentVariableModel tradeAgreementDependentVariableModel, bool returnRegularPriceByDefault = false);
 

@@ -13,7 +13,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// The returned cart name can differ from the one asked for, so callers should use the
         /// returned value.
         /// </summary>
-        Task<(bool IsSuccess, string CartName)> RestoreToCartAsync(string cartName, bool isRestoringDraftOrder, WpOrder initialOrder, Supplier currentSupplier, string overwriteDocumentType = null);
+        Task<(bool Result, string FromBranchId)> RestoreToCartAsync(string cartName, bool isRestoringDraftOrder, WpOrder initialOrder, Supplier currentSupplier, string overwriteDocumentType = null);
         /// <summary>
         /// Decides from the document status alone whether the main cart is used.
         /// </summary>

@@ -66,7 +66,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// The supplier customer list is stored per user, so callers pass the user it belongs to.
         /// </summary>
         List<SupplierCustomer> GetSupplierCustomerList(WpUser currentUser);
-        void SetSupplierCustomerList(WpUser currentUser, List<SupplierCustomer> supplierList);
+        void SetSupplierCustomerList(WpUser currentUser, List<SupplierCustomer> supplierList = null);
 
         // Trade Agreements Downloaded
         void SetIsTradeAgreementSuccessfullyFetched(Supplier currentSupplier, bool value);

@@ -19,7 +19,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// The same call can check the verification code or sign in without checking it, chosen by
         /// isCheckingVerificationCode.
         /// </summary>
-        Task<SignInStatus> SignInAsync(string emailOrPhone, string verificationCode, bool isCheckingVerificationCode);
+        Task<SignInStatus> SignInAsync(string emailOrPhone, string verificationCode, bool isCheckingVerificationCode = false);
         Task<TransactionResult<string>> InitializeDirectWhiteLabelSignInAsync(AppType appType);
         Task<List<UserSuppliers>> GetRelatedUsersAsync(bool isSigningByEmail, string emailOrPhone);
     }

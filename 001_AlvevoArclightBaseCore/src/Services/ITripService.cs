@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Dao;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress;

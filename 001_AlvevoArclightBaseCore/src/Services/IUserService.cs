@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Dao;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 
 namespace Alvevo.Arclight.Base.Core.Services

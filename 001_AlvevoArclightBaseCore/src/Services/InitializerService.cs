@@ -4,13 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using Microsoft.AppCenter;
+using Supplier = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {
@@ -145,7 +145,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 // The index is built only when advanced search fields are configured.
                 if (_settings.CloudSettings.SettingsCatalog.EnableFullTextSearch && _settings.CloudSettings?.Site?.Catalog?.ProductAdvancedSearchFields?.IsNullOrEmpty() == false)
                 {
-                    _lucene.Initialize(subdomain: supplier.Subdomain);
+                    _lucene.Initialize(indexName: supplier.Subdomain);
                     await _lucene.UpdateIndexAsync(supplier: supplier);
                 }
                 // The index build happens after progress already reached 100, so the indicator
@@ -181,7 +181,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 {
                     // Initialize must run before UpdateIndexAsync is queued because it binds the
                     // index to the supplier subdomain.
-                    _lucene.Initialize(subdomain: supplier.Subdomain);
+                    _lucene.Initialize(indexName: supplier.Subdomain);
                     tasks.Add(_lucene.UpdateIndexAsync(supplier: supplier));
                 }
 
@@ -240,7 +240,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         private async Task SetUserIdInAppCenterAsync()
         {
-            var azureUser = await _azure.GetSignedInUser(force: false);
+            var azureUser = await _azure.GetSignedInUser();
             AppCenter.SetUserId(azureUser?.Email ?? string.Empty);
         }
 
@@ -288,7 +288,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         private async Task SetCurrentUserAsync(Supplier supplier)
         {
             // call azure service, not _session, to get latest user information
-            var azureUser = await _azure.GetSignedInUser(force: false);
+            var azureUser = await _azure.GetSignedInUser();
             // The cached user is applied first so the session has a user even when the refresh
             // below fails offline. azureUser is not null-checked here; a null result throws.
             var wpUser = _userRepository.GetUserByEmail(supplier, azureUser.Email);
@@ -433,10 +433,10 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             switch (_appConfiguration.Type)
             {
-                case AppType.Standard:
+                case AppType.Rep:
                 case AppType.Direct:
-                case AppType.WhiteLabel:
-                case AppType.Hybrid:
+                case AppType.DirectWhiteLabel:
+                case AppType.DirectB2C:
                     return PermissionToLoginStatus.Allowed;
                 case AppType.Drive:
                     if (!loginUser.IsDriver)
@@ -530,7 +530,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public async Task InitialSubscriptionAndActivityEventSetupAsync()
         {
-            var user = await _azure.GetSignedInUser(force: false);
+            var user = await _azure.GetSignedInUser();
             SetUserIdInAppCenter(user?.Email ?? string.Empty);
             await RefreshPushNotificationSubscriptionAsync(user?.Email);
         }

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Exceptions;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.CouchDb;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
-using Alvevo.Arclight.Base.Utility;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.SharedLibrary.Models;
 using Alvevo.SharedLibrary.Services;

@@ -6,7 +6,6 @@ namespace Alvevo.Arclight.Base.Core.Services
     using System.Linq;
     using System.Threading.Tasks;
     using Acr.UserDialogs;
-    using Alvevo.Arclight.Base.Core.Extensions;
     using Alvevo.Arclight.Base.Core.ExtensionMethods;
     using Alvevo.Arclight.Base.Core.ItemViewModels;
     using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -66,14 +65,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             var products = this._productRepository.GetProducts(
                 supplier,
-                branchId: null,
-                keyword: null,
-                enableSorting: false,
-                isSearch: false,
-                isInventoryTrackingOnly: true,
-                isPublishedOnly: true,
-                isInStockOnly: true,
-                appendSalesForecastData: true);
+                filterText: null);
 
             return this._pdfGeneration.GenerateInvetoryReport(products, representative, branchId, this._settingsService.CurrencySymbol);
         }
@@ -98,14 +90,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             var products = this._productRepository.GetProducts(
                 supplier,
-                branchId: null,
-                keyword: null,
-                enableSorting: false,
-                isSearch: false,
-                isInventoryTrackingOnly: true,
-                isPublishedOnly: true,
-                isInStockOnly: true,
-                appendSalesForecastData: true)
+                filterText: null)
                 .OrderBy(p => p.Sku)
                 .ToList();
 
@@ -150,14 +135,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             var products = this._productRepository.GetProducts(
                 supplier,
-                branchId: null,
-                keyword: null,
-                enableSorting: false,
-                isSearch: false,
-                isInventoryTrackingOnly: true,
-                isPublishedOnly: true,
-                isInStockOnly: true,
-                appendSalesForecastData: true);
+                filterText: null);
 
             // Warn if products are not loaded
             if (products.IsNullOrEmpty())
@@ -260,7 +238,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             await this.FetchAndCacheNeededDetailsAsync(supplier, representative.Id, statusesToFilter);
 
-            var documents = this._orderRepository.GetOrders(supplier, statusesToFilter, paymentStatuses: null, limit: null, representativeId: null, customerKeyword: null, date: startDate);
+            var documents = this._orderRepository.GetOrders(supplier, statusesToFilter, userId: null, filterText: null, startDate: startDate);
 
             if (filterCreatedBy)
             {
@@ -461,7 +439,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 "Over",
             };
 
-            return this._inventoryEvent.GetRepresentativeInventoryEvents(supplier, fromDate: todayDate, toDate: null, branchId: branchId, typeFilters: typeFilters);
+            return this._inventoryEvent.GetRepresentativeInventoryEvents(supplier, fromTimestamp: todayDate, toTimestamp: null, branchId: branchId, actions: typeFilters);
         }
 
         /// <summary>

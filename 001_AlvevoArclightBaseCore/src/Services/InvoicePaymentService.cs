@@ -105,7 +105,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 if (documentType is PaymentRelatedDocumentType.SalesOrder or PaymentRelatedDocumentType.Invoice or PaymentRelatedDocumentType.CreditNote or PaymentRelatedDocumentType.Payment)
                 {
-                    await _orderRepository.FetchAndCacheLatestPaymentRelatedOrdersAsync(supplier, user, documentType);
+                    await _orderRepository.FetchAndCacheLatestPaymentRelatedOrdersAsync(supplier, user, new[] { documentType });
                 }
                 else
                 {

@@ -6,6 +6,9 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Utils;
 using System;
+using DiscountTypeConstants = Alvevo.Arclight.Base.Core.Enums.DiscountType;
+using DiscountCategoryType = Alvevo.Arclight.Base.Core.Enums.DiscountCategory;
+using CategoryName = Alvevo.Arclight.Base.Core.Enums.DiscountCategory;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {

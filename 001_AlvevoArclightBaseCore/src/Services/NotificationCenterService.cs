@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.ViewModels;
@@ -11,6 +10,7 @@ using Alvevo.Arclight.Base.Core.ViewModels.Presenters;
 using MvvmCross.Navigation;
 using Alvevo.SharedLibrary.Services;
 using Xamarin.Essentials.Interfaces;
+using Notification = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Notification;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {

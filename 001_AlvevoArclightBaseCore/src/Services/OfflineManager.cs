@@ -16,7 +16,6 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Pivots;
 using Alvevo.Arclight.Base.Core.Services.Tasks;
 
 namespace Alvevo.Arclight.Base.Core.Services
@@ -314,7 +313,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     return;
                 }
 
-                String taskDisplay = $"{task.TaskLabel} [{task.OfflineableDisplayDetails} ({DateTimeUtil.ToDateAndTimeDisplay(task.OfflineableTimestamp.ToLocalTime())})]";
+                String taskDisplay = $"{task.TaskLabel} [{task.OfflineableDisplayDetails} ({task.OfflineableTimestamp.ToLocalTime().ToDateAndTimeDisplay()})]";
                 await _dialog.AlertAsync(string.Format(AppResource.TaskFailedMessage, taskDisplay), AppResource.TaskFailed);
             });
         }

@@ -8,15 +8,10 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Integrations;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
-using Alvevo.Arclight.Base.Core.ViewModels.InputFields;
-using Alvevo.Arclight.Base.Core.Views;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Base;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Formula;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using System.Collections;
 using Humanizer;
@@ -1086,7 +1081,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 shipmentDetails.Add(new ShipmentDetailItemViewModel
                 {
                     InvoiceId = partialOrder.InvoiceId,
-                    DateInString = DateTimeUtil.GetDateString(partialOrder.Date, false),
+                    DateInString = partialOrder.Date.GetDateString(false),
                     ShippingDetails = GetShippingDetails(partialOrder)
                 });
                 // calculate overall shipping detail

@@ -22,10 +22,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using static Alvevo.Arclight.Base.Core.ConstantValues;
-using static Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderStatuses;
+using To = Humanizer.To;
+using static Alvevo.Arclight.Base.Core.Enums.WpOrderStatuses;
 using static Alvevo.Arclight.Base.Core.Resources.AppResource;
-using static Alvevo.Arclight.Base.Core.Resources.AppResourceFormat;
 using static Alvevo.Arclight.Base.Core.Utils.AppResourceUtil;
 using static Alvevo.Arclight.Base.Core.Utils.PdfGenerationBuilderUtil;
 using static Alvevo.SharedLibrary.Utils.DateTimeUtil;
@@ -97,7 +96,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                         /* Hardcode {0} */ order.Id)
             };
 
-            var pdfGridLayoutResult = GenerateHeadingLayout(headingText, true, false, fontSize: 20, document: document);
+            var pdfGridLayoutResult = GenerateHeadingLayout(headingText, true, false, boundValue: 20, document: document);
 
             // Item summaries
             var dtItem = GetOrderPdfTableDataTable(order, lineItems, shouldDisplayPriceInclusiveOfTax);
@@ -107,7 +106,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             int remarksColumnIndex = dtItem.Columns.Count - 1;
             // The remarks column index is passed as boldLastNumOfRow, so the number of bolded
             // trailing rows follows the column count, not the number of summary rows.
-            pdfGridLayoutResult = GenerateOrderTableLayout(dtItem, 20, pdfGridLayoutResult, boldLastNumOfRow: remarksColumnIndex);
+            pdfGridLayoutResult = GenerateOrderTableLayout(dtItem, 20, pdfGridLayoutResult);
 
             BuildOrderDetails(order, pdfGridLayoutResult);
 
@@ -432,7 +431,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 string discountText;
                 // Only the "percentage" type, matched without regard to case, is shown as a
                 // percent. Every other type is shown as a currency amount.
-                if (type.Equals(NonExchangeableDiscountType.percentage, StringComparison.OrdinalIgnoreCase))
+                if (type.Equals(DiscountType.Percentage, StringComparison.OrdinalIgnoreCase))
                 {
                     discountText = _productIntegrityService.GetDiscountPercentText(value);
                 }
@@ -463,7 +462,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             // Creator
             if (!string.IsNullOrWhiteSpace(order.CreatedBy))
             {
-                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Additional Order Details"}, true, false, fontSize: 20, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Additional Order Details"}, true, false, boundValue: 20, pdfLayoutResult: pdfGridLayoutResult);
 
                 DateTime orderCreatedDate = order.CreatedAt.ToLocalTime();
                 string displayDate = orderCreatedDate.ToString(CreatedDateFormatPdfPreview);
@@ -474,13 +473,13 @@ namespace Alvevo.Arclight.Base.Core.Services
                     new object[] { "\tCreated by:", displayCreator }
                 };
 
-                pdfGridLayoutResult = GenerateDetailsLayout(details, px: 10, topOffset: 80, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateDetailsLayout(details, boundValue: 10, firstColumnWidth: 80, pdfLayoutResult: pdfGridLayoutResult);
             }
 
             // user details
             if (!string.IsNullOrWhiteSpace(order.User.Email) || !string.IsNullOrWhiteSpace(order.User.Phone))
             {
-                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Customer Details"}, true, false, fontSize: 20, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Customer Details"}, true, false, boundValue: 20, pdfLayoutResult: pdfGridLayoutResult);
 
                 // A placeholder email is shown as "-" instead of the generated address.
                 var email = order.User.HasPlaceholderEmail() ? null : order.User.Email;
@@ -492,29 +491,29 @@ namespace Alvevo.Arclight.Base.Core.Services
                     new object[] { "\t- Tel:", ": " + userPhone }
                 };
 
-                pdfGridLayoutResult = GenerateDetailsLayout(details, px: 10, topOffset: 80, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateDetailsLayout(details, boundValue: 10, firstColumnWidth: 80, pdfLayoutResult: pdfGridLayoutResult);
             }
 
             // Address
             string companyName = order.GetBillingAddressCompany();
             if (!string.IsNullOrWhiteSpace(companyName))
             {
-                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Billing Address"}, true, false, fontSize: 20, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{"Billing Address"}, true, false, boundValue: 20, pdfLayoutResult: pdfGridLayoutResult);
 
                 string orderAddressFormatted = order.GetBillingAddressString();
                 var headerTexts = !orderAddressFormatted.IsNullOrEmpty() ? new List<string> { companyName, orderAddressFormatted } : new List<string> { companyName };
 
-                pdfGridLayoutResult = GenerateHeadingLayout(headerTexts, false, true, fontSize: 10, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(headerTexts, false, true, boundValue: 10, pdfLayoutResult: pdfGridLayoutResult);
             }
 
             // Remarks
             string orderRemark = _checkoutAddonService.GetRemarkCheckoutAddOnValue(order);
             if (!string.IsNullOrWhiteSpace(orderRemark))
             {
-                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{OrderPdfColumnRemarkName}, true, false, fontSize: 20, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(new List<string>{OrderPdfColumnRemarkName}, true, false, boundValue: 20, pdfLayoutResult: pdfGridLayoutResult);
 
                 var headerTexts = new List<string> { orderRemark };
-                pdfGridLayoutResult = GenerateHeadingLayout(headerTexts, false, true, fontSize: 10, result: pdfGridLayoutResult);
+                pdfGridLayoutResult = GenerateHeadingLayout(headerTexts, false, true, boundValue: 10, pdfLayoutResult: pdfGridLayoutResult);
             }
         }
 
@@ -568,7 +567,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 "PAYMENT SUMMARY",
                 _session.Supplier.Name
             };
-            var pdfGridLayoutResult = GenerateHeadingLayout(headingText, true, false, fontSize: 20, document: document);
+            var pdfGridLayoutResult = GenerateHeadingLayout(headingText, true, false, boundValue: 20, document: document);
 
             // Overall Details
             var startDateText = startDate.ToString("dd/MM/yyyy");
@@ -593,7 +592,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 new object[] { "Total Payment Amount", string.Format(": {0}{1:0.00}", currencySymbol, totalPaymentAmount) },
                 new object[] { "Total Records", string.Format(": {0}", orders.Count()) }
             };
-            pdfGridLayoutResult = GenerateDetailsLayout(details, px: 20, topOffset: 100, result: pdfGridLayoutResult);
+            pdfGridLayoutResult = GenerateDetailsLayout(details, boundValue: 20, firstColumnWidth: 100, pdfLayoutResult: pdfGridLayoutResult);
 
             // Separated Orders by Status
             if (paymentDictionary.Count > 0)
@@ -614,7 +613,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                         {
                             new object[] { $"Status: {paymentStatusName} ({paymentOrderList.Count()})" }
                         };
-                        pdfGridLayoutResult = GenerateDetailsLayout(details, px: 20, topOffset: 1000, result: pdfGridLayoutResult);
+                        pdfGridLayoutResult = GenerateDetailsLayout(details, boundValue: 20, firstColumnWidth: 1000, pdfLayoutResult: pdfGridLayoutResult);
 
                         pdfGridLayoutResult = GeneratePaymentOrderDetailsTable(pdfGridLayoutResult, paymentOrderList, currencySymbol);
                     }
@@ -635,7 +634,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 new object[] { "Printed Date", ": " + printedDateText },
                 new object[] { "Printed By", ": " + printedBy.GetFullName() }
             };
-            GenerateDetailsLayout(details, px: 20, topOffset: 150, result: pdfGridLayoutResult);
+            GenerateDetailsLayout(details, boundValue: 20, firstColumnWidth: 150, pdfLayoutResult: pdfGridLayoutResult);
 
             MemoryStream stream = new MemoryStream();
             document.Save(stream);
@@ -798,7 +797,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                 // The three bold rows are the last rows of the table, which include the totals
                 // row.
-                pdfGridLayoutResult = GeneratePaymentOrderTableLayout(dtPaymentOrderDetail, fontSize: 10, pdfGridLayoutResult, boldLastNumOfRow: 3, hasPaymentName: true, hasAmount: true);                
+                pdfGridLayoutResult = GeneratePaymentOrderTableLayout(dtPaymentOrderDetail, boundValue: 10, pdfLayoutResult: pdfGridLayoutResult);                
             }
             else
             {
@@ -808,7 +807,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 emptyDt.Columns.Add("Amount");
                 emptyDt.Rows.Add(new object[] { "-", "-", "-" });
 
-                pdfGridLayoutResult = GeneratePaymentOrderTableLayout(emptyDt, fontSize: 20, pdfGridLayoutResult, boldLastNumOfRow: 2, hasPaymentName: false, hasAmount: false);
+                pdfGridLayoutResult = GeneratePaymentOrderTableLayout(emptyDt, boundValue: 20, pdfLayoutResult: pdfGridLayoutResult);
             }
 
             return pdfGridLayoutResult;
@@ -826,7 +825,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
         }
 
-        private static string GetPaymentNumber(WpOrder paymentOrder) => paymentOrder.GetPaymentNumber(isUsingDefaultIfEmpty: true);
+        private static string GetPaymentNumber(WpOrder paymentOrder) => paymentOrder.GetPaymentNumber(canFallbackToTemporaryReceiptNumber: true);
 
         private class PaymentNameAmount
         {
@@ -929,13 +928,13 @@ namespace Alvevo.Arclight.Base.Core.Services
                 new object[] { TranslateToAmericanEnglishIfPossible(Time), ": " + currentDateTime.ToTimeDisplay() }
             };
 
-            return GenerateDetailsLayout(details, px: 20, topOffset: 80, document: document);
+            return GenerateDetailsLayout(details, boundValue: 20, firstColumnWidth: 80, document: document);
         }
 
         private PdfLayoutResult GenerateVanSalesReturnSummary(IEnumerable<InventoryReportItemGroup> itemGroupToPrint, string currencySymbol, PdfLayoutResult layoutResult)
         {
             // Return Summary heading
-            layoutResult = GenerateHeadingLayout(new List<string>{"Van Sales Return Summary"}, true, true, fontSize: 20, result: layoutResult);
+            layoutResult = GenerateHeadingLayout(new List<string>{"Van Sales Return Summary"}, true, true, boundValue: 20, pdfLayoutResult: layoutResult);
 
             DataTable itemSummaryResult = new DataTable();
             itemSummaryResult.Columns.Add();
@@ -946,7 +945,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             // so row 0 is the styled header.
             itemSummaryResult.Rows.Add(
                 TranslateToAmericanEnglishIfPossible(Product).Transform(To.TitleCase),
-                TranslateToAmericanEnglishIfPossible(Quantity).Transform(To.TitleCase),
+                TranslateToAmericanEnglishIfPossible(AppResource.Quantity).Transform(To.TitleCase),
                 TranslateToAmericanEnglishIfPossible("UOM").Transform(To.TitleCase),
                 TranslateToAmericanEnglishIfPossible(Amount).Transform(To.TitleCase));
 
@@ -1011,14 +1010,14 @@ namespace Alvevo.Arclight.Base.Core.Services
         private PdfLayoutResult GenerateInventorySummary(PdfLayoutResult layoutResult, IEnumerable<WpProduct> products, int branchId)
         {
             // Inventory heading
-            layoutResult = GenerateHeadingLayout(new List<string> { "Inventory" }, true, true, fontSize: 20, result: layoutResult);
+            layoutResult = GenerateHeadingLayout(new List<string> { "Inventory" }, true, true, boundValue: 20, pdfLayoutResult: layoutResult);
 
             DataTable inventorySummaryResult = new DataTable();
             inventorySummaryResult.Columns.Add();
             inventorySummaryResult.Columns.Add();
             inventorySummaryResult.Rows.Add(
                 TranslateToAmericanEnglishIfPossible(Product).Transform(To.TitleCase),
-                TranslateToAmericanEnglishIfPossible(Quantity).Transform(To.TitleCase));
+                TranslateToAmericanEnglishIfPossible(AppResource.Quantity).Transform(To.TitleCase));
 
             decimal overallQuantity = default;
             // A null or empty product list prints one dash row and a total of 0.
@@ -1057,5 +1056,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             return layoutResult;
         }
+
+        private static string TranslateToAmericanEnglishIfPossible(string text) => AppResourceUtil.TranslateToAmericanEnglishIfPossible(text);
     }
 }

@@ -159,7 +159,7 @@ public class PriceService : IPriceService
 
         if (focDiscount != null)
         {
-            return new Discount(focDiscount.Level, focDiscount.Name, discountType: "percentage", discountValue: hundredPercentDiscount)
+            return new Discount(focDiscount.Level, focDiscount.Name, type: "percentage", value: hundredPercentDiscount)
             {
                 DiscountCategory = "Foc"
             };
@@ -171,13 +171,13 @@ public class PriceService : IPriceService
 
         if (discount != null)
         {
-            return new Discount(discount.Level, discount.Name, discountType: "percentage", discountValue: hundredPercentDiscount)
+            return new Discount(discount.Level, discount.Name, type: "percentage", value: hundredPercentDiscount)
             {
                 DiscountCategory = "Foc"
             };
         }
 
-        return new Discount(0, string.Empty, discountType: "percentage", discountValue: hundredPercentDiscount)
+        return new Discount(0, string.Empty, type: "percentage", value: hundredPercentDiscount)
         {
             DiscountCategory = "Foc"
         };

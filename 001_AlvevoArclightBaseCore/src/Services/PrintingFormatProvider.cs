@@ -271,14 +271,14 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             builder
 				.PrintLine($"Date: { order.CreatedAt.ToLocalTime().ToString("dd MMM yyyy")}")
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($@"Paid By: {order.User.DebtorCode}")
 				.PrintLine($@"{order.User.GetFullName() ?? ""}");
 			BuildAddress(builder, order.User.BillingAddress);
 			var terms = !string.IsNullOrEmpty(order.User.CreditTermCode) ? order.User.CreditTermCode : $"Terms: {order.User.CreditTerms} days";
 			builder.PrintLine($"Phone: {order.User.Phone}")
 				.PrintLine(terms)
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($"Payment Method: {order.PaymentMethodName}")
 				.PrintLine($"Payment Amount: {order.CurrencySymbol}{order.PaymentAmount:N2}");
 
@@ -422,7 +422,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 				.PrintLine()
 				.PrintLine("Acknowledged by:")
 				.FeedLines(5)
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($@"Printed Date: {DateTime.Now.ToDateAndTimeDisplay()}")
 				.PrintLine($@"Printed By: {_session.CurrentUser.GetFullName()}")
 				.PrintLine();
@@ -478,7 +478,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
 				builder
 					.PrintLine()
-					.PrintSeparator();
+					.PrintSeparator(WidthOption.Width48);
 			}
 		}
 
@@ -518,9 +518,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 			var companyNameColumnWidth = 36 - paymentNumberColumnWidth;
 			builder
 				.PrintLine($"Total Records: {orders.Count()}")
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($"{"Payment No".PadRight(paymentNumberColumnWidth).Substring(0, paymentNumberColumnWidth)}{"Company Name".PadRight(companyNameColumnWidth).Substring(0, companyNameColumnWidth)}{"Amount",12}")
-				.PrintSeparator();
+				.PrintSeparator(WidthOption.Width48);
 
 			foreach (var record in orders)
 			{
@@ -533,7 +533,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 			// The currency is taken from the first payment, and all payments are assumed to share
 			// it.
 			var currency = orders.FirstOrDefault()?.CurrencySymbol;
-			builder.PrintSeparator();
+			builder.PrintSeparator(WidthOption.Width48);
 			//make sure uncategorized always in last
 			var uncategorizedSum = string.Empty;
 			foreach (var group in ordersGroupByPaymentMethod)
@@ -615,7 +615,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 				.PrintLine()
 				.PrintLine("Acknowledged by:")
 				.FeedLines(5)
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($@"Printed Date: {DateTime.Now.ToDateAndTimeDisplay()}")
 				.PrintLine($@"Printed By: {_session.CurrentUser.GetFullName()}")
 				.PrintLine();
@@ -657,7 +657,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 				.PrintLine()
 				.PrintLine("Acknowledged by:")
 				.FeedLines(5)
-				.PrintSeparator()
+				.PrintSeparator(WidthOption.Width48)
 				.PrintLine($@"Printed Date: {DateTime.Now.ToDateAndTimeDisplay()}")
 				.PrintLine($@"Printed By: {_session.CurrentUser.GetFullName()}")
 				.PrintLine();
@@ -1026,7 +1026,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 					var lineItemToBranch = lineItem.GetLineItemToLocation();
 					if (!string.IsNullOrWhiteSpace(lineItemToBranch))
 					{
-						var branches = _branchRepository.GetBranches(_session.Supplier, showAll: false);
+						var branches = _branchRepository.GetBranches(_session.Supplier);
 						// A location value that does not parse gives id 0, which matches no
 						// branch, so the location name prints blank.
 						int.TryParse(lineItemToBranch, out int locationId);
@@ -1093,11 +1093,11 @@ namespace Alvevo.Arclight.Base.Core.Services
 						builder.PrintLine();
 					}
 					builder
-						.PrintSeparator()
+						.PrintSeparator(WidthOption.Width48)
 						.SetStyles(ESCPOS_NET.Emitters.PrintStyle.Bold)
 						.PrintLine($"Total {$"{order.CurrencySymbol}{total:N2}",40}")
 						.SetStyles(ESCPOS_NET.Emitters.PrintStyle.None)
-						.PrintSeparator()
+						.PrintSeparator(WidthOption.Width48)
 						;
 				}
 

@@ -1,7 +1,5 @@
 using Alvevo.Arclight.Base.Core.Hardware;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Printer;
-using Alvevo.SharedLibrary.Core.Localization;
 using Alvevo.SharedLibrary.Services;
 using System.Threading.Tasks;
 

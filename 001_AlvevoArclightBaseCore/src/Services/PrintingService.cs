@@ -7,15 +7,11 @@ using MvvmCross;
 using Alvevo.Arclight.Base.Core.Hardware;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Orders;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Tax;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Tax.Simple;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.SharedLibrary.Extensions;
 using Alvevo.SharedLibrary.Utils;
-using Alvevo.Arclight.Base.Core.Services.PrintingUtilities;
+using Alvevo.SharedLibrary.Services;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {
@@ -273,5 +269,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             return $"x.GetType()[{x.GetType()}] x.Message[{x.Message}]";
         }
+
+        private IPrinter _connectedPrinter;
     }
 }

@@ -4,12 +4,9 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using MvvmCross;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Extension;
-using Alvevo.Arclight.Base.Core.Services.Cloud_Services;
 using System.Collections.Generic;
 using System.Linq;
 using Humanizer;
-using Alvevo.Arclight.Base.Core.Utilities;
 using Alvevo.Arclight.Base.Core.Enums;
 using System;
 
@@ -86,14 +83,14 @@ namespace Alvevo.Arclight.Base.Core.Services
             return product.Inventory?.Sum(i => i.StockQuantity) ?? 0;
         }
 
-        public decimal GetStockQuantityBasedOnBranchId(WpProduct product, int branchId, IList<int> branchIdsToShareOverwrite)
+        public decimal GetStockQuantityBasedOnBranchId(WpProduct product, int branchId, IList<int> branchIdsToShareOverwrite = null)
         {
             var productInventoryList = product?.Inventory;
 
             return GetStockQuantityBasedOnBranchId(branchId, branchIdsToShareOverwrite, productInventoryList);
         }
 
-        public decimal GetStockQuantityBasedOnBranchId(WpVariation variation, int branchId, IList<int> branchIdsToShareOverwrite)
+        public decimal GetStockQuantityBasedOnBranchId(WpVariation variation, int branchId, IList<int> branchIdsToShareOverwrite = null)
         {
             // Null variation or inventory becomes an empty list, so the sum is 0 rather than null.
             var productInventoryList = variation?.Inventory?.ToList() ?? new List<WpProductInventory>();

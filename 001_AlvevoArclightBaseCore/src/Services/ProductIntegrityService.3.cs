@@ -1,16 +1,11 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Alvevo.Arclight.Base.Core.Anivia;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
-using Alvevo.Arclight.Base.Core.ViewModels.ApplyPriceAdjustment;
-using Alvevo.Arclight.Base.Core.XamarinFormsBridge.Context;
-using Alvevo.SharedLibrary.Services.Logger.Base;
 using Alvevo.SharedLibrary.Utils;
 using Humanizer;
 

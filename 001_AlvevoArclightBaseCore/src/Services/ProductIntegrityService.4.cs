@@ -1,6 +1,4 @@
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.ExtensionMethods.WordPress;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;

@@ -6,13 +6,10 @@ using DynamicData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WordPressSharpV1.Models;
 using Alvevo.SharedLibrary;
-using Alvevo.SharedLibrary.Loggers;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
-using Alvevo.Arclight.Base.Core.Utilities;
 using System.Globalization;
 using Alvevo.SharedLibrary.Utils;
 
@@ -156,7 +153,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// Same fallback rules as GetDiscountListText, but the texts have no math operator and are
         /// joined with "+" instead of a space.
         /// </summary>
-        public string GetDiscountListTextForVolumePricing(string currency, IList<Discount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage)
+        public string GetDiscountListTextForVolumePricing(string currency, IList<Discount> discounts, decimal productDiscountPercentage, decimal? compositeDiscountPercentage = null)
         {
             string result = string.Empty;
             if (discounts.IsNullOrEmpty())

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Bundle;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Composite;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.SharedLibrary.Utils;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extension;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.CustomerPricing;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Services.ProductPriceHistory;
 using Force.DeepCloner;

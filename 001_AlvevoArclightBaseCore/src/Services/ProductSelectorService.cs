@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.Navigation;
 using Xamarin.Forms;

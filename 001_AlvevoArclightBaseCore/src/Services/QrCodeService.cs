@@ -1,6 +1,5 @@
 using System.IO;
 using System.Reflection;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using QRCoder;
 using SkiaSharp;
 

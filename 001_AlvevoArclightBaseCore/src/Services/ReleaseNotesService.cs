@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 
 namespace Alvevo.Arclight.Base.Core.Services
 {

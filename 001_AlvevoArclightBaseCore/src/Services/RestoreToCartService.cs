@@ -219,9 +219,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             // Only the exact string "Click and pick" maps to pickup. Any other value, or null, is
             // treated as shipping.
-            var method = order.ShippingMethod == "Click and pick" ? ShippingMethodOption.Pickup : ShippingMethodOption.Shipping;
+            var method = order.ShippingMethod == "Click and pick" ? ShippingMethodOption.SelfPickUp : ShippingMethodOption.Delivery;
 
-            _cart.UpdateAllShippingAndInsuranceRelatedDetails(cartName, order.ShippingAddress, method);
+            _cart.UpdateAllShippingAndInsuranceRelatedDetails(cartName, order.ShippingAddress, method, null, null);
 
             if (order.Discounts != null)
             {
@@ -295,7 +295,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// Passing false returns the cached list if it has any items, and only goes to the cart
         /// when the cache is empty.
         /// </summary>
-        private List<CartLineItem> GetCartItems(bool isReloading)
+        private List<CartLineItem> GetCartItems(bool isReloading = false)
         {
             if (isReloading == false && !_cartItems.IsNullOrEmpty())
             {

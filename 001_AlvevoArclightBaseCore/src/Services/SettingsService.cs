@@ -9,9 +9,6 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
-using Alvevo.Arclight.Base.Core.Services.NetworkService.Rest;
-using Alvevo.Shared.Extensions;
-using Alvevo.Shared.Helpers;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 

@@ -59,7 +59,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         }
 
         /// <inheritdoc/>
-        public async Task<SignInStatus> SignInAsync(string emailOrPhone, string verificationCode, bool isCheckingVerificationCode)
+        public async Task<SignInStatus> SignInAsync(string emailOrPhone, string verificationCode, bool isCheckingVerificationCode = false)
         {
             var isEmail = EmailValidationUtil.IsValidEmailFormat(emailOrPhone);
             // When isCheckingVerificationCode is false the code check is skipped entirely and the

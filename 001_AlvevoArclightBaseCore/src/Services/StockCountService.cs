@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Internal;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;

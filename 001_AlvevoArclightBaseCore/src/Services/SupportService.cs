@@ -3,9 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using Alvevo.Arclight.Base.Core.Utils;
-using Essential.Interfaces.App;
 using Xamarin.Essentials.Interfaces;
 using Device= Xamarin.Forms.Device;
 

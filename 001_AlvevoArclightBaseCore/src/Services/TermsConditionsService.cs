@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using Alvevo.Arclight.Base.Core.Utils;
 using System.Collections.Generic;
 using System.Linq;

@@ -949,7 +949,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     // The approval flag follows the user's answer. Declining marks the line
                     // Rejected rather than leaving it at its old status.
                     itemViewModel.IsPurchaseLimitApprovalNeeded = confirmed;
-                    return confirmed ? LineItemStatus.PendingApproval : LineItemStatus.Rejected;
+                    return confirmed ? LineItemStatus.PendingApproval : LineItemStatus.RequestRejected;
                 }
             }
             return LineItemStatus.Default;

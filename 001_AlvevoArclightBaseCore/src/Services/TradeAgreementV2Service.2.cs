@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
@@ -153,7 +152,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                         // A higher precedence level always wins, whatever the price. Lower or
                         // equal-but-dearer candidates leave the stored item in place.
-                        if (tradeAgreementPrecedenceLevelComparisonType == TradeAgreementPrecedenceLevelComparisonType.Higher)
+                        if (tradeAgreementPrecedenceLevelComparisonType == TradeAgreementPrecedenceLevelComparisonType.HigherPriority)
                         {
                             shouldReplace = true;
                         }

@@ -44,7 +44,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var productTradeAgreementItem in productTradeAgreementItems)
             {
-                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                 {
                     var itemPriorityLevel = GetTradeAgreementItemEffectivePrecedenceLevel(tradeAgreementDependentVariableModel, productTradeAgreementItem);
 
@@ -147,7 +147,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 // The items in the list must keep their own prices for other lookups.
                 var productTradeAgreementItem = productTradeAgreementItemOriginal.DeepClone();
 
-                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                 {
                     UpdateTradeAgreementPriceAfterDiscount(tradeAgreementLowestBasePrice, productTradeAgreementItem);
 
@@ -205,7 +205,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var productTradeAgreementItem in productTradeAgreementItems)
             {
-                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                if (IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                 {
                     var itemPriorityLevel = GetTradeAgreementItemEffectivePrecedenceLevel(tradeAgreementDependentVariableModel, productTradeAgreementItem);
 
@@ -332,7 +332,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var productTradeAgreementItem in productTradeAgreementItems)
             {
-                if (IsTradeAgreementDataTypeMatched(mandatoryDataTypes, productTradeAgreementItem) && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                if (IsTradeAgreementDataTypeMatched(mandatoryDataTypes, productTradeAgreementItem) && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                 {
                     // For example, a holding of 10 with 4 entered gives 6, while 12 entered clamps
                     // to 0. When several items match, the last one decides the result.
@@ -370,7 +370,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     {
                         // Date effectiveness is checked separately here because the shared
                         // validation is told to skip dates.
-                        if (IsTradeAgreementDataTypeMatched(mandatoryDataTypes, productTradeAgreementItem) && IsTradeAgreementDateEffective(productTradeAgreementItem) && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                        if (IsTradeAgreementDataTypeMatched(mandatoryDataTypes, productTradeAgreementItem) && IsTradeAgreementDateEffective(productTradeAgreementItem) && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                         {
                             return true;
                         }
@@ -416,7 +416,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     {
                         if (IsTradeAgreementDataTypeMatched(mandatoryDataTypes, productTradeAgreementItem)
                             && IsTradeAgreementDateEffective(productTradeAgreementItem)
-                            && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem, skipDateValidation: true))
+                            && IsTradeAgreementValidationMatched(mandatoryValidationTypes, tradeAgreementDependentVariableModel, productTradeAgreementItem))
                         {
                             var productId = productTradeAgreementItem.ProductId.GetValueOrDefault();
                             // A missing product id becomes 0 and is left out. Ids already

@@ -4,15 +4,12 @@ namespace Alvevo.Arclight.Base.Core.Services
     using System.Linq;
 
     using Alvevo.Arclight.Base.Core.Enums;
-    using Alvevo.Arclight.Base.Core.Extensions;
     using Alvevo.Arclight.Base.Core.ItemViewModels;
     using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
     using Alvevo.Arclight.Base.Core.Models.Alvevo;
-    using Alvevo.Arclight.Base.Core.Models.Cloud;
     using Alvevo.Arclight.Base.Core.Models.WordPress;
     using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
     using Alvevo.Arclight.Base.Core.Repositories;
-    using Alvevo.Arclight.Base.Core.Utilities;
 
     using Force.DeepCloner;
 
@@ -489,8 +486,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     minimumPriceTradeAgreementItems.Where(x => this.IsTradeAgreementValidationMatched(
                                                               tradeAgreementValidationTypes,
                                                               tradeAgreementDependentVariableModel,
-                                                              x,
-                                                              isCheckVariationRelated: true)).Select(x => new KeyValuePair<int?, decimal>(x.VariationId, x.TradeAgreementData.MinimumPrice));
+                                                              x)).Select(x => new KeyValuePair<int?, decimal>(x.VariationId, x.TradeAgreementData.MinimumPrice));
                 decimal bestUnitPrice = default;
                 foreach (var item in variationBestPrices)
                 {
@@ -586,7 +582,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     continue;
                 }
 
-                var similarSkuItems = this.GetCartItemRelatedModelBasedOnVolumePricing(cartItem, cartItems, tryFindSimilarSkuItem: true).Where(
+                var similarSkuItems = this.GetCartItemRelatedModelBasedOnVolumePricing(cartItem, cartItems, isSimilarSkuForced: true).Where(
                     i => i.TradeAgreementVolumePricingType == TradeAgreementVolumePricingType.SimilarSku).ToList();
 
                 // Related items are replaced only when similar items are found. Otherwise the

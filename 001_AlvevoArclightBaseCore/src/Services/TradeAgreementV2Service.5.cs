@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
-using Alvevo.Arclight.Base.Core.Properties;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using Alvevo.Arclight.Base.Core.Utils;
-using Alvevo.Arclight.Base.StaticData;
-using Alvevo.Arclight.Base.Utilities;
 using Alvevo.SharedLibrary.Utils;
 
 namespace Alvevo.Arclight.Base.Core.Services
@@ -290,7 +285,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             // isSimilarSkuForced overrides both.
             var volumePricingType = cartItem.IsPartOfMixedSkuGroup ? 
                 TradeAgreementVolumePricingType.MixedSku : // Mixed SKU
-                TradeAgreementVolumePricingType.SameSku; // Same SKU
+                TradeAgreementVolumePricingType.SimilarSku; // Same SKU
 
             if (isSimilarSkuForced)
             {

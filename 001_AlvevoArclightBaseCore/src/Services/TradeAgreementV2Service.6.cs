@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.ExtensionMethods.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;

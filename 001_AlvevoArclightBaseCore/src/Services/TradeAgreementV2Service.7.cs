@@ -9,12 +9,8 @@ using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
-using Alvevo.SharedLibrary.Extensions;
-using Alvevo.SharedLibrary.Models.Site;
-using TinyIoC;
 using WpUser = Alvevo.Arclight.Base.Core.Models.WordPress.WpUser;
 
 namespace Alvevo.Arclight.Base.Core.Services

@@ -13,7 +13,6 @@ using Alvevo.SharedLibrary.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Services.Localization;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary;
 
 namespace Alvevo.Arclight.Base.Core.Services
@@ -295,6 +294,45 @@ namespace Alvevo.Arclight.Base.Core.Services
                 ))
             {
                 _orderRepository.UpsertOrder(_session.Supplier, document);
+            }
+        }
+        /// <summary>
+        /// Sends the order to the cloud (an update only when allowed and the order already has an id) and
+        /// keeps the returned copy locally. Without a connection the order is kept as pending only when
+        /// asked to, through the same path as OfflineInsertOrderAsync.
+        /// </summary>
+        public async Task<TransactionResult<WpOrder>> PlaceOrderAsync(WpOrder order, bool shouldCreatePendingOrder = false, bool isExistingOrderUpdateEnabled = false, CartParameter cartParameter = null)
+        {
+            try
+            {
+                if (!await _cart.AnnotateLongtitudeAndLatitudeAsync(order, true))
+                {
+                    return TransactionResult<WpOrder>.GetFailedTransactionResult(new DeviceLocationException());
+                }
+
+                _cart.AnnotateActionOwner(order);
+                _cart.AnnotateDocumentDate(order, false);
+
+                var placedOrder = isExistingOrderUpdateEnabled && order.Id > 0
+                    ? await _fetch.PostUpdateOrderAsync(_session.Supplier, order)
+                    : await _fetch.PostCreateOrderAsync(_session.Supplier, order);
+
+                _orderRepository.UpsertOrder(_session.Supplier, placedOrder);
+                return TransactionResult<WpOrder>.GetSuccessfulTransactionResult(placedOrder);
+            }
+            catch (Exception ex) when (ex.IsWebException())
+            {
+                if (shouldCreatePendingOrder)
+                {
+                    return await OfflineInsertOrderAsync(order, isExistingOrderUpdateEnabled, cartParameter);
+                }
+
+                return TransactionResult<WpOrder>.GetFailedDueToInternetTransactionResult(ex, order);
+            }
+            catch (Exception ex)
+            {
+                _appCenter.TrackError(ex);
+                return TransactionResult<WpOrder>.GetFailedTransactionResult(ex, order);
             }
         }
     }

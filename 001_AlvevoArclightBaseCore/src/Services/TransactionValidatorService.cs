@@ -1,7 +1,6 @@
 using System;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
-using Alvevo.Arclight.Base.Core.Models.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services.Validators;
 using Alvevo.Arclight.Base.Core.Models.Laravel;

@@ -45,7 +45,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         public async Task ScanContinuouslyAsync(Action<string> resultHandler)
         {
-            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanContinuously, resultHandler);
+            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanContinuously, resultHandler, isScanningCoupon: false, cartName: null);
             await _navigation.Navigate<ZxingBarcodeScannerViewModel, ZxingBarcodeScannerParameter>(parameters);
         }
 
@@ -53,9 +53,9 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// Returns the result the scanner view model closes with. isForCoupon is passed through to
         /// that view model.
         /// </summary>
-        public async Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon)
+        public async Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon = false)
         {
-            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, isForCoupon: isForCoupon);
+            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, resultHandler: null, isScanningCoupon: isForCoupon, cartName: null);
             return await _navigation.Navigate<ZxingBarcodeScannerViewModel, ZxingBarcodeScannerParameter, ScannedBarcodeResult>(parameters);
         }
 
@@ -65,7 +65,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         public async Task<ScannedBarcodeResult> ScanOnceAsync(string cartName)
         {
-            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, cartName: cartName);
+            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, cartName: cartName, resultHandler: null, isScanningCoupon: false);
             return await _navigation.Navigate<ZxingBarcodeScannerViewModel, ZxingBarcodeScannerParameter, ScannedBarcodeResult>(parameters);
         }
 
@@ -75,8 +75,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         public async Task<ScannedBarcodeResult> ScanOnceAsync(bool isForCoupon, int delayBetweenAnalyzingFramesValue, int initialDelayBeforeAnalyzingFramesValue)
         {
-            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, 
-                                                                                                isForCoupon: isForCoupon)
+            ZxingBarcodeScannerParameter parameters = new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, resultHandler: null, isScanningCoupon: isForCoupon, cartName: null)
             {
                 DelayBetweenAnalyzingFramesEntry = delayBetweenAnalyzingFramesValue,
                 InitialDelayBeforeAnalyzingFrames = initialDelayBeforeAnalyzingFramesValue

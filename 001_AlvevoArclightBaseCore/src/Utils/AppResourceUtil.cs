@@ -16,7 +16,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         public static string GetResxNameByValue(string textInCurrentCulture)
         {
             var englishResxKey = AppResource.ResourceManager
-                .GetResourceSet(Thread.CurrentThread.CurrentCulture, isParent: true, createIfNotExists: true)
+                .GetResourceSet(Thread.CurrentThread.CurrentCulture, createIfNotExists: true, tryParents: true)
                 .OfType<System.Collections.DictionaryEntry>()
                 .Where(entry => entry.Value.ToString() == textInCurrentCulture)
                 .FirstOrDefault().Key?.ToString();
@@ -33,7 +33,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
             }
 
             var translatedValue = AppResource.ResourceManager
-                .GetResourceSet(new CultureInfo(toCultureName), isParent: true, createIfNotExists: true)
+                .GetResourceSet(new CultureInfo(toCultureName), createIfNotExists: true, tryParents: true)
                 .OfType<System.Collections.DictionaryEntry>().FirstOrDefault(entry => entry.Key.ToString() == nameInResx);
 
             // A default DictionaryEntry has a null Key, which marks a missing key in the target
@@ -51,7 +51,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// Returns the input unchanged when it is null or empty, or when it has no resource to
         /// translate from.
         /// </summary>
-        public static string TranslateToAmericanEnglishIfPossible(string textInCurrentCulture)
+        public static string TranslateToAmericanEnglishIfPossible(this string textInCurrentCulture)
         {
             // we don't want to translate anything that's empty
             if (textInCurrentCulture.IsNullOrEmpty())

@@ -37,20 +37,20 @@ namespace Alvevo.Arclight.Base.Core.Utils
             return GetFirstDayOfWeek(value).AddDays(6);
         }
 
-        public static bool IsWithinThisMonth(DateTime value)
+        public static bool IsWithinThisMonth(this DateTime value)
         {
             // Only the dates are compared, so times of day never push a value out of range.
             return value.Date >= DateTimeUtil.GetFirstDayOfMonth(DateTime.Today)
                 && value.Date <= DateTimeUtil.GetLastDayOfMonth(DateTime.Today);
         }
 
-        public static bool IsWithinThisWeek(DateTime value)
+        public static bool IsWithinThisWeek(this DateTime value)
         {
             return value.Date >= DateTimeUtil.GetFirstDayOfWeek(DateTime.Today)
                 && value.Date <= DateTimeUtil.GetLastDayOfWeek(DateTime.Today);
         }
 
-        public static string GetDateString(DateTime value, bool isFormal = false)
+        public static string GetDateString(this DateTime value, bool isFormal = false)
         {
             // Treats the input as UTC or unspecified before converting to local time, so labels
             // follow the device's local day.

@@ -1,12 +1,8 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Payload.Requests;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Payload.Responses;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Tasks.Results;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.ViewModels.Interactions;
 using Humanizer;
 using Newtonsoft.Json;
 using Polly;

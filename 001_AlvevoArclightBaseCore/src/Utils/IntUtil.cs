@@ -5,7 +5,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// <summary>
         /// Null, malformed and overflowing input all return defaultValue.
         /// </summary>
-        public static int ParseOrDefault(string value, int defaultValue = 0)
+        public static int ParseOrDefault(this string value, int defaultValue = 0)
         {
             if (value == null)
             {

@@ -13,7 +13,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// 税抜・・・単純な商品価格
         /// 税込・・・税込み表示を行うと購入時の金額など
         /// </summary>
-        public static decimal GetTaxExclusivePrice(decimal taxInclusivePrice, decimal taxRate)
+        public static decimal GetTaxExclusivePrice(this decimal taxInclusivePrice, decimal taxRate)
         {
             // Inverse of GetTaxInclusivePrice with no rounding, e.g. 110 at rate 0.1 gives 100.
             // taxRate is a fraction, not a percent. A rate of -1 divides by zero and throws
@@ -38,7 +38,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// 税抜・・・単純な商品価格
         /// 税込・・・消費税分が追加された金額
         /// </summary>
-        public static decimal GetTaxInclusivePrice(decimal taxExclusivePrice, decimal taxRate)
+        public static decimal GetTaxInclusivePrice(this decimal taxExclusivePrice, decimal taxRate)
         {
             var result = taxExclusivePrice * (1 + taxRate);
             return result;

@@ -16,13 +16,10 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
-using Alvevo.Arclight.Base.Core.ViewModels.Dialog;
-using Alvevo.Arclight.Base.Core.ViewModels.Params;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using DynamicData;
 using Humanizer;
 using Xamarin.Forms;
-using BaseExtension = Alvevo.Arclight.Base.Core.ExtensionMethods.BaseExtension;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -109,6 +106,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string _documentLevelIncotermType;
         public string DocumentLevelIncotermType
         {
             get => _documentLevelIncotermType;
@@ -127,6 +125,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string _documentLevelIncotermFrom;
         public string DocumentLevelIncotermFrom
         {
             get => _documentLevelIncotermFrom;
@@ -143,6 +142,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string _documentLevelIncotermTo;
         public string DocumentLevelIncotermTo
         {
             get => _documentLevelIncotermTo;
@@ -282,7 +282,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Fetch order from API then refresh products in local DB to get missing new images if any.
                 RunInBackground(async () =>
                 {
-                    await FetchOrderFromApi();
+                    await _orderRepository.FetchAndCacheOrderAsync(Session.Supplier, order.Id);
                     await FetchAndCacheTaxesIfNeededAsync();
 
                     // A line item without a product id maps to 0 here, and Distinct collapses
@@ -483,15 +483,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                WpProduct? product = _productRepository.GetProductById(Session.Supplier, item.ProductId.Value);
+                WpProduct? product = _productRepository.GetProduct(Session.Supplier, item.ProductId.Value);
                 if (product == null || item.Quantity == 0)
                 {
                     return;
                 }
 
                 IList<WpBranch>? branches = _branchRepository.GetBranches(CurrentSupplier);
-                var cartItemParam = new CartItemParameter(Session.Supplier, product, Mode, item.Quantity, item.PriceRange, item.FreeQuantity, item.ChildItems, branches, false);
-                await CoreMethods.PushViewModel<CartItemViewModel, CartItemParameter>(cartItemParam);
+                var cartItemParam = new ItemDetailsParameter { Product = product, Mode = Mode };
+                await Navigation.Navigate<ItemDetailsViewModel, ItemDetailsParameter>(cartItemParam);
             });
         }
 
@@ -624,7 +624,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             try
             {
-                return await PlaceOrderForNonMinimumStockHoldingAsync();
+                return await PlaceOrderAsync();
             }
             catch (Exception ex)
             {
@@ -633,5 +633,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             return false;
         }
+
+        // Taxes come with the site meta synced on entering the company in this version, so there is
+        // nothing extra to fetch here.
+        private Task FetchAndCacheTaxesIfNeededAsync() => Task.CompletedTask;
+
+        // Guards OnSelectingItem against a second tap while its navigation is still running.
+        private NavigationState _navigationState;
+        private NavigationState NavigationState { get => _navigationState; set => _navigationState = value; }
     }
+
+    // The states OrderViewModel.NavigationState moves through while OnSelectingItem navigates.
+    internal enum NavigationState { None, InProgress }
 }

@@ -1350,11 +1350,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // The frequently purchased pseudo-category is offered only on the root page,
                     // when the setting enables it and a customer is selected.
                     var shouldIncludeFrequentlyPurchasedCategory = IsTopMostLevelCatalogPage && Settings.CloudSettings.SettingsCatalog.EnableFrequentlyPurchasedProducts && selectedUser != null;
-                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryIdFilter.Value, shouldIncludeFrequentlyPurchasedCategory: shouldIncludeFrequentlyPurchasedCategory);
+                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryIdFilter.Value);
                     foreach (var itemVm in ConvertToItemViewModelsAndSort(categories, selectedUser))
                         items.Add(itemVm);
 
-                    var catalogItems = new List<ICatalogItemViewModel>();
+                    IList<ICatalogItemViewModel> catalogItems = new List<ICatalogItemViewModel>();
                     if (IsFrequentlyPurchasedProductPage)
                     {
                         var products = ProductRepository.GetFrequentlyPurchasedProducts(CurrentSupplier, selectedUser?.Id);
@@ -1430,7 +1430,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (categoryIdFilter != null)
                 {
                     var shouldIncludeFrequentlyPurchasedCategory = IsTopMostLevelCatalogPage && Settings.CloudSettings.SettingsCatalog.EnableFrequentlyPurchasedProducts && selectedUser != null;
-                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryIdFilter.Value, shouldIncludeFrequentlyPurchasedCategory: shouldIncludeFrequentlyPurchasedCategory);
+                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryIdFilter.Value);
                     var categoryVm = ConvertToItemViewModelsAndSort(categories, selectedUser);
                     l.AddRange(categoryVm);
 
@@ -1471,7 +1471,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     var shouldIncludeFrequentlyPurchasedCategory = false;
                     // Search ignores existing category visibility records and never adds the
                     // frequently purchased category. A null categoryId becomes 0, the root.
-                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryId.GetValueOrDefault(), searchText: SearchText, shouldIgnoreExistingCategoryVisibilityRecord: true, shouldIncludeFrequentlyPurchasedCategory: shouldIncludeFrequentlyPurchasedCategory);
+                    var categories = ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, categoryId.GetValueOrDefault(), filterText: SearchText);
                     var categoryVm = ConvertToItemViewModelsAndSort(categories, selectedUser);
                     l.AddRange(categoryVm);
 
@@ -1548,7 +1548,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // With full-text search the search index is updated incrementally. Otherwise the
             // category tree is refetched.
             if (IsFullTextSearch)
-                tasks.Add(LuceneService.UpdateIndexAsync(Session.Supplier, fromScratch: false));
+                tasks.Add(LuceneService.UpdateIndexAsync(Session.Supplier));
             else
                 tasks.Add(ProductRepository.FetchAndCacheCategoriesAsync(CurrentSupplier, isForced: true));
 
@@ -1788,7 +1788,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RunInBackground(() =>
                 {
                     UpdateItems();
-                }, shouldUpdateLoadingState: true);
+                });
             }
 
             IsSearchVisible = !IsSearchVisible;
@@ -1930,7 +1930,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             await EnsureSingleNavigationAsync(async () =>
             {
-                var selectedCustomer = await Navigation.GoToCustomersPageAsync(pageType: NorroVoEnum.None);
+                var selectedCustomer = await Navigation.GoToCustomersPageAsync();
                 // Picking the customer who is already selected, or cancelling, changes nothing.
                 if (selectedCustomer != null && SelectedUser.User?.Id != selectedCustomer.Id)
                 {
@@ -2031,7 +2031,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private void UpdateUserInCart(WpUser customer)
         {
-            Cart.UpdateCartCustomer(customer, CartName, updateBillingAddress: true, updateShippingAddress: false, updateSetting: true);
+            Cart.UpdateCartCustomer(customer, CartName);
         }
 
         /// <summary>
@@ -2201,12 +2201,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             if (SelectedShippingMethodOption == ShippingMethodOption.Delivery)
             {
-                Cart.UpdateAllShippingAndInsuranceRelatedDetails(CartName, isManuallyChosenByUser: false, shippingAddress: Session?.SelectedCustomer?.BillingAddress,
+                Cart.UpdateAllShippingAndInsuranceRelatedDetails(CartName, address: Session?.SelectedCustomer?.BillingAddress,
                     shippingMethodOption: ShippingMethodOption.Delivery, shippingLines: ShippingLines, insuranceLines: InsuranceLines);
             }
             else
             {
-                Cart.UpdateAllShippingAndInsuranceRelatedDetails(CartName, isManuallyChosenByUser: false, shippingAddress: null, 
+                Cart.UpdateAllShippingAndInsuranceRelatedDetails(CartName, address: null, 
                     shippingMethodOption: ShippingMethodOption.SelfPickUp, shippingLines: ShippingLines, insuranceLines: InsuranceLines);
             }
 

@@ -2,7 +2,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -314,7 +313,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             OnChanged(inventoryOrderLineItemViewModel, () => inventoryOrderLineItemViewModel.Quantity, () =>
            {
                ValidateStockQuantities();
-           }, delayUpdate: false);
+           });
 
             // The cast through object only succeeds when TLineItem is exactly
             // InventoryOrderLineItemViewModel; subclasses using a derived line type must override
@@ -408,7 +407,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     FromLocation = FromBranch,
                     ToLocation = ToBranch,
-                    Location = IsStockInOperation ? LocationOperations.Destination : LocationOperations.Source,
+                    Location = IsStockInOperation ? LocationOperations.ToLocation : LocationOperations.FromLocation,
                     LocationType = LocationType,
                     Mode = InitialParameter.Mode
                 };

@@ -8,7 +8,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     /// Screen base whose start value arrives through Prepare and is written to the bundle as JSON,
     /// so it can be restored after the process is recreated.
     /// </summary>
-    public abstract class BaseViewModel<TParameter> : BaseViewModel, IMvxViewModel<TParameter>
+    public abstract partial class BaseViewModel<TParameter> : BaseViewModel, IMvxViewModel<TParameter>
     {
         TParameter initialParameter;
         public TParameter InitialParameter

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Essential;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using PhoneNumbers;
@@ -31,7 +30,7 @@ using System.Collections;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
-    public abstract class BaseViewModel : MvxViewModel, IBaseViewModel
+    public abstract partial class BaseViewModel : MvxViewModel, IBaseViewModel
     {
         protected readonly IDataClearanceService DataClearance;
         private string _announcementText;
@@ -818,10 +817,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
+        /// Watches one of this view model's own properties; see the overload taking the object to watch.
+        /// </summary>
+        public IDisposable OnChanged<T>(Expression<Func<T>> property, Action action, bool toRunImmediately = false)
+            => OnChanged(this, property, action, toRunImmediately);
+
+        /// <summary>
         /// Invokes the action each time the named property of obj raises PropertyChanged. The
         /// caller must dispose the result to detach the handler. A null obj never fires.
         /// </summary>
-        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately)
+        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately = false)
         {
             if (toRunImmediately)
             {
@@ -850,7 +855,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// within the given span. Throttle calls the action on a scheduler thread, not the UI
         /// thread.
         /// </summary>
-        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, TimeSpan throttleTimeSpan,bool toRunImmediately)
+        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, TimeSpan throttleTimeSpan,bool toRunImmediately = false)
         {
             if (toRunImmediately)
             {
@@ -878,7 +883,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <summary>
         /// Every CollectionChanged event runs the action, whatever kind of change it is.
         /// </summary>
-        public IDisposable OnCollectionChanged(INotifyCollectionChanged collection, Action action, bool toRunImmediately)
+        public IDisposable OnCollectionChanged(INotifyCollectionChanged collection, Action action, bool toRunImmediately = false)
         {
             if (toRunImmediately)
             {
@@ -1454,7 +1459,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 PrintingService.PrintDebugInfo($"todo: debug: CheckConcurrentLoginAsync(): currentUserId;[{currentUserId}], currentUserEmail:[{currentUserEmail}], deviceId:[{deviceId}]");
                 
-                Settings.IsCloudVersion2(settings: Settings.CloudSettings);
+                Settings.IsCloudVersion2(Settings.CloudSettings);
 
                 var curtomerUser = await FetchService.GetUserAsync(currentSupplier, currentUserEmail, false);
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Analytics;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -15,15 +14,11 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.SharedLibrary.Models;
-using Alvevo.Arclight.Base.Core.Common.Extensions;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Humanizer;
-using Alvevo.Arclight.Base.Core.Views.Overlays;
 using System.Collections.ObjectModel;
 using Alvevo.Arclight.Base.Core.Models;
-using Alvevo.Arclight.Base.Core.Common.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Adapters.Plugins.Apis.Converters.OrderValidation;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -1,21 +1,16 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Dbos;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Lucene;
-using Alvevo.Arclight.Base.Core.Models.Rest.Requests;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
-using Alvevo.Arclight.Base.Core.Properties;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
-using Alvevo.Arclight.Base.Core.ViewModels.Validations;
 using Alvevo.SharedLibrary.Utils;
 using FFImageLoading;
 using Humanizer;
@@ -443,7 +438,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 wpOrder.ToOverwriteLineItems = ToOverwriteLineItemsInEditMode;
                 // CreatedBy is cleared before the edited order is sent.
                 wpOrder.CreatedBy = null;
-                var result = await _transaction.PlaceOrderAsync(wpOrder, toSaveInvoice: true, isEditMode: IsEditMode, parameter: InitialParameter);
+                var result = await _transaction.PlaceOrderAsync(wpOrder, isExistingOrderUpdateEnabled: IsEditMode, cartParameter: InitialParameter);
                 // The format string for the success message takes the order id as {0}.
                 await HandleTransactionResultAsync(result, AppResource.OrderUpdatedSuccessful, AppResource.OrderPlacingFailedDueToInternetMessage);
             });

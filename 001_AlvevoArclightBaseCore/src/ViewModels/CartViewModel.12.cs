@@ -1,17 +1,12 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.DtPoco;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Events.EventArgs;
-using Alvevo.Arclight.Base.Core.Exceptions.ModelExceptions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.HelpersModule;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using DeepCloner;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using System;
@@ -19,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using ViewState = global::Alvevo.Arclight.Base.Core.Enums.ViewState;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -304,7 +300,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 		private void UpdateViewState()
 		{
-			ViewState = Items.Any() ? ViewState.HasData : ViewState.Empty;
+			ViewState = Items.Any() ? ViewState.None : ViewState.Empty;
 		}
 
 		/// <summary>

@@ -6,28 +6,20 @@ using System.Linq.Expressions;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Deliveries;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Messengers;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Engagement;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Loyalty;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.ProductPriceHistory;
-using Alvevo.Arclight.Base.Core.Models.Design.Types;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Promotions;
-using Alvevo.Arclight.Base.Core.Services.Promotions.PromotionRule;
 using Alvevo.Arclight.Base.Core.Services.ProductPriceHistory;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.Services.Promotions.PromotionRule.PromotionCouponService;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -62,7 +54,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private bool isAbsoluteCouponDiscountType(WpCouponLineItem coupon)
         {
-            if (_coupon.GetCouponDiscountType(coupon.Coupon) == CouponDiscountType.AbsoluteTotal)
+            if (_coupon.GetCouponDiscountType(coupon.Coupon) == CouponDiscountType.FixedCart)
             {
                 return true;
             }
@@ -106,7 +98,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // An absolute-total coupon is deducted once from the whole order, while every
                 // other type is spread over the line items.
-                if (_coupon.GetCouponDiscountType(coupon) == CouponDiscountType.AbsoluteTotal)
+                if (_coupon.GetCouponDiscountType(coupon) == CouponDiscountType.FixedCart)
                 {
                     couponVm.CouponDeductionAmount = coupon.Amount;
                     ApplyAbsoluteCouponOnDocumentLevel(couponVm);
@@ -233,7 +225,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // Reloading prices from the database clears every coupon effect, so each remaining
                 // coupon is reapplied from scratch.
-                UpdateItems(shouldUpdatePriceFromDatabase: true);
+                UpdateItems();
                 foreach (var coupon in AppliedCoupons)
                     ApplyCouponOnAllCartItems(coupon);
 
@@ -297,7 +289,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void ApplyCouponOnAllCartItems(CouponItemViewModel coupon, bool isInitializingCoupons = false)
         {
             // Absolute-total coupons never change line items and are handled at document level.
-            if (_coupon.GetCouponDiscountType(coupon.Coupon) == CouponDiscountType.AbsoluteTotal)
+            if (_coupon.GetCouponDiscountType(coupon.Coupon) == CouponDiscountType.FixedCart)
             {
                 return;
             }
@@ -311,7 +303,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             bool isInitializing = false,
             List<CartItemViewModel> cartItemsBasedOnRestriction = null)
         {
-            if (_coupon.GetCouponDiscountType(couponVm.Coupon) == CouponDiscountType.AbsoluteTotal)
+            if (_coupon.GetCouponDiscountType(couponVm.Coupon) == CouponDiscountType.FixedCart)
             {
                 return;
             }

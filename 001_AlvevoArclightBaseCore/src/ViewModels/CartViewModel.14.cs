@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.ProductPriceHistory;
@@ -104,7 +103,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // The cart is saved only when asked, so a plain display refresh does not overwrite the
             // stored branch.
             if (forceSaveToLocalDb)
-                _cart.UpdateCartFromBranchId(branch.Id.Value, CartName);
+                _cart.UpdateCartFromBranchId(branch.Id, CartName);
         }
 
         private void GetToBranch(string selectedDocumentType, bool forceSaveToLocalDb = false)
@@ -118,7 +117,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             ToBranch = branch?.Name;
             if (forceSaveToLocalDb)
-                _cart.UpdateCartToBranchId(branch.Id.Value, CartName);
+                _cart.UpdateCartToBranchId(branch.Id, CartName);
         }
         public async Task RaiseSelectedCustomerPropertyAsync()
         {
@@ -139,7 +138,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             if (!EnableCartReload) return; //Do not reload document cart
 
-            var cartItems = GetCartItems(withChildItems: true);
+            var cartItems = GetCartItems();
             IList<int> updatedItemIds = new List<int>();
             foreach (var cartItem in cartItems)
             {
@@ -438,7 +437,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             // Only top-level lines are rebuilt. Child lines are expected to be rebuilt through
             // their parent.
-            var cartItems = GetCartItems(withChildItems: true).Where(i => !i.IsChild);
+            var cartItems = GetCartItems().Where(i => !i.IsChild);
             var branchId = GetBranchId();
             var user = Session.SelectedCustomer;
 
@@ -459,7 +458,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // Products are fetched once for all lines and passed into each rebuild, avoiding one
             // lookup per line. The list is null when the cart has no top-level lines.
-            var products = rawProductIds.IsNullOrEmpty() ? null : _productRepository.GetProducts(CurrentSupplier, rawProductIds, withVariations: true, variationIds);
+            var products = rawProductIds.IsNullOrEmpty() ? null : _productRepository.GetProducts(CurrentSupplier, rawProductIds);
             var cart = _cart.GetCartFromLocalDatabase(CartName);
 
             foreach (var cartItem in cartItems)
@@ -490,7 +489,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 var updatedItemViewModel = ToCartItemViewModel(cartItem, user, branchId,
-                    rebuildCart: userChanged, products, cart, variationIds, incotermSelected, isPriceRebuildDisabled);
+                    shouldRebuild: userChanged, products, cart, variationIds, incotermSelected, isPriceRebuildDisabled);
 
                 _productPriceHistoryService.InitializeRequiredProductPriceHistory(updatedItemViewModel);
                 _lineItemPriceExecutor.UpdateIsPriceApprovalNeeded(updatedItemViewModel, SelectedDocumentType);

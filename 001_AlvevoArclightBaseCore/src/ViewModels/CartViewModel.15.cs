@@ -5,7 +5,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.Print;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.ViewModels;
 using MvvmCross.Binding.BindingContext;
@@ -20,10 +19,8 @@ using Newtonsoft.Json;
 using MoreLinq;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Enums;
 using Acr.UserDialogs;
 using System;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Responses;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -142,7 +139,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (IsTradeAgreementV2Enabled)
             {
                 UpdateAllCartLineItemsInformation(
-                    customerToExclude: null,
+                    cartItem: null,
                     isSubscriptionDisabled: isSubscriptionDisabled
                 );
             }
@@ -375,6 +372,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<KeyValuePair<int, string>> _branches;
         public IList<KeyValuePair<int, string>> Branches
         {
             get => _branches;
@@ -391,6 +389,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private EditSalesReturnCartItemViewModel _selectedSalesReturnCartLineItem;
         public EditSalesReturnCartItemViewModel SelectedSalesReturnCartLineItem
         {
             get => _selectedSalesReturnCartLineItem;
@@ -404,6 +403,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private CartItemViewModel _currentCartItemViewModel;
         public CartItemViewModel CurrentCartItemViewModel
         {
             get => _currentCartItemViewModel;
@@ -517,10 +517,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // The edited line is passed as the item to exclude from the refresh of all
                     // cart lines.
                     UpdateAllCartLineItemsInformation(
-                        customerToExclude: cartItemViewModel,
-                        isSubscriptionDisabled: false,
-                        isPriceRelatedInformationDisabled: isPriceRelatedInformationDisabled
-                    );
+                        cartItem: cartItemViewModel,
+                        isSubscriptionDisabled: false);
                 }
                 else
                 {
@@ -583,8 +581,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         CanViewPrice,
                         SalesReturnValidationMode,
                         cartItemViewModel,
-                        isNotDirectB2CValdationMode: false,
-                        priceEditorConsumer: this
+                        
+                        parent: this
                     );
         }
 
@@ -651,6 +649,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
             });
 
+        private EditCartItemViewModel _selectedCartLineItem;
         public EditCartItemViewModel SelectedCartLineItem
         {
             get => _selectedCartLineItem;

@@ -6,11 +6,13 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CartItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Xamarin.Forms;
+using DeliveryAddressItemViewModel = global::Alvevo.Arclight.Base.Core.ItemViewModels.CartItemViewModels.DeliveryAddressItemViewModel;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel
     {
+        private DeliveryAddressItemViewModel gqz;
         public DeliveryAddressItemViewModel SelectedAddressItem
         {
             get => gqz;
@@ -29,6 +31,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<DeliveryAddressItemViewModel> gra;
         public ObservableCollection<DeliveryAddressItemViewModel> DeliveryAddresses
         {
             get => gra;
@@ -217,11 +220,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 _cart,
                 _tradeAgreement,
                 Session.CurrentUser,
-                lineItem: cartItemViewModel.CartLineItem,
-                deliveryAddresses: DeliveryAddresses,
-                isLineItemShippingAddressEditable: IsLineItemShippingAddressEditable,
-                canViewUnitPrice: CanViewPrice,
-                nextCartItemViewModelForComputation: cartItemViewModel,
+                cartLineItem: cartItemViewModel.CartLineItem,
+                deliveryAddresses: DeliveryAddresses.ToList<global::Alvevo.Arclight.Base.Core.ItemViewModels.DeliveryAddressItemViewModel>(),
+                canEditLineItemDeliveryAddress: IsLineItemShippingAddressEditable,
+                canViewPrice: CanViewPrice,
+                cartItemViewModel: cartItemViewModel,
                 cartName: CartName);
         }
 

@@ -6,32 +6,13 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Events;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.ItemViewModels.AddUser;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Task;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.WordPress.RoleMgt;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Alvevo;
-using Alvevo.Arclight.Base.Core.Services.Chrome;
-using Alvevo.Arclight.Base.Core.Services.Chrome.Alvevo;
-using Alvevo.Arclight.Base.Core.Services.Chrome.Alvevo.OrderIntegrityServices;
-using Alvevo.Arclight.Base.Core.Services.Endpoints;
-using Alvevo.Arclight.Base.Core.Services.LocalDatabase;
-using Alvevo.Arclight.Base.Core.Services.ProductInventoryAllocations;
-using Alvevo.Arclight.Base.Core.Services.ReceivedInvoice;
-using Alvevo.Arclight.Base.Core.Services.UI;
-using Alvevo.Arclight.Base.Core.Services.WordPress;
-using Alvevo.Arclight.Base.Core.ViewModels.OrderIntegrity;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
-using Alvevo.SharedLibrary.Enums;
-using Alvevo.SharedLibrary.Properties;
-using Essential.Logger;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -41,15 +22,7 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using MoreLinq.Extensions;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.SellingCloudEventModels;
-using Alvevo.Arclight.Base.Core.Models.CloudEvent;
-using Alvevo.Arclight.Base.Core.Models.Woocommerce.WooSyncJson;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Services.Endpoints.SellingCloudEvent;
-using Alvevo.Arclight.Base.Core.Services.ProductInventoryAllocations.AutoMinimizeOverSelling;
-using Alvevo.Arclight.Base.Core.Services.WordPress.Filters;
-using Alvevo.Arclight.Base.Core.Services.WordPress.SellingCloudEvents;
-using Alvevo.Arclight.Base.Core.Services.Alvevo.CommandIntegrationServices;
 using Alvevo.Arclight.Base.Core.Models;
 using Microsoft.AppCenter.Crashes;
 using Task = System.Threading.Tasks.Task;
@@ -85,13 +58,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // Add-ons are rebuilt for the new status and document type;
             // SaveCheckoutAddonThenValidateOrderViaApi below saves this new set.
             CheckoutAddOns = _checkoutAddonService.InitializeForCart(CartName, InitialCartStatusSlug, SelectedDocumentType);
-            GetFromBranch(SelectedDocumentType, bypassAskRememberMe: true);
+            GetFromBranch(SelectedDocumentType);
             UpdateItems();
             SaveCheckoutAddonThenValidateOrderViaApi();
             UpdateCartUiState();
             // GetFromBranch runs a second time after items are rebuilt and the UI state is
             // refreshed; both calls skip the remember-me prompt.
-            GetFromBranch(SelectedDocumentType, bypassAskRememberMe: true);
+            GetFromBranch(SelectedDocumentType);
             RaisePropertyChanged(() => IsMultiPaymentMethodsEnabled);
             RaisePropertyChanged(() => IsInvoiceCartMode);
             RaisePropertyChanged(() => IsNormalCartMode);
@@ -121,7 +94,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RaisePropertyChanged(() => HasPaymentMethod);
 
             // single payment method
-            _cart.UpdateCartPaymentMethod(paymentMethod: PaymentMethod, paymentMethodValueDate: PaymentValueDate,
+            _cart.UpdateCartPaymentMethod(paymentMethods: null, paymentMethod: PaymentMethod, paymentValueDate: PaymentValueDate,
                 cartName: CartName);
             SaveCheckoutAddonThenValidateOrderViaApi();
         }
@@ -153,7 +126,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 FetchAndCacheOutstandingInvoicesForSelectedUser();
                 // SelectedUser may be null here; the null-conditional passes a null customer to
                 // the cart.
-                _cart.UpdateCartCustomer(customer: SelectedUser?.User, cartName: CartName, isStrict: true);
+                _cart.UpdateCartCustomer(user: SelectedUser?.User, cartName: CartName, forceSetCustomer: true);
             }
 
             InitializeDefaultIncoterm();
@@ -163,8 +136,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // _updateLock.
             lock (_updateLock)
             {
-                UpdateItems(isForceRebuildFinalCartItem: IsRebuildForced,
-                    shouldRecalculateWithCurrencyRates: true);
+                UpdateItems(forceRebuild: IsRebuildForced);
             }
 
             // Prices must be recomputed for the new customer before coupons are applied, because
@@ -187,8 +159,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // Shipping and insurance depend on the delivery address chosen above, so they are
             // refreshed after it and before the total is recalculated.
             await UpdateShippingInsuranceRelatedDetailsAsync();
-            UpdateTotalAfterDiscount(shouldSkipInvokeChanges: true);
-            UpdateShippingMethodProgressUi(shouldHideIt: false);
+            UpdateTotalAfterDiscount();
+            UpdateShippingMethodProgressUi();
             SaveCheckoutAddonThenValidateOrderViaApi();
             UpdateCartUiState();
             // Item change subscriptions are set up only after the items have been rebuilt.
@@ -205,7 +177,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (!IsEditMode)
             {
                 FetchAndCacheOutstandingInvoicesForSelectedUser();
-                _cart.UpdateCartCustomer(customer: SelectedUser.User, cartName: CartName, isStrict: true);
+                _cart.UpdateCartCustomer(user: SelectedUser.User, cartName: CartName, forceSetCustomer: true);
             }
 
             UpdateItemsSalesReturn(false);
@@ -232,18 +204,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             await UpdateSelectedShippingLinesAsync();
             _cart.UpdateShippingAddress(DeliveryWpAddress, CartName);
             _cart.UpdateAllShippingAndInsuranceRelatedDetails(cartName: CartName,
-                shippingAddress: DeliveryWpAddress,
+                address: DeliveryWpAddress,
                 shippingMethodOption: SelectedShippingMethodOption,
                 shippingLines: CartShippingLines,
-                insuranceLines: InsuranceLines,
-                shouldSkipInsuranceEffect: null,
-                shouldValidateShippingMethodBeforeInsurance: false,
-                fromProvider: null);
+                insuranceLines: InsuranceLines);
             // Reads back the details just saved so the insurance and shipping values on screen
             // match the cart.
             await UpdateShippingInsuranceRelatedDetailsAsync();
-            UpdateTotalAfterDiscount(shouldSkipInvokeChanges: true);
-            UpdateShippingMethodProgressUi(shouldHideIt: false);
+            UpdateTotalAfterDiscount();
+            UpdateShippingMethodProgressUi();
             SaveCheckoutAddonThenValidateOrderViaApi();
             UpdateCartUiState();
             IsSelectedDeliveryAddressPressed = false;
@@ -271,8 +240,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 await UpdateShippingInsuranceRelatedDetailsAsync();
             });
             InsuranceLines = _cart.GetInsuranceLines(CartName);
-            UpdateShippingMethodProgressUi(shouldHideIt: false);
-            UpdateTotalAfterDiscount(shouldSkipInvokeChanges: true);
+            UpdateShippingMethodProgressUi();
+            UpdateTotalAfterDiscount();
             SaveCheckoutAddonThenValidateOrderViaApi();
             UpdateCartUiState();
         }
@@ -285,20 +254,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             _cart.UpdateShippingAddress(DeliveryWpAddress, CartName);
             _cart.UpdateAllShippingAndInsuranceRelatedDetails(cartName: CartName,
-                shippingAddress: DeliveryWpAddress,
+                address: DeliveryWpAddress,
                 shippingMethodOption: SelectedShippingMethodOption,
                 shippingLines: CartShippingLines,
-                insuranceLines: InsuranceLines,
-                shouldSkipInsuranceEffect: null,
-                shouldValidateShippingMethodBeforeInsurance: false,
-                fromProvider: SelectedShippingLineOption);
+                insuranceLines: InsuranceLines);
             await UpdateSelectedShippingLinesAsync();
             CartPickupDetails = GetPickupDateTime();
             InsuranceLines = _cart.GetInsuranceLines(CartName);
-            UpdateTotalAfterDiscount(shouldSkipInvokeChanges: true);
+            UpdateTotalAfterDiscount();
             // The shipping method progress UI is hidden here, whereas the address and line
             // handlers show it.
-            UpdateShippingMethodProgressUi(shouldHideIt: true);
+            UpdateShippingMethodProgressUi();
             SaveCheckoutAddonThenValidateOrderViaApi();
             UpdateCartUiState();
         }

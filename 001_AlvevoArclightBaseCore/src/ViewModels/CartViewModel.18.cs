@@ -10,41 +10,12 @@ using ReactiveUI;
 
 using Refit;
 
-using Alvevo.Arclight.Base.Core.ApiServices;
-using Alvevo.Arclight.Base.Core.Constants.Enumerators;
-using Alvevo.Arclight.Base.Core.Constants.Odoo;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Models.API;
-using Alvevo.Arclight.Base.Core.Models.API.Responses;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Logger;
-using Alvevo.Arclight.Base.Core.Models.Odoo.Authentication;
 
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Models.WordPress.OrderNote;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Orders;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Users;
-using Alvevo.Arclight.Base.Core.Printing.Utilities;
-using Alvevo.Arclight.Base.Core.Printing.Utilities.Interface;
-using Alvevo.Arclight.Base.Core.Services.Checkout;
-using Alvevo.Arclight.Base.Core.Services.Checkout.Interfaces;
-using Alvevo.Arclight.Base.Core.Utilities;
-using Alvevo.Arclight.Base.Core.Utilities.Exceptions;
-using Alvevo.Arclight.Base.Core.Utilities.Extensions;
-using Alvevo.Arclight.Base.Core.ViewModels.Abstract;
-using Alvevo.Arclight.Base.Core.ViewModels.Modal;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.Views.Modal.Cart;
-using Alvevo.SharedLibrary.Constants;
-using Alvevo.SharedLibrary.Constants.WordPress;
-using Alvevo.SharedLibrary.Infrastructure;
-using Alvevo.SharedLibrary.Infrastructure.Net;
-using Alvevo.SharedLibrary.Logger;
-using Alvevo.SharedLibrary.Resources;
-using Alvevo.SharedLibrary.Services.Hash;
-using Alvevo.SharedLibrary.Utilities.Extensions;
-using Alvevo.SharedLibrary.Utilities.MoreLinq;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -54,14 +25,13 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ESCPOS_NET.Utilities;
 using DynamicData.Kernel;
-using ParameterUtil = Alvevo.Arclight.Base.Core.Utilities.ParameterUtil;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel : BasePriceViewModel<CartParameter>, IAddToCartContainer, IPriceEditorConsumer
     {
         #region Overridden Methods
-        public override Task InitializeAsync(bool skipProgressBar = false)
+        public Task InitializeAsync(bool skipProgressBar = false)
         {
             // RunSafe wraps the whole load. A true skipProgressBar suppresses the progress
             // indicator.

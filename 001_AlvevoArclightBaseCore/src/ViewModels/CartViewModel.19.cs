@@ -4,8 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Common;
-using Alvevo.Arclight.Base.Core.Common.Mixins.Alvevo;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
@@ -14,7 +12,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.SharedLibrary;
 using Alvevo.SharedLibrary.ExtensionMethods;
-using Alvevo.SharedLibrary.Threading;
 using Force.DeepCloner;
 using MoreLinq;
 using MvvmCross.Commands;
@@ -24,12 +21,9 @@ using Xamarin.Forms;
 
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Alvevo.Arclight.Base.Core.ItemViewModels.ProductAttributes;
-using Alvevo.Arclight.Base.Core.ItemViewModels.SalesReturns;
 using Humanizer;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Stormlion.PhotoBrowser;
-using Alvevo.Arclight.Base.Core.ViewModels.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Tasks.Results;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels

@@ -5,22 +5,13 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Models.Network;
-using Alvevo.Arclight.Base.Core.Models.Responses;
-using Alvevo.Arclight.Base.Core.Models.Responses.ResponseAddOns;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.ViewModels.Main.ApprovalRequest;
-using Alvevo.Arclight.Base.Core.ViewModels.Main.Main;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.Views.Approval;
 using DynamicData;
 using DynamicData.Binding;
-using Essential.LightBox;
 using Humanizer;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -34,6 +25,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel : BasePriceViewModel<CartParameter>, IAddToCartContainer, IPriceEditorConsumer
     {
+        private bool gnw;
         /// <summary>
         /// IsRebuildForced depends on this flag and on ViewAppearedCount, so both setters raise it.
         /// </summary>
@@ -53,6 +45,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private int gnx;
         /// <summary>
         /// A change here raises IsRebuildForced as well as this property.
         /// </summary>
@@ -72,6 +65,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gny;
         public bool ShouldPreventInitialize
         {
             get => gny;
@@ -87,6 +81,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gnz;
         public bool IsSelectedUserChanged
         {
             get => gnz;
@@ -166,6 +161,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal goa;
         public decimal SubTotalUi
         {
             get => goa;
@@ -199,6 +195,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string gob;
         public string CurrencySymbol
         {
             get => gob;
@@ -217,6 +214,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool goc;
         /// <summary>
         /// Totals, discount flags and the command bindings all depend on this flag, so each of them
         /// is raised when it flips.
@@ -249,6 +247,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal TaxInclusiveTotal => Items.Sum(i => i.TaxInclusiveTotal) + ShippingFee + InsuranceFee;
 
+        private decimal god;
         public decimal TaxInclusiveTotalAfterDiscount
         {
             get => god;
@@ -364,6 +363,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal goe;
         public decimal TotalSalesReturn
         {
             get => goe;
@@ -380,6 +380,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gof;
         public decimal TotalSalesReturnAfterRoundingAdjustment
         {
             get => gof;
@@ -396,6 +397,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gog;
         public decimal TotalSalesReturnTaxInclusiveAfterRoundingAdjustment
         {
             get => gog;
@@ -425,6 +427,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string TotalProductWeightDisplay => $"±{TotalProductWeight}{Settings.SiteMeta.Store.Meta.WeightUnit}";
 
+        private ObservableCollection<OrderDiscountItemViewModel> goh;
         public ObservableCollection<OrderDiscountItemViewModel> DiscountItems
         {
             get => goh;
@@ -444,6 +447,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool goi;
         public bool IsEditingDiscount
         {
             get => goi;
@@ -467,6 +471,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal goj;
         public decimal TotalAfterDiscount
         {
             get => goj;
@@ -484,6 +489,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gok;
         public decimal TotalTaxInclusiveAfterRoundingAdjustment
         {
             get => gok;
@@ -501,6 +507,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gol;
         public decimal TotalTaxExclusiveAfterRoundingAdjustment
         {
             get => gol;
@@ -516,6 +523,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gom;
         public decimal RoundingAdjustment
         {
             get => gom;
@@ -564,6 +572,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<string> PossibleDocumentTypes => InitializePossibleDocumentTypes();
 
+        private string gon;
         /// <summary>
         /// Every property listed below derives from the document type. A new property that depends
         /// on it needs its own raise here, or the screen keeps showing the old value.
@@ -616,6 +625,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool goo;
         public bool ShouldShowDocumentType
         {
             get => goo;
@@ -631,6 +641,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gop;
         public bool CanChangeCartStatus
         {
             get => gop;
@@ -648,6 +659,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string goq;
         public string CartStatus
         {
             get => goq;
@@ -663,6 +675,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string gor;
         public string InitialCartStatusSlug
         {
             get => gor;
@@ -682,6 +695,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gos;
         public bool ItemsAutomaticallyAdded
         {
             get => gos;
@@ -697,6 +711,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<BaseCheckoutAddonItemViewModel> got;
         public ObservableCollection<BaseCheckoutAddonItemViewModel> CheckoutAddOns
         {
             get => got;
@@ -715,6 +730,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gou;
         public bool HasCheckoutAddOns
         {
             get => gou;
@@ -737,6 +753,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand ToggleEditDiscountCommand => new Command(ToggleEditDiscount);
 
+        private ObservableCollection<CartItemViewModel> gov;
         /// <summary>
         /// These notifications fire only when the collection instance is replaced. Adding, removing
         /// or editing items inside the same collection does not pass through this setter.
@@ -804,6 +821,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public int LineItemCount => Items.Count();
 
+        private IDisposable gow;
         public IDisposable ItemsObserver
         {
             get => gow;

@@ -6,22 +6,17 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Enums.AddToCart;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Bases;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.SystemManagers;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Essentials = Xamarin.Essentials;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
-using Alvevo.Arclight.ThirdPartyLibraries.Helpers.AzureMobileClient.Tables;
-using Alvevo.ModuleLibraries.Core.Helpers;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 
@@ -35,7 +30,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// Gets the select item command.
         /// </summary>
         /// <value>The select item command.</value>
-        public ICommand SelectItemCommand => new Command<CartItemViewModel>(this.SelectItem);
+        public ICommand SelectItemCommand => new Command<CartItemViewModel>(async item => await this.ItemSelected(item));
 
         /// <summary>
         /// Gets the delete item command.
@@ -54,6 +49,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsProductTotalStandardVisisble => !IsDocumentTypeGoodsReceivedNote;
 
+        private bool gox;
         #endregion
 
         /// <summary>
@@ -156,6 +152,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <value>The proceed command.</value>
         public ICommand ProceedCommand => new Command(async () => { await this.ProceedAsync(); });
 
+        private bool goy;
         #endregion
 
         #region Progress
@@ -172,6 +169,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string goz;
         public string ProgressDescriptionText
         {
             get => this.goz;
@@ -186,6 +184,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gpa;
         public decimal ProgressPercentage
         {
             get => this.gpa;
@@ -198,6 +197,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WpAddress gpb;
         #endregion
 
         #region Delivery
@@ -217,6 +217,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gpc;
         public bool HasDeliveryAddress
         {
             get => this.gpc;
@@ -234,6 +235,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string DeliveryAddress => this.DeliveryWpAddress?.ToDisplayDeliveryAddressString();
 
+        private DateTime? gpd;
         public DateTime? PreferredDeliveryDate
         {
             get => this.gpd;
@@ -248,6 +250,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gpe;
         public bool CanSelectDeliveryDate
         {
             get => this.gpe;
@@ -260,6 +263,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ShippingMethodOption gpf;
         #endregion
 
         #region Shipping & Pickup
@@ -279,6 +283,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WpPointConfiguration gpg;
         private WpPointConfiguration PointConguration
         {
             get => this.gpg;
@@ -325,6 +330,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string PickupDelayHoursLabel => string.Format(AppResource.PickupDateTimeDefaultLabel, this.PickupDelayHours);
 
+        private bool gph;
         public bool ShouldShowShippingProgressBar
         {
             get => this.gph;
@@ -337,6 +343,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private CartProgressStatus gpi;
         public CartProgressStatus ProgressStatus
         {
             get => this.gpi;
@@ -363,10 +370,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // Runs only when the guard above passes. Sums the amounts of the chosen shipping
                 // lines: lines of 5.00 and 2.50 give a fee of 7.50.
-                return this.CartShippingLines.Sum(d => d.Settings.Amount);
+                return this.CartShippingLines.Sum(d => d.Cost ?? decimal.Zero);
             }
         }
 
+        private IList<WpSmFeeMethod> gpj;
         public IList<WpSmFeeMethod> ShippingLineSelectionOptions
         {
             get => this.gpj;
@@ -395,6 +403,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpSmFeeMethod> gpk;
         public IList<WpSmFeeMethod> FlatRateShippingLineSelectionOptions
         {
             get => this.gpk;
@@ -407,6 +416,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpSmFeeMethod> gpl;
         public IList<WpSmFeeMethod> TableRateShippingLineSelectionOptions
         {
             get => this.gpl;
@@ -419,6 +429,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpSmFeeMethod> gpm;
         public IList<WpSmFeeMethod> FreeShippingLineSelectionOptions
         {
             get => this.gpm;
@@ -431,6 +442,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpSmFeeMethod> gpn;
         public IList<WpSmFeeMethod> CartShippingLines
         {
             get => this.gpn;
@@ -469,6 +481,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             && this.HasCustomer
             && (this.CartShippingLines != null && this.CartShippingLines.Any());
 
+        private WpSmFeeMethod gpo;
         public WpSmFeeMethod SelectedShippingLineOption
         {
             get => this.gpo;
@@ -511,6 +524,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public DateTime MinimumPickupDateTime => DateTime.Today.AddHours(DateTime.Now.Hour + 1 + this.PickupDelayHours);
 
+        private Alvevo.Arclight.Base.Core.Models.Alvevo.Pickup gpp;
         public Alvevo.Arclight.Base.Core.Models.Alvevo.Pickup CartPickupDetails
         {
             get => this.gpp;
@@ -536,7 +550,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand SelectDeliveryAddressCommand => new Command(this.SelectDeliveryAddress, () => !this.IsBusy);
 
-        public ICommand SelectPreferredDeliveryOrPickupDateCommand => new Command(async () => await this.SelectPreferredDeliveryOrPickupDateAsync());
+        public ICommand SelectPreferredDeliveryOrPickupDateCommand => new Command(async () => await this.SelectPickupOrDeliveryDate());
 
         public ICommand SelectPickupTimeCommand => new Command(async () => await this.SelectPickupTimeAsync());
 
@@ -560,6 +574,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string gpq;
         public string CouponCode
         {
             get => this.gpq;
@@ -581,6 +596,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasCouponCode => !string.IsNullOrWhiteSpace(this.CouponCode);
 
+        private ObservableCollection<CouponItemViewModel> gpr;
         public ObservableCollection<CouponItemViewModel> AppliedCoupons
         {
             get => this.gpr;
@@ -605,6 +621,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             get => !this.IsMinimumStockHoldingCart && this.AppliedCoupons.Any();
         }
 
+        private bool gps;
         public bool IsCouponApplied
         {
             get => this.gps;
@@ -617,6 +634,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string gpt;
         public string ApplyingCouponMessage
         {
             get => this.gpt;
@@ -629,6 +647,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gpu;
         public bool IsCouponNotificationVisible
         {
             get => this.gpu;
@@ -650,6 +669,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand RemoveAppliedCouponCommand => new Command<CouponItemViewModel>(async (couponItemVm) => await this.RemoveAppliedCouponAsync(couponItemVm));
 
+        private bool gpv;
         #endregion
 
         #region Payment
@@ -666,6 +686,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IPaymentMethod gpw;
         public IPaymentMethod PaymentMethod
         {
             get => this.gpw;
@@ -682,6 +703,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentMethod => this.PaymentMethod != null;
 
+        private DateTime? gpx;
         public DateTime? PaymentValueDate
         {
             get => this.gpx;
@@ -709,6 +731,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<DocumentItemViewModel> gpy;
         public IList<DocumentItemViewModel> MultiPaymentMethodItems
         {
             get => this.gpy;
@@ -726,6 +749,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<DocumentItemViewModel> gpz;
         public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
         {
             get => this.gpz;
@@ -746,6 +770,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </value>
         public bool HasPaymentMethodItems => !this.MultiPaymentMethodItems.IsNullOrEmpty();
 
+        private decimal gqa;
         public decimal PaymentNeededToPay
         {
             get => this.gqa;
@@ -758,6 +783,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal gqb;
         /// <summary>
         /// Gets or sets the exceeded payment amount.
         /// </summary>
@@ -786,6 +812,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand RemovePaymentMethodCommand => new Command<DocumentItemViewModel>(async item => await this.RemovePaymentMethodAsync(item));
 
+        private bool gqc;
         #endregion
 
         #region Term & Condition

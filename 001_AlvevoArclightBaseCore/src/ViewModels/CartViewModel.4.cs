@@ -8,7 +8,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Alvevo.Arclight.Base.Core.Enums;
-    using Alvevo.Arclight.Base.Core.GlobalHelpers;
     using Alvevo.Arclight.Base.Core.ItemViewModels;
     using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
     using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -42,6 +41,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasSummary => !CartName.Contains("take_count_take_order");
 
+        private string gqe;
         public string FromBranch
         {
             get => gqe;
@@ -61,6 +61,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string gqf;
         public string ToBranch
         {
             get => gqf;
@@ -85,6 +86,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasToBranch => !string.IsNullOrEmpty(ToBranch);
 
+        private string gqg;
         public string CreatedBy
         {
             get => gqg;
@@ -106,6 +108,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy);
 
+        private IList<WpSmFeeMethod> gqh;
         public IList<WpSmFeeMethod> InsuranceLines
         {
             get => gqh;
@@ -139,7 +142,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// A null list gives zero. An empty list also sums to zero, e.g. lines of 5.00 and 2.50
         /// give 7.50.
         /// </summary>
-        public decimal InsuranceFee => InsuranceLines?.Sum(x => x.Insurance.Amount) ?? decimal.Zero;
+        public decimal InsuranceFee => InsuranceLines?.Sum(x => x.Cost ?? decimal.Zero) ?? decimal.Zero;
 
         public bool HasInsuranceLines => InsuranceLines != null && InsuranceLines.Any();
 
@@ -157,6 +160,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             get { return new Command(async () => { await GoToTermsAndConditionsAsync(); }); }
         }
 
+        private WpCloudPdfTemplate gqd;
         public WpCloudPdfTemplate SelectedTermsConditions
         {
             get => gqd;
@@ -175,6 +179,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gqn;
         public bool CanEditPrice
         {
             get => gqn;
@@ -208,6 +213,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             get { return new Command(async () => { await EditShippingOrInsuranceFeeCommandAsync(FeeLinesType.Insurance); }, () => HasCustomer); }
         }
 
+        private IList<PersonalizedProduct> gqi;
         public IList<PersonalizedProduct> MixedSkuVolumePricingRules
         {
             get => gqi;
@@ -224,6 +230,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<int> gqj;
         public IList<int> MixedGroupTagIds
         {
             get => gqj;
@@ -257,6 +264,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsValidationFailing =>
             ValidationResult.IsFailed || PlaceOrderErrorMessages.Any();
 
+        private bool gqk;
         public bool IsUserFetchedOnceToDoValidation
         {
             get => gqk;
@@ -278,6 +286,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private bool CanCreateQuotations => AppConfiguration.IsRep
                                             && Settings.CloudSettings.Ordering.EnableQuotationCreate;
 
+        private AggregatedValidatorResult gql;
         public AggregatedValidatorResult ValidationResult
         {
             get => gql;
@@ -298,6 +307,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<string> gqm;
         public ObservableCollection<string> PlaceOrderErrorMessages
         {
             get => gqm;
@@ -344,7 +354,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public SelectedUserItemViewModel SelectedUser =>
             (IsEditMode || IsDocumentTransferAvailable || IsConsumerSalesOrderCart) ?
                 SelectedUserItemViewModel.FromWpUser(this, _cart.GetCartCustomer(CartName) ?? Session.SelectedCustomer) :
-                SelectedUserItemViewModel.FromWpUser(this, Session.SelectedCustomer, canRemoveFromCart: !AppConfiguration.IsDirectOrWhiteLabel);
+                SelectedUserItemViewModel.FromWpUser(this, Session.SelectedCustomer);
 
         public ICommand ShowUserDetailsCommand
         {
@@ -354,6 +364,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public ICommand SwitchUsersCommand => new Command(() => { SwitchUser(); },
             () => !IsEditMode || !IsDocumentTransferAvailable);
 
+        private bool gqo;
         public bool CanApplyDiscount
         {
             get => gqo;
@@ -370,6 +381,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
+        private IList<ProductLicenseTypeModel> gqp;
         public IList<ProductLicenseTypeModel> AvailableProductLicenses
         {
             get => gqp;
@@ -385,6 +397,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool gqq;
         public bool IsSelectedDeliveryAddressPressed
         {
             get => gqq;
@@ -402,6 +415,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsIncotermEnable => IsIncotermEnabled();
 
+        private IncotermSelectionBarViewModel gqr;
         public IncotermSelectionBarViewModel IncotermSelectionBarViewModel
         {
             get => gqr;
@@ -522,7 +536,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 var selectedUser = await _userRepository.FetchAndCacheUserAsync(CurrentSupplier, SelectedUser.User.Id);
                 Session.SetSelectedCustomer(selectedUser);
-                _cart.UpdateCartCustomer(selectedUser, CartName, updateMetaData: true);
+                _cart.UpdateCartCustomer(selectedUser, CartName);
                 UpdatePaymentMethodAndMultiPaymentMethods();
             });
         }

@@ -1,24 +1,15 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.CustomEventArgs;
-using Alvevo.Arclight.Base.Core.CustomFields.CartCheckoutFields;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
-using Alvevo.Arclight.Base.Core.Models.WordPress.TagPriceModifiers;
-using Alvevo.Arclight.Base.Core.Models.WordPress.TradeAgreementPricing;
-using Alvevo.Arclight.Base.Core.Validators;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using System;
 using Alvevo.Arclight.Base.Core.Comparers;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.OptionTemplates;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Validators.Alvevo;
 using Humanizer;
 using J2N.Text;
 using MvvmCross.ViewModels;
@@ -31,16 +22,11 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
-using DeviceStatus = Alvevo.Arclight.Base.Core.Types.DeviceStatus;
 using FontAttributes = Xamarin.Forms.FontAttributes;
 using System.Threading.Tasks;
 using MoreLinq;
 using System.Collections.ObjectModel;
 using Syncfusion.SfChart.XForms;
-using Alvevo.Arclight.Base.Core.ViewModels.Settings;
-using ApiPositiveInventoryValidator = Alvevo.Arclight.Base.Core.Validators.Alvevo.ApiPositiveInventoryValidator;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Validators;
-using Group = Alvevo.Arclight.Base.Core.Models.WordPress.TradeAgreementPricing.Group;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -109,7 +95,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // The status from the purchase limit is applied only when no price approval is needed
             // or none has been requested yet. This keeps a price approval that is already in
             // progress from being overwritten.
-            if (!cartItem.IsPriceApprovalNeeded || cartItem.Status == LineItemStatus.NotRequested)
+            if (!cartItem.IsPriceApprovalNeeded || cartItem.Status == LineItemStatus.Default)
             {
                 cartItem.Status = lineItemStatus;
                 cartItem.CartLineItem.Status = lineItemStatus;
@@ -310,9 +296,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             FileCheckoutAddon = fileAddon;
             CurrentBottomPopup = PopupType.ChooseUploadFrom;
-            ShowPopupCommand.Execute();
+            ShowPopupCommand.Execute(null);
         }
 
+        private bool _isSignatureEnabled;
         public bool IsSignatureEnabled
         {
             get => _isSignatureEnabled;
@@ -542,7 +529,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ItemsObserver.Dispose();
         }
 
-        private void Update<T>(EventPattern<T> updatingEvent) where T : EventArgs
+        private void Update<T>(EventPattern<T> updatingEvent = null) where T : EventArgs
         {
             try
             {

@@ -132,7 +132,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // Storage is cleared in the background without awaiting, while the visible list is
             // cleared on the UI thread, so the screen does not wait for persistence.
-            _ = RunInBackground(() =>
+            RunInBackground(() =>
             {
                 _cart.ClearCartItems(CartName);
                 _cart.RemoveCouponLineItems(CartName);

@@ -1,19 +1,14 @@
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.DependentVariableService;
-using Alvevo.Arclight.Base.Core.Models.Transfer;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Rules;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.ViewModels.Items;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Humanizer;
 using ReactiveUI;
@@ -34,7 +29,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     {
         #region Private Methods
 
-        private ItemViewModels.CartItemViewModel ToCartItemViewModel(Alvevo.Arclight.Base.Core.Models.Alvevo.CartLineItem cartItem, WpUser selectedUser, int branchId, bool shouldRebuild, IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpProduct> allProducts = null, Cart cartDetails = null, IList<int> notVisibleProductIds = null, IncotermModel documentLevelIncoterm = null, bool isPriceRebuildDisabled = false)
+        private ItemViewModels.CartItemViewModel ToCartItemViewModel(Alvevo.Arclight.Base.Core.Models.Alvevo.CartLineItem cartItem, WpUser selectedUser, int branchId, bool shouldRebuild = false, IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpProduct> allProducts = null, Cart cartDetails = null, IList<int> notVisibleProductIds = null, IncotermModel documentLevelIncoterm = null, bool isPriceRebuildDisabled = false)
         {
             ItemViewModels.CartItemViewModel cartItemVm = null;
             Alvevo.Arclight.Base.Core.Models.WordPress.WpProduct product = cartItem.Product;
@@ -262,7 +257,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             });
         }
 
-        private List<Alvevo.Arclight.Base.Core.Models.Alvevo.CartLineItem> GetCartItems(bool isReloading)
+        private List<Alvevo.Arclight.Base.Core.Models.Alvevo.CartLineItem> GetCartItems(bool isReloading = false)
         {
             // The cached list is reused unless a reload is requested. An empty cache always causes
             // a reload.
@@ -436,7 +431,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // The cart is reset only after the draft is stored and announced.
                 _cart.ResetCart(CartName);
 
-                RunInForeground(() => Navigation.GoBackAsync());
+                RunInForeground(() => Navigation.Close(this));
             });
         }
 
@@ -707,7 +702,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     PlaceOrderErrorMessages = errorMessages.ToObservableCollection();
                     RaisePropertyChanged(() => DisplayErrorItemsString);
                     UpdateCartUiState();
-                }, force: false);
+                });
                 #endregion
             }
             catch (Exception exc)

@@ -1,6 +1,5 @@
 using MvvmCross.IoC;
 
-using Essential.LiteDB;
 
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -19,7 +18,6 @@ using Acr.UserDialogs;
 
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Languages;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
@@ -872,7 +870,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (IsFullTextSearch)
             {
                 StoppedTypingTimeThreshold = 0;
-                if (_luceneService.Status == LuceneServiceStatusCode.NotReady)
+                if (_luceneService.Status != LuceneIndexingStatus.IndexingCompleted)
                 {
                     Dialog.ShowToast(AppResource.PleaseWaitWhileAppInitialize);
                     // One busy process is counted while the index builds. IndexingCompleted
@@ -1143,7 +1141,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         }
                     }
                 });
-            }, runParallel: false);
+            });
         }
 
         private bool IsItemDetailPageExists()
@@ -1251,7 +1249,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     HandleExceptionAsync(ex);
                 }
-            }, runParallel: false);
+            });
         }
 
         private async Task SearchFromDbAsync(WpUser selectedUser, int parentCategoryId, string searchText)
@@ -1333,16 +1331,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 products = _productRepository.GetProducts(
                     supplier: CurrentSupplier,
                     categoryId: parentCategoryId,
-                    searchText: searchText,
-                    includeVariableProducts: true,
+                    filterText: searchText,
+                    
                     includeChildCategories: true,
-                    byBarcode: ToFilterByBarcode,
-                    byDescription: ToFilterByDescription,
-                    byName: ToFilterByName,
-                    bySku: ToFilterBySku,
-                    userId: Session.SelectedCustomer?.Id,
-                    bySerialNumber: ToFilterBySerialNumber,
-                    debtorCodes: debtorCodes).Where(p => !p.IsVariation).ToList();
+                    toFilterByBarcode: ToFilterByBarcode,
+                    toFilterByDescription: ToFilterByDescription,
+                    toFilterByName: ToFilterByName,
+                    toFilterBySku: ToFilterBySku,
+                    toFilterByMultipleSkusFromSerialNumber: ToFilterBySerialNumber,
+                    productSkusFilterBySerialNumber: debtorCodes).Where(p => !p.IsVariation).ToList();
 
                 if (HideDiscontinuedProducts)
                 {
@@ -1449,7 +1446,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                     await SearchFromDbAsync(selectedUser, categoryId, SearchText);
                 }
-            }, runParallel: false);
+            });
         }
 
         private void InitializeFilterOptions()
@@ -1505,7 +1502,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         await SearchFromDbAsync(Session.SelectedCustomer, ParentCategoryId, SearchText);
                     }
                 }
-            }, runParallel: false);
+            });
         }
 
         private void FilterSearchResults()
@@ -1708,7 +1705,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             var productAdvancedSearchFieldPreferences = new ObservableCollection<ProductAdvanceSearchFieldItemViewModel>();
 
-            var previouslySelectedAdvancedSearchFields = _preferences.GetObject(GetPreferenceKey(nameof(ProductAdvancedSearchFields)), new List<WpProductAdvancedSearchField>());
+            var previouslySelectedAdvancedSearchFields = _preferences.GetObject(GetPreferenceKey(nameof(ProductAdvancedSearchFields)), new List<Models.WordPress.CloudSettings.WpProductAdvancedSearchField>());
 
             foreach (var productAdvancedSearchField in productAdvancedSearchFields)
             {

@@ -282,7 +282,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     UpdateDisplayCartInformation();
                     MessagingCenter.Send<object, CartLineItem>(this, "ItemAddedToCart", cartLineItem);
                 }
-            }, displayAlertOnFailure: false);
+            });
         }
 
         #endregion
@@ -332,7 +332,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 Cart.AddToCart(cartLineItems, CartName);
                 UpdateDisplayCartInformation();
                 IsPopupVisible = false;
-            }, displayAlertOnFailure: false);
+            });
         }
 
         /// <summary>

@@ -100,14 +100,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     await HandleExceptionAsync(ex);
                 }
-            },shouldShowIndicator:false,shouldShowErrorIndicator:false);
+            });
         }
         private void GoToPremium()
         {
             RunInBackground(async () =>
             {
                 await Navigation.GoToPremiumRegistrationPageAsync();
-            }, shouldShowIndicator: false, shouldShowErrorIndicator: false);
+            });
         }
 
         public override bool OnBack()

@@ -169,7 +169,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // because IsPremiumConsumerAsync reads Session.SelectedCustomer.IsPremium.
                 IsPremiumConsumer = await IsPremiumConsumerAsync();
                 UpdateUi();
-            }, showLoading: false, throwException: false);
+            });
         }
 
         private WpUser GetUserFromApi(WpUser updated)
@@ -199,7 +199,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 CurrentCustomerPoint = GetConsumerPointFromApi();
                 UpdateUi();
-            }, false, throwException: false);
+            }, false);
         }
 
         private decimal GetConsumerPointFromApi()
@@ -229,7 +229,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // never pages beyond page 1.
                 Articles = await UiUtils.GetArticleListFromApiAsync(_fetchService, CurrentSupplier, Navigation, PageNumber, pageSize: 10000);
                 UpdateUi();
-            }, false, throwException: false);
+            }, false);
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (tier.IsPendingStatus)
                 {
-                    var parameter = new TierBenefitPageParameter(showTier: true);
+                    var parameter = new TierBenefitPageParameter(isShowingPendingApproval: true);
                     await Navigation.GoToMembershipPage(parameter);
                 }
             });
@@ -349,7 +349,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RunInBackground(async () =>
             {
                 await Navigation.GoToMyRewardPageAsync(false, false);
-            }, showLoading: false, throwException: false);
+            });
         }
 
         private void OpenStampPage()
@@ -357,7 +357,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RunInBackground(async () =>
             {
                 await Navigation.GoToStampListPageAsync();
-            }, showLoading: false, throwException: false);
+            });
         }
 
         private async Task<bool> ShowNotificationAsync()
@@ -377,7 +377,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RunInBackground(async () =>
             {
                 await Navigation.GoToHistoryPageWithParameterAsync(null);
-            }, showLoading: false, throwException: false);
+            });
         }
     }
 }

@@ -258,7 +258,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand CancelRedeemCouponCommand => new Command(() =>
         {
-            ShowRedeemPromptPopup();
+            ShowRedeemPromptPopup(null, false);
         });
 
         public Command GoToMyRewardPageCommand => 
@@ -444,7 +444,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         #region Overrides
 
-        protected override void OnFinishRedeeming(Models.RedeemCouponResponse result)
+        protected override void OnFinishRedeeming(RedeemCouponResponse result)
         {
             // Fail popup state is set before the base handler runs, so the base sees the final
             // state.

@@ -8,12 +8,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Presentation.Extensions;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.SharedLibrary.Utils;
 using MvvmCross.ViewModels;
+using DateTimeUtil = Alvevo.SharedLibrary.Utils.DateTimeUtil;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -6,7 +6,6 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.ViewModels.BlockUnBlock;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.SharedLibrary.ExtensionMethods;
@@ -705,7 +704,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // cached consumers are loaded.
                         if (isRep)
                         {
-                            initializedList = _userRepository.GetCustomers(supplier);
+                            initializedList = _userRepository.GetCustomers(supplier, 0, int.MaxValue);
                         }
                         else if (mustSelectCustomerRole)
                         {
@@ -746,7 +745,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (AppConfiguration.IsRepOrDrive && !IsCustomerPaginationEnable)
                 {
                     IsFetched = true;
-                    var users = await _userRepository.FetchAndCacheRepresentativeUsersFromCachedApiAsync(CurrentSupplier, Session.CurrentUser.Id, forceInvokeApi: IsForcingInvokeApi) ?? new List<WpUser>();
+                    var users = await _userRepository.FetchAndCacheRepresentativeUsersFromCachedApiAsync(CurrentSupplier, Session.CurrentUser.Id) ?? new List<WpUser>();
 
                     if (users != null)
                     {
@@ -779,7 +778,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // During ReloadAsync, IsReload requests a full refresh rather than an
                     // incremental page fetch.
                     var users = await _userRepository.FetchAndCacheRepresentativeUsersFromCachedPaginationApiAsync(CurrentSupplier,
-                                    Session.CurrentUser.Id, forceInvokeApi: false, isFullRefresh: IsReload);
+                                    Session.CurrentUser.Id, updatedAtMin: DateTime.MinValue, isForced: IsReload);
 
                     if (users != null)
                     {
@@ -807,7 +806,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                var response = await _userRepository.FetchAndCacheConsumerUsersFromCachedApiAsync(CurrentSupplier, forceInvokeApi: IsForcingInvokeApi) ?? new List<WpUser>();
+                var response = await _userRepository.FetchAndCacheConsumerUsersFromCachedApiAsync(CurrentSupplier) ?? new List<WpUser>();
                 if (response != null)
                 {
                     RemoveExtraSourceCacheItem(response, _sourceCache);
@@ -1149,8 +1148,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
 
                 // The banner shows today's date for the selected customer.
-                SelectedUser = SelectedUserItemViewModel.FromWpUser(this, user, showStatus: true, showReOrderButton: false,
-                    showUnitPrice: false, showTodayOrders: true, showRecentlyOrderedItems: true, showFrom: true, showDateTime: DateTime.Today, isAllowedDisplayDiscountModel: false);
+                SelectedUser = SelectedUserItemViewModel.FromWpUser(this, user);
                 SelectedUserItem = ConvertToItemViewModel(user, supplier);
             }
             else
@@ -1268,8 +1266,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // SelectedUserToViewInfo has been assigned.
             RunInBackground(() =>
             {
-                SelectedUserToViewInfo = SelectedUserItemViewModel.FromWpUser(this, userItem.User, showStatus: true, showReOrderButton: false,
-                    showUnitPrice: false, showTodayOrders: true, showRecentlyOrderedItems: true, showFrom: true, showDateTime: null, isAllowedDisplayDiscountModel: false);
+                SelectedUserToViewInfo = SelectedUserItemViewModel.FromWpUser(this, userItem.User);
 
                 IsPopupVisible = true;
                 CurrentBottomPopup = PopupType.CustomerDetails;
@@ -1280,8 +1277,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInBackground(() =>
             {
-                SelectedUserToViewInfo = SelectedUserItemViewModel.FromWpUser(this, userItem.User, showStatus: true, showReOrderButton: false,
-                    showUnitPrice: false, showTodayOrders: true, showRecentlyOrderedItems: true, showFrom: true, showDateTime: null, isAllowedDisplayDiscountModel: false);
+                SelectedUserToViewInfo = SelectedUserItemViewModel.FromWpUser(this, userItem.User);
 
                 CurrentBottomPopup = PopupType.ProductLicense;
                 IsPopupVisible = true;

@@ -642,7 +642,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // Customers are offered on the From side of stock in and on the To side of stock
                 // out. Suppliers are only offered on the From side of stock in.
-                Customers = _userRepository.GetUsers(Session.Supplier, searchText, isRegistered: true)
+                Customers = _userRepository.GetUsers(Session.Supplier, searchText, isCustomer: true)
                     .Select(c => ToLocationItemViewModel(c, LocationType.Customer))
                     .Where(c => c != null)
                     .OrderBy(c => c.Name)
@@ -681,7 +681,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // .Value is read directly. The enum value becomes the header index through
                         // SelectHeaderSegmentControlAndTabIndex, for example a value of 2 selects
                         // header 1.
-                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType.Value);
+                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType);
                     }
                     else if (InitialParameter?.ToLocation != null && IsShowingToLocations)
                     {
@@ -699,7 +699,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (InitialParameter?.FromLocation != null && IsShowingFromLocations)
                     {
                         FindSelectedItemIfAny(Locations, true);
-                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType.Value);
+                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType);
                     }
                     else if (InitialParameter?.ToLocation != null && IsShowingToLocations)
                     {
@@ -715,7 +715,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                 FindSelectedItemIfAny(Locations, true);
                                 break;
                         }
-                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType.Value);
+                        SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType);
 
                         // This is set after the header index, so the tab follows the header just
                         // chosen.
@@ -730,7 +730,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     // Stock requests only list branches, so only the branch list is searched.
                     FindSelectedItemIfAny(Locations, true);
-                    SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType.Value);
+                    SelectHeaderSegmentControlAndTabIndex((int)InitialParameter.LocationType);
                 }
             }
         }

@@ -503,7 +503,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             FileCheckoutAddon = fileAddon;
             CurrentBottomPopup = PopupType.ChooseUploadFrom;
-            ShowPopupCommand.Execute();
+            ShowPopupCommand.Execute(null);
         }
 
         public ICommand TakePhotoCommand => new Command(() =>
@@ -609,7 +609,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             ShouldSaveSignatureInPopup = !HasSignature;
             ESignatureReceiverNameInPopup = ESignatureReceiverName;
             ESignatureReceiverIcInPopup = ESignatureReceiverIc;
-            ShowPopupCommand.Execute();
+            ShowPopupCommand.Execute(null);
         });
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         bool isFirstTimeLoadActivity = true;
         bool isFirstTimeLoadTripDocuments = true;
 
-        protected override void SetupDataTransformationEvents()
+        protected void SetupDataTransformationEvents()
         {
             // FromAsync is cold, so every subscription, including each run of the load-more
             // command, calls the fetch again. Catch reports the error and completes with no
@@ -191,7 +191,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// that is null or has no documents clears the cache. A non-empty group with an
         /// out-of-range index does neither, so the previous view and list stay.
         /// </summary>
-        protected override void WhenDocumentDataChanged()
+        protected void WhenDocumentDataChanged()
         {
             Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
                           handler => this.PropertyChanged += handler,
@@ -369,5 +369,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     this.ShowLoadingBar = false;
                 });
         }
+
+        // Set up in SetupDataTransformationEvents; the first page of orders is loaded through it.
+        public ReactiveCommand<Unit, IList<WpOrder>> FirstLoadCommand { get; private set; }
     }
 }

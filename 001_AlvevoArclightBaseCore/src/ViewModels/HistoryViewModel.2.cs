@@ -7,12 +7,9 @@ using Models.Alvevo;
 using Models.Laravel;
 using Refit;
 using Repositories;
-using Services.DataAccess;
 using Services.HistoryStrategy;
-using Services.MessageBox;
 using Parameters;
 using Results;
-using TinyIoC;
 using ItemViewModels;
 using ItemViewModels.HistoryItemViewModels;
 using DynamicData;
@@ -24,21 +21,14 @@ using System;
 using global::Humanizer;
 using Services.Tasks;
 using J2N.Collections.Generic.Extensions;
-using CatLib;
-using Remotes.OpenErp.Clients;
 using WpUser = Models.WordPress.WpUser;
 using Enums;
-using Models.Alvevo.Product;
-using DeepCloner.Core;
-using Models.Severus.Product;
 using MvvmCross;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Core.Localization;
 using Models.WordPress.StockCount;
 using Services;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Services.Start.Task;
 
 public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryParameter, OrdersResult>
 {
@@ -364,7 +354,7 @@ public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryPara
             var toTimestampValue = toTimestamp.Value;
 
             await _taskRepository.FetchAndCacheAllTaskHistoryAsync(supplier, CurrentUser.Id, fromTimestampValue,
-                searchDate: true, toTimestamp: toTimestampValue);
+                canPerformTask: true, toTimestamp: toTimestampValue);
             var filteredTasks =
                 _taskHistoryService.GetTasksBasedOnTimestamp(fromTimestampValue, toTimestampValue, CurrentUser.Id, supplier);
 
@@ -376,7 +366,7 @@ public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryPara
         }
         
         await _taskRepository.FetchAndCacheAllTaskHistoryAsync(supplier, CurrentUser.Id,
-            SelectedDocumentView.FetchMoreStartingDate.Date, searchDate: true);
+            SelectedDocumentView.FetchMoreStartingDate.Date, canPerformTask: true);
         var tasks = _taskHistoryService.GetAllTasks(supplier, CurrentUser.Id);
         SelectedDocumentView.SetFetchMoreStartingDateBasedOnTasks(tasks);
         
@@ -391,7 +381,7 @@ public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryPara
         ShowLoadingBar = true;
 
         await _taskRepository.FetchAndCacheAllTaskHistoryAsync(supplier, CurrentUser.Id,
-            DateTime.Now.Date, searchDate: true);
+            DateTime.Now.Date, canPerformTask: true);
 
         ShowLoadingBar = false;
         return _taskHistoryService.GetTasksBasedOnDayOffset(0, CurrentUser.Id, supplier);

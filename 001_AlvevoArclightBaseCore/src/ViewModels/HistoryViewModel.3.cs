@@ -6,10 +6,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Repositories;
-using Alvevo.Arclight.Base.Core.Services.Data;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
@@ -23,11 +20,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Alvevo.Arclight.Base.Core.Resources.AppResource;
 using Alvevo.Arclight.Base.Core.Services.HistoryStrategy;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.ItemViewModels.FilterItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
@@ -87,6 +82,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ReadOnlyObservableCollection<HistoryItemViewModel> ItemsRx => _itemsRx;
 
+        private IObservable<IList<WpOrder>> jsh;
         public IObservable<IList<WpOrder>> OrdersMergedObservable
         {
             get => jsh;
@@ -102,6 +98,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private PopupType jsi;
         public PopupType CurrentBottomPopup
         {
             get => jsi;
@@ -121,6 +118,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public override string Title => TitleProxy;
 
+        private string jsj;
         public string TitleProxy
         {
             get => jsj;
@@ -137,6 +135,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jsk;
         public bool HasViewAppeared
         {
             get => jsk;
@@ -150,6 +149,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jsl;
         public bool IsInventoryStockOperation
         {
             get => jsl;
@@ -163,6 +163,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpUser> jsm;
         public IList<WpUser> Representatives
         {
             get => jsm;
@@ -178,6 +179,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<WpUser> jsn;
         public IList<WpUser> Drivers
         {
             get => jsn;
@@ -193,6 +195,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<IPaymentMethod> jso;
         public IList<IPaymentMethod> PaymentMethods
         {
             get => jso;
@@ -208,6 +211,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private SelectedUserItemViewModel jsp;
         /// <summary>
         /// Changing the customer re-raises the email and phone commands, so their can-execute state
         /// is re-read for the new customer.
@@ -227,6 +231,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WpUser jsq;
         public WpUser CurrentUser
         {
             get => jsq;
@@ -242,6 +247,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jsr;
         public bool HasSelectedCustomer
         {
             get => jsr;
@@ -258,6 +264,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
+        private WpUser jss;
         /// <summary>
         /// The multi-select and apply-filter commands depend on the queried user and are re-raised
         /// with it.
@@ -282,6 +289,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// input to it must do the same.
         /// </summary>
         public bool IsLoadingBarVisible => IsBusy || ShowLoadingBar;
+        private bool jst;
         /// <summary>
         /// Changing busy state re-raises the commands and flags that are disabled while work is
         /// running.
@@ -303,6 +311,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jsu;
         public bool ShowLoadingBar
         {
             get => jsu;
@@ -318,6 +327,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<string> jsv;
         public IList<string> DocumentViewGroupNames
         {
             get => jsv;
@@ -333,6 +343,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jsw;
         public bool IsDocumentViewGroupVisible
         {
             get => jsw;
@@ -346,6 +357,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<string> jsx;
         public List<string> DocumentNames
         {
             get => jsx;
@@ -361,6 +373,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<string> jsy;
         private List<string> DocumentCodes
         {
             get => jsy;
@@ -376,6 +389,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<DocumentViewGroup> jsz;
         public List<DocumentViewGroup> DocumentViewGroups
         {
             get => jsz;
@@ -398,6 +412,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public List<WpCloudDocumentView> DocumentViewList => Settings?.CloudSettings?.Ordering?.DocumentViewConfiguration?.DocumentViewList
                                                             ?? new List<WpCloudDocumentView>();
 
+        private int jta;
         public int SelectedDocumentViewGroupIndex
         {
             get => jta;
@@ -413,6 +428,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DocumentViewGroup jtb;
         /// <summary>
         /// Multi-select visibility and the filter and multi-select commands depend on the group, so
         /// they are re-raised with it.
@@ -435,6 +451,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private int jtc;
         public int SelectedDocumentIndex
         {
             get => jtc;
@@ -450,6 +467,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private CloudDocumentViewItemViewModel jtd;
         /// <summary>
         /// Every property derived from the selected view's code is re-raised here. A new derived
         /// flag has to be added to this list or bound views will go stale.
@@ -477,6 +495,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<string> jte;
         public List<string> SelectedDocumentStatuses
         {
             get => jte;
@@ -499,6 +518,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsTaskRelatedDocumentView => SelectedDocumentView?.Code != null && WpCloudDocumentView.ActivityTypes.Contains(SelectedDocumentView.Code);
         public bool IsTripRelatedDocumentView => SelectedDocumentView?.Code != null && WpCloudDocumentView.TripTypes.Contains(SelectedDocumentView.Code);
 
+        private string jtf;
         public string CurrencySymbol
         {
             get => jtf;
@@ -514,6 +534,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jtg;
         public bool HasItems
         {
             get => jtg;
@@ -529,6 +550,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, IList<WpOrder>> jth;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreInLoopCommand
         {
             get => jth;
@@ -544,6 +566,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, IList<WpOrder>> jti;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreCommand
         {
             get => jti;
@@ -559,6 +582,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, IList<WpStockCountEvent>> jtj;
         public ReactiveCommand<Unit, IList<WpStockCountEvent>> LoadMoreStockCountCommand
         {
             get => jtj;
@@ -574,6 +598,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, IList<WpTask>> jtk;
         public ReactiveCommand<Unit, IList<WpTask>> LoadMoreTaskHistoryCommand
         {
             get => jtk;
@@ -589,6 +614,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, Unit> jtl;
         public ReactiveCommand<Unit, Unit> FirstLoadTaskHistoryCommand
         {
             get => jtl;
@@ -604,6 +630,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, IList<WpOrder>> jtm;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreTripDocumentHistoryCommand
         {
             get => jtm;
@@ -619,6 +646,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ReactiveCommand<Unit, Unit> jtn;
         public ReactiveCommand<Unit, Unit> FirstLoadTripDocumentHistoryCommand
         {
             get => jtn;
@@ -634,6 +662,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jto;
         public bool IsLoadMoreVisible
         {
             get => jto;

@@ -12,7 +12,6 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
-using Alvevo.Arclight.Base.Core.Presentation;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services.HistoryStrategy;
@@ -97,7 +96,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     // Local orders come first, with invalid orders and drafts filtered out. A null
                     // result becomes an empty list so the merge below always has a list.
-                    var localOrders = await GetOrdersAsync(filterInvalidsAndDrafts: true);
+                    var localOrders = await GetOrdersAsync();
                     var orders = localOrders ?? new List<WpOrder>();
                     try
                     {
@@ -141,6 +140,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand SelectItemCommand => new Command<ItemTappedEventArgs>(async item => await SelectItemAsync(item));
 
+        private bool jtp;
         public bool IsRedemptionCouponPopupVisible
         {
             // The setter also raises IsPopupBackgroundVisible, so the background follows the
@@ -156,6 +156,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime jtq;
         internal DateTime RedemptionDate
         {
             get => jtq;
@@ -169,6 +170,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtr;
         public string CouponCode
         {
             get => jtr;
@@ -180,6 +182,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jts;
         public string CouponName
         {
             get => jts;
@@ -191,6 +194,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtt;
         public string DateRangeText
         {
             get => jtt;
@@ -202,6 +206,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtu;
         public string TileImageUrl
         {
             get => jtu;
@@ -213,6 +218,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtv;
         public string DiscountText
         {
             get => jtv;
@@ -224,6 +230,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtw;
         public string CouponStatus
         {
             get => jtw;
@@ -235,6 +242,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jtx;
         public string MinimumSpendingText
         {
             get => jtx;
@@ -301,6 +309,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             await RaisePropertyChanged(() => IsRedemptionCouponPopupVisible); // This is for if we need to toggle on / off the popup
         });
 
+        private bool jty;
         public bool IsMenuButtonVisible
         {
             get => jty;
@@ -313,6 +322,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jtz;
         public bool IsMultiSelectToggleEnabled
         {
             get => jtz;
@@ -334,6 +344,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsMultiSelectVisible => IsMultiSelectToggleEnabled &&
             SelectedDocumentViewGroup.Code.Contains("documents", StringComparison.OrdinalIgnoreCase);
 
+        private bool jua;
         public bool IsSelectedAll
         {
             get => jua;
@@ -347,6 +358,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jub;
         public bool MultipleStatusesInSelectedOrders
         {
             get => jub;
@@ -379,6 +391,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<string> juc;
         public ObservableCollection<string> ChangeStatusErrorMessages
         {
             get => juc;
@@ -395,6 +408,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<string> jud;
         public ObservableCollection<string> DisplaySelectedOrderStatuses
         {
             get => jud;
@@ -406,6 +420,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<WpOrder> jue;
         public List<WpOrder> SelectedOrders
         {
             get => jue;
@@ -421,6 +436,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WpDocumentBulkModel juf;
         public WpDocumentBulkModel DocumentBulkStatusChange
         {
             get => juf;
@@ -433,6 +449,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<string> jug;
         public IList<string> CurrentErrorMessages
         {
             get => jug;
@@ -445,6 +462,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<string> juh;
         public List<string> BlankStatusNameList
         {
             get => juh;
@@ -456,6 +474,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jui;
         public string SelectedOrdersOriginalStatusSlug
         {
             get => jui;
@@ -468,6 +487,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string juj;
         public string SelectedNewStatusSlug
         {
             get => juj;
@@ -479,6 +499,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string juk;
         public string SelectedNewStatus
         {
             get => juk;
@@ -490,6 +511,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jul;
         public string PopupSelectedStatus
         {
             get => jul;

@@ -4,18 +4,13 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.ApiServices;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Wordpress;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.AttributeService;
 using Alvevo.Arclight.Base.Core.Services.HistoryStrategy;
-using Alvevo.Arclight.Base.Core.Services.PriceService;
 using Alvevo.Arclight.Base.Core.Services.Validators;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
@@ -299,6 +294,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RaisePropertyChanged(() => DisplayIsSelectedCount);
         }
 
+        private bool jum;
         public bool IsFilterApplied
         {
             get => jum;
@@ -314,6 +310,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jun;
         public bool IsFilterTampered
         {
             get => jun;
@@ -333,6 +330,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool juo;
         public bool HasFilters
         {
             get => juo;
@@ -348,6 +346,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<BaseFilter> jup;
         public ObservableCollection<BaseFilter> Filters
         {
             get => jup;
@@ -429,12 +428,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var endDate = dateFilter?.EndDate;
                 async Task QueryOrders()
                 {
-                    var result = await _historyStrategy.GetOrdersMoreAsync(0, LoadMoreConsecutiveLoadsThreshold, OrderCountThresholdForUI,
+                    var result = _historyStrategy.GetOrdersMore(0, LoadMoreConsecutiveLoadsThreshold, OrderCountThresholdForUI,
                         userId, CurrentSupplier, SelectedDocumentStatuses, SearchText);
 
                     _sourceCache.AddOrUpdate(result.Item2);
 
-                    var orderNumbers = await _historyStrategy.QueryOrders(startDate, endDate);
+                    var orderNumbers = _historyStrategy.GetOrdersBasedOnFilters(CurrentSupplier, userId, Filters, SearchText);
 
                     _sourceCache.AddOrUpdate(orderNumbers);
                 }
@@ -455,9 +454,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 return;
             }
 
-            RunInBackground(GetOrders);
+            RunInBackground(async () => _sourceCache.AddOrUpdate(await GetOrdersAsync()));
 
-            RunInBackground(GetOrdersMoreAsync);
+            RunInBackground(async () => _sourceCache.AddOrUpdate(await FetchOrdersAsync()));
 
             UpdateDisplayFilterPreference();
 
@@ -486,6 +485,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool juq;
         public bool IsSearching
         {
             get => juq;
@@ -505,6 +505,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsSearchBarVisible => !IsTaskRelatedDocumentView;
 
+        private string jur;
         public string SearchText
         {
             get => jur;
@@ -521,6 +522,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jus;
         public string SearchTextForUi
         {
             get => jus;
@@ -536,6 +538,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jut;
         public bool HasBarcodeButton
         {
             get => jut;
@@ -626,6 +629,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             this.Search(SearchText);
         }
 
+        private bool juu;
         public bool HasSelectedOrderItems
         {
             get => juu;

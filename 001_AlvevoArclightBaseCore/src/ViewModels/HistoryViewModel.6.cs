@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Entities.Attributes;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels;
@@ -21,6 +20,7 @@ using MvvmCross.Base;
 using Newtonsoft.Json;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -28,6 +28,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         : BasePriceViewModelWithResult<HistoryParameter,
             OrdersResult>
     {
+        private int juv;
         public int SelectedDocumentsCount
         {
             get => juv;
@@ -53,6 +54,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsCreatePickListVisible => SelectedDocumentsCount > 1 && SelectedDocumentView.Code != "ready_for_planning";
 
+        private string juw;
         public string SelectedLocationString
         {
             get => juw;
@@ -70,6 +72,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public string CurrentTotalDocumentsCount => ItemsRx.Count.ToString();
 
+        private bool jux;
         public bool IsSelectAllDocumentSelectionVisible
         {
             get => jux;
@@ -154,6 +157,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RaisePropertyChanged(() => SelectedDocumentsCount);
         }
 
+        private bool juy;
         public bool IsProductCentricViewAvailable
         {
             get => juy;
@@ -169,6 +173,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string juz;
         public string ProductCentricViewTitle
         {
             get => juz;
@@ -184,6 +189,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jva;
         public string ProductCentricSearchText
         {
             get => jva;
@@ -202,6 +208,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<LineItemViewModel> jvb;
         public ObservableCollection<LineItemViewModel> Products
         {
             get => jvb;
@@ -221,6 +228,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<LineItemViewModel> jvc;
         public ObservableCollection<LineItemViewModel> DisplayProducts
         {
             get => jvc;
@@ -440,6 +448,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             });
         }
 
+        private IList<StatementDocument> jvd;
         public IList<StatementDocument> StatementDocuments
         {
             get => jvd;
@@ -455,6 +464,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool jve;
         public bool AbleToSelectUser
         {
             get => jve;
@@ -470,6 +480,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal jvf;
         public decimal TotalOutstanding
         {
             get => jvf;
@@ -485,6 +496,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime jvg;
         public DateTime LastSync
         {
             get => jvg;
@@ -500,6 +512,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jvh;
         public string CreditTerms
         {
             get => jvh;
@@ -515,6 +528,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal jvi;
         public decimal CreditLimit
         {
             get => jvi;
@@ -530,6 +544,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string jvj;
         public string AgeingReportHtml
         {
             get => jvj;
@@ -547,6 +562,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public string DirectCustomerDebtorCode => Session.CurrentUser.DebtorCode;
 
+        private decimal jvk;
         public decimal TotalDirectCustomerOutstanding
         {
             get => jvk;
@@ -566,6 +582,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsDirectCreditTermsAndLimitVisible => false;
 
+        private DateTime jvl;
         public DateTime DirectCustomerLastSync
         {
             get => jvl;

@@ -15,7 +15,6 @@ using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Core.Models.WordPress.StockMovement;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using System.Reactive.Concurrency;
 using Acr.UserDialogs;

@@ -10,41 +10,24 @@ using Plugin.Media.Abstractions;
 using Humanizer;
 using ReactiveUI;
 using System.Reactive.Linq;
-using MVMCPriceLibrary;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.SingleActions;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Utilities;
-using Alvevo.Arclight.Base.Core.ViewModels.BaseDocuments;
-using Alvevo.Arclight.Base.Core.ViewModels.BaseDocuments.CustomerDocuments;
-using Alvevo.Arclight.Base.Core.ViewModels.BaseDocuments.LogisticsDocuments;
-using Alvevo.Arclight.Base.Core.ViewModels.Commands;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
-using Alvevo.Arclight.Base.Core.ViewModels.Payments;
-using Alvevo.Arclight.Base.Core.ViewModels.Popups.Dialogs;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
-using Models.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.ViewModels.Payments.Params;
-using Alvevo.Arclight.Base.Core.ViewModels.Popups.Action;
 using Xamarin.Essentials;
-using MVMCPriceLibrary.EntityManagers;
 using MvvmCross.Events;
 using PhoneNumbers;
-using Alvevo.SharedLibrary.Enums;
-using Alvevo.SharedLibrary.Enums.SyncDashboard;
 using Alvevo.SharedLibrary.ExtensionMethods;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -99,7 +82,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             TotalDirectCustomerOutstanding = invoiceTotal - creditNoteTotal - unsuccessfulPaymentsTotal + debitNoteTotal;
         }
 
-        async Task FetchDirectCustomerAgeingFromCloudAsync(bool isForced)
+        async Task FetchDirectCustomerAgeingFromCloudAsync(bool isForced = false)
         {
             if(IsAgeingReportGenerateFromApiEnabled)
             {
@@ -340,7 +323,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // Only orders where at least one line item carries transferred-quantity data touch the
             // cache. All other upserts are ignored.
-            var updatedOrderTransferredQuantity = updatedOrderLineItems.FirstOrDefault(i => i.IsTransferredQuantityAvailable);
+            var updatedOrderTransferredQuantity = updatedOrderLineItems.FirstOrDefault(i => i.TransferredFrom != null);
             if (updatedOrderTransferredQuantity == null)
                 return;
 
@@ -404,7 +387,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             try
             {
-                return await _orderRepository.GetRedeemedCouponOrders(CurrentSupplier, CurrentUser, RedeemedCouponSearchMode);
+                return await _orderRepository.GetRedeemedCouponOrders(CurrentSupplier, CurrentUser, RedeemedCouponSearchMode, FetchMoreQuantityLimit);
             }
             catch (Exception e)
             {

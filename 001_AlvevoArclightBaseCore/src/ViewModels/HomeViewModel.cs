@@ -20,12 +20,13 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Services.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.ViewModels.Trips;
 using Alvevo.Arclight.Base.Core.Services.InAppConfiguration;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using MvvmCross.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+using Supplier = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
 using static Alvevo.Arclight.Base.Core.Resources.AppResource;
 using static Alvevo.Arclight.Base.Core.Enums.Mode;
 
@@ -524,7 +525,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // selectedCustomer is null, so these totals cover all of the user's customers, not
             // only the selected one.
-            invoiceList = _orderRepository.GetVisibleInvoices(supplier, user, selectedCustomer: null, AppConfiguration.IsRep);
+            invoiceList = _orderRepository.GetVisibleInvoices(supplier, user, customer: null, AppConfiguration.IsRep);
             return invoiceList;
         }
 
@@ -610,7 +611,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             var selectedCustomerId = selectedCustomer.Id;
 
             // The large record count asks for the whole history in one fetch.
-            await _loyaltyPointRepository.FetchAndCachePointHistoryAsync(supplier, selectedCustomerId, recordCount: 1000000);
+            await _loyaltyPointRepository.FetchAndCachePointHistoryAsync(supplier, selectedCustomerId, pageSize: 1000000);
 
             var customerPoint = _loyaltyPointRepository.GetCustomerPointHistory(supplier, selectedCustomerId);
 
@@ -964,7 +965,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     await EnsureSingleNavigationAsync(async () =>
                     {
                         CustomersParameter parameter = new CustomersParameter(
-                            mode: Select, postType: NorroVoEnum.None, 
+                            mode: Mode.Select, viewMode: NorroVoEnum.None, 
                             IsRep, title:SelectCustomer);
 
                         var customer = await Navigation.Navigate<CustomersViewModel, CustomersParameter, WpUser>(parameter);
@@ -1310,9 +1311,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // Show up only if 'IsEpodQrCodeEnabled' condition is met
             if (IsEpodQrCodeEnabled)
-            { values.Add(new ShortcutItemViewModel(AppResource.ShowQr, Resources.AppResource.ShowQr, isTicked: false, OnDeletingShortcut)); }
+            { values.Add(new ShortcutItemViewModel(AppResource.ShowQr, Resources.AppResource.ShowQr, canBeRemoved: false, OnDeletingShortcut)); }
 
-            values.Add(new ShortcutItemViewModel(AppResource.Settings, Resources.AppResource.Settings, isTicked: false, OnDeletingShortcut));
+            values.Add(new ShortcutItemViewModel(AppResource.Settings, Resources.AppResource.Settings, canBeRemoved: false, OnDeletingShortcut));
             
             return values;
         }      
@@ -1354,37 +1355,37 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     string taskLabel = i.TaskLabel;
                     string taskType = i.TaskType;
-                    var item = new ShortcutItemViewModel(taskLabel, taskType, isTicked: true);
+                    var item = new ShortcutItemViewModel(taskLabel, taskType, canBeRemoved: true);
                     
                     AddUniqueShortcut(values, item);
                 }
 
                 // Add tasks which are not in available enabled task list
-                AddUniqueShortcut(values, new ShortcutItemViewModel(VanSalesReport, "van_sales_report", isTicked: true));
-                AddUniqueShortcut(values, new ShortcutItemViewModel(VanStockIn, "van_stock_in_task_type", isTicked: true));
-                AddUniqueShortcut(values, new ShortcutItemViewModel(VanStockOut, "van_stock_out", isTicked: true));
-                AddUniqueShortcut(values, new ShortcutItemViewModel(Approval, "approval", isTicked: true));
-                AddUniqueShortcut(values, new ShortcutItemViewModel(TakeCount, "take_count", isTicked: true));
+                AddUniqueShortcut(values, new ShortcutItemViewModel(VanSalesReport, "van_sales_report", canBeRemoved: true));
+                AddUniqueShortcut(values, new ShortcutItemViewModel(VanStockIn, "van_stock_in_task_type", canBeRemoved: true));
+                AddUniqueShortcut(values, new ShortcutItemViewModel(VanStockOut, "van_stock_out", canBeRemoved: true));
+                AddUniqueShortcut(values, new ShortcutItemViewModel(Approval, "approval", canBeRemoved: true));
+                AddUniqueShortcut(values, new ShortcutItemViewModel(TakeCount, "take_count", canBeRemoved: true));
 
                 // Show up only if 'CanPerformMinimumStockHolding' condition is met
                 if (CanPerformMinimumStockHolding)
-                { AddUniqueShortcut(values, new ShortcutItemViewModel(MinimumStockHolding, "MinimumStockHoldingTaskType", isTicked: true)); }
+                { AddUniqueShortcut(values, new ShortcutItemViewModel(MinimumStockHolding, "MinimumStockHoldingTaskType", canBeRemoved: true)); }
 
                 // Show up only if 'CanViewPaymentPage' condition is met
                 if (CanViewPaymentPage)
-                { AddUniqueShortcut(values, new ShortcutItemViewModel(Payment, "collect_payment", isTicked: true)); }
+                { AddUniqueShortcut(values, new ShortcutItemViewModel(Payment, "collect_payment", canBeRemoved: true)); }
 
                 // Show up only if 'CanPerformSalesReturns' condition is met
                 if (CanPerformSalesReturns)
-                { AddUniqueShortcut(values, new ShortcutItemViewModel(SalesReturn, "sales_return", isTicked: true)); }
+                { AddUniqueShortcut(values, new ShortcutItemViewModel(AppResource.SalesReturn, "sales_return", canBeRemoved: true)); }
 
                 // Show up only if 'CanPerformStockRequest' condition is met
                 if (CanPerformStockRequest)
-                { AddUniqueShortcut(values, new ShortcutItemViewModel(TransferRequest, "transfer_request", isTicked: true)); }
+                { AddUniqueShortcut(values, new ShortcutItemViewModel(TransferRequest, "transfer_request", canBeRemoved: true)); }
 
                 // Show up only if 'CanPerformVanSalesTransferRequest' condition is met
                 if (CanPerformVanSalesTransferRequest)
-                { AddUniqueShortcut(values, new ShortcutItemViewModel(VanTransferRequest, "van_transfer_request", isTicked: true)); }
+                { AddUniqueShortcut(values, new ShortcutItemViewModel(VanTransferRequest, "van_transfer_request", canBeRemoved: true)); }
 
                 // This reads SelectedShortcutList as it is right now, so callers must fill the
                 // selected list before they build this one.
@@ -1520,7 +1521,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 { await HandleExceptionAsync(ex, false); }
                 finally
                 { Dialog.HideLoading(); }
-            }, showToastConnection: true);
+            });
         }
 
         /// <summary>
@@ -1602,7 +1603,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         _isNavigating = false;
                         Dialog.HideLoading();
                     }
-                }, showToastConnection: true);
+                });
             }
             catch (Exception ex)
             { HandleExceptionAsync(ex, false); Dialog.HideLoading(); }
@@ -2209,7 +2210,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // CurrentUser must be set; this runs after LoadHomePageSectionsAsync has assigned it.
             var checkInList = _taskRepository.GetRepresentativeCheckInList(supplier, CurrentUser.Id, 
-                customerId: null, false, firstDayOfMonth, lastDayOfMonth);
+                customerUserId: null, false, firstDayOfMonth, lastDayOfMonth);
 
             CallRate = checkInList.Count;
 
@@ -2220,7 +2221,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     firstDayOfMonth.ToUniversalTime(), lastDayOfMonth.ToUniversalTime());
 
                 checkInList = _taskRepository.GetRepresentativeCheckInList(supplier, CurrentUser.Id,
-                    customerId: null, false, firstDayOfMonth, lastDayOfMonth);
+                    customerUserId: null, false, firstDayOfMonth, lastDayOfMonth);
 
                 CallRate = checkInList.Count;
             }
@@ -2256,10 +2257,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private void ConvertToNativeInsightsKpiItemViewModel(NativeInsightsKpiDetails details)
         {
-            var salesKpi = new NativeInsightsKpiItemViewModel(currency: Settings.CurrencySymbol,
+            var salesKpi = new NativeInsightsKpiItemViewModel(currencySymbol: Settings.CurrencySymbol,
                 details?.TargetSales, details?.ActualSales);
 
-            var collectionKpi = new NativeInsightsKpiItemViewModel(currency: Settings.CurrencySymbol,
+            var collectionKpi = new NativeInsightsKpiItemViewModel(currencySymbol: Settings.CurrencySymbol,
                 details?.TargetCollection, details?.ActualCollection);
 
             SalesKpi = salesKpi;

@@ -584,13 +584,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             if (item.HasSelectedAttributeOption)
             {
-                meta.Add(new WpLineItemMeta(item.SelectedAttributeName, item.SelectedAttributeOption, displayValue: true));
+                meta.Add(new WpLineItemMeta(item.SelectedAttributeName, item.SelectedAttributeOption));
             }
 
             // Remark meta is hidden from display, while the attribute meta is shown.
             if (!string.IsNullOrWhiteSpace(item.Remarks))
             {
-                meta.Add(new WpLineItemMeta("remark", item.Remarks, displayValue: false));
+                meta.Add(new WpLineItemMeta("remark", item.Remarks));
             }
 
             return meta;
@@ -638,8 +638,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 await _productSelector.SelectProductAsync(
                     async catalogItem => await AddProductAsync(catalogItem),
-                    cartName: CartName,
-                    scan: true);
+                    cartName: CartName);
             }, false, false);
         }
 
@@ -727,7 +726,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // The destination branch user becomes the cart customer with billing address
                     // only, and the from-branch id is written again afterwards so the cart carries
                     // both ids.
-                    _cartService.UpdateCartCustomer(branchUser, CartName, useBillingAddressOnly: true, orderBranch: true);
+                    _cartService.UpdateCartCustomer(branchUser, CartName);
 
                     _cartService.UpdateCartToBranchId(ToBranch.Id, CartName);
 

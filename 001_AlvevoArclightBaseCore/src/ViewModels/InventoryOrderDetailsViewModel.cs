@@ -6,29 +6,22 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using AngleSharp.Text;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Tax;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Tax.Taxables;
-using Alvevo.Arclight.Base.Core.Models.Web.HttpClients;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
-using Essential.Interfaces;
-using Essential.Messenger;
 using FFImageLoading;
 using FFImageLoading.Work;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.Helpers.ConstantValues;
 using Order = Alvevo.Arclight.Base.Core.Models.WordPress.WpOrder;
 using OrderResult = Alvevo.Arclight.Base.Core.Models.Alvevo.TransactionResult<Alvevo.Arclight.Base.Core.Models.WordPress.WpOrder>;
 
@@ -328,7 +321,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             catch (Exception ex)
             {
                 ShowLoadingBar(false);
-                await HandleExceptionAsync(ex, showLoading: false);
+                await HandleExceptionAsync(ex);
                 return false;
             }
         }
@@ -446,7 +439,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void ShowStockAssemblyOrderDetailPopup()
         {
             SelectedPopupType = PopupType.StockItemAssemblyDetails;
-            SelectedFinishGoodItem = new FinishGoodItemViewModel(InitialParameter.Order, container: this);
+            SelectedFinishGoodItem = new FinishGoodItemViewModel(InitialParameter.Order, parent: this);
             // The result of the popup call is waited on synchronously. The shown implementation
             // only sets IsPopupVisible and returns, so no real asynchronous work is blocked here.
             ShowFinishGoodPopupAsync(SelectedFinishGoodItem, ConstantValues.IndexOfManufactureOverviewTab).Wait();
@@ -477,7 +470,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // IMPORTANT NOTE: we ignore the setting "ShowOnlyRemoteBranches" here to make sure that we identify
             // the branch correctly
-            var branchList = _branchRepository.GetBranches(CurrentSupplier, ignoreShowOnlyRemoteBranches: true);
+            var branchList = _branchRepository.GetBranches(CurrentSupplier);
             var selectedToBranch = branchList.FirstOrDefault(i => i.Id == order.ToBranchId);
             var selectedFromBranch = branchList.FirstOrDefault(i => i.Id == order.FromBranchId);
 

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Enums = Alvevo.Arclight.Base.Core.Enums;
 using WordPressModels = Alvevo.Arclight.Base.Core.Models.WordPress;
 

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.DomainExceptions;
-using Alvevo.Arclight.Base.Core.Models.HornbillErp;
-using Alvevo.Arclight.Base.Core.Models.HornbillErp.Alert;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using MvvmCross.Base;
@@ -151,6 +147,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
             }
         }
+        private bool lnl;
         
         /// <summary>
         /// Switching group membership changes which source the table, its visibility and the
@@ -225,6 +222,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lne;
         public string VisibleAttributeOptionName
         {
             get
@@ -262,6 +260,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lnf;
         public string SelectedVisibleAttributeOption
         {
             get
@@ -311,6 +310,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string ProductWeightDisplay => $"{ProductWeight}{Settings.SiteMeta.Store.Meta.WeightUnit}";
 
+        private bool lnm;
         public bool IsWholesaleProduct
         {
             get => lnm;
@@ -335,6 +335,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WholesaleProductDetailsItemViewModel lnn;
         public WholesaleProductDetailsItemViewModel WholesaleProductDetailsItemViewModel
         {
             get => lnn;
@@ -352,6 +353,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand AddWholesaleProductToCartCommand => new Command<WholesaleProductDetailsItemViewModel>(AddWholesaleProductToCart);
 
+        private decimal lno;
         public decimal ProductStockQuantity
         {
             get => lno;
@@ -367,6 +369,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private StockQuantityModel lnp;
         public StockQuantityModel ProductStockQuantityModel
         {
             get => lnp;
@@ -382,6 +385,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private StockQuantityItemViewModel lnq;
         public StockQuantityItemViewModel ProductStockQuantityItemViewModel
         {
             get => lnq;
@@ -412,6 +416,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lnr;
         public bool IsFocVisible
         {
             get => lnr;
@@ -433,6 +438,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public float FocHeightRequest => IsFocVisible ? 50 : 0;
 
+        private decimal lns;
         /// <summary>
         /// The FOC quantity feeds add-to-cart availability, so both cart commands are re-raised
         /// with it.
@@ -455,6 +461,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lnt;
         public string FocSelectedVisibleAttributeOption
         {
             get
@@ -522,6 +529,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsMustSell => Product.IsMustSell;
 
+        private bool lnu;
         public bool ShowProductPrice
         {
             get => lnu;
@@ -539,6 +547,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lnv;
         public bool IsUomQtyAvailable
         {
             get => lnv;
@@ -554,6 +563,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lnw;
         public bool IsPriceAvailable
         {
             get => lnw;
@@ -571,6 +581,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 
 
+        private bool lnx;
         public bool IsUpdateButtonVisible
         {
             get => lnx;
@@ -586,6 +597,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lny;
         public bool IsImagesVisible
         {
             get => lny;
@@ -623,6 +635,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsBranchesInfoVisible =>
             CurrentUser.Can("read_inventory_details") && ProductVariationInventoryItems.Any() && !IsWholesaleProduct;
 
+        private decimal lnz;
         public decimal RewardPoints
         {
             get => lnz;
@@ -643,6 +656,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal RewardRate => Settings.SiteMeta.Store.Meta.Loyalty.EarnPointsPerDollar.GetValueOrDefault();
 
+        private bool loa;
         public bool IsRewardAvailable
         {
             get => loa;
@@ -686,6 +700,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal lob;
         public decimal CurrentPurchasedValue
         {
             get => lob;
@@ -707,6 +722,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         
         public ICommand ShowAllVolumePricingDetailsCommand => new Xamarin.Forms.Command(() => this.ShowAllVolumePricingDetails());
 
+        private VolumePricingTiersDetailsItemViewModel lng;
         public VolumePricingTiersDetailsItemViewModel VolumePricingGroupItems
         {
             get => lng;
@@ -729,6 +745,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private VolumePricingTiersDetailsItemViewModel lnh;
         public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItem
         {
             get => lnh;
@@ -749,6 +766,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private VolumePricingTiersDetailsItemViewModel lni;
         public VolumePricingTiersDetailsItemViewModel SelectedMixedSkuVolumePricingTiersDetailsItem
 
         {
@@ -765,6 +783,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private VolumePricingTiersDetailsItemViewModel lnj;
         public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItemForPopup
         {
             get => lnj;
@@ -787,6 +806,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public ObservableCollection<VolumePricingListItemViewModel> VolumePricingItems => VolumePricingGroupItems?.VolumePricingItems ??
                      new ObservableCollection<VolumePricingListItemViewModel>();
 
+        private ObservableCollection<VolumePricingTiersDetailsItemViewModel> lnk;
         public ObservableCollection<VolumePricingTiersDetailsItemViewModel> MixedSkuVolumePricingGroupItems
         {
             get => lnk;

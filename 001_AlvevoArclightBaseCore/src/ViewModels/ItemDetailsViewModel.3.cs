@@ -4,16 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.EventArg;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.UiModels.ViewModels.Args;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.ViewModels.Base;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross;
@@ -21,11 +17,6 @@ using Xamarin.Forms;
 using MvvmCross.Navigation;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.ProductTradeAgreementV2;
-using Alvevo.Arclight.Base.Core.Resources.Languages;
-using Alvevo.Arclight.Base.Core.Models.UiModels.Functional;
-using Alvevo.Arclight.Base.Core.ViewModels.Popups.Parameters;
-using Alvevo.Arclight.Base.Core.Mappers;
 using System.Collections;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -45,6 +36,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPurchaseLimitRule => HasPurchaseLimit();
 
+        private bool loc;
         public bool IsPurchaseLimitApprovalNeeded
         {
             get => loc;
@@ -60,6 +52,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private PersonalizedProduct lod;
         public PersonalizedProduct AppliedPurchaseLimitRule
         {
             get => lod;
@@ -81,6 +74,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private WpProductTradeAgreementItem loe;
         public WpProductTradeAgreementItem ProductTradeAgreementPurchaseLimitItem
         {
             get => loe;
@@ -135,6 +129,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return purchaseLimitProgress < 100 ? 1 : 2;
         }
 
+        private string lof;
         public string PackageParentId
         {
             get => lof;
@@ -156,6 +151,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsPackageChild => InitialParameter?.CartLineItem?.IsChild == true;
 
 
+        private bool loh;
         public bool IsPricedIndividually
         {
             get => loh;
@@ -176,6 +172,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<BundleProductDetailsItemViewModel> loi;
         public ObservableCollection<BundleProductDetailsItemViewModel> BundleProductItems
         {
             get => loi;
@@ -194,6 +191,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool loj;
         public bool IsBundleParent
         {
             get => loj;
@@ -212,6 +210,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lok;
         public bool IsBundleChild
         {
             get => lok;
@@ -240,6 +239,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsCompositeFlexi => Session.SelectedCustomer != null && Product.IsFlexiCompositeBasedOnCustomer(Session.SelectedCustomer.Id);
 
+        private ObservableCollection<CompositeComponentItemViewModel> lol;
         public ObservableCollection<CompositeComponentItemViewModel> CompositeComponentItems
         {
             get => lol;
@@ -260,6 +260,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<CompositeComponentItemViewModel> lom;
         public ObservableCollection<CompositeComponentItemViewModel> FreeCompositeComponentItems
         {
             get => lom;
@@ -313,6 +314,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsCompositeChild => InitialParameter?.CartLineItem?.IsCompositeChild == true;
 
+        private decimal? lon;
         public decimal? CompositeDiscountPercentage
         {
             get => lon;
@@ -335,7 +337,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand GoToMixSkuCommand => new Command<VolumePricingTiersDetailsItemViewModel>(async item => await GoToMixSkuAsync(item));
 
-        public ICommand SelectAndNavigateToCompositeComponentPageCommand => new Command<CompositeComponentItemViewModel>(SelectAndNavigateToCompositeComponentPage);
+        public ICommand SelectAndNavigateToCompositeComponentPageCommand => new Command<CompositeComponentItemViewModel>(async item => await SelectCompositeComponentsAsync(item));
 
         /// <summary>
         /// Each read returns a new Command. Raising PropertyChanged for this property makes the
@@ -413,6 +415,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             && CurrentUser.Can("read_price_histories")
             && Session.SelectedCustomer != null;
 
+        private bool loo;
         public bool IsPriceApprovalNeeded
         {
             get => loo;
@@ -485,6 +488,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lop;
         public bool IsPackageProduct
         {
             get => lop;
@@ -500,6 +504,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool loq;
         public bool IsPriceEdited
         {
             get => loq;
@@ -515,6 +520,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lor;
         public bool IsPriceChangedDisabled
         {
             get => lor;
@@ -530,6 +536,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string los;
         public string TaxClass
         {
             get => los;
@@ -545,6 +552,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal lot;
         public decimal TaxRate
         {
             get => lot;
@@ -564,6 +572,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lou;
         public string TaxName
         {
             get => lou;
@@ -588,6 +597,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public decimal ProductTaxInclusiveRegularPrice => GetProductTaxInclusiveRegularPrice();
 
         public decimal ProductTaxInclusiveUnitPrice => GetProductTaxInclusiveUnitPrice();
+        private decimal lov;
         public decimal ParentProductTaxInclusiveRegularPrice
         {
             get => lov;
@@ -604,6 +614,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal low;
         public decimal ParentProductTaxInclusiveUnitPrice
         {
             get => low;
@@ -620,6 +631,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lox;
         public bool ShouldDisplayPriceInclusiveOfTax
         {
             get => lox;
@@ -635,6 +647,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<UomConversionItem> loy;
         public ObservableCollection<UomConversionItem> UomConversionItems
         {
             get => loy;
@@ -660,6 +673,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             .Select(i => i.UnitOfMeasure)
             .ToObservableCollection();
 
+        private ObservableCollection<UomConversionItem> loz;
         public ObservableCollection<UomConversionItem> FocUomConversionItems
         {
             get => loz;
@@ -675,6 +689,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private UomSelectionPopupParameter lpa;
         public UomSelectionPopupParameter SelectedItem
         {
             get => lpa;
@@ -729,6 +744,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             GetProductLicenseWarningColor(SelectedProductGroupMatchModel) 
             : Color.Transparent;
 
+        private DateTime? lpb;
         public DateTime? ProductLicenseExpiryDate
         {
             get => lpb;
@@ -750,6 +766,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ProductLicenseModel lpc;
         public ProductLicenseModel SelectedProductLicense
         {
             get => lpc;
@@ -820,6 +837,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool lpd;
         public bool IsProductGroupMatch
         {
             get => lpd;
@@ -840,6 +858,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ProductLicenseTypeModel lpe;
         public ProductLicenseTypeModel SelectedProductGroupMatchModel
         {
             get => lpe;
@@ -858,6 +877,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<ProductLicenseTypeModel> lpf;
         public IList<ProductLicenseTypeModel> AvailableProductLicenses
         {
             get => lpf;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Alvevo.SharedLibrary.SharedModels.WpModels;
 using Acr.UserDialogs;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -16,21 +15,16 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Constants;
 using Plugin.Media.Abstractions;
-using Alvevo.Arclight.Base.Core.EventArgs;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Services;
 using Syncfusion.SfChart.XForms;
-using Alvevo.Arclight.Base.Core.Services.Extended;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Alvevo.Arclight.Base.Core.Services.Barcode;
 using MoreLinq.Extensions;
 using static Alvevo.Arclight.Base.Core.Resources.AppResource;
 using Microsoft.AppCenter.Analytics;
-using Alvevo.Arclight.Base.Core.Services.FileConversions;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -229,7 +223,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // cleared after the loop so the next-tier lookup below covers all groups.
                     tradeAgreementDependentVariableModel.SpecificProductGroup = productGroup;
 
-                    var allVolumePricingItemsV2 = _productIntegrity.GetAllVolumePricingsForVariationV2(tradeAgreementDependentVariableModel, filterMixedSkuPricing: true);
+                    var allVolumePricingItemsV2 = _productIntegrity.GetAllVolumePricingsForVariationV2(tradeAgreementDependentVariableModel);
 
                     if (!allVolumePricingItemsV2.IsNullOrEmpty())
                     {
@@ -246,7 +240,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         if (volumePricingTiersDetail is null)
                             continue;
 
-                        var mixedProductsV2 = _productRepository.GetProductsByProductGroup(CurrentSupplier, productGroup, TradeAgreementValidationModel, shouldFilterOutAwaitingApprovals: false);
+                        var mixedProductsV2 = _productRepository.GetProductsByProductGroup(CurrentSupplier, productGroup, TradeAgreementValidationModel);
 
                         var fullyPrcedMixedProductsV2 = _productIntegrity.FilterProductsWithBaseVariation(mixedProductsV2);
 

@@ -3,24 +3,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.UiServices.NavigationService;
-using Alvevo.Arclight.Base.Core.Services.UiServices.UiExecution;
 using Force.DeepCloner;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Alvevo.Arclight.Base.Core.Builders;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Manager;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.XDocumentReaders;
-using Alvevo.SharedLibrary.XForms.Services;
 using Enumerable = System.Linq.Enumerable;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using System.Collections.Generic;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.SharedLibrary.XForms.Models;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using System.Runtime.CompilerServices;
 using System.Reactive;
@@ -201,7 +194,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     _cartLineItem.BundleDescription = BundleDescription;
                 }
-            }, reattachToFormsDispatcher:false);
+            });
         }
 
         /// <summary>
@@ -433,7 +426,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (HasPurchaseLimitRule)
                 {
                     var isSFQuantity =
-                        await CheckAndHandleItemPurchaseStatusAsync(isSelectedItemSingaporeFreeQuantity: false);
+                        await CheckAndHandleItemPurchaseStatusAsync(isFoc: false);
                     // Cancelling at the limit check returns before the free-of-charge part too, so
                     // neither line is added.
                     if (isSFQuantity == LineItemStatus.AddToCartCancelled)
@@ -476,7 +469,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (HasPurchaseLimitResetRemainingDays)
                 {
                     var isSFQuantity =
-                        await CheckAndHandleItemPurchaseStatusAsync(isSelectedItemSingaporeFreeQuantity: true);
+                        await CheckAndHandleItemPurchaseStatusAsync(isFoc: true);
                     if (isSFQuantity == LineItemStatus.AddToCartCancelled)
                     {
                         return;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Base;
-using Alvevo.Arclight.Base.Core.Common;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -16,7 +14,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.ViewModels.Popups;
 using MoreLinq.Extensions;
 using MvvmCross.ViewModels;
 using Stormlion.PhotoBrowser;
@@ -206,6 +203,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<Tuple<string, string>> _specificationDetails;
         public ObservableCollection<Tuple<string, string>> SpecificationDetails
         {
             get => _specificationDetails;
@@ -403,6 +401,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             SelectedVisibleAttributeOption = attributeOption;
         }
 
+        private TradeAgreementValidationModel _tradeAgreementValidationModel;
         public TradeAgreementValidationModel TradeAgreementValidationModel
         {
             get => _tradeAgreementValidationModel;
@@ -503,6 +502,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool _isProgressBarVisible;
         public bool IsProgressBarVisible
         {
             get => _isProgressBarVisible;

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Resources.Localization;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -66,6 +64,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return TaxUtil.GetTaxInclusivePrice(ProductUnitPrice, TaxRate);
         }
 
+        private PriceApprovalType lpk;
         public PriceApprovalType PriceApprovalType
         {
             get => lpk;
@@ -81,6 +80,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private PriceApprovalStatusModel lpl;
         public PriceApprovalStatusModel PriceApprovalStatus
         {
             get => lpl;
@@ -105,6 +105,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             PriceApprovalStatus = InitialParameter?.EditedProductItemDetails?.PriceApprovalStatus;
         }
 
+        private string lpm;
         public string BatchNumber
         {
             get => lpm;
@@ -122,6 +123,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lpn;
         public string Remark
         {
             get => lpn;
@@ -137,6 +139,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string lpo;
         public string SerialNumber
         {
             get => lpo;

@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
@@ -18,6 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Resx = Alvevo.Arclight.Base.Core.Resources.AppResource;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -396,7 +396,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (paymentFlowResult.IsSuccessful)
                     {
                         var amendedOrder = paymentFlowResult.Value;
-                        var placeOrderResult = await _transaction.PlaceOrderAsync(amendedOrder, showProgress: true);
+                        var placeOrderResult = await _transaction.PlaceOrderAsync(amendedOrder);
 
                         if (placeOrderResult.IsSuccessful)
                         {
@@ -506,7 +506,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 await EnsureSingleNavigationAsync(async () =>
                 {
                     var parameters = new OrderParameter(loanItem.Order);
-                    await Navigation.GoToOrderDetailPageAsync(parameters, isMangoCredit: true);
+                    await Navigation.GoToOrderDetailPageAsync(parameters);
                 });
             });
         }

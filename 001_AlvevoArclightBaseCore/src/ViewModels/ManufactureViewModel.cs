@@ -6,9 +6,7 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.EnumModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Panels;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -26,8 +24,6 @@ using ReactiveUI;
 using static Alvevo.Arclight.Base.Core.Resources.AppResource;
 using static Alvevo.Arclight.Base.Core.ItemViewModels.FinishGoodItemViewModel;
 using ProductModel = Alvevo.Arclight.Base.Core.Models.WordPress.WpProduct;
-using Alvevo.Arclight.Core.Services;
-using Alvevo.Arclight.Base.Core.Models.EnumModel;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -759,7 +755,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // The order gets the supplier and destination before the review page sees it.
             _orderIntegrity.UpdateStockItemAssemblyOrder(CurrentSupplier, order, selectedDestination);
 
-            var param = new OrderParameter(order, canEditToLocation: true, shouldPromptForConfirmation: true)
+            var param = new OrderParameter(order, isInventoryRelatedOrder: true)
             {
                 Mode = Mode.Confirmation
             };

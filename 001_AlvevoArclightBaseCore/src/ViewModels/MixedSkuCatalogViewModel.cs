@@ -17,14 +17,13 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
-using Alvevo.SharedLibrary.Data.Wordpress;
 using Alvevo.SharedLibrary.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
-    public class MixedSkuCatalogViewModel : BaseCatalogViewModel
+    public partial class MixedSkuCatalogViewModel : BaseCatalogViewModel
     {
         /// <summary>
         /// Type label used for products that belong to a mixed pricing group.
@@ -561,13 +560,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // AddSelectedItemToCartCommand, not one at a time.
             return new CatalogItemViewModel(
                 parent: this,
-                entryItem: catalogItem,
+                catalogItem: catalogItem,
                 settings: settings,
-                currency: currencySymbol,
-                fromBranchId: branchId,
+                currencySymbol: currencySymbol,
+                branchId: branchId,
                 selectedUser: selectedUser,
-                canAddToCart: false,
-                showUnitializedPriceError: false,
+                canEditPrice: CanEditPrice,
+                canViewPriceHistory: CanViewPriceHistory,
                 isRedeemMode: IsRedeemMode,
                 isGalleryView: IsGalleryView,
                 productIntegrity: ProductIntegrity,
@@ -577,11 +576,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 rewardService: RewardService,
                 appConfiguration: AppConfiguration,
                 productManager: ProductManager,
-                session: Session,
+                sessionService: Session,
                 canViewPrice: CanViewPrice,
                 cartName: CartName,
                 pointConfiguration: PointConfiguration,
-                cart: Cart,
+                cartService: Cart,
                 "Product",
                 tradeAgreementValidationModel: tradeAgreementValidationModel);
         }
@@ -911,14 +910,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     TradeAgreementDependentVariableModel tradeAgreementDependentVariableModel;
                     if (CurrentAppliedVolumePricingItem == null)
                     {
-                        LineItemPriceExecutor.UpdateProductPrice(catalogItem, totalItemPriceWithDiscount: null, discount: null, isPriceChange: false, parentQuantity: TotalQuantity);
+                        LineItemPriceExecutor.UpdateProductPrice(catalogItem, totalQuantity: TotalQuantity);
                     }
                     else
                     {
                         var tradeAgreementItemId = CurrentAppliedVolumePricingItem.TradeAgreementItemId;
                         tradeAgreementDependentVariableModel = ProductIntegrity.ToTradeAgreementDependentVariableModel(catalogItem);
                         tradeAgreementDependentVariableModel.SpecificProductTradeAgreementItemId = tradeAgreementItemId;
-                        LineItemPriceExecutor.UpdateProductPrice(catalogItem, totalItemPriceWithDiscount: null, discount: null, isPriceChange: false, parentQuantity: TotalQuantity, tradeAgreementDependentVariableModel: tradeAgreementDependentVariableModel);
+                        LineItemPriceExecutor.UpdateProductPrice(catalogItem, totalQuantity: TotalQuantity, tradeAgreementDependentVariableModel: tradeAgreementDependentVariableModel);
                     }
                     
                 }

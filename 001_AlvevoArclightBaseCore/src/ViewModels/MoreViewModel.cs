@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -17,8 +16,6 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.Application;
-using static Alvevo.Arclight.Base.Core.Helpers.Constants.Validation;
 using static Alvevo.Arclight.Base.Core.ViewModels.Presenters.Presentation;
 using AppResource = Alvevo.Arclight.Base.Core.Resources.AppResource;
 using ICommand = System.Windows.Input.ICommand;
@@ -420,7 +417,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // Local data is cleared before the sign-in attempt below. The later steps
                 // therefore work against an emptied cache.
-                ClearSafeLocalData();
+                DataClearance.ClearSafeLocalData();
 
                 ShowToast(AppResource.CacheClearedMessage);
 
@@ -476,7 +473,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             await EnsureSingleNavigationAsync(async () =>
             {
-                var parameter = new TierBenefitPageParameter(isFiltering: false);
+                var parameter = new TierBenefitPageParameter(isShowingPendingApproval: false);
                 await Navigation.GoToMembershipPage(parameter);
             });
         }
@@ -603,7 +600,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 AnalyticsServiceUtil.TrackClearCache(Analytics);
 
-                ClearSafeLocalData();
+                DataClearance.ClearSafeLocalData();
 
                 ShowToast(AppResource.CacheClearedMessage);
 

@@ -10,7 +10,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
     using Alvevo.Arclight.Base.Core.Repositories;
     using Alvevo.Arclight.Base.Core.Resources;
-    using AlveVo.SharedLibrary;
     using Humanizer;
     using Xamarin.Forms;
 

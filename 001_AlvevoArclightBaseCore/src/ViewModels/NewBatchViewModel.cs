@@ -13,6 +13,7 @@ using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using MvvmCross.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -9,7 +9,6 @@ using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.Enums;
 using MvvmCross.ViewModels;
-using Alvevo.Arclight.Base.Core.Forms.Models;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -193,7 +192,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public override Task Initialize()
         {
-            RunInBackground(execute: () =>
+            RunInBackground(action: () =>
             {
                 Amount = InitialParameter.Amount;
                 PaymentDate = InitialParameter.PaymentDate;
@@ -225,7 +224,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private void PickPhoto()
         {
-            RunInForeground(execute: async () =>
+            RunInForeground(action: async () =>
             {
                 try
                 {
@@ -256,18 +255,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 catch (Exception e)
                 {
                     // Failures become a user-facing message and are not logged.
-                    HandleExceptionAsync(e, logException: false);
+                    HandleExceptionAsync(e);
                 }
             });
         }
 
         private void TakePhoto()
         {
-            RunInForeground(execute: async () =>
+            RunInForeground(action: async () =>
             {
                 // Guards against opening the camera twice, for example from Initialize and a
                 // button tap together.
-                await EnsureSingleNavigationAsync(execute: async () =>
+                await EnsureSingleNavigationAsync(action: async () =>
                 {
                     MediaFile result = await _camera.TakePhotoAsync();
 

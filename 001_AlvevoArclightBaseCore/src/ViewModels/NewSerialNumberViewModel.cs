@@ -10,12 +10,9 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Alvevo.SharedLibrary.Utilities;
-using static Alvevo.Arclight.Base.Core.StaticResource.AppStaticResource;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -81,7 +80,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     InitialParameter.UserId,
                     InitialParameter.IsUserToVisit,
                     InitialParameter.VisitDate.Date,
-                    type: "send_notes");
+                    taskType: "send_notes");
 
                 if (notes == null) return;
 

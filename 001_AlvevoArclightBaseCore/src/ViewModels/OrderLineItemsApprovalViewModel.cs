@@ -290,7 +290,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // adds fresh handlers for the new rows.
                 foreach (var item in Items)
                 {
-                    this.OnChanged(item, () => item.Status, signalCanExecuteChanged: true, action: () => {
+                    this.OnChanged(item, () => item.Status, action: () => {
                         RaisePropertyChanged(() => CanConfirm);
                         RaisePropertyChanged(() => ConfirmCommand);
                     });
@@ -374,7 +374,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // re-evaluates confirm availability.
                 if (sortedItem.IsPricePendingApproval())
                 {
-                    this.OnChanged(sortedItem, () => sortedItem.IsPriceApprovalButtonSelected, signalCanExecuteChanged: true, action: () => {
+                    this.OnChanged(sortedItem, () => sortedItem.IsPriceApprovalButtonSelected, action: () => {
                         RaisePropertyChanged(() => CanConfirm);
                         RaisePropertyChanged(() => ConfirmCommand);
                     });
@@ -555,7 +555,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // attribute option.
                 if (lineItem.IsChild && product != null)
                 {
-                    var productAttribute = _productIntegrity.GetFirstVisibleProductAttribute(product, isChild: true);
+                    var productAttribute = _productIntegrity.GetFirstVisibleProductAttribute(product);
                     if (productAttribute != null)
                     {
                         variation = product.AllowedVariation;
@@ -603,9 +603,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (status == LineItemStatus.Respond)
             {
                 priceApprovalStatus = _lineItemPriceExecutor.GetStatusForLineItem(variation: variation,
-                                                                                  price: lineItem.UnitPrice,
-                                                                                  documentTypeName: documentType,
-                                                                                  useRetailPriceWhenNoPriceMapping: true);
+                                                                                  editedPrice: lineItem.UnitPrice,
+                                                                                  documentType: documentType, isPriceEditedOrTrue: true, lineItemViewModel: null);
 
                 // Variation id 0 stands for "no variation" when looking up the applied rule.
                 var appliedPurchaseLimitRule = _tradeAgreement.GetAppliedPurchaseLimitRule(product, variation?.Id ?? 0);
@@ -1093,8 +1092,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     Session.Supplier,
                     Session.SelectedCustomer,
                     order.Id.ToString(),
-                    productIds,
-                    throwError: true);
+                    productIds);
             }
 
             // Annotates again so the fetched limits reach the cached products.
@@ -1107,7 +1105,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 .Distinct()
                 .ToArray();
 
-            var products = _productRepository.GetProducts(Session.Supplier, productIds, includeVariations: true);
+            var products = _productRepository.GetProducts(Session.Supplier, productIds);
 
             _tradeAgreement.AnnotateProductsPurchasedLimits(Session.Supplier, SelectedUser.User, products);
         }
@@ -1141,7 +1139,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (lineItem.IsChild && product != null)
                 {
-                    var productAttribute = _productIntegrity.GetFirstVisibleProductAttribute(product, isChild: true);
+                    var productAttribute = _productIntegrity.GetFirstVisibleProductAttribute(product);
                     if (productAttribute != null)
                     {
                         variation = product.AllowedVariation;
@@ -1189,9 +1187,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (status == LineItemStatus.Respond)
             {
                 priceApprovalStatus = _lineItemPriceExecutor.GetStatusForLineItem(variation: variation,
-                                                                                  price: lineItem.UnitPrice,
-                                                                                  documentTypeName: documentType,
-                                                                                  useRetailPriceWhenNoPriceMapping: true);
+                                                                                  editedPrice: lineItem.UnitPrice,
+                                                                                  documentType: documentType, isPriceEditedOrTrue: true, lineItemViewModel: null);
                 var productTradeAgreementPurchaseLimitItem = _tradeAgreementV2.GetProductTradeAgreementPurchaseLimitItem(dependentVariable);
 
                 if (product != null && productTradeAgreementPurchaseLimitItem != null)

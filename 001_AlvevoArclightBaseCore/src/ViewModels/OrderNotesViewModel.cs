@@ -117,7 +117,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // through to the browser.
                 if (item.IsPdf)
                 {
-                    await _pdfExecutor.ViewAsync(AppResource.PreviewPDF, item.NoteAttachment, null!, null!, isCompressCheck: false);
+                    await _pdfExecutor.ViewAsync(AppResource.PreviewPDF, item.NoteAttachment, null!, null!);
                     return;
                 }
 

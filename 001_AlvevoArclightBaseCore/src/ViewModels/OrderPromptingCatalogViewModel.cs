@@ -9,13 +9,11 @@ using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.PersonalizedCatalogs;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Essential.Interfaces;
 using MvvmCross.Navigation;
 using Xamarin.Forms;
 
@@ -260,7 +258,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Re-filtering after the add makes the uncounted toggle hide the product that just
                 // went into the cart.
                 ApplyFilters();
-            }, refreshPrice: true);
+            });
         }
 
         protected override void PopulateItemWithPreviousValue(ICatalogItemViewModel oldItem, ICatalogItemViewModel newItem)

@@ -1,24 +1,13 @@
 using FFImageLoading.Cache;
 using Microsoft.CSharp.RuntimeBinder;
-using Alvevo.Arclight.Base.Core.Dependencies;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Message;
-using Alvevo.Arclight.Base.Core.Models.Scan;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
-using Alvevo.Arclight.Base.Core.Payment;
-using Alvevo.Arclight.Base.Core.Predicates;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.ViewModels.Parameters.ImagePreview;
-using Alvevo.Arclight.Base.Core.ViewModels.SelectItemDialog;
-using Alvevo.Arclight.Base.Foundation.Modules.WordPress.WpApi;
-using Alvevo.Arclight.Base.Foundation.Services;
-using Alvevo.Arclight.Base.Resources;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Localization;
@@ -37,6 +26,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParameter, bool>, IAddToCartContainer
     {
+        private string nyw;
         #region Propeties
 
         public string CreatedAt
@@ -60,12 +50,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// setter in this class, so if Mode changes after CreatedAt is set, the view does not learn
         /// of it through this class.
         /// </summary>
-        public bool HasCreatedAt => !string.IsNullOrWhiteSpace(CreatedAt) && (Mode == Mode.EditableOrder || Mode == Mode.PaymentView);
+        public bool HasCreatedAt => !string.IsNullOrWhiteSpace(CreatedAt) && (Mode == Mode.Edit || Mode == Mode.PaymentView);
 
         /// <summary>
         /// Unlike HasCreatedAt, this also shows in confirmation mode.
         /// </summary>
-        public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy) && (Mode == Mode.EditableOrder || Mode == Mode.PaymentView || Mode == Mode.Confirmation);
+        public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy) && (Mode == Mode.Edit || Mode == Mode.PaymentView || Mode == Mode.Confirmation);
 
         /// <summary>
         /// Weight is a sum over line items, so an order whose weights cancel to zero or are all
@@ -82,6 +72,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public string TotalProductWeightDisplay =>
             string.Format("±{0}{1}", TotalProductWeight, Settings.SiteMeta.Store.Meta.WeightUnit);
 
+        private string nyx;
         public string SignatureImageUrl
         {
             get { return nyx; }
@@ -98,6 +89,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasSignature => !string.IsNullOrEmpty(SignatureImageUrl);
 
+        private string nyy;
         public string BonusLinkNumber
         {
             get
@@ -121,6 +113,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasBonuslinkNumber => !string.IsNullOrWhiteSpace(BonusLinkNumber) && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
+        private bool nyz;
         public bool IsViewAllAvailable
         {
             get { return nyz; }
@@ -134,6 +127,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private ObservableCollection<OrderNoteItemViewModel> nza;
         public ObservableCollection<OrderNoteItemViewModel> OrderNotesMini
         {
             get { return nza; }
@@ -149,6 +143,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private List<OrderNoteItemViewModel> nzb;
         public List<OrderNoteItemViewModel> OrderNotes
         {
             get { return nzb; }
@@ -162,6 +157,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private int nzc;
         public int OrderNotesCount
         {
             get { return nzc; }
@@ -175,6 +171,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzd;
         public string SelectedDocumentType
         {
             get { return nzd; }
@@ -188,6 +185,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool nze;
         public bool ShouldShowDocumentType
         {
             get { return nze; }
@@ -212,6 +210,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpCouponLineItem> CouponLineItems => InitialParameter.Order.CouponLineItems;
 
+        private bool nzf;
         public bool IsSalesReturnOrder
         {
             get { return nzf; }
@@ -226,6 +225,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool nzg;
         public bool IsSalesOrder
         {
             get { return nzg; }
@@ -255,6 +255,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsGoodsReceivedNoteOrder => GetIsGoodsReceivedNoteOrder(InitialParameter?.Order);
 
+        private bool nzh;
         public bool IsPriceAvailableSalesReturn
         {
             get
@@ -280,6 +281,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool nzi;
         public bool ShowTotalPriceInListing
         {
             get
@@ -296,6 +298,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool nzj;
         public bool ShowPriceInListing
         {
             get
@@ -312,6 +315,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzk;
         public string FromBranch
         {
             get => nzk;
@@ -326,6 +330,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzl;
         public string ToBranch
         {
             get => nzl;
@@ -344,6 +349,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasToBranch => !string.IsNullOrEmpty(ToBranch);
 
+        private bool nzm;
         public bool IsCashLabelVisible
         {
             get { return nzm; }
@@ -388,6 +394,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsTotalNumberOfItemsVisible => ShouldShowAdditionalInformation && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
+        private string nzn;
         public string PackedAt
         {
             get { return nzn; }
@@ -404,6 +411,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPackedAt => !string.IsNullOrEmpty(PackedAt);
 
+        private string nzo;
         public string PackedByName
         {
             get { return nzo; }
@@ -420,6 +428,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPackedByName => !string.IsNullOrEmpty(PackedByName);
 
+        private ObservableCollection<LineItemViewModel> nzp;
         public ObservableCollection<LineItemViewModel> Items
         {
             get { return nzp; }
@@ -470,6 +479,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal ItemCount => Items.Sum(i => i.Quantity);
 
+        private IEnumerable<WpLineItem> nzq;
         public IEnumerable<WpLineItem> ChildItems
         {
             get { return nzq; }
@@ -494,6 +504,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand ViewItemPriceHistoryCommand => new Command<LineItemViewModel>(async (item) => await ViewItemPriceHistoryAsync(item));
 
+        private string nzr;
         public string DeliveryAddress
         {
             get { return nzr; }
@@ -509,6 +520,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool ShouldShowDeliveryAddress => GetShouldShowDeliveryAddress();
 
+        private DateTime? nzs;
         public DateTime? DeliveryDate
         {
             get { return nzs; }
@@ -524,6 +536,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime? nzt;
         public DateTime? DeliveredAt
         {
             get { return nzt; }
@@ -538,6 +551,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzu;
         public string DeliveredByName
         {
             get
@@ -561,6 +575,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsDeliveredByNameVisible => string.IsNullOrEmpty(DeliveredByName);
 
+        private string nzv;
         public string DocumentNumber
         {
             get => nzv;
@@ -574,6 +589,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzw;
         public string ExternalDocumentNumber
         {
             get => nzw;
@@ -593,6 +609,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool DeliveryDateVisibility => Settings.CloudSettings.Ordering.EnableDeliveryDateSelect && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
+        private DateTime? nzx;
         public DateTime? PickupDateTime
         {
             get { return nzx; }
@@ -606,6 +623,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string nzy;
         public string PickupBranch
         {
             get { return nzy; }
@@ -619,6 +637,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool nzz;
         public bool IsPickupMethodSelected
         {
             get { return nzz; }
@@ -632,6 +651,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string oaa;
         public string DriverName
         {
             get { return oaa; }
@@ -652,6 +672,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasDriverName => !string.IsNullOrWhiteSpace(DriverName);
 
+        private string oab;
         public string DriverPhoneNumber
         {
             get { return oab; }
@@ -675,6 +696,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool HasDeliveryDetails =>
             HasDriverName || HasDriverPhoneNumber || HasEstimatedTimeOfArrival || HasTrackingUrl || HasVehicleNumber;
 
+        private DateTime? oac;
         public DateTime? EstimatedTimeOfArrival
         {
             get { return oac; }
@@ -692,6 +714,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasEstimatedTimeOfArrival => EstimatedTimeOfArrival.HasValue;
 
+        private string oad;
         public string VehicleNumber
         {
             get { return oad; }
@@ -709,6 +732,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasVehicleNumber => !string.IsNullOrWhiteSpace(VehicleNumber);
 
+        private string oae;
         public string TrackingUrl
         {
             get { return oae; }
@@ -753,6 +777,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
+        private decimal oaf;
         public decimal ShippingFee
         {
             get { return oaf; }
@@ -779,6 +804,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasShippingLine => SelectedShippingLine != null;
 
+        private WpOrderFeeLine oag;
         public WpOrderFeeLine SelectedShippingLine
         {
             get { return oag; }
@@ -796,6 +822,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal oah;
         public decimal InsuranceFee
         {
             get { return oah; }
@@ -812,6 +839,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool oai;
         public bool HasInsuranceLines
         {
             get { return oai; }
@@ -848,6 +876,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IPaymentMethod oaj;
         public IPaymentMethod PaymentMethod
         {
             get { return oaj; }
@@ -864,6 +893,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime? oak;
         public DateTime? PaymentValueDate
         {
             get { return oak; }
@@ -883,6 +913,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentValueDate => PaymentValueDate.HasValue;
 
+        private decimal oal;
         public decimal PaymentFee
         {
             get { return oal; }

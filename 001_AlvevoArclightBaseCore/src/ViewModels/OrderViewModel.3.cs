@@ -5,30 +5,13 @@ using MvvmCross.ViewModels;
 using MvvmCross.WeakSubscription;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Messages;
-using Alvevo.Arclight.Base.Core.Models.Arclight.Logistic.Epod;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Account;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Hooks.PageAction;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.SaleOrders;
-using Alvevo.Arclight.Base.Core.Models.Epsilon.Common;
-using Alvevo.Arclight.Base.Core.Models.Epsilon.Common.Enums;
-using Alvevo.Arclight.Base.Core.Models.Epsilon.Item;
-using Alvevo.Arclight.Base.Core.Models.Epsilon.Item.Enums;
-using Alvevo.Arclight.Base.Core.Models.Epsilon.Taxes;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
-using Alvevo.Arclight.Base.Core.Models.WordPress.WcSaleOrders;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Graph.Models;
-using Alvevo.Arclight.Base.Core.Services.Streamer;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
-using Alvevo.Arclight.Base.Core.ViewModels.Products;
-using Alvevo.Arclight.Base.Core.Views.Orders;
 using Humanizer;
 using Newtonsoft.Json;
 using Refit;
@@ -40,7 +23,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.Services.DocumentService;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels;
 
@@ -50,6 +32,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 
 	public bool HasPaymentMethod => PaymentMethod != null;
 
+	private ObservableCollection<DocumentItemViewModel> oam;
 	public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
 	{
 		get
@@ -64,6 +47,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private IList<DocumentItemViewModel> oan;
 	public IList<DocumentItemViewModel> MultiPaymentMethodItems
 	{
 		get
@@ -98,6 +82,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 
 	public string TermsAndConditionsText => string.Format("{0} section contents", SelectedTermConditionsCount);
 
+	private WpCloudPdfTemplate oao;
 	public WpCloudPdfTemplate SelectedTermsConditions
 	{
 		get
@@ -205,6 +190,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		&& InitialParameter.Order.IsPendingOrder is false
 		&& InitialParameter.Order.IsDraftOrder is false;
 
+	private bool oap;
 	public virtual bool IsEpodEnabled
 	{
 		get
@@ -219,6 +205,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool oaq;
 	/// <summary>
 	/// This flag feeds several visibility getters, so each dependent property is raised here. A new
 	/// getter that reads IsPayNowButtonVisible must be added to this list too, or the view keeps
@@ -259,6 +246,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private string oar;
 	public string SelectedPostDocumentOption
 	{
 		get
@@ -275,6 +263,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool oas;
 	public bool IsPostDocumentOptionVisible
 	{
 		get
@@ -290,6 +279,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private string oat;
 	public string CartBadgeQuantity
 	{
 		get
@@ -325,6 +315,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool oau;
 	public bool IsDocumentTransferVisible
 	{
 		get
@@ -348,6 +339,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	public bool IsDocumentTransferFooterVisible => IsSalesOrder && IsRestoreDraftOrderVisible is false && IsDocumentTransferEnable;
 	public bool IsPurchaseOrderDocumentTransferEnabled => IsPurchaseOrder && IsRestoreDraftOrderVisible is false && IsDocumentTransferEnable;
 
+	private bool oav;
 	public bool IsFullyTransferVisible
 	{
 		get
@@ -362,6 +354,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool oaw;
 	public bool IsCartEmpty
 	{
 		get
@@ -387,6 +380,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private string oax;
 	public string DocumentTransferDeclinedTitle
 	{
 		get
@@ -401,6 +395,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private string oay;
 	public string DocumentTransferDeclinedMessage
 	{
 		get
@@ -415,6 +410,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private ObservableCollection<PostDocumentTypeSelectionItemViewModel> oaz;
 	public ObservableCollection<PostDocumentTypeSelectionItemViewModel> PostDocumentOptions
 	{
 		get
@@ -592,6 +588,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	}
 
 
+	private ObservableCollection<EarlyPaymentDiscountItemViewModel> oba;
 	#endregion
 
 	public ObservableCollection<EarlyPaymentDiscountItemViewModel> EarlyPaymentDiscountItems
@@ -611,6 +608,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool obb;
 	public bool IsEarlyPaymentDiscountVisible
 	{
 		get
@@ -657,6 +655,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool obc;
 	/// <summary>
 	/// Editing rights are derived from this flag and CanUserRoleEditThisOrder
 	/// (CanEditOrderPartially needs both). Each setter therefore re-raises every getter built on
@@ -684,6 +683,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
+	private bool obd;
 	public bool CanUserRoleEditThisOrder
 	{
 		get

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
@@ -18,12 +17,9 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.StockCount;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Transaction;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
-using Alvevo.Arclight.Base.Core.Localization;
 using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -39,9 +35,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             order.StatusSlug = "pending";
 
             var paymentOrderResult = await _transaction.PlaceOrderAsync(
-                order,
-                shouldUpdateLastInvoiceOrderDate: true,
-                showNotificationOnFailed: false);
+                order);
 
             if (!paymentOrderResult.IsSuccessful)
             {
@@ -130,7 +124,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 branchCode = $"{branchCode}-{order.User.DebtorBranchCode}";
             }
-            var branch = _branchRepository.GetBranches(CurrentSupplier, shouldCache: true).FirstOrDefault(b => b.LocationCode == branchCode);
+            var branch = _branchRepository.GetBranches(CurrentSupplier).FirstOrDefault(b => b.LocationCode == branchCode);
             if (branch == null)
             {
                 await Dialog.AlertAsync(AppResource.BranchDoesntExist, AppResource.StockCount);
@@ -474,7 +468,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 _cart.ResetCart(CartName, true);
 
-                await _cart.RestoreOrderToCartAsync(CartName, order, overwriteDocumentType, IsPriceAvailableSalesReturn);
+                await _restoreToCartService.RestoreToCartAsync(CartName, false, order, CurrentSupplier, overwriteDocumentType);
 
                 // The view is reloaded only in the add-to-cart flow when the document type was
                 // overridden, because the cart's contents may then call for different display
@@ -600,5 +594,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return qty;
         }
 
+
+        // This version has no separate add-to-cart flow, so RestoreToCart never reloads the view.
+        private bool IsAddToCartFlow => false;
+
+        private void OnViewLoad() => ViewAppearing();
     }
 }

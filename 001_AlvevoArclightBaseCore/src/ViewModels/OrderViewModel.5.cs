@@ -3,35 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using MvvmCross.ViewModels;
 using System.Threading.Tasks;
-using SharedLibrary.Core.CrossCutting.Logging;
-using SharedLibrary.Base.Core.Commands;
-using SharedLibrary.Core.CrossCutting.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Guard = Alvevo.Arclight.Base.Core.Validation.Guard;
-using Alvevo.Arclight.Base.Core.Collections.Generic;
-using Alvevo.Arclight.Base.Core.CrossCutting.Extensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Controllers;
-using Alvevo.SeedWork;
-using Alvevo.Arclight.Base.Core.Models.QueryResults;
-using Alvevo.Arclight.Base.Core.Presenters.Orders;
-using Alvevo.Arclight.Base.Core.Requests.Orders;
-using SharedLibrary.Core.EventManager;
-using Alvevo.Arclight.Base.Core.Enums.SettingsPortal;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -243,7 +229,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // A null result or None means the partial-edit screen was left without an update.
                 // This screen then stays open unchanged.
-                if (result is null || result.UpdatingResult == OrderUpdatingResultEnum.None)
+                if (result is null || result.UpdatingResult == OrderUpdatingResultEnum.NothingUpdated)
                 {
                     return;
                 }
@@ -348,7 +334,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 await UpdateOrderStatusAsync(status.Slug);
-            },showOffline:false, emptyInternetDialogRequired:false);
+            });
         }
 
         async Task UpdateOrderStatusAsync(string statusSlug)
@@ -376,7 +362,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             order.StatusSlug = statusSlug;
 
             // Only the status slug differs from the shown order, so cart validation is skipped.
-            TransactionResult<WpOrder> result = await _transaction.PlaceOrderAsync(order, hideLoading: true, validateCart: false);
+            TransactionResult<WpOrder> result = await _transaction.PlaceOrderAsync(order);
 
             await HandleTransactionResultAsync(order, result, AppResource.SuccessfullyChangedStatus, AppResource.OrderPlacingFailedDueToInternetMessage);
         }

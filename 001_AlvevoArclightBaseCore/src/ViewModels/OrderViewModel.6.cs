@@ -4,25 +4,15 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Converters;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.ExtensionMethods.Localization;
-using Alvevo.Arclight.Base.Core.ExtensionMethods.Localization.Formatting;
-using Alvevo.Arclight.Base.Core.ExtensionMethods.Navigation;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Print;
-using Alvevo.Arclight.Base.Core.Models.IPay88;
-using Alvevo.Arclight.Base.Core.Models.Tookan;
-using Alvevo.Arclight.Base.Core.Models.Woocommerce;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Utilities;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using MvvmCross;
@@ -40,10 +30,8 @@ using Alvevo.Arclight.Base.Core.Resources;
 using System.Reflection.Emit;
 using Alvevo.Arclight.Base.Core.Repositories;
 using System.Dynamic;
-using Alvevo.Arclight.Base.Core.ViewModels.Items;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Constant;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -74,15 +62,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             get
             {
-                if (this.IsMinimumStockHoldingCart())
+                if (BaseCatalogProductItemViewModel.IsMinimumStockHoldingCart(this))
                     return Resources.AppResource.Confirm;
 
                 return Resources.AppResource.PlaceOrder;
             }
         }
 
-        public string AddToCartIcon => this.GetAddToCartIcon();
+        public string AddToCartIcon => BaseCatalogProductItemViewModel.GetAddToCartIcon(this);
 
+        private bool obh;
         private bool IsEditingOrder
         {
             get => obh;
@@ -210,9 +199,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                                    placingOrderResponce,
                                                    AppResource.PaymentSuccessful,
                                                    AppResource.PaymentFailed,
-                                                   AppResource.Successful,
-                                                   isPayment: true,
-                                                   isEditing: true);
+                                                   AppResource.Successful);
             });
         }
 
@@ -332,7 +319,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private async Task HandleUpdatingOrderResultAsync(OrderUpdatingResult updateResult)
         {
-            if (updateResult.UpdatingResult == OrderUpdatingResultEnum.OrderNotUpdated)
+            if (updateResult.UpdatingResult == OrderUpdatingResultEnum.NothingUpdated)
             {
                 return;
             }
@@ -481,9 +468,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                                    transactionResult,
                                                    AppResource.InvoiceSuccessfullyCreated,
                                                    AppResource.InvoiceCreationFailedDueToInternetMessage,
-                                                   AppResource.InvoiceCreated,
-                                                   isPayment: false,
-                                                   isEditing: true);
+                                                   AppResource.InvoiceCreated);
             });
         }
 
@@ -513,9 +498,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 _mutex.ReleaseMutex();
 
                 _mutex.WaitOne();
-                base.UpdateCartBadgeQuantity();
+                UpdateCartBadgeQuantity();
                 _mutex.ReleaseMutex();
-            }, postExecutedNavigationTask: false);
+            });
             OpenBottomPopup(OrderViewModelBottomPopup.DocumentTransfer);
         }
 
@@ -532,7 +517,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                     await Navigation.Navigate<CartViewModel, CartParameter>(cartViewModelParam);
                 });
-            }, postExecutedMainTask: false);
+            });
 
         }
 
@@ -615,7 +600,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ImageUrl = lineItem.SelectedVariation?.GetSmallThumbnailImageUrl(),
                 Quantity = isDocumentTransfer ? lineItem.QuantityToBeTransferred : lineItem.Quantity,
                 Product = lineItem.Product,
-                ProductAttributeOptions = _productIntegrity.GetFirstVisibleProductAttribute(lineItem.Product, isEnableVisibleInCatalogFilterOnly: false)?.Options,
+                ProductAttributeOptions = _productIntegrity.GetFirstVisibleProductAttribute(lineItem.Product)?.Options,
                 ProductAttributeOptionName = lineItem.ProductAttributeOptionName,
                 ProductDisplayName = lineItem.ProductDisplayName,
                 ProductId = lineItem.SelectedVariation?.Id ?? lineItem.Product.Id,

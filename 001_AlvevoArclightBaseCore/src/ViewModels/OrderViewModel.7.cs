@@ -344,6 +344,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return taxNameAndTaxRatesMap;
         }
 
+        private List<CreditApprovalDataItemViewModel> obi;
         public List<CreditApprovalDataItemViewModel> CreditApprovalItemData {
             get => obi;
             set
@@ -356,6 +357,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => CreditApprovalItemData);
             }
         }
+        private ObservableCollection<CreditApprovalItemViewModel> obk;
         
         public ObservableCollection<CreditApprovalItemViewModel> CreditApprovalItems {
             get => obk;
@@ -367,6 +369,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string obl;
         public string CreditLimitText {
             get => obl;
             set
@@ -376,6 +379,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => CreditLimitText);
             }
         }
+        private string obm;
         
         public string CreditTermText {
             get => obm;
@@ -386,6 +390,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => CreditTermText);
             }
         }
+        private string obn;
         
         public string ExceededCreditLimit {
             get => obn;
@@ -396,6 +401,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => ExceededCreditLimit);
             }
         }
+        private string obo;
         
         public string AveragePaymentTimelinessText {
             get => obo;
@@ -406,6 +412,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => AveragePaymentTimelinessText);
             }
         }
+        private bool obp;
         
         public bool IsAveragePaymentTimelinessLate {
             get => obp;
@@ -417,6 +424,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool obq;
         public bool IsCreditApprovalLoading {
             get => obq;
             set
@@ -427,6 +435,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool obr;
         public bool IsCreditLimitCollapsing {
             get => obr;
             set
@@ -439,6 +448,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool obs;
         public bool IsExceededCreditLimitExceeded {
             get => obs;
             set
@@ -561,6 +571,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return lineItemList;
         }
 
+        private OrderViewModelBottomPopup obt;
         public OrderViewModelBottomPopup CurrentBottomPopup
         {
             get => obt;

@@ -12,10 +12,8 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 using Alvevo.Arclight.Base.Core.Constants;
-using Alvevo.Arclight.Base.Core.CustomTypes;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.UibModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -287,6 +285,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return true;
         }
 
+        private UiEpodModel obu;
         public UiEpodModel EpodModel
         {
             get => this.obu;

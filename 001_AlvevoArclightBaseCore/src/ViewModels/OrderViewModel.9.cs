@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -14,7 +13,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParameter, bool>, IAddToCartContainer
     {
-        protected async override Task<bool> PlaceOrderAsync()
+        protected async Task<bool> PlaceOrderAsync()
         {
             ShowToast(AppResource.PlacingOrderMessage);
 
@@ -126,8 +125,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     AppResource.OrderSuccessfullyPlacedMessage,
                     AppResource.OrderPlacingFailedDueToInternetMessage,
                     AppResource.OrderPlaced,
-                    shouldSendCacheMessage: true,
-                    shouldNavigateToOrderedChartPage: true));
+                    
+                    shouldNavigateToOrderPage: true));
 
             // The trip delivery side effect runs for every submission result.
             _tripService.TripDeliveryTaskSideEffect(order, InitialParameter);

@@ -18,14 +18,11 @@ using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using FFImageLoading;
-using Alvevo.Arclight.Base.Core.Constants.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using System.Text.Json;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Messages;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

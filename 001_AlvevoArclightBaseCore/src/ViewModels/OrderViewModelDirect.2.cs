@@ -1,5 +1,4 @@
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -20,8 +19,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class OrderViewModelDirect : OrderViewModel, IAddToCartContainer, ICongratulationPageConsumer
     {
+        private int ovi;
         public int OrderNotesCount { get => ovi; set => SetProperty(ref ovi, value); }
 
+        private string ovj;
         public string SelectedDocumentType
         {
             get => ovj;
@@ -35,6 +36,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool ovk;
         public bool ShouldShowDocumentType
         {
             get => ovk;
@@ -48,6 +50,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public IList<WpCouponLineItem> CouponLineItems => InitialParameter.Order.CouponLineItems;
 
+        private bool ovl;
         public bool IsSalesReturnOder
         {
             get => ovl;
@@ -61,6 +64,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool ovm;
         public bool IsPriceAvailableSalesReturn
         {
             get => ovm;
@@ -80,18 +84,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool ovn;
         public bool ShowTotalPriceInListing
         {
             get => ovn;
             private set => SetProperty(ref ovn, value);
         }
 
+        private bool ovo;
         public bool ShowPriceInListing
         {
             get => ovo;
             private set => SetProperty(ref ovo, value);
         }
 
+        private string ovp;
         public string FromBranch
         {
             get => ovp;
@@ -105,6 +112,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string ovq;
         public string ToBranch
         {
             get => ovq;
@@ -138,6 +146,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasAttachment => InitialParameter?.Order?.Attachments?.Any() == true;
 
+        private ObservableCollection<LineItemViewModel> ovr;
         /// <summary>
         /// Every total, discount, weight, count and pending-product value is derived from Items, so
         /// replacing the collection raises all of them. The check is reference equality. Adding or
@@ -180,6 +189,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal ItemCount => Items.Sum(i => i.Quantity);
 
+        private IEnumerable<WpLineItem> ovs;
         public IEnumerable<WpLineItem> ChildItems
         {
             get => ovs;
@@ -194,6 +204,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public ICommand SelectItemCommand => new Command<LineItemViewModel>((item) => SelectItem(item));
 
 
+        private string ovt;
         public string DeliveryAddress
         {
             get => ovt;
@@ -216,6 +227,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime? ovu;
         public DateTime? DeliveryDate
         {
             get => ovu;
@@ -233,6 +245,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool DeliveryDateVisibility => !IsDirectB2C && Settings.CloudSettings.Ordering.EnableDeliveryDateSelect;
 
+        private DateTime? ovv;
         public DateTime? PickupDateTime
         {
             get => ovv;
@@ -244,6 +257,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string ovw;
         public string PickupBranch
         {
             get => ovw;
@@ -255,6 +269,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool ovx;
         public bool IsPickupMethodSelected
         {
             get => ovx;
@@ -266,6 +281,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string ovy;
         public string DriverName
         {
             get => ovy;
@@ -284,6 +300,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasDriverName => !string.IsNullOrWhiteSpace(DriverName);
 
+        private string ovz;
         public string DriverPhoneNumber
         {
             get => ovz;
@@ -308,6 +325,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasDeliveryDetails => HasDriverName || HasDriverPhoneNumber || HasEstimatedTimeOfArrival || HasTrackingUrl || HasVehicleNumber;
 
+        private DateTime? owa;
         public DateTime? EstimatedTimeOfArrival
         {
             get => owa;
@@ -326,6 +344,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasEstimatedTimeOfArrival => EstimatedTimeOfArrival.HasValue;
 
+        private string owb;
         public string VehicleNumber
         {
             get => owb;
@@ -341,6 +360,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasVehicleNumber => !string.IsNullOrWhiteSpace(VehicleNumber);
 
+        private string owc;
         public string TrackingUrl
         {
             get => owc;
@@ -368,6 +388,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
+        private decimal owd;
         public decimal ShippingFee
         {
             get => owd;
@@ -392,6 +413,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasShippingLine => SelectedShippingLine != null;
 
+        private WpOrderFeeLine owe;
         public WpOrderFeeLine SelectedShippingLine
         {
             get => owe;
@@ -404,6 +426,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal owf;
         public decimal InsuranceFee
         {
             get => owf;
@@ -418,6 +441,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool owg;
         public bool HasInsuranceLines
         {
             get => owg;
@@ -436,6 +460,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasInsuranceFee => ShouldShowPricesRelatedInformation && (Settings.CloudSettings.Ordering.EnableInsuranceFee || HasInsuranceLines) && IsPriceAvailableSalesReturn;
 
+        private IPaymentMethod owh;
         public IPaymentMethod PaymentMethod
         {
             get => owh;
@@ -448,6 +473,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private DateTime? owi;
         public DateTime? PaymentValueDate
         {
             get => owi;
@@ -462,6 +488,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentValueDate => PaymentValueDate.HasValue;
 
+        private decimal owj;
         public decimal PaymentFee
         {
             get => owj;
@@ -481,6 +508,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentMethod => PaymentMethod != null;
 
+        private ObservableCollection<DocumentItemViewModel> owk;
         public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
         {
             get => owk;
@@ -492,6 +520,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private IList<DocumentItemViewModel> owl;
         public IList<DocumentItemViewModel> MultiPaymentMethodItems
         {
             get => owl;
@@ -519,6 +548,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string TermsAndConditionsText => $"{SelectedTermConditionsCount} section contents";
 
+        private WpCloudPdfTemplate owm;
         public WpCloudPdfTemplate SelectedTermsConditions
         {
             get => owm;
@@ -589,6 +619,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                                  && !InitialParameter.Order.IsPendingOrder
                                                  && !InitialParameter.Order.IsDraftOrder;
 
+        private bool own;
         public bool IsEpodEnabled
         {
             get => own;
@@ -600,6 +631,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool owo;
         public bool IsPayNowButtonVisible
         {
             get => owo;
@@ -611,6 +643,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private string owp;
         public string SelectedPostDocumentOption
         {
             get => owp;
@@ -624,6 +657,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool owq;
         public bool IsPostDocumentOptionVisible
         {
             get => owq;
@@ -638,6 +672,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
+        private ObservableCollection<PostDocumentTypeSelectionItemViewModel> owr;
         public ObservableCollection<PostDocumentTypeSelectionItemViewModel> PostDocumentOptions
         {
             get => owr;

@@ -5,15 +5,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using B2BSharedLibrary.Enums;
-using B2BSharedLibrary.Extensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Comparers;
-using Alvevo.Arclight.Base.Core.DocumentTypes;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
-using Alvevo.Arclight.Base.Core.Models.BOData;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
@@ -23,8 +19,6 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
 using Humanizer;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.DocumentTypes.WpOrderStatuses;
-using static Alvevo.Arclight.Base.Core.Services.CartNotesService;
 
 #nullable enable
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -42,6 +36,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                  => new Command<PostDocumentTypeSelectionItemViewModel>(item 
                      => PostDocumentSelection(item));
         public ICommand ShowPostDocumentCommand => new Command(ShowPostDocument);
+        private ObservableCollection<EarlyPaymentDiscountItemViewModel>? ows;
         public ObservableCollection<EarlyPaymentDiscountItemViewModel>? EarlyPaymentDiscountItems
         {
             get => ows;
@@ -59,6 +54,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(nameof(EarlyPaymentDiscountItems));
             }
         }
+        private bool owt;
         
         public bool IsEarlyPaymentDiscountVisible
         {
@@ -97,6 +93,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             => Settings.SettingsPortal.CustomOrderStatuses
                    .Where(s => s.ItemEditingEnabled)
                    .Any(s => s.Name == InitialParameter?.Order.Status);
+        private bool owu;
         
         /// <summary>
         /// Dependent visibility properties are raised explicitly because they are computed from
@@ -122,6 +119,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool owv;
         /// <summary>
         /// Raises the same dependent properties as CanChangeOrderStatus, since
         /// CanEditOrderPartially needs both flags.
@@ -210,7 +208,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 IsEpodEnabled = Mode != Mode.Confirmation
                                   && ordering.EpodOrderStatuses?.Contains(statusSlug) == true;
                 IsPayNowButtonVisible = Mode != Mode.PaymentView && Mode != Mode.Confirmation
-                                 && InvoiceStatusSlugs.Contains(statusSlug) && order.Outstanding > 0 ;
+                                 && WpOrderStatuses.InvoiceStatusSlugs.Contains(statusSlug) && order.Outstanding > 0 ;
 
                 ShowPriceInListing = ShouldShowPricesRelatedInformation;
                 ShowTotalPriceInListing = ShouldShowPricesRelatedInformation && !IsRedeemMode;
@@ -433,7 +431,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             
             // Submissions, whether by mode or by order integrity, lock reward points on the lines.
             // Other orders use no reward behaviour.
-            var cartMode = ((IsSubmissionMode || isOrderEditable) ? NorroVoEnum.NorroVoLockPoints : NorroVoEnum.EssentialNone);
+            var cartMode = ((IsSubmissionMode || isOrderEditable) ? NorroVoEnum.NorroVoLockPoints : NorroVoEnum.None);
 
             var lineItems = order.LineItems.Where(c => !c.IsChild).Select(i => ToLineItemViewModel(i, cartMode));
 

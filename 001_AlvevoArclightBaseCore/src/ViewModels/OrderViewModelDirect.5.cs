@@ -4,12 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
-using Alvevo.Arclight.Base.Core.Models.UIComponents;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -89,7 +87,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 CartService.SetRequiredFieldsForSubmission(order, pointConfiguration, createdByUserId);
             }
 
-            var result = await _transaction.PlaceOrderAsync(order, shouldSaveOfflineLocalSet: shouldCreateOfflineOrder);
+            var result = await _transaction.PlaceOrderAsync(order, shouldCreatePendingOrder: shouldCreateOfflineOrder);
 
             // When placement did not succeed, the uncommitted local order is used, so an order
             // saved offline after an internet failure still gets its invoice payments recorded.
@@ -139,7 +137,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             order.StatusSlug = "pending";
             // The pending order is always kept in the offline local set, so a payment attempt is
             // never lost if the app stops mid-flow.
-            var paymentOrderResult = await _transaction.PlaceOrderAsync(order, shouldSaveOfflineLocalSet: true);
+            var paymentOrderResult = await _transaction.PlaceOrderAsync(order, shouldCreatePendingOrder: true);
             if (!paymentOrderResult.IsSuccessful)
             {
                 // When the pending order cannot be created, the result is reported here and the
@@ -510,7 +508,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             });
         }
 
-        private List<Models.Alvevo.CartLineItem> GetCartItems(bool isReloading)
+        private List<Models.Alvevo.CartLineItem> GetCartItems(bool isReloading = false)
         {
             // The cached list is returned unless a reload is asked for or the cache is empty, so
             // an empty cart is always read again from the cart service.

@@ -10,7 +10,6 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings.Receipt;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
@@ -59,7 +58,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // marked as not edited, so the reapplied coupon lines work on the price
                     // actually charged. For example, a subtotal of 30 over a quantity of 3 gives a
                     // unit price of 10.
-                    item.ProductUnitPrice = item.GetSubtotal(tI: false) / item.Quantity;
+                    item.ProductUnitPrice = item.GetSubtotal() / item.Quantity;
                     item.IsPriceEdited = false;
                 });
 
@@ -75,11 +74,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // Only the exact text "Click and pick" selects click-and-pick; any other value,
             // including null, falls back to normal shipping.
             var shippingMethodOption = order.ShippingMethod == "Click and pick"
-                ? ShippingMethodOption.ClickAndPick
-                : ShippingMethodOption.Normal;
+                ? ShippingMethodOption.SelfPickUp
+                : ShippingMethodOption.Delivery;
 
             _cart.UpdateAllShippingAndInsuranceRelatedDetails(cartName: cartName, order.ShippingAddress,
-                shippingMethodOption);
+                shippingMethodOption, _cart.GetCartShippingLines(cartName), _cart.GetInsuranceLines(cartName));
 
             if (order.Discounts != null)
             {
@@ -160,7 +159,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Items are read through the screen's cart name but written into the edit cart
                 // below.
                 CartItemsAndErrorMessage cartItemsAndErrorMessage =
-                    _cart.GetCartFromOrder(order, CartName, editOrder: true);
+                    _cart.GetCartFromOrder(order, CartName, shouldCopyPrices: true, shouldCopyAll: true);
 
                 // Unavailable items are not reported when the supplier is a Clickee supplier.
                 if (cartItemsAndErrorMessage.UnavailableItems.Any() && !Session.Supplier.IsClickee)
@@ -223,7 +222,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // A null result means the partial-edit page closed without returning anything,
                 // which is treated the same as cancel.
-                if (result == null || result.UpdatingResult == OrderUpdatingResultEnum.Cancel)
+                if (result == null || result.UpdatingResult == OrderUpdatingResultEnum.NothingUpdated)
                 {
                     return;
                 }
@@ -360,10 +359,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // A status change is sent as a direct placement of the whole order with only the
             // status slug changed.
-            TransactionResult<WpOrder> result = await _transaction.PlaceOrderAsync(order, isDirectOrder: true);
+            TransactionResult<WpOrder> result = await _transaction.PlaceOrderAsync(order);
 
-            await HandleTransactionResultAsync(order, result, AppResource.SuccessfullyChangedStatus, AppResource.OrderPlacingFailedDueToInternetMessage,
-                isChangingOrderStatus: true, isEditPendingOrder: true);
+            await HandleTransactionResultAsync(order, result, AppResource.SuccessfullyChangedStatus, AppResource.OrderPlacingFailedDueToInternetMessage);
         }
 
         private IList<WpSpCustomOrderStatus>  GetPossibleStatusesToChangeTo()
@@ -452,7 +450,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 allShippings.Add(new ShipmentDetailItemViewModel
                 {
                     InvoiceId = partialOrder.InvoiceId,
-                    DateInString = (partialOrder.Date).GetDateString(withTime: false),
+                    DateInString = (partialOrder.Date).GetDateString(),
                     ShippingDetails = GetShippingDetails(partialOrder)
                 });
 

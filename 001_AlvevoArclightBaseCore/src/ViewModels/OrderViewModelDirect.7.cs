@@ -7,10 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Localization;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Models.Azure;
-using Alvevo.Arclight.Base.Core.Models.Wcf;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Services;
@@ -18,7 +15,6 @@ using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using AppResource = Alvevo.Arclight.Base.Core.Resources.AppResource;
 using System.Collections;
-using Alvevo.Arclight.Base.Core.ViewModels.PartialViewModel;
 using DynamicData;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using MvvmCross;
@@ -264,7 +260,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private async Task HandleUpdatingOrderResultAsync(OrderUpdatingResult updateResult)
         {
-            if (updateResult.UpdatingResult != OrderUpdatingResultEnum.None)
+            if (updateResult.UpdatingResult != OrderUpdatingResultEnum.NothingUpdated)
             {
                 if (updateResult.UpdatingResult == OrderUpdatingResultEnum.OrderUpdatedSuccessfully)
                 {
@@ -425,15 +421,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     };
                 }
 
-                var transactionResult = await _transaction.PlaceOrderAsync(order: newInvoiceDocument, isPayInvoiceOrder: false);
+                var transactionResult = await _transaction.PlaceOrderAsync(order: newInvoiceDocument);
                 await HandleTransactionResultAsync(
                     newInvoiceDocument,
                     transactionResult,
                     AppResource.InvoiceSuccessfullyCreated,
                     AppResource.InvoiceCreationFailedDueToInternetMessage,
-                    AppResource.InvoiceCreated,
-                    quotation: false,
-                    postDocument: true);
+                    AppResource.InvoiceCreated);
             });
 
         }
@@ -516,6 +510,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public string ButtonTwoText => AppResource.Done;
 
+        private WpOrder oww;
         private WpOrder SuccessfulOrder
         {
             get => oww;

@@ -1,16 +1,13 @@
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Factories;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Device;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Payment;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Newtonsoft.Json;
@@ -22,44 +19,12 @@ using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Alvevo.SharedLibrary.Utils;
-using Alvevo.Arclight.Base.Core.XamarinForms.Converters;
-using Alvevo.Arclight.Base.Core.Models.Reports;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Invoice;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Invoice.Payment;
-using Alvevo.Arclight.Base.Core.Utilities;
-using Alvevo.Arclight.Base.Core.XamarinForms.Services.WebView;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Shipping;
 using FFImageLoading;
 using DynamicData;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Invoice.Receipt;
 using System.Text.Json;
-using GeoApiData;
 using Xamarin.Essentials;
 using System.Collections;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Review;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Refund;
-using Alvevo.Arclight.Base.Core.IdentityModel.Clients;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Direct;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Direct.Display;
-using static Alvevo.Arclight.Base.Core.Utilities.CalculationUtils;
-using Alvevo.Arclight.Base.Core.Models.WordPress.User;
-using static Alvevo.Arclight.Base.Core.Models.Alvevo.Direct.Payment.PaymentSetupSettingViewModel;
-using Alvevo.Arclight.Base.Core.Models.WordPress.CheckoutAddOn.LineItem;
-using Alvevo.Arclight.Base.Core.Models.Enums;
-using static Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderNotes;
-using Alvevo.Arclight.Base.Core.ItemViewModels.Payment;
-using Alvevo.Arclight.Base.Core.ViewModels.Call;
-using Alvevo.Arclight.Base.Core.Models.WordPress.CheckoutAddOn;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Payment;
-using Alvevo.Arclight.Base.Core.Utilities.Constants;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.RequestItems.Orders;
-using Alvevo.Arclight.Base.Core.Clients.Services;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment.Bases;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Invoice.Trip;
-using Alvevo.Arclight.Base.Core.XamarinForms.Controls.ScrollView;
-using Alvevo.Cloud.ErpConnector.Shared.RequestItems;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Cloud.Payment;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -280,7 +245,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// points that is not being confirmed and whose prices may be shown.
         /// </summary>
         public bool IsViewingRedeemHistory => Mode == Mode.RewardHistoryView || (HasPointsRedeemed && Mode != Mode.Confirmation && IsPriceAvailableSalesReturn);
-        public bool IsRewardAvailable => CanViewPrice && Settings.CloudSettings.Engagement.EnableLoyalty && Mode != Mode.NotAssigned && !IsRedeemMode && !IsSalesReturnOder;
+        public bool IsRewardAvailable => CanViewPrice && Settings.CloudSettings.Engagement.EnableLoyalty && Mode != Mode.DefaultView && !IsRedeemMode && !IsSalesReturnOder;
         public bool IsFooterVisible => !IsViewingRedeemHistory && IsFeesSectionVisible && !IsInventoryRelated;
         public bool ShouldShowPricesRelatedInformation
         {
@@ -298,7 +263,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// The receipt number is read from the "Receipt Number" add-on and trimmed. A missing
         /// order, add-on map, entry or value yields an empty string, which makes HasReceipt false.
         /// </summary>
-        public string ReceiptNumber => (InitialParameter?.Order?.CheckoutAddOns ?? new Dictionary<string, WpCheckoutAddOn>())?.GetObject("Receipt Number")?.Value?.Trim() ?? "";
+        public string ReceiptNumber => DictionaryParserUtil.GetObject(InitialParameter?.Order?.CheckoutAddOns ?? new Dictionary<string, WpCheckoutAddOn>(), "Receipt Number", null)?.Value?.Trim() ?? "";
         public string SummaryFromText => IsDirectB2C ? AppResource.PurchasedFrom : AppResource.From;
 
         decimal Subtotal => (InitialParameter?.Order).GetTotal();
@@ -564,9 +529,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// The creation time and creator show only in New or PaymentView mode, and only when
         /// non-blank.
         /// </summary>
-        public bool HasCreatedAt => !string.IsNullOrWhiteSpace(CreatedAt) && (Mode == Mode.New || Mode == Mode.PaymentView);
+        public bool HasCreatedAt => !string.IsNullOrWhiteSpace(CreatedAt) && (Mode == Mode.Create || Mode == Mode.PaymentView);
 
-        public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy) && (Mode == Mode.New || Mode == Mode.PaymentView);
+        public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy) && (Mode == Mode.Create || Mode == Mode.PaymentView);
 
         public bool HasTotalProductWeight => TotalProductWeight != 0;
 

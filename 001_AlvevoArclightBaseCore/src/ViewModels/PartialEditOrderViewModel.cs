@@ -579,14 +579,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             FileCheckoutAddon = fileAddon;
             // Lets the popup offer deleting the file before it opens.
             FileCheckoutAddon.CanDelete = true;
-            ShowPopupCommand.Execute();
+            ShowPopupCommand.Execute(null);
         }
 
         private void TakePhoto()
         {
             RunInForeground(() =>
             {
-                FileCheckoutAddon?.TakePhotoCommand.Execute();
+                FileCheckoutAddon?.TakePhotoCommand.Execute(null);
                 // The popup is hidden right after the add-on's photo command is started, not after
                 // a photo arrives.
                 IsPopupVisible = false;
@@ -597,7 +597,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInForeground(() =>
             {
-                FileCheckoutAddon?.PickPhotoCommand.Execute();
+                FileCheckoutAddon?.PickPhotoCommand.Execute(null);
                 // Same as TakePhoto: the popup closes once picking has been started.
                 IsPopupVisible = false;
             });

@@ -19,6 +19,8 @@ using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using FFImageLoading;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using State = Xamarin.Forms.StateSquid.State;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -23,7 +23,6 @@ using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.ViewModels.Base;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
@@ -1006,8 +1005,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void UpdateSelectedUser()
         {
             SelectedUser = SelectedUserItemViewModel.FromWpUser(this, Session?.SelectedCustomer,
-                isToSelf: false, shouldShowLastSync: false, canSwitchUsers: CanSwitchUsers, shouldShowCreditLimit: false,
-                hasDots: false, shouldShowRepCodeBeforeUsername: false, invoiceDueDate: null, canToggleLimitsAndTerms: false);
+                canSwitchUsers: CanSwitchUsers);
 
             CurrencyCode = Settings.CurrencyCode;
             CurrencySymbol = Settings.CurrencySymbol;
@@ -1210,13 +1208,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 return;
             }
-            var detailsMode = AppConfiguration.IsDirectOrWhiteLabel ? DetailsMode.AgeingReportDirect : DetailsMode.AgeingReportInternal;
+            var detailsMode = AppConfiguration.IsDirectOrWhiteLabel ? DetailsMode.AgeingReportExternal : DetailsMode.AgeingReportInternal;
 
             // Proforma invoices, pending approvals and syncer runs are fetched in either mode.
             var tasks = new List<Task>()
             {
-                _orderRepository.FetchAndCacheCustomerProformaInvoicesFromCachedApiV4Async(CurrentSupplier, SelectedUser.User.Id),
-                _orderRepository.FetchAndCacheCustomerPendingApprovalPaymentsFromCachedApiV4Async(CurrentSupplier, SelectedUser.User.Id),
+                _orderRepository.FetchAndCacheCustomerProformaInvoicesFromCachedApiV4Async(CurrentSupplier, SelectedUser.User.Id, limit: -1),
+                _orderRepository.FetchAndCacheCustomerPendingApprovalPaymentsFromCachedApiV4Async(CurrentSupplier, SelectedUser.User.Id, limit: -1),
                 _syncerRunRepository.FetchAndReplaceAllCacheSyncerRunsAsync(CurrentSupplier, DateTime.Today, null, isForced),
             };
 
@@ -1884,7 +1882,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void InitializePaymentFilter()
         {
             FilterService filterService = new FilterService(Session, Settings, _paymentMethodFactory, _paymentService, AppConfiguration, null);
-            var filters = filterService.GetFilters("payment");
+            var filters = filterService.GetFilters("payment", null, null);
             Filters = filters.ToObservableCollection();
         }
 

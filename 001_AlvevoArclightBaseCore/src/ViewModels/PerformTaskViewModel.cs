@@ -1862,7 +1862,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // plan fetch, so permissions and the customer record match the server.
                 // SelectedUser.User is read without a null check, so a customer must be selected.
                 await UpdateSelectedCustomerAndUserAsync(CurrentSupplier, Session.CurrentUser, SelectedUser.User);
-                await _journeyPlanRepository.FetchAndCacheJourneyPlanTasksAndRulesAsync(CurrentSupplier, Session.CurrentUser.Id, new DateTime[] { SelectedDate }, isForce: true);
+                await _journeyPlanRepository.FetchAndCacheJourneyPlanTasksAndRulesAsync(CurrentSupplier, Session.CurrentUser.Id, new DateTime[] { SelectedDate });
                 await ReloadAsync();
             }
 
@@ -2401,15 +2401,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             SelectedUser = SelectedUserItemViewModel.FromWpUser(
                 this,
                 user: user,
-                uiEnabled: true,
-                canPerformTasks: canPerformTask,
-                showTaskCountStatus: false,
-                isVisited: shouldBeVisitedByCustomer,
-                selectUrlHasVisitedSuffix: true,
-                showEditIcon: true,
-                showDiscountRewardIcon: true,
-                selectedDate: SelectedDate
-            );
+                
+                canPerformTasks: canPerformTask);
 
             RaisePropertyChanged(() => HasSelectedUser);
             RaisePropertyChanged(() => IsSelectCustomerButtonVisible);
@@ -2937,7 +2930,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     // The consumer is locked onto the cart. Backing out of the customer page
                     // without a choice opens no catalog.
-                    _cartService.UpdateCartCustomer(user, "ConsumerSalesOrderCart", isLocked: true, customDescription: true);
+                    _cartService.UpdateCartCustomer(user, "ConsumerSalesOrderCart");
                 }
                 else
                 {
@@ -3625,7 +3618,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             // Version 2 counts a task as available when any non-linear journey plan exists for the
             // selected customer. The 0 and default arguments go to the repository unchanged.
-            return _journeyPlanRepository.GetJourneyPlan(CurrentSupplier, Session.SelectedCustomer, 0, default, isNonLinear: true) != null;
+            return _journeyPlanRepository.GetJourneyPlan(CurrentSupplier, Session.SelectedCustomer, 0, default) != null;
         }
 
         protected bool CanPerformSalesReturns => Session.CurrentUser.Can("create_credit_notes");

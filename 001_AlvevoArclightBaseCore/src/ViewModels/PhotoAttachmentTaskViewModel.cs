@@ -174,13 +174,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     .GetTaskHistory(
                         Session.Supplier,
                         Session.CurrentUser.Id,
-                        userToVisitId: InitialParameter.UserId,
+                        customerUserId: InitialParameter.UserId,
                         isUserToVisit: InitialParameter.IsUserToVisit,
-                        date: InitialParameter.VisitDate.Date,
-                        customerVisitDate: null,
-                        moduleReference: "send_attachments",
-                        journeyTaskId: InitialParameter.JourneyPlanTaskId,
-                        taskId: null)
+                        fromTimestamp: InitialParameter.VisitDate.Date,
+                        taskType: "send_attachments",
+                        journeyPlanTaskId: InitialParameter.JourneyPlanTaskId)
                     ?.FirstOrDefault()
                     ?.TaskData
                     ?.Images;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -70,12 +69,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                HandleException(ex, isShowMessage: false);
+                HandleException(ex);
                 return new CheckoutAddonFileItemViewModel(
                     name,
                     null,
+                    null,
+                    null,
                     Navigation,
                     _pdfExecutor,
+                    null,
                     Dialog,
                     false);
             }
@@ -109,7 +111,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 Dialog.HideLoading();
-            }, isLoading: false, shouldSwitchToMainThread: false);
+            });
 
             return true;
         }
@@ -188,7 +190,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // Errors are handled without a message here, so the member sees only the loading
                 // dialog close.
-                await HandleExceptionAsync(ex, isShowMessage: false);
+                await HandleExceptionAsync(ex);
             }
 
             Dialog.HideLoading();
@@ -287,7 +289,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     HandleException(ex);
                 }
-            }, isLoading: false, shouldSwitchToMainThread: false);
+            });
 
             return System.Threading.Tasks.Task.CompletedTask;
         }
@@ -676,8 +678,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 await TakePhotoAndDisplayImageAsync(sender);
                 IsPopupVisible = false;
-            },
-            shouldSwitchToMainThread: false);
+            });
 
             return true;
         }
@@ -720,7 +721,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                await HandleExceptionAsync(ex, isShowMessage: false);
+                await HandleExceptionAsync(ex);
             }
 
             return false;

@@ -9,7 +9,6 @@ using Alvevo.SharedLibrary.Utils;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Enumerators;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Syncfusion.ListView.XForms;
@@ -23,6 +22,7 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

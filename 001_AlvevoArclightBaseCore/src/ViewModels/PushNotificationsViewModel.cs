@@ -13,6 +13,7 @@ using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
+using Notification = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Notification;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

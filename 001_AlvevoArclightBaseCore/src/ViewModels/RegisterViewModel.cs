@@ -9,7 +9,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Containers;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Settings;
 using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
@@ -365,7 +364,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private async Task GoToPhoneVerificationPageAfterSuccessfulRegistrationAsync()
         {
-            var param = new PhonePageParameter(NormalizedPhoneNumber);
+            var param = new PhonePageParameter(NormalizedPhoneNumber, true, true);
             await Navigation.GoToSignInWithPhonePageAsync(param);
         }
 

@@ -291,7 +291,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                                  AppResource.NaturalDisaster
                                              };
 
-            IResult<string> remarkResult = await this.Dialog.GetRemarkAsync(remarks: sampleStock);
+            IResult<string> remarkResult = await this.Dialog.GetRemarkAsync(possibleRemarks: sampleStock);
 
             if (!remarkResult.IsSuccessful)
             {

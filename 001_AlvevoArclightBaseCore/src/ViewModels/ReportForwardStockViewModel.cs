@@ -356,7 +356,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                             this.InitialParameter.UserId,
                             this.InitialParameter.IsUserToVisit,
                             this.InitialParameter.VisitDate.Date,
-                            type: "report_stock_share_of_shelf");
+                            taskType: "report_stock_share_of_shelf");
 
                         // With no history, the fields stay empty and Save stays disabled until a
                         // photo is taken.

@@ -298,7 +298,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var userId = SelectedCustomerId;
                 Supplier supplier = Session.Supplier;
                 if (IsDirectB2C)
-                    return _loyaltyPoint.GetConsumerPointHistoryFromApi(supplier, userId, pageSize: 1000000, pageNumber: 1);
+                    return _loyaltyPoint.GetConsumerPointHistoryFromApi(supplier, userId, limit: 1000000, pageNumber: 1);
 
                 return _loyaltyPoint.GetCustomerPointHistory(supplier, userId);
             }

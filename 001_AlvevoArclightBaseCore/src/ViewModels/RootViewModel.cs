@@ -3,7 +3,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Common.Alvevo;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -352,7 +351,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                await HandleExceptionAsync(ex, showAlert: false);
+                await HandleExceptionAsync(ex);
             }
 
             CreatePopupModel(PopupTemplate.SyncData);
@@ -428,7 +427,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                await HandleExceptionAsync(ex, showAlert: false);
+                await HandleExceptionAsync(ex);
             }
         }
 
@@ -444,7 +443,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                HandleExceptionAsync(ex, showAlert: false);
+                HandleExceptionAsync(ex);
             }
         }
         #endregion
@@ -521,7 +520,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                HandleExceptionAsync(ex, showAlert: false);
+                HandleExceptionAsync(ex);
             }
         }
 
@@ -674,7 +673,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        HandleExceptionAsync(ex, showAlert: false);
+                        HandleExceptionAsync(ex);
                     }
                 });
 

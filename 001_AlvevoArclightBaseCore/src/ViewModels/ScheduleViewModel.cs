@@ -5,7 +5,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     using Alvevo.Arclight.Base.Core.ItemViewModels;
     using Alvevo.Arclight.Base.Core.Models.Alvevo;
     using Alvevo.Arclight.Base.Core.Models.Tasks;
-    using Alvevo.Arclight.Base.Core.Models.Views;
     using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
     using Alvevo.Arclight.Base.Core.Repositories;
     using Alvevo.Arclight.Base.Core.Resources;
@@ -438,7 +437,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // repository order. A scheduled check-in is dropped when its customer already appears
             // in the journey plan for the range, so that customer is not listed twice. Unscheduled
             // check-ins are always kept.
-            var localNewCustomerVisits = _taskRepository.GetRepresentativeCheckInList(CurrentSupplier, currentUserId, dateToShouldVisit: firstVisitDateToQueryUniversal, toShouldVisitUntilDate: lastVisitDateToQueryUniversal)
+            var localNewCustomerVisits = _taskRepository.GetRepresentativeCheckInList(CurrentSupplier, currentUserId, null, queryByTimestampScheduled: true, fromTimestamp: firstVisitDateToQueryUniversal, toTimestamp: lastVisitDateToQueryUniversal)
                                                 .GroupBy(g => g.CustomerUserId)
                                                 .Select(i => i.DistinctBy(d => d.Timestamp.GetValueOrDefault().Date))
                                                 .SelectMany(item => item)
@@ -702,7 +701,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     false);
 
                 IsPopupVisible = true;
-            }, synchronous: true);
+            });
         }
 
         private void DismissPopup()

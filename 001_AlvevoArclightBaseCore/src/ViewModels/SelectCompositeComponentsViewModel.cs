@@ -6,8 +6,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Extensions.Reactive;
-using Alvevo.Arclight.Base.Core.Extensions.System;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -414,7 +412,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         discountPercentage: discountPercentage,
                         fixedPrice: fixedPrice,
                         discountAmount: discountAmount,
-                        product: product,
+                        componentProduct: product,
                         discountOnRegularPrice: discountOnRegularPrice,
                         settings: Settings,
                         currencySymbol: CurrencySymbol,
@@ -527,7 +525,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 RaisePropertyChanged(() => RequirementsTotalCount);
                 RaisePropertyChanged(() => EligibleRequirementsCount);
-            }, runOnMainThread: true);
+            });
         }
 
         /// <summary>
@@ -671,7 +669,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 discountPercentage: i,
                 fixedPrice: null,
                 discountAmount: null,
-                product: product,
+                componentProduct: product,
                 discountOnRegularPrice: null,
                 settings: Settings,
                 currencySymbol: CurrencySymbol,

@@ -6,16 +6,15 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross.ViewModels;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Models.Markets;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Sizes;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using System.Linq.Expressions;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

@@ -204,7 +204,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     await FetchAndCacheDataFromCloudAsync();
                     GetVisibleCreditNotes();
                 }
-            }, showIsBusy: false, handleErrors: false);
+            });
 
             return Task.CompletedTask;
         }
@@ -351,7 +351,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     ValueDate = item.ValueDate,
                 });
 
-            }, showIsBusy: false, handleErrors: false);
+            });
         }
 
         DocumentItemViewModel ToCreditNoteItemViewModel(WpOrder order)

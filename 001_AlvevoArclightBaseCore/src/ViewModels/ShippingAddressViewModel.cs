@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Settings;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.SharedLibrary.Utils;
 using Xamarin.Forms;
@@ -439,7 +438,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return _phoneValidation.IsPossibleForRegion(phoneNumber, regionCode);
         }
 
-        public bool IsPhoneInputVisible => CloudSettings.IsConsumerPhoneInputVisibleInApp(AppConfiguration);
+        public bool IsPhoneInputVisible => Settings.CloudSettings.IsConsumerPhoneInputVisibleInApp(AppConfiguration);
 
         private void SetStatesIfExists(IList<WpState> states)
         {

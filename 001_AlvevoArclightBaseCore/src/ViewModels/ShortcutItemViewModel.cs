@@ -20,7 +20,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 		public EventHandler OnDeletingShortcut { get; set; }
 		public bool? IsChecked { get; set; } = false;
 
-		public ShortcutItemViewModel(string text, string taskType, bool canBeRemoved, EventHandler onDeletingEvent)
+		public ShortcutItemViewModel(string text, string taskType, bool canBeRemoved, EventHandler onDeletingEvent = null)
 		{
 			this.Text = text;
 			this.TaskType = taskType;

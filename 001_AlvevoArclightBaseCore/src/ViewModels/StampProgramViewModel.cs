@@ -136,7 +136,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        public int TileCount => InitialParameter?.Updated?.MaximumStampNumber.GetValueOrDefault() ?? 0;
+        public int TileCount => InitialParameter?.Updated?.MaximumStampNumber ?? 0;
 
         /// <summary>
         /// Determines the number of rows to be drawn.
@@ -249,7 +249,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <summary>
         /// Stores the Stamp ID based on nullable passing paramater.
         /// </summary>
-        private int StampId => InitialParameter?.Updated?.Id.GetValueOrDefault() ?? 0;
+        private int StampId => InitialParameter?.Updated?.Id ?? 0;
 
         /// <summary>
         /// Stores the value whether this page is used for participating stamp or not.

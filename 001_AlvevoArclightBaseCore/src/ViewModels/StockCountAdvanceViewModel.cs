@@ -1,21 +1,15 @@
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
-    using Essential.Core;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Essential.Diagnostics;
-    using Essential.Core.Threading;
     using Acr.UserDialogs;
-    using Utilities;
-    using Data.Core;
     using Alvevo.Arclight.Base.Core.Repositories;
     using Alvevo.Arclight.Base.Core.Models.WordPress;
     using System.Collections.ObjectModel;
     using Resources;
-    using Alvevo.Arclight.Base.Core.Models.Alvevo.Enums;
     using Alvevo.Arclight.Base.Core.ExtensionMethods;
     using Alvevo.Arclight.Base.Core.Models.Tasks;
     using Alvevo.Arclight.Base.Core.ItemViewModels;

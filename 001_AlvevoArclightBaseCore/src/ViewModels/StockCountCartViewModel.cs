@@ -38,7 +38,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         StockCountCartItemViewModel _selectedItem;
         bool _isItemDetailsVisible;
 
-        ObservableCollection<PhotoAttachmentItemViewModel> _damagedSelectedItemImages = new ObservableCollection<PhotoAttachmentItemViewModel>();
+        ObservableCollection<MediaAttachmentItemViewModel> _damagedSelectedItemImages = new ObservableCollection<MediaAttachmentItemViewModel>();
 
         public bool IsStockCountEventStarted => InitialParameter.IsStockCountEventStarted;
 
@@ -74,7 +74,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             get
             {
                 int retailerPickupLocationId = InitialParameter.Branch.Id;
-                var cartName = $"{SharedLibrary.Settings.PredefinedCartNames.StockCount}.{retailerPickupLocationId}";
+                var cartName = $"{Models.Alvevo.Cart.StockCountCartName}.{retailerPickupLocationId}";
 
                 return cartName;
             }
@@ -101,14 +101,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             // Any sender can close this view with an optional stock count event id, which is
             // passed back as this view model's result.
-            MessagingCenter.Subscribe<object, int?>(this, SharedLibrary.Settings.MessengerMessageTypes.ShouldCloseStockCountViews,
+            MessagingCenter.Subscribe<object, int?>(this, MessagingCenterEvent.ShouldCloseStockCountViews,
                 async (sender, stockCountEventId) => await Navigation.Close(this, stockCountEventId));
         }
 
         protected override void UnsubscribeFromEvents()
         {
             MessagingCenter.Unsubscribe<object, int?>(
-                this, SharedLibrary.Settings.MessengerMessageTypes.ShouldCloseStockCountViews);
+                this, MessagingCenterEvent.ShouldCloseStockCountViews);
         }
 
         void UpdateCartFromBranchId()
@@ -130,7 +130,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // The popup works on a fresh collection built from the item's photos, so adding or
             // removing attachments leaves the row's collection alone until UpdateItem assigns this
             // one back.
-            DamagedSelectedItemImages = new ObservableCollection<PhotoAttachmentItemViewModel>(SelectedItem.DamagedItemPhotos);
+            DamagedSelectedItemImages = new ObservableCollection<MediaAttachmentItemViewModel>(SelectedItem.DamagedItemPhotos);
 
             IsPopupVisible = true;
 
@@ -184,7 +184,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             cartItem.StockCountProductId = selectedVariation.Id;
             // This throws if DamagedItemPhotos is null; UpdateItem always assigns the popup
             // collection first, so it is set when reached from there.
-            cartItem.DamagedItemPhotos = item.DamagedItemPhotos.Select(i => PhotoAttachmentItemViewModel.ToDamagedStockCountItemPhoto(i)).ToList();
+            cartItem.DamagedItemPhotos = item.DamagedItemPhotos.Select(i => MediaAttachmentItemViewModel.ToDamagedStockCountItemPhoto(i)).ToList();
             cartItem.BatchNumber = item.BatchNumber;
             cartItem.Remark = item.LineItemRemark;
 
@@ -209,7 +209,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // A line saved without photos keeps DamagedItemPhotos null here rather than an empty
             // collection.
-            var productImages = stockCountCartItem.DamagedItemPhotos?.Select(i => PhotoAttachmentItemViewModel.ToPhotoAttachmentItemViewModel(i)).ToObservableCollection();
+            var productImages = stockCountCartItem.DamagedItemPhotos?.Select(i => MediaAttachmentItemViewModel.ToMediaAttachmentItemViewModel(i)).ToObservableCollection();
 
             return new StockCountCartItemViewModel
             {
@@ -327,7 +327,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 var returnedBatches = await Navigation.Navigate<NewBatchBarcodeScannerViewModel,
                     NewBarcodeScannerParameter,
-                    IList<BatchItemViewModel>>
+                    IList<BatchItem>>
                     (new NewBarcodeScannerParameter
                     {
                         ScanningMode = ScanningMode.ScanOnce,
@@ -464,7 +464,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         void AddNewImageFile(String filePath)
         {
-            PhotoAttachmentItemViewModel photoAttachment = new PhotoAttachmentItemViewModel(null, filePath);
+            MediaAttachmentItemViewModel photoAttachment = new MediaAttachmentItemViewModel(null, filePath);
 
             DamagedSelectedItemImages.Add(photoAttachment);
 
@@ -472,7 +472,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /*Navigates to image view*/
-        public async Task NavigateToImageViewAsync(PhotoAttachmentItemViewModel attachment)
+        public async Task NavigateToImageViewAsync(MediaAttachmentItemViewModel attachment)
         {
             await EnsureSingleNavigationAsync(async () =>
             {
@@ -569,7 +569,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// This is read once per row when items are mapped, so a permission change shows only after
         /// the list is rebuilt.
         /// </summary>
-        public bool CanSelectBatches => Session.CurrentUser.Can(SharedLibrary.Settings.CapabilityTypes.SelectBatches);
+        public bool CanSelectBatches => Session.CurrentUser.Can(LegacyCapability.SelectBatches);
 
         public string CurrentPriceHint => $"{AppResource.CurrentPrice} ({CurrencySymbol})";
 
@@ -577,7 +577,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// Swapping the collection refreshes HasProofOfDamage; adding or removing within it does
         /// not, so those methods raise it themselves.
         /// </summary>
-        public ObservableCollection<PhotoAttachmentItemViewModel> DamagedSelectedItemImages { get => _damagedSelectedItemImages; set { if (Equals(DamagedSelectedItemImages, value)) return; _damagedSelectedItemImages = value; RaisePropertyChanged(() => HasProofOfDamage); RaisePropertyChanged(() => CancelCommand); RaisePropertyChanged(() => SaveCartItemCommand); RaisePropertyChanged(() => DamagedSelectedItemImages); } }
+        public ObservableCollection<MediaAttachmentItemViewModel> DamagedSelectedItemImages { get => _damagedSelectedItemImages; set { if (Equals(DamagedSelectedItemImages, value)) return; _damagedSelectedItemImages = value; RaisePropertyChanged(() => HasProofOfDamage); RaisePropertyChanged(() => CancelCommand); RaisePropertyChanged(() => SaveCartItemCommand); RaisePropertyChanged(() => DamagedSelectedItemImages); } }
 
         public bool HasProofOfDamage => DamagedSelectedItemImages.Any();
 
@@ -608,7 +608,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand TakePhotoCommand => new Command(async () => await TakePhotoAsync());
 
-        public ICommand NavigateToImageViewCommand => new Command<PhotoAttachmentItemViewModel>(async attachment => await NavigateToImageViewAsync(attachment));
+        public ICommand NavigateToImageViewCommand => new Command<MediaAttachmentItemViewModel>(async attachment => await NavigateToImageViewAsync(attachment));
 
         /// <summary>
         /// The popup step index; it is reset to 0 when the last damage photo is removed.

@@ -65,8 +65,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IPersonalizedCatalogService personalizedCatalogService,
             ITradeAgreementService tradeAgreement,
             ILuceneSearchService lucene,
-            ICameraService camera)
-            : base(personalizedCatalogRepository, productRepository, productIntegrity, cart, barcodeScanner, externalBarcodeScannerSubscriber, lineItemPriceExecutor, branchRepository, cartIntegrity, stockCountRepository, tax, shipping, loyaltyPoint, rewardService, personalizedCatalogService, tradeAgreement, lucene, camera)
+            ICameraService camera, IProductManagerService productManager, ITradeAgreementV2Service tradeAgreementV2)
+            : base(personalizedCatalogRepository, productRepository, productIntegrity, cart, barcodeScanner, externalBarcodeScannerSubscriber, lineItemPriceExecutor, branchRepository, cartIntegrity, stockCountRepository, tax, shipping, loyaltyPoint, rewardService, personalizedCatalogService, tradeAgreement, lucene, camera, productManager, tradeAgreementV2)
         {
             _productIntegrity = integrity;
             _media = media;
@@ -315,7 +315,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private async Task GoToBatchScannerPageAsync()
         {
             var parameter = new NewBarcodeScannerParameter { ScanningMode = ScanningMode.ScanOnce };
-            var batchScannerPage = await Navigation.Navigate<NewBatchBarcodeScannerViewModel, NewBarcodeScannerParameter, IList<BatchItemViewModel>>(parameter);
+            var batchScannerPage = await Navigation.Navigate<NewBatchBarcodeScannerViewModel, NewBarcodeScannerParameter, IList<BatchItem>>(parameter);
 
             // A null result means the scanner was left without a scan. In ScanOnce mode only the
             // first scanned batch is used, and SelectedItem must still be set when the scanner
@@ -365,7 +365,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Hiding the popup triggers OnPopupVisibilityChanged, which clears SelectedItem;
                 // everything that reads SelectedItem must come before this line.
                 IsPopupVisible = false;
-            }, shouldShowLoader: true);
+            });
         }
 
         /// <summary>

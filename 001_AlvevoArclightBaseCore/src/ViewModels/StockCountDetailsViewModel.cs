@@ -752,7 +752,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 				// variances do not cancel each other out.
 				TotalPriceVariance = Items.Sum(item => item.AbsolutePriceVariance);
 			    },
-				triggerInitially: true);
+				toRunImmediately: true);
 		}
 
 		/// <summary>
@@ -1040,10 +1040,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 		void AddNewImageFile(string filePath)
 		{
 			var item = new MediaAttachmentItemViewModel(
-				wpDataImage: null,
-				filePath,
-				imageUrlFullSize: null
-			);
+				
+				filePath);
 			SelectedItem.AddNewImageFileCommand.Execute(filePath);
 			RaisePropertyChanged(() => SelectedItem);
 		}

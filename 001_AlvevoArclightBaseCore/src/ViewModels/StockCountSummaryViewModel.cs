@@ -9,7 +9,6 @@ using System.Windows.Input;
 using MvvmCross.ViewModels;
 using ReactiveUI;
 using Xamarin.Forms;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -621,7 +620,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 OnHandQuantity = GetProductOnHandQuantity(item),
                 ProductPrice = basePrice,
                 ProductCurrentPrice = item.StockCountItemCurrentPrice == 0 ? basePrice : item.StockCountItemCurrentPrice,
-                DamagedItemPhotos = item.DamagedItemPhotos?.Select(i => PhotoAttachmentItemViewModel.ToPhotoAttachmentItemViewModel(i)).ToObservableCollection(),
+                DamagedItemPhotos = item.DamagedItemPhotos?.Select(i => MediaAttachmentItemViewModel.ToMediaAttachmentItemViewModel(i)).ToObservableCollection(),
                 BatchNumber = item.BatchNumber,
                 Barcode = item.Barcode,
                 VariationShelf = item.VariationShelf,
@@ -652,7 +651,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 OnHandQuantity = productOnHandQuantity,
                 ProductPrice = stockCountEventItem.SystemPrice,
                 ProductCurrentPrice = stockCountEventItem.SellingPrice,
-                DamagedItemPhotos = stockCountEventItem.DamagedItemImages?.Select(i => PhotoAttachmentItemViewModel.ToPhotoAttachmentItemViewModel(i)).ToObservableCollection()
+                DamagedItemPhotos = stockCountEventItem.DamagedItemImages?.Select(i => MediaAttachmentItemViewModel.ToMediaAttachmentItemViewModel(i)).ToObservableCollection()
             };
         }
 
@@ -702,7 +701,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 
                 var stockCountEvent = StockCountEvent ??
                     await _stockCount.CancelAnyOngoingStockCountEventAndStartNewEventAsync(CurrentSupplier, Branch.Id, Session.CurrentUser.Id);
-                await _stockCount.SubmitStockCountEventItemsAsync(CurrentSupplier, stockCountEventItems, stockCountEvent.Id);
+                await _stockCount.SubmitStockCountEventItemsAsync(CurrentSupplier, stockCountEventItems, stockCountEvent);
                 await _stockCount.EndStockCountEventAsync(CurrentSupplier, stockCountEvent);
                 _productRepository.UpdateProductInventoryInLocalDatabase(CurrentSupplier, Branch.Id, stockCountEventItems);
                 
@@ -721,7 +720,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 foreach (var image in item.DamagedItemImages)
                 {
                     var imageStream = new MemoryStream(System.IO.File.ReadAllBytes(image.Url));
-                    var response = _fetch.UploadImage(CurrentSupplier, "ProofOfDamage", imageStream).Result;
+                    var response = _fetch.UploadMedia(CurrentSupplier, "ProofOfDamage", imageStream).Result;
                     image.Id = response.Id;
                     image.Url = response.SourceUrl;
                 }

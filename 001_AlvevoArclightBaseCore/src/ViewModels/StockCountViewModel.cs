@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.SharedLibrary.Repositories;
-using Alvevo.Arclight.Base.Core.Services.DataAccess.StockCount;
 using System.Collections.Generic;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using System.Linq;
@@ -17,6 +15,7 @@ using System.Collections.ObjectModel;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using System;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
@@ -153,7 +152,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Cached data is shown first, then refreshed from the cloud by ReloadAsync.
                 UpdateItems();
                 await ReloadAsync();
-            }, runInBackgroundWithTimer: false, callRunInForeground: false);
+            });
 
 
             return Task.CompletedTask;

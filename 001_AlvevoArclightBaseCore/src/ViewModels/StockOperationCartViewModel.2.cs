@@ -7,28 +7,24 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
-using Alvevo.Arclight.Base.Core.Tools;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Humanizer;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.ViewModels.Popups;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using MvvmCross.Navigation;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
 using Res = Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.ViewModels.Prints;
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;
-using Alvevo.Arclight.Base.Core.Enums.Print;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class StockOperationCartViewModel : BaseInventoryCartViewModel<StockOperationCartParameter, InventoryOrderLineItemViewModel>, IEditInventoryOrderLineItemViewModelParent
     {
+        private ObservableCollection<BaseFilter> tvj;
         #region Public Properties
 
         public ObservableCollection<BaseFilter> Filters
@@ -50,6 +46,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
+        private bool tvg;
         public bool IsSingleDocumentSelected
         {
             get => tvg;
@@ -75,6 +72,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool CanChangeOrderStatus => IsGuidedMode && IsSingleDocumentSelected && !GetPossibleStatusesToChangeTo().IsNullOrEmpty();
 
+        private bool tvh;
         public bool IsSingleInvoiceDocumentSelected
         {
             get => tvh;
@@ -90,6 +88,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private bool tvi;
         public bool AreFiltersVisible
         {
             get => tvi;
@@ -168,7 +167,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     ApplyQuantityChanges(item, SelectedItem, SelectedItemQuantity);
                     break;
                 case EditInventoryLineItemMode.Batch:
-                    _ = ConfirmBatchSelectionAsync();
+                    ConfirmBatchSelectionAsync();
                     break;
             }
 
@@ -200,7 +199,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // Runs in the background so Initialize returns at once. Stock quantities are checked
             // only after the saved order is restored and branches are cached, and then again on
             // every change to Items.
-            _ = RunInBackground(async () =>
+            RunInBackground(async () =>
             {
                 // Not awaited, so FromBranch may be set here and also by the restore below.
                 // Whichever finishes last decides the value.
@@ -260,7 +259,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 OrdersResult result = new OrdersResult
                 {
                     SelectedOrders = selectedOrders,
-                    LocationType = InitialParameter.Mode == InventoryMode.DeliveryStockOut ? LocationType.Customers : LocationType.Suppliers
+                    LocationType = InitialParameter.Mode == InventoryMode.DeliveryStockOut ? LocationType.Customer : LocationType.Supplier
                 };
                 IsDocumentFieldVisible = true;
                 await HandleSelectedDocumentsResultAsync(result);
@@ -434,7 +433,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // catalog starts from the same contents.
                 ReplaceItemsInCart(Items?.ToArray() ?? new InventoryOrderLineItemViewModel[0], true);                
 
-                var parameter = new CatalogParameter(IsStockInOperation ? CatalogMode.WarehouseStockInOperation : CatalogMode.WarehouseStockOutOperation) { CartName = CartName };
+                var parameter = new CatalogParameter(IsStockInOperation ? CatalogMode.StockInCatalog : CatalogMode.StockOutCatalog) { CartName = CartName };
 
                 await Navigation.OpenProductSelectionPageAsync(parameter);
             });
@@ -482,7 +481,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // Not awaited, so navigation finishes and barcode listening resumes before the
                 // documents have been processed.
-                _ = RunInBackground(async () =>
+                RunInBackground(async () =>
                 {
                     await HandleSelectedDocumentsResultAsync(result);
                     UpdateUIBasedOnPropertiesChanged();
@@ -599,7 +598,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 ShouldListenToLocalExternalBarcodeEvent = true;
 
-                _ = RunInBackground(() =>
+                RunInBackground(() =>
                 {
                     if (selectedLocation != null)
                     {

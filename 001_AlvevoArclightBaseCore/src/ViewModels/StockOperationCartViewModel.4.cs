@@ -5,13 +5,10 @@ using System.Threading.Tasks;
 using MvvmCross;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Interfaces;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Presentation.Navigation.Common;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
@@ -145,7 +142,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ShouldListenToLocalExternalBarcodeEvent = true;
 
                 await UpdateInventoryOrderLineItemViewModelAsync(batchesResult, item, false);
-            }, withBusyIndicator: false, withEnsuringRunOnly: false);
+            }, hideLoadingIndicator: true);
         }
 
         private async Task UpdateInventoryOrderLineItemViewModelAsync(NewBatchesResult batchesResult, InventoryOrderLineItemViewModel item, bool toReplaceItemsInPage)
@@ -232,7 +229,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         await RaisePropertyChanged(() => CanConfirm);
                     }
                 }
-            }, withBusyIndicator: false, withEnsuringRunOnly: false);
+            }, hideLoadingIndicator: true);
         }
 
         private BatchesSerialNumberProductItemViewModel ToBatchesSerialNumberProductItemViewModel(InventoryOrderLineItemViewModel item)
@@ -315,7 +312,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // The filtered view is turned off whether the user confirmed the dialog or
                 // cancelled it.
                 IsShowingFilteredItems = false;
-            }, withBusyIndicator: false, withEnsuringRunOnly: false);
+            }, hideLoadingIndicator: true);
         }
 
         protected WpOrder GetCartOrderFromRam() => _cart.GetCartAsB2bOrder(CartName, false);

@@ -4,9 +4,6 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Cogs;
-using Alvevo.Arclight.Base.Core.Models.ErrorModels;
-using Alvevo.Arclight.Base.Core.Models.ReportModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -26,7 +23,7 @@ using Xamarin.Forms.PlatformConfiguration;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {
-    public partial class StockOperationCartViewModel : BaseInventoryCartViewModel<StockOperationCartParameter, InventoryOrderLineItemViewModel>, Interfaces.IEditInventoryOrderLineItemViewModelParent
+    public partial class StockOperationCartViewModel : BaseInventoryCartViewModel<StockOperationCartParameter, InventoryOrderLineItemViewModel>, global::Alvevo.Arclight.Base.Core.Interfaces.IEditInventoryOrderLineItemViewModelParent
     {
         private async Task HandleGuidedModeStockOutOrderAsync(WpOrder order)
         {

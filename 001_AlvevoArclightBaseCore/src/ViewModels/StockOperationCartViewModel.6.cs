@@ -14,19 +14,15 @@ using DynamicData.Binding;
 using Alvevo.SharedLibrary;
 using Alvevo.SharedLibrary.Models;
 using System.Reactive.Linq;
-using Alvevo.SharedLibrary.Models.Enums;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Converters;
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Providers.WebServices;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 
@@ -96,7 +92,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 item.RaisePropertyChanged(() => item.BackgroundColor);
                 RaisePropertyChanged(() => AllItemsQuantitiesEqualsGuidedModeOrderQuantities);
                 RaisePropertyChanged(() => CanConfirm);
-            }, doPostLoading: false);
+            });
         }
 
         void CreateNewCartLineItemForOverfulfillment(InventoryOrderLineItemViewModel item)
@@ -218,10 +214,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
                 if (toReplaceItemsInPage)
                 {
-                    Items.Replace(itemInOptioned, item);
+                    DynamicData.ListEx.Replace(Items, itemInOptioned, item);
                     if (IsShowingFilteredItems)
                     {
-                        FilteredItems.Replace(itemInOptioned, item);
+                        DynamicData.ListEx.Replace(FilteredItems, itemInOptioned, item);
                     }
                 }
                 var cartItem = _cart.GetCartItemById(item.TemporaryItemId.ToString(), CartName);
@@ -246,7 +242,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 IsEmptySearchSvgVisible = HasSearchText;
                 UpdateUIBasedOnPropertiesChanged();
-            }, doPostLoading: false);
+            });
             return true;
         }
 

@@ -9,10 +9,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Alvevo.Arclight.SharedLibrary.Exceptions;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
@@ -20,15 +17,7 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.Core.Models;
-using Alvevo.Arclight.Base.Core.Models.PrintingTemplate;
-using Alvevo.Arclight.Base.Core.Printers;
 using Alvevo.Arclight.Base.Core.Repositories;
-using Alvevo.Arclight.Base.Core.Settings;
-using Alvevo.Arclight.Base.Core.Strings;
-using Alvevo.Arclight.Base.Core.Trackers;
-using Alvevo.Arclight.Base.Core.TypeKit;
-using Alvevo.Arclight.Base.Core.Validators;
-using Alvevo.Arclight.Base.Core.Views;
 using Humanizer;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.WebBrowser;
@@ -185,7 +174,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // RetailOutlet.
             LocationType = IsStockIssueReceiveOperation
                 ? LocationType.NoWhere
-                : LocationType = LocationType.RetailOutlet;
+                : LocationType = LocationType.Branch;
 
             _cart.SetDestinationLocationType(CartName, LocationType);
 
@@ -312,6 +301,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
+        private EditInventoryLineItemMode tvk;
         #endregion
 
         #region IEditInventoryOrderLineItemViewModelParent implementation
@@ -357,6 +347,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 return isEnabled;
             }
         }        
+        private string tvl;
 
         public string AddedBatch
         {
@@ -374,6 +365,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        private decimal tvm;
         public decimal AddedBatchQuantity
         {
             get => tvm;
@@ -396,6 +388,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public decimal TotalItemsCount => SelectedBatchItems.Sum(item => item.Count);
 
+        private ObservableCollection<BatchItem> tvn;
         public ObservableCollection<BatchItem> SelectedBatchItems
         {
             get => tvn;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -44,7 +43,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 catch (Exception ex)
                 {
                     // Failures are silent; the loading dialog is still hidden after the catch.
-                    HandleException(ex, isSilent: true);
+                    HandleException(ex);
                 }
 
                 Dialog.HideLoading();
@@ -80,7 +79,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception ex)
             {
-                HandleException(ex, isSilent: true);
+                HandleException(ex);
                 return new ObservableCollection<SubUserItemViewModel>();
             }
         }

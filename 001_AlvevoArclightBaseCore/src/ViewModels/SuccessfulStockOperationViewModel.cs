@@ -5,9 +5,7 @@ using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.PrintingTemplate;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels

@@ -2,7 +2,6 @@ using System;
 using System.Reactive;
 using System.Windows.Input;
 using MvvmCross;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Enums;
@@ -14,7 +13,6 @@ using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using WooCommerceNET.WooCommerce.v2;
 using Humanizer;
 using System.Reactive.Linq;
 

@@ -11,22 +11,20 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.SharedLibrary.Http;
 using Syncfusion.ListView.XForms;
 using Alvevo.Arclight.Base.Core.ViewModels.Presenters;
 using Alvevo.SharedLibrary.Services;
 using Microsoft.AppCenter;
 using Xamarin.Essentials;
 using static Alvevo.Arclight.Base.Core.Services.InitializerService;
-using static Alvevo.Arclight.Base.Core.Services.DirectNavigationService;
 using Microsoft.AppCenter.Analytics;
+using Supplier = global::Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels

@@ -64,6 +64,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
+        // OverallProgressPercent feeds a ProgressBar, so 1 means every download step has finished.
+        public bool IsDownloadCompleted => OverallProgressPercent >= 1f;
+
         private float _overallProgressPercent;
         public float OverallProgressPercent
         {

@@ -124,7 +124,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     list.Add(Navigation.Navigate<PaymentViewModel>(Presentation.Tab));
 
                 if (showOrdering)
-                    list.Add(Navigation.Navigate<OrdersViewModel>(Presentation.Tab));
+                    list.Add(Navigation.Navigate<HistoryViewModel, HistoryParameter>(new HistoryParameter(), Presentation.Tab));
 
                 if (showMango)
                     list.Add(Navigation.Navigate<MangoCreditViewModel>(Presentation.Tab));
@@ -135,10 +135,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // The same cart view model serves both stock-out and stock-in, told apart only by
                 // Mode.
-                list.Add(Navigation.Navigate<StockOperationCartViewModel, StockOperationCartParameter>(new StockOperationCartParameter { Mode = InventoryMode.StockOut }, Presentation.Tab));
-                list.Add(Navigation.Navigate<StockOperationCartViewModel, StockOperationCartParameter>(new StockOperationCartParameter { Mode = InventoryMode.StockIn }, Presentation.Tab));
+                list.Add(Navigation.Navigate<StockOperationCartViewModel, StockOperationCartParameter>(new StockOperationCartParameter(null, InventoryMode.StockOut), Presentation.Tab));
+                list.Add(Navigation.Navigate<StockOperationCartViewModel, StockOperationCartParameter>(new StockOperationCartParameter(null, InventoryMode.StockIn), Presentation.Tab));
                 list.Add(Navigation.Navigate<StockCountViewModel>(Presentation.Tab));
-                list.Add(Navigation.Navigate<OrdersViewModel>(Presentation.Tab));
+                list.Add(Navigation.Navigate<HistoryViewModel, HistoryParameter>(new HistoryParameter(), Presentation.Tab));
                 list.Add(Navigation.Navigate<MoreViewModel>(Presentation.Tab));
             }
             else
@@ -150,7 +150,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     list.Add(Navigation.Navigate<PaymentViewModel>(Presentation.Tab));
 
                 if (showOrdering)
-                    list.Add(Navigation.Navigate<OrdersViewModel>(Presentation.Tab));
+                    list.Add(Navigation.Navigate<HistoryViewModel, HistoryParameter>(new HistoryParameter(), Presentation.Tab));
 
                 list.Add(Navigation.Navigate<MoreViewModel>(Presentation.Tab));
             }

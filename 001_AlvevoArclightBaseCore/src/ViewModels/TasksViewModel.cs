@@ -16,10 +16,11 @@ using Alvevo.Arclight.Base.Core.Services.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using static System.DateTime;
 using static Alvevo.Arclight.Base.Core.Models.Alvevo.TransactionResult<Alvevo.Arclight.Base.Core.Models.Tasks.ITask>;
-using static Alvevo.Arclight.Base.Core.Models.Laravel.LvTask;
 using static MvvmCross.Mvx;
+using static Alvevo.Arclight.Base.Core.Enums.MessagingCenterEvent;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels {
     public class TasksViewModel : BaseViewModel<TasksParameter> {
@@ -259,7 +260,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels {
 
             if (isJourneyPlanVersion2Enable) {
                 if (Settings.CloudSettings?.Site?.Trip?.Enabled == true) {
-                    await _taskRepository.FetchAndCacheTaskHistoryAsync(CurrentSupplier, Session.CurrentUser.Id, SelectedUser.User.Id, InitialParameter.IsUserToVisit, VisitDate: InitialParameter.VisitDate);
+                    await _taskRepository.FetchAndCacheTaskHistoryAsync(CurrentSupplier, Session.CurrentUser.Id, SelectedUser.User.Id, InitialParameter.IsUserToVisit, fromTimestamp: InitialParameter.VisitDate);
                 } else {
                     // Updates the session's current user and selected customer before the plan and
                     // history fetches, which take them from the session and selected user.
@@ -270,7 +271,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels {
                     var journeyPlan = isJourneyPlanVersion2Enable ? _journeyPlanRepository.GetJourneyPlan(CurrentSupplier, InitialParameter.User, InitialParameter.JourneyPlanId, InitialParameter.VisitDate) : new LvJourneyPlan();
 
                     await _taskRepository.FetchAndCacheTaskHistoryBasedOnCustomerForLvJourneyPlanAsync(CurrentSupplier, Session.CurrentUser.Id, SelectedUser.User.Id,
-                        VisitDate: InitialParameter.VisitDate, isUserToVisit: InitialParameter.IsUserToVisit, lvjp: journeyPlan, journeyPlanId: InitialParameter.JourneyPlanId);
+                        date: InitialParameter.VisitDate, isUserToVisit: InitialParameter.IsUserToVisit, journeyPlan: journeyPlan, journeyPlanId: InitialParameter.JourneyPlanId);
                 }
             } else {
                 await _taskRepository.FetchAndCacheTaskHistoryBasedOnCustomerAsync(CurrentSupplier, Session.CurrentUser.Id, SelectedUser.User.Id,

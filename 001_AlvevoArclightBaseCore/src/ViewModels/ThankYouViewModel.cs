@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Resources;
 using Xamarin.Forms;
 

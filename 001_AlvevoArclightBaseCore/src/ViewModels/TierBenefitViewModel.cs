@@ -4,14 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Resources;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Supplier = Alvevo.Arclight.Base.Core.Models.Alvevo.Supplier;
-using Alvevo.Arclight.Base.Core.Configs;
 using Alvevo.Arclight.Base.Core.Services;
 using MvvmCross;
 

@@ -163,7 +163,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // Only builds of type Any may allow this; the cloud setting must also be true, and
                 // null counts as false.
-                if (_appConfiguration.Type != AppConfiguration.AppType.Any)
+                if (_appConfiguration.Type != AppType.Rep)
                 {
                     return false;
                 }
@@ -482,7 +482,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RunInBackground(async () =>
             {
                 await UpdateBranchIdAsync();
-            }, isForced: false, showCloseMessage: false);
+            });
 
             RunInBackground(async () =>
             {
@@ -492,7 +492,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // SelectedDate.
                 CurrentWeekDates = GetWeekDates(DateTime.Now.Date);
                 await LoadItemsToPageAsync(isForced: true);
-            }, isForced: false, showCloseMessage: false);
+            });
 
             return Task.CompletedTask;
         }
@@ -509,7 +509,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RunInBackground(async () =>
                 {
                     await UpdateItemAsync(task);
-                }, isForced: false, showCloseMessage: false);
+                });
             });
 
             MessagingCenter.Subscribe<object, Models.Tasks.ITask>(this, "PendingTaskSubmittedToCloud", (sender, task) =>
@@ -517,7 +517,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RunInBackground(async () =>
                 {
                     await UpdateItemAsync(task);
-                }, isForced: false, showCloseMessage: false);
+                });
             });
 
             MessagingCenter.Subscribe<object, Models.Tasks.ITask>(this, "PendingTripTaskCompleted", (sender, task) =>
@@ -525,7 +525,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RunInBackground(async () =>
                 {
                     await UpdateItemAsync(task);
-                }, isForced: false, showCloseMessage: false);
+                });
             });
             MessagingCenter.Subscribe<object, Models.WordPress.WpOrder>(this, "PendingTripOrderPlacedToCloud", (sender, order) =>
             {
@@ -534,7 +534,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // An order placed for a trip marks its task uploaded even if the task itself
                     // is not flagged as uploaded yet.
                     await UpdateItemAsync(order.TripTask, forcedGreen: true);
-                }, isForced: false, showCloseMessage: false);
+                });
             });
         }
 
@@ -667,7 +667,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                         await Navigation.Navigate<RootViewModel>();
                         Dialog.HideLoading();
-                    }, isForced: false, showCloseMessage: false);
+                    });
                     IsScheduleLoading = false;
                 }
                 catch
@@ -895,7 +895,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // the first date to the last, in UTC.
             var checkInList = _taskRepository.GetRepresentativeCheckInList(CurrentSupplier, currentUserId, null, false, fromTimestamp.ToUniversalTime(), toTimeStamp.ToUniversalTime())
                 .GroupBy(g => g.CustomerUserId)
-                .Select(s => s.DistinctBy(d => d.Timestamp?.Date))
+                .Select(s => IEnumerableExtensionMethods.DistinctBy(s, d => d.Timestamp?.Date))
                 .SelectMany(item => item);
 
             var allTrips = _tripRepository.GetTrips(CurrentSupplier);
@@ -907,7 +907,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 
             //Get incomplete trip (aside from check ins)
-            var checkInListNotFiltered = _taskRepository.GetRepresentativeCheckInList(CurrentSupplier, currentUserId, customerId: null, isFiltered: true, FirstDate.Date, LastDate.Date);
+            var checkInListNotFiltered = _taskRepository.GetRepresentativeCheckInList(CurrentSupplier, currentUserId, customerUserId: null, queryByTimestampScheduled: true, FirstDate.Date, LastDate.Date);
             var deliveryTasks = _taskRepository.GetRepresentativeIncompleteDeliveryTaskList(CurrentSupplier, currentUserId, null, FirstDate.Date, LastDate.Date);
 
             //First convert all set of data into binder friendly items
@@ -1228,7 +1228,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ToScrollToSelectedItem = false;
                 IsIndicatorBottomIsVisible = false;
 
-            }, isForced: false, showCloseMessage: false);
+            });
         }
 
         /// <summary>
@@ -1280,7 +1280,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ToScrollToSelectedItem = false;
                 IsIndicatorTopIsVisible = false;
 
-            }, isForced: false, showCloseMessage: false);
+            });
         }
 
         /// <summary>

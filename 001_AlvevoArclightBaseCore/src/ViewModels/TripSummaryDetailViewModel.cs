@@ -8,7 +8,6 @@ using System.Linq;
 using Acr.UserDialogs;
 using Syncfusion.XForms.Buttons;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Models.Loggings;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
 using Alvevo.Arclight.Base.Core.Repositories;

@@ -9,6 +9,7 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels
 {

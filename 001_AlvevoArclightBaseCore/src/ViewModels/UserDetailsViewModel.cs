@@ -24,8 +24,6 @@ using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
 using Refit;
-using WPSR;
-using WPSR.Models;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
@@ -156,7 +154,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 					return true;
 				}
 
-				return SubuserAttributeList.Any(i => (i ?? "").Equals(nameof(LabelResponse.Email), StringComparison.OrdinalIgnoreCase));
+				return SubuserAttributeList.Any(i => (i ?? "").Equals(nameof(WpUser.Email), StringComparison.OrdinalIgnoreCase));
 			}
 		}
 
@@ -1247,7 +1245,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 		private void AddNewImage(string image, byte[] fileBytes)
 		{
-			var newMediaAttachmentItem = new MediaAttachmentItemViewModel(imagePath: image, fileBytes: fileBytes);
+			var newMediaAttachmentItem = new MediaAttachmentItemViewModel(localImagePath: image, fileBytes: fileBytes);
 			MediaAttachmentItems.Add(newMediaAttachmentItem);
 		}
 
@@ -1387,7 +1385,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 						if (File.Exists(viewableUrl))
 						{
 							var attachmentDataStream = new MemoryStream(media.FileBytes ?? File.ReadAllBytes(viewableUrl));
-							shouldDeleteAttachment = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, attachmentDataStream, enableDeletion: canAttachmentBeDeleted);
+							shouldDeleteAttachment = await _pdfExecutor.ViewAsync(AppResource.ViewAttachment, attachmentDataStream, canDelete: canAttachmentBeDeleted);
 						}
 						else
 						{
@@ -1507,7 +1505,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 			{
 				Supplier supplier = CurrentSupplier;
 				WpUser wpUser = CurrentUser;
-				wpUser.Status = StatusResponse.Inactive.ToString();
+				wpUser.Status = WpUser.StatusInactive;
 				wpUser = await _userRepository.UpdateUserDetailsAsync(supplier, wpUser);
 
 				if (wpUser == null)

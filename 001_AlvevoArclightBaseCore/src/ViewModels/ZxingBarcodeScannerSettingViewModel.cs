@@ -114,7 +114,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     Dialog.ShowToast("Please ensure parameter is greater than 0.");
                     return;
                 }
-                var result = await _barcodeScanner.ScanOnceAsync(useCustomScannerView: false, delayBetweenAnalyzingFramesMilliseconds: intValue, initialDelayBeforeAnalyzingFrames:initialValue);
+                var result = await _barcodeScanner.ScanOnceAsync();
                 // Interpolating turns a null barcode string into an empty one, so Trim never runs
                 // on null.
                 BarcodeScannedResult = $"{result.ScannedBarcodeString}".Trim();

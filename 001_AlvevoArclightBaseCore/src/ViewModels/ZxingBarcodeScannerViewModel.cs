@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
@@ -462,7 +461,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var supplier = this.CurrentSupplier;
                 // Local products are searched first. InvokeApiAndMergeAsync returns them unchanged
                 // when any exist and only goes online when the local result is empty.
-                var rawProducts = this._productRepository.GetProductsByBarcodeOrSku(supplier, barcode, includeExpired: false);
+                var rawProducts = this._productRepository.GetProductsByBarcodeOrSku(supplier, barcode);
                 rawProducts = await this.InvokeApiAndMergeAsync(barcode, rawProducts);
 
                 if (rawProducts.IsNullOrEmpty())
@@ -543,7 +542,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     this.NavigateToCompositePage(product, scannedUom);
                 }
-            }, executeSequentially: false);
+            });
         }
 
         private void ShowProductDetailsPopUp(WpProduct scannedProduct, string scannedUom)
@@ -620,7 +619,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // once.
                 await this.EnsureSingleNavigationAsync(async () =>
                   await this.Navigation.Navigate<ItemDetailsViewModel, ItemDetailsParameter>(parameter));
-            }, executeSequentially: false);
+            });
         }
 
         private IBoCatalogItemViewModel CreateItemViewModel(WpProduct product, string cartName, string scannedUom)
@@ -935,7 +934,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     {
                         IsBarcodeScanned = false
                     });
-                }, executeSequentially: false);
+                });
             }
 
             return true;
@@ -946,7 +945,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private async Task GoToHistoryPageAsync()
         {
-            await this.Navigation.GoToHistoryPageAsync(isMyCustomerCurrentlySelected: false, tabSelected: "Redemption");
+            await this.Navigation.GoToHistoryPageAsync(false, null);
             await this.Navigation.Close(this);
         }
 

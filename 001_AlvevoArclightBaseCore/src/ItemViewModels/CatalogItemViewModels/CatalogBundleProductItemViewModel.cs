@@ -270,7 +270,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             // Products that do not manage stock always report 0 on hand rather than calling the
             // stock lookup.
             ProductStockQuantity = Product.ManageStock ? ProductIntegrity.GetStockQuantityBasedOnBranchId(Product, BranchId, Settings.CloudSettings.SettingsCatalog.ShareBranchIdsInventoryDuringOrdering) : 0;
-            ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantity: ProductStockQuantity, BackordersAllowed: backOrdersAllowedOverwrite ?? Product.BackordersAllowed, ManageStock: Product.ManageStock, InStock: Product.InStock, IsAdjustTradeMarketingValueOrClaimValue: false, sessionService: SessionService, settingsService: Settings);
+            ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(stockQuantity: ProductStockQuantity, isBackorderAllowed: backOrdersAllowedOverwrite ?? Product.BackordersAllowed, manageStock: Product.ManageStock, inStock: Product.InStock, backorderAllowedValueIsOverwritten: false, sessionService: SessionService, settingsService: Settings);
         }
 
         public decimal ProductStockQuantity

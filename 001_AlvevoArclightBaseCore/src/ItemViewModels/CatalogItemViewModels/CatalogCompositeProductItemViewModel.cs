@@ -4,7 +4,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.SFAService;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.SharedLibrary.Services;
 using Refit;
@@ -241,7 +240,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
                 ProductStockQuantity = ProductStockQuantityModel.StockQuantity;
                 // IsAdjustTradeMarketingValueOrClaimValue is true exactly when the van-sales
                 // backorder override applies.
-                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantityModel: ProductStockQuantityModel, BackordersAllowed: backOrdersAllowedOverwrite ?? SelectedVariation.BackordersAllowed, ManageStock: SelectedVariation.ManageStock, InStock: SelectedVariation.InStock, IsAdjustTradeMarketingValueOrClaimValue: backOrdersAllowedOverwrite.HasValue, sessionService: SessionService, settingsService: Settings);
+                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(stockQuantityModel: ProductStockQuantityModel, isBackorderAllowed: backOrdersAllowedOverwrite ?? SelectedVariation.BackordersAllowed, manageStock: SelectedVariation.ManageStock, inStock: SelectedVariation.InStock, backorderAllowedValueIsOverwritten: backOrdersAllowedOverwrite.HasValue, sessionService: SessionService, settingsService: Settings);
             }
             else
             {
@@ -251,7 +250,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
                 // The null check covers a lookup that returns no model, so the quantity falls back
                 // to 0.
                 ProductStockQuantity = ProductStockQuantityModel?.StockQuantity ?? 0;
-                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantityModel: ProductStockQuantityModel, BackordersAllowed: backOrdersAllowedOverwrite ?? Product.BackordersAllowed, ManageStock: Product.ManageStock, InStock: Product.InStock, IsAdjustTradeMarketingValueOrClaimValue: backOrdersAllowedOverwrite.HasValue, sessionService: SessionService, settingsService: Settings);
+                ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(stockQuantityModel: ProductStockQuantityModel, isBackorderAllowed: backOrdersAllowedOverwrite ?? Product.BackordersAllowed, manageStock: Product.ManageStock, inStock: Product.InStock, backorderAllowedValueIsOverwritten: backOrdersAllowedOverwrite.HasValue, sessionService: SessionService, settingsService: Settings);
             }
         }
 

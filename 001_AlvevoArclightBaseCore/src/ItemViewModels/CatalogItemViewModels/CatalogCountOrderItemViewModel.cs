@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Enums.OrderInformation;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -356,9 +355,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             var tradeAgreementDependentVariableModel = GetTradeAgreementDependentVariableModel();
 
             var tableRatePricingItems = IsTradeAgreementV2Enabled ? 
-                ProductIntegrity.GetNextVolumePricingsForVariationV2(tradeAgreementDependentVariableModel, maximumCount: 3
+                ProductIntegrity.GetNextVolumePricingsForVariationV2(tradeAgreementDependentVariableModel, requiredVolumePricingInformationCount: 3
                 )
-                :ProductIntegrity.GetNextVolumePricingsForVariation(Product, SelectedVariation.Id, Quantity, maximumCount:3);
+                :ProductIntegrity.GetNextVolumePricingsForVariation(Product, SelectedVariation.Id, Quantity, requiredVolumePricingInformationCount: 3);
 
             IsVolumePricingAvailable = CanViewPrice && tableRatePricingItems.Any();
         }
@@ -761,7 +760,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             var stockCountVariationId = StockCountSelectedVariation?.Id ?? 0;
             // Unlike the order suggestion, V1 here is called without the count. V2 still passes
             // the current count.
-            MinimumStockHoldingQuantity = IsTradeAgreementV2Enabled ? GetMinimumStockHoldingQuantityV2() : _tradeAgreementService.GetMinimumStockHoldingQuantity(Product, stockCountVariationId);
+            MinimumStockHoldingQuantity = IsTradeAgreementV2Enabled ? GetMinimumStockHoldingQuantityV2() : _tradeAgreementService.GetMinimumStockHoldingQuantity(Product, stockCountVariationId, decimal.Zero);
         }
 
         public void UpdateAddedToCartQuantity()

@@ -7,7 +7,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
 using MvvmCross.ViewModels;
 using MvvmCross.WeakSubscription;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

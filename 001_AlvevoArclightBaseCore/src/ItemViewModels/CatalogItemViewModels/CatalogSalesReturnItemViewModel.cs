@@ -5,9 +5,7 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Services;
@@ -18,7 +16,7 @@ using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 {
-	public class CatalogSalesReturnItemViewModel : BasePriceItemViewModel, IProductCatalogItem
+	public class CatalogSalesReturnItemViewModel : BasePriceItemViewModel, IProductCatalogItem, ILineItemViewModel, IAddToCartContainer, IBoCatalogItemViewModel
 	{
 		private readonly SalesReturnValidationMode _mode;
 		private readonly ICartService _cart;

@@ -71,7 +71,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.EditSalesReturnItemViewModels
             }
         }
 
-        public EditSalesReturnUomItemViewModel(EditSalesReturnCartItemViewModel parent, string productSelectedAttributeOption, bool isChecked)
+        public EditSalesReturnUomItemViewModel(EditSalesReturnCartItemViewModel parent, string productSelectedAttributeOption, bool isChecked = false)
         {
             Parent = parent;
             ProductSelectedAttributeOption = productSelectedAttributeOption;

@@ -714,7 +714,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels
             // When the pack status is hidden, the result is Unpacked whatever order.IsPacked says.
             if (IsPackStatusVisible)
             {
-                packStatus = order.IsPacked ? PackStatus.Packed : PackStatus.Unpacked;
+                packStatus = order.IsPacked ? PackStatus.FullyPacked : PackStatus.Unpacked;
             }
 
             return packStatus;

@@ -1,9 +1,7 @@
 using System;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Security;
 
 namespace Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels
 {

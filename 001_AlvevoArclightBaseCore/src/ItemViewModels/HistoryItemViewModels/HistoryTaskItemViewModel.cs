@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels;

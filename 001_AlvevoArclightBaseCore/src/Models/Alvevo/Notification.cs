@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Alvevo.Arclight.Base.Core.Extensions.Int;
-using Alvevo.Arclight.Base.Core.Extensions.String;
 using Alvevo.SharedLibrary.Models.Attributes;
 using Alvevo.SharedLibrary.Models.Database;
 using LiteDB;

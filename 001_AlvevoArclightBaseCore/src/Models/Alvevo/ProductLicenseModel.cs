@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Alvevo.Arclight.Base.Core.Extensions.Generic.IEnumerableExtension;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Resources;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Extensions.Generic.IEnumerableExtension;
 using Newtonsoft.Json;
 
 namespace Alvevo.Arclight.Base.Core.Models.Alvevo

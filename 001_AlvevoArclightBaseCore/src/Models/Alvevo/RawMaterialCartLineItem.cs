@@ -3,7 +3,6 @@ using Alvevo.Arclight.Base.Core.Utils;
 
 namespace Alvevo.Arclight.Base.Core.Models.Alvevo
 {
-    using InventoryModels.Cart;
     using ItemViewModels.Interfaces;
     using MvvmCross;
     using System.Collections.Generic;

@@ -84,17 +84,17 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// Methods returning a container type have their response body deserialized into that type
         /// by the built request function.
         /// </summary>
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCustomerOrderById(int customerId, string orderId, IList<string> statuses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCustomerOrderById(int customerId, string orderId, IList<string> statuses)
         {
             var arguments = new object[] { customerId, orderId, statuses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCustomerOrderById", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCustomerOrderById", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCustomerDocumentByNumber(int customerId, string documentNumber, IList<string> statuses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCustomerDocumentByNumber(int customerId, string documentNumber, IList<string> statuses)
         {
             var arguments = new object[] { customerId, documentNumber, statuses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCustomerDocumentByNumber", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCustomerDocumentByNumber", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
         }
 
         
@@ -119,47 +119,47 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetRepresentativeOrders(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin, string createdAtMin, string createdAtMax)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetRepresentativeOrders(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin, string createdAtMin, string createdAtMax)
         {
             var arguments = new object[] { repId, pageNumber, pageSize, orderBy, updatedAtMin, createdAtMin, createdAtMax };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeOrders", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string), typeof(string), typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeOrders", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string), typeof(string), typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetInvoiceOrderBasedOnDocumentNumber(IList<string> invoiceId)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetInvoiceOrderBasedOnDocumentNumber(IList<string> invoiceId)
         {
             var arguments = new object[] { invoiceId };
             // The parameter is a list even though the method name speaks of one document number,
             // so callers can pass several values in one request.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetInvoiceOrderBasedOnDocumentNumber", new Type[] { typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetInvoiceOrderBasedOnDocumentNumber", new Type[] { typeof(IList<string>)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCreditNoteOrderBasedOnDocumentNumber(string creditNoteId)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetCreditNoteOrderBasedOnDocumentNumber(string creditNoteId)
         {
             var arguments = new object[] { creditNoteId };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCreditNoteOrderBasedOnDocumentNumber", new Type[] { typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetCreditNoteOrderBasedOnDocumentNumber", new Type[] { typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetTripSummaryOrdersBasedOnTripID(string tripId)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetTripSummaryOrdersBasedOnTripID(string tripId)
         {
             var arguments = new object[] { tripId };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetTripSummaryOrdersBasedOnTripID", new Type[] { typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetTripSummaryOrdersBasedOnTripID", new Type[] { typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetPaymentBasedOnDocumentNumber(string paymentId)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetPaymentBasedOnDocumentNumber(string paymentId)
         {
             var arguments = new object[] { paymentId };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetPaymentBasedOnDocumentNumber", new Type[] { typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetPaymentBasedOnDocumentNumber", new Type[] { typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetOrders(string documentId, IList<string> statuses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.GetOrders(string documentId, IList<string> statuses)
         {
             var arguments = new object[] { documentId, statuses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetOrders", new Type[] { typeof(string), typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetOrders", new Type[] { typeof(string), typeof(IList<string>)})(Client, arguments);
         }
 
         
@@ -224,17 +224,17 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.SearchRepresentativeOrder(int repId, string orderId, IList<string> statuses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.SearchRepresentativeOrder(int repId, string orderId, IList<string> statuses)
         {
             var arguments = new object[] { repId, orderId, statuses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("SearchRepresentativeOrder", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("SearchRepresentativeOrder", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.SearchRepresentativeOrderByDocumentNumber(int repId, string documentNumber, IList<string> statuses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiCachedApiV4.SearchRepresentativeOrderByDocumentNumber(int repId, string documentNumber, IList<string> statuses)
         {
             var arguments = new object[] { repId, documentNumber, statuses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("SearchRepresentativeOrderByDocumentNumber", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)requestBuilder.BuildRestResultFuncForMethod("SearchRepresentativeOrderByDocumentNumber", new Type[] { typeof(int), typeof(string), typeof(IList<string>)})(Client, arguments);
         }
 
         
@@ -260,111 +260,111 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUser(int id)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUser(int id)
         {
             var arguments = new object[] { id };
             // The GetUser overloads differ only by the trailing bool, so the Type array length is
             // what decides between the one and two parameter versions.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUser", new Type[] { typeof(int)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUser", new Type[] { typeof(int)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUser(int id, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUser(int id, bool includeProductLicenses)
         {
             var arguments = new object[] { id, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUser", new Type[] { typeof(int), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUser", new Type[] { typeof(int), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<int> ids)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<int> ids)
         {
             var arguments = new object[] { ids };
             // GetUsers is overloaded on IList<int> and IList<string>; the generic element type in
             // typeof must match exactly, or the lookup would pick the role-id overload instead of
             // the id overload.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<int>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<int>)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<int> ids, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<int> ids, bool includeProductLicenses)
         {
             var arguments = new object[] { ids, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<int>), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<int>), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize)
         {
             var arguments = new object[] { repId, pageNumber, pageSize };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, bool includeProductLicenses)
         {
             var arguments = new object[] { repId, pageNumber, pageSize, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin)
         {
             var arguments = new object[] { repId, pageNumber, pageSize, orderBy, updatedAtMin };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetRepresentativeUsers(int repId, int pageNumber, int pageSize, string orderBy, string updatedAtMin, bool includeProductLicenses)
         {
             var arguments = new object[] { repId, pageNumber, pageSize, orderBy, updatedAtMin, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetRepresentativeUsers", new Type[] { typeof(int), typeof(int), typeof(int), typeof(string), typeof(string), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<string> roleIds)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<string> roleIds)
         {
             var arguments = new object[] { roleIds };
             // This overload takes role ids as strings; the IList<string> type is all that
             // separates it from the GetUsers(IList<int>) id lookup.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<string>)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<string>)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<string> roleIds, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsers(IList<string> roleIds, bool includeProductLicenses)
         {
             var arguments = new object[] { roleIds, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<string>), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsers", new Type[] { typeof(IList<string>), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int repId, int limit, string search)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int repId, int limit, string search)
         {
             var arguments = new object[] { roleIds, repId, limit, search };
             // The GetUsersWithSearch overloads with and without repId differ in the count and
             // order of int parameters, so their Type arrays must keep that order for the right
             // overload to be chosen.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(int), typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(int), typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int repId, int limit, string search, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int repId, int limit, string search, bool includeProductLicenses)
         {
             var arguments = new object[] { roleIds, repId, limit, search, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(int), typeof(string), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(int), typeof(string), typeof(bool)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int limit, string search)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int limit, string search)
         {
             var arguments = new object[] { roleIds, limit, search };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(string)})(Client, arguments);
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int limit, string search, bool includeProductLicenses)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer> IWpRestApiCachedApiV4.GetUsersWithSearch(IList<string> roleIds, int limit, string search, bool includeProductLicenses)
         {
             var arguments = new object[] { roleIds, limit, search, includeProductLicenses };
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(string), typeof(bool)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersContainer>)requestBuilder.BuildRestResultFuncForMethod("GetUsersWithSearch", new Type[] { typeof(IList<string>), typeof(int), typeof(string), typeof(bool)})(Client, arguments);
         }
 
         
@@ -414,12 +414,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         }
 
         
-        Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductsContainer> IWpRestApiCachedApiV4.GetProductsByPaginationApi(int pageNumber, int pageSize, string orderBy, string updatedAtMin)
+        Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductsContainer> IWpRestApiCachedApiV4.GetProductsByPaginationApi(int pageNumber, int pageSize, string orderBy, string updatedAtMin)
         {
             var arguments = new object[] { pageNumber, pageSize, orderBy, updatedAtMin };
             // pageNumber and pageSize are forwarded without range checks, so zero or negative
             // values go to the server unchanged.
-            return (Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductsContainer>)requestBuilder.BuildRestResultFuncForMethod("GetProductsByPaginationApi", new Type[] { typeof(int), typeof(int), typeof(string), typeof(string)})(Client, arguments);
+            return (Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductsContainer>)requestBuilder.BuildRestResultFuncForMethod("GetProductsByPaginationApi", new Type[] { typeof(int), typeof(int), typeof(string), typeof(string)})(Client, arguments);
         }
 
         /// <summary>

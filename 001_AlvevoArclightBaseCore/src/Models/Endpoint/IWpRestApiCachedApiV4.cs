@@ -1,6 +1,6 @@
 namespace Alvevo.Arclight.Base.Core.Models.Endpoint
 {
-    using Alvevo.Arclight.Base.Core.Models.WordPress.Containers;
+    using global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers;
     using global::Refit;
     using System;
     using System.Collections.Generic;
@@ -47,7 +47,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         Task<WpOrdersContainer> GetCustomerDocumentByNumber([AliasAs("customer_id")] int customerId, [AliasAs("number")] string documentNumber, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
 
         [Get("/orders?to_compress=true")]
-        Task<HttpResponseMessage> GetRepresentativeOrdersCompressed([AliasAs("rep_id")] int repId, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
+        Task<HttpResponseMessage> GetRepresentativeOrdersCompressed([AliasAs("rep_id")] int representativeId, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
 
         [Get("/orders?to_compress=true&limit=-1")]
         Task<HttpResponseMessage> GetRepresentativeOrdersCompressed([AliasAs("rep_id")] int repId, [AliasAs("created_at_min")] string createdAtMin, [AliasAs("created_at_max")] string createdAtMax, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
@@ -131,14 +131,14 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// filter is only applied when a value is passed.
         /// </summary>
         [Get("/orders?to_compress=true")]
-        Task<HttpResponseMessage> GetRepresentativeOrdersCompressed([AliasAs("rep_id")] int repId, [AliasAs("id")] string orderId, [AliasAs("created_at_min")] string createdAtMin, [AliasAs("created_at_max")] string createdAtMax, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null, [AliasAs("type")] string documentType = null);
+        Task<HttpResponseMessage> GetRepresentativeOrdersCompressed([AliasAs("rep_id")] int representativeId, [AliasAs("id")] string orderId, [AliasAs("created_at_min")] string createdAtMinimum, [AliasAs("created_at_max")] string createdAtMaximum, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null, [AliasAs("type")] string documentType = null);
 
         /// <summary>
         /// Unlike the other overloads, createdAtMin is a nullable DateTime here, so its wire format
         /// comes from Refit's default formatting rather than a caller-built string.
         /// </summary>
         [Get("/orders?to_compress=true")]
-        Task<HttpResponseMessage> GetCustomerOrdersCompressed([AliasAs("customer_id")] int customerId, [AliasAs("id")] string orderId, [AliasAs("created_at_min")] DateTime? createdAtMin, [AliasAs("created_at_max")] string createdAtMax, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
+        Task<HttpResponseMessage> GetCustomerOrdersCompressed([AliasAs("customer_id")] int customerId, [AliasAs("id")] string orderId, [AliasAs("created_at_min")] DateTime? minimumUpdatedAt, [AliasAs("created_at_max")] string createdAtMaximum, [AliasAs("limit")] int limit, [Query(CollectionFormat.Multi), AliasAs("status")] IList<string> statuses = null);
 
         [Get("/customers")]
         Task<WpUsersContainer> GetUser([AliasAs("id")] int id);

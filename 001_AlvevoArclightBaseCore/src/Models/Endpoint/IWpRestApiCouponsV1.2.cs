@@ -1,7 +1,7 @@
 namespace Alvevo.Arclight.Base.Core.Models.Endpoint
 {
-    using Alvevo.Arclight.Base.Core.ItemViewModels;
-    using Alvevo.Arclight.Base.Core.Models.WordPress;
+    using global::Alvevo.Arclight.Base.Core.ItemViewModels;
+    using global::Alvevo.Arclight.Base.Core.Models.WordPress;
     using global::Refit;
     using System.Collections.Generic;
     using System.Threading.Tasks;

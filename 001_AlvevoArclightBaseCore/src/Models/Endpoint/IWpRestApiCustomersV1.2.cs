@@ -1,6 +1,6 @@
 namespace Alvevo.Arclight.Base.Core.Models.Endpoint
 {
-    using Alvevo.Arclight.Base.Core.Models.WordPress;
+    using global::Alvevo.Arclight.Base.Core.Models.WordPress;
     using global::Refit;
     using System.Threading.Tasks;
 

@@ -57,7 +57,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// The consumer secret is sent as an ordinary request argument on every call, not taken
         /// from the HttpClient.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>> IWpRestApiProductTradeAgreements.GetProductTradeAgreements(string wpConsumerSecret)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>> IWpRestApiProductTradeAgreements.GetProductTradeAgreements(string wpConsumerSecret)
         {
             
             // The array elements are handed to the request builder by position, so their order
@@ -70,46 +70,46 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
             var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreements", new Type[] { typeof(string) });
             // The delegate returns object, and this cast must name the same task type the
             // interface method declares. If the two drift apart, the cast fails at run time.
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductPurchaseLimit>> IWpRestApiProductTradeAgreements.GetProductTradeAgreementsPurchaseLimitProducts(Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductIdsContainer productIds, int userId, string wpConsumerSecret)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductPurchaseLimit>> IWpRestApiProductTradeAgreements.GetProductTradeAgreementsPurchaseLimitProducts(global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductIdsContainer productIds, int userId, string wpConsumerSecret)
         {
             
             // productIds is the container object, not a bare list. Its position ahead of userId
             // and wpConsumerSecret must match the Type array on the next line.
             var arguments = new object[] { productIds, userId, wpConsumerSecret };
-            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreementsPurchaseLimitProducts", new Type[] { typeof(Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductIdsContainer), typeof(int), typeof(string) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductPurchaseLimit>>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreementsPurchaseLimitProducts", new Type[] { typeof(global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpProductIdsContainer), typeof(int), typeof(string) });
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductPurchaseLimit>>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task IWpRestApiProductTradeAgreements.PostMinimumStockHoldingsAsync(int userId, System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.Tasks.WpMinimumStockHoldingItem> items)
+        System.Threading.Tasks.Task IWpRestApiProductTradeAgreements.PostMinimumStockHoldingsAsync(int userId, System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.Tasks.WpMinimumStockHoldingItem> items)
         {
             
             var arguments = new object[] { userId, items };
-            var func = requestBuilder.BuildRestResultFuncForMethod("PostMinimumStockHoldingsAsync", new Type[] { typeof(int), typeof(System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.Tasks.WpMinimumStockHoldingItem>) });
+            var func = requestBuilder.BuildRestResultFuncForMethod("PostMinimumStockHoldingsAsync", new Type[] { typeof(int), typeof(System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.Tasks.WpMinimumStockHoldingItem>) });
             // Non-generic Task: the call yields no body. It completes when the request finishes
             // and faults if the request fails.
             return (System.Threading.Tasks.Task)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>> IWpRestApiProductTradeAgreements.GetProductTradeAgreements(Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter paginationParameter)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>> IWpRestApiProductTradeAgreements.GetProductTradeAgreements(global::Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter paginationParameter)
         {
             
             var arguments = new object[] { paginationParameter };
             // Same name as the string overload above. Only the typeof(PaginationParameter) entry
             // selects this method, so changing either overload's parameter types without updating
             // this array binds the call to the wrong request definition.
-            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreements", new Type[] { typeof(Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreements", new Type[] { typeof(global::Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter) });
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreement>>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreementItem>> IWpRestApiProductTradeAgreements.GetProductTradeAgreementItems(Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter paginationParameter)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreementItem>> IWpRestApiProductTradeAgreements.GetProductTradeAgreementItems(global::Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter paginationParameter)
         {
             
             var arguments = new object[] { paginationParameter };
-            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreementItems", new Type[] { typeof(Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreementItem>>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("GetProductTradeAgreementItems", new Type[] { typeof(global::Alvevo.Arclight.Base.Core.ViewModels.Parameters.PaginationParameter) });
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement.WpProductTradeAgreementItem>>)func(Client, arguments);
         }
     }
     
@@ -137,46 +137,46 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         
         
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpInventoryEvent>> IWpRestApiRepresentativesV1.GetInventoryEvents(int representativeId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpInventoryEvent>> IWpRestApiRepresentativesV1.GetInventoryEvents(int representativeId)
         {
             
             var arguments = new object[] { representativeId };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetInventoryEvents", new Type[] { typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpInventoryEvent>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpInventoryEvent>>)func(Client, arguments);
         }
         
         /// <summary>
         /// Seven boolean flags sit next to each other, so callers can swap them silently, and so
         /// can the arguments and Type arrays. Keep all three lists in the same order.
         /// </summary>
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.Laravel.LvJourneyPlanList> IWpRestApiRepresentativesV1.GetCustomersToVisit(int representativeId, System.DateTime[] dates, bool includeJourneyPlans, bool includeAdhocJourneyPlans, bool includeTaskRules, bool includeCustomers, bool includeProducts, bool includeProductLicenses, bool includeTrip)
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.Laravel.LvJourneyPlanList> IWpRestApiRepresentativesV1.GetCustomersToVisit(int representativeId, System.DateTime[] dates, bool includeJourneyPlans, bool includeAdhocJourneyPlans, bool includeTaskRules, bool includeCustomers, bool includeProducts, bool includeProductLicenses, bool includeTrip)
         {
             
             // Positional match with the nine-entry Type array below. A missing or reordered flag
             // sends the wrong value to the request without any compile error.
             var arguments = new object[] { representativeId, dates, includeJourneyPlans, includeAdhocJourneyPlans, includeTaskRules, includeCustomers, includeProducts, includeProductLicenses, includeTrip };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetCustomersToVisit", new Type[] { typeof(int), typeof(System.DateTime[]), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool) });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.Laravel.LvJourneyPlanList>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.Laravel.LvJourneyPlanList>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>> IWpRestApiRepresentativesV1.GetAgeingSummaries(int representativeId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>> IWpRestApiRepresentativesV1.GetAgeingSummaries(int representativeId)
         {
             
             var arguments = new object[] { representativeId };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetAgeingSummaries", new Type[] { typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>>)func(Client, arguments);
         }
         
         /// <summary>
         /// The ageing summary type is a free string with no checking here. Compare
         /// GetAgeingSummaries above, which takes only the representative id.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>> IWpRestApiRepresentativesV1.GetAgeingSummary(int representativeId, string ageingSummaryType)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>> IWpRestApiRepresentativesV1.GetAgeingSummary(int representativeId, string ageingSummaryType)
         {
             
             var arguments = new object[] { representativeId, ageingSummaryType };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetAgeingSummary", new Type[] { typeof(int), typeof(string) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.Alvevo.AgeingSummaryModel>>)func(Client, arguments);
         }
     }
     
@@ -208,23 +208,23 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// Both parameters go to the request builder as they are, so the dates array is passed
         /// through as the caller built it.
         /// </summary>
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersToVisitContainer> IWpRestApiRepresentativesV3.GetUsersToVisit(int representativeId, System.DateTime[] dates)
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersToVisitContainer> IWpRestApiRepresentativesV3.GetUsersToVisit(int representativeId, System.DateTime[] dates)
         {
             
             var arguments = new object[] { representativeId, dates };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetUsersToVisit", new Type[] { typeof(int), typeof(System.DateTime[]) });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersToVisitContainer>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpUsersToVisitContainer>)func(Client, arguments);
         }
         
         /// <summary>
         /// minimumUpdatedAt is a string, so no date format is checked on this side.
         /// </summary>
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiRepresentativesV3.GetOrders(int representativeId, string minimumUpdatedAt)
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer> IWpRestApiRepresentativesV3.GetOrders(int representativeId, string minimumUpdatedAt)
         {
             
             var arguments = new object[] { representativeId, minimumUpdatedAt };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetOrders", new Type[] { typeof(int), typeof(string) });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.Containers.WpOrdersContainer>)func(Client, arguments);
         }
     }
     
@@ -252,12 +252,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         
         
         
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta.WpSiteMeta> IWpRestApiSettingsV3.GetSiteMeta()
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta.WpSiteMeta> IWpRestApiSettingsV3.GetSiteMeta()
         {
             
             var arguments = new object[] {  };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetSiteMeta", new Type[] {  });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta.WpSiteMeta>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta.WpSiteMeta>)func(Client, arguments);
         }
     }
     
@@ -325,80 +325,80 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         
         
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>> IWpRestApiStockCountV1.GetStockCountEvents()
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>> IWpRestApiStockCountV1.GetStockCountEvents()
         {
             
             var arguments = new object[] {  };
             // The empty Type array selects the parameterless GetStockCountEvents overload, not the
             // branchId one.
             var func = requestBuilder.BuildRestResultFuncForMethod("GetStockCountEvents", new Type[] {  });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>>)func(Client, arguments);
         }
         
         /// <summary>
         /// Overload of GetStockCountEvents. The single typeof(int) entry picks this method over the
         /// parameterless one above.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>> IWpRestApiStockCountV1.GetStockCountEvents(int branchId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>> IWpRestApiStockCountV1.GetStockCountEvents(int branchId)
         {
             
             var arguments = new object[] { branchId };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetStockCountEvents", new Type[] { typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>>)func(Client, arguments);
         }
         
         /// <summary>
         /// Both parameters are ints, so swapping count and branchId still compiles. Their order in
         /// the arguments array is the only thing keeping them apart.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderPromptHistory>> IWpRestApiStockCountV1.GetOrderPromptHistory(int count, int branchId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderPromptHistory>> IWpRestApiStockCountV1.GetOrderPromptHistory(int count, int branchId)
         {
             
             var arguments = new object[] { count, branchId };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetOrderPromptHistory", new Type[] { typeof(int), typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderPromptHistory>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpOrderPromptHistory>>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>> IWpRestApiStockCountV1.GetStockCountEventItems(int eventId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>> IWpRestApiStockCountV1.GetStockCountEventItems(int eventId)
         {
             
             var arguments = new object[] { eventId };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetStockCountEventItems", new Type[] { typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>>)func(Client, arguments);
         }
         
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent> IWpRestApiStockCountV1.PostCreateStockCountEvent(Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent stockCountEvent)
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent> IWpRestApiStockCountV1.PostCreateStockCountEvent(global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent stockCountEvent)
         {
             
             // The event object is the only argument and becomes the request payload, and the
             // created event is returned.
             var arguments = new object[] { stockCountEvent };
-            var func = requestBuilder.BuildRestResultFuncForMethod("PostCreateStockCountEvent", new Type[] { typeof(Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent) });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("PostCreateStockCountEvent", new Type[] { typeof(global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent) });
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>)func(Client, arguments);
         }
         
         /// <summary>
         /// The event body comes first and its id second. The arguments array and the Type array
         /// must keep that order.
         /// </summary>
-        System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent> IWpRestApiStockCountV1.PostUpdateStockCountEvent(Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent stockCountEvent, int stockCountEventId)
+        System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent> IWpRestApiStockCountV1.PostUpdateStockCountEvent(global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent stockCountEvent, int stockCountEventId)
         {
             
             var arguments = new object[] { stockCountEvent, stockCountEventId };
-            var func = requestBuilder.BuildRestResultFuncForMethod("PostUpdateStockCountEvent", new Type[] { typeof(Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent), typeof(int) });
-            return (System.Threading.Tasks.Task<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("PostUpdateStockCountEvent", new Type[] { typeof(global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent), typeof(int) });
+            return (System.Threading.Tasks.Task<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEvent>)func(Client, arguments);
         }
         
         /// <summary>
         /// The items list comes before eventId, the reverse of the id-first order used by
         /// GetStockCountEventItems.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>> IWpRestApiStockCountV1.PostStockCountEventItems(System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem> stockCountEventItems, int eventId)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>> IWpRestApiStockCountV1.PostStockCountEventItems(System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem> stockCountEventItems, int eventId)
         {
             
             var arguments = new object[] { stockCountEventItems, eventId };
-            var func = requestBuilder.BuildRestResultFuncForMethod("PostStockCountEventItems", new Type[] { typeof(System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>), typeof(int) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>>)func(Client, arguments);
+            var func = requestBuilder.BuildRestResultFuncForMethod("PostStockCountEventItems", new Type[] { typeof(System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>), typeof(int) });
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.StockCount.WpStockCountEventItem>>)func(Client, arguments);
         }
     }
     
@@ -490,12 +490,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// Callers must supply whatever the request definition expects, and swapping the two still
         /// compiles.
         /// </summary>
-        System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpSyncerRun>> IWpRestApiSyncerRunsV1.GetSyncerRuns(string startTime, string endTime)
+        System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpSyncerRun>> IWpRestApiSyncerRunsV1.GetSyncerRuns(string startTime, string endTime)
         {
             
             var arguments = new object[] { startTime, endTime };
             var func = requestBuilder.BuildRestResultFuncForMethod("GetSyncerRuns", new Type[] { typeof(string), typeof(string) });
-            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<Alvevo.Arclight.Base.Core.Models.WordPress.WpSyncerRun>>)func(Client, arguments);
+            return (System.Threading.Tasks.Task<System.Collections.Generic.IList<global::Alvevo.Arclight.Base.Core.Models.WordPress.WpSyncerRun>>)func(Client, arguments);
         }
     }
     

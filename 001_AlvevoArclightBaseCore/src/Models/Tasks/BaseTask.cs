@@ -13,7 +13,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
     /// Common base for local visit tasks, stored in LiteDB with Id as the key. Subclasses supply
     /// the server conversions.
     /// </summary>
-    public class BaseTask : ITask
+    public class BaseTask : ITask, ILiteObject
     {
         [BsonId(false)]
         public string Id { get; set; }

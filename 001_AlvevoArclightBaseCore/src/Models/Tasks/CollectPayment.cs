@@ -117,10 +117,10 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskCompleted(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 
@@ -129,10 +129,10 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskPendingUpload(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
 using Alvevo.Arclight.Base.Core.Models.Tasks.Attributes;
-using Alvevo.Arclight.Base.Core.Models.Utils;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -159,12 +158,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskCompleted(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                jpTripId: task.JourneyPlanId,
-                jpTaskId: task.JourneyPlanTaskId,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                journeyPlanId: task.JourneyPlanId,
+                journeyPlanTaskId: task.JourneyPlanTaskId,
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 
@@ -173,12 +172,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskPendingUpload(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                jpTripId: task.JourneyPlanId,
-                jpTaskId: task.JourneyPlanTaskId,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                journeyPlanId: task.JourneyPlanId,
+                journeyPlanTaskId: task.JourneyPlanTaskId,
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 

@@ -114,12 +114,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskCompleted(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                relatedOrderId: task.OrderId,
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                documentId: task.OrderId,
                 tripId: task.TripId,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 
@@ -128,12 +128,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             return _taskRepository.IsTaskPendingUpload(
                 _session.Supplier,
                 _session.CurrentUser.Id,
-                relatedVisiteeId: task.VisiteeId,
-                isPartOfJp: task.IsPartOfJourneyPlan,
-                relatedOrderId: task.OrderId,
+                customerUserId: task.VisiteeId,
+                isUserToVisit: task.IsPartOfJourneyPlan,
+                documentId: task.OrderId,
                 tripId: task.TripId,
-                jpTaskDate: task.ScheduledDate.GetValueOrDefault().Date,
-                type: task.TaskType
+                fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,
+                taskType: task.TaskType
             );
         }
 

@@ -9,8 +9,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Generators;
-using Alvevo.Arclight.Base.Core.Services.Migrate;
 using Alvevo.Arclight.Base.Core.Services.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -18,8 +16,6 @@ using MvvmCross.Navigation;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
 using LiteDB;
-using Alvevo.Arclight.Base.Core.Models.Utils;
-using Alvevo.Arclight.Base.Core.ViewModels.DocumentGeneration;
 using Humanizer;
 
 namespace Alvevo.Arclight.Base.Core.Models.Tasks

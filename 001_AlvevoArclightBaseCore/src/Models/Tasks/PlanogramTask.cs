@@ -125,7 +125,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
                             // so UploadImagesAsync can write the uploaded id at the same index i.
                             foreach (var eachAttachmentQuestionResult in eachQuestion.MediaAttachmentModel.MediaAttachment)
                             {
-                                taskDataAnswer.AnswerData.Attachments.Add(new LvReferenceImage());
+                                ((WpAnswerAttachment)taskDataAnswer.AnswerData).Attachments.Add(new LvReferenceImage());
                             }
                             taskDataAnswers.Add(taskDataAnswer);
                             break;

@@ -173,7 +173,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
                         {
                             // Assumes AnswerData converts to WpAnswerAttachment, which holds for
                             // answers built from attachment questions.
-                            WpAnswerAttachment answerAttachment = answer.AnswerData;
+                            WpAnswerAttachment answerAttachment = (WpAnswerAttachment)answer.AnswerData;
                             var file = attachments[i].ImageToUploadPath;
                             // Attachments without a local file path are skipped and keep their
                             // placeholder with no id.

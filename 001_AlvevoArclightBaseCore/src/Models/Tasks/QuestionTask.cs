@@ -96,7 +96,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
                         // same index.
                         foreach (var attachment in question.MediaAttachmentModel.MediaAttachment)
                         {
-                            ansObj.AnswerData.Attachments.Add(new LvReferenceImage());
+                            ((WpAnswerAttachment)ansObj.AnswerData).Attachments.Add(new LvReferenceImage());
                         }
                         ansList.Add(ansObj);
                         break;

@@ -1,9 +1,6 @@
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Models.Laravel.Categories;
 using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
 using Alvevo.Arclight.Base.Core.Models.Tasks.Attributes;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Enums;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Utils;
 using DynamicData;

@@ -72,10 +72,10 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         public virtual string DateRangeText => $"{StartDateText} - {EndDateText}";
 
         [JsonIgnore]
-        public virtual string StartDateText => StartDate.ToString(Alvevo.Arclight.Base.Core.Resources.AppResource.CouponDateFormat);
+        public virtual string StartDateText => StartDate.ToString(global::Alvevo.Arclight.Base.Core.Resources.AppResource.CouponDateFormat);
 
         [JsonIgnore]
-        public virtual string EndDateText => EndDate.ToString(Alvevo.Arclight.Base.Core.Resources.AppResource.CouponDateFormat);
+        public virtual string EndDateText => EndDate.ToString(global::Alvevo.Arclight.Base.Core.Resources.AppResource.CouponDateFormat);
 
         [JsonIgnore]
         public bool IsCappedAtVisible => false;

@@ -34,12 +34,12 @@ public class WpAddress
 	/// <summary>
 	/// Parsed from the string coordinate each time it is read.
 	/// </summary>
-	public double Latitude => this.LatitudeValue.ConvertToDouble();
+	public double Latitude => this.LatitudeValue.ConvertToDouble(0d);
 
 	[JsonPropertyAttribute("longitude")]
 	public string LongitudeValue { get; set; }
 
-	public double Longitude => this.LongitudeValue.ConvertToDouble();
+	public double Longitude => this.LongitudeValue.ConvertToDouble(0d);
 
 	[JsonPropertyAttribute("phone")]
 	public string Phone { get; set; }

@@ -1,6 +1,6 @@
 namespace Alvevo.Arclight.Base.Core.Models.WordPress;
 
-using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using global::Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 
 /// <summary>
 /// A batch with its available stock, exposed as raw material meta.

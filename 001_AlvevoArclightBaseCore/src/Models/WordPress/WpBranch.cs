@@ -1,9 +1,9 @@
 namespace Alvevo.Arclight.Base.Core.Models.WordPress;
 
-using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.SharedLibrary.Models.Attributes;
-using Alvevo.SharedLibrary.Models.Database;
+using global::Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using global::Alvevo.Arclight.Base.Core.Resources;
+using global::Alvevo.SharedLibrary.Models.Attributes;
+using global::Alvevo.SharedLibrary.Models.Database;
 using Humanizer;
 using LiteDB;
 using Newtonsoft.Json;

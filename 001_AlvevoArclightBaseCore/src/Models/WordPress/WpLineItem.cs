@@ -1,17 +1,8 @@
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Alvevo.Cloud;
-using Alvevo.Arclight.Base.Core.Models.Cloud;
-using Alvevo.Arclight.Base.Core.Models.Enterprise;
-using Alvevo.Arclight.Base.Core.Models.Inventory;
-using Alvevo.Arclight.Base.Core.Models.PriceApprovals;
-using Alvevo.Arclight.Base.Core.Models.Settings;
-using Alvevo.Arclight.Base.Core.Models.Synchronizations;
-using Alvevo.Arclight.Base.Core.Models.Xero;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.SharedLibrary.Models.Attributes;

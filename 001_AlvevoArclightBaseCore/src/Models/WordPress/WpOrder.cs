@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Commands.Nets;
-using Alvevo.Arclight.Base.Core.Commands.Offlineables;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Attributes;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
-using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal.Extensions;
-using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal.ShippingMethods;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;

@@ -9,8 +9,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
-using Alvevo.Arclight.Base.Core.Validation_Rules;
-using Alvevo.Arclight.Base.Core.Wordpress;
 using Alvevo.SharedLibrary.ExtensionMethods;
 using Alvevo.SharedLibrary.Models.Attributes;
 using Alvevo.SharedLibrary.Models.Database;

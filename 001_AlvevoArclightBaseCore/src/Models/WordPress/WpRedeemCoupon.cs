@@ -25,6 +25,6 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         /// Successful when there is no error code or it is blank.
         /// </summary>
         [JsonIgnore]
-        public bool IsSuccessful => string.IsNullOrEmpty((Errors?.Code ?? "").Trim());
+        public virtual bool IsSuccessful => string.IsNullOrEmpty((Errors?.Code ?? "").Trim());
     }
 }

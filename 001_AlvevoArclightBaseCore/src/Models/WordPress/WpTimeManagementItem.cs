@@ -109,10 +109,10 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         {
             return new[]
             {
-                new LiteIndex(nameof(Action), unique: false),
-                new LiteIndex(nameof(ActionType), unique: false),
-                new LiteIndex(nameof(ScheduledTimestamp), unique: false),
-                new LiteIndex(nameof(VisiteeId), unique: false)
+                new LiteIndex(nameof(Action)),
+                new LiteIndex(nameof(ActionType)),
+                new LiteIndex(nameof(ScheduledTimestamp)),
+                new LiteIndex(nameof(VisiteeId))
             };
         }
         #endregion

@@ -1,12 +1,8 @@
-using Alvevo.Arclight.Base.Core.Exceptions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
-using Alvevo.Arclight.Base.Core.Models.SugarCRM.Contacts;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.SharedLibrary;
-using Alvevo.SharedLibrary.Constants;
-using Alvevo.SharedLibrary.Methods;
 using Alvevo.SharedLibrary.Models.Attributes;
 using Alvevo.SharedLibrary.Models.Database;
 using Alvevo.SharedLibrary.Utils;

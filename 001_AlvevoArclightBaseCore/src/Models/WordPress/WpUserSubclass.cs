@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Models.Common;
 using Alvevo.SharedLibrary.Models.Attributes;
 using Alvevo.SharedLibrary.Models.Database;
 using LiteDB;

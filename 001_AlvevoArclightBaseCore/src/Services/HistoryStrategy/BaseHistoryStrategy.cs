@@ -726,7 +726,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             return slug;
         }
 
-        public virtual bool SearchTextPredicate(WpOrder wpOrder, string searchText, bool includeCompany)
+        public virtual bool SearchTextPredicate(WpOrder wpOrder, string searchText, bool includeCompany = false)
         {
             if (string.IsNullOrEmpty(searchText))
             {
@@ -1047,7 +1047,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             var selectedDriversEmails = driverFilter != null ? driverFilter.SelectionOptions.Where(i => i.IsSelected).Select(x => x.Code).ToList() : null;
             // The driver filter is passed to the repository query only when tampered, and null
             // means no driver restriction.
-            var result = this.OrderRepository.GetOrdersBasedOnFilter(supplier, userId, statuses, startDate, endDate, null, searchText, withSavedSearchFilter: false, tripDriversEmail: selectedDriversEmails);
+            var result = this.OrderRepository.GetOrdersBasedOnFilter(supplier, userId, statuses, startDate, endDate, null, searchText, driversEmail: selectedDriversEmails);
 
             var tripStartDateFilter = filters.OfType<DateRangeFilter>().FirstOrDefault(x => x.Name == "Trip Started Scheduled Date Range");
             if (tripStartDateFilter != null)

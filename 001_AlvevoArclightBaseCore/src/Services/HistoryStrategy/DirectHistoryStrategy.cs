@@ -9,6 +9,7 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.HistoryItemViewModels;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels;
@@ -164,7 +165,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             return true;
         }
 
-        public override bool SearchTextPredicate(WpOrder wpOrder, string searchText, bool includeCompany)
+        public override bool SearchTextPredicate(WpOrder wpOrder, string searchText, bool includeCompany = false)
         {
 	        // Any exception while matching is logged and the order is treated as not matching, so
 	        // one bad order cannot break filtering of the whole list.

@@ -56,7 +56,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
 			if (userToQuery is null)
 			{
 				viewModel.HasSelectedCustomer = false;
-				viewModel.SelectedCustomer = SelectedUserItemViewModel.FromWpUser();
+				viewModel.SelectedCustomer = SelectedUserItemViewModel.FromWpUser(viewModel, null);
 				viewModel.TitleProxy = AppResource.AllCustomerHistory;
 			}
 			else
@@ -66,10 +66,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
 				// writes the same instance.
 				var selectedUser = viewModel.SelectedCustomer = SelectedUserItemViewModel.FromWpUser(
 					viewModel,
-					user,
-					canChangeLocation: true,
-					isAllowedToShowBalancePayment: true,
-					isAllowedToShowInvalidCustomerSelection: true
+					user
 				);
 				viewModel.IsProductCentricViewAvailable = true;
 				viewModel.HasSelectedCustomer = true;
@@ -347,7 +344,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
 			if (shouldFetchTrips is false)
 				return wpOrders;
 
-			var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id);
+			var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id, 30);
 			// Trips are fetched for the current user even when a customer is selected, and the
 			// orders are annotated in place.
 			TripAnnotationService.AnnotateOrdersWithTrip(supplier, wpOrders, trips);

@@ -52,7 +52,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             if (userToQuery == null)
             {
                 viewModel.HasSelectedCustomer = false;
-                viewModel.SelectedCustomer = SelectedUserItemViewModel.FromWpUser(null);
+                viewModel.SelectedCustomer = SelectedUserItemViewModel.FromWpUser(viewModel, null);
                 viewModel.TitleProxy = AppResource.AllCustomerHistory;
             }
             else
@@ -226,7 +226,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             SetViewModelAgeingReportPropertyFromOrdersApi(viewModel, localStatementDocuments);
 
             var apiStatementDocuments = await _ageingReport.FetchAndCacheStatementDocumentsFromApiAsync(
-                viewModel.UserToQuery, fetchPaidDocument: false, fetchDocumentsNoWithOutstandingBalance: true);
+                viewModel.UserToQuery);
             // A null result leaves the locally loaded values in place.
             if (apiStatementDocuments == null) // no need to reload from remote for BO and Rep
             {
@@ -268,7 +268,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
 
             // Orders the current user may not see are dropped even when no Created By filter is
             // active.
-            if (!OrderIntegrity.IsVisibleToCurrentUserInBoRep(user, wpOrder)) return false;
+            if (!OrderIntegrity.IsVisibleToCurrentUserInBoRep(user, wpOrder, MvvmCross.Mvx.IoCProvider.Resolve<IAppConfigurationService>().IsRep)) return false;
 
             var createdByFilter = filters.OfType<ListMultipleSelectionFilter>()
                 .FirstOrDefault(x => x.Name == AppResource.CreatedBy);
@@ -298,10 +298,10 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
                 var allReps = viewModel.Representatives;
                 var visibleReps = _userIntegrity.GetRepresentativesVisibleTo(user, allReps);
                 var repsSelectionOptions = visibleReps.Select(i => 
-                    new FilterOptionItemViewModel(i.GetFullName(), i.Email, canSelectMulti: true)).OrderBy(i => i.Name).ToList();
+                    new FilterOptionItemViewModel(i.GetFullName(), i.Email)).OrderBy(i => i.Name).ToList();
 
                 filters.Add(new ListMultipleSelectionFilter(name: AppResource.CreatedBy,
-                    enableMultipleSelection: true,
+                    isAvailable: true,
                     repsSelectionOptions,
                     sequenceNumber: 2));
                 // The list is rebuilt so the new filter takes its place by sequence number rather
@@ -413,7 +413,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             {
                 // Trips are fetched for the current user, at most 30 pages, and attached to the
                 // orders already returned.
-                var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id, pages: 30);
+                var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id, limit: 30);
                 TripAnnotationService.AnnotateOrdersWithTrip(supplier, result, trips);
             }
             

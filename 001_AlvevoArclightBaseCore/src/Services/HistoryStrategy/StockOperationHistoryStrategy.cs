@@ -10,8 +10,6 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.HistoryStrategy.Base;
-using Alvevo.Arclight.Base.Core.Services.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using MvvmCross.Navigation;
 

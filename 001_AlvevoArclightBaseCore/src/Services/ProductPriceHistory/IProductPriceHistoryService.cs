@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Alvevo.Arclight.Base.Core.Constants.Alvevo;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;

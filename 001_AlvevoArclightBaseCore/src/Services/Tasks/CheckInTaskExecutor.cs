@@ -6,6 +6,14 @@ using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Xamarin.Forms;
+using Alvevo.Arclight.Base.Core.Models;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using MvvmCross.Navigation;
 
 namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
@@ -202,6 +210,46 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
 
             task.Remark = remarkResult.Value;
             return true;
+        }
+
+        private readonly IMvxNavigationService _navigation;
+
+        private readonly IUserRepository _userRepository;
+
+        private readonly ICartService _cart;
+
+
+        public CheckInTaskExecutor(
+            IMvxNavigationService navigation,
+            IUserRepository userRepository,
+            ISessionService session,
+            ISettingsService settings,
+            ITaskRepository taskRepository,
+            IUserDialogs dialog,
+            ICartService cart)
+        {
+            _navigation = navigation;
+            _userRepository = userRepository;
+            _session = session;
+            _settings = settings;
+            _taskRepository = taskRepository;
+            _dialog = dialog;
+            _cart = cart;
+        }
+
+
+        /// <summary>
+        /// Returns false, so check-ins left over from a previous day are not carried forward.
+        /// </summary>
+        public bool ShouldConcludeTaskFromPreviousDay()
+        {
+            return false;
+        }
+
+
+        public override bool ShouldPerformTask(ITask task)
+        {
+            return _taskRepository.ShouldPerformTask(task.TaskType, task.VisiteeUser, task);
         }
     }
 }

@@ -6,6 +6,14 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo.Tasks.Results;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Xamarin.Essentials;
+using Alvevo.Arclight.Base.Core.Models;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using MvvmCross.Navigation;
 
 namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
@@ -189,6 +197,39 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
             };
 
             return true;
+        }
+
+        private readonly IMvxNavigationService _navigation;
+
+        private readonly IUserRepository _userRepository;
+
+        private readonly ICartService _cart;
+
+
+        public CheckOutTaskExecutor(
+            IMvxNavigationService navigation,
+            IUserRepository userRepository,
+            ISettingsService settings,
+            ITaskRepository taskRepository,
+            ISessionService session,
+            IDeviceService device,
+            IUserDialogs dialog,
+            ICartService cart)
+        {
+            _navigation = navigation;
+            _userRepository = userRepository;
+            _settings = settings;
+            _taskRepository = taskRepository;
+            _session = session;
+            _device = device;
+            _dialog = dialog;
+            _cart = cart;
+        }
+
+
+        public override bool ShouldPerformTask(ITask task)
+        {
+            return _taskRepository.ShouldPerformTask(task.TaskType, task.VisiteeUser, task);
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
@@ -77,9 +76,9 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         /// Status is keyed on supplier, current user, customer, journey-plan ids, the day part of
         /// the scheduled date and task type. A missing scheduled date checks the default date.
         /// </summary>
-        protected override bool IsCompleted(QuestionTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date,taskType: task.TaskType);
+        protected override bool IsCompleted(QuestionTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date,taskType: task.TaskType);
 
-        protected override bool IsPendingUpload(QuestionTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
+        protected override bool IsPendingUpload(QuestionTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
         /// <summary>
         /// Answers are rebuilt whatever the screen returns. The device id is read only when the

@@ -9,6 +9,12 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using MvvmCross.Navigation;
 using Xamarin.Essentials.Interfaces;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
+using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
+using MvvmCross.Commands;
+using Humanizer;
+using System.Collections.Generic;
+using System.Reactive.Disposables;
 
 namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
@@ -145,6 +151,30 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         public override bool ShouldPerformTask()
         {
             return _taskRepository.ShouldPerformTask("report_stock_share_of_shelf");
+        }
+
+        private readonly ISettingsService _setting;
+
+        private readonly IDeviceService _device;
+
+        private readonly IDraftOrderRepository _draftOrderRepository;
+
+
+        public ReportForwardStockTaskExecutor(
+            ISessionService session,
+            ISettingsService setting,
+            ITaskRepository taskRepository,
+            IDeviceService device,
+            IDraftOrderRepository draftOrderRepository,
+            IFetchService fetch
+            )
+        {
+            _session = session;
+            _taskRepository = taskRepository;
+            _setting = setting;
+            _device = device;
+            _draftOrderRepository = draftOrderRepository;
+            _fetch = fetch;
         }
     }
 }

@@ -7,6 +7,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Navigation;
 using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
+using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
+using MvvmCross.Commands;
+using System.Reactive.Disposables;
 
 namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
@@ -105,6 +109,20 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         public override bool ShouldPerformTask() {
             // Uses the same task type string as the label lookup; both must change together.
             return _taskRepository.ShouldPerformTask("report_stock_availability");
+        }
+
+        private readonly ISettingsService _settings;
+
+
+        public ReportNndTaskExecutor(
+            ISessionService session,
+            ISettingsService settings,
+            ITaskRepository taskRepository
+            )
+        {
+            _session = session;
+            _taskRepository = taskRepository;
+            _settings = settings;
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 
@@ -70,9 +69,9 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         /// Unlike the other executors, no journey-plan or journey-plan task ids are passed to the
         /// status checks.
         /// </summary>
-        protected override bool IsCompleted(ReturnTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
+        protected override bool IsCompleted(ReturnTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
-        protected override bool IsPendingUpload(ReturnTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
+        protected override bool IsPendingUpload(ReturnTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
         /// <summary>
         /// Prepares the "SalesReturn" cart. When the configured initial return status is a

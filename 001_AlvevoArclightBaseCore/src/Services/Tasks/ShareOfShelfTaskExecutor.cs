@@ -1,9 +1,7 @@
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
-using Alvevo.Arclight.Base.Core.Models.UploadContracts;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.ViewModels;
@@ -94,9 +92,9 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
             _taskRepository.DeleteTask(_session.Supplier, wpTask, task.VisitorId, task.VisiteeId);
         }
 
-        protected override bool IsCompleted(ShareOfShelfTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
+        protected override bool IsCompleted(ShareOfShelfTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
-        protected override bool IsPendingUpload(ShareOfShelfTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, scheduledDate: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
+        protected override bool IsPendingUpload(ShareOfShelfTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
         /// <summary>
         /// The navigation result is not checked, so this always returns true. ToWpTask dereferences

@@ -4,20 +4,16 @@ using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Ui.Interactions;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.Navigation;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using System.Linq;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Orders;
 using System.Collections.Generic;
 using System;
 using MvvmCross.ViewModels;
 using System.Security.Cryptography;
-using Alvevo.Arclight.Base.Core.Ui.Services;
 using Alvevo.Arclight.Base.Core.Resources;
-using Essential.LoadingIndicator;
 
 namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {

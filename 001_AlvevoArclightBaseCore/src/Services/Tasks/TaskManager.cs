@@ -110,7 +110,7 @@ public class TaskManager : ITaskManager
 			// Last second of the scheduled day, e.g. a scheduledDate of 00:00 gives 23:59:59 the
 			// same day.
 			var endOfDay = scheduledDate.AddDays(1).AddSeconds(-1);
-			var customerTasks = _taskRepository.ConvertToConcreteTask(taskConfigurations, _session.Supplier, _session.CurrentUser, visitee, isScheduledVisit, forDate: scheduledDate, endOfDay, jp, trip);
+			var customerTasks = _taskRepository.ConvertToConcreteTask(taskConfigurations, _session.Supplier, _session.CurrentUser, visitee, isScheduledVisit, fromTimestamp: scheduledDate, endOfDay, jp, trip);
 
 			// Version 2 executors decide per task instance; the older path asks the executor
 			// without the task.

@@ -12,7 +12,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Woo.Customer;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
@@ -199,11 +198,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             if (IsCountAndOrderGeneratedFromRepository)
             {
                 // Only completed stock counts go into the history shown beside each product.
-                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsyncFromStockCountEvents(CurrentSupplier, Session.CurrentUser.Id, branchId, statusId: (int)StockCountStatus.Completed);
+                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsyncFromStockCountEvents(CurrentSupplier, Session.CurrentUser.Id, branchId, 4);
             }
             else
             {
-                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsync(CurrentSupplier, branchId, (int)StockCountStatus.Completed);
+                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsync(CurrentSupplier, branchId, 4);
             }
 
             return await base.FetchAndCacheAsync(currentProducts, isForced);
@@ -274,11 +273,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             {
                 // isForced is set here so that a reload fetches the history again, while
                 // FetchAndCacheAsync passes no such flag.
-                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsyncFromStockCountEvents(CurrentSupplier, Session.CurrentUser.Id, branchId, statusId: (int)StockCountStatus.Completed, isForced: true);
+                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsyncFromStockCountEvents(CurrentSupplier, Session.CurrentUser.Id, branchId, 4, isForced: true);
             }
             else
             {
-                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsync(CurrentSupplier, branchId, (int)StockCountStatus.Completed);
+                await StockCountRepository.FetchAndCacheOrderPromptHistoryAsync(CurrentSupplier, branchId, 4);
             }
             await base.ReloadAsync();
 
@@ -392,7 +391,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             }
         }
 
-        private SelectedProductItemViewModel _selectedProductItemViewModel = new SelectedProductItemViewModel(null);
+        private SelectedProductItemViewModel _selectedProductItemViewModel = new SelectedProductItemViewModel((List<string>)null);
 
         public SelectedProductItemViewModel SelectedProductItemViewModel
         {

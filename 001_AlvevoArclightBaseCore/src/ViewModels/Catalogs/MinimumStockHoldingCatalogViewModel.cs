@@ -11,7 +11,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
     using Alvevo.Arclight.Base.Core.ViewModels.Executors;
     using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
     using Alvevo.Arclight.Base.Core.ViewModels.Results;
-    using AlvevoArclightBaseCore.Models.WordPress;
     using DynamicData;
     using Xamarin.Forms;
 

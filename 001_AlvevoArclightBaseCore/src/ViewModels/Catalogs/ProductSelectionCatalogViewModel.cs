@@ -19,7 +19,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
     using Alvevo.Arclight.Base.Core.ViewModels.Results;
     using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
     using Xamarin.Forms;
-    using StringExtensionMethods = Alvevo.Arclight.Base.Core.StringExtensionMethods;
 
     /// <summary>
     /// Catalog used to pick products, finished goods or raw materials; behaviour on confirm depends
@@ -355,7 +354,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
 
                 // Records the chosen raw material on the parameter so the calling screen can read
                 // it after this one closes.
-                InitialParameter.SelectedRawMaterialItem = new RawMaterialItemViewModel(null, selectedItem, shouldPrintEmptyQuantity: true)
+                InitialParameter.SelectedRawMaterialItem = new RawMaterialItemViewModel(null, selectedItem, canEditRawMaterial: true, isGuidedByBom: false)
                 {
                     Quantity = selectedItem.Quantity
                 };

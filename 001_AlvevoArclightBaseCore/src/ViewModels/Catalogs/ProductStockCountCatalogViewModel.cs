@@ -10,11 +10,9 @@ using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Common;
 using Alvevo.Arclight.Base.Core.ViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
-using Alvevo.Arclight.Base.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -261,7 +259,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 var selectedUser = Session.SelectedCustomer;
                 var enableProductSearchByPurchaseDate = Settings.CloudSettings.SettingsCatalog.EnableFrequentlyPurchasedProducts && selectedUser != null;
 
-                return new(ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, CategoryId, enableAccumulativeDiscount: false, productsWithPurchaseHistoryOnly: enableProductSearchByPurchaseDate));
+                return new(ProductRepository.GetVisibleCategories(CurrentSupplier, selectedUser, CategoryId));
             });
 
             // Category -2 has no subcategories. Its products come from the frequently-purchased
@@ -452,7 +450,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                         {
                             IsPopupVisible = true;
                         }
-                    }, async: false);
+                    });
                 }
             }
         }
@@ -504,7 +502,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 // Clearing the selections before hiding the popup is what stops the discard prompt
                 // in OnPopupVisibilityChanged.
                 CancelItemDetails();
-            }, async: false);
+            });
         }
 
         private void CancelItemDetails()
@@ -581,9 +579,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             {
                 // An index beyond the line list is ignored, but the property change is still
                 // raised.
-                if (SelectedWholesaleItem.StockCountingLineItems.Count > SelectedWholesaleItem.SelectedLineItemIndex.Value)
+                if (SelectedWholesaleItem.StockCountingLineItems.Count > SelectedWholesaleItem.SelectedLineItemIndex)
                 {
-                    SelectedWholesaleItem.StockCountingLineItems[SelectedWholesaleItem.SelectedLineItemIndex.Value].AddNewImageFileCommand.Execute(filePath);
+                    SelectedWholesaleItem.StockCountingLineItems[SelectedWholesaleItem.SelectedLineItemIndex].AddNewImageFileCommand.Execute(filePath);
                 }
 
                 RaisePropertyChanged(() => SelectedWholesaleItem);

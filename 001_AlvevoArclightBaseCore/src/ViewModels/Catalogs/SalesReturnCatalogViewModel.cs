@@ -162,7 +162,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 else
                 {
                     SearchText = barcodeText;
-                    SearchCommand.Execute();
+                    SearchCommand.Execute(null);
                 }
             });
         }
@@ -545,7 +545,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             item.IsBypassingDocumentBinding = isBypassingDocumentBindingMode;
             SelectedSalesReturnCartLineItem = new EditSalesReturnCartItemViewModel(_barcodeScanner, Settings, _lineItemPriceExecutor, ProductIntegrity, Cart, CartName,
                                                                                        Session.CurrentUser, item, ReturnReasons, Branches.Select(x => x.Value).ToArray(), Branches,
-                                                                                                                                        isEditable: false, CanViewPrice, isBypassingDocumentBindingMode ? SalesReturnValidationMode.NoneWithPrice : SalesReturnValidationMode);
+                                                                                                                                        shouldDisableUomSelection: false, CanViewPrice, isBypassingDocumentBindingMode ? SalesReturnValidationMode.NoneWithPrice : SalesReturnValidationMode);
 
         }
 

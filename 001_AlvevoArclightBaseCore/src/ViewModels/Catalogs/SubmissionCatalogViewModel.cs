@@ -426,7 +426,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 {
                     RaisePropertyChanged(() => SelectedItem);
                     RaisePropertyChanged(() => UomConversionItems);
-                    CurrentBottomPopup = Enums.PopupType.UomConversionRate;
+                    CurrentBottomPopup = PopupType.UomConversionRate;
                     IsPopupVisible = true;
                 }
             }

@@ -340,8 +340,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
             // taken as is, without a tax class change.
             bool shouldSkipTaxClassChange = shouldDisplayPricesInclusiveOfTax && lineItemViewModel.IsPriceEdited && !areProductPricesInclusiveOfTax;
 
-            decimal productRegularPrice = _taxService.GetPriceAfterTax(result.UnitPrice, product, shouldSkipTaxClassChange: shouldSkipTaxClassChange);
-            decimal productUnitPrice = _taxService.GetPriceAfterTax(result.UnitPriceAfterDiscount, product, shouldSkipTaxClassChange: shouldSkipTaxClassChange);
+            decimal productRegularPrice = _taxService.GetPriceAfterTax(result.UnitPrice, product);
+            decimal productUnitPrice = _taxService.GetPriceAfterTax(result.UnitPriceAfterDiscount, product);
 
             lineItemViewModel.ProductRegularPrice = productRegularPrice;
             lineItemViewModel.ProductUnitPrice = productUnitPrice;
@@ -612,8 +612,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                                                                                                                    lineItemViewModel,
                                                                                                                    false);
                     bool shouldCompositeDiscount = fixedPrice.HasValue;
-                    productRegularPrice = _taxService.GetPriceAfterTax(productRegularPrice, lineItemViewModel.Product, shouldCompositeDiscount: shouldCompositeDiscount);
-                    productUnitPrice = _taxService.GetPriceAfterTax(productUnitPrice, lineItemViewModel.Product, shouldCompositeDiscount: shouldCompositeDiscount);
+                    productRegularPrice = _taxService.GetPriceAfterTax(productRegularPrice, lineItemViewModel.Product);
+                    productUnitPrice = _taxService.GetPriceAfterTax(productUnitPrice, lineItemViewModel.Product);
                     lineItemViewModel.ProductRegularPrice = productRegularPrice;
                     lineItemViewModel.ProductUnitPrice = productUnitPrice;
 
@@ -751,8 +751,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                                                                                                                    lineItemViewModel,
                                                                                                                    false);
                     bool shouldCompositeDiscount = fixedPrice.HasValue;
-                    productRegularPrice = _taxService.GetPriceAfterTax(productRegularPrice, lineItemViewModel.Product, shouldCompositeDiscount: shouldCompositeDiscount);
-                    productUnitPrice = _taxService.GetPriceAfterTax(productUnitPrice, lineItemViewModel.Product, shouldCompositeDiscount: shouldCompositeDiscount);
+                    productRegularPrice = _taxService.GetPriceAfterTax(productRegularPrice, lineItemViewModel.Product);
+                    productUnitPrice = _taxService.GetPriceAfterTax(productUnitPrice, lineItemViewModel.Product);
                     lineItemViewModel.ProductRegularPrice = productRegularPrice;
                     lineItemViewModel.ProductUnitPrice = productUnitPrice;
 
@@ -812,7 +812,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                 {
                     var tradeAgreementVariableModel = tradeAgreementDependentVariableModel ?? _productIntegrity.ToTradeAgreementDependentVariableModel(lineItemViewModel);
                     tradeAgreementVariableModel.Quantity = totalQuantity ?? tradeAgreementVariableModel.Quantity;
-                    var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(tradeAgreementVariableModel, shouldSkipQuantityCheck: false);
+                    var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(tradeAgreementVariableModel);
 
                     // shouldApplyDiscountToEditedPrice already implies IsPriceEdited. Edited
                     // prices keep their value and get discounts recomputed on it, while unedited

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using MvvmCross.Navigation;
 using Xamarin.Essentials.Interfaces;

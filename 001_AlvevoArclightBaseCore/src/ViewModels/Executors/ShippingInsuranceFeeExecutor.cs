@@ -8,7 +8,6 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Extensions.Collections;
 
 
 namespace Alvevo.Arclight.Base.Core.ViewModels.Executors {

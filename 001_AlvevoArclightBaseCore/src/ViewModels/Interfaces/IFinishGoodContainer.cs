@@ -1,16 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Alvevo.Arclight.Base.Core.Constants.Alvevo;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
-using Alvevo.Arclight.Base.Core.Models.Tasks.Operations;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.Preferences;
 using Alvevo.Arclight.Base.Core.Services.Tasks;
 using Alvevo.Arclight.Base.Core.Services.Validators;
 using Humanizer;

@@ -1,13 +1,10 @@
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using Alvevo.Arclight.Base.Core.Constants.Alvevo;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
-using Alvevo.Arclight.Base.Core.Services.Preferences;
 using MvvmCross;
 using Xamarin.Forms;
 

@@ -1,10 +1,6 @@
 using Alvevo.SharedLibrary.Services;
-using Alvevo.Arclight.Base.Core.Client.Interfaces;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Services.Analytic;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Resources;
-using static Alvevo.Arclight.Base.Core.Enums.Enums;
 using Alvevo.Arclight.Base.Core.Enums;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels.Parameters

@@ -1,5 +1,4 @@
 using System;
-using Alvevo.Arclight.Base.Core.Client.Interfaces;
 using Alvevo.Arclight.Base.Core.Enums;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels.Parameters

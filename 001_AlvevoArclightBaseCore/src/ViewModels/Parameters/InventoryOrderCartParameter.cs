@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Client.Interfaces;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 

@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Client.Interfaces;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels.Parameters

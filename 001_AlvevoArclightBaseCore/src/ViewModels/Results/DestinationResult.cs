@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Client.Interfaces;
 
 namespace Alvevo.Arclight.Base.Core.ViewModels.Results
 {

@@ -11,7 +11,6 @@ using MvvmCross.Logging;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Alvevo.Arclight.Base.Core.Utils.LogUtil;
 
 namespace Alvevo.Arclight.Base.Core.ItemViewModels.BindableObjects.ForCart
 {

@@ -39,7 +39,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment
                 return false;
 
             // Credit terms are offered only in instant mode and only when the setting is on.
-            return mode == PaymentMode.Instant && PaymentSettings.EnableCreditTermsPaymentMethod;
+            return mode == PaymentMode.Prompt && PaymentSettings.EnableCreditTermsPaymentMethod;
         }
 
         #endregion

@@ -8,10 +8,10 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment {
     /// as a filtered list.
     /// </summary>
     public interface IPaymentMethodFactory {
-        IPaymentMethod GetPaymentMethodFromSlug(string paymentMethodSlug, WpUser user);
+        IPaymentMethod GetPaymentMethodFromSlug(string paymentMethodSlug, WpUser user = null);
         IList<IPaymentMethod> GetPaymentMethods(PaymentMode mode, WpUser user);
         IPaymentMethod GetPreferredPaymentMethod(PaymentMode mode, WpUser user);
         IList<IPaymentMethod> GetNoApprovalRequiredPaymentMethods(PaymentMode mode, WpUser user);
-        IPaymentMethod GetPaymentMethodFromName(string paymentMethodName, WpUser user);
+        IPaymentMethod GetPaymentMethodFromName(string paymentMethodName, WpUser user = null);
     }
 }

@@ -31,7 +31,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment
         /// <summary>
         /// Slug matching is exact and case-sensitive. It returns null when nothing matches.
         /// </summary>
-        public IPaymentMethod GetPaymentMethodFromSlug(string paymentMethodSlug, WpUser user)
+        public IPaymentMethod GetPaymentMethodFromSlug(string paymentMethodSlug, WpUser user = null)
         {
             var paymentMethod = AllPaymentMethods.FirstOrDefault(paymentMethod => paymentMethod.Slug == paymentMethodSlug);
             paymentMethod?.InitializeParameters(user);
@@ -100,7 +100,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment
             return result;
         }
 
-        public IPaymentMethod GetPaymentMethodFromName(string paymentMethodName, WpUser user)
+        public IPaymentMethod GetPaymentMethodFromName(string paymentMethodName, WpUser user = null)
         {
             // Matches either name or slug, ignoring case. A method whose Name is still null may
             // fail here depending on EqualsIgnoreCase.

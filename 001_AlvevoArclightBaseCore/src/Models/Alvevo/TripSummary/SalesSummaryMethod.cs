@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Properties;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.Utils;
@@ -34,7 +33,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
             var tripSummaryStatusList = WpOrderStatuses.GetTripSummaryOrderStatusList(settings.CloudSettings);
             var processedOrders = documents.Where(i => tripSummaryStatusList.Contains(i.StatusSlug)).ToList();
 
-            layoutResult = PdfGenerationBuilderUtil.GenerateHeadingLayout(new List<string>() { AppResource.VanSalesSummary }, true, true, 20, layoutResult: layoutResult);
+            layoutResult = PdfGenerationBuilderUtil.GenerateHeadingLayout(new List<string>() { AppResource.VanSalesSummary }, true, true, 20, pdfLayoutResult: layoutResult);
             DataTable schemeInfo = new DataTable();
 
             schemeInfo.Columns.Add();

@@ -43,10 +43,10 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
 			// returns.
 			layoutResult = PdfGenerationBuilderUtil.GenerateHeadingLayout(
 					new List<string> { AppResource.VanStocksSummary },
-					appendCompanyNameToFront: true,
-					appendDocumentNameBelow: true,
-					spaceUntilNextElement: 20,
-					layoutResult: layoutResult);
+					toBoldText: true,
+					smallerFontSize: true,
+					boundValue: 20,
+					pdfLayoutResult: layoutResult);
 
 			var showProductName = settings.CloudSettings
 												.Hardware

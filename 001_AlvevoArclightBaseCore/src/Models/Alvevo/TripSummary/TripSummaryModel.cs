@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Stocks;
 using Newtonsoft.Json;
 using Alvevo.SharedLibrary.Models.Attributes;
 using Alvevo.SharedLibrary.Models.Database;

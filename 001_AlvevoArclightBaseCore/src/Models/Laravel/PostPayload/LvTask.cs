@@ -63,7 +63,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Laravel.PostPayload
             InitialiseTaskData(TaskType);
         }
 
-        public LvTask(DateTime timestamp, string taskType, int? customerUserId)
+        public LvTask(DateTime timestamp, string taskType, int? customerUserId = null)
         {
             // This runs before TaskType is assigned, but it uses the parameter, so
             // "share_of_shelf_advanced" does get product data.

@@ -8,7 +8,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings
 	/// Ordering and sales-return rules from the server. The constants are the string values the
 	/// server sends.
 	/// </summary>
-	public class WpCloudOrdering
+	public partial class WpCloudOrdering
 	{
 		public const string SalesReturnValidationNone = "none";
 		public const string SalesReturnValidationBasic = "basic";

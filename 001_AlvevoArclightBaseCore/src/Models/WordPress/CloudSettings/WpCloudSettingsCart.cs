@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Providers;
 
 namespace Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings
 {

@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Services.Infrastructures;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

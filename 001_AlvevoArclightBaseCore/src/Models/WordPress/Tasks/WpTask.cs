@@ -23,7 +23,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress.Tasks
         /// LvCustomerUserId is still unset at this point, so CustomerUserId is what goes into the
         /// id.
         /// </summary>
-        public WpTask(DateTime timestamp, string taskType, int? customerUserId)
+        public WpTask(DateTime timestamp, string taskType, int? customerUserId = null)
         {
             Timestamp = timestamp;
             TaskType = taskType;

@@ -2,14 +2,12 @@ using System;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Exceptions;
-using Alvevo.Arclight.Base.Core.Models.Razer;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
+using Alvevo.Arclight.Base.Core.Models.Razer;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.SharedLibrary.Models.Extensions;
 using Alvevo.SharedLibrary.Utils;
 
 using MvvmCross.Navigation;

@@ -2,7 +2,6 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.SharedLibrary.Models.Extensions;
 
 using MvvmCross.Navigation;
 

@@ -1,9 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using Alvevo.Callalor.Base.Core.Enums;
-using Alvevo.Callalor.Base.Core.Services.SeriLog;
+using Alvevo.Arclight.Base.Core.Enums;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Menu entry for the settings screen; every setter skips the change notification when the

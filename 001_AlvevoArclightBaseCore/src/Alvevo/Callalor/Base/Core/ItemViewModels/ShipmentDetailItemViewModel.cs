@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Plain data holder with no change notification; the view sees new values only when the item

@@ -1,8 +1,8 @@
 using System;
 
-using Alvevo.Callalor.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Shipping address row; FullName and FullAddress derive from Address and are raised whenever

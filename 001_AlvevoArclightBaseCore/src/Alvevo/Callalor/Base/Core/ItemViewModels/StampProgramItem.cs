@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Callalor.Base.Core.Models.WordPress;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Stamp program as shown in the list; the display-only members are JsonIgnore so they stay out

@@ -1,8 +1,8 @@
 using System;
-using Alvevo.Callalor.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Resources;
 using Humanizer;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Single account statement line; DaysDisplay derives from DocumentDays and is raised along

@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Alvevo.Callalor.Base.Core.Logics;
-using Alvevo.Callalor.Base.Core.Models.WordPress;
-using Alvevo.Callalor.Base.Core.Models.WordPress.StockCount;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using Humanizer;
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels
 {
     /// <summary>
     /// Stock-count row for one branch; the start and cancel commands forward to the parent view

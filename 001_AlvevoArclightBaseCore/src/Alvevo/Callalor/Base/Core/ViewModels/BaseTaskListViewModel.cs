@@ -1,10 +1,10 @@
 using Acr.UserDialogs;
-using Alvevo.Callalor.Base.Core.ItemViewModels;
-using Alvevo.Callalor.Base.Core.Models.Alvevo;
-using Alvevo.Callalor.Base.Core.Models.Alvevo.Questions;
-using Alvevo.Callalor.Base.Core.Models.Laravel;
-using Alvevo.Callalor.Base.Core.Repositories;
-using Alvevo.Callalor.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.Alvevo.Questions;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
+using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using DynamicData;
 using Force.DeepCloner;
 using MvvmCross.Navigation;
@@ -15,11 +15,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Callalor.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
-namespace Alvevo.Callalor.Base.Core.ViewModels
+namespace Alvevo.Arclight.Base.Core.ViewModels
 {
 	/// <summary>
 	/// Lists the rule-based tasks of one journey plan task for the visited customer. It opens the

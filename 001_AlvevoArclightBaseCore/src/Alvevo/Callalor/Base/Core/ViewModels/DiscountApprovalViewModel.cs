@@ -8,23 +8,23 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Alvevo.Callalor.Base.Core.ExtensionMethods;
-using Alvevo.Callalor.Base.Core.Services;
-using Alvevo.Callalor.Base.Core.Models.WordPress;
-using Alvevo.Callalor.Base.Core.Repositories;
-using Alvevo.Callalor.Base.Core.Utils;
+using Alvevo.Arclight.Base.Core.ExtensionMethods;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Utils;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 using Humanizer;
-using Alvevo.Callalor.Base.Core.Models.Alvevo.Payment;
-using Alvevo.Callalor.Base.Core.Models.Alvevo;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.Enums;
-using Alvevo.Callalor.Base.Core.ItemViewModels;
-using Alvevo.Callalor.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Enums;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 
-namespace Alvevo.Callalor.Base.Core.ViewModels
+namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     /// <summary>
     /// Screen where a manager approves or rejects each discounted line of an order, including

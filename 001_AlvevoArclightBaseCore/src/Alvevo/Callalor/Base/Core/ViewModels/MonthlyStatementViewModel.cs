@@ -3,16 +3,16 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Alvevo.Callalor.Base.Core.Repositories;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.ItemViewModels;
-using Alvevo.Callalor.Base.Core.ViewModels.Executors;
-using Alvevo.Callalor.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Executors;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.SharedLibrary.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
 
-namespace Alvevo.Callalor.Base.Core.ViewModels
+namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public class MonthlyStatementViewModel : BaseViewModel<MonthlyStatementParameter>
     {

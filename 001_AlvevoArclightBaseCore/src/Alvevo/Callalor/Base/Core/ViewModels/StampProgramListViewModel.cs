@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Alvevo.Callalor.Base.Core.ItemViewModels;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
 using Syncfusion.XForms.Buttons;
 
-namespace Alvevo.Callalor.Base.Core.ViewModels
+namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     /// <summary>
     /// Lists the stamp programs the selected customer may join, split into a current and upcoming

@@ -1,21 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Alvevo.Callalor.Base.Core.Enums;
-using Alvevo.Callalor.Base.Core.Extensions;
-using Alvevo.Callalor.Base.Core.ItemViewModels.Interfaces;
-using Alvevo.Callalor.Base.Core.Models.Arc_Light;
-using Alvevo.Callalor.Base.Core.Models.Alvevo;
-using Alvevo.Callalor.Base.Core.Models.WordPress;
-using Alvevo.Callalor.Base.Core.Resources;
-using Alvevo.Callalor.Base.Core.Services;
-using Alvevo.Callalor.Base.Core.Utils;
-using Alvevo.Callalor.Base.Core.ViewModels.Executors;
+using Alvevo.Arclight.Base.Core.Enums;
+using Alvevo.Arclight.Base.Core.ItemViewModels.Interfaces;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.Utils;
+using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.SharedLibrary.Services;
 using MvvmCross;
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.Core.ItemViewModels.CatalogItemViewModels
+namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 {
     public abstract class CatalogProductItemViewModel : BaseCatalogProductItemViewModel, ILineItemViewModel
     {
