@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Xamarin.Forms;
 
-using Alvevo.Arclight.Base.Core.ItemViewModels.UserItemViewModel;
+using static Alvevo.Arclight.Base.Core.ItemViewModels.UserItemViewModel;
 using Alvevo.Arclight.Base.Core.Resources;
 
 namespace Alvevo.Arclight.Base.UI.Converters

@@ -16,9 +16,9 @@ namespace Alvevo.Arclight.Base.UI.DataTemplateSelectors
             var viewCell = (CustomMarker)item;
             // Current location is the only value with a separate template; all others are drawn as
             // address markers.
-            if (viewCell.MapMarkerTemplate == MapMarkerTemplate.CurrentLocationMarker)
+            if (viewCell.MapMarkerTemplate == MapMarkerTemplate.CurrentLocation)
                 return CurrentLocationMarkerTemplate;
-            else if (viewCell.MapMarkerTemplate == MapMarkerTemplate.AddressLocationMarker)
+            else if (viewCell.MapMarkerTemplate == MapMarkerTemplate.AddressLocation)
                 return AddressLocationMarkerTemplate;
             else
                 return AddressLocationMarkerTemplate;

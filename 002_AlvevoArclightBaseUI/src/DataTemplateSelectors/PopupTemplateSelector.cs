@@ -20,13 +20,13 @@ namespace Alvevo.Arclight.Base.UI.DataTemplateSelectors
             PopupModel popupModel = (PopupModel)item;
             switch(popupModel.PopupTemplate)
             {
-                case PopupTemplate.Sync:
+                case PopupTemplate.SyncData:
                     return SyncDataTemplate;
 
                 case PopupTemplate.General:
                     return GeneralPopupTemplate;
 
-                case PopupTemplate.AlertPopupTemplate:
+                case PopupTemplate.Alert:
                     return AlertPopupTemplate;
 
                 // Any other template value falls back to the sync layout.

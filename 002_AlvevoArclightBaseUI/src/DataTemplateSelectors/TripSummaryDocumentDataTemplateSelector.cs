@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Xamarin.Forms;
 

@@ -4,7 +4,6 @@ using Syncfusion.XForms.Buttons;
 using System.Reactive.Linq;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

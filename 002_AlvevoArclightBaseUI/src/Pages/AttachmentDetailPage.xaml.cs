@@ -1,8 +1,5 @@
-using Alvevo.Arclight.Base.Core.Contracts;
-using Alvevo.Arclight.Base.Core.Messages;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Elements;
-using Alvevo.SharedLibrary.Common;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -74,7 +74,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         /// <summary>
         /// Observe PropertyChanged Event
         /// </summary>
-        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately)
+        public IDisposable OnChanged<T>(INotifyPropertyChanged obj, Expression<Func<T>> property, Action action, bool toRunImmediately = false)
         {
             // Runs the action once before subscribing, so the current value is handled without
             // waiting for a change.

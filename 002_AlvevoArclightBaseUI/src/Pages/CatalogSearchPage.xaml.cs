@@ -7,7 +7,6 @@ using Alvevo.Arclight.Base.Core.ViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlFilePath("Pages/CatalogSearchPage.xaml")]
     public partial class CatalogSearchPage : BaseContentPage<CatalogSearchViewModel>
     {
         private object LoadSearchResultTemplate()

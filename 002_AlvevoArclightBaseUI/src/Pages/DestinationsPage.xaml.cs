@@ -3,12 +3,12 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using System.Collections.Generic;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DestinationsPage : BaseContentPage<DestinationsViewModel>
     {
         public DestinationsPage()

@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;
-using Alvevo.SharedLibrary.Base.Core.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,11 +1,7 @@
 using System.Runtime.CompilerServices;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.ArclightCore;
 using Alvevo.Arclight.Base.UI.Behaviors;
-using Alvevo.Arclight.Base.UI.Controls;
-using Alvevo.Arclight.Base.UI.Extensions;
-using Syncfusion.SfBadgeView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePath("Pages/InventoryOrderCartPage.xaml")]
     public partial class InventoryOrderCartPage : BaseContentPage<InventoryOrderCartViewModel>
     {
         private DataTemplate CreateDeleteItemTemplate()

@@ -1,6 +1,5 @@
 #region
 
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;
 using MvvmCross.Forms.Presenters.Attributes;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages;
 
 [MvxContentPagePresentation(MvxModalPresentationStyle.FullScreen, true)]
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class InventoryOrderDetailsPage : BaseContentPage<InventoryOrderDetailsViewModel>
 {
     private DataTemplate CreateNoOrderNotesTemplate()

@@ -2,7 +2,6 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Renderers;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages;

@@ -2,22 +2,17 @@ using System;
 using System.Collections.ObjectModel;
 using FFImageLoading.Work;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Components;
 using Syncfusion.DataSource.Extensions;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Alvevo.Arclight.Base.UI.Util;
 using Device = Xamarin.Forms.Device;
-using FormsApp.Util;
 using FFImageLoading;
-using Alvevo.Arclight.Base.Core.Model;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InventoryOrderDetailsPage : BaseContentPage<InventoryOrderDetailsViewModel>
     {
         #region Constructors

@@ -1,8 +1,5 @@
 using System.CodeDom.Compiler;
-using Alvevo.Arclight.Base.Core.ApiRequests;
-using Alvevo.Arclight.Base.Core.ApiResponses;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages

@@ -11,7 +11,6 @@ using Xamarin.Essentials;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class NewBatchBarcodeScannerPage : BaseContentPage<NewBatchBarcodeScannerViewModel>
     {
         /// <summary>

@@ -6,7 +6,6 @@ namespace Alvevo.Arclight.Base.UI.Pages {
     
     
     [MvxContentPagePresentation(WrapInNavigationPage = true)]
-    [XamlFilePath("Pages/OrderNotesPage.xaml")]
 	public partial class OrderNotesPage : BaseContentPage<OrderNotesViewModel> {
 		/// <summary>
 		/// Code-behind only; layout, bindings and the top-bar subtitle come from the XAML loaded by

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class PartialEditOrderPage : BaseContentPage<PartialEditOrderViewModel>
     {
         /// <summary>

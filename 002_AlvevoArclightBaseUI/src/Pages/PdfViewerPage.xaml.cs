@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PdfViewerPage : BaseContentPage<PdfViewerViewModel> {
         public PdfViewerPage() {
             InitializeComponent();

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PlanogramListPage : BaseContentPage<PlanogramListViewModel>
     {
         private DataTemplate CreateTaskItemTemplate()

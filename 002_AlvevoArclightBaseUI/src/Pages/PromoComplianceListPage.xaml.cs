@@ -1,11 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Reactive.Linq;
 using Alvevo.Arclight.Base.Core;
-using Alvevo.Arclight.Base.Core.CustomControls;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Core;
-using Alvevo.SharedLibrary.DataAccess;
-using Alvevo.SharedLibrary.Domain;
 using FFImageLoading.Forms;
 using Plugin.Media;
 using Xamarin.Forms;
@@ -13,15 +9,12 @@ using Xamarin.Forms.StateSquid;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Xamarin.CommunityToolkit.UI.Views;
-using static ZXing.Net.Mobile.Forms.ZXingScannerPage;
 
 using Syncfusion.SfMaps.XForms;
 using Syncfusion.SfComboBox.XForms;
-using Alvevo.Arclight.Base.Core.Events;
 using static Xamarin.Essentials.Permissions;
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PromoComplianceListPage : BaseContentPage<PromoComplianceListViewModel>
     {     
         /// <summary>

@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Pages.Base;
 using System;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms;
@@ -8,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PromoCompliancePage : BaseContentPage<PromoComplianceViewModel>
 	{
 		public PromoCompliancePage()

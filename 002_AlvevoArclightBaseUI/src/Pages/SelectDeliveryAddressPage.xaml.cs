@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.ListView.XForms;
 using System.Reactive;
-using Alvevo.Arclight.Base.Core.State;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Pages

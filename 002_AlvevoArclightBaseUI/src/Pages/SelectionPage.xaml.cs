@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Alvevo.Arclight.Base.UI.Behaviors;
 
+using Alvevo.Arclight.Base.UI.Behaviors;
 namespace Alvevo.Arclight.Base.UI.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -11,7 +11,6 @@ using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class StockCountCatalogPage : BaseContentPage<StockCountCatalogViewModel>
     {
         public StockCountCatalogPage()

@@ -7,10 +7,10 @@ using MvvmCross.Forms.Presenters.Attributes;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class StockCountDetailsPage : BaseContentPage<StockCountDetailsViewModel>
     {
         private const int _smallDotSize = 20;

@@ -8,7 +8,6 @@ using MvvmCross.Forms.Presenters.Attributes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.Border;
-using Xamarin.CommunityToolkit.Extensions;
 using Alvevo.Arclight.Base.Core.Services;
 
 namespace Alvevo.Arclight.Base.UI.Pages
@@ -38,7 +37,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         protected override void OnViewModelSet()
         {
             base.OnViewModelSet();
-            this.OnChanged(()=>IsPopupVisible, () => 
+            this.OnChanged(this, ()=>IsPopupVisible, () => 
             {
                 // Runs only when the popup closes, so the open filter edits are cancelled.
                 if (!IsPopupVisible)

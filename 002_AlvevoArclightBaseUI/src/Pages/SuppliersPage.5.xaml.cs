@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class SuppliersPage : BaseContentPage<SuppliersViewModel>
     {
         /// <summary>

@@ -1,19 +1,15 @@
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Extensions;
-using Alvevo.Arclight.Base.UI.Resources.CustomViews;
 using MvvmCross;
 using MvvmCross.Forms.Presenters.Attributes;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class SuppliersPage : BaseContentPage<SuppliersViewModel>
     {
         private bool _isPanelOn;

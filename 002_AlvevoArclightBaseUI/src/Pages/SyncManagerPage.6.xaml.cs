@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages;
 
-[XamlFilePath("Pages/SyncManagerPage.xaml")]
 public partial class SyncManagerPage : BaseContentPage<SyncManagerViewModel>
 {
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Models.ItemSettings;
 using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Xamarin.Forms;
@@ -294,7 +293,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
                 if (!(e.IsChecked ?? false))
                 {
-                    ViewModel.DownloadItemSettings.SetProgressStatus("Catalog", 0f, string.Empty, DownloadTaskStatus.NotStarted);
+                    ViewModel.DownloadItemSettings.SetProgressStatus("Catalog", 0f, string.Empty, DownloadTaskStatus.Waiting);
                 }
 
                 _skipCatalog = false;
@@ -385,7 +384,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             // Any change in the catalog selection resets the catalog progress to NotStarted, so
             // progress from an earlier run is not shown against a new selection.
-            ViewModel.DownloadItemSettings.SetProgressStatus("Catalog", 0f, string.Empty, DownloadTaskStatus.NotStarted);
+            ViewModel.DownloadItemSettings.SetProgressStatus("Catalog", 0f, string.Empty, DownloadTaskStatus.Waiting);
             _skipCatalog = false;
         }
 
@@ -464,7 +463,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     checkboxCustomersHeader.IsChecked = null;
                 }
 
-                ViewModel.DownloadItemSettings.SetProgressStatus("Customers", 0f, string.Empty, DownloadTaskStatus.NotStarted);
+                ViewModel.DownloadItemSettings.SetProgressStatus("Customers", 0f, string.Empty, DownloadTaskStatus.Waiting);
                 _skipCustomers = false;
             }
             catch (Exception ex)
@@ -566,7 +565,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 checkBoxDocumentsHeader.IsChecked = null;
             }
 
-            ViewModel.DownloadItemSettings.SetProgressStatus("Documents", 0f, string.Empty, DownloadTaskStatus.NotStarted);
+            ViewModel.DownloadItemSettings.SetProgressStatus("Documents", 0f, string.Empty, DownloadTaskStatus.Waiting);
             _skipDocuments = false;
         }
 

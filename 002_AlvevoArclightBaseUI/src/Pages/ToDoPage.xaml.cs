@@ -1,7 +1,5 @@
 using System;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Configurations;
-using Alvevo.Arclight.Base.UI.Pages.BasePages;
 using MvvmCross.Forms.Presenters.Attributes;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TripSummaryPage : BaseContentPage<Core.ViewModels.TripSummaryViewModel>
 	{        
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlFilePath("Pages/UobPaymentPage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UobPaymentPage : BaseContentPage<Core.ViewModels.UobPaymentViewModel>
     {

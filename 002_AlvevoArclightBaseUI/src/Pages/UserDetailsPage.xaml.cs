@@ -6,20 +6,11 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlCategory(categoryName: "Base", displaySequence: 1, category: Category.Page, pageName: "User Details Page", pathPostExtension: ".ForArtist", pathPreExtension: "Pages/")]
     public partial class UserDetailsPage : BaseContentPage<UserDetailsViewModel>
     {
         public UserDetailsPage()
         {
-        }
-
-        /// <summary>
-        /// Only forwards to the base page's close handling, so overriding adds nothing unless extra
-        /// cleanup is placed here.
-        /// </summary>
-        protected override void OnClosed()
-        {
-            base.OnClosed();
+            InitializeComponent();
         }
 
         /// <summary>

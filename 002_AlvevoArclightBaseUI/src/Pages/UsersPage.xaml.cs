@@ -1,10 +1,7 @@
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 using Syncfusion.ListView.XForms;
 using Alvevo.Arclight.Base.Core.Icons;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Extensions;
-using Alvevo.Arclight.Base.Core.Controls;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

@@ -1,10 +1,8 @@
 using System.Reactive.Subjects;
-using Alvevo.Arclight.Base.Core.Helper;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.UI.Behaviors;
-using Alvevo.Arclight.Base.UI.Popover;
 using MvvmCross.Forms.Presenters.Attributes;
 using Xamarin.Forms;
 using ZXing.Mobile;

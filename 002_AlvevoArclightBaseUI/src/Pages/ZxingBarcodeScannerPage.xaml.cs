@@ -1,13 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core;
-using Alvevo.Arclight.Base.Core.Extensions;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Utils;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.BindingConverter;
-using Alvevo.Arclight.Base.UI.Layout;
-using Alvevo.Arclight.Base.UI.Pages.BasePages;
 using Alvevo.Arclight.Base.UI.Pages;
 using FFImageLoading.Svg.Forms;
 using MvvmCross;
@@ -16,14 +11,12 @@ using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
-using Syncfusion.SfBadgeView.XForms;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class ZxingBarcodeScannerPage : BaseContentPage<ZxingBarcodeScannerViewModel>
     {
         private readonly IFlashlight _flashlight;

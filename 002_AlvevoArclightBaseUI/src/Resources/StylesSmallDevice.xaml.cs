@@ -3,6 +3,5 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Resources
 {
-    [XamlFilePath("Resources/StylesSmallDevice.xaml")]
     public partial class StylesSmallDevice : ResourceDictionary { public StylesSmallDevice() { InitializeComponent(); } }
 }

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Resources
 {
-    [XamlFilePath("Resources/WhiteLabelThemes/ThemeGarnero.xaml")]
     public partial class ThemeGarnero : ResourceDictionary
     {
         public ThemeGarnero()

@@ -6,7 +6,6 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.UI.Pages.History;
-using Alvevo.Arclight.Base.UI.Views.BaseViews;
 using Alvevo.Arclight.Base.UI.Views.PageSegments;
 
 namespace Alvevo.Arclight.Base.UI.Services
@@ -93,14 +92,14 @@ namespace Alvevo.Arclight.Base.UI.Services
                 "\uE819",
                 typeof(StockOperationCartPageSegmentView),
                 typeof(StockOperationCartViewModel),
-                new StockOperationCartParameter(null, InventoryMode.In));
+                new StockOperationCartParameter(null, InventoryMode.StockIn));
         
         public static BottomTabMeta StockOutTab =>
             new(AppResource.Out,
                 "\uE81B",
                 typeof(StockOperationCartPageSegmentView),
                 typeof(StockOperationCartViewModel),
-                new StockOperationCartParameter(null, InventoryMode.Out));
+                new StockOperationCartParameter(null, InventoryMode.StockOut));
         
         
         /// <summary>

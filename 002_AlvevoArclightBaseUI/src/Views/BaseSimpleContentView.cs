@@ -14,7 +14,7 @@ namespace Alvevo.Arclight.Base.UI.Views
             INotifyPropertyChanged obj,
             Expression<Func<T>> property,
             Action action,
-            Boolean toRunImmediately)
+            Boolean toRunImmediately = false)
         {
             // Runs before subscribing, so the initial run happens even if subscribing later fails.
             if (toRunImmediately)

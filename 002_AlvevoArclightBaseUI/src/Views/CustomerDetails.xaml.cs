@@ -163,7 +163,7 @@ namespace Alvevo.Arclight.Base.UI.Views
             imageryLayer.GeoCoordinates = new Point(userLatitude, userLongitude);
             // The billing marker is a StaticMarker, which is the one UpdateLocation later
             // replaces.
-            MapMarkers.Add(new CustomMarker { Latitude = userLatitude.ToString(), Longitude = userLongitude.ToString(), MapMarkerTemplate = MapMarkerTemplate.StaticMarker });
+            MapMarkers.Add(new CustomMarker { Latitude = userLatitude.ToString(), Longitude = userLongitude.ToString(), MapMarkerTemplate = MapMarkerTemplate.AddressLocation });
 
 
             sfMap.ZoomLevel = zoomLevel;
@@ -272,12 +272,12 @@ namespace Alvevo.Arclight.Base.UI.Views
             // Only the StaticMarker, which is the billing or confirmed location, is replaced. The
             // CurrentLocationMarker for the device stays. If there is no StaticMarker, Remove is
             // handed null and nothing is removed.
-            var existingLocation = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate == MapMarkerTemplate.StaticMarker);
+            var existingLocation = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate == MapMarkerTemplate.AddressLocation);
             MapMarkers.Remove(existingLocation);
             var location = SelectedUserItemViewModel.MapCenterPoint;
             // MapCenterPoint comes from GetMapCenterPoint, so GetMapCenterPointCommand must have
             // run first. Otherwise this uses whatever point the view model already holds.
-            MapMarkers.Add(new CustomMarker { Latitude = location.Y.ToString(), Longitude = location.X.ToString(), MapMarkerTemplate = MapMarkerTemplate.StaticMarker });
+            MapMarkers.Add(new CustomMarker { Latitude = location.Y.ToString(), Longitude = location.X.ToString(), MapMarkerTemplate = MapMarkerTemplate.AddressLocation });
         }
 
         /// <summary>
@@ -336,13 +336,13 @@ namespace Alvevo.Arclight.Base.UI.Views
 
                         // Keeps at most one CurrentLocationMarker by removing the old one before
                         // adding the new one.
-                        var location = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate == MapMarkerTemplate.CurrentLocationMarker);
+                        var location = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate == MapMarkerTemplate.CurrentLocation);
                         if (location != null)
                         {
                             MapMarkers.Remove(location);
                         }
 
-                        MapMarkers.Add(new CustomMarker { Latitude = latitude.ToString(), Longitude = longitude.ToString(), MapMarkerTemplate = MapMarkerTemplate.CurrentLocationMarker });
+                        MapMarkers.Add(new CustomMarker { Latitude = latitude.ToString(), Longitude = longitude.ToString(), MapMarkerTemplate = MapMarkerTemplate.CurrentLocation });
                         if (isNavigate)
                         {
                             imageryLayer.GeoCoordinates = new Point(latitude, longitude);
@@ -391,7 +391,7 @@ namespace Alvevo.Arclight.Base.UI.Views
         private bool NavigateToCurrentLocation()
         {
             int zoomLevel = 15;
-            var location = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate.Equals(MapMarkerTemplate.CurrentLocationMarker));
+            var location = MapMarkers.FirstOrDefault(i => i.MapMarkerTemplate.Equals(MapMarkerTemplate.CurrentLocation));
             if (location != null)
             {
                 imageryLayer.GeoCoordinates = new Point(Convert.ToDouble(location.Latitude), Convert.ToDouble(location.Longitude));

@@ -12,7 +12,7 @@ namespace Alvevo.Arclight.Base.UI.Views
         /// Bound by the CustomWebView's Html in the XAML; null by default, so the web view starts
         /// with no content until a caller sets it.
         /// </summary>
-        public static readonly BindableProperty HtmlContentProperty = BindableProperty.Create(name: nameof(HtmlContent), returnType: typeof(string), declaringType: typeof(HtmlContentWebView), defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty HtmlContentProperty = BindableProperty.Create(propertyName: nameof(HtmlContent), returnType: typeof(string), declaringType: typeof(HtmlContentWebView), defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
         public string HtmlContent
         {
             get => (string)GetValue(HtmlContentProperty);
@@ -23,7 +23,7 @@ namespace Alvevo.Arclight.Base.UI.Views
         /// Run by the tap on the header icon, with the view's BindingContext as parameter; left
         /// null, tapping does nothing.
         /// </summary>
-        public static readonly BindableProperty DismissCommandProperty = BindableProperty.Create(name: nameof(DismissCommand), returnType: typeof(ICommand), declaringType: typeof(HtmlContentWebView), defaultValue: null);
+        public static readonly BindableProperty DismissCommandProperty = BindableProperty.Create(propertyName: nameof(DismissCommand), returnType: typeof(ICommand), declaringType: typeof(HtmlContentWebView), defaultValue: null);
         public ICommand DismissCommand
         {
             get => (ICommand)GetValue(DismissCommandProperty);
@@ -34,7 +34,7 @@ namespace Alvevo.Arclight.Base.UI.Views
         /// False by default, which hides the whole header row, icon, heading and separator, leaving
         /// only the web view.
         /// </summary>
-        public static readonly BindableProperty IsTitleEnabledProperty = BindableProperty.Create(name: nameof(IsTitleEnabled), returnType: typeof(bool), declaringType: typeof(HtmlContentWebView), defaultValue: false, defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty IsTitleEnabledProperty = BindableProperty.Create(propertyName: nameof(IsTitleEnabled), returnType: typeof(bool), declaringType: typeof(HtmlContentWebView), defaultValue: false, defaultBindingMode: BindingMode.TwoWay);
         public bool IsTitleEnabled
         {
             get => (bool)GetValue(IsTitleEnabledProperty);

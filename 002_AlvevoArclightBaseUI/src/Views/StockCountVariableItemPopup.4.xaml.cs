@@ -1,7 +1,6 @@
 using Alvevo.Arclight.Base.UI.Resources;
 using FFImageLoading.Forms;
 using Syncfusion.XForms.Border;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Extensions;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using System;
 using System.Windows.Input;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockCountVariableItemPopup : BaseContentView<VariableStockCountProductDetailsItemViewModel>
     {
         /// <summary>

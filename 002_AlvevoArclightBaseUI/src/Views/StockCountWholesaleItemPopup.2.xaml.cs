@@ -7,17 +7,10 @@ namespace Alvevo.Arclight.Base.UI.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockCountWholesaleItemPopup : BaseContentView<WholesaleStockCountProductDetailsItemViewModel>
     {
-        public bool CanSelectAttributeOption { get; set; }
-        public bool IsEditMode { get; set; }
-        public System.Windows.Input.ICommand ShowAttachmentsPanelCommand { get; set; }
 
-        public System.Windows.Input.ICommand CancelCommand { get; set; }
 
-        public System.Windows.Input.ICommand SaveCartItemCommand { get; set; }
 
-        public System.Windows.Input.ICommand EditWholesaleStockCountItemCommand { get; set; }
 
-        public System.Windows.Input.ICommand EditWholesaleStockCountDammagedItemCommand { get; set; }
 
         #region bindable properties
         /// <summary>

@@ -4,7 +4,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockCountWholesaleItemPopup : BaseContentView<WholesaleStockCountProductDetailsItemViewModel>
     {
 

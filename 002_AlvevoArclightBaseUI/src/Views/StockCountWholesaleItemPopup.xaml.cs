@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockCountWholesaleItemPopup : BaseContentView<WholesaleStockCountProductDetailsItemViewModel> {
         bool _isShowingMore;
         /// <summary>

@@ -5,7 +5,6 @@ using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.Icons;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.Utilities;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Effects;
 using Alvevo.SharedLibrary;

@@ -1,6 +1,4 @@
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;
-using Alvevo.Arclight.Base.Core.ViewModels.Orders;
-using Alvevo.Arclight.Base.Core.ViewModels.Users;
 using MvvmCross.Forms.Presenters.Attributes;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.History
 {
-    [XamlFilePath("Pages/History/HistoryPage.xaml")]
     public partial class HistoryPage : BaseSimpleContentPage<HistoryViewModel>
     {
         public HistoryPage()

@@ -4,7 +4,6 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls
 {
-    [XamlFilePath("Views/Controls/BoCheckoutAddonsControl.xaml")]
     public partial class BoCheckoutAddonsControl : ContentView
     {
         // Bindings against the CheckoutAddonSelectionItemViewModel shown by this control.

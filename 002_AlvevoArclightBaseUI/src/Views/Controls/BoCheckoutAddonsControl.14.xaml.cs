@@ -7,7 +7,6 @@ using Xamarin.Forms.Internals;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls
 {
-    [XamlFilePath("Views/Controls/BoCheckoutAddonsControl.xaml")]
     public partial class BoCheckoutAddonsControl : ContentView
     {
         /// <summary>

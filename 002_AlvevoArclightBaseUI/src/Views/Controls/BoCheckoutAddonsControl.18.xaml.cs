@@ -3,20 +3,15 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Contracts;
 using Xamarin.Essentials;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Alvevo.Arclight.Base.Core;
 using Syncfusion.XForms.ComboBox;
 using System.Linq.Expressions;
-using Syncfusion.SfSignaturePad.XForms;
-using Syncfusion.XForms.PopupLayout;
-using Alvevo.Arclight.Base.Core.CoreHelpers;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BoCheckoutAddonsControl : ContentView
 	{
 		/// <summary>

@@ -1,13 +1,10 @@
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.UI.Utilities;
-using Alvevo.Arclight.Base.UI.Views.Popups;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BoCheckoutAddonsControl : ContentView
     {
         /// <summary>

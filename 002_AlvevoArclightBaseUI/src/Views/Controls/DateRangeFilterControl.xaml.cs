@@ -1,4 +1,3 @@
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls

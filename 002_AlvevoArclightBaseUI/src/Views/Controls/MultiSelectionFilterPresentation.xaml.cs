@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Api.DTO;
 using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Views.Controls

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlFilePath("Views/PageSegments/CustomersPageSegmentView.xaml")]
     public partial class CustomersPageSegmentView : BaseSimpleContentView
     {
         public CustomersPageSegmentView()

@@ -8,7 +8,6 @@ using ZXing.Net.Mobile.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePageSegmentView : BaseSimpleContentView
     {
     }

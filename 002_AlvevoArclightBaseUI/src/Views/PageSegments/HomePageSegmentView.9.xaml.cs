@@ -2,11 +2,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Syncfusion.SfSignaturePad.XForms;
 using Syncfusion.ListView.XForms;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Constants;
-using Alvevo.Arclight.Base.Core.ItemTemplateSelectors;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Newtonsoft.Json;
 using Alvevo.Arclight.Base.Core.Interfaces;
@@ -18,13 +16,10 @@ using Syncfusion.XForms.Buttons;
 using Syncfusion.ListView.XForms.Control;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
-using Analytics;
-using Essentials;
 using FFImageLoading.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePageSegmentView : BaseSimpleContentView
     {
         private DataTemplate CreateSelectAllHeaderTemplate()

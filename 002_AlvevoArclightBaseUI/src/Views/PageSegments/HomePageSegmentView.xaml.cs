@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePageSegmentView : BaseSimpleContentView
     {
         public HomePageSegmentView()

@@ -1,14 +1,8 @@
-using Alvevo.Arclight.Base.UI.ViewModels.PageSegments;
-using Alvevo.Arclight.Base.UI.ViewModels.SalesPage;
-using Alvevo.Arclight.Base.UI.Views.SalesPage;
-using Alvevo.SharedLibrary.Core.Extension;
-using Alvevo.SharedLibrary.UI.Controls.BottomSheet;
 using ReactiveUI;
 using Xamarin.Forms.Xaml;
 using System.Reactive.Linq;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Syncfusion.XForms.TabView;
-using Alvevo.Arclight.Base.UI.UWP.CustomRenderers;
 using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments

@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.Helpers;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -7,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewHomePageSegmentView : BaseSimpleContentView
     {
         /// <summary>

@@ -6,7 +6,6 @@ using Alvevo.Arclight.Base.UI.Views.Controls;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Views/PageSegments/PaymentPageSegmentView.xaml")]
     public partial class PaymentPageSegmentView : BaseSimpleContentView
     {
          private PaymentViewModel ViewModel => BindingContext as PaymentViewModel;

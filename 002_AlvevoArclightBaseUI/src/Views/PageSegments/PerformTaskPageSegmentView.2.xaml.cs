@@ -1,6 +1,5 @@
 using System;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Interfaces;
 using Alvevo.Arclight.Base.UI.Resources;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;

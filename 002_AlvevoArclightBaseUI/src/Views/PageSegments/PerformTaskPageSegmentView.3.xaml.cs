@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PerformTaskPageSegmentView : BaseSimpleContentView
     {
         /// <summary>

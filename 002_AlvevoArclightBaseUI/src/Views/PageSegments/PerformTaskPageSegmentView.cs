@@ -4,17 +4,13 @@ using Xamarin.Forms.StateSquid;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfListView.XForms;
 using ZXing.Net.Mobile.Forms;
-using Alvevo.Arclight.Base.UI.Controls;
-using Alvevo.Arclight.Base.UI.Helpers;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using FFImageLoading.Svg.Forms;
-using Syncfusion.SfSignaturePad.XForms;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PerformTaskPageSegmentView : BaseSimpleContentView
     {
 

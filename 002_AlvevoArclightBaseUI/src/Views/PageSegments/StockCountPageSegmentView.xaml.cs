@@ -1,6 +1,3 @@
-using Alvevo.Arclight.Base.UI.ViewModels.PageSegments;
-using Alvevo.SharedLibrary.EssentialInterfaces.EventHandler;
-using Alvevo.SharedLibrary.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using Syncfusion.XForms.BadgeView;
 using Syncfusion.XForms.Buttons;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

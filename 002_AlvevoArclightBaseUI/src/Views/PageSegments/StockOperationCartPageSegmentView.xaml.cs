@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockOperationCartPageSegmentView : BaseSimpleContentView
     {
         public StockOperationCartPageSegmentView()

@@ -1,10 +1,8 @@
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
-using Alvevo.Arclight.Base.Core.Models.Interfaces;
 using Alvevo.Arclight.Base.UI.Common;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Binding = Alvevo.Arclight.Base.UI.Common.Binding;
 
 namespace Alvevo.Arclight.Base.UI.Views.Templates
 {

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
+using PopupPanelItemViewModels = Alvevo.Arclight.Base.Core.ItemViewModels.PopupPanelItemViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

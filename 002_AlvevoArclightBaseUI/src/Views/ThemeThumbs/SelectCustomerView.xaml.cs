@@ -1,6 +1,5 @@
 namespace Alvevo.Arclight.Base.UI.Views.ThemeThumbs
 {
-    using Xamarin.CommunityToolkit.ObjectModel;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;

@@ -3,9 +3,7 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.Buttons;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Humanizer;
-using Alvevo.Arclight.Base.Core.Models.System;
 using Xamarin.CommunityToolkit.Behaviors;
-using Alvevo.Arclight.Base.UI.Helpers;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
 {

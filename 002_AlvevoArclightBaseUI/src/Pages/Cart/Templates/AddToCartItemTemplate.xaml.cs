@@ -6,7 +6,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class AddToCartItemTemplate : ContentView {
     public bool IsButtonEnable                                      { get; set; }
 

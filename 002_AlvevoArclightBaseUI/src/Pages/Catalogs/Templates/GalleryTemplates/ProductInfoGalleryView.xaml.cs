@@ -1,19 +1,12 @@
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Core.Extensions;
 using ReactiveUI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.Enums;
-using Alvevo.Arclight.Base.Core.Helpers;
-using Alvevo.Arclight.Base.UI.Controls.Toast;
-using Alvevo.Arclight.Base.UI.Helpers;
-using Alvevo.Arclight.Base.Core.ViewModels.Catalog;
-using Alvevo.Arclight.Base.UI.Controls;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
 {
-    [XamlFilePath("Pages/Catalogs/Templates/GalleryTemplates/ProductInfoGalleryView.xaml")]
     public partial class ProductInfoGalleryView : Grid
     {
         /// <summary>

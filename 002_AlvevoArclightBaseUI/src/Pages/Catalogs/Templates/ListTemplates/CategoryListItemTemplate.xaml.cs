@@ -4,8 +4,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CategoryListItemTemplate : BaseContentView
+    public partial class CategoryListItemTemplate : StackLayout
     {
         /// <summary>
         /// CountOrderCatalogPage uses this view for category rows, through the selector's

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CountOrderListItemTemplate : BaseContentView
+    public partial class CountOrderListItemTemplate : StackLayout
     {
         /// <summary>
         /// This view renders product rows in CountOrderCatalogPage. The

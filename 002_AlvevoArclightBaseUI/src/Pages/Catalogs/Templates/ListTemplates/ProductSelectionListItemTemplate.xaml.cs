@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates {
 
-    [XamlFilePath("Pages/Catalogs/Templates/ListTemplates/ProductSelectionListItemTemplate.xaml")]
     public partial class ProductSelectionListItemTemplate : StackLayout {
 
         /// <summary>

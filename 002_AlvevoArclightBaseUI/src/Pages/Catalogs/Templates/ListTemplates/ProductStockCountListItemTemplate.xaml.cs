@@ -1,4 +1,3 @@
-using Alvevo.Arclight.Base.Core.ActionItems;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;

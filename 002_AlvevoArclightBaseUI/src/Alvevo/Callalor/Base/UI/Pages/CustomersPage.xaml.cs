@@ -1,10 +1,9 @@
 using System;
-using Alvevo.Callalor.Base.Core.ViewModels;
-using Alvevo.Callalor.Base.UI.Helpers.Extensions;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class CustomersPage : BaseSimpleContentPage<CustomersViewModel>
     {

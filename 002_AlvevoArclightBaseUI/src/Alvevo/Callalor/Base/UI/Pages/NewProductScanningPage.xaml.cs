@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using MvvmCross;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.Buttons;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewProductScanningPage : BaseContentPage<NewProductScanningViewModel>
@@ -25,7 +25,7 @@ namespace Alvevo.Callalor.Base.UI.Pages
 
         private bool IsFlashlightOn { get; set; }
 
-        private async void ScannerOverlay_FlashButtonClickedAsync(Button sender, System.EventArgs e)
+        private async void ScannerOverlay_FlashButtonClickedAsync(object sender, System.EventArgs e)
         {
             if (IsFlashlightOn)
             {

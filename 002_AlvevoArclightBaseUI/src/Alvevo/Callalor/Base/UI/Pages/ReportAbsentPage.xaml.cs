@@ -1,8 +1,8 @@
 using Xamarin.Forms.Xaml;
-using Alvevo.Callalor.Base.Core.ViewModels;
-using Alvevo.Callalor.Base.Core.Models.WordPress.Tasks;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.Models.WordPress.Tasks;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReportAbsentPage : BaseContentPage<ReportAbsentViewModel>

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.UI.Views.Templates
+namespace Alvevo.Arclight.Base.UI.Views.Templates
 {
     public partial class OrderHistoryItemView : StackLayout
     {

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.UI.Pages.Catalogs.Templates.ListTemplates
+namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
 {
     public partial class VariableProductListItemTemplate : ContentView
     {
