@@ -1,0 +1,69 @@
+using System;
+using System.Text;
+using Android.Views;
+using Alvevo.Arclight.Base.Core.Services;
+
+namespace Alvevo.Arclight.Base.Droid.Services
+{
+    /// <summary>
+    /// Collects the keys a hardware barcode scanner types (in keyboard mode) and hands the code to
+    /// the current subscriber when the scanner sends Enter. Only one page listens at a time.
+    /// </summary>
+    public class ExternalBarcodeScannerSubscriber : IExternalBarcodeScannerSubscriber
+    {
+        private readonly StringBuilder _scannedText = new StringBuilder();
+        private Action<string> _resultHandler;
+
+        public void Subscribe(Action<string> resultHandler)
+        {
+            _scannedText.Clear();
+            _resultHandler = resultHandler;
+        }
+
+        public void Unsubscribe()
+        {
+            _resultHandler = null;
+            _scannedText.Clear();
+        }
+
+        /// <summary>
+        /// Called by the main activity for each key event; true when the key was taken as scanner
+        /// input. Without a subscriber, or for the back key, the key is left to the activity.
+        /// </summary>
+        public bool OnKeyEvent(KeyEvent e)
+        {
+            var resultHandler = _resultHandler;
+            if (resultHandler == null || e == null || e.KeyCode == Keycode.Back)
+                return false;
+
+            if (e.Action == KeyEventActions.Multiple && !string.IsNullOrEmpty(e.Characters))
+            {
+                _scannedText.Append(e.Characters);
+                return true;
+            }
+
+            if (e.Action != KeyEventActions.Down)
+                return e.Action == KeyEventActions.Up && (IsEnter(e.KeyCode) || e.UnicodeChar != 0);
+
+            if (IsEnter(e.KeyCode))
+            {
+                var scannedText = _scannedText.ToString().Trim();
+                _scannedText.Clear();
+                if (scannedText.Length > 0)
+                    resultHandler(scannedText);
+                return true;
+            }
+
+            if (e.UnicodeChar == 0)
+                return false;
+
+            _scannedText.Append((char)e.UnicodeChar);
+            return true;
+        }
+
+        private static bool IsEnter(Keycode keyCode)
+        {
+            return keyCode == Keycode.Enter || keyCode == Keycode.NumpadEnter;
+        }
+    }
+}
