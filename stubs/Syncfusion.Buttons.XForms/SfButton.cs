@@ -33,6 +33,7 @@ namespace Syncfusion.XForms.Buttons
 		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
 
 		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(SfButton), 14d, propertyChanged: (b, o, n) => ((SfButton)b).OnLookChanged((double)o, (double)n));
+		[TypeConverter(typeof(FontSizeConverter))]
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 
 		public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(SfButton), FontAttributes.None, propertyChanged: (b, o, n) => ((SfButton)b).OnLookChanged((FontAttributes)o, (FontAttributes)n));

@@ -39,6 +39,7 @@ namespace Syncfusion.XForms.Buttons
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 
 		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(ToggleButton), 14d, propertyChanged: (b, o, n) => ((ToggleButton)b).OnLookChanged((double)o, (double)n));
+		[TypeConverter(typeof(FontSizeConverter))]
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 
 		public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(ToggleButton), null, propertyChanged: (b, o, n) => ((ToggleButton)b).OnLookChanged((string)o, (string)n));

@@ -346,7 +346,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<BaseFilter> jup;
+        private ObservableCollection<BaseFilter> jup = new ObservableCollection<BaseFilter>();
         public ObservableCollection<BaseFilter> Filters
         {
             get => jup;

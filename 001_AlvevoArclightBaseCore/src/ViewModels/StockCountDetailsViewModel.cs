@@ -139,7 +139,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 		public string CurrencySymbol => Settings.CurrencySymbol;
 		public bool ShouldShowCustomerName => InitialParameter.Customer is not null && !IsFromHistory;
-		public string CustomerName => InitialParameter.Customer.GetCompanyName();
+		public string CustomerName => InitialParameter.Customer?.GetCompanyName();
 
 		bool _isFromHistory;
 		public bool IsFromHistory

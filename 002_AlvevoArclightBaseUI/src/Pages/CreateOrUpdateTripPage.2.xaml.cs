@@ -10,7 +10,6 @@ using Syncfusion.XForms.TextInputLayout;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreateOrUpdateTripPage : BaseContentPage<CreateOrUpdateTripViewModel>
     {
         /// <summary>
@@ -23,10 +22,10 @@ namespace Alvevo.Arclight.Base.UI.Pages
         {
             This = this;
 
-            SetBinding(TitleProperty, "Title");
-            SetBinding(ShowMenuCommandProperty, "ShowMenuCommand");
-            SetBinding(IsMenuVisibleProperty, "IsMenuVisible");
-            SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
+            this.SetBinding(TitleProperty, "Title");
+            this.SetBinding(ShowMenuCommandProperty, "ShowMenuCommand");
+            this.SetBinding(IsMenuVisibleProperty, "IsMenuVisible");
+            this.SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
             SetValue(HideBackButtonProperty, false);
             SetValue(IsTopBarVisibleProperty, true);
             NavigationPage.SetHasNavigationBar(this, false);
@@ -293,6 +292,10 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 return value;
             return null;
         }
+
+        private object CreateDriverItemView() => new hq { parentValues = new object[] { this } }.LoadDataTemplate();
+
+        private object CreateDriverItemSelectedView() => new hr { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private static string Translate(string key)
         {

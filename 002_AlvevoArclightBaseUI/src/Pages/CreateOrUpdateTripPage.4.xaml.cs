@@ -12,6 +12,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
     {
         private sealed partial class hq
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one driver row; each call returns a new, unshared view tree.
             /// </summary>

@@ -6,6 +6,8 @@ namespace Alvevo.Arclight.Base.UI.Pages {
     public partial class CreateOrUpdateTripPage : BaseContentPage<global::Alvevo.Arclight.Base.Core.ViewModels.CreateOrUpdateTripViewModel> {
 
         private sealed partial class hr {
+            internal object[] parentValues;
+
 
             /// <summary>
             /// Builds one driver row per call; the caller gets a fresh Grid each time, so no view

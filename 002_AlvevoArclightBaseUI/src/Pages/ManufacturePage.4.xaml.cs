@@ -9,11 +9,12 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlFilePath("Pages/ManufacturePage.xaml")]
     public partial class ManufacturePage : BaseContentPage<ManufactureViewModel>
     {
         private sealed partial class FinishGoodItemTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one finished-good row in code, with its bindings resolved against each row's
             /// item; the tree returned is the horizontal root layout.

@@ -12,7 +12,6 @@ namespace Alvevo.Arclight.Base.UI.Pages {
     /// <summary>
     /// New Native Insights Page Class.
     /// </summary>
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class NewNativeInsightsPage : BaseContentPage<NewNativeInsightsViewModel> {
         /// <summary>
         /// Builds one insight row in code. Every binding path is resolved against the row item's

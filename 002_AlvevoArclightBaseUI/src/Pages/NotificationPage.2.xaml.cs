@@ -5,6 +5,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class NotificationPage : BaseContentPage<NotificationViewModel>
     {
+        private NotificationPage This;
+
         /// <summary>
         /// Builds the page in code: the top bar is a grid holding the title label, and the body is
         /// a scrolling list of day sections on a grey background. The entries are fixed sample

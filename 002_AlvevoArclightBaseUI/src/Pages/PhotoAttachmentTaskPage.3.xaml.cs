@@ -25,7 +25,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     {
                         Style = (Style)Application.Current.Resources["LabelMain"],
                         FontSize = 20,
-                        Text = UI.Resources.TranslateExtension.TS("NoAttachment"),
+                        Text = (string)new UI.Resources.TranslateExtension { Text = "NoAttachment" }.ProvideValue(null),
                         VerticalOptions = LayoutOptions.Start,
                         HorizontalOptions = LayoutOptions.CenterAndExpand
                     }

@@ -3,14 +3,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.Interfaces;
-using Alvevo.Arclight.Base.UI.Platform;
 using ZXing.Net.Mobile.Forms;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.UI.TemplateSelectors;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAttachmentTaskPage : BaseContentPage<PhotoAttachmentTaskViewModel>
     {
         public PhotoAttachmentTaskPage()

@@ -20,13 +20,13 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 // Focus is only taken when the field becomes visible; hiding it leaves focus where
                 // it is.
                 if (EmailEntry.IsVisible) EmailEntry.Focus();
-            }, initialize: true);
+            }, toRunImmediately: true);
 
             OnChanged(ViewModel, () => ViewModel.IsVerificationCodeSent, () =>
             {
                 // Focus moves only when the flag turns true; a change back to false does nothing.
                 if (ViewModel.IsVerificationCodeSent) VerificationCodeEntry.Focus();
-            }, initialize: true);
+            }, toRunImmediately: true);
         }
 
         private void EmailEntryInputFocused(object sender, FocusEventArgs e)

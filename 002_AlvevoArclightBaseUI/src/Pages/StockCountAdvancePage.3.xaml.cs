@@ -1,14 +1,10 @@
-using Alvevo.Arclight.Base.Core.Common;
-using Alvevo.Arclight.Base.Core.Common.ModelDataTemp;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.Core.Service.AppEvents;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Common;
 using MvvmCross;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Alvevo.Arclight.Base.Core.Common.AppConfig;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlFilePath("Pages/StockCountAdvancePage.xaml")]
     public partial class StockCountAdvancePage : BaseContentPage<StockCountAdvanceViewModel>
     {
         /// <summary>

@@ -17,7 +17,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         private View CreateSyncOverview()
         {
             // Title
-            This.SetBinding(Page.TitleProperty, nameof(SyncManagerViewModel.Title));
+            root.SetBinding(Page.TitleProperty, nameof(SyncManagerViewModel.Title));
 
             // Toolbar
             var popupLayer = new ContentView();

@@ -7,6 +7,13 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class TripSummaryPage : BaseContentPage<TripSummaryViewModel>
     {
+        private static string Translate(string key)
+        {
+            // No service provider is passed, so this only works while the extension resolves Text
+            // without one.
+            return (string)new UI.Resources.TranslateExtension { Text = key }.ProvideValue(null);
+        }
+
         /// <summary>
         /// Builds the row template for the trip list; the factory runs once per created row, so
         /// every view here is new per row and bound to that row's item.
@@ -39,7 +46,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 FormattedString formattedString = new FormattedString();
                 formattedString.Spans.Add(new Span
                 {
-                    Text = "TripID".Translate(),
+                    Text = Translate("TripID"),
                 });
                 // Literal space between the label and the bound trip number; without it they run
                 // together.
@@ -82,7 +89,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                             // untranslated or other value matches neither trigger and the dot
                             // keeps the Frame's default background.
                             Binding = new Binding("Status"),
-                            Value = "Ongoing".Translate(), // status text
+                            Value = Translate("Ongoing"), // status text
                             Setters =
                             {
                                 new Setter {Property = Frame.BackgroundColorProperty, Value = (Color)Resources["PrimaryColor"]}
@@ -91,7 +98,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                         new DataTrigger(typeof(Frame))
                         {
                             Binding = new Binding("Status"),
-                            Value = "Ended".Translate(),  // status text
+                            Value = Translate("Ended"),  // status text
                             Setters =
                             {
                                 new Setter {Property = Frame.BackgroundColorProperty, Value = (Color)Resources["DarkSuccessColor"]}

@@ -11,6 +11,8 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
     {
         private sealed partial class qn
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var layout = new StackLayout();

@@ -8,6 +8,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
 	{
 		private sealed partial class fc
 		{
+			internal object[] parentValues;
 			/// <summary>
 			/// Builds one add-on row: a title label and a combo box wrapped in an input layout.
 			/// Each call returns a new element tree, so rows never share controls.

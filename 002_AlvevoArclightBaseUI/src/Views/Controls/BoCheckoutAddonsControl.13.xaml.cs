@@ -14,6 +14,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
 #pragma warning disable IDE1006, CA1822
         private sealed partial class fd
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var stack = new StackLayout { Style = (Style)FindResource("templateStackStyle") };

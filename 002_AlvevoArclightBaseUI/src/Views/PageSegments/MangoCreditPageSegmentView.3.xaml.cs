@@ -1,10 +1,10 @@
 namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Views/PageSegments/MangoCreditPageSegmentView.xaml")]
     public partial class MangoCreditPageSegmentView : Xamarin.Forms.ContentView
     {
         private sealed partial class dm
         {
+            internal object[] parentValues;
             /// <summary>
             /// Builds one list row: a checkbox in the Auto-width column, details in the Star
             /// column, then a separator line beneath the grid. A new object tree is returned on

@@ -9,6 +9,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
     {
         private sealed partial class dp
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var rootGrid = new Grid();

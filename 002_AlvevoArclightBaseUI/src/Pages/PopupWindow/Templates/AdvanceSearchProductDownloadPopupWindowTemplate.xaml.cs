@@ -74,5 +74,24 @@ namespace Alvevo.Arclight.Base.UI.Pages.PopupWindow.Templates
         #endregion
 
         #endregion
+
+        #region Properties
+        public bool IsDanger { get => (bool)GetValue(IsDangerProperty); set => SetValue(IsDangerProperty, value); }
+        public bool CanDownload { get => (bool)GetValue(CanDownloadProperty); set => SetValue(CanDownloadProperty, value); }
+        public string Message { get => (string)GetValue(MessageProperty); set => SetValue(MessageProperty, value); }
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public string CancelText { get => (string)GetValue(CancelTextProperty); set => SetValue(CancelTextProperty, value); }
+        public ICommand CancelCommand { get => (ICommand)GetValue(CancelCommandProperty); set => SetValue(CancelCommandProperty, value); }
+        public LayoutOptions CancelButtonHorizontalOption { get => (LayoutOptions)GetValue(CancelButtonHorizontalOptionCommandProperty); set => SetValue(CancelButtonHorizontalOptionCommandProperty, value); }
+        public bool IsDownloading { get => (bool)GetValue(IsDownloadingProperty); set => SetValue(IsDownloadingProperty, value); }
+        public float DownloadProgress { get => (float)GetValue(DownloadProgressProperty); set => SetValue(DownloadProgressProperty, value); }
+        public string DownloadProgressDisplay { get => (string)GetValue(DownloadProgressDisplayProperty); set => SetValue(DownloadProgressDisplayProperty, value); }
+        public ICommand DownloadCommand { get => (ICommand)GetValue(DownloadCommandProperty); set => SetValue(DownloadCommandProperty, value); }
+        #endregion
+
+        public AdvanceSearchProductDownloadPopupWindowTemplate()
+        {
+            InitializeComponent();
+        }
     }
 }

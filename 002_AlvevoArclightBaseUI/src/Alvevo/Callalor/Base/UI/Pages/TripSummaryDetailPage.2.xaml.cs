@@ -1,8 +1,8 @@
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
 	public partial class TripSummaryDetailPage : BaseContentPage<TripSummaryDetailViewModel>
 	{

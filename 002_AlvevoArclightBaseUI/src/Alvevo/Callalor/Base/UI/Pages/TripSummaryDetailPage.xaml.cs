@@ -1,7 +1,7 @@
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using Xamarin.Forms;
 
-namespace Alvevo.Callalor.Base.UI.Pages {
+namespace Alvevo.Arclight.Base.UI.Pages {
     public partial class TripSummaryDetailPage : BaseContentPage<TripSummaryDetailViewModel> {
         private sealed partial class pp {
             internal object LoadDataTemplate() {

@@ -1,14 +1,15 @@
-using Alvevo.Callalor.Base.UI.Views;
+using Alvevo.Arclight.Base.UI.Views;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace Alvevo.Callalor.Base.UI.Pages.History
+namespace Alvevo.Arclight.Base.UI.Pages.History
 {
     public partial class HistoryPageSegmentView : BaseSimpleContentView
     {
         private sealed partial class qg
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var root = new Grid();

@@ -1,0 +1,201 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
+using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
+using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
+using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
+using Alvevo.Arclight.Base.Core.Enums;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.UI.Services;
+using Alvevo.Arclight.Inventory.Droid;
+using MvvmCross;
+using MvvmCross.Core;
+using MvvmCross.Forms.Core;
+using MvvmCross.Forms.Views;
+using MvvmCross.ViewModels;
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Alvevo.Tests.UI
+{
+    /// <summary>
+    /// Sets Forms and the app up once, as the Android head does: Forms.Init of the Forms platform stand-in
+    /// (Device.PlatformServices), then the Inventory Setup (the Core App.Initialize registrations, the
+    /// Android services) and the Forms application (UI App, whose resources the pages look up). Then it
+    /// stands where job 3 leaves the user: signed in to a company whose settings are cached (every section
+    /// present with its defaults), so nothing is fetched.
+    /// </summary>
+    public sealed class FormsFixture
+    {
+        public FormsFixture()
+        {
+            Forms.Init(null, null);
+            MvxSetup.EnsureInitialized<Setup>();
+            Application = ((IMvxFormsSetup)MvxSetup.Instance).FormsApplication;
+
+            var supplier = new Supplier { Subdomain = "ui-" + Guid.NewGuid().ToString("N"), Name = "UI test company", Hostname = "localhost" };
+            var session = Mvx.IoCProvider.Resolve<ISessionService>();
+            session.SetCurrentSupplier(supplier);
+            session.SetCurrentUser(Filled(new WpUser { Id = 1, Email = "user@example.test", Capabilities = new[] { "read" } }));
+            Mvx.IoCProvider.Resolve<ISettingsService>().SetCloudSettings(supplier, Filled(new WpCloudSettings()));
+            var preferences = Mvx.IoCProvider.Resolve<IFastPreferencesService>();
+            preferences.SetObject("SettingsPortal-" + supplier.Subdomain, Filled(new WpSettingsPortal()));
+            preferences.SetObject("SiteMeta-" + supplier.Subdomain, Filled(new WpSiteMeta()));
+        }
+
+        public Application Application { get; }
+
+        /// <summary>Sets each unset settable section (an app model or a collection) to a new empty one, two levels down.</summary>
+        static T Filled<T>(T model, int depth = 0)
+        {
+            foreach (var property in model.GetType().GetProperties().Where(p => p.CanWrite && p.CanRead && p.GetIndexParameters().Length == 0))
+            {
+                var type = property.PropertyType;
+                if (type.IsInterface && type.IsGenericType && typeof(IEnumerable).IsAssignableFrom(type))
+                    type = typeof(List<>).MakeGenericType(type.GetGenericArguments()[0]); // a JSON list the server sends
+                if (property.GetValue(model) != null || type.IsAbstract || type.IsInterface || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null
+                    || !(type.Namespace?.StartsWith("Alvevo") == true || typeof(IEnumerable).IsAssignableFrom(type)))
+                    continue;
+                var section = Activator.CreateInstance(type);
+                property.SetValue(model, depth < 2 && !(section is IEnumerable) ? Filled(section, depth + 1) : section);
+            }
+            return model;
+        }
+    }
+
+    /// <summary>Forms, IoC and the Forms application are process-wide: these tests run alone, one at a time.</summary>
+    [CollectionDefinition("Forms", DisableParallelization = true)]
+    public class FormsCollection : ICollectionFixture<FormsFixture>
+    {
+    }
+
+    [Collection("Forms")]
+    public class PageTests
+    {
+        const string Pages = "Alvevo.Arclight.Base.UI.Pages.";
+        const string Segments = "Alvevo.Arclight.Base.UI.Views.PageSegments.";
+        const string ViewModels = "Alvevo.Arclight.Base.Core.ViewModels.";
+
+        /// <summary>The parameters the jobs navigate with (Core's call sites), where they take no plain new().</summary>
+        static readonly Dictionary<string, Func<object>> Parameters = new Dictionary<string, Func<object>>
+        {
+            ["SuppliersViewModel"] = () => null, // navigated to without one
+            ["RootViewModel"] = () => new RootViewModelParameter(false),
+            ["SuccessfulStockOperationViewModel"] = () => new StockOperationCartParameter(new WpOrder { Id = 7 }, InventoryMode.StockIn),
+            ["ManufactureViewModel"] = () => new StockOperationCartParameter(null, InventoryMode.StockItemAssembly),
+            ["ZxingBarcodeScannerViewModel"] = () => new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, null, isScanningCoupon: false, cartName: null),
+            ["UserDetailsViewModel"] = () => new UserDetailsParameter(UserDetailsMode.EditMode, "User details", 0, (BaseViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MoreViewModel))),
+            ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
+        };
+
+        readonly FormsFixture forms;
+
+        public PageTests(FormsFixture forms)
+        {
+            this.forms = forms;
+        }
+
+        /// <summary>
+        /// Each page (or tab segment) a job of shared/JOBS.md shows: its view model is built through IoC (the
+        /// view-model loader, or the tab's BottomTabFactory meta as RootPage does), the page through its
+        /// constructor (XAML load), then bound as the presenter binds it. Cases left out say why they fail.
+        /// </summary>
+        [Theory]
+        [InlineData(Pages + "SignInPage", "SignInViewModel", "rdUat")]
+        [InlineData(Pages + "SignInWithEmailPage", "SignInWithEmailViewModel", "emailEntryInput")]
+        [InlineData(Pages + "SuppliersPage", "SuppliersViewModel", "menuStack")]
+        [InlineData(Pages + "RootPage", "RootViewModel", "bottomTabView")]
+        [InlineData(Segments + "StockOperationCartPageSegmentView", "BottomTabFactory.StockInTab", "listView")]
+        [InlineData(Segments + "StockOperationCartPageSegmentView", "BottomTabFactory.StockOutTab", "listView")]
+        [InlineData(Pages + "DestinationsPage", "DestinationsViewModel", "locationsListView")]
+        [InlineData(Pages + "History.HistoryPageSegmentView", "BottomTabFactory.HistoryTab", "historyOrderTempate")]
+        [InlineData(Pages + "History.HistoryPage", "HistoryViewModel", null)]
+        [InlineData(Pages + "PartialEditOrderPage", "PartialEditOrderViewModel", null)]
+        [InlineData(Pages + "Catalogs.ProductSelectionCatalogPage", "Catalogs.ProductSelectionCatalogViewModel", "listView")]
+        // left out: CatalogSearchPage.xaml holds only resources: the page opens blank: (Pages + "CatalogSearchPage", "CatalogSearchViewModel", null)
+        [InlineData(Pages + "NewProductScanningPage", "NewProductScanningViewModel", "scannerView")]
+        [InlineData(Pages + "NewBatchPage", "NewBatchViewModel", null)]
+        [InlineData(Pages + "NewBatchBarcodeScannerPage", "NewBatchBarcodeScannerViewModel", "scannerView")]
+        [InlineData(Pages + "NewSerialNumberPage", "NewSerialNumberViewModel", null)]
+        [InlineData(Pages + "NewSerialNumberBarcodeScannerPage", "NewSerialNumberBarcodeScannerViewModel", "scannerView")]
+        [InlineData(Pages + "SuccessfulStockOperationPage", "SuccessfulStockOperationViewModel", null)]
+        [InlineData(Pages + "InventoryOrderDetailsPage", "InventoryOrderDetailsViewModel", "segmentedControl")]
+        [InlineData(Segments + "StockCountPageSegmentView", "BottomTabFactory.StockCountTab", "searchEntry")]
+        [InlineData(Pages + "StockCountDetailsPage", "StockCountDetailsViewModel", "segmentedControl")]
+        // left out: PellaDexCatalogView, which its XAML uses, is left out of the build (no .xaml): (Pages + "Catalogs.ProductStockCountCatalogPage", "Catalogs.ProductStockCountCatalogViewModel", "AttachmentPanel")
+        [InlineData(Pages + "ViewImageAttachmentPage", "ViewImageAttachmentViewModel", "zoomableContainer")]
+        [InlineData(Pages + "OrderNotesPage", "OrderNotesViewModel", "stack")]
+        [InlineData(Pages + "PdfViewerPage", "PdfViewerViewModel", "pageNumberEntry")]
+        [InlineData(Pages + "PerformTaskPage", "PerformTaskViewModel", null)]
+        [InlineData(Pages + "ManufacturePage", "ManufactureViewModel", null)]
+        [InlineData(Pages + "SelectDocumentPage", "SelectDocumentViewModel", "orderListView")]
+        [InlineData(Pages + "PushNotificationsPage", "PushNotificationsViewModel", null)]
+        [InlineData(Pages + "SyncManagerPage", "SyncManagerViewModel", "syncTabView")]
+        [InlineData(Segments + "MorePageSegmentView", "BottomTabFactory.SettingsTab", null)]
+        [InlineData(Pages + "ZxingBarcodeScannerSettingPage", "ZxingBarcodeScannerSettingViewModel", null)]
+        [InlineData(Pages + "ZxingBarcodeScannerPage", "ZxingBarcodeScannerViewModel", "scannerView")]
+        [InlineData(Pages + "UserDetailsPage", "UserDetailsViewModel", null)]
+        [InlineData(Pages + "SubUserPage", "SubUserViewModel", null)]
+        [InlineData(Pages + "LanguageSettingsPage", "LanguageSettingsViewModel", "listView")]
+        [InlineData(Pages + "DetailsPage", "DetailsViewModel", null)]
+        [InlineData(Pages + "WebViewPage", "WebViewViewModel", null)]
+        [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
+        public async Task PageOfAJobOpensWithItsViewModel(string pageTypeName, string viewModelName, string namedElement)
+        {
+            Assert.Same(forms.Application, Application.Current);
+            var pageType = typeof(BottomTabFactory).Assembly.GetType(pageTypeName, throwOnError: true);
+            object viewModel;
+            if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
+            {
+                var tab = (BottomTabMeta)typeof(BottomTabFactory).GetProperty(viewModelName.Split('.')[1]).GetValue(null);
+                Assert.Equal(pageType, tab.ViewSegmentType);
+                viewModel = tab.ViewModel;
+                // as BoTabViewItem.LoadViewAsync: the tab's view model is initialized before its view is loaded
+                await tab.ViewModel.Initialize();
+            }
+            else
+            {
+                // as navigation does, through the view-model loader: built through IoC, Prepare, Prepare(parameter)
+                // with the parameter the job passes, then Initialize started and left running while the page shows
+                var viewModelType = typeof(Alvevo.Arclight.Base.Core.App).Assembly.GetType(ViewModels + viewModelName, throwOnError: true);
+                var withParameter = viewModelType.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IMvxViewModel<>));
+                var parameter = Parameters.TryGetValue(viewModelName, out var build) ? build() : withParameter == null ? null : Activator.CreateInstance(withParameter.GetGenericArguments()[0]);
+                var loader = Mvx.IoCProvider.Resolve<IMvxViewModelLoader>();
+                var request = new MvxViewModelRequest(viewModelType);
+                viewModel = parameter == null
+                    ? loader.LoadViewModel(request, null)
+                    : loader.GetType().GetMethods().Single(m => m.Name == nameof(loader.LoadViewModel) && m.IsGenericMethod)
+                        .MakeGenericMethod(withParameter.GetGenericArguments()[0]).Invoke(loader, new[] { request, parameter, null, null });
+            }
+
+            var view = (Element)Activator.CreateInstance(pageType);
+            if (view is IMvxPage page)
+                page.ViewModel = (IMvxViewModel)viewModel;
+            else
+                view.BindingContext = viewModel;
+
+            Assert.Same(viewModel, view.BindingContext);
+            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : ((ContentView)view).Content);
+            // every x:Name element of the XAML was created and found by InitializeComponent
+            foreach (var field in pageType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                         .Where(f => f.IsDefined(typeof(GeneratedCodeAttribute))))
+                Assert.True(field.GetValue(view) != null, field.Name + " was not set by the XAML");
+            if (namedElement == null)
+                return;
+            var element = view.FindByName<object>(namedElement);
+            Assert.NotNull(element);
+            if (element is TabView tabs)
+                Assert.NotEmpty(tabs.TabItems); // a tab view shows its tabs (RootPage builds them when bound)
+        }
+    }
+}
