@@ -9,6 +9,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class CatalogSearchPage : BaseContentPage<CatalogSearchViewModel>
     {
+        public CatalogSearchPage()
+        {
+            InitializeComponent();
+        }
+
         private object LoadSearchResultTemplate()
         {
             var tapGesture = new TapGestureRecognizer();

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NativeInsightsPage : BaseContentPage<NativeInsightsViewModel>
     {
         private DataTemplate CreateNoDataTemplate()

@@ -1,4 +1,3 @@
-using Essential.Localization;
 using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
@@ -19,7 +18,6 @@ using PageService = Xamarin.Forms.DependencyService;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NativeInsightsPage : BaseContentPage<NativeInsightsViewModel>
     {
         private const string IncreaseGlyph = "\uE896";

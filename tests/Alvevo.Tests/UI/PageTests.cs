@@ -122,7 +122,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "History.HistoryPage", "HistoryViewModel", null)]
         [InlineData(Pages + "PartialEditOrderPage", "PartialEditOrderViewModel", null)]
         [InlineData(Pages + "Catalogs.ProductSelectionCatalogPage", "Catalogs.ProductSelectionCatalogViewModel", "listView")]
-        // left out: CatalogSearchPage.xaml holds only resources: the page opens blank: (Pages + "CatalogSearchPage", "CatalogSearchViewModel", null)
+        [InlineData(Pages + "CatalogSearchPage", "CatalogSearchViewModel", null)]
         [InlineData(Pages + "NewProductScanningPage", "NewProductScanningViewModel", "scannerView")]
         [InlineData(Pages + "NewBatchPage", "NewBatchViewModel", null)]
         [InlineData(Pages + "NewBatchBarcodeScannerPage", "NewBatchBarcodeScannerViewModel", "scannerView")]
@@ -132,7 +132,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "InventoryOrderDetailsPage", "InventoryOrderDetailsViewModel", "segmentedControl")]
         [InlineData(Segments + "StockCountPageSegmentView", "BottomTabFactory.StockCountTab", "searchEntry")]
         [InlineData(Pages + "StockCountDetailsPage", "StockCountDetailsViewModel", "segmentedControl")]
-        // left out: PellaDexCatalogView, which its XAML uses, is left out of the build (no .xaml): (Pages + "Catalogs.ProductStockCountCatalogPage", "Catalogs.ProductStockCountCatalogViewModel", "AttachmentPanel")
+        [InlineData(Pages + "Catalogs.ProductStockCountCatalogPage", "Catalogs.ProductStockCountCatalogViewModel", "AttachmentPanel")]
         [InlineData(Pages + "ViewImageAttachmentPage", "ViewImageAttachmentViewModel", "zoomableContainer")]
         [InlineData(Pages + "OrderNotesPage", "OrderNotesViewModel", "stack")]
         [InlineData(Pages + "PdfViewerPage", "PdfViewerViewModel", "pageNumberEntry")]

@@ -1,15 +1,11 @@
 using System.Linq.Expressions;
-using Alvevo.Arclight.Base.Core.Utilities;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Catalogs;
-using Alvevo.Arclight.Base.UI.Helpers;
 using Alvevo.Arclight.Base.UI.Views;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
-	[ XamlFilePath("Pages/Catalogs/PellaDexCatalogView.xaml") ]
 	public partial class PellaDexCatalogView : BaseSimpleContentView {
 		/// <summary>
 		/// Forwards the placeholder straight into the top bar's middle slot; a value that is not a
@@ -23,7 +19,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
 				bindable,
 				oldValue,
 				newValue
-			) => ( bindable as PellaDexCatalogView )!.topBarView.MiddleContent = newValue as View
+			) => ( bindable as PellaDexCatalogView )!.topBarView.TopBarContent = newValue as View
 		);
 		public static readonly BindableProperty ShowMenuButtonProperty = BindableProperty.Create(
 			nameof(ShowMenuButton),
@@ -119,7 +115,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
 		private static object ShipmentMethodsAvailableDefaultValueCreator( BindableObject bindable ) {
 			( bindable as PellaDexCatalogView )!.shippingMethodsContentView.SetBinding(
 				IsVisibleProperty,
-				nameof(SpreadsheetBaseProductGridViewModel.ShouldShowShippingProgressBar)
+				nameof(PellaDexCatalogViewModel.ShouldShowShippingProgressBar)
 			);
 
 			return true;
@@ -134,7 +130,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
 			if ( ( bool ) newValue ) {
 				view!.shippingMethodsContentView.SetBinding(
 					IsVisibleProperty,
-					nameof(SpreadsheetBaseProductGridViewModel.ShouldShowShippingProgressBar)
+					nameof(PellaDexCatalogViewModel.ShouldShowShippingProgressBar)
 				);
 			} else {
 				// Turning availability off drops the panel's content rather than hiding it, and
@@ -154,7 +150,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
 		private static object LocationAvailableDefaultValueCreator( BindableObject bindable ) {
 			( bindable as PellaDexCatalogView )!.locationsContentView.SetBinding(
 				IsVisibleProperty,
-				nameof(SpreadsheetBaseProductGridViewModel.IsLocationVisible)
+				nameof(PellaDexCatalogViewModel.IsLocationVisible)
 			);
 
 			return true;
@@ -169,7 +165,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs {
 			if ( ( bool ) newValue ) {
 				view!.locationsContentView.SetBinding(
 					IsVisibleProperty,
-					nameof(SpreadsheetBaseProductGridViewModel.IsLocationVisible)
+					nameof(PellaDexCatalogViewModel.IsLocationVisible)
 				);
 			} else {
 				// As for shipment methods, false empties the content; true again rebinds

@@ -20,5 +20,9 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
         public static readonly BindableProperty ToggleEditCartItemMainViewBottomPopupCommandProperty = BindableProperty.Create(nameof(ToggleEditCartItemMainViewBottomPopupCommand), typeof(ICommand), typeof(EditCartItemView), default(EditCartItemView), BindingMode.OneTime);
 
         public static readonly BindableProperty SelectItemCommandProperty = BindableProperty.Create(nameof(SelectItemCommand), typeof(ICommand), typeof(EditCartItemView), default(EditCartItemView), BindingMode.OneTime);
+
+        public ICommand ConfirmCommand { get => (ICommand)GetValue(ConfirmCommandProperty); set => SetValue(ConfirmCommandProperty, value); }
+        public ICommand ToggleEditCartItemMainViewBottomPopupCommand { get => (ICommand)GetValue(ToggleEditCartItemMainViewBottomPopupCommandProperty); set => SetValue(ToggleEditCartItemMainViewBottomPopupCommandProperty, value); }
+        public ICommand SelectItemCommand { get => (ICommand)GetValue(SelectItemCommandProperty); set => SetValue(SelectItemCommandProperty, value); }
  }
 }

@@ -145,7 +145,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 			layoutStackAmount.Children.Add(new Label
 			{
 				FontSize = 18,
-				Style = (Style)GetStaticResource("IconFontCallalor"),
+				Style = (Style)GetStaticResource("IconFontArclight"),
 				Text = "\ue85c",
 			});
 

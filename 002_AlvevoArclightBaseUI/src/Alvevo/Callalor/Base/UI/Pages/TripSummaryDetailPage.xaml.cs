@@ -130,7 +130,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
                 var arrowLabel = new Label {
                     FontSize = 18d
                 };
-                arrowLabel.SetDynamicResource(VisualElement.StyleProperty, "IconFontCallalor");
+                arrowLabel.SetDynamicResource(VisualElement.StyleProperty, "IconFontArclight");
                 // This glyph only renders with the icon font set by the style above.
                 arrowLabel.Text = "\uE85C";
                 totalLayout.Children.Add(arrowLabel);
