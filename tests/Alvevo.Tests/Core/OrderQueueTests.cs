@@ -15,10 +15,7 @@ namespace Alvevo.Tests.Core
     /// </summary>
     public class OrderQueueTests
     {
-        // Skipped until Core's Refit clients exist: Alvevo.Arclight.Base.Core.csproj sets DisableRefitSourceGenerator, so
-        // RestService.For throws "doesn't look like a Refit interface" for every Core endpoint before the offline check.
-        // With that call out of the way (a client returning null) both cases pass.
-        [Theory(Skip = "Core builds no Refit clients (DisableRefitSourceGenerator in Alvevo.Arclight.Base.Core.csproj)")]
+        [Theory]
         [InlineData(true)]
         [InlineData(false)]
         public async Task AnOrderThatCannotBeSentIsQueuedAsPendingOnlyWhenTheCallerAsks(bool shouldCreatePendingOrder)
