@@ -1,14 +1,12 @@
 using Alvevo.Arclight.Base.UI.Resources;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.ComboBox;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductCatalogItemView : ContentView
     {
         private const string LoadMoreColorKey = "ArcLightBlue";

@@ -10,6 +10,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments.SegmentContentViews {
 	public partial class ConsumerHomePageSegmentContentView : global::Xamarin.Forms.ContentView {
 		
 		private sealed partial class ex {
+			internal object[] parentValues;
 			
 			internal object LoadDataTemplate() {
 				var container = new StackLayout();
