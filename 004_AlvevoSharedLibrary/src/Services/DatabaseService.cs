@@ -896,7 +896,8 @@ namespace Alvevo.SharedLibrary.Services
 							indexes.AddRange(instanceObj.GetIndexes() ?? new LiteIndex[] { });
 							foreach (var indexInfo in indexes)
 							{
-								collection.EnsureIndex(indexInfo.Field, indexInfo.Expression, indexInfo.IsUnique);
+								// LiteDB 5 takes index names of at most 32 characters.
+								collection.EnsureIndex(indexInfo.Field.Length > 32 ? indexInfo.Field.Substring(0, 32) : indexInfo.Field, indexInfo.Expression, indexInfo.IsUnique);
 							}
 						}
 					}

@@ -17,6 +17,14 @@ namespace Alvevo.Tests.SharedLibrary
         public LiteIndex[] GetIndexes() => new[] { new LiteIndex(nameof(Name)) };
     }
 
+    public class SearchableItem : ILiteObject
+    {
+        public int Id { get; set; }
+        public string BillingAddressCompanyLowerExpression { get; set; }
+        public object LiteDbId => Id;
+        public LiteIndex[] GetIndexes() => new[] { new LiteIndex(nameof(BillingAddressCompanyLowerExpression)) };
+    }
+
     public class DatabaseServiceTests
     {
         readonly DatabaseService database = new DatabaseService();
@@ -48,6 +56,17 @@ namespace Alvevo.Tests.SharedLibrary
             database.Upsert(project, "cart", new StoredItem { Id = 9, Name = "keyed" });
             Assert.Single(database.GetAll<StoredItem>(project, "cart"));
             Assert.Empty(database.GetAll<StoredItem>(project));
+        }
+
+        [Fact]
+        public void AProjectDatabaseOpensWithTheIndexesOfTheAppsModels()
+        {
+            // The app hands its model assembly over before any project database opens; a model
+            // index with a long field name must not stop the database from opening.
+            database.Initialize(new[] { typeof(SearchableItem).Assembly });
+            database.Upsert(project, new SearchableItem { Id = 1, BillingAddressCompanyLowerExpression = "acme" });
+
+            Assert.Single(database.Get<SearchableItem>(project, Query.EQ(nameof(SearchableItem.BillingAddressCompanyLowerExpression), "acme")));
         }
 
         [Fact]

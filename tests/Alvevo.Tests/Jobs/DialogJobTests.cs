@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Tests.UI;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using Xamarin.Essentials.Interfaces;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Alvevo.Tests.Jobs
+{
+    /// <summary>
+    /// Job tests (shared/JOBS.md) whose action waits for the user's yes: Dialog.ConfirmAsync goes to the
+    /// current Forms page, and the Forms host hands it to FormsHost.DialogAnswerer, which here presses OK.
+    /// </summary>
+    [Collection("Forms")]
+    public class DialogJobTests
+    {
+        readonly FormsFixture forms;
+
+        public DialogJobTests(FormsFixture forms)
+        {
+            this.forms = forms;
+        }
+
+        static T Load<T>() where T : IMvxViewModel
+            => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null);
+
+        /// <summary>Shows a page as the host would if the app has none, then answers every alert with its OK (others cancel).</summary>
+        async Task<List<DialogRequest>> WithUserSayingYesAsync(Func<Task> act)
+        {
+            if (forms.Application.MainPage == null)
+                forms.Application.MainPage = new ContentPage();
+            if (FormsHost.Application != forms.Application)
+                FormsHost.Show(forms.Application);
+            var asked = new List<DialogRequest>();
+            var previous = FormsHost.DialogAnswerer;
+            FormsHost.DialogAnswerer = request =>
+            {
+                asked.Add(request);
+                if (request.Kind == DialogKind.Alert && request.Accept != null)
+                    request.Answer(request.Accept);
+                else
+                    request.Cancel();
+            };
+            try
+            {
+                await act();
+            }
+            finally
+            {
+                FormsHost.DialogAnswerer = previous;
+            }
+            return asked;
+        }
+
+        /// <summary>Job 21: changed scanner delays are stored once the user confirms, and shown when the settings open again.</summary>
+        [Fact]
+        public async Task ChangedScannerDelaysAreKeptAfterTheUserConfirms()
+        {
+            var preferences = Mvx.IoCProvider.Resolve<IPreferences>();
+            var (betweenKey, initialKey) = (ZxingBarcodeScannerService.delayBetweenAnalyzingFramesKey, ZxingBarcodeScannerService.initialDelayBeforeAnalyzingFrames);
+            var saved = (between: preferences.Get(betweenKey, 15), initial: preferences.Get(initialKey, 10));
+            try
+            {
+                var settings = Load<ZxingBarcodeScannerSettingViewModel>();
+                Assert.Equal((saved.between.ToString(), saved.initial.ToString()), (settings.DelayBetweenAnalyzingFramesEntry, settings.InitialDelayBeforeAnalyzingFrames));
+                settings.DelayBetweenAnalyzingFramesEntry = (saved.between + 7).ToString();
+                settings.InitialDelayBeforeAnalyzingFrames = (saved.initial + 3).ToString();
+
+                var asked = await WithUserSayingYesAsync(() => settings.BarcodeParameterSavedFunctionAsync());
+
+                Assert.Single(asked, d => d.Kind == DialogKind.Alert && d.Message.Contains("save the barcode parameters"));
+                Assert.Equal((saved.between + 7, saved.initial + 3), (preferences.Get(betweenKey, -1), preferences.Get(initialKey, -1)));
+                var reopened = Load<ZxingBarcodeScannerSettingViewModel>();
+                Assert.Equal(((saved.between + 7).ToString(), (saved.initial + 3).ToString()), (reopened.DelayBetweenAnalyzingFramesEntry, reopened.InitialDelayBeforeAnalyzingFrames));
+            }
+            finally
+            {
+                preferences.Set(betweenKey, saved.between);
+                preferences.Set(initialKey, saved.initial);
+            }
+        }
+    }
+}
