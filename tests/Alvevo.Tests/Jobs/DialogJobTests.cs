@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Tests.UI;
@@ -83,6 +86,39 @@ namespace Alvevo.Tests.Jobs
             {
                 preferences.Set(betweenKey, saved.between);
                 preferences.Set(initialKey, saved.initial);
+            }
+        }
+
+        /// <summary>
+        /// Job 25: once the user confirms, Clear cache deletes the local databases (the stored push inbox with
+        /// them), turns offline mode off and opens the company list in place of the app's pages.
+        /// </summary>
+        [Fact]
+        public async Task ClearingTheCacheDeletesTheLocalDatabasesAndOpensTheCompanyList()
+        {
+            var session = Mvx.IoCProvider.Resolve<ISessionService>();
+            var notifications = Mvx.IoCProvider.Resolve<INotificationCenterService>();
+            try
+            {
+                notifications.UpsertNotificationAndIncreaseNotificationCount(new Notification { Subdomain = session.Supplier.Subdomain, Message = "kept locally" });
+                session.SetOfflineMode(true);
+                var more = Load<MoreViewModel>();
+                // the tab builds its menu in the background, then names the company
+                for (var wait = 0; more.SupplierName == null && wait < 200; wait++)
+                    await Task.Delay(50);
+                var clearCache = more.SettingMenuItems.Single(i => i.Text == AppResource.ClearCache);
+
+                var asked = await WithUserSayingYesAsync(() => clearCache.ExecuteAsync());
+
+                Assert.Single(asked, d => d.Kind == DialogKind.Alert && d.Message == AppResource.ClearCacheConfirmationMessage);
+                Assert.Empty(notifications.GetAllNotifications());
+                Assert.False(session.IsOfflineMode);
+                var shown = forms.Application.MainPage is NavigationPage navigation ? navigation.CurrentPage : forms.Application.MainPage;
+                Assert.IsType<SuppliersViewModel>(shown.BindingContext);
+            }
+            finally
+            {
+                forms.SignInToCompany();
             }
         }
     }

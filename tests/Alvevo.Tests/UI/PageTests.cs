@@ -42,7 +42,14 @@ namespace Alvevo.Tests.UI
             Forms.Init(null, null);
             MvxSetup.EnsureInitialized<Setup>();
             Application = ((IMvxFormsSetup)MvxSetup.Instance).FormsApplication;
+            SignInToCompany();
+        }
 
+        public Application Application { get; }
+
+        /// <summary>Sets the signed-in user and the current company with its cached settings (again after a test clears them).</summary>
+        public void SignInToCompany()
+        {
             var supplier = new Supplier { Subdomain = "ui-" + Guid.NewGuid().ToString("N"), Name = "UI test company", Hostname = "localhost" };
             var session = Mvx.IoCProvider.Resolve<ISessionService>();
             session.SetCurrentSupplier(supplier);
@@ -52,8 +59,6 @@ namespace Alvevo.Tests.UI
             preferences.SetObject("SettingsPortal-" + supplier.Subdomain, Filled(new WpSettingsPortal()));
             preferences.SetObject("SiteMeta-" + supplier.Subdomain, Filled(new WpSiteMeta()));
         }
-
-        public Application Application { get; }
 
         /// <summary>Sets each unset settable section (an app model or a collection) to a new empty one, two levels down.</summary>
         static T Filled<T>(T model, int depth = 0)
