@@ -14,8 +14,6 @@ namespace Alvevo.Arclight.Base.Core.Resources {
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        public static string Resources { get; }
-        
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal AppResource() {
         }

@@ -10,14 +10,6 @@ namespace Alvevo.Arclight.Base.Core.Services
     /// </summary>
     public class PrintingService : IPrintingService
     {
-        private readonly IPrinterFactory _printerFactory;
-        private IPrinter _connectedPrinter;
-
-        public PrintingService(IPrinterFactory printerFactory)
-        {
-            _printerFactory = printerFactory;
-        }
-
         public async Task<bool> PrintAsync(byte[] bytes)
         {
             // Writes the raw payload to the console, decoded with the platform default encoding.

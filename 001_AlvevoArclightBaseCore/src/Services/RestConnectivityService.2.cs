@@ -21,13 +21,6 @@ namespace Alvevo.Arclight.Base.Core.Services
     /// </summary>
     public class RestConnectivityService : IRestConnectivityService
     {
-        private readonly ICookieManager _cookieManager;
-
-        public RestConnectivityService(ICookieManager cookieManager)
-        {
-            _cookieManager = cookieManager;
-        }
-
         public T GetRestServiceV1<T>(Supplier supplier, bool withCookies = false) where T : IRestApiEndpoint
         {
             return GetRestService<T>(supplier.WpRestApiV1Url, supplier.WpConsumerKey, supplier.WpConsumerSecret, withCookies);
@@ -113,30 +106,6 @@ namespace Alvevo.Arclight.Base.Core.Services
         }
 
         /// <summary>
-        /// Cookies stored by the cookie manager are seeded into a fresh container only when
-        /// requested, and only when both the cookies and their domain URI are known.
-        /// </summary>
-        private HttpLoggingHandler GetHttpMessageHandler(bool withCookies = false)
-        {
-            var httpClientHandler = new HttpClientHandler();
-
-            if (withCookies)
-            {
-                var cookies = _cookieManager.GetCookies();
-                var cookieDomainUri = _cookieManager.GetCookieDomainUri();
-                if (cookies != null && cookieDomainUri != null)
-                {
-                    foreach (var cookie in cookies)
-                    {
-                        httpClientHandler.CookieContainer.Add(cookieDomainUri, cookie);
-                    }
-                }
-            }
-
-            return new HttpLoggingHandler(_cookieManager, httpClientHandler);
-        }
-
-        /// <summary>
         /// Builds the Basic credential as "key:secret" in ISO-8859-1, then Base64. For example,
         /// "a:b" encodes to "YTpi".
         /// </summary>
@@ -146,100 +115,6 @@ namespace Alvevo.Arclight.Base.Core.Services
                 .GetBytes($"{key}:{secret}");
 
             return Convert.ToBase64String(basicAuthHeaderString);
-        }
-
-        /// <summary>
-        /// Wraps every request with a fixed back-office header, a per-request timeout and cookie
-        /// capture after login calls.
-        /// </summary>
-        private class HttpLoggingHandler : DelegatingHandler
-        {
-            private readonly ICookieManager _cookieManager;
-
-            /// <summary>
-            /// The default of 100 seconds applies when the request carries no timeout of its own.
-            /// </summary>
-            private TimeSpan DefaultTimeout { get; set; } = TimeSpan.FromSeconds(100);
-
-            public HttpLoggingHandler(ICookieManager cookieManager, HttpMessageHandler innerHandler = null)
-                : base(innerHandler ?? new HttpClientHandler())
-            {
-                _cookieManager = cookieManager;
-            }
-
-            /// <summary>
-            /// Returns null for an infinite timeout, so the caller's token is used unchanged.
-            /// Otherwise the linked source cancels on either the caller's token or the timeout.
-            /// </summary>
-            private CancellationTokenSource GetCancellationTokenSource(HttpRequestMessage request, CancellationToken cancellationToken)
-            {
-                var timeout = request.GetTimeout() ?? DefaultTimeout;
-
-                if (timeout == Timeout.InfiniteTimeSpan)
-                    return null;
-
-                var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                cts.CancelAfter(timeout);
-                return cts;
-            }
-
-            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            {
-                AddXBoKeyHeader(request);
-
-                // Disposing a null source is allowed by using, so the infinite-timeout path needs
-                // no special case.
-                using var cts = GetCancellationTokenSource(request, cancellationToken);
-
-                HttpResponseMessage httpResponseMessage;
-
-                try
-                {
-                    httpResponseMessage = await base.SendAsync(request, cts?.Token ?? cancellationToken);
-                }
-                catch (OperationCanceledException ex) when (IsExceptionCausedByTimeout(ex, cancellationToken))
-                {
-                    throw new TimeoutException("Timed out", ex);
-                }
-
-                // Only requests whose URI contains "login" replace the stored cookies. All other
-                // responses leave them untouched, even though the container may have gained
-                // cookies.
-                if (InnerHandler is HttpClientHandler httpClientHandler)
-                {
-                    var responseUri = new Uri(httpResponseMessage.RequestMessage.RequestUri.GetLeftPart(UriPartial.Authority));
-                    var cookies = httpClientHandler.CookieContainer.GetCookies(responseUri).Cast<Cookie>();
-
-                    if (request.RequestUri.AbsoluteUri.Contains("login"))
-                    {
-                        // Clearing before setting ensures cookies from a previous session are not
-                        // merged with the new ones.
-                        _cookieManager.ClearCookies();
-                        _cookieManager.SetCookies(cookies.ToList());
-                        _cookieManager.SetCookieDomainUri(responseUri);
-                    }
-                }
-
-                return httpResponseMessage;
-            }
-
-            private static void AddXBoKeyHeader(HttpRequestMessage request)
-            {
-                request.Headers.Add("X-BO-KEY", "Arclight");
-            }
-
-            /// <summary>
-            /// A disposed stream whose message names "MobileAuthenticatedStream" also counts as a
-            /// timeout, even if the caller did cancel.
-            /// </summary>
-            private static bool IsExceptionCausedByTimeout(OperationCanceledException ex, CancellationToken cancellationToken)
-            {
-                var isExceptionCausedByTimeout = !cancellationToken.IsCancellationRequested;
-                var isMobileAuthenticatedStreamDisposed = ex.InnerException is ObjectDisposedException objectDisposed
-                                                          && objectDisposed.Message.Contains("MobileAuthenticatedStream");
-
-                return isExceptionCausedByTimeout || isMobileAuthenticatedStreamDisposed;
-            }
         }
     }
 }

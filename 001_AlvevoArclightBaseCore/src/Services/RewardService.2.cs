@@ -11,16 +11,6 @@ namespace Alvevo.Arclight.Base.Core.Services
     /// </summary>
     public class RewardService : IRewardService
     {
-        private readonly IProductIntegrityService _productIntegrity;
-        private readonly ISettingsService _settings;
-
-        public RewardService(ISettingsService settings, 
-            IProductIntegrityService productIntegrity)
-        {
-            _settings = settings;
-            _productIntegrity = productIntegrity;
-        }
-
         /// <summary>
         /// When no rate is configured, the rate is 0, so default earnings are 0 points.
         /// </summary>
@@ -114,19 +104,6 @@ namespace Alvevo.Arclight.Base.Core.Services
                 pointsEarned += GetRewardPointsForBundleChildPricingProduct(bundleProduct);
             }
             return pointsEarned;
-        }
-
-        /// <summary>
-        /// The given unit price takes precedence. Otherwise an individually priced bundle sums its
-        /// children's points and ignores lineItemUnitPrice.
-        /// </summary>
-        public decimal GetRewardPointsForBundle(WpProduct product, decimal lineItemUnitPrice, bool useGivenUnitPrice = false)
-        {
-            if (useGivenUnitPrice)
-                return GetRewardPoints(product, lineItemUnitPrice);
-            if (product.IsPricedIndividually)
-                return GetRewardPointsForBundleChildPricingProducts(product.BundleProductDetails.BundleProducts);
-            return GetRewardPoints(product, lineItemUnitPrice);
         }
 
         /// <summary>

@@ -20,46 +20,6 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
     public class WpUser : ILiteObject
     {
         /// <summary>
-        /// Key under which representatives are kept in the local database, separate from the role
-        /// ids below.
-        /// </summary>
-        public const string RepresentativesDatabaseKey = "Representative";
-
-        /// <summary>
-        /// Role ids as they appear in WpRole.Id; role checks compare them exactly, so casing and
-        /// spelling must match what the store sends.
-        /// </summary>
-        public const string AdministratorRole = "administrator";
-        public const string AssistantRole = "assistant";
-        public const string BranchRole = "branch";
-        public const string CompanyAdminRole = "company_admin";
-        public const string CustomerRole = "customer";
-        public const string CustomerSuccessRole = "customer_success";
-        public const string DirectorRole = "director";
-        public const string DriverRole = "driver";
-        public const string VanSalesRepRole = "van_sales_rep";
-        public const string FinanceManagerRole = "finance_manager_role";
-        public const string InventoryRole = "inventory";
-        public const string InvestorRole = "investor";
-        public const string PromoterRole = "promoter";
-        public const string RepresentativeRole = "sales_rep_role";
-        public const string SuperRepresentativeRole = "super_sales_rep_role";
-        public const string SupplierRole = "supplier";
-        public const string SyncerRole = "syncer";
-
-        public const string PaymentMethodCashTerms = "Cash";
-        public const string PaymentMethodCreditTerms = "CreditTerms";
-
-        public const string StatusDeleted = "Deleted";
-        public const string StatusActive = "Active";
-
-        public const string AlveVoPriceTag = "AlveVo";
-
-        public const string CreditStatusActive = "Active";
-        public const string CreditStatusWarning = "Warning";
-        public const string CreditStatusBlocked = "Blocked";
-
-        /// <summary>
         /// Any role not listed here makes a user count as a customer, so a new staff role must be
         /// added here or those users show up among customers.
         /// </summary>
@@ -92,89 +52,9 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
             SuperRepresentativeRole,
         };
 
-        /// <summary>
-        /// Keys into UserMetas; they must match the meta names the store sends, since most
-        /// properties below read and write through this dictionary.
-        /// </summary>
-        private const string DebtorCodeKey = "DebtorCode";
-        private const string DebtorBranchCodeKey = "DebtorBranchCode";
-        private const string PriceTagsKey = "PriceTags";
-        private const string BranchIdKey = "BranchID";
-        private const string SupplierCodeKey = "SupplierCode";
-        private const string DeviceIdKey = "DeviceId";
-        private const string RemarkKey = "Remark";
-        private const string ToBlockKey = "ToBlock";
-        private const string CreditWarningKey = "CreditWarning";
-        private const string MangoCreditProviderKey = "MangoCreditProvider";
-        private const string MangoCreditRateKey = "MangoCreditRate";
-        private const string MangoCreditDueDayKey = "MangoCreditDueDay";
-        private const string MangoCreditTermInDaysKey = "MangoCreditTermInDays";
-        private const string MangoCreditAvailableLimitKey = "MangoCreditAvailableLimit";
-        private const string MangoCreditOnHoldLimitKey = "MangoCreditOnHoldLimit";
-        private const string MangoCreditVirtualAccountNumberKey = "MangoCreditVirtualAccountNumber";
-        private const string PaymentMethodsKey = "PaymentMethods";
-        private const string CurrencyKey = "Currency";
-        private const string PrepaidCreditsKey = "PrepaidCredits";
-        private const string CreditLimitKey = "CreditLimit";
-        private const string CreditTermsKey = "CreditTerm";
-        private const string OverdueLimitKey = "OverdueLimit";
-        private const string AgentCodesKey = "AgentCode";
-        private const string StatusKey = "Status";
-        private const string MastercardTokenKey = "MasterCardCardToken";
-        private const string OutstandingKey = "Outstanding";
-
-        /// <summary>
-        /// LiteDB index expressions; lowercasing lets searches match without regard to case,
-        /// provided queries use the same expression.
-        /// </summary>
-        public const string BillingAddressCompanyLowerExpression = "LOWER($.BillingAddress.Company)";
-        public const string BillingAddressPhoneLowerExpression = "LOWER($.BillingAddress.Phone)";
-        public const string DebtorCodeToLowerExpression = "LOWER($.DebtorCode)";
-        public const string EmailLowerExpression = "LOWER($.Email)";
-        /// <summary>
-        /// Indexes first and last name joined by one space, so a search for "jane doe" hits the
-        /// full name.
-        /// </summary>
-        public const string FullNameLowerExpression = "LOWER($.FirstName + ' ' + $.LastName)";
-        public const string RolesIdExpression = "$.Roles[*]._id";
-
-        [JsonProperty("generate_email_username")]
-        public bool ToGenerateEmailAndUsername { get; set; }
-
-        [JsonProperty("to_fail_if_email_address_exists")]
-        public bool ToFailIfEmailAddressExists { get; set; }
-
-        [JsonProperty("billing_address")]
-        public WpAddress BillingAddress { get; set; }
-
-        [JsonProperty("shipping_address")]
-        public WpAddress ShippingAddress { get; set; }
-
-        [JsonProperty("other_shipping_addresses")]
-        public IList<WpAddress> OtherShippingAddresses { get; set; }
-
-        [JsonProperty("capabilities")]
-        public IList<string> Capabilities { get; set; }
-
-        [JsonProperty("email")]
-        public string Email { get; set; }
-
-        [JsonProperty("first_name")]
-        public string FirstName { get; set; }
-
         [JsonProperty("id")]
         [BsonId(false)]
         public int Id { get; set; }
-
-        [JsonProperty("last_name")]
-        public string LastName { get; set; }
-
-        /// <summary>
-        /// Initialised so the meta-backed properties have a dictionary to read and write before any
-        /// JSON is loaded; a payload with an explicit null still replaces it.
-        /// </summary>
-        [JsonProperty("user_metas")]
-        public IDictionary<string, string> UserMetas { get; set; } = new Dictionary<string, string>();
 
         [JsonIgnore]
         public bool IsSupplier
@@ -244,15 +124,6 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
             get { return DictionaryParserUtil.GetStringListFromCommaSeparatedString(UserMetas, SupplierCodeKey); }
         }
 
-        [JsonProperty("roles")]
-        public IList<WpRole> Roles { get; set; }
-
-        [JsonProperty("attachments")]
-        public IList<WpAttachment> Attachments { get; set; }
-
-        [JsonProperty("password")]
-        public string Password { get; set; }
-
         /// <summary>
         /// Filled in locally and never serialised to JSON.
         /// </summary>
@@ -275,13 +146,6 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         public string Phone
         {
             get { return BillingAddress?.Phone; }
-        }
-
-        public string GetFullName()
-        {
-            // Trim drops the separating space when either name is missing, so a user with no names
-            // gives an empty string.
-            return (FirstName + " " + LastName).Trim();
         }
 
         [BsonIgnore]
@@ -562,12 +426,6 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
             // customer, while a staff user who also has any other role is.
             get { return Roles?.Any(role => !NonCustomerRoles.Contains(role.Id)) ?? false; }
         }
-
-        [JsonProperty("representative_id")]
-        public int? RepresentativeId { get; set; }
-
-        [JsonProperty("other_representative_ids")]
-        public IList<int> OtherRepresentativeIds { get; set; }
 
         [BsonIgnore]
         [JsonIgnore]

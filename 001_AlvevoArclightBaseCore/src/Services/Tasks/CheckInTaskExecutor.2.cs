@@ -21,32 +21,6 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
     /// </summary>
     public class CheckInTaskExecutor : BaseTaskExecutor<CheckInTask>
     {
-        private readonly IMvxNavigationService _navigation;
-        private readonly IUserRepository _userRepository;
-        private readonly ISessionService _session;
-        private readonly ISettingsService _settings;
-        private readonly ITaskRepository _taskRepository;
-        private readonly IUserDialogs _dialog;
-        private readonly ICartService _cart;
-
-        public CheckInTaskExecutor(
-            IMvxNavigationService navigation,
-            IUserRepository userRepository,
-            ISessionService session,
-            ISettingsService settings,
-            ITaskRepository taskRepository,
-            IUserDialogs dialog,
-            ICartService cart)
-        {
-            _navigation = navigation;
-            _userRepository = userRepository;
-            _session = session;
-            _settings = settings;
-            _taskRepository = taskRepository;
-            _dialog = dialog;
-            _cart = cart;
-        }
-
         public override string SuccessfulMessage
         {
             get { return AppResource.SuccessfullySaved; }
@@ -59,19 +33,6 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         {
             var task = _taskRepository.GetAvailableEnabledTask().FirstOrDefault(t => t.TaskType == TaskConstants.TaskTypes.Delivery.Slug);
             return task?.TaskLabel ?? AppResource.TakeOrder;
-        }
-
-        /// <summary>
-        /// Returns false, so check-ins left over from a previous day are not carried forward.
-        /// </summary>
-        public override bool ShouldConcludeTaskFromPreviousDay()
-        {
-            return false;
-        }
-
-        public override bool ShouldPerformTask(ITask task)
-        {
-            return _taskRepository.ShouldPerformTask(task.TaskType, task.VisiteeUser, task);
         }
 
         protected override async Task CommitToCloud(CheckInTask task)

@@ -19,58 +19,14 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
     /// </summary>
     public class CheckOutTaskExecutor : BaseTaskExecutor<CheckOutTask>
     {
-        private readonly IMvxNavigationService _navigation;
-        private readonly IUserRepository _userRepository;
-        private readonly ISettingsService _settings;
-        private readonly ITaskRepository _taskRepository;
-        private readonly ISessionService _session;
-        private readonly IDeviceService _device;
-        private readonly IUserDialogs _dialog;
-        private readonly ICartService _cart;
-
-        public CheckOutTaskExecutor(
-            IMvxNavigationService navigation,
-            IUserRepository userRepository,
-            ISettingsService settings,
-            ITaskRepository taskRepository,
-            ISessionService session,
-            IDeviceService device,
-            IUserDialogs dialog,
-            ICartService cart)
-        {
-            _navigation = navigation;
-            _userRepository = userRepository;
-            _settings = settings;
-            _taskRepository = taskRepository;
-            _session = session;
-            _device = device;
-            _dialog = dialog;
-            _cart = cart;
-        }
-
         public override string SuccessfulMessage
         {
             get { return AppResource.SuccessfullySaved; }
         }
 
-        public override bool ShouldPerformTask(ITask task)
-        {
-            return _taskRepository.ShouldPerformTask(task.TaskType, task.VisiteeUser, task);
-        }
-
         protected override async Task CommitToCloud(CheckOutTask task)
         {
             await _taskRepository.PostTaskToCloudAsync(_session.Supplier, _session.CurrentUser.Id, task.ToWpTask());
-        }
-
-        protected override void CommitToLocalDatabase(CheckOutTask task)
-        {
-            _taskRepository.UpsertTaskToLocalDatabase(_session.Supplier, task.ToWpTask(), task.VisitorId, task.VisiteeId);
-        }
-
-        protected override void UncommitFromLocalDatabase(CheckOutTask task)
-        {
-            _taskRepository.DeleteTask(_session.Supplier, task.ToWpTask(), task.VisitorId, task.VisiteeId);
         }
 
         protected override bool IsCompleted(CheckOutTask task)

@@ -15,32 +15,6 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
     public class ReportForwardStockTaskExecutor : BaseTaskExecutor<ReportForwardStockTask>
     {
-        private readonly ISessionService _session;
-        private readonly ISettingsService _setting;
-        private readonly ITaskRepository _taskRepository;
-        private readonly IDeviceService _device;
-        private readonly IDraftOrderRepository _draftOrderRepository;
-        private readonly IFetchService _fetch;
-
-        public ReportForwardStockTaskExecutor(
-            ISessionService session,
-            ISettingsService setting,
-            ITaskRepository taskRepository,
-            IDeviceService device,
-            IDraftOrderRepository draftOrderRepository,
-            IFetchService fetch
-            )
-        {
-            _session = session;
-            _taskRepository = taskRepository;
-            _setting = setting;
-            _device = device;
-            _draftOrderRepository = draftOrderRepository;
-            _fetch = fetch;
-        }
-
-        public override string SuccessfulMessage => Resources.AppResource.SuccessfullySaved;
-
         public override string GetTaskName()
             => Resources.AppResource.StockForward;
 

@@ -17,21 +17,6 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
     /// </summary>
     public class ReportNndTaskExecutor : BaseTaskExecutor<ReportNndTask>
     {
-        private readonly ISessionService _session;
-        private readonly ISettingsService _settings;
-        private readonly ITaskRepository _taskRepository;
-
-        public ReportNndTaskExecutor(
-            ISessionService session,
-            ISettingsService settings,
-            ITaskRepository taskRepository
-            )
-        {
-            _session = session;
-            _taskRepository = taskRepository;
-            _settings = settings;
-        }
-
         public override string SuccessfulMessage => Resources.AppResource.SuccessfullySaved;
 
         public override string GetTaskName()

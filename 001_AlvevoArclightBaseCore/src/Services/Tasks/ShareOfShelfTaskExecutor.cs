@@ -18,14 +18,9 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
 {
     public class ShareOfShelfTaskExecutor : BaseTaskExecutor<ShareOfShelfTask>
     {
-        private readonly IMvxNavigationService _navigation;
-        private readonly ISessionService _session;
-        private readonly ISettingsService _settings;
-        private readonly ITaskRepository _taskRepository;
         private readonly IDraftOrderRepository _draftOrderRepository;
         private readonly IProductRepository _productRepository;
         private readonly IFetchService _fetch;
-        private readonly IDeviceService _device;
         public ShareOfShelfTaskExecutor(
             IMvxNavigationService navigation,
             ISessionService session,
@@ -70,26 +65,12 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
             return ret;
         }
 
-        /// <summary>
-        /// The cloud receives the LvTask form; the local database receives the WpTask form.
-        /// </summary>
-        protected override async Task CommitToCloud(ShareOfShelfTask task)
-        {
-            await _taskRepository.PostTaskToCloudAsync(_session.Supplier, task.ToLvTask());
-        }
-
         protected override void CommitToLocalDatabase(ShareOfShelfTask task)
         {
 
             var model = task.ToWpTask();
 
             _taskRepository.UpsertTaskToLocalDatabase(_session.Supplier, model, task.VisitorId, task.VisiteeId);
-        }
-
-        protected override void UncommitFromLocalDatabase(ShareOfShelfTask task)
-        {
-            var wpTask = task.ToWpTask();
-            _taskRepository.DeleteTask(_session.Supplier, wpTask, task.VisitorId, task.VisiteeId);
         }
 
         protected override bool IsCompleted(ShareOfShelfTask task) => _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
