@@ -63,10 +63,14 @@ namespace Syncfusion.SfCalendar.XForms
 		/// <summary>Shows the previous month.</summary>
 		public void Backward() => MoveToDate = new DateTime(MoveToDate.Year, MoveToDate.Month, 1).AddMonths(-1);
 
-		void OnSelectedDateChanged(DateTime? oldValue, DateTime? newValue)
+		void OnSelectedDateChanged(DateTime? oldValue, DateTime? newValue) => Draw();
+
+		/// <summary>The user picked a day: raised for a tap, not for a date set in code.</summary>
+		void Select(DateTime date)
 		{
-			Draw();
-			SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { NewValue = newValue, OldValue = oldValue });
+			var oldValue = SelectedDate;
+			SelectedDate = date;
+			SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { NewValue = date, OldValue = oldValue });
 		}
 
 		void OnMonthChanged<T>(T oldValue, T newValue) => Draw();
@@ -103,7 +107,7 @@ namespace Syncfusion.SfCalendar.XForms
 					BackgroundColor = selected && date == DateTime.Today ? settings.TodaySelectionBackgroundColor : Color.Default
 				};
 				var tap = new TapGestureRecognizer();
-				tap.Tapped += (s, e) => SelectedDate = date;
+				tap.Tapped += (s, e) => Select(date);
 				label.GestureRecognizers.Add(tap);
 				grid.Children.Add(label, cell % 7, 2 + cell / 7);
 			}

@@ -525,6 +525,17 @@ namespace Syncfusion.ListView.XForms
 				ItemDisappearing?.Invoke(this, new ItemDisappearingEventArgs { ItemData = item });
 			foreach (var item in shownNow.Except(shownBefore))
 				ItemAppearing?.Invoke(this, new ItemAppearingEventArgs { ItemData = item });
+		}
+
+		bool _loaded;
+
+		/// <summary>The list is loaded once it is first laid out on screen.</summary>
+		protected override void OnSizeAllocated(double width, double height)
+		{
+			base.OnSizeAllocated(width, height);
+			if (_loaded || width <= 0 || height <= 0)
+				return;
+			_loaded = true;
 			Loaded?.Invoke(this, new ListViewLoadedEventArgs());
 		}
 

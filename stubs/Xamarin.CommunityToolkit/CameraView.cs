@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.CommunityToolkit.UI.Views.CameraView (not served here): the camera is the device's
-// part. Without a host the view reports no camera (OnAvailable false) and Shutter fails; a host may set
+// part. Once laid out, without a host the view reports no camera (OnAvailable false) and Shutter fails; a host may set
 // CameraView.Host to answer shutter presses with image bytes, which then arrive as MediaCaptured.
 using System;
 using System.IO;
@@ -90,11 +90,15 @@ namespace Xamarin.CommunityToolkit.UI.Views
 		public event EventHandler<MediaCaptureFailedEventArgs> MediaCaptureFailed;
 		public event EventHandler<bool> OnAvailable;
 
-		protected override void OnParentSet()
+		bool _opened;
+
+		/// <summary>The camera opens once the view is laid out on screen; then it reports whether there is one.</summary>
+		protected override void OnSizeAllocated(double width, double height)
 		{
-			base.OnParentSet();
-			if (Parent == null)
+			base.OnSizeAllocated(width, height);
+			if (_opened || width <= 0 || height <= 0)
 				return;
+			_opened = true;
 			IsAvailable = Host != null;
 			OnAvailable?.Invoke(this, IsAvailable);
 		}

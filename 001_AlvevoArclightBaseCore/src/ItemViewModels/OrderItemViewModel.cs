@@ -297,6 +297,17 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         }
 
         /// <summary>
+        /// Prints this order as a B2B order for the session's supplier on the connected printer;
+        /// true when it was printed.
+        /// </summary>
+        public async System.Threading.Tasks.Task<bool> PrintAsync()
+        {
+            var printing = MvvmCross.Mvx.IoCProvider.Resolve<Services.IPrintingService>();
+            var supplier = MvvmCross.Mvx.IoCProvider.Resolve<Services.ISessionService>().Supplier;
+            return await printing.PrintB2bOrderAsync(Order, supplier);
+        }
+
+        /// <summary>
         /// The company name is taken from the order's billing address first, then from the user's
         /// billing address when that is null or empty. The result may still be null.
         /// </summary>

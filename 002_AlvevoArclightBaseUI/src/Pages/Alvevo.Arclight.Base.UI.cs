@@ -8,6 +8,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages {
     public partial class ReferralPage : BaseContentPage<ReferralViewModel> {
+        // The page itself under the name its XAML pages give it ("This"), set by InitializeComponent.
+        ReferralPage This;
+
         private void InitializeComponent() {
             if (StyleId == null) {
                 StyleId = "This";

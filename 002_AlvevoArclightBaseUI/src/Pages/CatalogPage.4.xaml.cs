@@ -1,4 +1,3 @@
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using ReactiveUI;
@@ -8,7 +7,6 @@ using MvvmCross.Forms.Presenters.Attributes;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class CatalogPage : BaseContentPage<CatalogViewModel>
     {
 

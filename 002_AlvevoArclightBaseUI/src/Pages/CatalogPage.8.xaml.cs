@@ -8,6 +8,9 @@ namespace Alvevo.Arclight.Base.UI.Pages {
         private sealed partial class DataTemplateLoaders {
             
             internal sealed partial class VolumePricingRowTemplate {
+                // The ancestors (nearest first) whose resources FindStyle looks in before the application's.
+                internal object[] parentValues = new object[0];
+
                 
                 /// <summary>
                 /// Builds one tier row in code rather than parsed XAML; each call returns a new

@@ -10,6 +10,42 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class CommittedLineItemPage : BaseContentPage<CommittedLineItemViewModel>
     {
+        // The page itself under the name its XAML pages give it ("This"), set by InitializeComponent.
+        CommittedLineItemPage This;
+
+        public CommittedLineItemPage()
+        {
+            InitializeComponent();
+        }
+
+        // One picture of the images rotator (a WpImage).
+        sealed class RotatorImageTemplate
+        {
+            internal CommittedLineItemPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var image = new Image { Aspect = Aspect.AspectFit };
+                image.SetBinding(Image.SourceProperty, "Url");
+                return image;
+            }
+        }
+
+        // One shipment of the shipping details (a ShipmentDetailItemViewModel): its date and invoice.
+        sealed class ShipmentDetailTemplate
+        {
+            internal CommittedLineItemPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var dateLabel = new Label { Style = root.FindStaticResource<Style>("LabelMain") };
+                dateLabel.SetBinding(Label.TextProperty, "DateInString");
+                var invoiceLabel = new Label { Style = root.FindStaticResource<Style>("LabelSecondary") };
+                invoiceLabel.SetBinding(Label.TextProperty, "InvoiceId");
+                return new StackLayout { Spacing = 0, Children = { dateLabel, invoiceLabel } };
+            }
+        }
+
         /// <summary>
         /// Builds the page in code; all bindings resolve against the view model set as
         /// BindingContext.

@@ -1,11 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.UI.Interfaces;
 using Alvevo.Arclight.Base.UI.Resources;
-using Alvevo.SharedLibrary.Constants;
-using Alvevo.SharedLibrary.Entities;
-using Alvevo.SharedLibrary.Enumerations;
 using FFImageLoading.Forms;
 using ReactiveUI;
 using Syncfusion.ListView.XForms;
@@ -15,8 +11,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ItemsViewModel = Alvevo.Arclight.Base.Core.ItemViewModels.LocationItemViewModel;
 using ViewModel = Alvevo.Arclight.Base.Core.ViewModels.DestinationsViewModel;
-using Common = Alvevo.Arclight.Base.Core.Common;
-using IconFont = Alvevo.Arclight.Base.Core.Icons.Arclight;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

@@ -1,3 +1,4 @@
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;
 using Syncfusion.ListView.XForms;
@@ -60,7 +61,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 			listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("Items"));
 			listView.ItemTemplate = (DataTemplate)FindResource("DiscountItemTemplate");
 			listView.LoadMoreOption = LoadMoreOption.AutoOnScroll;
-			listView.SetValue(Grid.RowSpacingProperty, 0d);
+			listView.SetValue(Grid.RowProperty, 0);
 			listView.SelectionBackgroundColor = Color.Transparent;
 			listView.VerticalOptions = LayoutOptions.StartAndExpand;
 			contentGrid.Children.Add(listView);
@@ -101,6 +102,31 @@ namespace Alvevo.Arclight.Base.UI.Pages
 			if (Resources.TryGetValue(key, out var value))
 				return value;
 			return Application.Current.Resources[key];
+		}
+
+		/// <summary>
+		/// Builds one row of the discount list (a DiscountApprovalItemViewModel): the product, its
+		/// quantity, the unit price and the discount, the prices only where the user may see them.
+		/// </summary>
+		sealed class DiscountItemTemplateLoader
+		{
+			internal object[] parentValues;
+			internal DiscountApprovalPage root;
+
+			internal object LoadDataTemplate()
+			{
+				var nameLabel = new Label { FontAttributes = FontAttributes.Bold };
+				nameLabel.SetBinding(Label.TextProperty, nameof(DiscountApprovalItemViewModel.ProductDisplayName));
+				var quantityLabel = new Label();
+				quantityLabel.SetBinding(Label.TextProperty, nameof(DiscountApprovalItemViewModel.QuantityAttributeLabel));
+				var priceLabel = new Label();
+				priceLabel.SetBinding(Label.TextProperty, nameof(DiscountApprovalItemViewModel.ProductUnitPriceDisplay));
+				priceLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(DiscountApprovalItemViewModel.CanViewPrice));
+				var discountLabel = new Label();
+				discountLabel.SetBinding(Label.TextProperty, nameof(DiscountApprovalItemViewModel.ProductDiscountPercentageLabel));
+				discountLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(DiscountApprovalItemViewModel.IsProductDiscounted));
+				return new StackLayout { Padding = new Thickness(16, 8), Children = { nameLabel, quantityLabel, priceLabel, discountLabel } };
+			}
 		}
 	}
 }

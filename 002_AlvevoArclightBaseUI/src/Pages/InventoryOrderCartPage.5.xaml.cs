@@ -2,7 +2,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Alvevo.Arclight.Base.Core.Common.Extensions;
 
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -11,7 +10,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 
 using ReactiveUI;
-using ReactiveUI.XamForms;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

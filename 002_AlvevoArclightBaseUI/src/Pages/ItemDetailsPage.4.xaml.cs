@@ -8,7 +8,6 @@ using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Converters;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -16,14 +15,13 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class ItemDetailsPage : BaseContentPage<ItemDetailsViewModel>
     {
         /// <summary>
         /// Bindable so XAML can bind and style it; it starts false until something sets it.
         /// </summary>
         public static readonly BindableProperty IsShowingSearchViewProperty =
-            BindableProperty.Create(nameof(IsShowingSearchView), typeof(bool), typeof(MenuPage), false);
+            BindableProperty.Create(nameof(IsShowingSearchView), typeof(bool), typeof(ItemDetailsPage), false);
 
         /// <summary>
         /// Keep this wrapper to GetValue and SetValue only, because bindings and XAML write to the

@@ -31,6 +31,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             _deviceInfo = Mvx.IoCProvider.Resolve<IDeviceInfo>();
             Device.SetFlags(new string[] { "SwipeView_Experimental" });
             InitializeComponent();
+            listView.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
 
         private async void ScannerOverlay_FlashButtonClickedAsync(Button sender, EventArgs e)

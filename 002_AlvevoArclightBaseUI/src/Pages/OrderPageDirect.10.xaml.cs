@@ -12,6 +12,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
         {
             internal sealed partial class lp
             {
+                // The ancestors (nearest first) whose resources FindResource looks in before the application's.
+                internal object[] parentValues = new object[0];
+
                 /// <summary>
                 /// Builds one coupon row. Bindings without an explicit source resolve against the
                 /// coupon item, so "Code" and "Amount" are read from it.

@@ -10,6 +10,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
     {
         private sealed partial class OrderSummaryTemplate
         {
+            // The ancestors (nearest first) whose resources FindResource looks in before the application's.
+            internal object[] parentValues = new object[0];
+
             /// <summary>
             /// Builds the order summary view in code: a totals card and an additional-information
             /// card stacked vertically. Every binding path resolves against the template's binding

@@ -3,23 +3,14 @@
 using System.Numerics;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Common.Interfaces;
-using Alvevo.Arclight.Base.Common.ViewModels;
 using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.Constants;
-using Alvevo.Arclight.Base.Core.Enumerations;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Behaviors;
-using Alvevo.Arclight.Base.UI.Constants;
 using Alvevo.Arclight.Base.UI.Controls;
-using Alvevo.Arclight.Base.UI.Enumerations;
-using Alvevo.Arclight.Base.UI.Models;
 using Alvevo.Arclight.Base.UI.Resources;
 using Alvevo.Arclight.Base.UI.Services;
-using Alvevo.Arclight.Base.UI.ViewCells;
-using Alvevo.SharedLibrary.Core;
-using Essential.Views.Abstractions;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Humanizer;
@@ -37,7 +28,6 @@ using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class OrderPageDirect : BaseContentPage<OrderViewModelDirect>
     {
     }

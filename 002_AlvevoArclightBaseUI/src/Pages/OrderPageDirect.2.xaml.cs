@@ -6,7 +6,6 @@ using Alvevo.Arclight.Base.Core.ViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderPageDirect : BaseContentPage<OrderViewModelDirect>
     {

@@ -1,32 +1,21 @@
 using MvvmCross.Forms.Presenters.Attributes;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Views.Templates;
-using Syncfusion.SfDataGrid.XForms;
-using Syncfusion.SfDataGrid.XForms.DataPager;
 using Syncfusion.Data;
 using Xamarin.Forms.Xaml;
 using Syncfusion.Data.Extensions;
 using Alvevo.Arclight.Base.Core;
 using Xamarin.Forms;
-using Components.AutoComplete.Forms;
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.UI.Views.Layouts;
 using MvvmCross;
-using Shiny.Notifications;
-using Syncfusion.SfDataGrid.XForms.Renderers;
-using Alvevo.Arclight.Base.UI.Views.Cells;
 using FFImageLoading.Forms;
 using Refit;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms.Shapes;
 using Path = Xamarin.Forms.Shapes.Path;
-using Alvevo.Arclight.Base.UI.Views.Graphics;
-using Alvevo.SharedLibrary.Models.Request.Order;
-using Alvevo.SharedLibrary.Enums;
 using Xamarin.CommunityToolkit.Converters;
 using ImageSource = Xamarin.Forms.ImageSource;
 using FFImageLoading.Svg.Forms;
-using Alvevo.SharedLibrary.Extensions;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

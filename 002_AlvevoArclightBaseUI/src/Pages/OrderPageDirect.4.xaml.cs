@@ -1,14 +1,7 @@
-using Alvevo.Arclight.Base.Core.EndPoints;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
-using Alvevo.Arclight.Base.Core.Models.WordPress.Extensions;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Core;
 using Alvevo.Arclight.Base.UI.Resources;
 using Alvevo.Arclight.Base.UI.Views.Templates;
-using Alvevo.Arclight.Base.UI.Views.Templates.Cart;
-using Alvevo.Arclight.Base.UI.Views.Templates.Orders;
-using Alvevo.Arclight.Base.UI.Views.Templates.Orders.NotesTemplates;
-using Alvevo.SharedLibrary.Extensions;
 using MvvmCross;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
@@ -20,7 +13,6 @@ using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Alvevo.Arclight.Base.Core.Utils.Utils;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {

@@ -9,8 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderPageDirect : BaseContentPage<OrderViewModelDirect>
     {
     }

@@ -1,10 +1,4 @@
 using Alvevo.Arclight.Base.Core.ItemViewModels;
-using Alvevo.Arclight.Base.UI.Components;
-using Alvevo.Arclight.Base.UI.Components.Cells;
-using Alvevo.SharedLibrary.Reports.Enums;
-using Alvevo.SharedLibrary.UI;
-using Alvevo.SharedLibrary.Interfaces;
-using Alvevo.SharedLibrary.Extensions;
 using Xamarin.Forms;
 using base_ViewModels = Alvevo.Arclight.Base.Core.ViewModels;
 

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Elements;
-using Alvevo.Arclight.Base.UI.ViewComponents;
 using MvvmCross;
 
 namespace Alvevo.Arclight.Base.UI.Pages
@@ -20,6 +19,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         public PricePage()
         {
             InitializeComponent();
+            priceHistoryList.ItemTemplate = new DataTemplate(new PriceItemTemplate().LoadDataTemplate);
         }
 
         private void ToggleMinimumPriceVisibility(object sender, EventArgs e)

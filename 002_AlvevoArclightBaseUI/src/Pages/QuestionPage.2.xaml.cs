@@ -88,7 +88,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             var scrollView = new ScrollView();
             scrollView.SetValue(Grid.RowProperty, 1);
             var questionsLayout = new StackLayout();
-            questionsLayout.SetValue(Layout.PaddingProperty, new Thickness(16d));
+            questionsLayout.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(16d));
             questionsLayout.SetValue(StackLayout.SpacingProperty, 24d);
             questionsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "TaskQuestions");
             questionsLayout.SetValue(BindableLayout.ItemTemplateSelectorProperty, questionTemplateSelector);
@@ -148,7 +148,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             var deviceFilesGrid = new Grid();
             deviceFilesGrid.SetValue(Grid.RowProperty, 0);
             deviceFilesGrid.SetBinding(VisualElement.IsVisibleProperty, "IsDeviceFileAllow");
-            deviceFilesGrid.SetValue(Layout.PaddingProperty, new Thickness(0d, 10d));
+            deviceFilesGrid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0d, 10d));
             deviceFilesGrid.SetValue(TouchEffect.NativeAnimationProperty, true);
             deviceFilesGrid.SetValue(TouchEffect.NativeAnimationColorProperty, (Color)appResources["RippleColor"]);
             deviceFilesGrid.SetBinding(TouchEffect.CommandProperty, "PickFileCommand");
@@ -176,7 +176,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             var cameraGrid = new Grid();
             cameraGrid.SetValue(Grid.RowProperty, 1);
             cameraGrid.SetBinding(VisualElement.IsVisibleProperty, "IsCameraAllow");
-            cameraGrid.SetValue(Layout.PaddingProperty, new Thickness(0d, 10d));
+            cameraGrid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0d, 10d));
             cameraGrid.SetValue(TouchEffect.NativeAnimationProperty, true);
             cameraGrid.SetValue(TouchEffect.NativeAnimationColorProperty, (Color)appResources["RippleColor"]);
             cameraGrid.SetBinding(TouchEffect.CommandProperty, "TakePhotoCommand");
@@ -207,6 +207,33 @@ namespace Alvevo.Arclight.Base.UI.Pages
             content.Children.Add(popup);
 
             this.SetValue(ContentPage.ContentProperty, content);
+        }
+
+        private QuestionPage This;
+
+        /// <summary>
+        /// Template loaders of the three question rows: each builds the row view of the matching
+        /// template of QuestionPage.3 (attachment, text, dropdown).
+        /// </summary>
+        private sealed class nd
+        {
+            internal object[] parentValues;
+            internal QuestionPage root;
+            internal object LoadDataTemplate() => CreateAttachmentQuestionTemplate().CreateContent();
+        }
+
+        private sealed class ne
+        {
+            internal object[] parentValues;
+            internal QuestionPage root;
+            internal object LoadDataTemplate() => CreateTextQuestionTemplate().CreateContent();
+        }
+
+        private sealed class nf
+        {
+            internal object[] parentValues;
+            internal QuestionPage root;
+            internal object LoadDataTemplate() => CreateDropdownQuestionTemplate().CreateContent();
         }
     }
 }

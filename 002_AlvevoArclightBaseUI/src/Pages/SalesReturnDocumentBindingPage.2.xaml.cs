@@ -282,4 +282,16 @@ public partial class SalesReturnDocumentBindingPage : BaseContentPage<SalesRetur
 		// A key found in neither dictionary is not returned as null.
 		return Application.Current.Resources[key];
 	}
+
+	private SalesReturnDocumentBindingPage This;
+
+	/// <summary>
+	/// Loads a row of the "itemTemplate" resource: the line view of SalesReturnDocumentBindingItemTemplate.
+	/// </summary>
+	private sealed class ItemTemplateLoader
+	{
+		internal object[] parentValues;
+		internal SalesReturnDocumentBindingPage root;
+		internal object LoadDataTemplate() => SalesReturnDocumentBindingItemTemplate.CreateContent();
+	}
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class SalesReturnDocumentBindingPage : BaseContentPage<SalesReturnDocumentBindingViewModel>
     {
         // item layout of a sales return document line

@@ -1,5 +1,4 @@
 using Xamarin.CommunityToolkit.Effects;
-using Alvevo.Arclight.Base.Core.Global;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using MvvmCross;
 using MvvmCross.Forms.Presenters.Attributes;

@@ -3,17 +3,13 @@ using ZXing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Alvevo.Arclight.Base.Core.Services;
-using Alvevo.Arclight.Base.Core.ViewServices;
 using Alvevo.Arclight.Base.Core;
 using Syncfusion.Licensing;
 using Alvevo.Arclight.Base.UI.Services;
-using Alvevo.SharedLibrary.Core.Services;
-using Alvevo.Arclight.Base.Core.UIStateInterface;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectCompositeComponentsPage : BaseContentPage<SelectCompositeComponentsViewModel>
     {
     }

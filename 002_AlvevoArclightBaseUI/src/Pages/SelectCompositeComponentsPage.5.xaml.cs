@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectCompositeComponentsPage : BaseContentPage<SelectCompositeComponentsViewModel>
     {
         /// <summary>

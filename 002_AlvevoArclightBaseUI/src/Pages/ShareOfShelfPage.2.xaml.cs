@@ -16,12 +16,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             SetValue(IsTopBarVisibleProperty, true);
-            SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
+            this.SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
             NavigationPage.SetHasNavigationBar(this, false);
 
-            var itemTemplateLoader = new ItemTemplateLoader { root = this };
+            var itemTemplateLoader = new ProductCheckItemTemplate { root = this };
             var shareOfShelfItemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[] { shareOfShelfItemTemplate, this };
             Resources.Add("shareOfShelfItemTemplate", shareOfShelfItemTemplate);

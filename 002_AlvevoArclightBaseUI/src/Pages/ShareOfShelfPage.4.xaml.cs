@@ -5,7 +5,6 @@ using Alvevo.Arclight.Base.UI.Views;
 using FFImageLoading.Forms;
 using Syncfusion.SfCalendar.XForms;
 using Syncfusion.SfNumericUpDown.XForms;
-using Syncfusion.SfSignaturePad.XForms;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
@@ -15,11 +14,13 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ShareOfShelfPage : BaseContentPage<ShareOfShelfViewModel>
     {
         private sealed partial class ProductCheckItemTemplate
         {
+            internal object[] parentValues;
+            internal ShareOfShelfPage root;
+
             /// <summary>
             /// Builds one product row in code: a header with SKU, name and image, then a two-column
             /// input row and a separator. Each call returns a new tree, so rows never share

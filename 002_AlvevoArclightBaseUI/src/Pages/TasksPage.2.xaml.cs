@@ -91,5 +91,23 @@ namespace Alvevo.Arclight.Base.UI.Pages
             bottomGrid.Children.Add(customerDetails);
             SetValue(BottomContentProperty, bottomGrid);
         }
+
+        private TasksPage This;
+
+        /// <summary>
+        /// Builds a row of the task list (the "TaskTemplate" resource) for one task: its name.
+        /// </summary>
+        private sealed class TaskTemplateLoader
+        {
+            internal object[] parentValues;
+            internal TasksPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var nameLabel = new Label { Style = (Style)Application.Current.Resources["LabelMain"] };
+                nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
+                return new StackLayout { Padding = new Thickness(16), Children = { nameLabel } };
+            }
+        }
     }
 }

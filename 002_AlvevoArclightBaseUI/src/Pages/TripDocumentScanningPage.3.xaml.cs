@@ -7,7 +7,6 @@ namespace Alvevo.Arclight.Base.UI.Pages
     /// <summary>
     /// Trip Documents Scanning Page
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TripDocumentScanningPage : BaseContentPage<TripDocumentScanningViewModel>
     {
     }

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TripDocumentScanningPage : BaseContentPage<TripDocumentScanningViewModel>
     {
     }

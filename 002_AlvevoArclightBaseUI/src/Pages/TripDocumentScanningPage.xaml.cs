@@ -1,15 +1,11 @@
 #nullable enable
 using System;
 using System.CodeDom.Compiler;
-using ReactiveUI;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Mobile;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Services;
-using Alvevo.SharedLibrary.NewUiModels;
-using Xamarin.CommunityToolkit.Extensions;
 using ZXing.Net.Mobile.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages
@@ -49,6 +45,18 @@ namespace Alvevo.Arclight.Base.UI.Pages
             base.OnAppearing();
             // Runs on every appearance, so the animation starts again after returning to the page.
             StartScannerLineAnimation();
+        }
+
+        /// <summary>
+        /// Moves the scanner line from the top to the bottom of the scanner view and snaps it back, pass after pass (as LoadScannerAnimation of TripDocumentScanningPage.2).
+        /// </summary>
+        async void StartScannerLineAnimation()
+        {
+            while (true)
+            {
+                await scannerLine.TranslateTo(0, scannerView.Height - scannerLine.Height, 1500, Easing.Linear);
+                await scannerLine.TranslateTo(0, 0, 0);
+            }
         }
     }
 }

@@ -1,8 +1,6 @@
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Resources.Translations;
 using MvvmCross.Forms.Presenters.Attributes;
-using SharedLibrary;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Forms;
@@ -21,16 +19,16 @@ namespace Alvevo.Arclight.Base.UI.Pages
         public UserRewardPage()
         {
             InitializeComponent();
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             HideBackButton = false;
             IsMenuButtonVisible = false;
-            SetBinding(IsMenuVisibleProperty, "IsMenuVisible");
+            this.SetBinding(IsMenuVisibleProperty, "IsMenuVisible");
             IsTopBarVisible = true;
             // The platform navigation bar is hidden; the title is shown by the TopBarContent grid
             // instead.
             NavigationPage.SetHasNavigationBar(this, false);
             
-            SetBinding(ShowMenuCommandProperty, "ShowMenuCommand");
+            this.SetBinding(ShowMenuCommandProperty, "ShowMenuCommand");
         }
 
         /// <summary>
@@ -80,7 +78,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 Spacing = 2
             };
             couponList.SetBinding(BindableLayout.ItemsSourceProperty, "FilteredCouponList");
-            BindableLayout.SetItemTemplate(couponList, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(couponList, new DataTemplate(CreateRedeemedCouponItemView));
 
             var scrollView = new ScrollView
             {

@@ -8,11 +8,9 @@ using Syncfusion.XForms.Buttons;
 
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;
-using Alvevo.Arclight.Base.UI.Pages.PageFooters;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class UserRewardPage:BaseContentPage<UserRewardViewModel>
     {
         /// <summary>

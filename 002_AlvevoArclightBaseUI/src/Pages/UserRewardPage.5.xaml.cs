@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Alvevo.Arclight.Base.Core.Constants;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using FFImageLoading.Forms;
 using MvvmCross.Forms.Presenters.Attributes;
@@ -10,8 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [SuppressMessage("ReSharper", "StringLiteralTypo")]
     [SuppressMessage("ReSharper", "IdentifierTypo")]
     [SuppressMessage("ReSharper", "CommentTypo")]

@@ -9,7 +9,6 @@ using Alvevo.Arclight.Base.Core.ViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreditApprovalView : ContentView
     {
         private async void rotating()

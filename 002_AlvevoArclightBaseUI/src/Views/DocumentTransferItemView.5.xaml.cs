@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentTransferItemView : ContentView
     {
         /// <summary>

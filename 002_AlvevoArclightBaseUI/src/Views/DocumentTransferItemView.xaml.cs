@@ -63,11 +63,6 @@ namespace Alvevo.Arclight.Base.UI.Views
 
         #endregion
 
-        public DocumentTransferItemView()
-        {
-            InitializeComponent();
-        }
-
         #region Properties
 
         public string CartLineItemQuantity

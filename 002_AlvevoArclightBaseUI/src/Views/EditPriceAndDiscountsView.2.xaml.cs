@@ -12,11 +12,6 @@ namespace Alvevo.Arclight.Base.UI.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditPriceAndDiscountsView : StackLayout
     {
-        public EditPriceAndDiscountsView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Looks the key up in this view's own resources first and falls back to the
         /// application-wide dictionary. The fallback uses the indexer, so a key missing from both

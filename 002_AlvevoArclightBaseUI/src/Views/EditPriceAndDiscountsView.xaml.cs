@@ -134,7 +134,7 @@ namespace Alvevo.Arclight.Base.UI.Views
             discountsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("DiscountItems", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(IDiscountItemViewModel))));
 
             var templateLoader = new DiscountItemTemplateLoader { root = this };
-            var discountItemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
+            var discountItemTemplate = new DataTemplate(LoadDiscountItemTemplate);
             templateLoader.parentValues = new object[] { discountItemTemplate, discountsLayout, this };
             BindableLayout.SetItemTemplate(discountsLayout, discountItemTemplate);
 

@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockCountVariableItemPopup : BaseContentView<VariableStockCountProductDetailsItemViewModel>
     {
-        public StockCountVariableItemPopup()
-        {
-            InitializeComponent ();
-        }
-
         /// <summary>
         /// Returns a new template on every read; each realized item calls CreateMediaAttachmentItem
         /// to build its own view tree.

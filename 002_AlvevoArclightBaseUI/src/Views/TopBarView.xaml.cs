@@ -108,6 +108,11 @@ namespace Alvevo.Arclight.Base.UI.Views
             set => this.backButton.Command = value;
         }
 
+        // The home screen's top bar binds BackButtonCommand (SupplierHomePageSegmentView), so it is also bindable.
+        public static readonly BindableProperty BackButtonCommandProperty =
+            BindableProperty.Create(nameof(BackButtonCommand), typeof(ICommand), typeof(TopBarView),
+                                    propertyChanged: (bindable, oldValue, newValue) => ((TopBarView)bindable).BackButtonCommand = (ICommand)newValue);
+
         public bool IsTopBarVisible
         {
             get { return (bool)GetValue(IsTopBarVisibleProperty); }
@@ -179,6 +184,24 @@ namespace Alvevo.Arclight.Base.UI.Views
             get { return (bool)GetValue(IsAnnouncementVisibleProperty); }
             set { SetValue(IsAnnouncementVisibleProperty, value); }
         }
+
+        // The page-icon settings the home screen's top bar is given (SupplierHomePageSegmentView); this bar draws no page icon.
+        public static readonly BindableProperty PageIconSvgPathProperty =
+            BindableProperty.Create(nameof(PageIconSvgPath), typeof(string), typeof(TopBarView));
+
+        public string PageIconSvgPath
+        {
+            get { return (string)GetValue(PageIconSvgPathProperty); }
+            set { SetValue(PageIconSvgPathProperty, value); }
+        }
+
+        public Color PageBackgroundColor { get; set; }
+
+        public Color PageIconBackgroundColor { get; set; }
+
+        public FontAttributes PageIconFontAttributes { get; set; }
+
+        public Color PageTitleColor { get; set; }
 
 
 

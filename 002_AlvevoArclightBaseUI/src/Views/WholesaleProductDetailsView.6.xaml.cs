@@ -3,14 +3,12 @@ using Alvevo.Arclight.Base.UI.Resources;
 
 using Syncfusion.XForms.Buttons;
 
-using Xamarin.CommunityToolkit.Extensions;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WholesaleProductDetailsView : BaseContentView<WholesaleProductDetailsItemViewModel>
     {
         private DataTemplate CreateLineItemCheckboxTemplate()

@@ -43,6 +43,7 @@ namespace Alvevo.Arclight.Base.Droid
             DependencyService.Register<IGpsDependencyService, GpsDependencyService>();
             DependencyService.Register<IDownloadPath, DownloadPath>();
             DependencyService.Register<IExport, Export>();
+            DependencyService.Register<Core.MOLPayExtension, MOLPayExtensionService>();
         }
 
         private static void RegisterIfMissing<TInterface, TImplementation>()

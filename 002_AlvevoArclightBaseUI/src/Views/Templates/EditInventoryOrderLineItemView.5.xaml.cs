@@ -1,6 +1,5 @@
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Alvevo.Arclight.Base.UI.Helpers.Essentials;
 
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
@@ -11,15 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/Templates/EditInventoryOrderLineItemView.xaml")]
     public partial class EditInventoryOrderLineItemView : ContentView
     {
-		public EditInventoryOrderLineItemView ()
-		{
-			InitializeComponent ();
-		}
-
 		private DataTemplate CreateUomButtonTemplate ()
 		{
 			return new DataTemplate (() =>

@@ -19,5 +19,11 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
             // expandableExpander stay null until this returns.
             InitializeComponent();
         }
+
+        // A warehouse row is picked with its check box; the row itself does not stay selected.
+        private void ClassApprovedItemListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            ((ListView)sender).SelectedItem = null;
+        }
     }
 }

@@ -6,7 +6,6 @@ using Alvevo.Arclight.Base.Core;
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/Catalogs/Templates/GalleryTemplates/SalesReturnGalleryItemTemplate.xaml")]
     public partial class SalesReturnGalleryItemTemplate : ContentView
     {
         /// <summary>

@@ -7,6 +7,7 @@ using Alvevo.Arclight.Base.UI.Views;
 using FFImageLoading.Forms;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
+using Syncfusion.XForms.TabView;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
 {
@@ -341,6 +342,22 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
             cardGrid.Children.Add(orderGrid);
             frame.Content = cardGrid;
             Content = frame;
+        }
+
+        // Loaders of the "tabbedTemplate" and "productInfoTemplate" control templates: a tab holding the
+        // product info, and the product info view following this card's item.
+        private object LoadTabbedTemplate()
+        {
+            var tabView = new SfTabView { VerticalOptions = LayoutOptions.FillAndExpand };
+            tabView.Items.Add(new SfTabItem { Content = new ContentView { ControlTemplate = (ControlTemplate)Resources["productInfoTemplate"] } });
+            return tabView;
+        }
+
+        private object LoadProductInfoTemplate()
+        {
+            var productInfoView = new ContentView { Content = (View)Resources["productInfo"] };
+            productInfoView.SetBinding(BindingContextProperty, new Binding("BindingContext", source: this));
+            return productInfoView;
         }
     }
 }

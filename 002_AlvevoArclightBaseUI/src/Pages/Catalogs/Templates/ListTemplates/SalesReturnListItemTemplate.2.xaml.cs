@@ -4,12 +4,7 @@ using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Alvevo.Arclight.Base.Core.ApiModels;
-using Alvevo.Arclight.Base.Core.ApiModels.DatabaseActionRequestModels;
-using Alvevo.Arclight.Base.Core.Converters;
 using Alvevo.Arclight.Base.Core.ExtensionMethods;
-using Alvevo.Arclight.Base.Core.DAL;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
@@ -22,6 +17,12 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
             // Subscribed after building the view tree, so the handler only runs once the controls
             // exist.
             this.BindingContextChanged += SalesReturnListItemTemplate_BindingContextChanged;
+        }
+
+        private void SalesReturnListItemTemplate_BindingContextChanged(object sender, EventArgs e)
+        {
+            // A reused row shows other lines for its new item (the hide triggers), so it is measured again.
+            InvalidateMeasure();
         }
 
         private void InitializeComponent()

@@ -1,7 +1,8 @@
-using Alvevo.Callalor.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class OrderPageDirect
     {

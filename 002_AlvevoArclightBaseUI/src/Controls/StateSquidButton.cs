@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Alvevo.Arclight.Base.UI.Controls
+{
+    /// <summary>
+    /// The home screen's catalog buttons (SupplierHomePageSegmentView): a plain button.
+    /// </summary>
+    public class StateSquidButton : Button
+    {
+    }
+}
