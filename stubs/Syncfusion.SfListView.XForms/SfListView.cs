@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion.ListView.XForms.SfListView (Syncfusion.SfListView.XForms, paid, not served here):
-// a ContentView that lays out one view per DataSource display item (group headers from GroupHeaderTemplate,
+// a Grid (one cell, so the Grid spacing properties its callers set apply) that lays out one view per DataSource display item (group headers from GroupHeaderTemplate,
 // items from ItemTemplate or SelectedItemTemplate) with header, footer, empty view and load-more view, inside
 // a ScrollView. A tap on an item raises ItemTapped, runs TapCommand and selects it as SelectionMode says;
 // scrolling to the end runs LoadMoreCommand when LoadMoreOption is Auto/AutoOnScroll.
@@ -15,7 +15,7 @@ using GroupResult = Syncfusion.DataSource.Extensions.GroupResult;
 
 namespace Syncfusion.ListView.XForms
 {
-	public class SfListView : ContentView
+	public class SfListView : Grid
 	{
 		readonly ScrollView scrollView = new ScrollView();
 		readonly StackLayout outer = new StackLayout { Spacing = 0 };
@@ -182,7 +182,7 @@ namespace Syncfusion.ListView.XForms
 			VisualContainer = new VisualContainer(this);
 			scrollView.Content = outer;
 			scrollView.Scrolled += OnScrolled;
-			Content = scrollView;
+			Children.Add(scrollView);
 		}
 
 		internal VisualContainer VisualContainer { get; }

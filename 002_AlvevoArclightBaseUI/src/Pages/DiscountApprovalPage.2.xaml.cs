@@ -61,7 +61,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 			listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("Items"));
 			listView.ItemTemplate = (DataTemplate)FindResource("DiscountItemTemplate");
 			listView.LoadMoreOption = LoadMoreOption.AutoOnScroll;
-			listView.SetValue(Grid.RowProperty, 0);
+			listView.SetValue(Grid.RowSpacingProperty, 0d);
 			listView.SelectionBackgroundColor = Color.Transparent;
 			listView.VerticalOptions = LayoutOptions.StartAndExpand;
 			contentGrid.Children.Add(listView);
