@@ -118,6 +118,8 @@ namespace Alvevo.Tests.Jobs
             }
             finally
             {
+                // the company list would sign out of the company again each time it reappears
+                forms.Application.MainPage = new ContentPage();
                 forms.SignInToCompany();
             }
         }

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.ViewModels.Results;
+using Alvevo.Arclight.Base.UI.Pages;
+using Alvevo.Tests.UI;
+using MvvmCross;
+using MvvmCross.Navigation;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Alvevo.Tests.Jobs
+{
+    [Collection("Forms")]
+    public class BatchJobTests
+    {
+        readonly FormsFixture forms;
+
+        public BatchJobTests(FormsFixture forms)
+        {
+            this.forms = forms;
+        }
+
+        /// <summary>
+        /// Job 10: the cart opens the batch page for a product; typed batches are added (the same number adds to
+        /// its row, a blank number is refused), and Confirm hands the batches back to the cart.
+        /// </summary>
+        [Fact]
+        public async Task TypedBatchesAreMergedByNumberAndHandedBackOnConfirm()
+        {
+            var cart = new ContentPage();
+            forms.Application.MainPage = new NavigationPage(cart);
+            var product = new BatchesSerialNumberProductItemViewModel { ProductName = "Rice", Batches = new List<BatchItem> { new BatchItem { BatchNumber = "A1", Count = 1 } } };
+
+            var closed = Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<NewBatchViewModel, NewBatchParameter, NewBatchesResult>(new NewBatchParameter { Product = product });
+            var page = Assert.IsType<NewBatchPage>(Shown());
+            var batches = page.ViewModel;
+            foreach (var (number, quantity) in new[] { ("A1", 2m), ("B2", 3m), (" ", 5m) })
+            {
+                batches.AddedBatch = number;
+                batches.AddedBatchQuantity = quantity;
+                batches.AddBatchCommand.Execute(null);
+            }
+            batches.ConfimBatchSelectionCommand.Execute(null);
+            var result = await closed.WaitAsync(System.TimeSpan.FromSeconds(10));
+
+            Assert.Equal(new[] { ("A1", 3m), ("B2", 3m) }, result.BatchesItems.Select(b => (b.BatchNumber, b.Count)));
+            Assert.Equal(6m, batches.TotalItemsCount);
+            Assert.Same(cart, Shown());
+        }
+
+        Page Shown()
+        {
+            var main = forms.Application.MainPage;
+            var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
+            return top is NavigationPage navigation ? navigation.CurrentPage : top;
+        }
+    }
+}
