@@ -3,11 +3,11 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Elements;
 using MvvmCross.Forms.Presenters.Attributes;
+using Xamarin.Forms;
 
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class CartPage : BaseContentPage<CartViewModel>
     {
         /// <summary>

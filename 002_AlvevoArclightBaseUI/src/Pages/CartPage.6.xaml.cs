@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using MvvmCross.Forms.Presenters.Attributes;
@@ -11,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CartPage : BaseContentPage<CartViewModel>
     {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages {
     using Alvevo.Arclight.Base.Core.ItemViewModels;
     using Alvevo.Arclight.Base.Core.ViewModels;
-    using Alvevo.Arclight.Base.Core.Extensions;
     using Alvevo.Arclight.Base.UI.Elements;
     using Alvevo.Arclight.Base.UI.Views.Controls;
     using Alvevo.Arclight.Base.UI.Views.Templates;
@@ -24,8 +23,6 @@ namespace Alvevo.Arclight.Base.UI.Pages {
     using Xamarin.Forms.Xaml;
 
     
-    [MvxContentPagePresentation(WrapInNavigationPage = true)]
-    [XamlFilePath("Pages/CartPage.xaml")]
     public partial class CartPage : BaseContentPage<CartViewModel> {
 
         // Row template for an OrderDiscountItemViewModel.

@@ -36,26 +36,5 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 return layout;
             });
         }
-
-        /// <summary>
-        /// Looks up the key on the page first, then in the application resources, so a page-level
-        /// style overrides an app-wide one with the same key.
-        /// </summary>
-        private Style FindStaticStyle(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                // A resource under this key that is not a Style yields null here instead of
-                // falling through to the application lookup.
-                return value as Style;
-            }
-
-            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-            {
-                return value as Style;
-            }
-
-            return null;
-        }
     }
 }

@@ -15,6 +15,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class OrderLineItemsApprovalPage : BaseContentPage<OrderLineItemsApprovalViewModel>
     {
+        private OrderLineItemsApprovalPage This;
+        private Entry SearchEntry;
+
         /// <summary>
         /// Builds the page in code; resources, the search entry and bindings must exist before the
         /// controls that look them up, so "OrderItemTemplate" is added before the list view reads
@@ -38,12 +41,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
             }
             This = this;
 
-            SetBinding(TitleProperty, "Title");
-            SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
+            this.SetBinding(TitleProperty, "Title");
+            this.SetBinding(IsPopupVisibleProperty, "IsPopupVisible");
             SetValue(IsTopBarVisibleProperty, true);
             NavigationPage.SetHasNavigationBar(this, false);
 
-            Resources.Add("OrderItemTemplate", new DataTemplate(LoadOrderItemTemplate));
+            Resources.Add("OrderItemTemplate", new DataTemplate(LoadLineItemTemplate));
 
             // Top bar
             var topBar = new Grid

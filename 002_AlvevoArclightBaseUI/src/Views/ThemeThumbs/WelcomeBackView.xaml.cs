@@ -10,10 +10,10 @@ namespace Alvevo.Arclight.Base.UI.Views.ThemeThumbs
     {
         /// <summary>
         /// Its callback runs only when the value actually changes, so leaving or setting
-        /// AppType.Others keeps the default and never runs it, and WelcomeText stays blank.
+        /// AppType.Unknown keeps the default and never runs it, and WelcomeText stays blank.
         /// </summary>
         public static readonly BindableProperty AppTypeValueProperty =
-            BindableProperty.Create(nameof(AppTypeValue), typeof(AppType), typeof(WelcomeBackView), AppType.Others, BindingMode.OneWay,
+            BindableProperty.Create(nameof(AppTypeValue), typeof(AppType), typeof(WelcomeBackView), AppType.Unknown, BindingMode.OneWay,
                 propertyChanged: (bindable, oldValue, newValue) => { ConfigureBasedOnAppType(bindable, (AppType)newValue); });
         public static readonly BindableProperty HiUsernameTextProperty =
             BindableProperty.Create(propertyName: nameof(HiUsernameText), returnType: typeof(string), declaringType: typeof(WelcomeBackView),
@@ -44,28 +44,22 @@ namespace Alvevo.Arclight.Base.UI.Views.ThemeThumbs
             var welcomeText = string.Empty;
             switch (appTypeValue)
             {
-                case AppType.BoREP:
+                case AppType.Rep:
                     {
                         welcomeText = string.Format(AppResource.WelcomeBackToTextFormat, AppResource.BoRepApplicationName);
                         thisView.RepWelcomeBackImage.IsVisible = true;
                         break;
                     }
-                case AppType.BoDIRECT:
+                case AppType.Direct:
                     {
                         welcomeText = string.Format(AppResource.WelcomeBackToTextFormat, AppResource.BoDirectApplicationName);
                         thisView.DirectWelcomeBackImage.IsVisible = true;
                         break;
                     }
-                case AppType.BoINVENTORY:
+                case AppType.Inventory:
                     {
                         welcomeText = string.Format(AppResource.WelcomeBackToTextFormat, AppResource.BoInventoryApplicationName);
                         thisView.InventoryWelcomeBackImage.IsVisible = true;
-                        break;
-                    }
-                // This edition gets the same generic line and no picture as any unlisted edition.
-                case AppType.MobilizerFieldSalesPhone:
-                    {
-                        welcomeText = AppResource.WelcomeBackText;
                         break;
                     }
                 default:

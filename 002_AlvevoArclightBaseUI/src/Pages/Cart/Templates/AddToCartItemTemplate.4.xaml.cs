@@ -9,7 +9,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
         {
             // The delegate runs once per realized item, so each list cell gets its own StackLayout
             // and labels; returning shared instances would attach one view to several parents.
-            return new DataTemplate(typeof(UomConversionItem), () =>
+            return new DataTemplate(() =>
             {
                 var layout = new StackLayout();
                 // Binding "." keeps the cell's context set to the UomConversionItem itself.

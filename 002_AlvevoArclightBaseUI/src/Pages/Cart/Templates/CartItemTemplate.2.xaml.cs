@@ -14,6 +14,8 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates {
 
         private sealed partial class sg
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate() {
                 var root = new StackLayout { Padding = new Thickness(0, 0, 0, 10), Spacing = 0 };
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
 {
-    [XamlFilePath("Pages/Cart/Templates/SubmissionCartItemTemplate.xaml")]
     public partial class SubmissionCartItemTemplate : ContentView
     {
         /// <summary>

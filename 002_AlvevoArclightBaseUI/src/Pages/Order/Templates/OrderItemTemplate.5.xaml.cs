@@ -15,7 +15,6 @@ using FFImageLoading.Svg.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages.Order.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderItemTemplate : ContentView
     {
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 
 using System.Threading.Tasks;
 
-using Alvevo.Callalor.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
 
 using MvvmCross.Forms.Presenters.Attributes;
 
@@ -11,7 +11,7 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     [MvxContentPagePresentation(WrapInNavigationPage = true)]
     public partial class CartPage : BaseContentPage<CartViewModel>
