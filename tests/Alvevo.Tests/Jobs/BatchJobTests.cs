@@ -37,7 +37,7 @@ namespace Alvevo.Tests.Jobs
             var product = new BatchesSerialNumberProductItemViewModel { ProductName = "Rice", Batches = new List<BatchItem> { new BatchItem { BatchNumber = "A1", Count = 1 } } };
 
             var closed = Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<NewBatchViewModel, NewBatchParameter, NewBatchesResult>(new NewBatchParameter { Product = product });
-            var page = Assert.IsType<NewBatchPage>(Shown());
+            var page = Assert.IsType<NewBatchPage>(forms.ShownPage);
             var batches = page.ViewModel;
             foreach (var (number, quantity) in new[] { ("A1", 2m), ("B2", 3m), (" ", 5m) })
             {
@@ -50,14 +50,7 @@ namespace Alvevo.Tests.Jobs
 
             Assert.Equal(new[] { ("A1", 3m), ("B2", 3m) }, result.BatchesItems.Select(b => (b.BatchNumber, b.Count)));
             Assert.Equal(6m, batches.TotalItemsCount);
-            Assert.Same(cart, Shown());
-        }
-
-        Page Shown()
-        {
-            var main = forms.Application.MainPage;
-            var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
-            return top is NavigationPage navigation ? navigation.CurrentPage : top;
+            Assert.Same(cart, forms.ShownPage);
         }
     }
 }

@@ -13,6 +13,7 @@ using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static Alvevo.Tests.UI.FormsFixture;
 
 namespace Alvevo.Tests.Jobs
 {
@@ -29,9 +30,6 @@ namespace Alvevo.Tests.Jobs
         {
             this.forms = forms;
         }
-
-        static T Load<T>() where T : IMvxViewModel
-            => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null);
 
         /// <summary>Shows a page as the host would if the app has none, then answers every alert with its OK (others cancel).</summary>
         async Task<List<DialogRequest>> WithUserSayingYesAsync(Func<Task> act)
@@ -113,8 +111,7 @@ namespace Alvevo.Tests.Jobs
                 Assert.Single(asked, d => d.Kind == DialogKind.Alert && d.Message == AppResource.ClearCacheConfirmationMessage);
                 Assert.Empty(notifications.GetAllNotifications());
                 Assert.False(session.IsOfflineMode);
-                var shown = forms.Application.MainPage is NavigationPage navigation ? navigation.CurrentPage : forms.Application.MainPage;
-                Assert.IsType<SuppliersViewModel>(shown.BindingContext);
+                Assert.IsType<SuppliersViewModel>(forms.ShownPage.BindingContext);
             }
             finally
             {

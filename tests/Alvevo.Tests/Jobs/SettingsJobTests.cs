@@ -9,6 +9,7 @@ using MvvmCross;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials.Interfaces;
 using Xunit;
+using static Alvevo.Tests.UI.FormsFixture;
 
 namespace Alvevo.Tests.Jobs
 {
@@ -22,9 +23,6 @@ namespace Alvevo.Tests.Jobs
         public SettingsJobTests(FormsFixture forms)
         {
         }
-
-        static T Load<T>() where T : IMvxViewModel
-            => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null);
 
         /// <summary>Job 24: picking a language in the list stores its culture and switches the app culture.</summary>
         [Fact]

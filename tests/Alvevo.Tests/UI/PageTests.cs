@@ -47,6 +47,21 @@ namespace Alvevo.Tests.UI
 
         public Application Application { get; }
 
+        /// <summary>The page the user sees: the top modal page, else the main page, inside its navigation page.</summary>
+        public Page ShownPage
+        {
+            get
+            {
+                var main = Application.MainPage;
+                var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
+                return top is NavigationPage navigation ? navigation.CurrentPage : top;
+            }
+        }
+
+        /// <summary>Loads a view model as navigation loads it, without a parameter.</summary>
+        public static T Load<T>() where T : IMvxViewModel
+            => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null);
+
         /// <summary>Sets the signed-in user and the current company with its cached settings (again after a test clears them).</summary>
         public void SignInToCompany()
         {
