@@ -1,0 +1,248 @@
+// Stands in for the supplier site's document endpoints (WooCommerce + the BO cached-API plugin):
+// the V4 cached /orders list with its query forms (gzip-compressed when to_compress=true, as the app's
+// GzipService unpacks it), the V3 single order, order update and order notes. Answers from the site's
+// "orders" and "order_notes" collections.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace BackendServer.Routes
+{
+    public class DocumentRoutes : IRoutes
+    {
+        const string V4 = "/wp-json/wc/v1/bo";
+        const string V3 = "/wc-api/v3";
+
+        public void Map(WebApplication app)
+        {
+            app.MapGet(V4 + "/orders", ListOrders);
+            app.MapGet(V3 + "/orders/{id:int}", GetOrder);
+            app.MapPost(V3 + "/orders/{id:int}", UpdateOrder);
+            app.MapGet(V3 + "/orders/{id:int}/notes", ListNotes);
+        }
+
+        /// <summary>GET /bo/orders: the filters the app's IWpRestApiCachedApiV4 sends, newest first, paged.</summary>
+        static async Task ListOrders(HttpContext context)
+        {
+            var site = Site.For(context);
+            if (!await Auth.Check(context, site))
+                return;
+            var query = context.Request.Query;
+            List<JObject> orders;
+            lock (site.Sync)
+                orders = site.Table("orders").Where(order => Matches(order, query)).Select(o => (JObject)o.DeepClone()).ToList();
+            orders = orders.OrderByDescending(o => Date(o["created_at"]) ?? DateTime.MinValue).ThenByDescending(o => (int?)o["id"] ?? 0).ToList();
+
+            var limit = int.TryParse(query["limit"], out var l) ? l : 10;
+            var page = int.TryParse(query["page"], out var p) && p > 0 ? p : 1;
+            if (limit >= 0)
+                orders = orders.Skip((page - 1) * limit).Take(limit).ToList();
+
+            var body = Encoding.UTF8.GetBytes(new JObject { ["orders"] = new JArray(orders) }.ToString(Formatting.None));
+            if (string.Equals(query["to_compress"], "true", StringComparison.OrdinalIgnoreCase))
+            {
+                // raw gzip bytes, no Content-Encoding: the app reads the stream and unzips it itself
+                using var zipped = new MemoryStream();
+                using (var gzip = new GZipStream(zipped, CompressionLevel.Optimal, leaveOpen: true))
+                    gzip.Write(body, 0, body.Length);
+                body = zipped.ToArray();
+                context.Response.ContentType = "application/octet-stream";
+            }
+            else
+            {
+                context.Response.ContentType = "application/json";
+            }
+            await context.Response.Body.WriteAsync(body);
+        }
+
+        static bool Matches(JObject order, IQueryCollection query)
+        {
+            foreach (var (key, values) in query)
+            {
+                var value = values.ToString();
+                switch (key)
+                {
+                    case "customer_id":
+                        if (CustomerId(order) != value) return false;
+                        break;
+                    case "rep_id":
+                        if (!IsOfRepresentative(order, value)) return false;
+                        break;
+                    case "status":
+                        var statuses = values.SelectMany(v => v.Split(',')).Where(v => v.Length > 0).ToList();
+                        if (statuses.Count > 0 && !statuses.Contains((string)order["status"])) return false;
+                        break;
+                    case "type":
+                        if (!string.IsNullOrEmpty(value) && (string)order["document_type"] != value) return false;
+                        break;
+                    case "id":
+                        var ids = values.SelectMany(v => v.Split(',')).Where(v => v.Length > 0).ToList();
+                        if (ids.Count > 0 && !ids.Contains((string)order["id"])) return false;
+                        break;
+                    case "number":
+                        if (!string.IsNullOrEmpty(value) && !HasDocumentNumber(order, value)) return false;
+                        break;
+                    case "created_at_min":
+                        if (Date(value) is DateTime min && !(Date(order["created_at"]) >= min)) return false;
+                        break;
+                    case "created_at_max":
+                        if (Date(value) is DateTime max && !(Date(order["created_at"]) < max)) return false;
+                        break;
+                    case "updated_at_min":
+                        if (Date(value) is DateTime updated && !((Date(order["updated_at"]) ?? Date(order["created_at"])) >= updated)) return false;
+                        break;
+                    default:
+                        if (key.StartsWith("custom_fields[") && !MatchesCustomField(order, key, values)) return false;
+                        break;
+                }
+            }
+            return true;
+        }
+
+        static string CustomerId(JObject order) => (string)order["customer_id"] ?? (string)order["customer"]?["id"];
+
+        /// <summary>A representative's orders: those made by or for the user, or of a customer the user represents.</summary>
+        static bool IsOfRepresentative(JObject order, string repId)
+            => CustomerId(order) == repId || (string)order["rep_id"] == repId || (string)order["created_by"] == repId
+               || (string)order["customer"]?["rep_id"] == repId;
+
+        static bool HasDocumentNumber(JObject order, string number)
+            => string.Equals((string)order["document_number"], number, StringComparison.OrdinalIgnoreCase)
+               || (order["custom_fields"] as JObject)?.Properties().Any(f => string.Equals((string)f.Value, number, StringComparison.OrdinalIgnoreCase)) == true;
+
+        /// <summary>custom_fields[Name][type][op]=value with op in, contains, &gt;, &lt;, = (a missing field fails).</summary>
+        static bool MatchesCustomField(JObject order, string key, Microsoft.Extensions.Primitives.StringValues values)
+        {
+            var parts = key.Split('[', ']').Where(s => s.Length > 0).ToArray();
+            if (parts.Length < 4)
+                return true;
+            var (name, type, op) = (parts[1], parts[2], parts[3]);
+            var field = (string)order["custom_fields"]?[name];
+            if (field == null)
+                return false;
+            if (type == "float")
+            {
+                var have = decimal.TryParse(field, NumberStyles.Any, CultureInfo.InvariantCulture, out var h) ? h : 0;
+                var want = decimal.TryParse(values.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var w) ? w : 0;
+                return op switch { ">" => have > want, "<" => have < want, ">=" => have >= want, "<=" => have <= want, _ => have == want };
+            }
+            return op switch
+            {
+                "in" => values.SelectMany(v => v.Split(',')).Contains(field),
+                "contains" => field.Contains(values.ToString(), StringComparison.OrdinalIgnoreCase),
+                _ => field == values.ToString(),
+            };
+        }
+
+        static DateTime? Date(JToken token)
+        {
+            if (token == null || token.Type == JTokenType.Null)
+                return null;
+            if (token.Type == JTokenType.Date)
+                return ((DateTime)token).ToUniversalTime();
+            return Date((string)token);
+        }
+
+        static DateTime? Date(string text)
+            => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date) ? date : (DateTime?)null;
+
+        /// <summary>GET /wc-api/v3/orders/{id}: { "order": {...} }.</summary>
+        static async Task GetOrder(HttpContext context, int id)
+        {
+            var site = Site.For(context);
+            if (!await Auth.Check(context, site))
+                return;
+            JObject order;
+            lock (site.Sync)
+                order = (JObject)site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id)?.DeepClone();
+            if (order == null)
+            {
+                await NotFound(context, "Invalid order ID");
+                return;
+            }
+            await Json(context, new JObject { ["order"] = order });
+        }
+
+        /// <summary>
+        /// POST /wc-api/v3/orders/{id} ({ "order": {...} }): the fields sent replace the stored ones (line items
+        /// are replaced whole, as the app sends them with their partial details and untransferred quantities);
+        /// a status change and a customer note are recorded as order notes, as WooCommerce does.
+        /// </summary>
+        static async Task UpdateOrder(HttpContext context, int id)
+        {
+            var site = Site.For(context);
+            if (!await Auth.Check(context, site))
+                return;
+            using var reader = new StreamReader(context.Request.Body);
+            var sent = JObject.Parse(await reader.ReadToEndAsync())["order"] as JObject ?? new JObject();
+            JObject updated;
+            lock (site.Sync)
+            {
+                var order = site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id);
+                if (order != null)
+                {
+                    var oldStatus = (string)order["status"];
+                    foreach (var field in sent.Properties().Where(f => f.Name != "id"))
+                        order[field.Name] = field.Value.DeepClone();
+                    order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    var newStatus = (string)order["status"];
+                    if (newStatus != oldStatus)
+                        AddNote(site, id, $"Order status changed from {oldStatus} to {newStatus}.", false);
+                    if (!string.IsNullOrEmpty((string)sent["note"]))
+                        AddNote(site, id, (string)sent["note"], true);
+                }
+                updated = (JObject)order?.DeepClone();
+            }
+            if (updated == null)
+            {
+                await NotFound(context, "Invalid order ID");
+                return;
+            }
+            await Json(context, new JObject { ["order"] = updated });
+        }
+
+        static void AddNote(Site site, int orderId, string text, bool customerNote)
+            => site.Table("order_notes").Add(new JObject
+            {
+                ["id"] = site.NextId("order_notes"),
+                ["order_id"] = orderId,
+                ["created_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                ["note"] = text,
+                ["customer_note"] = customerNote,
+            });
+
+        /// <summary>GET /wc-api/v3/orders/{id}/notes: { "order_notes": [...] }, newest first.</summary>
+        static async Task ListNotes(HttpContext context, int id)
+        {
+            var site = Site.For(context);
+            if (!await Auth.Check(context, site))
+                return;
+            List<JObject> notes;
+            lock (site.Sync)
+                notes = site.Table("order_notes").Where(n => (int?)n["order_id"] == id).Select(n => (JObject)n.DeepClone()).ToList();
+            notes = notes.OrderByDescending(n => Date(n["created_at"]) ?? DateTime.MinValue).ToList();
+            await Json(context, new JObject { ["order_notes"] = new JArray(notes) });
+        }
+
+        static async Task Json(HttpContext context, JToken body)
+        {
+            context.Response.ContentType = "application/json";
+            await context.Response.WriteAsync(body.ToString(Formatting.None));
+        }
+
+        static async Task NotFound(HttpContext context, string message)
+        {
+            context.Response.StatusCode = 404;
+            await Json(context, new JObject { ["errors"] = new JArray(new JObject { ["code"] = "woocommerce_api_invalid_order_id", ["message"] = message }) });
+        }
+    }
+}
