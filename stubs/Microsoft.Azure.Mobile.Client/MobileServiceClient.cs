@@ -1,8 +1,7 @@
 // Stand-in for Microsoft.WindowsAzure.MobileServices.MobileServiceClient (Azure Mobile Apps client, not served
 // here): custom API calls and online table reads go over HTTP to the client's base address, the signed-in user
 // is whatever the app sets (sign-in itself is a plain stand-in), and sync tables live in the local store given
-// to SyncContext. The setting ALVEVO_MOBILE_BACKEND_URL (environment), when set, replaces the base address the
-// app names, so runs reach a backend on this machine.
+// to SyncContext. Runs reach the backend stand-in on this machine through the proxy settings (HTTPS_PROXY).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +15,6 @@ namespace Microsoft.WindowsAzure.MobileServices
 {
     public class MobileServiceClient : IDisposable
     {
-        /// <summary>Environment setting that replaces the base address given to the constructor.</summary>
-        public const string BackendUrlSetting = "ALVEVO_MOBILE_BACKEND_URL";
-
         private static readonly Lazy<string> ProcessInstallationId = new Lazy<string>(() => Guid.NewGuid().ToString());
 
         private readonly HttpClient _httpClient;
@@ -26,13 +22,11 @@ namespace Microsoft.WindowsAzure.MobileServices
 
         public MobileServiceClient(string mobileAppUri, params HttpMessageHandler[] handlers)
         {
-            var overrideUri = Environment.GetEnvironmentVariable(BackendUrlSetting);
-            var baseUri = string.IsNullOrWhiteSpace(overrideUri) ? mobileAppUri : overrideUri;
-            if (string.IsNullOrWhiteSpace(baseUri))
+            if (string.IsNullOrWhiteSpace(mobileAppUri))
             {
                 throw new ArgumentNullException(nameof(mobileAppUri));
             }
-            MobileAppUri = new Uri(baseUri.TrimEnd('/') + "/", UriKind.Absolute);
+            MobileAppUri = new Uri(mobileAppUri.TrimEnd('/') + "/", UriKind.Absolute);
             _httpClient = new HttpClient(CreatePipeline(handlers));
             _syncContext = new MobileServiceSyncContext();
         }

@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace Alvevo.Tests.Jobs
+{
+    /// <summary>
+    /// A run of the app as a user makes it: the backend stand-in server (stubs/BackendServer, built beside the
+    /// tests) on free ports and the launcher process (Launcher.dll, as the start test runs it) on a fresh data
+    /// folder, reaching the server through its proxy and trusting its certificate. Lines are sent one at a
+    /// time; WaitFor reads the launcher's output from where the last wait stopped. Disposing ends both.
+    /// </summary>
+    public sealed class AppRun : IDisposable
+    {
+        public static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(90);
+
+        readonly Process server;
+        readonly StringBuilder serverOutput = new StringBuilder();
+        readonly StringBuilder output = new StringBuilder();
+        readonly object gate = new object();
+        readonly int proxyPort;
+        readonly int adminPort;
+        readonly string certificate;
+        Process launcher;
+        int cursor;
+
+        AppRun(string serverArgs)
+        {
+            Folder = Path.Combine(TestEnvironment.Root, "run-" + Guid.NewGuid().ToString("N"));
+            DataDir = Path.Combine(Folder, "data");
+            Directory.CreateDirectory(DataDir);
+            var dll = ServerPath();
+            var start = new ProcessStartInfo("dotnet", $"\"{dll}\" --cert \"{Path.Combine(Folder, "backend.pem")}\" {serverArgs}")
+            {
+                WorkingDirectory = Path.GetDirectoryName(dll),
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            server = Start(start, serverOutput);
+            var ready = WaitIn(serverOutput, new Regex(@"\[server\] ready proxy=(\d+) admin=(\d+) cert=(.+)"), TimeSpan.FromSeconds(60), () => server.HasExited)
+                ?? throw new InvalidOperationException("The server did not get ready:\n" + ServerOutput);
+            proxyPort = int.Parse(ready.Groups[1].Value);
+            adminPort = int.Parse(ready.Groups[2].Value);
+            certificate = ready.Groups[3].Value.Trim();
+        }
+
+        /// <summary>The run's folder; the app's data is in DataDir under it.</summary>
+        public string Folder { get; }
+
+        public string DataDir { get; }
+
+        /// <summary>What the launcher printed so far (all launches).</summary>
+        public string Output
+        {
+            get { lock (gate) return output.ToString(); }
+        }
+
+        /// <summary>What the server printed so far (emailed codes, "no route" lines).</summary>
+        public string ServerOutput
+        {
+            get { lock (gate) return serverOutput.ToString(); }
+        }
+
+        /// <summary>Starts the server, then the app. serverArgs go to the server (e.g. "--data folder" for more seed files).</summary>
+        public static AppRun Start(string serverArgs = "", double seconds = 600)
+        {
+            var run = new AppRun(serverArgs);
+            try
+            {
+                run.Launch(seconds);
+            }
+            catch
+            {
+                run.Dispose();
+                throw;
+            }
+            return run;
+        }
+
+        /// <summary>Ends the app (its input closed, then killed if it stays) and starts it again on the same data and server.</summary>
+        public void Relaunch(double seconds = 600)
+        {
+            Close();
+            Launch(seconds);
+        }
+
+        /// <summary>Sends one input line to the launcher; with waitFor, then waits for that text.</summary>
+        public string Send(string line, string waitFor = null, TimeSpan? timeout = null)
+        {
+            launcher.StandardInput.WriteLine(line);
+            launcher.StandardInput.Flush();
+            return waitFor == null ? null : WaitFor(waitFor, timeout);
+        }
+
+        /// <summary>
+        /// Waits until the launcher prints a line containing text after the last line waited for, and returns
+        /// that line; fails with the output when the time runs out or the launcher ends first.
+        /// </summary>
+        public string WaitFor(string text, TimeSpan? timeout = null)
+        {
+            var match = WaitIn(output, new Regex(Regex.Escape(text) + ".*"), timeout ?? DefaultTimeout, () => launcher.HasExited, fromCursor: true);
+            if (match == null)
+                throw new TimeoutException($"'{text}' was not shown.\n--- app ---\n{Output}\n--- server ---\n{ServerOutput}");
+            return match.Value;
+        }
+
+        /// <summary>The code the server last emailed to the address (waits for it).</summary>
+        public string Code(string address, TimeSpan? timeout = null)
+        {
+            var pattern = new Regex(@"\[email\] " + Regex.Escape(address) + @" code: (\d+)");
+            var end = DateTime.UtcNow + (timeout ?? DefaultTimeout);
+            while (DateTime.UtcNow < end)
+            {
+                var last = pattern.Matches(ServerOutput).LastOrDefault();
+                if (last != null)
+                    return last.Groups[1].Value;
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException($"No code was emailed to {address}.\n--- server ---\n{ServerOutput}");
+        }
+
+        /// <summary>A collection of the server's state: host is a site's host name or mobile-backend.example.</summary>
+        public JArray State(string host, string collection)
+        {
+            using var client = new HttpClient();
+            var body = client.GetStringAsync($"http://127.0.0.1:{adminPort}/_state/{host}/{collection}").GetAwaiter().GetResult();
+            return JArray.Parse(body);
+        }
+
+        public void Dispose()
+        {
+            Kill(launcher);
+            Kill(server);
+        }
+
+        void Launch(double seconds)
+        {
+            var start = new ProcessStartInfo("dotnet", $"Launcher.dll --seconds {seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)}")
+            {
+                WorkingDirectory = AppContext.BaseDirectory,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            var proxy = "http://127.0.0.1:" + proxyPort;
+            start.Environment["HOME"] = Folder;
+            start.Environment["ALVEVO_DATA_DIR"] = DataDir;
+            start.Environment["HTTPS_PROXY"] = start.Environment["https_proxy"] = proxy;
+            start.Environment["HTTP_PROXY"] = start.Environment["http_proxy"] = proxy;
+            start.Environment["NO_PROXY"] = start.Environment["no_proxy"] = "localhost,127.0.0.1";
+            start.Environment["SSL_CERT_FILE"] = certificate;
+            launcher = Start(start, output);
+        }
+
+        void Close()
+        {
+            if (launcher == null)
+                return;
+            try
+            {
+                launcher.StandardInput.Close();
+            }
+            catch (IOException)
+            {
+                // It has ended already.
+            }
+            if (launcher.WaitForExit(30_000))
+                launcher.WaitForExit();
+            Kill(launcher);
+        }
+
+        Process Start(ProcessStartInfo start, StringBuilder into)
+        {
+            var process = new Process { StartInfo = start };
+            DataReceivedEventHandler append = (s, e) =>
+            {
+                if (e.Data == null)
+                    return;
+                lock (gate)
+                {
+                    into.AppendLine(e.Data);
+                    Monitor.PulseAll(gate);
+                }
+            };
+            process.OutputDataReceived += append;
+            process.ErrorDataReceived += append;
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        Match WaitIn(StringBuilder text, Regex pattern, TimeSpan timeout, Func<bool> ended, bool fromCursor = false)
+        {
+            var end = DateTime.UtcNow + timeout;
+            DateTime? grace = null;
+            lock (gate)
+            {
+                while (true)
+                {
+                    var from = fromCursor ? cursor : 0;
+                    var match = pattern.Match(text.ToString(), from);
+                    if (match.Success)
+                    {
+                        if (fromCursor)
+                            cursor = match.Index + match.Length;
+                        return match;
+                    }
+                    var left = end - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || grace < DateTime.UtcNow)
+                        return null;
+                    // Output still in flight when the process ends gets a moment to arrive.
+                    if (grace == null && ended())
+                        grace = DateTime.UtcNow.AddSeconds(1);
+                    Monitor.Wait(gate, TimeSpan.FromMilliseconds(Math.Min(200, left.TotalMilliseconds)));
+                }
+            }
+        }
+
+        static void Kill(Process process)
+        {
+            if (process == null)
+                return;
+            try
+            {
+                if (!process.HasExited)
+                    process.Kill(entireProcessTree: true);
+                process.WaitForExit(10_000);
+            }
+            catch (Exception ex) when (ex is InvalidOperationException || ex is System.ComponentModel.Win32Exception)
+            {
+                // Never started or already gone.
+            }
+            process.Dispose();
+        }
+
+        /// <summary>stubs/BackendServer's build output for the configuration the tests were built in.</summary>
+        static string ServerPath()
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var framework = bin.Name;
+            var configuration = bin.Parent.Name;
+            for (var dir = bin; dir != null; dir = dir.Parent)
+            {
+                var dll = Path.Combine(dir.FullName, "stubs", "BackendServer", "bin", configuration, framework, "BackendServer.dll");
+                if (File.Exists(dll))
+                    return dll;
+            }
+            throw new FileNotFoundException("stubs/BackendServer is not built; run dotnet build Alvevo.sln.");
+        }
+    }
+}
