@@ -471,7 +471,8 @@ namespace AndroidLauncher
         private void OnNotification(Notification notification) =>
             Print($"[notification] #{notification.Id} {notification.ContentTitle} | {notification.BigText ?? notification.ContentText}");
 
-        private void Print(string line)
+        /// <summary>Prints a line of what is shown (and keeps it in Lines).</summary>
+        public void Print(string line)
         {
             lock (_gate)
             {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 
 namespace AndroidLauncher
@@ -12,9 +13,12 @@ namespace AndroidLauncher
         private const string Usage =
             "usage: Launcher [path/to/Alvevo.Arclight.Inventory.Droid.dll] [--seconds N] [--settle S]\n" +
             "  Starts the app's [Activity(MainLauncher = true)] and prints each page shown and each dialog.\n" +
-            "  Each line of standard input answers the oldest waiting dialog (a choice's number or text,\n" +
-            "  or for a prompt the text; an empty line = cancel). Lines read before a dialog opens wait for it.\n" +
-            "  Ends at end of input (after S quiet seconds, default 2; later dialogs are cancelled), after N seconds,\n" +
+            "  Lines of standard input are taken one at a time, each once the app has been quiet for S seconds\n" +
+            "  (default 2). While a dialog waits, a line answers it (a choice's number or text, or for a prompt the\n" +
+            "  text; an empty line = cancel) unless it is one of these verbs and no choice; otherwise it is a verb,\n" +
+            "  and the page is shown after it:\n" +
+            Input.Verbs + "\n" +
+            "  Ends at end of input (after S quiet seconds; later dialogs are cancelled), after N seconds,\n" +
             "  or when the app's last activity finishes.";
 
         public static int Main(string[] args)
@@ -45,13 +49,13 @@ namespace AndroidLauncher
             AppDomain.CurrentDomain.UnhandledException += (s, e) =>
                 Console.WriteLine("[crash] " + e.ExceptionObject);
 
-            var input = new BlockingCollection<string>();
+            var input = new ConcurrentQueue<string>();
             var endOfInput = false;
             var reader = new Thread(() =>
             {
                 string line;
                 while ((line = Console.In.ReadLine()) != null)
-                    input.Add(line);
+                    input.Enqueue(line);
                 endOfInput = true;
             }) { IsBackground = true, Name = "stdin" };
 
@@ -67,6 +71,8 @@ namespace AndroidLauncher
                 return 2;
             }
             reader.Start();
+            var verbs = new Input(host);
+            var showDue = false;
 
             while (true)
             {
@@ -77,8 +83,24 @@ namespace AndroidLauncher
                 if (seconds.HasValue && (DateTime.UtcNow - started).TotalSeconds >= seconds.Value)
                     return Exit(host, $"{seconds.Value} seconds passed", 0);
 
-                while (host.PendingDialogs.Count > 0 && input.TryTake(out var line))
-                    host.Answer(line);
+                var quiet = host.IsIdle && (DateTime.UtcNow - host.LastChangeUtc).TotalSeconds >= settle;
+                var dialog = host.PendingDialogs.FirstOrDefault();
+                if (input.TryPeek(out var line) && dialog != null && !Input.IsVerbBeside(dialog, line))
+                {
+                    input.TryDequeue(out _);
+                    showDue |= host.Answer(line);
+                }
+                else if (quiet)
+                {
+                    // The next line waits until the previous one's work has settled.
+                    if (showDue)
+                    {
+                        showDue = false;
+                        verbs.Show();
+                    }
+                    if (input.TryDequeue(out line))
+                        showDue = verbs.Run(line);
+                }
 
                 if (endOfInput && input.Count == 0)
                 {
