@@ -142,6 +142,11 @@ namespace AndroidLauncher
             if (node != null)
                 return Tap(screen, node);
 
+            // A text in a list row: the tap lands on the row.
+            var text = Find(screen, rest, n => n.List != null);
+            if (text != null)
+                return TapRow(text.List, text.Row);
+
             // tap LIST n / tap NAME n
             if (SplitLast(rest, out var name, out var index))
             {

@@ -377,6 +377,9 @@ namespace AndroidLauncher
                 case ZXingScannerView _:
                     node = new Node { Kind = "scanner" };
                     break;
+                case WebView web:
+                    node = new Node { Kind = "webview", Text = WebText(web) };
+                    break;
                 case View view when IsToggleView(view):
                     node = new Node { Kind = e.GetType().Name.IndexOf("Switch", StringComparison.OrdinalIgnoreCase) >= 0 ? "switch" : "checkbox", Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = Taps(view).Any() };
                     break;
@@ -391,6 +394,22 @@ namespace AndroidLauncher
                 return null;
             node.Element = e;
             return Named(node, node.Text);
+        }
+
+        /// <summary>What a web view shows: its HTML as text, or the address it loads.</summary>
+        private static string WebText(WebView web)
+        {
+            switch (web.Source)
+            {
+                case HtmlWebViewSource html:
+                    var text = System.Text.RegularExpressions.Regex.Replace(html.Html ?? "", "<[^>]*>", " ");
+                    text = System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
+                    return text.Length > 300 ? text.Substring(0, 300) + "..." : text;
+                case UrlWebViewSource url:
+                    return "url: " + url.Url;
+                default:
+                    return web.GetType().GetProperty("Uri")?.GetValue(web) is string uri && uri.Length > 0 ? "url: " + uri : "";
+            }
         }
 
         private static string ImageText(ImageSource source) => source is FileImageSource file && !string.IsNullOrEmpty(file.File) ? "image:" + file.File : null;
