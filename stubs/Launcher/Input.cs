@@ -40,14 +40,15 @@ namespace AndroidLauncher
             _host = host;
         }
 
-        private static readonly string[] VerbNames = { "show", "tap", "type", "toggle", "pick", "back", "scan", "push", "wait" };
+        // What can be done while a dialog covers the page; back cancels the dialog, as on Android.
+        private static readonly string[] VerbsBesideDialogs = { "show", "push", "wait" };
 
         /// <summary>A line that a waiting (non-prompt) dialog does not take as a choice and that is a verb.</summary>
         public static bool IsVerbBeside(DialogRequest dialog, string line)
         {
             var text = line.Trim();
             var verb = text.Split(' ')[0].ToLowerInvariant();
-            return dialog.Kind != DialogKind.Prompt && VerbNames.Contains(verb)
+            return dialog.Kind != DialogKind.Prompt && VerbsBesideDialogs.Contains(verb)
                 && !dialog.Choices.Any(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase));
         }
 

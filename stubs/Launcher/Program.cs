@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using Xamarin.Forms.Platform.Android;
 
 namespace AndroidLauncher
 {
@@ -15,7 +16,7 @@ namespace AndroidLauncher
             "  Starts the app's [Activity(MainLauncher = true)] and prints each page shown and each dialog.\n" +
             "  Lines of standard input are taken one at a time, each once the app has been quiet for S seconds\n" +
             "  (default 2). While a dialog waits, a line answers it (a choice's number or text, or for a prompt the\n" +
-            "  text; an empty line = cancel) unless it is one of these verbs and no choice; otherwise it is a verb,\n" +
+            "  text; an empty line or back = cancel) unless it is show, push or wait; otherwise it is a verb,\n" +
             "  and the page is shown after it:\n" +
             Input.Verbs + "\n" +
             "  Ends at end of input (after S quiet seconds; later dialogs are cancelled), after N seconds,\n" +
@@ -88,7 +89,8 @@ namespace AndroidLauncher
                 if (input.TryPeek(out var line) && dialog != null && !Input.IsVerbBeside(dialog, line))
                 {
                     input.TryDequeue(out _);
-                    showDue |= host.Answer(line);
+                    var back = dialog.Kind != DialogKind.Prompt && string.Equals(line.Trim(), "back", StringComparison.OrdinalIgnoreCase);
+                    showDue |= host.Answer(back ? "" : line);
                 }
                 else if (quiet)
                 {
