@@ -1,5 +1,4 @@
 using Alvevo.Arclight.Base.Core;
-using Alvevo.Arclight.Base.Core.Misc;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Controls;
 using Syncfusion.XForms.Expander;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Xaml.Internals;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlFilePath("Pages/SelectPaymentMethodPage.xaml")]
     public partial class SelectPaymentMethodPage : BaseContentPage<SelectPaymentMethodViewModel>
     {
         public SelectPaymentMethodPage()

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
@@ -115,6 +116,9 @@ namespace Alvevo.Tests.UI
             ["ManufactureViewModel"] = () => new StockOperationCartParameter(null, InventoryMode.StockItemAssembly),
             ["ZxingBarcodeScannerViewModel"] = () => new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, null, isScanningCoupon: false, cartName: null),
             ["UserDetailsViewModel"] = () => new UserDetailsParameter(UserDetailsMode.EditMode, "User details", 0, (BaseViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MoreViewModel))),
+            ["CustomerStatementViewModel"] = () => new CustomerStatementParameter { Mode = DetailsMode.AgeingReportExternal, User = new WpUser { Id = 2 } },
+            ["SignInWithPhoneViewModel"] = () => new PhonePageParameter("0123456789", true, true),
+            ["TierBenefitViewModel"] = () => new TierBenefitPageParameter(isShowingPendingApproval: false),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -170,6 +174,17 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "DetailsPage", "DetailsViewModel", null)]
         [InlineData(Pages + "WebViewPage", "WebViewViewModel", null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
+        [InlineData(Pages + "CustomerStatementPage", "CustomerStatementViewModel", null)]
+        [InlineData(Pages + "PaymentSummaryPage", "PaymentSummaryViewModel", null)]
+        [InlineData(Pages + "PlanogramPage", "PlanogramViewModel", null)]
+        [InlineData(Pages + "PremiumRegisterPage", "PremiumRegisterViewModel", null)]
+        [InlineData(Pages + "SelectPaymentMethodPage", "SelectPaymentMethodViewModel", null)]
+        [InlineData(Pages + "ShippingAddressPage", "ShippingAddressViewModel", null)]
+        [InlineData(Pages + "SignInWithPhonePage", "SignInWithPhoneViewModel", "PhoneNumberEntry")]
+        [InlineData(Pages + "SurveyPage", "SurveyViewModel", "rdSimilacMum")]
+        [InlineData(Pages + "TierBenefitPage", "TierBenefitViewModel", null)]
         public async Task PageOfAJobOpensWithItsViewModel(string pageTypeName, string viewModelName, string namedElement)
         {
             Assert.Same(forms.Application, Application.Current);
