@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
@@ -119,6 +120,8 @@ namespace Alvevo.Tests.UI
             ["CustomerStatementViewModel"] = () => new CustomerStatementParameter { Mode = DetailsMode.AgeingReportExternal, User = new WpUser { Id = 2 } },
             ["SignInWithPhoneViewModel"] = () => new PhonePageParameter("0123456789", true, true),
             ["TierBenefitViewModel"] = () => new TierBenefitPageParameter(isShowingPendingApproval: false),
+            ["RegisterViewModel"] = () => null, // SignInViewModel navigates to it without one
+            ["CouponDetailsViewModel"] = () => new ConsumerCouponItem { StartDateUtc = DateTime.UtcNow, EndDateUtc = DateTime.UtcNow.AddDays(30) },
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -173,6 +176,10 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "LanguageSettingsPage", "LanguageSettingsViewModel", "listView")]
         [InlineData(Pages + "DetailsPage", "DetailsViewModel", null)]
         [InlineData(Pages + "WebViewPage", "WebViewViewModel", null)]
+        [InlineData(Pages + "CouponDetailsPage", "CouponDetailsViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "CouponListPage", "CouponListViewModel", "btCancelRedeem")]
+        [InlineData(Pages + "RegisterPage", "RegisterViewModel", "btOk")]
+        [InlineData(Pages + "RewardPointsHistoryPage", "RewardPointsHistoryViewModel", "filterControl")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
