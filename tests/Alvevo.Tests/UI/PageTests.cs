@@ -122,6 +122,9 @@ namespace Alvevo.Tests.UI
             ["TierBenefitViewModel"] = () => new TierBenefitPageParameter(isShowingPendingApproval: false),
             ["RegisterViewModel"] = () => null, // SignInViewModel navigates to it without one
             ["CouponDetailsViewModel"] = () => new ConsumerCouponItem { StartDateUtc = DateTime.UtcNow, EndDateUtc = DateTime.UtcNow.AddDays(30) },
+            ["StampProgramViewModel"] = () => new StampDetailPageParameter(new StampProgramItem(), null),
+            ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
+            ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -180,6 +183,9 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "CouponListPage", "CouponListViewModel", "btCancelRedeem")]
         [InlineData(Pages + "RegisterPage", "RegisterViewModel", "btOk")]
         [InlineData(Pages + "RewardPointsHistoryPage", "RewardPointsHistoryViewModel", "filterControl")]
+        [InlineData(Pages + "StampProgramPage", "StampProgramViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "ProductLicensePage", "ProductLicenseViewModel", null)]
+        [InlineData(Pages + "PaymentDetailsPage", "PaymentDetailsViewModel", null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
