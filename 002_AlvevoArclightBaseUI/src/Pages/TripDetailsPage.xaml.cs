@@ -10,7 +10,6 @@ using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-   [Xamarin.Forms.Xaml.XamlFilePath("Pages/TripDetailsPage.xaml")]
    public partial class TripDetailsPage : BaseContentPage <TripDetailsViewModel>
     {
         /// <summary>

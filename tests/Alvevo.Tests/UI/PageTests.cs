@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
@@ -125,6 +126,7 @@ namespace Alvevo.Tests.UI
             ["StampProgramViewModel"] = () => new StampDetailPageParameter(new StampProgramItem(), null),
             ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
             ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
+            ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -186,6 +188,8 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "StampProgramPage", "StampProgramViewModel", "InitialLoadingPanel")]
         [InlineData(Pages + "ProductLicensePage", "ProductLicenseViewModel", null)]
         [InlineData(Pages + "PaymentDetailsPage", "PaymentDetailsViewModel", null)]
+        [InlineData(Pages + "ConsumerHomePage", "ConsumerHomeViewModel", null)]
+        [InlineData(Pages + "TripDetailsPage", "TripDetailsViewModel", null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
