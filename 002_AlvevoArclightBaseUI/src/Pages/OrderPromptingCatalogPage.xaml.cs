@@ -5,7 +5,6 @@ namespace Alvevo.Arclight.Base.UI.Pages {
     
     
     [global::MvvmCross.Forms.Presenters.Attributes.MvxContentPagePresentationAttribute(WrapInNavigationPage=true)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages/OrderPromptingCatalogPage.xaml")]
     public partial class OrderPromptingCatalogPage : BaseContentPage<global::Alvevo.Arclight.Base.Core.ViewModels.OrderPromptingCatalogViewModel> {
         
         private bool _isPanelOn;
@@ -15,23 +14,11 @@ namespace Alvevo.Arclight.Base.UI.Pages {
         /// </summary>
         private readonly uint _transitionSpeed = 300;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private BaseContentPage<global::Alvevo.Arclight.Base.Core.ViewModels.OrderPromptingCatalogViewModel> This;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Entry searchEntry;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Syncfusion.ListView.XForms.SfListView listView;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.StackLayout FloatPanelBg;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.StackLayout FloatPanel;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Alvevo.Arclight.Base.UI.Views.Controls.BoFiltersControl boFilters;
 
         public OrderPromptingCatalogPage() {
             this.InitializeComponent();

@@ -190,6 +190,8 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "PaymentDetailsPage", "PaymentDetailsViewModel", null)]
         [InlineData(Pages + "ConsumerHomePage", "ConsumerHomeViewModel", null)]
         [InlineData(Pages + "TripDetailsPage", "TripDetailsViewModel", null)]
+        [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
+        [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
