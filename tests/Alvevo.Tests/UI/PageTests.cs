@@ -192,6 +192,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "TripDetailsPage", "TripDetailsViewModel", null)]
         [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
         [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
+        [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
