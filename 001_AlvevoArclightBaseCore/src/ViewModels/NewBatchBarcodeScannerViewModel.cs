@@ -29,7 +29,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private decimal _temporaryQuantity;
         private string _scannedBarcode;
         private decimal _quantity;
-        private BatchItemViewModel _selectedBatch;
+        private BatchItem _selectedBatch;
 
         #endregion
 
@@ -153,7 +153,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public decimal? OriginalGuidedModeItemsCount => Product?.OriginalGuidedStockOperationQuantity;
 
-        public BatchItemViewModel SelectedBatch
+        public BatchItem SelectedBatch
         {
             get => _selectedBatch;
             set
@@ -204,7 +204,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand ConfirmCommand => new Command(Confirm);
 
-        public ICommand ShowBatchQuantityPopupCommand => new Command<BatchItemViewModel>(batch => ShowBatchQuantityPopup(batch));
+        public ICommand ShowBatchQuantityPopupCommand => new Command<BatchItem>(batch => ShowBatchQuantityPopup(batch));
 
         public ICommand IncreaseQuantityCommand => new Command(IncreaseQuantity);
 
@@ -323,7 +323,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             });
         }
 
-        private void ShowBatchQuantityPopup(BatchItemViewModel batch)
+        private void ShowBatchQuantityPopup(BatchItem batch)
         {
             IsPopupVisible = true;
             // The batch is selected before TemporaryQuantity is seeded from it, so the popup opens
