@@ -26,26 +26,24 @@ namespace BackendServer.Routes
 
         public void Map(WebApplication app)
         {
-            app.MapPost("/wc-api/v3/orders", (HttpContext context) => CreateOrder(context));
+            app.MapPost("/wc-api/v3/orders", async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
             app.MapGet("/wc-api/v3/orders/{id:int}", (HttpContext context, int id) => GetOrder(context, id));
             app.MapGet("/wp-json/wc/v1/bo/products", (HttpContext context) => GetProducts(context));
             app.MapGet("/wp-json/wc/v1/bo/customers", (HttpContext context) => GetCustomers(context));
         }
 
-        static IResult CreateOrder(HttpContext context)
+        static IResult CreateOrder(HttpContext context, JObject body)
         {
             var site = Site.For(context);
-            var denied = Auth.Check(context, site);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
             if (denied != null)
                 return denied;
-
-            var body = JObject.Parse(new StreamReader(context.Request.Body).ReadToEndAsync().Result);
-            if (!(body["order"] is JObject order))
-                return Results.BadRequest(new { code = "woocommerce_api_missing_order_data", message = "No order data specified to create order" });
+            if (!(body?["order"] is JObject order))
+                return Reply.Error("woocommerce_api_missing_order_data", "No order data specified to create order", 400);
 
             lock (site.Sync)
             {
-                var id = site.NextId("orders");
+                var id = (int)site.NextId("orders");
                 order["id"] = id;
                 order["document_number"] = order.Value<string>("document_number") ?? $"SO-{id:D5}";
                 order["created_at"] = order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
@@ -54,14 +52,14 @@ namespace BackendServer.Routes
                     line["id"] ??= ++lineId;
                 MoveStock(site, order);
                 site.Table("orders").Add(order);
-                return Json(new JObject { ["order"] = order });
+                return Reply.Json(new JObject { ["order"] = order });
             }
         }
 
         static IResult GetOrder(HttpContext context, int id)
         {
             var site = Site.For(context);
-            var denied = Auth.Check(context, site);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
             if (denied != null)
                 return denied;
 
@@ -69,8 +67,8 @@ namespace BackendServer.Routes
             {
                 var order = site.Table("orders").FirstOrDefault(o => o.Value<int>("id") == id);
                 return order == null
-                    ? Results.Json(new { errors = new[] { new { code = "woocommerce_api_invalid_order_id", message = "Invalid order ID" } } }, statusCode: 404)
-                    : Json(new JObject { ["order"] = order });
+                    ? Reply.Error("woocommerce_api_invalid_order_id", "Invalid order ID", 404)
+                    : Reply.Json(new JObject { ["order"] = order });
             }
         }
 
@@ -139,7 +137,7 @@ namespace BackendServer.Routes
         static IResult GetProducts(HttpContext context)
         {
             var site = Site.For(context);
-            var denied = Auth.Check(context, site);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
             if (denied != null)
                 return denied;
 
@@ -167,7 +165,7 @@ namespace BackendServer.Routes
                     products = products.Skip(Math.Max(page - 1, 0) * limit).Take(limit);
                 var container = new JObject { ["products"] = new JArray(products) };
                 if (query["to_compress"] != "true")
-                    return Json(container);
+                    return Reply.Json(container);
                 using var zipped = new MemoryStream();
                 using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest))
                 {
@@ -191,7 +189,7 @@ namespace BackendServer.Routes
         static IResult GetCustomers(HttpContext context)
         {
             var site = Site.For(context);
-            var denied = Auth.Check(context, site);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
             if (denied != null)
                 return denied;
 
@@ -212,10 +210,8 @@ namespace BackendServer.Routes
                 int.TryParse(query["page"], out var page);
                 if (limit > 0)
                     users = users.Skip(Math.Max(page - 1, 0) * limit).Take(limit);
-                return Json(new JObject { ["customers"] = new JArray(users) });
+                return Reply.Json(new JObject { ["customers"] = new JArray(users) });
             }
         }
-
-        static IResult Json(JToken body) => Results.Text(body.ToString(Formatting.None), "application/json");
     }
 }
