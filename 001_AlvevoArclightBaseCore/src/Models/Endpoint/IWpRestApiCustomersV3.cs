@@ -27,7 +27,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         Task<WpOrdersContainer> GetOrders(int userId, string minimumUpdatedAt, string status, string customOrderFieldKey, string customOrderFieldValue, string customOrderFieldCompare, string customOrderFieldType);
 
         [Post("/wp-json/dawnbreaker/v3/customers/{userId}")]
-        Task<WpUserContainer> PostUser(int userId, [Body(BodySerializationMethod.UrlEncoded)]WpUserContainer user);
+        Task<WpUserContainer> PostUser(int userId, [Body]WpUserContainer user);
 
         /// <summary>
         /// This overload always asks for the last document numbers and the default device. It is
