@@ -93,9 +93,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         #region Constructor Properties
 
         /// <summary>
-        /// Overrides the ToBranch property to return the stock item assembly destination branch from the session service.
+        /// Overrides the ToBranch property to keep the stock item assembly destination branch in the session service.
         /// </summary>
-        public override WpBranch ToBranch => Session.StockItemAssemblyToBranch;
+        public override WpBranch ToBranch
+        {
+            get => Session.StockItemAssemblyToBranch;
+            set => Session.StockItemAssemblyToBranch = base.ToBranch = value;
+        }
 
         #endregion
 

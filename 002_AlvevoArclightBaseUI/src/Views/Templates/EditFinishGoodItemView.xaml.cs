@@ -13,15 +13,11 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditFinishGoodItemView : ContentView
 	{
-		/// <summary>
-		/// The default instance is created once and shared by every view that never sets
-		/// EditedItem, so edits made there land on that one shared object.
-		/// </summary>
 		public static readonly BindableProperty EditedItemProperty = BindableProperty.Create(
 			propertyName: nameof(EditedItem),
 			returnType: typeof(FinishGoodItemViewModel),
 			declaringType: typeof(EditFinishGoodItemView),
-			defaultValue: new FinishGoodItemViewModel());
+			defaultValue: null);
 		/// <summary>
 		/// Each read builds a new Command, so a binding that reads a command twice gets two
 		/// different instances.
@@ -106,7 +102,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 			}
 			catch (Exception e)
 			{
-				Core.PrintingService.PrintDebugInfo(e);
+				PrintingService.PrintDebugInfo(e);
 			}
 		}
 
@@ -131,7 +127,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 			}
 			catch (Exception e)
 			{
-				Core.PrintingService.PrintDebugInfo(e);
+				PrintingService.PrintDebugInfo(e);
 			}
 
 			return false;
