@@ -5,7 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
@@ -115,6 +118,15 @@ namespace Alvevo.Tests.UI
             ["ManufactureViewModel"] = () => new StockOperationCartParameter(null, InventoryMode.StockItemAssembly),
             ["ZxingBarcodeScannerViewModel"] = () => new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, null, isScanningCoupon: false, cartName: null),
             ["UserDetailsViewModel"] = () => new UserDetailsParameter(UserDetailsMode.EditMode, "User details", 0, (BaseViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MoreViewModel))),
+            ["CustomerStatementViewModel"] = () => new CustomerStatementParameter { Mode = DetailsMode.AgeingReportExternal, User = new WpUser { Id = 2 } },
+            ["SignInWithPhoneViewModel"] = () => new PhonePageParameter("0123456789", true, true),
+            ["TierBenefitViewModel"] = () => new TierBenefitPageParameter(isShowingPendingApproval: false),
+            ["RegisterViewModel"] = () => null, // SignInViewModel navigates to it without one
+            ["CouponDetailsViewModel"] = () => new ConsumerCouponItem { StartDateUtc = DateTime.UtcNow, EndDateUtc = DateTime.UtcNow.AddDays(30) },
+            ["StampProgramViewModel"] = () => new StampDetailPageParameter(new StampProgramItem(), null),
+            ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
+            ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
+            ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -169,7 +181,30 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "LanguageSettingsPage", "LanguageSettingsViewModel", "listView")]
         [InlineData(Pages + "DetailsPage", "DetailsViewModel", null)]
         [InlineData(Pages + "WebViewPage", "WebViewViewModel", null)]
+        [InlineData(Pages + "CouponDetailsPage", "CouponDetailsViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "CouponListPage", "CouponListViewModel", "btCancelRedeem")]
+        [InlineData(Pages + "RegisterPage", "RegisterViewModel", "btOk")]
+        [InlineData(Pages + "RewardPointsHistoryPage", "RewardPointsHistoryViewModel", "filterControl")]
+        [InlineData(Pages + "StampProgramPage", "StampProgramViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "ProductLicensePage", "ProductLicenseViewModel", null)]
+        [InlineData(Pages + "PaymentDetailsPage", "PaymentDetailsViewModel", null)]
+        [InlineData(Pages + "ConsumerHomePage", "ConsumerHomeViewModel", null)]
+        [InlineData(Pages + "TripDetailsPage", "TripDetailsViewModel", null)]
+        [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
+        [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
+        [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
+        [InlineData(Pages + "CustomerStatementPage", "CustomerStatementViewModel", null)]
+        [InlineData(Pages + "PaymentSummaryPage", "PaymentSummaryViewModel", null)]
+        [InlineData(Pages + "PlanogramPage", "PlanogramViewModel", null)]
+        [InlineData(Pages + "PremiumRegisterPage", "PremiumRegisterViewModel", null)]
+        [InlineData(Pages + "SelectPaymentMethodPage", "SelectPaymentMethodViewModel", null)]
+        [InlineData(Pages + "ShippingAddressPage", "ShippingAddressViewModel", null)]
+        [InlineData(Pages + "SignInWithPhonePage", "SignInWithPhoneViewModel", "PhoneNumberEntry")]
+        [InlineData(Pages + "SurveyPage", "SurveyViewModel", "rdSimilacMum")]
+        [InlineData(Pages + "TierBenefitPage", "TierBenefitViewModel", null)]
         public async Task PageOfAJobOpensWithItsViewModel(string pageTypeName, string viewModelName, string namedElement)
         {
             Assert.Same(forms.Application, Application.Current);
