@@ -1,6 +1,6 @@
 // Stands in for the supplier site's document endpoints (WooCommerce + the BO cached-API plugin):
 // the V4 cached /orders list with its query forms (gzip-compressed when to_compress=true, as the app's
-// GzipService unpacks it), the V3 single order, order update and order notes. Answers from the site's
+// GzipService unpacks it), the V3 order update and order notes (the V3 order itself is read through StockRoutes). Answers from the site's
 // "orders" and "order_notes" collections.
 using System;
 using System.Collections.Generic;
@@ -25,21 +25,22 @@ namespace BackendServer.Routes
         public void Map(WebApplication app)
         {
             app.MapGet(V4 + "/orders", ListOrders);
-            app.MapGet(V3 + "/orders/{id:int}", GetOrder);
             app.MapPost(V3 + "/orders/{id:int}", UpdateOrder);
             app.MapGet(V3 + "/orders/{id:int}/notes", ListNotes);
         }
 
         /// <summary>GET /bo/orders: the filters the app's IWpRestApiCachedApiV4 sends, newest first, paged.</summary>
-        static async Task ListOrders(HttpContext context)
+        static IResult ListOrders(HttpContext context)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var query = context.Request.Query;
             List<JObject> orders;
             lock (site.Sync)
-                orders = site.Table("orders").Where(order => Matches(order, query)).Select(o => (JObject)o.DeepClone()).ToList();
+                orders = site.Table("orders").Where(order => Matches(site, order, query)).Select(o => (JObject)o.DeepClone()).ToList();
             orders = orders.OrderByDescending(o => Date(o["created_at"]) ?? DateTime.MinValue).ThenByDescending(o => (int?)o["id"] ?? 0).ToList();
 
             var limit = int.TryParse(query["limit"], out var l) ? l : 10;
@@ -54,17 +55,12 @@ namespace BackendServer.Routes
                 using var zipped = new MemoryStream();
                 using (var gzip = new GZipStream(zipped, CompressionLevel.Optimal, leaveOpen: true))
                     gzip.Write(body, 0, body.Length);
-                body = zipped.ToArray();
-                context.Response.ContentType = "application/octet-stream";
+                return Results.Bytes(zipped.ToArray(), "application/octet-stream");
             }
-            else
-            {
-                context.Response.ContentType = "application/json";
-            }
-            await context.Response.Body.WriteAsync(body);
+            return Results.Bytes(body, "application/json");
         }
 
-        static bool Matches(JObject order, IQueryCollection query)
+        static bool Matches(Site site, JObject order, IQueryCollection query)
         {
             foreach (var (key, values) in query)
             {
@@ -75,7 +71,7 @@ namespace BackendServer.Routes
                         if (CustomerId(order) != value) return false;
                         break;
                     case "rep_id":
-                        if (!IsOfRepresentative(order, value)) return false;
+                        if (!IsOfRepresentative(order, value, RepresentativeEmail(site, value))) return false;
                         break;
                     case "status":
                         var statuses = values.SelectMany(v => v.Split(',')).Where(v => v.Length > 0).ToList();
@@ -110,10 +106,16 @@ namespace BackendServer.Routes
 
         static string CustomerId(JObject order) => (string)order["customer_id"] ?? (string)order["customer"]?["id"];
 
-        /// <summary>A representative's orders: those made by or for the user, or of a customer the user represents.</summary>
-        static bool IsOfRepresentative(JObject order, string repId)
-            => CustomerId(order) == repId || (string)order["rep_id"] == repId || (string)order["created_by"] == repId
-               || (string)order["customer"]?["rep_id"] == repId;
+        /// <summary>
+        /// A representative's orders: those the user created (the "Created By" field the app writes, "Name (email)"),
+        /// those for the user, or those of a customer the user represents.
+        /// </summary>
+        static bool IsOfRepresentative(JObject order, string repId, string repEmail)
+            => CustomerId(order) == repId || (string)order["customer"]?["representative_id"] == repId
+               || (repEmail != null && ((string)order["custom_fields"]?["Created By"])?.EndsWith("(" + repEmail + ")", StringComparison.OrdinalIgnoreCase) == true);
+
+        static string RepresentativeEmail(Site site, string repId)
+            => (string)site.Table("users").FirstOrDefault(u => (string)u["id"] == repId)?["email"];
 
         static bool HasDocumentNumber(JObject order, string number)
             => string.Equals((string)order["document_number"], number, StringComparison.OrdinalIgnoreCase)
@@ -155,35 +157,19 @@ namespace BackendServer.Routes
         static DateTime? Date(string text)
             => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date) ? date : (DateTime?)null;
 
-        /// <summary>GET /wc-api/v3/orders/{id}: { "order": {...} }.</summary>
-        static async Task GetOrder(HttpContext context, int id)
-        {
-            var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
-            JObject order;
-            lock (site.Sync)
-                order = (JObject)site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id)?.DeepClone();
-            if (order == null)
-            {
-                await NotFound(context, "Invalid order ID");
-                return;
-            }
-            await Json(context, new JObject { ["order"] = order });
-        }
-
         /// <summary>
         /// POST /wc-api/v3/orders/{id} ({ "order": {...} }): the fields sent replace the stored ones (line items
         /// are replaced whole, as the app sends them with their partial details and untransferred quantities);
         /// a status change and a customer note are recorded as order notes, as WooCommerce does.
         /// </summary>
-        static async Task UpdateOrder(HttpContext context, int id)
+        static async Task<IResult> UpdateOrder(HttpContext context, int id)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
-            using var reader = new StreamReader(context.Request.Body);
-            var sent = JObject.Parse(await reader.ReadToEndAsync())["order"] as JObject ?? new JObject();
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
+            var sent = (await Reply.Body(context))?["order"] as JObject ?? new JObject();
             JObject updated;
             lock (site.Sync)
             {
@@ -204,10 +190,9 @@ namespace BackendServer.Routes
             }
             if (updated == null)
             {
-                await NotFound(context, "Invalid order ID");
-                return;
+                return Reply.Error("woocommerce_api_invalid_order_id", "Invalid order ID", 404);
             }
-            await Json(context, new JObject { ["order"] = updated });
+            return Reply.Json(new JObject { ["order"] = updated });
         }
 
         static void AddNote(Site site, int orderId, string text, bool customerNote)
@@ -221,28 +206,20 @@ namespace BackendServer.Routes
             });
 
         /// <summary>GET /wc-api/v3/orders/{id}/notes: { "order_notes": [...] }, newest first.</summary>
-        static async Task ListNotes(HttpContext context, int id)
+        static IResult ListNotes(HttpContext context, int id)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             List<JObject> notes;
             lock (site.Sync)
                 notes = site.Table("order_notes").Where(n => (int?)n["order_id"] == id).Select(n => (JObject)n.DeepClone()).ToList();
             notes = notes.OrderByDescending(n => Date(n["created_at"]) ?? DateTime.MinValue).ToList();
-            await Json(context, new JObject { ["order_notes"] = new JArray(notes) });
+            return Reply.Json(new JObject { ["order_notes"] = new JArray(notes) });
         }
 
-        static async Task Json(HttpContext context, JToken body)
-        {
-            context.Response.ContentType = "application/json";
-            await context.Response.WriteAsync(body.ToString(Formatting.None));
-        }
 
-        static async Task NotFound(HttpContext context, string message)
-        {
-            context.Response.StatusCode = 404;
-            await Json(context, new JObject { ["errors"] = new JArray(new JObject { ["code"] = "woocommerce_api_invalid_order_id", ["message"] = message }) });
-        }
     }
 }

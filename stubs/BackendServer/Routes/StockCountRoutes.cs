@@ -23,7 +23,7 @@ namespace BackendServer.Routes
         {
             app.MapGet(V1, ListEvents);
             app.MapPost(V1, CreateEvent);
-            app.MapGet(V1 + "/order_prompt_history", (HttpContext context) => Json(context, new JArray()));
+            app.MapGet(V1 + "/order_prompt_history", () => Reply.Json(new JArray()));
             app.MapPost(V1 + "/{id:int}", UpdateEvent);
             app.MapGet(V1 + "/{id:int}/items", ListItems);
             app.MapPost(V1 + "/{id:int}/items/bulk", PostItems);
@@ -34,29 +34,32 @@ namespace BackendServer.Routes
         static string Now => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
 
         /// <summary>GET stock_take_events[?branch_id=]: every event, or a branch's.</summary>
-        static async Task ListEvents(HttpContext context)
+        static IResult ListEvents(HttpContext context)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var branch = context.Request.Query["branch_id"].ToString();
             JArray events;
             lock (site.Sync)
                 events = new JArray(site.Table("stock_take_events").Where(e => branch == "" || (string)e["branch_id"] == branch).Select(e => e.DeepClone()));
-            await Json(context, events);
+            return Reply.Json(events);
         }
 
         /// <summary>POST stock_take_events: a new event, started now unless the app sends a status.</summary>
-        static async Task CreateEvent(HttpContext context)
+        static async Task<IResult> CreateEvent(HttpContext context)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var sent = await Body<JObject>(context);
             if ((int?)sent["branch_id"] is not int branch || branch <= 0)
             {
-                await Error(context, 400, "stock_take_invalid_branch", "A branch is required.");
-                return;
+                return Reply.Error("stock_take_invalid_branch", "A branch is required.", 400);
             }
             JObject created;
             lock (site.Sync)
@@ -69,15 +72,17 @@ namespace BackendServer.Routes
                 site.Table("stock_take_event_updates").Add(new JObject { ["event_id"] = sent["id"], ["status"] = sent["status"], ["at"] = Now });
                 created = (JObject)sent.DeepClone();
             }
-            await Json(context, created);
+            return Reply.Json(created);
         }
 
         /// <summary>POST stock_take_events/{id}: the sent fields replace the stored ones; the update is kept.</summary>
-        static async Task UpdateEvent(HttpContext context, int id)
+        static async Task<IResult> UpdateEvent(HttpContext context, int id)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var sent = await Body<JObject>(context);
             JObject updated;
             lock (site.Sync)
@@ -92,32 +97,36 @@ namespace BackendServer.Routes
                 updated = (JObject)stored?.DeepClone();
             }
             if (updated == null)
-                await Error(context, 404, "stock_take_invalid_id", "Invalid stock take event ID.");
+                return Reply.Error("stock_take_invalid_id", "Invalid stock take event ID.", 404);
             else
-                await Json(context, updated);
+                return Reply.Json(updated);
         }
 
         /// <summary>GET stock_take_events/{id}/items.</summary>
-        static async Task ListItems(HttpContext context, int id)
+        static IResult ListItems(HttpContext context, int id)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             JArray items;
             lock (site.Sync)
                 items = new JArray(site.Table("stock_take_event_items").Where(i => (int?)i["event_id"] == id).Select(i => i.DeepClone()));
-            await Json(context, items);
+            return Reply.Json(items);
         }
 
         /// <summary>
         /// POST stock_take_events/{id}/items/bulk: items with an id update theirs (or are removed when to_delete),
         /// the others are added; the stored items of the event come back.
         /// </summary>
-        static async Task PostItems(HttpContext context, int id)
+        static async Task<IResult> PostItems(HttpContext context, int id)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var sent = await Body<JArray>(context);
             JArray stored;
             lock (site.Sync)
@@ -145,23 +154,24 @@ namespace BackendServer.Routes
                 }
             }
             if (stored == null)
-                await Error(context, 404, "stock_take_invalid_id", "Invalid stock take event ID.");
+                return Reply.Error("stock_take_invalid_id", "Invalid stock take event ID.", 404);
             else
-                await Json(context, stored);
+                return Reply.Json(stored);
         }
 
         /// <summary>POST /wp-json/wp/v2/media (multipart, field "file"): kept under the uploads folder; { id, source_url }.</summary>
-        static async Task UploadMedia(HttpContext context)
+        static async Task<IResult> UploadMedia(HttpContext context)
         {
             var site = Site.For(context);
-            if (!await Auth.Check(context, site))
-                return;
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
             var form = await context.Request.ReadFormAsync();
             var file = form.Files["file"];
             if (file == null || file.Length == 0)
             {
-                await Error(context, 400, "rest_upload_no_data", "No data supplied.");
-                return;
+                return Reply.Error("rest_upload_no_data", "No data supplied.", 400);
             }
             using var bytes = new MemoryStream();
             await file.CopyToAsync(bytes);
@@ -181,41 +191,20 @@ namespace BackendServer.Routes
                 site.Table("media").Add(media);
                 media = new JObject { ["id"] = mediaId, ["source_url"] = media["source_url"] };
             }
-            context.Response.StatusCode = 201;
-            await Json(context, media);
+            return Reply.Json(media, 201);
         }
 
-        static async Task GetMedia(HttpContext context, string name)
+        static IResult GetMedia(HttpContext context, string name)
         {
             var site = Site.For(context);
+            if (site == null)
+                return Results.NotFound();
             string content;
             lock (site.Sync)
                 content = (string)site.Table("media").FirstOrDefault(m => (string)m["file"] == name)?["content"];
-            if (content == null)
-            {
-                context.Response.StatusCode = 404;
-                return;
-            }
-            context.Response.ContentType = "image/jpeg";
-            await context.Response.Body.WriteAsync(Convert.FromBase64String(content));
+            return content == null ? Results.NotFound() : Results.Bytes(Convert.FromBase64String(content), "image/jpeg");
         }
 
-        static async Task<T> Body<T>(HttpContext context) where T : JToken
-        {
-            using var reader = new StreamReader(context.Request.Body);
-            return JToken.Parse(await reader.ReadToEndAsync()) as T;
-        }
-
-        static async Task Json(HttpContext context, JToken body)
-        {
-            context.Response.ContentType = "application/json";
-            await context.Response.WriteAsync(body.ToString(Formatting.None));
-        }
-
-        static Task Error(HttpContext context, int status, string code, string message)
-        {
-            context.Response.StatusCode = status;
-            return Json(context, new JObject { ["code"] = code, ["message"] = message, ["data"] = new JObject { ["status"] = status } });
-        }
+        static async Task<T> Body<T>(HttpContext context) where T : JToken, new() => await Reply.Body(context) as T ?? new T();
     }
 }
