@@ -319,6 +319,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                          Mode == Mode.Confirmation;
 
             SubscribeToEvents();
+
+            await UpdateOrderItemsAsync(order, orderingSetting);
         }
 
         public override void ViewAppearing()
@@ -431,12 +433,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
         
         /// <summary>
-        /// Items are appended, not replaced, so calling this twice lists the lines twice.
+        /// The lines replace those listed before (UpdateOrderItemsAsync lists them again once products have reloaded).
         /// </summary>
         private void UpdateOrderItems(WpOrder order)
         {
             UpdatedOrderItems = GetUpdatedItems(order);
             
+            Items.Clear();
             foreach (LineItemViewModel item in UpdatedOrderItems)
             {
                 Items.Add(item);

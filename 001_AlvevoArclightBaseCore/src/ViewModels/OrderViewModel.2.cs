@@ -428,7 +428,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPackedByName => !string.IsNullOrEmpty(PackedByName);
 
-        private ObservableCollection<LineItemViewModel> nzp;
+        private ObservableCollection<LineItemViewModel> nzp = new ObservableCollection<LineItemViewModel>();
         public ObservableCollection<LineItemViewModel> Items
         {
             get { return nzp; }

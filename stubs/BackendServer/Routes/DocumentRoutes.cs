@@ -203,6 +203,7 @@ namespace BackendServer.Routes
                 ["created_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
                 ["note"] = text,
                 ["customer_note"] = customerNote,
+                ["note_attachment"] = "",
             });
 
         /// <summary>GET /wc-api/v3/orders/{id}/notes: { "order_notes": [...] }, newest first.</summary>

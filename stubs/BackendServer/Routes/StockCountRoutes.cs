@@ -202,7 +202,8 @@ namespace BackendServer.Routes
             string content;
             lock (site.Sync)
                 content = (string)site.Table("media").FirstOrDefault(m => (string)m["file"] == name)?["content"];
-            return content == null ? Results.NotFound() : Results.Bytes(Convert.FromBase64String(content), "image/jpeg");
+            var type = name.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) ? "application/pdf" : "image/jpeg";
+            return content == null ? Results.NotFound() : Results.Bytes(Convert.FromBase64String(content), type);
         }
 
         static async Task<T> Body<T>(HttpContext context) where T : JToken, new() => await Reply.Body(context) as T ?? new T();
