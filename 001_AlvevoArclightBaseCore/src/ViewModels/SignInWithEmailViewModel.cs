@@ -223,7 +223,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInBackground(async () =>
             {
-                var signInStatus = await _signInFlow.SignInAsync(Email, VerificationCode);
+                var signInStatus = await _signInFlow.SignInAsync(Email, VerificationCode, true);
                 if (signInStatus.IsCorrectVerificationCode)
                 {
                     var config = AppConfiguration;
