@@ -18,6 +18,9 @@ fi
 work="$(mktemp -d "${TMPDIR:-/tmp}/alvevo-run.XXXXXX")"
 export ALVEVO_DATA_DIR="${ALVEVO_DATA_DIR:-$work/data}"
 mkdir -p "$ALVEVO_DATA_DIR"
+# The app keeps its databases in the documents folder (Environment.SpecialFolder.MyDocuments): one for this run.
+export XDG_DOCUMENTS_DIR="${XDG_DOCUMENTS_DIR:-$ALVEVO_DATA_DIR/Documents}"
+mkdir -p "$XDG_DOCUMENTS_DIR"
 log="$work/server.log"
 : > "$log"
 

@@ -36,6 +36,7 @@ namespace Alvevo.Tests.Jobs
             Folder = Path.Combine(TestEnvironment.Root, "run-" + Guid.NewGuid().ToString("N"));
             DataDir = Path.Combine(Folder, "data");
             Directory.CreateDirectory(DataDir);
+            Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
             var dll = ServerPath();
             var start = new ProcessStartInfo("dotnet", $"\"{dll}\" --cert \"{Path.Combine(Folder, "backend.pem")}\" {serverArgs}")
             {
@@ -153,6 +154,7 @@ namespace Alvevo.Tests.Jobs
             var proxy = "http://127.0.0.1:" + proxyPort;
             start.Environment["HOME"] = Folder;
             start.Environment["ALVEVO_DATA_DIR"] = DataDir;
+            start.Environment["XDG_DOCUMENTS_DIR"] = Path.Combine(Folder, "Documents");
             start.Environment["HTTPS_PROXY"] = start.Environment["https_proxy"] = proxy;
             start.Environment["HTTP_PROXY"] = start.Environment["http_proxy"] = proxy;
             start.Environment["NO_PROXY"] = start.Environment["no_proxy"] = "localhost,127.0.0.1";
