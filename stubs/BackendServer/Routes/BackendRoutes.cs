@@ -116,13 +116,14 @@ namespace BackendServer.Routes
             // Online tables the app reads for the signed-in user (the token sent as X-ZUMO-AUTH).
             app.MapGet("/tables/{name}", (HttpContext context, string name) =>
             {
-                var user = SignedInUser(context);
-                if (user == null)
+                string token = context.Request.Headers["X-ZUMO-AUTH"];
+                if (string.IsNullOrEmpty(token) || Backend.Find("tokens", token) == null)
                     return Failed("Not signed in.", 401);
-                var links = Links(user).ToList();
+                var user = SignedInUser(context);
+                var links = user == null ? new List<JObject>() : Links(user).ToList();
                 return name switch
                 {
-                    "User" => Reply.Json(new JArray(user.DeepClone())),
+                    "User" => Reply.Json(user == null ? new JArray() : new JArray(user.DeepClone())),
                     "Supplier" => Reply.Json(new JArray(links.Select(l => l["Supplier"]))),
                     "WcUser" => Reply.Json(new JArray(links.Select(l => l["WcUser"]))),
                     _ => Failed("No such table.", 404),

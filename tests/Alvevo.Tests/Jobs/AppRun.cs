@@ -25,6 +25,7 @@ namespace Alvevo.Tests.Jobs
         readonly StringBuilder serverOutput = new StringBuilder();
         readonly StringBuilder output = new StringBuilder();
         readonly object gate = new object();
+        readonly Dictionary<string, int> codesTaken = new Dictionary<string, int>();
         readonly int proxyPort;
         readonly int adminPort;
         readonly string certificate;
@@ -113,19 +114,61 @@ namespace Alvevo.Tests.Jobs
             return match.Value;
         }
 
-        /// <summary>The code the server last emailed to the address (waits for it).</summary>
+        /// <summary>Sends "show" and returns the page as the launcher prints it (the header and the indented lines under it).</summary>
+        public string Show()
+        {
+            Send("show", "[show] ");
+            int start, length;
+            lock (gate)
+                start = cursor;
+            do
+            {
+                length = Output.Length;
+                Thread.Sleep(300);
+            }
+            while (Output.Length != length);
+            var lines = Output.Substring(start).Split('\n').Skip(1).TakeWhile(l => l.StartsWith("  "));
+            return string.Join("\n", lines);
+        }
+
+        /// <summary>The next code the server emails to the address (one not returned before; waits for it).</summary>
         public string Code(string address, TimeSpan? timeout = null)
         {
             var pattern = new Regex(@"\[email\] " + Regex.Escape(address) + @" code: (\d+)");
+            codesTaken.TryGetValue(address, out var taken);
             var end = DateTime.UtcNow + (timeout ?? DefaultTimeout);
             while (DateTime.UtcNow < end)
             {
-                var last = pattern.Matches(ServerOutput).LastOrDefault();
-                if (last != null)
-                    return last.Groups[1].Value;
+                var codes = pattern.Matches(ServerOutput);
+                if (codes.Count > taken)
+                {
+                    codesTaken[address] = codes.Count;
+                    return codes[codes.Count - 1].Groups[1].Value;
+                }
                 Thread.Sleep(50);
             }
             throw new TimeoutException($"No code was emailed to {address}.\n--- server ---\n{ServerOutput}");
+        }
+
+        /// <summary>
+        /// Signs in through the app's pages with the code the server emails; returns on the company list, with the
+        /// release-notes prompt of a first start answered OK.
+        /// </summary>
+        public void SignIn(string address)
+        {
+            Send("tap Sign in with email", "[page] Alvevo.Arclight.Base.UI.Pages.SignInWithEmailPage");
+            Send("type Email " + address);
+            Send("tap Send verification code");
+            Send("type txtVerificationCode " + Code(address));
+            Send("tap Sign in", "[page] Alvevo.Arclight.Base.UI.Pages.SuppliersPage");
+            WaitFor("[dialog] alert | title: New updates");
+            Send("2");
+        }
+
+        /// <summary>Taps row n of the company list and waits for the company's first page (RootPage).</summary>
+        public void EnterCompany(int row)
+        {
+            Send("tap LIST " + row, "[page] Alvevo.Arclight.Base.UI.Pages.RootPage");
         }
 
         /// <summary>A collection of the server's state: host is a site's host name or mobile-backend.example.</summary>
