@@ -111,7 +111,8 @@ namespace AndroidLauncher
             }
             var title = Pages.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "";
             yield return $"[show] {Page.GetType().Name} | title: {title}";
-            foreach (var node in Nodes.Where(n => n.List == null && !(n.Kind == "label" && string.IsNullOrWhiteSpace(n.Text))))
+            // Unnamed views without text (a tappable grid around nothing readable) cannot be told apart or addressed.
+            foreach (var node in Nodes.Where(n => n.List == null && (n.Names.Count > 0 || n.IsInput || n.IsToggle || n.Kind == "picker" || n.Kind == "webview")))
                 yield return "  " + Describe(node);
             foreach (var list in Lists)
             {
@@ -448,7 +449,7 @@ namespace AndroidLauncher
         {
             foreach (var pair in _names.ToList())
             {
-                if (!(pair.Key is Element wrapper) || Nodes.Any(n => n.Element == wrapper) || Lists.Any(l => l.Element == wrapper))
+                if (!(pair.Key is View wrapper) || Nodes.Any(n => n.Element == wrapper) || Lists.Any(l => l.Element == wrapper))
                     continue;
                 var inside = Nodes.Where(n => n.Kind != "label" && IsAncestor(wrapper, n.Element)).ToList();
                 if (inside.Count == 1)
