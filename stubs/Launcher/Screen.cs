@@ -164,7 +164,7 @@ namespace AndroidLauncher
                     var items = picker.Items.Select((item, i) => $"[{i}] {item}").Take(MaxRowsShown);
                     return $"picker \"{picker.Title}\"{named} selected: {picker.SelectedIndex} \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" items: {string.Join("  ", items)}{disabled}";
                 case "tab":
-                    var selected = e.Parent is TabbedPage tabs && tabs.CurrentPage == e ? " (selected)" : "";
+                    var selected = (e.Parent is TabbedPage tabs && tabs.CurrentPage == e) || e.GetType().GetProperty("IsSelected")?.GetValue(e) as bool? == true ? " (selected)" : "";
                     return $"tab \"{node.Text}\"{named}{selected}";
                 case "scanner":
                     return $"scanner{named} scanning: {((ZXingScannerView)e).IsScanning}";
@@ -351,7 +351,7 @@ namespace AndroidLauncher
             {
                 case Label label:
                     var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-                    node = new Node { Kind = "label", Text = text };
+                    node = new Node { Kind = "label", Text = text, IsTappable = Taps(label).Any() };
                     break;
                 case Button button:
                     node = new Node { Kind = "button", Text = button.Text, IsTappable = true };
@@ -385,7 +385,7 @@ namespace AndroidLauncher
                     node = new Node { Kind = e.GetType().Name.IndexOf("Switch", StringComparison.OrdinalIgnoreCase) >= 0 ? "switch" : "checkbox", Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = Taps(view).Any() };
                     break;
                 case View view when Taps(view).Any():
-                    var kind = e.GetType().Name.IndexOf("Button", StringComparison.OrdinalIgnoreCase) >= 0 ? "button" : e.GetType().Name.ToLowerInvariant();
+                    var kind = e.GetType().Name.IndexOf("Button", StringComparison.OrdinalIgnoreCase) >= 0 ? "button" : IsTab(e.GetType()) ? "tab" : e.GetType().Name.ToLowerInvariant();
                     node = new Node { Kind = kind, Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = true };
                     if (string.IsNullOrEmpty(node.Text) && e is Image image)
                         node.Text = ImageText(image.Source);
@@ -411,6 +411,15 @@ namespace AndroidLauncher
                 default:
                     return web.GetType().GetProperty("Uri")?.GetValue(web) is string uri && uri.Length > 0 ? "url: " + uri : "";
             }
+        }
+
+        /// <summary>A tab header of a tab view (its item type or one it derives from is a TabViewItem / SfTabItem).</summary>
+        private static bool IsTab(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.Name == "TabViewItem" || type.Name == "SfTabItem")
+                    return true;
+            return false;
         }
 
         private static string ImageText(ImageSource source) => source is FileImageSource file && !string.IsNullOrEmpty(file.File) ? "image:" + file.File : null;
@@ -468,7 +477,8 @@ namespace AndroidLauncher
                 return;
             if (ScopeValues?.GetValue(scope) is IDictionary values)
                 foreach (DictionaryEntry entry in values)
-                    if (!_names.ContainsKey(entry.Key))
+                    // A XAML control's name for itself (x:Name="This" on its root) is not how its page names it.
+                    if (entry.Key != e && !_names.ContainsKey(entry.Key))
                         _names[entry.Key] = (string)entry.Value;
         }
 

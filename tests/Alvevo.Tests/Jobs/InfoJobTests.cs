@@ -11,6 +11,29 @@ namespace Alvevo.Tests.Jobs
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
 
         [Fact]
+        public void ContactSupportOpensTheChatWithTheUserAndCompany()
+        {
+            using var run = AppRun.Start();
+            OpenMore(run);
+            run.Send("tap Contact Support");
+            var chat = run.WaitFor("[device] Browser.Open SystemPreferred https://wa.me/");
+            Assert.Contains("text=Email%3A%20manager%40alvevo.example%0A", chat);
+            Assert.Contains("Site%3A%20Northwind%20Traders%0A", chat);
+        }
+
+        [Fact]
+        public void AboutAndPrivacyShowTheCompanysPosts()
+        {
+            using var run = AppRun.Start();
+            OpenMore(run);
+            run.Send("tap About", Pages + "DetailsPage | title: About");
+            run.WaitFor("webview \"Northwind Traders supplies dry goods and beverages");
+            run.Send("back", Pages + "RootPage");
+            run.Send("tap Privacy policy", Pages + "DetailsPage | title: Privacy policy");
+            run.WaitFor("webview \"Northwind Traders keeps your contact details only to process your orders.\"");
+        }
+
+        [Fact]
         public void ReleaseNotesOpenOnTheirAddress()
         {
             using var run = AppRun.Start();
@@ -28,6 +51,15 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Send verification code");
             run.Send("type Verification Code " + run.Code(email));
             run.Send("tap Sign in", Pages + "SuppliersPage");
+        }
+
+        static void OpenMore(AppRun run)
+        {
+            SignIn(run);
+            run.WaitFor("[dialog] alert | title: New updates");
+            run.Send("OK");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap tabSettings", "[7] Contact Support");
         }
     }
 }
