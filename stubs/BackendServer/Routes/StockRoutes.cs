@@ -1,8 +1,7 @@
-// Stands in for the supplier site's stock endpoints (WooCommerce V3 orders, the bo cached API V4 products and
-// customers) that the Inventory app's stock in / stock out jobs reach: posting an order stores it in "orders",
-// numbers it and moves the stock it names on the products' per-branch inventory; products are looked up by
-// id, sku, barcode, search text, category or page; customers (branches, suppliers, customers) for the
-// destinations lists; an order is read back by id for the created document.
+// Stands in for the supplier site's stock endpoints (WooCommerce V3 orders, the bo cached API V4 products) that
+// the Inventory app's stock in / stock out jobs reach: posting an order stores it in "orders", numbers it and
+// moves the stock it names on the products' per-branch inventory; products are looked up by id, sku, barcode,
+// search text, category or page.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,9 +26,7 @@ namespace BackendServer.Routes
         public void Map(WebApplication app)
         {
             app.MapPost("/wc-api/v3/orders", async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
-            app.MapGet("/wc-api/v3/orders/{id:int}", (HttpContext context, int id) => GetOrder(context, id));
             app.MapGet("/wp-json/wc/v1/bo/products", (HttpContext context) => GetProducts(context));
-            app.MapGet("/wp-json/wc/v1/bo/customers", (HttpContext context) => GetCustomers(context));
         }
 
         static IResult CreateOrder(HttpContext context, JObject body)
@@ -53,22 +50,6 @@ namespace BackendServer.Routes
                 MoveStock(site, order);
                 site.Table("orders").Add(order);
                 return Reply.Json(new JObject { ["order"] = order });
-            }
-        }
-
-        static IResult GetOrder(HttpContext context, int id)
-        {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
-                return denied;
-
-            lock (site.Sync)
-            {
-                var order = site.Table("orders").FirstOrDefault(o => o.Value<int>("id") == id);
-                return order == null
-                    ? Reply.Error("woocommerce_api_invalid_order_id", "Invalid order ID", 404)
-                    : Reply.Json(new JObject { ["order"] = order });
             }
         }
 
@@ -184,34 +165,5 @@ namespace BackendServer.Routes
                 .Where(b => !string.IsNullOrEmpty(b))
                 .SelectMany(b => b.Split(','))
                 .Select(b => b.Trim());
-
-        /// <summary>The bo customer list: filters id and role_id (repeated keys), search; page/limit pages it.</summary>
-        static IResult GetCustomers(HttpContext context)
-        {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
-                return denied;
-
-            var query = context.Request.Query;
-            var ids = query["id"].Select(v => int.TryParse(v, out var i) ? i : 0).ToList();
-            var roles = query["role_id"].ToList();
-            string search = query["search"];
-            lock (site.Sync)
-            {
-                IEnumerable<JObject> users = site.Table("customers");
-                if (ids.Count > 0)
-                    users = users.Where(u => ids.Contains(u.Value<int>("id")));
-                if (roles.Count > 0)
-                    users = users.Where(u => (u["roles"] as JArray ?? new JArray()).Any(r => roles.Contains(r.Type == JTokenType.Object ? r.Value<string>("id") : r.ToString())));
-                if (!string.IsNullOrEmpty(search))
-                    users = users.Where(u => u.ToString(Formatting.None).Contains(search, StringComparison.OrdinalIgnoreCase));
-                int.TryParse(query["limit"], out var limit);
-                int.TryParse(query["page"], out var page);
-                if (limit > 0)
-                    users = users.Skip(Math.Max(page - 1, 0) * limit).Take(limit);
-                return Reply.Json(new JObject { ["customers"] = new JArray(users) });
-            }
-        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.ViewModels;
@@ -51,6 +52,43 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal(new[] { ("A1", 3m), ("B2", 3m) }, result.BatchesItems.Select(b => (b.BatchNumber, b.Count)));
             Assert.Equal(6m, batches.TotalItemsCount);
             Assert.Same(cart, forms.ShownPage);
+        }
+
+        /// <summary>
+        /// Job 10, scanned batches: batches added on the scanner page (a scan with a quantity, the same number merged),
+        /// a tap on a row opens its quantity popup through the page's row template, the changed count is kept, and
+        /// Confirm hands the batches back.
+        /// </summary>
+        [Fact]
+        public async Task ATapOnAScannedBatchRowOpensItsQuantityPopupAndTheChangeIsHandedBack()
+        {
+            forms.Application.MainPage = new NavigationPage(new ContentPage());
+            var closed = Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<NewBatchBarcodeScannerViewModel, NewBarcodeScannerParameter, IList<BatchItem>>(
+                new NewBarcodeScannerParameter { ScanningMode = ScanningMode.ScanContinuously, Product = new BatchesSerialNumberProductItemViewModel { ProductName = "Milk" }, IsShowingManuallyAddingControls = true });
+            var page = Assert.IsType<NewBatchBarcodeScannerPage>(forms.ShownPage);
+            var scanner = page.ViewModel;
+            foreach (var (number, quantity) in new[] { ("MLK-1", 2m), ("MLK-2", 1m), ("MLK-1", 1m) })
+            {
+                scanner.Quantity = quantity;
+                scanner.ScannedBarcode = number;
+                scanner.AddToScannedBarcodesCommand.Execute(null);
+            }
+
+            var list = page.FindByName<Syncfusion.ListView.XForms.SfListView>("listView");
+            var row = (View)list.ItemTemplate.CreateContent();
+            row.BindingContext = scanner.ScannedBarcodesItems[1];
+            row.Parent = list; // as the list lays its rows out
+            var tap = row.LogicalChildren.OfType<View>().SelectMany(v => new[] { v }.Concat(v.LogicalChildren.OfType<View>()))
+                .SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().Single();
+            tap.Command.Execute(tap.CommandParameter);
+            Assert.True(scanner.IsPopupVisible);
+            Assert.Equal(1m, scanner.TemporaryQuantity);
+            scanner.IncreaseQuantityCommand.Execute(null);
+            scanner.ConfirmQuantityChangesCommand.Execute(null);
+            scanner.ConfirmCommand.Execute(null);
+
+            var result = await closed.WaitAsync(System.TimeSpan.FromSeconds(10));
+            Assert.Equal(new[] { ("MLK-1", 3m), ("MLK-2", 2m) }, result.Select(b => (b.BatchNumber, b.Count)));
         }
     }
 }

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.Enums;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.UI.Pages;
+using Alvevo.Tests.UI;
+using MvvmCross;
+using MvvmCross.Navigation;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Alvevo.Tests.Core
+{
+    /// <summary>
+    /// The rules the stock jobs rest on, through the view models as navigation builds them: the stock check of
+    /// a stock out (job 5) and the refusal of a repeated serial number (job 11).
+    /// </summary>
+    [Collection("Forms")]
+    public class StockRuleTests
+    {
+        readonly FormsFixture forms;
+
+        public StockRuleTests(FormsFixture forms)
+        {
+            this.forms = forms;
+        }
+
+        static WpProduct Product(int id, decimal stockAtBranch) => new WpProduct
+        {
+            Id = id, Type = WpProduct.VariableType, ManageStock = true, InStock = true,
+            Variations = new List<WpVariation> { new WpVariation { Id = id * 10, ManageStock = true, InStock = true,
+                Inventory = new List<WpProductInventory> { new WpProductInventory { BranchId = 101, SellableStockQuantity = stockAtBranch, PhysicalStockQuantity = stockAtBranch } } } },
+        };
+
+        /// <summary>
+        /// Job 5: a stock-out line asking for more than the source branch holds gets "not enough stocks" and the
+        /// cart cannot be confirmed; a line within the stock passes, and a stock in is never checked.
+        /// </summary>
+        [Theory]
+        [InlineData(InventoryMode.StockOut, 5, false)]
+        [InlineData(InventoryMode.StockOut, 6, true)]
+        [InlineData(InventoryMode.StockIn, 6, false)]
+        public void ALineAboveTheSourceBranchStockIsRefusedOnlyInAStockOut(InventoryMode mode, int quantity, bool refused)
+        {
+            var cart = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+            cart.Prepare(new StockOperationCartParameter(null, mode));
+            var product = Product(7, 5);
+            cart.Items.Add(new InventoryOrderLineItemViewModel { Product = product, ProductId = 70, SelectedVariation = product.Variations[0], Quantity = quantity, TemporaryItemId = "1" });
+            cart.FromBranch = new WpBranch { Id = 101 };
+
+            cart.ToBranch = new WpBranch { Id = 102 };
+
+            Assert.Equal(refused ? AppResource.NotEnoughStocks : null, cart.Items[0].ErrorMessage);
+            Assert.Equal(refused, cart.HasError);
+            Assert.Equal(!refused, cart.CanConfirm);
+        }
+
+        /// <summary>Job 11: typed serials are listed once each (a repeated one is dropped, a blank one ignored) and handed back on confirm.</summary>
+        [Fact]
+        public async Task ARepeatedSerialIsDroppedAndTheRestAreHandedBack()
+        {
+            forms.Application.MainPage = new NavigationPage(new ContentPage());
+            var closed = Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<NewSerialNumberBarcodeScannerViewModel, NewBarcodeScannerParameter, IList<string>>(
+                new NewBarcodeScannerParameter { ScanningMode = ScanningMode.ScanContinuously, Product = new BatchesSerialNumberProductItemViewModel { ProductName = "Scanner" }, IsShowingManuallyAddingControls = true });
+            var scanner = Assert.IsType<NewSerialNumberBarcodeScannerPage>(forms.ShownPage).ViewModel;
+
+            foreach (var serial in new[] { "SN-1", "SN-2", "SN-1", " " })
+            {
+                scanner.ScannedBarcode = serial;
+                scanner.AddToScannedBarcodesCommand.Execute(null);
+            }
+            scanner.ConfirmCommand.Execute(null);
+
+            Assert.Equal(new[] { "SN-1", "SN-2" }, await closed.WaitAsync(System.TimeSpan.FromSeconds(10)));
+        }
+    }
+}
