@@ -40,14 +40,15 @@ namespace AndroidLauncher
             _host = host;
         }
 
-        private static readonly string[] VerbNames = { "show", "tap", "type", "toggle", "pick", "back", "scan", "push", "wait" };
+        // What can be done while a dialog covers the page; back cancels the dialog, as on Android.
+        private static readonly string[] VerbsBesideDialogs = { "show", "push", "wait" };
 
         /// <summary>A line that a waiting (non-prompt) dialog does not take as a choice and that is a verb.</summary>
         public static bool IsVerbBeside(DialogRequest dialog, string line)
         {
             var text = line.Trim();
             var verb = text.Split(' ')[0].ToLowerInvariant();
-            return dialog.Kind != DialogKind.Prompt && VerbNames.Contains(verb)
+            return dialog.Kind != DialogKind.Prompt && VerbsBesideDialogs.Contains(verb)
                 && !dialog.Choices.Any(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -141,6 +142,11 @@ namespace AndroidLauncher
             var node = Find(screen, rest, n => n.IsTappable);
             if (node != null)
                 return Tap(screen, node);
+
+            // A text in a list row: the tap lands on the row.
+            var text = Find(screen, rest, n => n.List != null);
+            if (text != null)
+                return TapRow(text.List, text.Row);
 
             // tap LIST n / tap NAME n
             if (SplitLast(rest, out var name, out var index))
