@@ -80,6 +80,13 @@ namespace BackendServer.Routes
         /// </summary>
         static void MoveStock(Site site, JObject order)
         {
+            if (TaskRoutes.MoveAssemblyStock(order, (line, branch, batch, quantity) =>
+                {
+                    var assembled = FindStocked(site, line.Value<int?>("product_id") ?? 0, line["meta"] as JArray);
+                    if (assembled != null)
+                        AddStock(assembled, branch, batch, quantity);
+                }))
+                return;
             var status = order.Value<string>("status");
             var fields = order["custom_fields"] as JObject ?? new JObject();
             int.TryParse(fields.Value<string>("To Branch"), out var toBranch);
