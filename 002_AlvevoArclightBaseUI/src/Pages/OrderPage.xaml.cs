@@ -1,4 +1,3 @@
-using North.CrossCutting;
 using System;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.ViewModels;

@@ -127,6 +127,7 @@ namespace Alvevo.Tests.UI
             ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
             ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
             ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
+            ["OrderViewModel"] = () => new OrderParameter(new WpOrder { Id = 10 }, isInventoryRelatedOrder: false),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -193,6 +194,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
         [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
         [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
+        [InlineData(Pages + "OrderPage", "OrderViewModel", "cartItemsListView")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
