@@ -195,6 +195,11 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
         [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
         [InlineData(Pages + "OrderPage", "OrderViewModel", "cartItemsListView")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.SelectedUserView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.VolumePricingTiersDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.CustomerOverviewDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.EditFinishGoodItemView", null, null)]
+        [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
@@ -211,8 +216,12 @@ namespace Alvevo.Tests.UI
         {
             Assert.Same(forms.Application, Application.Current);
             var pageType = typeof(BottomTabFactory).Assembly.GetType(pageTypeName, throwOnError: true);
-            object viewModel;
-            if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
+            object viewModel = null;
+            if (viewModelName == null)
+            {
+                // a view no page holds yet: it shows what its own bindable properties are set to
+            }
+            else if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
             {
                 var tab = (BottomTabMeta)typeof(BottomTabFactory).GetProperty(viewModelName.Split('.')[1]).GetValue(null);
                 Assert.Equal(pageType, tab.ViewSegmentType);

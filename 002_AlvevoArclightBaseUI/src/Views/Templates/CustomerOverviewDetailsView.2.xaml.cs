@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Views.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomerOverviewDetailsView
     {
         /// <summary>

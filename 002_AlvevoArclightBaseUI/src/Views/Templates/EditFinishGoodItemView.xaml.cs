@@ -20,8 +20,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 		public static readonly BindableProperty EditedItemProperty = BindableProperty.Create(
 			propertyName: nameof(EditedItem),
 			returnType: typeof(FinishGoodItemViewModel),
-			declaringType: typeof(EditFinishGoodItemView),
-			defaultValue: new FinishGoodItemViewModel());
+			declaringType: typeof(EditFinishGoodItemView));
 		/// <summary>
 		/// Each read builds a new Command, so a binding that reads a command twice gets two
 		/// different instances.
@@ -106,7 +105,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 			}
 			catch (Exception e)
 			{
-				Core.PrintingService.PrintDebugInfo(e);
+				PrintingService.PrintDebugInfo(e);
 			}
 		}
 
@@ -131,7 +130,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 			}
 			catch (Exception e)
 			{
-				Core.PrintingService.PrintDebugInfo(e);
+				PrintingService.PrintDebugInfo(e);
 			}
 
 			return false;
