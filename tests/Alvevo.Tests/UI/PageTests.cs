@@ -200,6 +200,7 @@ namespace Alvevo.Tests.UI
         [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.CustomerOverviewDetailsView", null, null)]
         [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.EditFinishGoodItemView", null, null)]
         [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
+        [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]

@@ -1,12 +1,12 @@
 using System;
-using Alvevo.Callalor.Base.Core.ViewModels;
-using Alvevo.Callalor.Base.UI.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.UI.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 
-namespace Alvevo.Callalor.Base.UI.Pages
+namespace Alvevo.Arclight.Base.UI.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WarrantyPage : BaseContentPage<WarrantyTaskViewModel>
