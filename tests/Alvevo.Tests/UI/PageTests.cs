@@ -201,6 +201,7 @@ namespace Alvevo.Tests.UI
         [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.EditFinishGoodItemView", null, null)]
         [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
         [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
+        [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
