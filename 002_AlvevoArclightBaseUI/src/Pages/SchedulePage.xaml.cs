@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Syncfusion.SfCalendar.XForms;
-using Xamarin.CommunityToolkit.Extensions;
 using Syncfusion.ListView.XForms;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.UI.Resources;

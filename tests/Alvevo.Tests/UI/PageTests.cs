@@ -202,6 +202,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
         [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
         [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
+        [InlineData(Pages + "SchedulePage", "ScheduleViewModel", "customerDetails")]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
