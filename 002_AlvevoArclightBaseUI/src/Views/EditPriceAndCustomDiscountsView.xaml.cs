@@ -180,5 +180,27 @@ namespace Alvevo.Arclight.Base.UI.Views
 
             Children.Add(discountItemsLayout);
         }
+
+        /// <summary>
+        /// One discount row of DiscountItems: its type, its value (a numeric entry that corrects a
+        /// free-of-charge value when left) and, where it may go, a delete button.
+        /// </summary>
+        private object CreateDiscountItemTemplateContent()
+        {
+            var typeLabel = new Label { VerticalOptions = LayoutOptions.Center };
+            typeLabel.SetBinding(Label.TextProperty, nameof(LineItemDiscountItemViewModel.DiscountTypeName));
+
+            var valueEntry = new Elements.NumericEntry { HorizontalOptions = LayoutOptions.FillAndExpand };
+            valueEntry.SetBinding(Entry.TextProperty, nameof(LineItemDiscountItemViewModel.DiscountValue));
+            valueEntry.SetBinding(IsEnabledProperty, nameof(LineItemDiscountItemViewModel.IsDiscountValueEditable));
+            valueEntry.Unfocused += NumericEntry_Unfocused;
+
+            var deleteButton = new Button { Text = "X" };
+            deleteButton.SetBinding(Button.CommandProperty, new Binding(nameof(DeleteCommand), source: this));
+            deleteButton.SetBinding(Button.CommandParameterProperty, ".");
+            deleteButton.SetBinding(IsVisibleProperty, nameof(LineItemDiscountItemViewModel.CanDelete));
+
+            return new StackLayout { Orientation = StackOrientation.Horizontal, Children = { typeLabel, valueEntry, deleteButton } };
+        }
     }
 }

@@ -203,6 +203,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
         [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
         [InlineData(Pages + "SchedulePage", "ScheduleViewModel", "customerDetails")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.EditPriceAndCustomDiscountsView", null, null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
@@ -254,7 +255,7 @@ namespace Alvevo.Tests.UI
                 view.BindingContext = viewModel;
 
             Assert.Same(viewModel, view.BindingContext);
-            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : ((ContentView)view).Content);
+            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : view is ContentView contentView ? contentView.Content : ((Layout<View>)view).Children.FirstOrDefault());
             // every x:Name element of the XAML was created and found by InitializeComponent
             foreach (var field in pageType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                          .Where(f => f.IsDefined(typeof(GeneratedCodeAttribute))))
