@@ -204,6 +204,7 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
         [InlineData(Pages + "SchedulePage", "ScheduleViewModel", "customerDetails")]
         [InlineData("Alvevo.Arclight.Base.UI.Views.EditPriceAndCustomDiscountsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.MultiPaymentMethods", null, null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
