@@ -111,7 +111,8 @@ namespace AndroidLauncher
             }
             var title = Pages.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "";
             yield return $"[show] {Page.GetType().Name} | title: {title}";
-            foreach (var node in Nodes.Where(n => n.List == null && !(n.Kind == "label" && string.IsNullOrWhiteSpace(n.Text))))
+            // Unnamed views without text (a tappable grid around nothing readable) cannot be told apart or addressed.
+            foreach (var node in Nodes.Where(n => n.List == null && (n.Names.Count > 0 || n.IsInput || n.IsToggle || n.Kind == "picker" || n.Kind == "webview")))
                 yield return "  " + Describe(node);
             foreach (var list in Lists)
             {
@@ -163,7 +164,7 @@ namespace AndroidLauncher
                     var items = picker.Items.Select((item, i) => $"[{i}] {item}").Take(MaxRowsShown);
                     return $"picker \"{picker.Title}\"{named} selected: {picker.SelectedIndex} \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" items: {string.Join("  ", items)}{disabled}";
                 case "tab":
-                    var selected = e.Parent is TabbedPage tabs && tabs.CurrentPage == e ? " (selected)" : "";
+                    var selected = (e.Parent is TabbedPage tabs && tabs.CurrentPage == e) || e.GetType().GetProperty("IsSelected")?.GetValue(e) as bool? == true ? " (selected)" : "";
                     return $"tab \"{node.Text}\"{named}{selected}";
                 case "scanner":
                     return $"scanner{named} scanning: {((ZXingScannerView)e).IsScanning}";
@@ -350,7 +351,7 @@ namespace AndroidLauncher
             {
                 case Label label:
                     var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-                    node = new Node { Kind = "label", Text = text };
+                    node = new Node { Kind = "label", Text = text, IsTappable = Taps(label).Any() };
                     break;
                 case Button button:
                     node = new Node { Kind = "button", Text = button.Text, IsTappable = true };
@@ -377,11 +378,14 @@ namespace AndroidLauncher
                 case ZXingScannerView _:
                     node = new Node { Kind = "scanner" };
                     break;
+                case WebView web:
+                    node = new Node { Kind = "webview", Text = WebText(web) };
+                    break;
                 case View view when IsToggleView(view):
                     node = new Node { Kind = e.GetType().Name.IndexOf("Switch", StringComparison.OrdinalIgnoreCase) >= 0 ? "switch" : "checkbox", Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = Taps(view).Any() };
                     break;
                 case View view when Taps(view).Any():
-                    var kind = e.GetType().Name.IndexOf("Button", StringComparison.OrdinalIgnoreCase) >= 0 ? "button" : e.GetType().Name.ToLowerInvariant();
+                    var kind = e.GetType().Name.IndexOf("Button", StringComparison.OrdinalIgnoreCase) >= 0 ? "button" : IsTab(e.GetType()) ? "tab" : e.GetType().Name.ToLowerInvariant();
                     node = new Node { Kind = kind, Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = true };
                     if (string.IsNullOrEmpty(node.Text) && e is Image image)
                         node.Text = ImageText(image.Source);
@@ -391,6 +395,31 @@ namespace AndroidLauncher
                 return null;
             node.Element = e;
             return Named(node, node.Text);
+        }
+
+        /// <summary>What a web view shows: its HTML as text, or the address it loads.</summary>
+        private static string WebText(WebView web)
+        {
+            switch (web.Source)
+            {
+                case HtmlWebViewSource html:
+                    var text = System.Text.RegularExpressions.Regex.Replace(html.Html ?? "", "<[^>]*>", " ");
+                    text = System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
+                    return text.Length > 300 ? text.Substring(0, 300) + "..." : text;
+                case UrlWebViewSource url:
+                    return "url: " + url.Url;
+                default:
+                    return web.GetType().GetProperty("Uri")?.GetValue(web) is string uri && uri.Length > 0 ? "url: " + uri : "";
+            }
+        }
+
+        /// <summary>A tab header of a tab view (its item type or one it derives from is a TabViewItem / SfTabItem).</summary>
+        private static bool IsTab(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.Name == "TabViewItem" || type.Name == "SfTabItem")
+                    return true;
+            return false;
         }
 
         private static string ImageText(ImageSource source) => source is FileImageSource file && !string.IsNullOrEmpty(file.File) ? "image:" + file.File : null;
@@ -429,7 +458,7 @@ namespace AndroidLauncher
         {
             foreach (var pair in _names.ToList())
             {
-                if (!(pair.Key is Element wrapper) || Nodes.Any(n => n.Element == wrapper) || Lists.Any(l => l.Element == wrapper))
+                if (!(pair.Key is View wrapper) || Nodes.Any(n => n.Element == wrapper) || Lists.Any(l => l.Element == wrapper))
                     continue;
                 var inside = Nodes.Where(n => n.Kind != "label" && IsAncestor(wrapper, n.Element)).ToList();
                 if (inside.Count == 1)
@@ -448,7 +477,8 @@ namespace AndroidLauncher
                 return;
             if (ScopeValues?.GetValue(scope) is IDictionary values)
                 foreach (DictionaryEntry entry in values)
-                    if (!_names.ContainsKey(entry.Key))
+                    // A XAML control's name for itself (x:Name="This" on its root) is not how its page names it.
+                    if (entry.Key != e && !_names.ContainsKey(entry.Key))
                         _names[entry.Key] = (string)entry.Value;
         }
 

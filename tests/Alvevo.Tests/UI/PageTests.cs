@@ -5,7 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.Laravel;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SettingsPortal;
@@ -115,6 +118,16 @@ namespace Alvevo.Tests.UI
             ["ManufactureViewModel"] = () => new StockOperationCartParameter(null, InventoryMode.StockItemAssembly),
             ["ZxingBarcodeScannerViewModel"] = () => new ZxingBarcodeScannerParameter(ScanningMode.ScanOnce, null, isScanningCoupon: false, cartName: null),
             ["UserDetailsViewModel"] = () => new UserDetailsParameter(UserDetailsMode.EditMode, "User details", 0, (BaseViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MoreViewModel))),
+            ["CustomerStatementViewModel"] = () => new CustomerStatementParameter { Mode = DetailsMode.AgeingReportExternal, User = new WpUser { Id = 2 } },
+            ["SignInWithPhoneViewModel"] = () => new PhonePageParameter("0123456789", true, true),
+            ["TierBenefitViewModel"] = () => new TierBenefitPageParameter(isShowingPendingApproval: false),
+            ["RegisterViewModel"] = () => null, // SignInViewModel navigates to it without one
+            ["CouponDetailsViewModel"] = () => new ConsumerCouponItem { StartDateUtc = DateTime.UtcNow, EndDateUtc = DateTime.UtcNow.AddDays(30) },
+            ["StampProgramViewModel"] = () => new StampDetailPageParameter(new StampProgramItem(), null),
+            ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
+            ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
+            ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
+            ["OrderViewModel"] = () => new OrderParameter(new WpOrder { Id = 10 }, isInventoryRelatedOrder: false),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -169,13 +182,51 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "LanguageSettingsPage", "LanguageSettingsViewModel", "listView")]
         [InlineData(Pages + "DetailsPage", "DetailsViewModel", null)]
         [InlineData(Pages + "WebViewPage", "WebViewViewModel", null)]
+        [InlineData(Pages + "CouponDetailsPage", "CouponDetailsViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "CouponListPage", "CouponListViewModel", "btCancelRedeem")]
+        [InlineData(Pages + "RegisterPage", "RegisterViewModel", "btOk")]
+        [InlineData(Pages + "RewardPointsHistoryPage", "RewardPointsHistoryViewModel", "filterControl")]
+        [InlineData(Pages + "StampProgramPage", "StampProgramViewModel", "InitialLoadingPanel")]
+        [InlineData(Pages + "ProductLicensePage", "ProductLicenseViewModel", null)]
+        [InlineData(Pages + "PaymentDetailsPage", "PaymentDetailsViewModel", null)]
+        [InlineData(Pages + "ConsumerHomePage", "ConsumerHomeViewModel", null)]
+        [InlineData(Pages + "TripDetailsPage", "TripDetailsViewModel", null)]
+        [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
+        [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
+        [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
+        [InlineData(Pages + "OrderPage", "OrderViewModel", "cartItemsListView")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.SelectedUserView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.VolumePricingTiersDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.CustomerOverviewDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.EditFinishGoodItemView", null, null)]
+        [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
+        [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
+        [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
+        [InlineData(Pages + "SchedulePage", "ScheduleViewModel", "customerDetails")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.EditPriceAndCustomDiscountsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.MultiPaymentMethods", null, null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
+        [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
+        [InlineData(Pages + "CustomerStatementPage", "CustomerStatementViewModel", null)]
+        [InlineData(Pages + "PaymentSummaryPage", "PaymentSummaryViewModel", null)]
+        [InlineData(Pages + "PlanogramPage", "PlanogramViewModel", null)]
+        [InlineData(Pages + "PremiumRegisterPage", "PremiumRegisterViewModel", null)]
+        [InlineData(Pages + "SelectPaymentMethodPage", "SelectPaymentMethodViewModel", null)]
+        [InlineData(Pages + "ShippingAddressPage", "ShippingAddressViewModel", null)]
+        [InlineData(Pages + "SignInWithPhonePage", "SignInWithPhoneViewModel", "PhoneNumberEntry")]
+        [InlineData(Pages + "SurveyPage", "SurveyViewModel", "rdSimilacMum")]
+        [InlineData(Pages + "TierBenefitPage", "TierBenefitViewModel", null)]
         public async Task PageOfAJobOpensWithItsViewModel(string pageTypeName, string viewModelName, string namedElement)
         {
             Assert.Same(forms.Application, Application.Current);
             var pageType = typeof(BottomTabFactory).Assembly.GetType(pageTypeName, throwOnError: true);
-            object viewModel;
-            if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
+            object viewModel = null;
+            if (viewModelName == null)
+            {
+                // a view no page holds yet: it shows what its own bindable properties are set to
+            }
+            else if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
             {
                 var tab = (BottomTabMeta)typeof(BottomTabFactory).GetProperty(viewModelName.Split('.')[1]).GetValue(null);
                 Assert.Equal(pageType, tab.ViewSegmentType);
@@ -205,7 +256,7 @@ namespace Alvevo.Tests.UI
                 view.BindingContext = viewModel;
 
             Assert.Same(viewModel, view.BindingContext);
-            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : ((ContentView)view).Content);
+            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : view is ContentView contentView ? contentView.Content : ((Layout<View>)view).Children.FirstOrDefault());
             // every x:Name element of the XAML was created and found by InitializeComponent
             foreach (var field in pageType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                          .Where(f => f.IsDefined(typeof(GeneratedCodeAttribute))))
