@@ -156,7 +156,14 @@ namespace BackendServer
             string header = context.Request.Headers.Authorization;
             if (string.IsNullOrEmpty(header))
                 return null;
-            var supplier = SupplierOf(site);
+            // The site's own key pair ("consumerKeys": { "key", "secret" }) when it has one, else the one the
+            // backend hands out for it (the supplier record's WcConsumerKey/WcConsumerSecret).
+            JObject supplier;
+            lock (site.Sync)
+                supplier = site.Table("consumerKeys").FirstOrDefault() is JObject own
+                    ? new JObject { ["WcConsumerKey"] = own["key"], ["WcConsumerSecret"] = own["secret"] }
+                    : null;
+            supplier ??= SupplierOf(site);
             var given = header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase) ? header.Substring(6).Trim() : header;
             string pair;
             try

@@ -15,6 +15,15 @@ namespace Alvevo.Tests.Jobs
         const string SuppliersPage = "[page] Alvevo.Arclight.Base.UI.Pages.SuppliersPage";
         const string SignInPage = "[page] Alvevo.Arclight.Base.UI.Pages.SignInPage";
 
+        /// <summary>A folder holding one more seed file for the server (read after its own).</summary>
+        static string Seed(string name, string json)
+        {
+            var folder = Path.Combine(TestEnvironment.Root, "seed-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), json);
+            return folder;
+        }
+
         [Fact]
         public void SignInWithEmailedCodeRefusesAWrongCode()
         {
@@ -74,11 +83,8 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void MinimumVersionAboveTheAppsAsksForTheUpdate()
         {
-            var seed = Path.Combine(TestEnvironment.Root, "force-" + System.Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(seed);
-            File.WriteAllText(Path.Combine(seed, "90-force.json"),
-                "{ \"backend\": { \"configuration\": [ { \"id\": \"Inventory_Android_Minimum_Supported_Version\", \"value\": \"9.0.0\" } ] } }");
-            using var run = AppRun.Start($"--data \"{seed}\"");
+            using var run = AppRun.Start("--data \"" + Seed("90-force.json",
+                "{ \"backend\": { \"configuration\": [ { \"id\": \"Inventory_Android_Minimum_Supported_Version\", \"value\": \"9.0.0\" } ] } }") + "\"");
             run.SignIn(Manager);
 
             run.WaitFor("button \"Update\" [btnUpdateApp");
@@ -99,6 +105,17 @@ namespace Alvevo.Tests.Jobs
                 Assert.Contains(tab + "]", page);
             Assert.Equal(hasTasks, page.Contains("tabTasks]"));
             Assert.True(File.Exists(Path.Combine(run.Folder, "Documents", "northwind", "LiteCacheV4.db")));
+        }
+
+        [Fact]
+        public void ASiteRefusingTheKeyIsNotEntered()
+        {
+            using var run = AppRun.Start("--data \"" + Seed("90-key.json",
+                "{ \"sites\": { \"northwind.shop.example\": { \"consumerKeys\": [ { \"id\": \"rotated\", \"key\": \"ck_rotated\", \"secret\": \"cs_rotated\" } ] } } }") + "\"");
+            run.SignIn(Manager);
+            run.Send("tap LIST 1", "[dialogs] toast Unable to load settings");
+
+            Assert.DoesNotContain("[page] Alvevo.Arclight.Base.UI.Pages.RootPage", run.Output);
         }
 
         [Fact]
