@@ -2,6 +2,7 @@
 // emailed codes are printed on the server's output, users/suppliers/links come from the data files, push
 // registrations are recorded, configuration (minimum supported versions) is answered from the data files.
 using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace BackendServer.Routes
@@ -52,9 +53,12 @@ namespace BackendServer.Routes
                 var address = Query(context, "emailOrPhone");
                 if (string.IsNullOrWhiteSpace(address))
                     return Failed("No address given.");
-                var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                var token = Token(address);
                 lock (Backend.Sync)
-                    Backend.Table("tokens").Add(new JObject { ["id"] = token, ["emailOrPhone"] = address });
+                {
+                    if (Backend.Find("tokens", token) == null)
+                        Backend.Table("tokens").Add(new JObject { ["id"] = token, ["emailOrPhone"] = address });
+                }
                 return Reply.Json(new JValue(token));
             });
 
@@ -116,8 +120,7 @@ namespace BackendServer.Routes
             // Online tables the app reads for the signed-in user (the token sent as X-ZUMO-AUTH).
             app.MapGet("/tables/{name}", (HttpContext context, string name) =>
             {
-                string token = context.Request.Headers["X-ZUMO-AUTH"];
-                if (string.IsNullOrEmpty(token) || Backend.Find("tokens", token) == null)
+                if (SignedInAddress(context) == null)
                     return Failed("Not signed in.", 401);
                 var user = SignedInUser(context);
                 var links = user == null ? new List<JObject>() : Links(user).ToList();
@@ -152,14 +155,42 @@ namespace BackendServer.Routes
                     || (!string.IsNullOrEmpty(phone) && (string)u["Phone"] == phone));
         }
 
-        private static JObject SignedInUser(HttpContext context)
+        /// <summary>
+        /// The address a token was made for: one recorded by this server, or one made as Token makes them (so a
+        /// token stays good when the server starts again, as the real backend's do).
+        /// </summary>
+        private static string SignedInAddress(HttpContext context)
         {
             string token = context.Request.Headers["X-ZUMO-AUTH"];
             if (string.IsNullOrEmpty(token))
                 return null;
-            var address = (string)Backend.Find("tokens", token)?["emailOrPhone"];
+            var recorded = (string)Backend.Find("tokens", token)?["emailOrPhone"];
+            if (recorded != null)
+                return recorded;
+            var dot = token.IndexOf('.');
+            try
+            {
+                var address = dot < 0 ? null : Encoding.UTF8.GetString(Convert.FromBase64String(token.Substring(0, dot)));
+                return address != null && Token(address) == token ? address : null;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        private static JObject SignedInUser(HttpContext context)
+        {
+            var address = SignedInAddress(context);
             return address == null ? null : FindUser(address, address);
         }
+
+        /// <summary>The address and a keyed hash of it.</summary>
+        private static string Token(string address) =>
+            Convert.ToBase64String(Encoding.UTF8.GetBytes(address)) + "." +
+            Convert.ToHexString(HMACSHA256.HashData(TokenKey, Encoding.UTF8.GetBytes(address.Trim().ToLowerInvariant())));
+
+        private static readonly byte[] TokenKey = Encoding.UTF8.GetBytes("alvevo backend stand-in");
 
         /// <summary>The user's accounts on supplier sites, as DetailedWcUser: { Supplier, WcUser, User }.</summary>
         private static IEnumerable<JObject> Links(JObject user)
