@@ -119,6 +119,19 @@ namespace Alvevo.Tests.Jobs
         }
 
         [Fact]
+        public void AnAccountHeldByAnotherDeviceIsTakenOverOnContinue()
+        {
+            using var run = AppRun.Start("--data \"" + Seed("90-device.json",
+                "{ \"sites\": { \"harbour.shop.example\": { \"users\": [ { \"id\": 201, \"user_metas\": { \"DeviceId\": \"another-device\" } } ] } } }") + "\"");
+            run.SignIn(Manager);
+            run.Send("tap LIST 0", "[dialog] alert | title: Warning");
+            run.Send("Continue", "[page] Alvevo.Arclight.Base.UI.Pages.RootPage");
+
+            var device = File.ReadAllText(Path.Combine(run.DataDir, "android_id")).Trim();
+            Assert.Equal(device, (string)run.State("harbour.shop.example", "users").First(u => (int)u["id"] == 201)["user_metas"]["DeviceId"]);
+        }
+
+        [Fact]
         public void SignOutPurgesTheCompanyDataAndTheNextStartSignsIn()
         {
             using var run = AppRun.Start();
