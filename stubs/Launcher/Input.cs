@@ -55,8 +55,16 @@ namespace AndroidLauncher
         /// <summary>Prints the page shown (the `show` verb).</summary>
         public void Show() => OnHost(() =>
         {
-            var screen = Screen.Read();
-            foreach (var line in screen.Describe())
+            List<string> lines;
+            try
+            {
+                lines = Screen.Read().Describe().ToList();
+            }
+            catch (Exception ex)
+            {
+                lines = new List<string> { "[input] could not read the page: " + ex.Message };
+            }
+            foreach (var line in lines)
                 _host.Print(line);
             foreach (var dialog in _host.PendingDialogs)
                 _host.Print("  dialog waiting: " + dialog);
@@ -134,11 +142,27 @@ namespace AndroidLauncher
             return false;
         });
 
+        /// <summary>The page as the user sees it; null (and a line saying why) when the launcher cannot read it.</summary>
+        private Screen Read()
+        {
+            try
+            {
+                return Screen.Read();
+            }
+            catch (Exception ex)
+            {
+                _host.Print("[input] could not read the page: " + ex.Message);
+                return null;
+            }
+        }
+
         private void NoElement(string name) => _host.Print($"[input] no element '{name}'");
 
         private bool Tap(string rest)
         {
-            var screen = Screen.Read();
+            var screen = Read();
+            if (screen == null)
+                return false;
             var node = Find(screen, rest, n => n.IsTappable);
             if (node != null)
                 return Tap(screen, node);
@@ -254,7 +278,9 @@ namespace AndroidLauncher
 
         private bool Type(string rest)
         {
-            var screen = Screen.Read();
+            var screen = Read();
+            if (screen == null)
+                return false;
             if (!SplitName(screen, rest, n => n.IsInput, out var node, out var text))
             {
                 NoElement(rest);
@@ -299,7 +325,9 @@ namespace AndroidLauncher
 
         private bool Toggle(string rest)
         {
-            var screen = Screen.Read();
+            var screen = Read();
+            if (screen == null)
+                return false;
             var node = Find(screen, rest, n => n.IsToggle);
             if (node == null)
             {
@@ -322,7 +350,7 @@ namespace AndroidLauncher
                 case View view when node.IsTappable:
                     return Tap(screen, node);
                 default:
-                    var property = node.Element.GetType().GetProperty("IsChecked");
+                    var property = Screen.Property(node.Element.GetType(), "IsChecked");
                     property.SetValue(node.Element, !(Screen.IsOn(node.Element) ?? false));
                     break;
             }
@@ -331,7 +359,9 @@ namespace AndroidLauncher
 
         private bool Pick(string rest)
         {
-            var screen = Screen.Read();
+            var screen = Read();
+            if (screen == null)
+                return false;
             if (!SplitName(screen, rest, n => n.Kind == "picker", out var node, out var choice))
             {
                 NoElement(rest);
@@ -356,7 +386,9 @@ namespace AndroidLauncher
         /// <summary>A decoded barcode: the camera scanner view shown takes it; else the hardware scanner types it (keys, then Enter).</summary>
         private bool Scan(string text)
         {
-            var screen = Screen.Read();
+            var screen = Read();
+            if (screen == null)
+                return false;
             var scanner = screen.Nodes.Select(n => n.Element).OfType<ZXingScannerView>().FirstOrDefault(s => s.IsScanning);
             if (scanner != null)
             {

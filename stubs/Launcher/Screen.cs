@@ -164,7 +164,7 @@ namespace AndroidLauncher
                     var items = picker.Items.Select((item, i) => $"[{i}] {item}").Take(MaxRowsShown);
                     return $"picker \"{picker.Title}\"{named} selected: {picker.SelectedIndex} \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" items: {string.Join("  ", items)}{disabled}";
                 case "tab":
-                    var selected = (e.Parent is TabbedPage tabs && tabs.CurrentPage == e) || e.GetType().GetProperty("IsSelected")?.GetValue(e) as bool? == true ? " (selected)" : "";
+                    var selected = (e.Parent is TabbedPage tabs && tabs.CurrentPage == e) || Value(e, "IsSelected") as bool? == true ? " (selected)" : "";
                     return $"tab \"{node.Text}\"{named}{selected}";
                 case "scanner":
                     return $"scanner{named} scanning: {((ZXingScannerView)e).IsScanning}";
@@ -182,8 +182,7 @@ namespace AndroidLauncher
                 case Switch s: return s.IsToggled;
                 case CheckBox c: return c.IsChecked;
                 default:
-                    var value = e.GetType().GetProperty("IsChecked")?.GetValue(e);
-                    return value as bool?;
+                    return Value(e, "IsChecked") as bool?;
             }
         }
 
@@ -382,11 +381,11 @@ namespace AndroidLauncher
                     node = new Node { Kind = "webview", Text = WebText(web) };
                     break;
                 case View view when IsToggleView(view):
-                    node = new Node { Kind = e.GetType().Name.IndexOf("Switch", StringComparison.OrdinalIgnoreCase) >= 0 ? "switch" : "checkbox", Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = Taps(view).Any() };
+                    node = new Node { Kind = e.GetType().Name.IndexOf("Switch", StringComparison.OrdinalIgnoreCase) >= 0 ? "switch" : "checkbox", Text = Value(e, "Text") as string, IsTappable = Taps(view).Any() };
                     break;
                 case View view when Taps(view).Any():
                     var kind = e.GetType().Name.IndexOf("Button", StringComparison.OrdinalIgnoreCase) >= 0 ? "button" : IsTab(e.GetType()) ? "tab" : e.GetType().Name.ToLowerInvariant();
-                    node = new Node { Kind = kind, Text = e.GetType().GetProperty("Text")?.GetValue(e) as string, IsTappable = true };
+                    node = new Node { Kind = kind, Text = Value(e, "Text") as string, IsTappable = true };
                     if (string.IsNullOrEmpty(node.Text) && e is Image image)
                         node.Text = ImageText(image.Source);
                     break;
@@ -409,7 +408,35 @@ namespace AndroidLauncher
                 case UrlWebViewSource url:
                     return "url: " + url.Url;
                 default:
-                    return web.GetType().GetProperty("Uri")?.GetValue(web) is string uri && uri.Length > 0 ? "url: " + uri : "";
+                    return Value(web, "Uri") is string uri && uri.Length > 0 ? "url: " + uri : "";
+            }
+        }
+
+        /// <summary>The most derived public instance property of that name (a control may hide its base's with `new`).</summary>
+        public static PropertyInfo Property(Type type, string name) =>
+            type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.Name == name && p.GetIndexParameters().Length == 0)
+                .OrderByDescending(p => Depth(p.DeclaringType))
+                .FirstOrDefault();
+
+        private static int Depth(Type type)
+        {
+            var depth = 0;
+            for (; type != null; type = type.BaseType)
+                depth++;
+            return depth;
+        }
+
+        /// <summary>A property's value, null when the control has none or its getter fails.</summary>
+        private static object Value(object target, string name)
+        {
+            try
+            {
+                return Property(target.GetType(), name)?.GetValue(target);
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
             }
         }
 
@@ -428,9 +455,9 @@ namespace AndroidLauncher
         private static bool IsToggleView(View view)
         {
             var type = view.GetType();
-            var isChecked = type.GetProperty("IsChecked");
+            var isChecked = Property(type, "IsChecked");
             return isChecked != null && (isChecked.PropertyType == typeof(bool) || isChecked.PropertyType == typeof(bool?))
-                && type.GetEvent("Clicked") == null;
+                && type.GetEvents().All(ev => ev.Name != "Clicked");
         }
 
         public static IEnumerable<GestureRecognizer> Taps(View view) =>
@@ -464,7 +491,7 @@ namespace AndroidLauncher
                 if (inside.Count == 1)
                 {
                     inside[0].Names.Add(pair.Value);
-                    if (wrapper.GetType().GetProperty("Hint")?.GetValue(wrapper) is string hint && !string.IsNullOrEmpty(hint))
+                    if (Value(wrapper, "Hint") is string hint && !string.IsNullOrEmpty(hint))
                         inside[0].Names.Add(hint);
                 }
             }
