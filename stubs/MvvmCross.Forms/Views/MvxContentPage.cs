@@ -1,7 +1,7 @@
 // Stand-in for MvvmCross.Forms (not served here): MvxContentPage / MvxContentPage<TViewModel> -
 // the view model is the page's BindingContext, and the page's appearing / disappearing reach the
 // view model as ViewAppearing + ViewAppeared / ViewDisappearing + ViewDisappeared; OnViewModelSet
-// runs whenever a view model becomes the page's context.
+// runs whenever a view model becomes the page's context, and bindings to ViewModel / DataContext follow it.
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 
@@ -36,6 +36,8 @@ namespace MvvmCross.Forms.Views
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            OnPropertyChanged(nameof(ViewModel));
+            OnPropertyChanged(nameof(DataContext));
             if (BindingContext is IMvxViewModel)
                 OnViewModelSet();
         }
