@@ -139,9 +139,10 @@ namespace Alvevo.Tests.UI
         }
 
         /// <summary>
-        /// Each page (or tab segment) a job of shared/JOBS.md shows: its view model is built through IoC (the
-        /// view-model loader, or the tab's BottomTabFactory meta as RootPage does), the page through its
-        /// constructor (XAML load), then bound as the presenter binds it. Cases left out say why they fail.
+        /// Each page (or tab segment) a job of shared/JOBS.md shows, and each screen or view brought into the
+        /// build with its XAML: its view model is built through IoC (the view-model loader, or the tab's
+        /// BottomTabFactory meta as RootPage does), the page through its constructor (XAML load), then bound
+        /// as the presenter binds it. Cases left out say why they fail.
         /// </summary>
         [Theory]
         [InlineData(Pages + "SignInPage", "SignInViewModel", "rdUat")]
