@@ -350,7 +350,7 @@ namespace AndroidLauncher
             {
                 case Label label:
                     var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-                    node = new Node { Kind = "label", Text = text };
+                    node = new Node { Kind = "label", Text = text, IsTappable = Taps(label).Any() };
                     break;
                 case Button button:
                     node = new Node { Kind = "button", Text = button.Text, IsTappable = true };

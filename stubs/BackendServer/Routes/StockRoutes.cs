@@ -1,7 +1,7 @@
 // Stands in for the supplier site's stock endpoints (WooCommerce V3 orders, the bo cached API V4 products) that
 // the Inventory app's stock in / stock out jobs reach: posting an order stores it in "orders", numbers it and
 // moves the stock it names on the products' per-branch inventory; products are looked up by id, sku, barcode,
-// search text, category or page.
+// search text, category or page; the catalog's categories, trade agreements, price book and visibilities.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,9 @@ namespace BackendServer.Routes
         {
             app.MapPost("/wc-api/v3/orders", async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
             app.MapGet("/wp-json/wc/v1/bo/products", (HttpContext context) => GetProducts(context));
+            app.MapGet("/wc-api/v3/products/categories", (HttpContext context) => GetCategories(context));
+            app.MapGet("/wp-json/wc/v1/bo/trade-agreements", (HttpContext context) => List(context, "trade_agreements", false));
+            app.MapGet("/wp-admin/bo-plugins/bo-api-cache/", (HttpContext context) => List(context, context.Request.Query["endpoint"], true));
         }
 
         static IResult CreateOrder(HttpContext context, JObject body)
@@ -145,16 +148,46 @@ namespace BackendServer.Routes
                 if (limit > 0)
                     products = products.Skip(Math.Max(page - 1, 0) * limit).Take(limit);
                 var container = new JObject { ["products"] = new JArray(products) };
-                if (query["to_compress"] != "true")
-                    return Reply.Json(container);
-                using var zipped = new MemoryStream();
-                using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest))
-                {
-                    var bytes = Encoding.UTF8.GetBytes(container.ToString(Formatting.None));
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
-                return Results.Bytes(zipped.ToArray(), "application/octet-stream");
+                return query["to_compress"] == "true" ? Zipped(container) : Reply.Json(container);
             }
+        }
+
+        /// <summary>
+        /// A bare list the catalog reads before it shows products: trade agreements (JSON), and the cached API's
+        /// price book and product/category visibilities (gzip bytes of the JSON, as the app unzips them).
+        /// </summary>
+        static IResult List(HttpContext context, string collection, bool zipped)
+        {
+            var site = Site.For(context);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
+            if (denied != null)
+                return denied;
+            JArray list;
+            lock (site.Sync)
+                list = new JArray(site.Table(collection ?? ""));
+            return zipped ? Zipped(list) : Reply.Json(list);
+        }
+
+        static IResult Zipped(JToken body)
+        {
+            using var zipped = new MemoryStream();
+            using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest))
+            {
+                var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+                gzip.Write(bytes, 0, bytes.Length);
+            }
+            return Results.Bytes(zipped.ToArray(), "application/octet-stream");
+        }
+
+        /// <summary>The catalog's categories (V3), all of them.</summary>
+        static IResult GetCategories(HttpContext context)
+        {
+            var site = Site.For(context);
+            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
+            if (denied != null)
+                return denied;
+            lock (site.Sync)
+                return Reply.Json(new JObject { ["product_categories"] = new JArray(site.Table("categories")) });
         }
 
         static IEnumerable<JObject> Variations(JObject product) => (product["variations"] as JArray ?? new JArray()).OfType<JObject>();
