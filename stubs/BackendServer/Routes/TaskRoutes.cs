@@ -22,8 +22,7 @@ namespace BackendServer.Routes
         }
 
         /// <summary>
-        /// Writes the day into the seeded orders' trip fields: "{today}" in "Trip ID" becomes yyyyMMdd and
-        /// "{today}" in "Trip Start Date/Time" and created_at the date (yyyy-MM-dd).
+        /// Writes the day into the seeded orders' text: "{today:yyyyMMdd}" (as in a "Trip ID") and "{today}" (yyyy-MM-dd).
         /// </summary>
         private static void DateSeededTrips(DateTime today)
         {
@@ -31,15 +30,11 @@ namespace BackendServer.Routes
             {
                 lock (site.Sync)
                 {
-                    foreach (var order in site.Table("orders"))
+                    foreach (var text in site.Table("orders").SelectMany(o => o.Descendants()).OfType<JValue>()
+                        .Where(v => v.Type == JTokenType.String && ((string)v).Contains("{today")).ToList())
                     {
-                        if (order["custom_fields"] is JObject fields && ((string)fields["Trip ID"])?.Contains("{today}") == true)
-                        {
-                            fields["Trip ID"] = ((string)fields["Trip ID"]).Replace("{today}", today.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
-                            foreach (var key in new[] { "Trip Start Date/Time" })
-                                fields[key] = ((string)fields[key])?.Replace("{today}", today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-                            order["created_at"] = ((string)order["created_at"])?.Replace("{today}", today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-                        }
+                        text.Value = ((string)text).Replace("{today:yyyyMMdd}", today.ToString("yyyyMMdd", CultureInfo.InvariantCulture))
+                            .Replace("{today}", today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                     }
                 }
             }
