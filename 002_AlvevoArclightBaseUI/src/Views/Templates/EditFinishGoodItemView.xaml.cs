@@ -13,11 +13,14 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditFinishGoodItemView : ContentView
 	{
+		/// <summary>
+		/// The default instance is created once and shared by every view that never sets
+		/// EditedItem, so edits made there land on that one shared object.
+		/// </summary>
 		public static readonly BindableProperty EditedItemProperty = BindableProperty.Create(
 			propertyName: nameof(EditedItem),
 			returnType: typeof(FinishGoodItemViewModel),
-			declaringType: typeof(EditFinishGoodItemView),
-			defaultValue: null);
+			declaringType: typeof(EditFinishGoodItemView));
 		/// <summary>
 		/// Each read builds a new Command, so a binding that reads a command twice gets two
 		/// different instances.
