@@ -22,12 +22,12 @@ namespace BackendServer.Routes
         public void Map(WebApplication app)
         {
             app.MapGet(V1, ListEvents);
-            app.MapPost(V1, CreateEvent);
+            app.MapPost(V1, Task<IResult> (HttpContext context) => CreateEvent(context));
             app.MapGet(V1 + "/order_prompt_history", () => Reply.Json(new JArray()));
             app.MapPost(V1 + "/{id:int}", UpdateEvent);
             app.MapGet(V1 + "/{id:int}/items", ListItems);
             app.MapPost(V1 + "/{id:int}/items/bulk", PostItems);
-            app.MapPost("/wp-json/wp/v2/media", UploadMedia);
+            app.MapPost("/wp-json/wp/v2/media", Task<IResult> (HttpContext context) => UploadMedia(context));
             app.MapGet("/wp-content/uploads/{name}", GetMedia);
         }
 

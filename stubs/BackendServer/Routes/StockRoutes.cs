@@ -25,7 +25,7 @@ namespace BackendServer.Routes
 
         public void Map(WebApplication app)
         {
-            app.MapPost("/wc-api/v3/orders", async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
+            app.MapPost("/wc-api/v3/orders", async Task<IResult> (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
             app.MapGet("/wp-json/wc/v1/bo/products", (HttpContext context) => GetProducts(context));
             app.MapGet("/wc-api/v3/products/categories", (HttpContext context) => GetCategories(context));
             app.MapGet("/wp-json/wc/v1/bo/trade-agreements", (HttpContext context) => List(context, "trade_agreements", false));
