@@ -1,6 +1,6 @@
 // Stands in for the supplier site's document endpoints (WooCommerce + the BO cached-API plugin):
 // the V4 cached /orders list with its query forms (gzip-compressed when to_compress=true, as the app's
-// GzipService unpacks it), the V3 order update and order notes (the V3 order itself is read through StockRoutes). Answers from the site's
+// GzipService unpacks it), the V3 order, its update and its notes. Answers from the site's
 // "orders" and "order_notes" collections.
 using System;
 using System.Collections.Generic;
@@ -25,6 +25,7 @@ namespace BackendServer.Routes
         public void Map(WebApplication app)
         {
             app.MapGet(V4 + "/orders", ListOrders);
+            app.MapGet(V3 + "/orders/{id:int}", GetOrder);
             app.MapPost(V3 + "/orders/{id:int}", UpdateOrder);
             app.MapGet(V3 + "/orders/{id:int}/notes", ListNotes);
         }
@@ -156,6 +157,23 @@ namespace BackendServer.Routes
 
         static DateTime? Date(string text)
             => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date) ? date : (DateTime?)null;
+
+        /// <summary>GET /wc-api/v3/orders/{id}: { "order": {...} }.</summary>
+        static IResult GetOrder(HttpContext context, int id)
+        {
+            var site = Site.For(context);
+            if (site == null)
+                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
+            if (Auth.Check(context, site) is IResult denied)
+                return denied;
+            lock (site.Sync)
+            {
+                var order = site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id);
+                return order == null
+                    ? Reply.Error("woocommerce_api_invalid_order_id", "Invalid order ID", 404)
+                    : Reply.Json(new JObject { ["order"] = order.DeepClone() });
+            }
+        }
 
         /// <summary>
         /// POST /wc-api/v3/orders/{id} ({ "order": {...} }): the fields sent replace the stored ones (line items
