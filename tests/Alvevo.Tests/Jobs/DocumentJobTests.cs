@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Alvevo.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 13, 15, 16 and 18 as a user does them, through the launcher's input lines against the backend
+    /// stand-in: signed in as the seeded manager inside Northwind Traders, over the documents and stock counts
+    /// of Data/40-documents.json.
+    /// </summary>
+    public class DocumentJobTests
+    {
+        const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
+        const string Site = "northwind.shop.example";
+
+        /// <summary>
+        /// More seed for these runs: the manager without the Tasks permissions, so the Tasks tab (job 17/31, whose
+        /// trip summary load can end the app: see the report) is not the first tab these jobs open past.
+        /// </summary>
+        static readonly Lazy<string> NoTasks = new Lazy<string>(() =>
+        {
+            var folder = Path.Combine(TestEnvironment.Root, "docs-seed");
+            Directory.CreateDirectory(folder);
+            var capabilities = new JArray("create_stock_counts", "create_stock_counts_and_sales_orders", "fulfill_orders", "select_batches",
+                "read_exact_stock_quantities", "read_inventory_details", "read_physical_stocks", "edit_locations", "update_documents",
+                "read_document_pdfs", "read_document_prices", "print_offline_documents", "create_goods_receiveds", "create_van_stock_ins",
+                "create_van_stock_outs", "create_van_transfer_requests", "update_minimum_stock_holdings");
+            var users = new JArray(new JObject { ["id"] = 101, ["capabilities"] = capabilities });
+            File.WriteAllText(Path.Combine(folder, "90-no-tasks.json"), new JObject { ["sites"] = new JObject { [Site] = new JObject { ["users"] = users } } }.ToString());
+            return folder;
+        });
+
+        /// <summary>Signs in with the emailed code and enters Northwind Traders (the first sync runs).</summary>
+        static AppRun EnterCompany()
+        {
+            const string email = "manager@alvevo.example";
+            var run = AppRun.Start($"--log --data \"{NoTasks.Value}\"");
+            run.WaitFor(Pages + "SignInPage");
+            run.Send("tap Sign in with email", Pages + "SignInWithEmailPage");
+            run.Send("type Email " + email);
+            run.Send("tap Send verification code");
+            run.Send("type txtVerificationCode " + run.Code(email));
+            run.Send("tap Sign in", Pages + "SuppliersPage");
+            run.WaitFor("[dialog] alert | title: New updates");
+            run.Send("OK");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            return run;
+        }
+
+        /// <summary>Waits (the app's background loads printing nothing) until the page shown has the text.</summary>
+        static string Shown(AppRun run, string text)
+        {
+            for (var i = 0; ; i++)
+            {
+                run.Send("show");
+                try
+                {
+                    return run.WaitFor(text, TimeSpan.FromSeconds(4));
+                }
+                catch (TimeoutException) when (i < 20)
+                {
+                }
+            }
+        }
+
+        static JObject Find(JArray records, int id) => records.OfType<JObject>().Single(r => (int)r["id"] == id);
+
+        /// <summary>
+        /// Job 15: the History tab lists the manager's stock out documents from the server, the second page of
+        /// them too (55 seeded, 50 a page); a search by document number asks the server for that number; the
+        /// Stock In and Stock Count groups list theirs.
+        /// </summary>
+        [Fact]
+        public void HistoryListsEachTypeFromTheServerWithSearchAndLoadMore()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabHistory");
+            Shown(run, "list [orderListView]: 56 rows");
+            Assert.Contains("created_at_max=2026-11-27T09%3A00%3A00Z&limit=50", run.ServerOutput);
+
+            run.Send("tap Stock In");
+            Shown(run, "list [orderListView]: 55 rows");
+            run.Send("tap Stock Count");
+            Shown(run, "#301 | Started | Northwind HQ");
+
+            run.Send("tap Stock Out");
+            run.Send("type txtSearchHistory SO-05003");
+            Shown(run, "list [orderListView]: 1 rows");
+            run.WaitFor("#5003 / SO-05003");
+            Assert.Contains("to_compress=false&rep_id=101&number=SO-05003", run.ServerOutput);
+        }
+
+        /// <summary>
+        /// Job 13: the Count tab lists each branch with its count; starting one at the East Depot creates it on
+        /// the server, cancelling the HQ one cancels it there, and a start the user declines sends nothing.
+        /// </summary>
+        [Fact]
+        public void StockCountsStartAndCancelOnTheServer()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabCount");
+            Shown(run, "NW-HQ | Northwind HQ | started");
+
+            run.Send("tap btnStartStockCount 0", "[dialog] alert | title: Count");
+            run.Send("Cancel");
+            run.Send("tap btnCancelStockCount 1", "[dialog] alert | title: Count");
+            run.Send("OK");
+            Shown(run, "NW-HQ | Northwind HQ | cancelled");
+            Assert.Equal(4, run.State(Site, "stock_take_events").Count);
+
+            run.Send("tap btnStartStockCount 0", "[dialog] alert | title: Count");
+            run.Send("OK");
+            Shown(run, "NW-EAST | Northwind East Depot | started");
+
+            var events = run.State(Site, "stock_take_events");
+            Assert.Equal("cancelled", (string)Find(events, 301)["status"]);
+            var started = events.OfType<JObject>().Single(e => (int)e["id"] > 301);
+            Assert.Equal((102, 101, "started"), ((int)started["branch_id"], (int)started["supervisor_id"], (string)started["status"]));
+            Assert.Equal(new[] { "301 cancelled", started["id"] + " started" },
+                run.State(Site, "stock_take_event_updates").Select(u => u["event_id"] + " " + u["status"]).OrderBy(s => s));
+        }
+
+        /// <summary>
+        /// Job 16: a history document opens with its notes from the server and its lines; its PDF is built
+        /// (a real file, shared from the viewer) and it prints to the BLE printer, whose bytes are ESC/POS.
+        /// </summary>
+        [Fact]
+        public void DocumentShowsNotesBuildsAPdfAndPrints()
+        {
+            Environment.SetEnvironmentVariable("ALVEVO_BLE_DEVICES", "RPP300-Docs");
+            using var run = EnterCompany();
+            run.Send("tap tabHistory");
+            Shown(run, "#5000 / SO-05000");
+            run.Send("tap LIST 1", Pages + "InventoryOrderDetailsPage");
+            Shown(run, "Collected at the back door by the East Depot van.");
+            run.WaitFor("Jasmine Rice 5kg | 1");
+            Assert.Contains("GET northwind.shop.example/wc-api/v3/orders/5000/notes -> 200", run.ServerOutput);
+
+            run.Send("tap PDF", Pages + "PdfViewerPage");
+            Shown(run, "PDF, 1 page(s)");
+            run.Send("tap btnOverflowMenu");
+            var shared = run.Send("tap SHARE", "[device] Share.File [pdfFile] ");
+            var pdf = shared.Substring(shared.LastIndexOf(' ') + 1).Trim();
+            Assert.Equal("%PDF", File.ReadAllText(pdf).Substring(0, 4));
+
+            run.Send("back", Pages + "InventoryOrderDetailsPage");
+            run.Send("tap Print");
+            run.WaitFor("[dialogs] toast Printing complete");
+            var bytes = File.ReadAllBytes(Path.Combine(run.DataDir, "ble", "RPP300-Docs.bin"));
+            Assert.Equal(new byte[] { 0x1B, 0x21 }, bytes.Take(2));
+            Assert.Contains("Order #5000", System.Text.Encoding.ASCII.GetString(bytes));
+        }
+
+        /// <summary>
+        /// Job 18: a pushed order lands in the inbox with its count; tapping it opens that order, read from the
+        /// server.
+        /// </summary>
+        [Fact]
+        public void PushedOrderOpensFromTheInbox()
+        {
+            using var run = EnterCompany();
+            run.Send("push {\"message\":\"[NW] Order 5003 is ready\",\"target_subdomain\":\"northwind\",\"target_view\":\"order\",\"target_order_id\":\"5003\"}");
+            Shown(run, "sfbadgeview \"Notifications 1\"");
+            run.Send("tap Notifications", Pages + "PushNotificationsPage");
+            Shown(run, "[NW] Order 5003 is ready");
+            run.Send("tap order 0", Pages + "OrderPage | title: #5003 / SO-05003");
+            Assert.Contains("GET northwind.shop.example/wc-api/v3/orders/5003 -> 200", run.ServerOutput);
+        }
+    }
+}
