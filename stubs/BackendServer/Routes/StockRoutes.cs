@@ -25,7 +25,8 @@ namespace BackendServer.Routes
 
         public void Map(WebApplication app)
         {
-            app.MapPost("/wc-api/v3/orders", async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject));
+            // As a Delegate, so the answer is written (an async lambda taking only the context would be a bare RequestDelegate).
+            app.MapPost("/wc-api/v3/orders", (Delegate)(async (HttpContext context) => CreateOrder(context, await Reply.Body(context) as JObject)));
             app.MapGet("/wp-json/wc/v1/bo/products", (HttpContext context) => GetProducts(context));
             app.MapGet("/wc-api/v3/products/categories", (HttpContext context) => GetCategories(context));
             app.MapGet("/wp-json/wc/v1/bo/trade-agreements", (HttpContext context) => List(context, "trade_agreements", false));
@@ -49,7 +50,10 @@ namespace BackendServer.Routes
                 order["created_at"] = order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var lineId = id * 100;
                 foreach (var line in order["line_items"] as JArray ?? new JArray())
-                    line["id"] ??= ++lineId;
+                {
+                    if (line.Value<int?>("id") == null)
+                        line["id"] = ++lineId;
+                }
                 MoveStock(site, order);
                 site.Table("orders").Add(order);
                 return Reply.Json(new JObject { ["order"] = order });
