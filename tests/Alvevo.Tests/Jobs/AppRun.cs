@@ -31,6 +31,7 @@ namespace Alvevo.Tests.Jobs
         readonly string certificate;
         Process launcher;
         int cursor;
+        int sent;
 
         AppRun(string serverArgs)
         {
@@ -97,13 +98,16 @@ namespace Alvevo.Tests.Jobs
         /// <summary>Sends one input line to the launcher; with waitFor, then waits for that text.</summary>
         public string Send(string line, string waitFor = null, TimeSpan? timeout = null)
         {
+            lock (gate)
+                sent = output.Length;
             launcher.StandardInput.WriteLine(line);
             launcher.StandardInput.Flush();
             return waitFor == null ? null : WaitFor(waitFor, timeout);
         }
 
         /// <summary>
-        /// Waits until the launcher prints a line containing text after the last line waited for, and returns
+        /// Waits until the launcher prints a line containing text after the last line waited for (or, as lines of one act
+        /// may come in either order, after the last line sent), and returns
         /// that line; fails with the output when the time runs out or the launcher ends first.
         /// </summary>
         public string WaitFor(string text, TimeSpan? timeout = null)
@@ -251,7 +255,7 @@ namespace Alvevo.Tests.Jobs
             {
                 while (true)
                 {
-                    var from = fromCursor ? cursor : 0;
+                    var from = fromCursor ? Math.Min(cursor, sent) : 0;
                     var match = pattern.Match(text.ToString(), from);
                     if (match.Success)
                     {
