@@ -82,6 +82,36 @@ namespace Alvevo.SharedLibrary.Services
 		public void Initialize(IEnumerable<Assembly> assemblies)
 		{
 			Assemblies.AddRange(assemblies);
+
+			// LiteDB 5 publishes an entity mapper before its members are filled, so two threads meeting a model
+			// type for the first time together can read a half-built one; build the models' mappers here, once,
+			// as LiteDB 4 built each one whole before use.
+			var visited = new HashSet<Type>();
+			foreach (var type in Assemblies.SelectMany(a => a.DefinedTypes).Where(t => typeof(ILiteObject).IsAssignableFrom(t)))
+			{
+				BuildEntityMapper(type.AsType(), visited);
+			}
+		}
+
+		private void BuildEntityMapper(Type type, HashSet<Type> visited)
+		{
+			if (type.IsArray || (type.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(type)))
+			{
+				foreach (var itemType in type.IsArray ? new[] { type.GetElementType() } : type.GetGenericArguments())
+				{
+					BuildEntityMapper(itemType, visited);
+				}
+				return;
+			}
+			if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || !Assemblies.Contains(type.Assembly) || !visited.Add(type))
+			{
+				return;
+			}
+			typeof(BsonMapper).GetMethod(nameof(BsonMapper.Entity)).MakeGenericMethod(type).Invoke(BsonMapper.Global, null);
+			foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+			{
+				BuildEntityMapper(property.PropertyType, visited);
+			}
 		}
 
 		#region initialize
