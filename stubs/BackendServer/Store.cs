@@ -28,11 +28,6 @@ namespace BackendServer
         /// <summary>Lock held while reading or changing this site's collections.</summary>
         public object Sync { get; } = new object();
 
-        public IEnumerable<string> TableNames
-        {
-            get { lock (Sync) return _tables.Keys.ToList(); }
-        }
-
         /// <summary>The named collection (created empty when missing).</summary>
         public List<JObject> Table(string name)
         {
