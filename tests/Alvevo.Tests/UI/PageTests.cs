@@ -127,6 +127,7 @@ namespace Alvevo.Tests.UI
             ["ProductLicenseViewModel"] = () => new ProductLicenseParameter { SelectedUser = new WpUser { Id = 2 } },
             ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
             ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
+            ["OrderViewModel"] = () => new OrderParameter(new WpOrder { Id = 10 }, isInventoryRelatedOrder: false),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
@@ -138,9 +139,10 @@ namespace Alvevo.Tests.UI
         }
 
         /// <summary>
-        /// Each page (or tab segment) a job of shared/JOBS.md shows: its view model is built through IoC (the
-        /// view-model loader, or the tab's BottomTabFactory meta as RootPage does), the page through its
-        /// constructor (XAML load), then bound as the presenter binds it. Cases left out say why they fail.
+        /// Each page (or tab segment) a job of shared/JOBS.md shows, and each screen or view brought into the
+        /// build with its XAML: its view model is built through IoC (the view-model loader, or the tab's
+        /// BottomTabFactory meta as RootPage does), the page through its constructor (XAML load), then bound
+        /// as the presenter binds it. Cases left out say why they fail.
         /// </summary>
         [Theory]
         [InlineData(Pages + "SignInPage", "SignInViewModel", "rdUat")]
@@ -193,6 +195,17 @@ namespace Alvevo.Tests.UI
         [InlineData(Pages + "NewProductSelectionPage", "NewProductSelectionViewModel", "searchEntry")]
         [InlineData(Pages + "OrderPromptingCatalogPage", "OrderPromptingCatalogViewModel", "boFilters")]
         [InlineData(Pages + "MixSkuPage", "MixedSkuCatalogViewModel", "SearchEntry")]
+        [InlineData(Pages + "OrderPage", "OrderViewModel", "cartItemsListView")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.SelectedUserView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.VolumePricingTiersDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.CustomerOverviewDetailsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.Templates.EditFinishGoodItemView", null, null)]
+        [InlineData(Pages + "History.ProductCentricView", null, "searchEntry")]
+        [InlineData(Pages + "WarrantyPage", "WarrantyTaskViewModel", "scannerView")]
+        [InlineData(Pages + "TripListingPage", "TripListingViewModel", "SearchEntry")]
+        [InlineData(Pages + "SchedulePage", "ScheduleViewModel", "customerDetails")]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.EditPriceAndCustomDiscountsView", null, null)]
+        [InlineData("Alvevo.Arclight.Base.UI.Views.MultiPaymentMethods", null, null)]
         [InlineData(Pages + "TripSummaryPage", "TripSummaryViewModel", null)]
         [InlineData(Pages + "CompetitorPricingCatalogPage", "CompetitorPricingCatalogViewModel", null)]
         [InlineData(Pages + "CompetitorPricingPage", "CompetitorPricingViewModel", null)]
@@ -209,8 +222,12 @@ namespace Alvevo.Tests.UI
         {
             Assert.Same(forms.Application, Application.Current);
             var pageType = typeof(BottomTabFactory).Assembly.GetType(pageTypeName, throwOnError: true);
-            object viewModel;
-            if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
+            object viewModel = null;
+            if (viewModelName == null)
+            {
+                // a view no page holds yet: it shows what its own bindable properties are set to
+            }
+            else if (viewModelName.StartsWith(nameof(BottomTabFactory) + "."))
             {
                 var tab = (BottomTabMeta)typeof(BottomTabFactory).GetProperty(viewModelName.Split('.')[1]).GetValue(null);
                 Assert.Equal(pageType, tab.ViewSegmentType);
@@ -240,7 +257,7 @@ namespace Alvevo.Tests.UI
                 view.BindingContext = viewModel;
 
             Assert.Same(viewModel, view.BindingContext);
-            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : ((ContentView)view).Content);
+            Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : view is ContentView contentView ? contentView.Content : ((Layout<View>)view).Children.FirstOrDefault());
             // every x:Name element of the XAML was created and found by InitializeComponent
             foreach (var field in pageType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                          .Where(f => f.IsDefined(typeof(GeneratedCodeAttribute))))
