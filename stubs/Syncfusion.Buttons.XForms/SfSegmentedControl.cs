@@ -126,6 +126,9 @@ namespace Syncfusion.XForms.Buttons
 		void OnSelectedIndexChanged(int oldValue, int newValue)
 		{
 			UpdateSelection();
+			// Only an index that names a segment is a selection (none while the control has no segments).
+			if (newValue < 0 || newValue >= row.Children.Count)
+				return;
 			var value = ItemsSource?.Cast<object>().ElementAtOrDefault(newValue);
 			SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { Index = newValue, Value = value });
 		}
