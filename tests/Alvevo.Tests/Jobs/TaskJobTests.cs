@@ -13,6 +13,46 @@ namespace Alvevo.Tests.Jobs
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
 
+        /// <summary>
+        /// Job 22: the user's own profile edited on the More tab is posted to the site (V3 customer update) and
+        /// kept there; with no name at all (first name and company name emptied) Save sends nothing.
+        /// </summary>
+        [Fact]
+        public void OwnProfileEditIsSavedOnTheServer()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "User Details");
+            run.Send("tap User Details", Pages + "UserDetailsPage");
+            run.Send("type txtFirstName");
+            run.Send("type txtCompanyName");
+            run.Send("tap btnSave");
+            run.Send("show", "entry [txtFirstName] placeholder: \"\" text: \"\"");
+            Assert.Equal("Maria", (string)Find(run.State(Site, "users"), "email", "manager@alvevo.example")["first_name"]);
+
+            run.Send("type txtFirstName Mariam");
+            run.Send("type txtCompanyName Northwind Traders");
+            run.Send("type txtCity Shah Alam");
+            run.Send("tap btnSave", "[dialog] alert | message: Successfully saved user details");
+            var saved = Find(run.State(Site, "users"), "email", "manager@alvevo.example");
+            Assert.Equal("Mariam", (string)saved["first_name"]);
+            Assert.Equal("Shah Alam", (string)saved["billing_address"]["city"]);
+        }
+
+        /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
+        [Fact]
+        public void TripsAndTheirDocumentsComeFromTheServer()
+        {
+            using var run = EnterCompany();
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            run.WaitFor("list [textOrderItems]: 2 rows");
+            run.WaitFor("Trip ID AG1-" + System.DateTime.Now.ToString("yyyyMMdd") + "-2 | Ended");
+            run.WaitFor("-1 | Ended | ");
+            run.Send("tap textOrderItems 1", Pages + "TripSummaryDetailPage | title: Trip ID AG1-");
+            run.WaitFor("label \"Dan Driver\"");
+            run.WaitFor("label \"2 - RM200.50\"");
+            run.WaitFor("[0] 3002 | processing");
+        }
+
         /// <summary>Signs in with the emailed code and enters Northwind Traders (the first sync runs).</summary>
         static AppRun EnterCompany(string email = "manager@alvevo.example", string serverArgs = "")
         {
