@@ -38,6 +38,37 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal("Shah Alam", (string)saved["billing_address"]["city"]);
         }
 
+        /// <summary>
+        /// Job 23: the account's sub-users are listed from the site; one is added (after an address already in
+        /// use is refused with the site's message) and one is edited, both kept on the site.
+        /// </summary>
+        [Fact]
+        public void SubUsersAreListedAddedAndEditedOnTheServer()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "Sub User");
+            run.Send("tap Sub User", Pages + "SubUserPage");
+            run.WaitFor("label \"Tina Till\"");
+            run.Send("tap btnAddSubUser", Pages + "UserDetailsPage | title: Add sub user");
+            run.Send("type txtFirstName Uma");
+            run.Send("type txtLastName Usher");
+            run.Send("type txtEmail sam.store@alvevo.example");
+            run.Send("tap btnSave", "[dialog] alert | title: Error | message: Sorry, that email address is already used!");
+            run.Send("OK");
+            run.Send("type txtEmail uma.usher@alvevo.example");
+            run.Send("tap btnSave", "[dialog] alert | message: Sub user is created successfully");
+            run.Send("OK", "label \"Uma Usher\"");
+            run.Send("tap Tina Till", Pages + "UserDetailsPage");
+            run.Send("type txtLastName Tillman");
+            run.Send("tap btnSave", "[dialog] alert | message: Sub user is updated successfully");
+            run.Send("OK", "label \"Tina Tillman\"");
+
+            var subUsers = run.State(Site, "subusers");
+            Assert.Equal(new[] { "Sam Store", "Tina Tillman", "Uma Usher" },
+                subUsers.Select(u => $"{u["first_name"]} {u["last_name"]}").OrderBy(n => n));
+            Assert.Equal(101, (int)Find(subUsers, "email", "uma.usher@alvevo.example")["account_id"]);
+        }
+
         /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
         [Fact]
         public void TripsAndTheirDocumentsComeFromTheServer()
