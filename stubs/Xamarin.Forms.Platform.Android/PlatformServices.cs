@@ -101,10 +101,16 @@ namespace Xamarin.Forms.Platform.Android
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
     }
 
-    /// <summary>Animation ticker: a 16 ms timer that signals the Forms animation system.</summary>
+    /// <summary>
+    /// Animation ticker: a 16 ms timer that signals the Forms animation system. Nothing is drawn, so the system's
+    /// animations are off (as on an Android device with animations off): Forms ends each animation at once on the
+    /// thread that starts it, and no tick runs beside the app's own thread.
+    /// </summary>
     internal sealed class StandInTicker : Ticker
     {
         private Timer _timer;
+
+        public override bool SystemEnabled => false;
 
         protected override void EnableTimer()
         {

@@ -96,17 +96,18 @@ namespace Alvevo.Tests.Jobs
         {
             var session = Mvx.IoCProvider.Resolve<ISessionService>();
             var notifications = Mvx.IoCProvider.Resolve<INotificationCenterService>();
+            var background = new BackgroundWork();
             try
             {
                 notifications.UpsertNotificationAndIncreaseNotificationCount(new Notification { Subdomain = session.Supplier.Subdomain, Message = "kept locally" });
                 session.SetOfflineMode(true);
-                var more = Load<MoreViewModel>();
+                var more = background.Run(() => Load<MoreViewModel>());
                 // the tab builds its menu in the background, then names the company
                 for (var wait = 0; more.SupplierName == null && wait < 200; wait++)
                     await Task.Delay(50);
                 var clearCache = more.SettingMenuItems.Single(i => i.Text == AppResource.ClearCache);
 
-                var asked = await WithUserSayingYesAsync(() => clearCache.ExecuteAsync());
+                var asked = await WithUserSayingYesAsync(() => background.Run(() => clearCache.ExecuteAsync()));
 
                 Assert.Single(asked, d => d.Kind == DialogKind.Alert && d.Message == AppResource.ClearCacheConfirmationMessage);
                 Assert.Empty(notifications.GetAllNotifications());
@@ -115,6 +116,8 @@ namespace Alvevo.Tests.Jobs
             }
             finally
             {
+                // the company list loads in the background; it ends before the company is entered again
+                await background.WhenIdleAsync(TimeSpan.FromSeconds(10));
                 // the company list would sign out of the company again each time it reappears
                 forms.Application.MainPage = new ContentPage();
                 forms.SignInToCompany();

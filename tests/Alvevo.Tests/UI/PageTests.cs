@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -45,6 +46,8 @@ namespace Alvevo.Tests.UI
             Forms.Init(null, null);
             MvxSetup.EnsureInitialized<Setup>();
             Application = ((IMvxFormsSetup)MvxSetup.Instance).FormsApplication;
+            // job 2 has been passed: the company list prompted its release notes once in this process
+            SuppliersViewModel.IsReleaseNotesNotificationPrompted = true;
             SignInToCompany();
         }
 
@@ -94,6 +97,53 @@ namespace Alvevo.Tests.UI
             }
             return model;
         }
+    }
+
+    /// <summary>
+    /// The work the app hands to TaskScheduler.Current (BaseViewModel.RunInBackground starts its work there) while a
+    /// test runs code through Run, and that work's continuations: run on the thread pool as by the default scheduler,
+    /// and counted until done (the task an async lambda returns included), so that a test can wait for it to end.
+    /// </summary>
+    public sealed class BackgroundWork : TaskScheduler
+    {
+        int pending;
+
+        /// <summary>Runs the code on this thread with this scheduler as TaskScheduler.Current.</summary>
+        public T Run<T>(Func<T> code)
+        {
+            var task = new Task<T>(code);
+            task.RunSynchronously(this);
+            return task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Waits until the work started through Run has ended; fails when it is still running after the timeout.</summary>
+        public async Task WhenIdleAsync(TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (Volatile.Read(ref pending) > 0)
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException($"{pending} pieces of background work still running after {timeout.TotalSeconds} s");
+                await Task.Delay(10);
+            }
+        }
+
+        protected override void QueueTask(Task task)
+        {
+            Interlocked.Increment(ref pending);
+            ThreadPool.UnsafeQueueUserWorkItem(_ =>
+            {
+                TryExecuteTask(task);
+                if (task is Task<Task> started && started.IsCompletedSuccessfully && started.Result != null)
+                    started.Result.ContinueWith(_ => Interlocked.Decrement(ref pending), TaskScheduler.Default);
+                else
+                    Interlocked.Decrement(ref pending);
+            }, null);
+        }
+
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => !taskWasPreviouslyQueued && TryExecuteTask(task);
+
+        protected override IEnumerable<Task> GetScheduledTasks() => Array.Empty<Task>();
     }
 
     /// <summary>Forms, IoC and the Forms application are process-wide: these tests run alone, one at a time.</summary>
@@ -220,6 +270,7 @@ namespace Alvevo.Tests.UI
         public async Task PageOfAJobOpensWithItsViewModel(string pageTypeName, string viewModelName, string namedElement)
         {
             Assert.Same(forms.Application, Application.Current);
+            var background = new BackgroundWork();
             var pageType = typeof(BottomTabFactory).Assembly.GetType(pageTypeName, throwOnError: true);
             object viewModel = null;
             if (viewModelName == null)
@@ -232,21 +283,21 @@ namespace Alvevo.Tests.UI
                 Assert.Equal(pageType, tab.ViewSegmentType);
                 viewModel = tab.ViewModel;
                 // as BoTabViewItem.LoadViewAsync: the tab's view model is initialized before its view is loaded
-                await tab.ViewModel.Initialize();
+                await background.Run(() => tab.ViewModel.Initialize());
             }
             else
             {
                 // as navigation does, through the view-model loader: built through IoC, Prepare, Prepare(parameter)
-                // with the parameter the job passes, then Initialize started and left running while the page shows
+                // with the parameter the job passes, then Initialize started and left running while the page is built
                 var viewModelType = typeof(Alvevo.Arclight.Base.Core.App).Assembly.GetType(ViewModels + viewModelName, throwOnError: true);
                 var withParameter = viewModelType.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IMvxViewModel<>));
                 var parameter = Parameters.TryGetValue(viewModelName, out var build) ? build() : withParameter == null ? null : Activator.CreateInstance(withParameter.GetGenericArguments()[0]);
                 var loader = Mvx.IoCProvider.Resolve<IMvxViewModelLoader>();
                 var request = new MvxViewModelRequest(viewModelType);
-                viewModel = parameter == null
+                viewModel = background.Run(() => parameter == null
                     ? loader.LoadViewModel(request, null)
                     : loader.GetType().GetMethods().Single(m => m.Name == nameof(loader.LoadViewModel) && m.IsGenericMethod)
-                        .MakeGenericMethod(withParameter.GetGenericArguments()[0]).Invoke(loader, new[] { request, parameter, null, null });
+                        .MakeGenericMethod(withParameter.GetGenericArguments()[0]).Invoke(loader, new[] { request, parameter, null, null }));
             }
 
             var view = (Element)Activator.CreateInstance(pageType);
@@ -256,6 +307,10 @@ namespace Alvevo.Tests.UI
                 view.BindingContext = viewModel;
 
             Assert.Same(viewModel, view.BindingContext);
+            // the view model's background work (started as navigation starts it) ends within the case, then the page
+            // closes as the presenter closes it (the view model leaves the app's events)
+            await background.WhenIdleAsync(TimeSpan.FromSeconds(10));
+            (viewModel as IMvxViewModel)?.ViewDestroy(true);
             Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : view is ContentView contentView ? contentView.Content : ((Layout<View>)view).Children.FirstOrDefault());
             // every x:Name element of the XAML was created and found by InitializeComponent
             foreach (var field in pageType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
