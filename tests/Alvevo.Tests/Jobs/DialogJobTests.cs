@@ -101,7 +101,7 @@ namespace Alvevo.Tests.Jobs
             {
                 notifications.UpsertNotificationAndIncreaseNotificationCount(new Notification { Subdomain = session.Supplier.Subdomain, Message = "kept locally" });
                 session.SetOfflineMode(true);
-                var more = background.Run(() => Load<MoreViewModel>());
+                var more = Load<MoreViewModel>();
                 // the tab builds its menu in the background, then names the company
                 for (var wait = 0; more.SupplierName == null && wait < 200; wait++)
                     await Task.Delay(50);

@@ -64,9 +64,14 @@ namespace Alvevo.Tests.UI
             }
         }
 
-        /// <summary>Loads a view model as navigation loads it, without a parameter.</summary>
+        /// <summary>Loads a view model as navigation loads it, without a parameter, and waits for the work its Initialize started.</summary>
         public static T Load<T>() where T : IMvxViewModel
-            => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null);
+        {
+            var background = new BackgroundWork();
+            var viewModel = background.Run(() => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null));
+            background.WhenIdleAsync(TimeSpan.FromSeconds(10)).GetAwaiter().GetResult();
+            return viewModel;
+        }
 
         /// <summary>Sets the signed-in user and the current company with its cached settings (again after a test clears them).</summary>
         public void SignInToCompany()
@@ -124,7 +129,7 @@ namespace Alvevo.Tests.UI
             {
                 if (DateTime.UtcNow > end)
                     throw new TimeoutException($"{pending} pieces of background work still running after {timeout.TotalSeconds} s");
-                await Task.Delay(10);
+                await Task.Delay(10).ConfigureAwait(false);
             }
         }
 
