@@ -28,11 +28,6 @@ namespace BackendServer
         /// <summary>Lock held while reading or changing this site's collections.</summary>
         public object Sync { get; } = new object();
 
-        public IEnumerable<string> TableNames
-        {
-            get { lock (Sync) return _tables.Keys.ToList(); }
-        }
-
         /// <summary>The named collection (created empty when missing).</summary>
         public List<JObject> Table(string name)
         {
@@ -156,7 +151,14 @@ namespace BackendServer
             string header = context.Request.Headers.Authorization;
             if (string.IsNullOrEmpty(header))
                 return null;
-            var supplier = SupplierOf(site);
+            // The site's own key pair ("consumerKeys": { "key", "secret" }) when it has one, else the one the
+            // backend hands out for it (the supplier record's WcConsumerKey/WcConsumerSecret).
+            JObject supplier;
+            lock (site.Sync)
+                supplier = site.Table("consumerKeys").FirstOrDefault() is JObject own
+                    ? new JObject { ["WcConsumerKey"] = own["key"], ["WcConsumerSecret"] = own["secret"] }
+                    : null;
+            supplier ??= SupplierOf(site);
             var given = header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase) ? header.Substring(6).Trim() : header;
             string pair;
             try

@@ -22,12 +22,12 @@ namespace BackendServer.Routes
         public void Map(WebApplication app)
         {
             app.MapGet(V1, ListEvents);
-            app.MapPost(V1, CreateEvent);
+            app.MapPost(V1, Task<IResult> (HttpContext context) => CreateEvent(context));
             app.MapGet(V1 + "/order_prompt_history", () => Reply.Json(new JArray()));
             app.MapPost(V1 + "/{id:int}", UpdateEvent);
             app.MapGet(V1 + "/{id:int}/items", ListItems);
             app.MapPost(V1 + "/{id:int}/items/bulk", PostItems);
-            app.MapPost("/wp-json/wp/v2/media", UploadMedia);
+            app.MapPost("/wp-json/wp/v2/media", Task<IResult> (HttpContext context) => UploadMedia(context));
             app.MapGet("/wp-content/uploads/{name}", GetMedia);
         }
 
@@ -202,7 +202,8 @@ namespace BackendServer.Routes
             string content;
             lock (site.Sync)
                 content = (string)site.Table("media").FirstOrDefault(m => (string)m["file"] == name)?["content"];
-            return content == null ? Results.NotFound() : Results.Bytes(Convert.FromBase64String(content), "image/jpeg");
+            var type = name.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) ? "application/pdf" : "image/jpeg";
+            return content == null ? Results.NotFound() : Results.Bytes(Convert.FromBase64String(content), type);
         }
 
         static async Task<T> Body<T>(HttpContext context) where T : JToken, new() => await Reply.Body(context) as T ?? new T();
