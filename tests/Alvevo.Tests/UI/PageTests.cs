@@ -183,6 +183,7 @@ namespace Alvevo.Tests.UI
             ["PaymentDetailsViewModel"] = () => new PaymentDetailsParameter(new WpOrder { Id = 8 }),
             ["TripDetailsViewModel"] = () => new TripItemViewModel(new LvTrip { Id = 9, Status = "draft", StartedAtScheduled = DateTime.UtcNow }, new WpUser { Id = 1 }),
             ["OrderViewModel"] = () => new OrderParameter(new WpOrder { Id = 10 }, isInventoryRelatedOrder: false),
+            ["InventoryOrderDetailsViewModel"] = () => new OrderParameter(new WpOrder { Id = 11 }, isInventoryRelatedOrder: true),
             ["StockCountDetailsViewModel"] = () => new StockCountDetailsParameter { Branch = new WpBranch(), StockCountEvent = new WpStockCountEvent(), IsStockCountEventStarted = true },
         };
 
