@@ -916,10 +916,6 @@ namespace Alvevo.SharedLibrary.Services
 						var instanceObj = (ILiteObject)Assembly.CreateInstance(typeInfo.FullName);
 						if (instanceObj != null)
 						{
-							// LiteDB 5 publishes a type's mapper before its members are filled in: built here, before
-							// any background work stores the type, no two threads build it at once.
-							BsonMapper.Global.ToObject(typeInfo.AsType(), new BsonDocument());
-
 							// add index for LiteDbId
 							var indexes = new List<LiteIndex>()
 							{
