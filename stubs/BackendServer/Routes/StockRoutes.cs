@@ -49,7 +49,10 @@ namespace BackendServer.Routes
                 order["created_at"] = order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var lineId = id * 100;
                 foreach (var line in order["line_items"] as JArray ?? new JArray())
-                    line["id"] ??= ++lineId;
+                {
+                    if (line.Value<int?>("id") == null)
+                        line["id"] = ++lineId;
+                }
                 MoveStock(site, order);
                 site.Table("orders").Add(order);
                 return Reply.Json(new JObject { ["order"] = order });
