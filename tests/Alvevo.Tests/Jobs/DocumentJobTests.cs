@@ -7,7 +7,7 @@ using Xunit;
 namespace Alvevo.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 13, 15, 16 and 18 as a user does them, through the launcher's input lines against the backend
+    /// Jobs 13-16 and 18 as a user does them, through the launcher's input lines against the backend
     /// stand-in: signed in as the seeded manager inside Northwind Traders, over the documents and stock counts
     /// of Data/40-documents.json.
     /// </summary>
@@ -121,6 +121,37 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal((102, 101, "started"), ((int)started["branch_id"], (int)started["supervisor_id"], (string)started["status"]));
             Assert.Equal(new[] { "301 cancelled", started["id"] + " started" },
                 run.State(Site, "stock_take_event_updates").Select(u => u["event_id"] + " " + u["status"]).OrderBy(s => s));
+        }
+
+        /// <summary>
+        /// Job 14: the HQ count in progress is opened, a product counted from the catalog (7, one damaged) and
+        /// the count approved: the server keeps the counted line and the approval.
+        /// </summary>
+        [Fact]
+        public void CountedLinesAreSubmittedAndTheCountApproved()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabCount");
+            Shown(run, "NW-HQ | Northwind HQ | started");
+            run.Send("tap LIST 1", Pages + "StockCountDetailsPage");
+            run.Send("tap btnAddProducts", Pages + "Catalogs.ProductStockCountCatalogPage");
+            run.Send("tap Groceries");
+            Shown(run, "BREAD | Bread Loaf");
+            run.Send("tap btnSelectProduct 0");
+            Shown(run, "txtStockCountQuantity");
+            run.Send("type txtStockCountQuantity 7");
+            run.Send("type txtStockCountDamagedQuantity 1");
+            run.Send("tap btnSave");
+            run.Send("tap btnGoToStockCountCart", Pages + "StockCountDetailsPage");
+            Shown(run, "Bread Loaf | BREAD | Piece | 7");
+            run.Send("tap btnApprove", "[dialog] alert | message: Confirm approve stock count message");
+            run.Send("OK");
+            run.WaitFor("[dialogs] toast Stock Count Approved");
+
+            var counted = run.State(Site, "stock_take_event_items").OfType<JObject>().Single(i => (int)i["id"] > 7003);
+            Assert.Equal((301, 7m, 1m), ((int)counted["event_id"], (decimal)counted["quantity"], (decimal)counted["damaged_quantity"]));
+            Assert.Equal("approved", (string)Find(run.State(Site, "stock_take_events"), 301)["status"]);
+            Assert.Contains(run.State(Site, "stock_take_event_updates"), u => (int)u["event_id"] == 301 && (string)u["status"] == "approved");
         }
 
         /// <summary>
