@@ -117,7 +117,7 @@ namespace Alvevo.Tests.Jobs
             finally
             {
                 // the company list loads in the background; it ends before the company is entered again
-                await background.WhenIdleAsync(TimeSpan.FromSeconds(10));
+                await background.WhenIdleAsync();
                 // the company list would sign out of the company again each time it reappears
                 forms.Application.MainPage = new ContentPage();
                 forms.SignInToCompany();

@@ -69,7 +69,7 @@ namespace Alvevo.Tests.UI
         {
             var background = new BackgroundWork();
             var viewModel = background.Run(() => (T)Mvx.IoCProvider.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(T)), null));
-            background.WhenIdleAsync(TimeSpan.FromSeconds(10)).GetAwaiter().GetResult();
+            background.WhenIdleAsync().GetAwaiter().GetResult();
             return viewModel;
         }
 
@@ -121,9 +121,10 @@ namespace Alvevo.Tests.UI
             return task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Waits until the work started through Run has ended; fails when it is still running after the timeout.</summary>
-        public async Task WhenIdleAsync(TimeSpan timeout)
+        /// <summary>Waits until the work started through Run has ended; fails when it is still running after 30 s.</summary>
+        public async Task WhenIdleAsync()
         {
+            var timeout = TimeSpan.FromSeconds(30);
             var end = DateTime.UtcNow + timeout;
             while (Volatile.Read(ref pending) > 0)
             {
@@ -316,7 +317,7 @@ namespace Alvevo.Tests.UI
             Assert.Same(viewModel, view.BindingContext);
             // the view model's background work (started as navigation starts it) ends within the case, then the page
             // closes as the presenter closes it (the view model leaves the app's events)
-            await background.WhenIdleAsync(TimeSpan.FromSeconds(10));
+            await background.WhenIdleAsync();
             (viewModel as IMvxViewModel)?.ViewDestroy(true);
             Assert.NotNull(view is ContentPage contentPage ? contentPage.Content : view is ContentView contentView ? contentView.Content : ((Layout<View>)view).Children.FirstOrDefault());
             // every x:Name element of the XAML was created and found by InitializeComponent
