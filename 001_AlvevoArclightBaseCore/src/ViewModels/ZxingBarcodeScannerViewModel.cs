@@ -391,11 +391,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 // With no initial parameter, the mode falls back to ScanOnce. In that mode the
-                // raw, untrimmed text goes to the caller's handler and nothing else happens.
+                // raw, untrimmed text goes to the caller's handler and the scanner closes with it.
                 switch (this.InitialParameter?.ScanningMode ?? ScanningMode.ScanOnce)
                 {
                     case ScanningMode.ScanOnce:
                         this.InitialParameter?.ResultHandler?.Invoke(result.Text);
+                        await this.Navigation.Close(this, new ScannedBarcodeResult()
+                        {
+                            ScannedBarcodeString = result.Text,
+                            IsBarcodeScanned = true
+                        });
                         break;
 
                     default:

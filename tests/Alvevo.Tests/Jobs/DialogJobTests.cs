@@ -59,34 +59,6 @@ namespace Alvevo.Tests.Jobs
             return asked;
         }
 
-        /// <summary>Job 21: changed scanner delays are stored once the user confirms, and shown when the settings open again.</summary>
-        [Fact]
-        public async Task ChangedScannerDelaysAreKeptAfterTheUserConfirms()
-        {
-            var preferences = Mvx.IoCProvider.Resolve<IPreferences>();
-            var (betweenKey, initialKey) = (ZxingBarcodeScannerService.delayBetweenAnalyzingFramesKey, ZxingBarcodeScannerService.initialDelayBeforeAnalyzingFrames);
-            var saved = (between: preferences.Get(betweenKey, 15), initial: preferences.Get(initialKey, 10));
-            try
-            {
-                var settings = Load<ZxingBarcodeScannerSettingViewModel>();
-                Assert.Equal((saved.between.ToString(), saved.initial.ToString()), (settings.DelayBetweenAnalyzingFramesEntry, settings.InitialDelayBeforeAnalyzingFrames));
-                settings.DelayBetweenAnalyzingFramesEntry = (saved.between + 7).ToString();
-                settings.InitialDelayBeforeAnalyzingFrames = (saved.initial + 3).ToString();
-
-                var asked = await WithUserSayingYesAsync(() => settings.BarcodeParameterSavedFunctionAsync());
-
-                Assert.Single(asked, d => d.Kind == DialogKind.Alert && d.Message.Contains("save the barcode parameters"));
-                Assert.Equal((saved.between + 7, saved.initial + 3), (preferences.Get(betweenKey, -1), preferences.Get(initialKey, -1)));
-                var reopened = Load<ZxingBarcodeScannerSettingViewModel>();
-                Assert.Equal(((saved.between + 7).ToString(), (saved.initial + 3).ToString()), (reopened.DelayBetweenAnalyzingFramesEntry, reopened.InitialDelayBeforeAnalyzingFrames));
-            }
-            finally
-            {
-                preferences.Set(betweenKey, saved.between);
-                preferences.Set(initialKey, saved.initial);
-            }
-        }
-
         /// <summary>
         /// Job 25: once the user confirms, Clear cache deletes the local databases (the stored push inbox with
         /// them), turns offline mode off and opens the company list in place of the app's pages.

@@ -14,6 +14,34 @@ namespace Alvevo.Tests.Jobs
         const string Site = "northwind.shop.example";
 
         /// <summary>
+        /// Job 21: the scanner delays are checked (0 is refused), the test scan reads what the camera sees, and
+        /// the saved delays are still there after the app is started again.
+        /// </summary>
+        [Fact]
+        public void ScannerSettingsAreKeptOverARestartAndTheTestScanReadsABarcode()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "Barcode scanner settings");
+            run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
+            run.Send("type txtDelayBetweenAnalyzing 0");
+            run.Send("tap Scan", "[dialogs] toast Please ensure parameter is greater than 0.");
+            run.Send("type txtDelayBetweenAnalyzing 40");
+            run.Send("type txtInitialDelay 25");
+            run.Send("tap Scan", Pages + "ZxingBarcodeScannerPage");
+            run.Send("scan 9551000000011", "entry [txtScannedBarcode] placeholder: \"\" text: \"9551000000011\"");
+            run.Send("tap SAVE", "[dialog] alert | title: Confirm | message: Do you want to save the barcode parameters settings?");
+            run.Send("OK", Pages + "RootPage");
+
+            run.Relaunch();
+            run.WaitFor(Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap tabSettings", "Barcode scanner settings");
+            run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
+            run.WaitFor("entry [txtInitialDelay] placeholder: \"\" text: \"25\"");
+            run.WaitFor("entry [txtDelayBetweenAnalyzing] placeholder: \"\" text: \"40\"");
+        }
+
+        /// <summary>
         /// Job 22: the user's own profile edited on the More tab is posted to the site (V3 customer update) and
         /// kept there; with no name at all (first name and company name emptied) Save sends nothing.
         /// </summary>
