@@ -24,34 +24,6 @@ namespace Alvevo.Tests.Jobs
         {
         }
 
-        /// <summary>Job 24: picking a language in the list stores its culture and switches the app culture.</summary>
-        [Fact]
-        public void ChoosingALanguageStoresItsCultureAndIsSelectedWhenTheSettingsOpenAgain()
-        {
-            var session = Mvx.IoCProvider.Resolve<ISessionService>();
-            var saved = (session.LanguageCulture, CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture, CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture);
-            try
-            {
-                var settings = Load<LanguageSettingsViewModel>();
-                Assert.Equal(saved.LanguageCulture, settings.SelectedLanguage.Culture);
-                var chosen = saved.LanguageCulture == "ms-MY" ? "zh-CN" : "ms-MY";
-
-                settings.SelectedLanguage = settings.Languages.Single(l => l.Culture == chosen);
-
-                Assert.Equal(chosen, Mvx.IoCProvider.Resolve<IPreferences>().Get("LanguageCulture", "none"));
-                Assert.Equal(chosen, CultureInfo.CurrentUICulture.Name);
-                var reopened = Load<LanguageSettingsViewModel>();
-                Assert.Equal(new[] { chosen }, reopened.Languages.Where(l => l.IsSelected).Select(l => l.Culture));
-                Assert.Equal(chosen, reopened.SelectedLanguage.Culture);
-            }
-            finally
-            {
-                session.LanguageCulture = saved.LanguageCulture;
-                (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = (saved.CurrentCulture, saved.CurrentUICulture);
-                (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture) = (saved.DefaultThreadCurrentCulture, saved.DefaultThreadCurrentUICulture);
-            }
-        }
-
         /// <summary>Job 20: the More tab's offline switch is kept in preferences and read back when the tab shows again.</summary>
         [Fact]
         public void OfflineModeToggleIsKeptAndReadBack()

@@ -42,6 +42,30 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
+        /// Job 24: choosing Chinese in the language settings switches the app's culture - the trip list's dates
+        /// follow it (the texts have no translations to follow) - and it is kept over a restart.
+        /// </summary>
+        [Fact]
+        public void ChosenLanguageIsFollowedByThePagesAndKeptOverARestart()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "Language settings");
+            run.Send("tap Language settings", Pages + "LanguageSettingsPage");
+            run.Send("tap listView 1", "[dialogs] toast Language has been changed to 中文(简体)");
+            run.Send("back", Pages + "RootPage");
+            run.Send("tap tabTasks", "Trip Summary");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            var tripDate = System.DateTime.Now.ToString("dd MMMM yyyy", new System.Globalization.CultureInfo("zh-CN"));
+            run.WaitFor("-2 | Ended | " + tripDate);
+
+            run.Relaunch();
+            run.WaitFor(Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            run.WaitFor("-2 | Ended | " + tripDate);
+        }
+
+        /// <summary>
         /// Job 22: the user's own profile edited on the More tab is posted to the site (V3 customer update) and
         /// kept there; with no name at all (first name and company name emptied) Save sends nothing.
         /// </summary>
