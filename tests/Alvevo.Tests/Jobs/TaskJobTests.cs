@@ -121,6 +121,30 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal(101, (int)Find(subUsers, "email", "uma.usher@alvevo.example")["account_id"]);
         }
 
+        /// <summary>
+        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list; entering the
+        /// company again syncs it from the site anew. (DialogJobTests checks what it deletes locally.)
+        /// </summary>
+        [Fact]
+        public void ClearCacheShowsTheCompanyListAndEnteringSyncsAgain()
+        {
+            const string branchesFetched = "GET northwind.shop.example/wp-json/wp/v2/branches";
+            using var run = EnterCompany(serverArgs: "--log");
+            run.Send("tap tabSettings", "Clear cache");
+            run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
+            run.Send("Cancel", "[dialog] answered: (cancel)");
+            run.Send("show", "[show] RootPage");
+            var fetchesBefore = Count(run.ServerOutput, branchesFetched);
+
+            run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
+            run.Send("OK", Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap tabSettings", "label \"Northwind Traders\" [textSupplierName]");
+            Assert.True(Count(run.ServerOutput, branchesFetched) > fetchesBefore, run.ServerOutput);
+        }
+
+        static int Count(string text, string part) => text.Split(part).Length - 1;
+
         /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
         [Fact]
         public void TripsAndTheirDocumentsComeFromTheServer()
