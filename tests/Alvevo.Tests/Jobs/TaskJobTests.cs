@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,6 +13,30 @@ namespace Alvevo.Tests.Jobs
     {
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
+
+        /// <summary>
+        /// Job 19: the sync manager measures the connection against the site's speed-test file (again on
+        /// request), retries with nothing pending ("everything is uploaded") and downloads the catalog anew.
+        /// </summary>
+        [Fact]
+        public void SyncManagerTestsTheSpeedRetriesAndDownloadsAgain()
+        {
+            const string speedTest = "GET shop.example/wp-content/speedtest.txt -> 200";
+            using var run = EnterCompany(serverArgs: "--log");
+            run.Send("tap tabSettings", "Sync Manager");
+            run.Send("tap Sync Manager", Pages + "SyncManagerPage");
+            run.WaitFor("label \"Good internet connection\"");
+            Assert.Equal(1, Count(run.ServerOutput, speedTest));
+            run.Send("tap btnSyncActions", "[btnRetryAllPending]");
+            run.Send("tap btnRetryAllPending", "[dialogs] toast Everything is uploaded");
+            run.Send("tap btnSyncActions", "[btnSpeedTest]");
+            run.Send("tap btnSpeedTest", "label \"Good internet connection\"");
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, speedTest) == 2, 10_000), run.ServerOutput);
+            var productFetches = Count(run.ServerOutput, "GET northwind.shop.example/wp-json/wc/v1/bo/products?");
+            run.Send("tap Download", "[btnStartDownload]");
+            run.Send("tap btnStartDownload", "label \"Downloading from cloud...\"");
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, "GET northwind.shop.example/wp-json/wc/v1/bo/products?") > productFetches, 10_000), run.ServerOutput);
+        }
 
         /// <summary>
         /// Job 21: the scanner delays are checked (0 is refused), the test scan reads what the camera sees, and
@@ -140,7 +165,7 @@ namespace Alvevo.Tests.Jobs
             run.Send("OK", Pages + "SuppliersPage");
             run.Send("tap Northwind Traders", Pages + "RootPage");
             run.Send("tap tabSettings", "label \"Northwind Traders\" [textSupplierName]");
-            Assert.True(Count(run.ServerOutput, branchesFetched) > fetchesBefore, run.ServerOutput);
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, branchesFetched) > fetchesBefore, 10_000), run.ServerOutput);
         }
 
         static int Count(string text, string part) => text.Split(part).Length - 1;
