@@ -15,6 +15,30 @@ namespace Alvevo.Tests.Jobs
         const string Site = "northwind.shop.example";
 
         /// <summary>
+        /// Job 17, as far as it runs: the seeded clerk (no assembly permission) has no Tasks tab; the manager
+        /// opens Manufacture from it, picks the destination branch (kept for the assembly) and finds the
+        /// finished good in the catalog's gift sets.
+        /// </summary>
+        [Fact]
+        public void AssemblyIsOfferedWithThePermissionAndKeepsItsDestination()
+        {
+            using (var clerk = EnterCompany("clerk@alvevo.example"))
+            {
+                clerk.Send("show", "[show] RootPage");
+                Assert.DoesNotContain("[tabTasks]", clerk.Output);
+            }
+
+            using var run = EnterCompany();
+            run.Send("tap Manufacture", Pages + "ManufacturePage");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.WaitFor("[1] Northwind HQ | NW-HQ");
+            run.Send("tap Northwind HQ", Pages + "ManufacturePage");
+            run.WaitFor("stacklayout \"Northwind HQ\"");
+            run.Send("tap Add", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("tap Gift Sets", "HAMPER | In Stock | Festive Gift Hamper");
+        }
+
+        /// <summary>
         /// Job 19: the sync manager measures the connection against the site's speed-test file (again on
         /// request), retries with nothing pending ("everything is uploaded") and downloads the catalog anew.
         /// </summary>
