@@ -35,6 +35,7 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Northwind HQ", Pages + "ManufacturePage");
             run.WaitFor("stacklayout \"Northwind HQ\"");
             run.Send("tap Add", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.WaitFor("Gift Sets  {categorylistitemtemplate");
             run.Send("tap Gift Sets", "HAMPER | In Stock | Festive Gift Hamper");
         }
 
