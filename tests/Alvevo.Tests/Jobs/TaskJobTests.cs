@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,6 +13,107 @@ namespace Alvevo.Tests.Jobs
     {
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
+
+        /// <summary>
+        /// Job 17, as far as it runs: the seeded clerk (no assembly permission) has no Tasks tab; the manager
+        /// opens Manufacture from it, picks the destination branch (kept for the assembly) and finds the
+        /// finished good in the catalog's gift sets.
+        /// </summary>
+        [Fact]
+        public void AssemblyIsOfferedWithThePermissionAndKeepsItsDestination()
+        {
+            using (var clerk = EnterCompany("clerk@alvevo.example"))
+            {
+                clerk.Send("show", "[show] RootPage");
+                Assert.DoesNotContain("[tabTasks]", clerk.Output);
+            }
+
+            using var run = EnterCompany();
+            run.Send("tap Manufacture", Pages + "ManufacturePage");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.WaitFor("[1] Northwind HQ | NW-HQ");
+            run.Send("tap Northwind HQ", Pages + "ManufacturePage");
+            run.WaitFor("stacklayout \"Northwind HQ\"");
+            run.Send("tap Add", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.WaitFor("Gift Sets  {categorylistitemtemplate");
+            run.Send("tap Gift Sets", "HAMPER | In Stock | Festive Gift Hamper");
+        }
+
+        /// <summary>
+        /// Job 19: the sync manager measures the connection against the site's speed-test file (again on
+        /// request), retries with nothing pending ("everything is uploaded") and downloads the catalog anew.
+        /// </summary>
+        [Fact]
+        public void SyncManagerTestsTheSpeedRetriesAndDownloadsAgain()
+        {
+            const string speedTest = "GET shop.example/wp-content/speedtest.txt -> 200";
+            using var run = EnterCompany(serverArgs: "--log");
+            run.Send("tap tabSettings", "Sync Manager");
+            run.Send("tap Sync Manager", Pages + "SyncManagerPage");
+            run.WaitFor("label \"Good internet connection\"");
+            Assert.Equal(1, Count(run.ServerOutput, speedTest));
+            run.Send("tap btnSyncActions", "[btnRetryAllPending]");
+            run.Send("tap btnRetryAllPending", "[dialogs] toast Everything is uploaded");
+            run.Send("tap btnSyncActions", "[btnSpeedTest]");
+            run.Send("tap btnSpeedTest", "label \"Good internet connection\"");
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, speedTest) == 2, 10_000), run.ServerOutput);
+            var productFetches = Count(run.ServerOutput, "GET northwind.shop.example/wp-json/wc/v1/bo/products?");
+            run.Send("tap Download", "[btnStartDownload]");
+            run.Send("tap btnStartDownload", "label \"Downloading from cloud...\"");
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, "GET northwind.shop.example/wp-json/wc/v1/bo/products?") > productFetches, 10_000), run.ServerOutput);
+        }
+
+        /// <summary>
+        /// Job 21: the scanner delays are checked (0 is refused), the test scan reads what the camera sees, and
+        /// the saved delays are still there after the app is started again.
+        /// </summary>
+        [Fact]
+        public void ScannerSettingsAreKeptOverARestartAndTheTestScanReadsABarcode()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "Barcode scanner settings");
+            run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
+            run.Send("type txtDelayBetweenAnalyzing 0");
+            run.Send("tap Scan", "[dialogs] toast Please ensure parameter is greater than 0.");
+            run.Send("type txtDelayBetweenAnalyzing 40");
+            run.Send("type txtInitialDelay 25");
+            run.Send("tap Scan", Pages + "ZxingBarcodeScannerPage");
+            run.Send("scan 9551000000011", "entry [txtScannedBarcode] placeholder: \"\" text: \"9551000000011\"");
+            run.Send("tap SAVE", "[dialog] alert | title: Confirm | message: Do you want to save the barcode parameters settings?");
+            run.Send("OK", Pages + "RootPage");
+
+            run.Relaunch();
+            run.WaitFor(Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap tabSettings", "Barcode scanner settings");
+            run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
+            run.WaitFor("entry [txtInitialDelay] placeholder: \"\" text: \"25\"");
+            run.WaitFor("entry [txtDelayBetweenAnalyzing] placeholder: \"\" text: \"40\"");
+        }
+
+        /// <summary>
+        /// Job 24: choosing Chinese in the language settings switches the app's culture - the trip list's dates
+        /// follow it (the texts have no translations to follow) - and it is kept over a restart.
+        /// </summary>
+        [Fact]
+        public void ChosenLanguageIsFollowedByThePagesAndKeptOverARestart()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabSettings", "Language settings");
+            run.Send("tap Language settings", Pages + "LanguageSettingsPage");
+            run.Send("tap listView 1", "[dialogs] toast Language has been changed to 中文(简体)");
+            run.Send("back", Pages + "RootPage");
+            run.Send("tap tabTasks", "Trip Summary");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            var tripDate = System.DateTime.Now.ToString("dd MMMM yyyy", new System.Globalization.CultureInfo("zh-CN"));
+            run.WaitFor("-2 | Ended | " + tripDate);
+
+            run.Relaunch();
+            run.WaitFor(Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            run.WaitFor("-2 | Ended | " + tripDate);
+        }
 
         /// <summary>
         /// Job 22: the user's own profile edited on the More tab is posted to the site (V3 customer update) and
@@ -68,6 +170,30 @@ namespace Alvevo.Tests.Jobs
                 subUsers.Select(u => $"{u["first_name"]} {u["last_name"]}").OrderBy(n => n));
             Assert.Equal(101, (int)Find(subUsers, "email", "uma.usher@alvevo.example")["account_id"]);
         }
+
+        /// <summary>
+        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list; entering the
+        /// company again syncs it from the site anew. (DialogJobTests checks what it deletes locally.)
+        /// </summary>
+        [Fact]
+        public void ClearCacheShowsTheCompanyListAndEnteringSyncsAgain()
+        {
+            const string branchesFetched = "GET northwind.shop.example/wp-json/wp/v2/branches";
+            using var run = EnterCompany(serverArgs: "--log");
+            run.Send("tap tabSettings", "Clear cache");
+            run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
+            run.Send("Cancel", "[dialog] answered: (cancel)");
+            run.Send("show", "[show] RootPage");
+            var fetchesBefore = Count(run.ServerOutput, branchesFetched);
+
+            run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
+            run.Send("OK", Pages + "SuppliersPage");
+            run.Send("tap Northwind Traders", Pages + "RootPage");
+            run.Send("tap tabSettings", "label \"Northwind Traders\" [textSupplierName]");
+            Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, branchesFetched) > fetchesBefore, 10_000), run.ServerOutput);
+        }
+
+        static int Count(string text, string part) => text.Split(part).Length - 1;
 
         /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
         [Fact]
