@@ -131,9 +131,9 @@ namespace Alvevo.Tests.Jobs
             run.Send("show", "entry [txtFirstName] placeholder: \"\" text: \"\"");
             Assert.Equal("Maria", (string)Find(run.State(Site, "users"), "email", "manager@alvevo.example")["first_name"]);
 
-            run.Send("type txtFirstName Mariam");
-            run.Send("type txtCompanyName Northwind Traders");
-            run.Send("type txtCity Shah Alam");
+            run.Send("type txtFirstName Mariam", "text: \"Mariam\"");
+            run.Send("type txtCompanyName Northwind Traders", "text: \"Northwind Traders\"");
+            run.Send("type txtCity Shah Alam", "text: \"Shah Alam\"");
             run.Send("tap btnSave", "[dialog] alert | message: Successfully saved user details");
             var saved = Find(run.State(Site, "users"), "email", "manager@alvevo.example");
             Assert.Equal("Mariam", (string)saved["first_name"]);
