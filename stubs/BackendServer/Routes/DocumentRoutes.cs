@@ -33,10 +33,7 @@ namespace BackendServer.Routes
         /// <summary>GET /bo/orders: the filters the app's IWpRestApiCachedApiV4 sends, newest first, paged.</summary>
         static IResult ListOrders(HttpContext context)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var query = context.Request.Query;
             List<JObject> orders;
@@ -161,10 +158,7 @@ namespace BackendServer.Routes
         /// <summary>GET /wc-api/v3/orders/{id}: { "order": {...} }.</summary>
         static IResult GetOrder(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             lock (site.Sync)
             {
@@ -182,10 +176,7 @@ namespace BackendServer.Routes
         /// </summary>
         static async Task<IResult> UpdateOrder(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var sent = (await Reply.Body(context))?["order"] as JObject ?? new JObject();
             JObject updated;
@@ -227,10 +218,7 @@ namespace BackendServer.Routes
         /// <summary>GET /wc-api/v3/orders/{id}/notes: { "order_notes": [...] }, newest first.</summary>
         static IResult ListNotes(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             List<JObject> notes;
             lock (site.Sync)

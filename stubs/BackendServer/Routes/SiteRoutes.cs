@@ -96,12 +96,16 @@ namespace BackendServer.Routes
         }
 
         /// <summary>Runs the answer for the request's site after the key/secret check; 404 for a host that is no site.</summary>
-        internal static IResult Answer(HttpContext context, Func<Site, IResult> answer)
+        internal static IResult Answer(HttpContext context, Func<Site, IResult> answer) =>
+            Deny(context, out var site) ?? answer(site);
+
+        /// <summary>The refusal for a host that is no site (404) or a wrong key/secret; null when the request may go on.</summary>
+        internal static IResult Deny(HttpContext context, out Site site)
         {
-            var site = Site.For(context);
+            site = Site.For(context);
             if (site == null || site == Store.Backend)
                 return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            return Auth.Check(context, site) ?? answer(site);
+            return Auth.Check(context, site);
         }
     }
 }

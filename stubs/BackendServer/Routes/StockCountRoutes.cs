@@ -36,10 +36,7 @@ namespace BackendServer.Routes
         /// <summary>GET stock_take_events[?branch_id=]: every event, or a branch's.</summary>
         static IResult ListEvents(HttpContext context)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var branch = context.Request.Query["branch_id"].ToString();
             JArray events;
@@ -51,10 +48,7 @@ namespace BackendServer.Routes
         /// <summary>POST stock_take_events: a new event, started now unless the app sends a status.</summary>
         static async Task<IResult> CreateEvent(HttpContext context)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var sent = await Body<JObject>(context);
             if ((int?)sent["branch_id"] is not int branch || branch <= 0)
@@ -78,10 +72,7 @@ namespace BackendServer.Routes
         /// <summary>POST stock_take_events/{id}: the sent fields replace the stored ones; the update is kept.</summary>
         static async Task<IResult> UpdateEvent(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var sent = await Body<JObject>(context);
             JObject updated;
@@ -105,10 +96,7 @@ namespace BackendServer.Routes
         /// <summary>GET stock_take_events/{id}/items.</summary>
         static IResult ListItems(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             JArray items;
             lock (site.Sync)
@@ -122,10 +110,7 @@ namespace BackendServer.Routes
         /// </summary>
         static async Task<IResult> PostItems(HttpContext context, int id)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var sent = await Body<JArray>(context);
             JArray stored;
@@ -162,10 +147,7 @@ namespace BackendServer.Routes
         /// <summary>POST /wp-json/wp/v2/media (multipart, field "file"): kept under the uploads folder; { id, source_url }.</summary>
         static async Task<IResult> UploadMedia(HttpContext context)
         {
-            var site = Site.For(context);
-            if (site == null)
-                return Reply.Error("rest_no_route", "No route was found matching the URL and request method.", 404);
-            if (Auth.Check(context, site) is IResult denied)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var form = await context.Request.ReadFormAsync();
             var file = form.Files["file"];
