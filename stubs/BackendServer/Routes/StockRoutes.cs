@@ -34,9 +34,7 @@ namespace BackendServer.Routes
 
         static IResult CreateOrder(HttpContext context, JObject body)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             if (!(body?["order"] is JObject order))
                 return Reply.Error("woocommerce_api_missing_order_data", "No order data specified to create order", 400);
@@ -130,9 +128,7 @@ namespace BackendServer.Routes
         /// </summary>
         static IResult GetProducts(HttpContext context)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
 
             var query = context.Request.Query;
@@ -168,9 +164,7 @@ namespace BackendServer.Routes
         /// </summary>
         static IResult List(HttpContext context, string collection, bool zipped)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             JArray list;
             lock (site.Sync)
@@ -192,9 +186,7 @@ namespace BackendServer.Routes
         /// <summary>The catalog's categories (V3), all of them.</summary>
         static IResult GetCategories(HttpContext context)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             lock (site.Sync)
                 return Reply.Json(new JObject { ["product_categories"] = new JArray(site.Table("categories")) });

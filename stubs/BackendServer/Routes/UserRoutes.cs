@@ -22,9 +22,7 @@ namespace BackendServer.Routes
 
         private static IResult UpdateUser(HttpContext context, int userId, JObject body)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             if (!(body?["customer"] is JObject customer))
                 return Reply.Error("woocommerce_api_missing_customer_data", "No customer data specified to edit customer", 400);
@@ -41,9 +39,7 @@ namespace BackendServer.Routes
 
         private static IResult ListSubUsers(HttpContext context, int accountId)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             var limit = int.TryParse(context.Request.Query["limit"], out var l) && l > 0 ? l : 10;
             var page = int.TryParse(context.Request.Query["page"], out var p) && p > 0 ? p : 1;
@@ -58,9 +54,7 @@ namespace BackendServer.Routes
         /// <summary>A new sub-user needs a first name and an email no other user of the site has; otherwise it is answered with its errors.</summary>
         private static IResult AddSubUser(HttpContext context, int accountId, JObject subUser)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             if (subUser == null)
                 return Reply.Error("rest_missing_callback_param", "Missing parameter(s): body", 400);
@@ -79,9 +73,7 @@ namespace BackendServer.Routes
 
         private static IResult EditSubUser(HttpContext context, int accountId, int subUserId, JObject edited)
         {
-            var site = Site.For(context);
-            var denied = site == null ? Results.NotFound() : Auth.Check(context, site);
-            if (denied != null)
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
                 return denied;
             lock (site.Sync)
             {
