@@ -559,7 +559,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             try
             {
                 var queryBuilder = LiteDbQueryBuilder.NewQuery();
-                queryBuilder.In("VariationsIdExpression", variationId);
+                queryBuilder.Add(Query.Any().EQ(WpProduct.VariationsIdExpression, variationId));
                 WpProduct product = _database.GetOne<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
                 if (product != null)
                 {

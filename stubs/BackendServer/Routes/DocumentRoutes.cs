@@ -170,9 +170,7 @@ namespace BackendServer.Routes
         }
 
         /// <summary>
-        /// POST /wc-api/v3/orders/{id} ({ "order": {...} }): the fields sent replace the stored ones (line items
-        /// are replaced whole, as the app sends them with their partial details and untransferred quantities);
-        /// a status change and a customer note are recorded as order notes, as WooCommerce does.
+        /// POST /wc-api/v3/orders/{id} ({ "order": {...} }): see <see cref="Update"/>.
         /// </summary>
         static async Task<IResult> UpdateOrder(HttpContext context, int id)
         {
@@ -181,27 +179,41 @@ namespace BackendServer.Routes
             var sent = (await Reply.Body(context))?["order"] as JObject ?? new JObject();
             JObject updated;
             lock (site.Sync)
-            {
-                var order = site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id);
-                if (order != null)
-                {
-                    var oldStatus = (string)order["status"];
-                    foreach (var field in sent.Properties().Where(f => f.Name != "id"))
-                        order[field.Name] = field.Value.DeepClone();
-                    order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    var newStatus = (string)order["status"];
-                    if (newStatus != oldStatus)
-                        AddNote(site, id, $"Order status changed from {oldStatus} to {newStatus}.", false);
-                    if (!string.IsNullOrEmpty((string)sent["note"]))
-                        AddNote(site, id, (string)sent["note"], true);
-                }
-                updated = (JObject)order?.DeepClone();
-            }
+                updated = Update(site, id, sent);
             if (updated == null)
             {
                 return Reply.Error("woocommerce_api_invalid_order_id", "Invalid order ID", 404);
             }
             return Reply.Json(new JObject { ["order"] = updated });
+        }
+
+        /// <summary>
+        /// The stored order with that id updated (a copy), or null when there is none (the caller holds the site's lock):
+        /// the fields sent replace the stored ones, except empty ones, and custom fields are set one by one (line items
+        /// are replaced whole, as the app sends them with their partial details and untransferred quantities); a status
+        /// change and a customer note are recorded as order notes, as WooCommerce does. The create route calls it too for
+        /// an order sent with a stored one's id (a document fulfilled in guided mode).
+        /// </summary>
+        internal static JObject Update(Site site, int id, JObject sent)
+        {
+            var order = site.Table("orders").FirstOrDefault(o => (int?)o["id"] == id);
+            if (order == null)
+                return null;
+            var oldStatus = (string)order["status"];
+            foreach (var field in sent.Properties().Where(f => f.Name != "id" && f.Value.Type != JTokenType.Null))
+            {
+                if (field.Value is JObject fields && order[field.Name] is JObject stored && field.Name == "custom_fields")
+                    stored.Merge(fields);
+                else
+                    order[field.Name] = field.Value.DeepClone();
+            }
+            order["updated_at"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            var newStatus = (string)order["status"];
+            if (newStatus != oldStatus)
+                AddNote(site, id, $"Order status changed from {oldStatus} to {newStatus}.", false);
+            if (!string.IsNullOrEmpty((string)sent["note"]))
+                AddNote(site, id, (string)sent["note"], true);
+            return (JObject)order.DeepClone();
         }
 
         static void AddNote(Site site, int orderId, string text, bool customerNote)

@@ -41,6 +41,12 @@ namespace BackendServer.Routes
 
             lock (site.Sync)
             {
+                // an order sent with a stored one's id (a document fulfilled in guided mode) updates it and moves its stock
+                if (order.Value<int?>("id") is int sentId && sentId > 0 && DocumentRoutes.Update(site, sentId, order) is JObject updated)
+                {
+                    MoveStock(site, updated);
+                    return Reply.Json(new JObject { ["order"] = updated });
+                }
                 var id = (int)site.NextId("orders");
                 order["id"] = id;
                 order["document_number"] = order.Value<string>("document_number") ?? $"SO-{id:D5}";

@@ -7,7 +7,7 @@ using Xunit;
 namespace Alvevo.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 13-16 and 18 as a user does them, through the launcher's input lines against the backend
+    /// Jobs 7, 13-16 and 18 as a user does them, through the launcher's input lines against the backend
     /// stand-in: signed in as the seeded manager inside Northwind Traders, over the documents and stock counts
     /// of Data/40-documents.json.
     /// </summary>
@@ -16,36 +16,12 @@ namespace Alvevo.Tests.Jobs
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
 
-        /// <summary>
-        /// More seed for these runs: the manager without the Tasks permissions, so the Tasks tab (job 17/31, whose
-        /// trip summary load can end the app: see the report) is not the first tab these jobs open past.
-        /// </summary>
-        static readonly Lazy<string> NoTasks = new Lazy<string>(() =>
-        {
-            var folder = Path.Combine(TestEnvironment.Root, "docs-seed");
-            Directory.CreateDirectory(folder);
-            var capabilities = new JArray("create_stock_counts", "create_stock_counts_and_sales_orders", "fulfill_orders", "select_batches",
-                "read_exact_stock_quantities", "read_inventory_details", "read_physical_stocks", "edit_locations", "update_documents",
-                "read_document_pdfs", "read_document_prices", "print_offline_documents", "create_goods_receiveds", "create_van_stock_ins",
-                "create_van_stock_outs", "create_van_transfer_requests", "update_minimum_stock_holdings");
-            var users = new JArray(new JObject { ["id"] = 101, ["capabilities"] = capabilities });
-            File.WriteAllText(Path.Combine(folder, "90-no-tasks.json"), new JObject { ["sites"] = new JObject { [Site] = new JObject { ["users"] = users } } }.ToString());
-            return folder;
-        });
-
         /// <summary>Signs in with the emailed code and enters Northwind Traders (the first sync runs).</summary>
         static AppRun EnterCompany()
         {
-            const string email = "manager@alvevo.example";
-            var run = AppRun.Start($"--log --data \"{NoTasks.Value}\"");
+            var run = AppRun.Start("--log");
             run.WaitFor(Pages + "SignInPage");
-            run.Send("tap Sign in with email", Pages + "SignInWithEmailPage");
-            run.Send("type Email " + email);
-            run.Send("tap Send verification code");
-            run.Send("type txtVerificationCode " + run.Code(email));
-            run.Send("tap Sign in", Pages + "SuppliersPage");
-            run.WaitFor("[dialog] alert | title: New updates");
-            run.Send("OK");
+            run.SignIn("manager@alvevo.example");
             run.Send("tap Northwind Traders", Pages + "RootPage");
             return run;
         }
@@ -67,6 +43,44 @@ namespace Alvevo.Tests.Jobs
         }
 
         static JObject Find(JArray records, int id) => records.OfType<JObject>().Single(r => (int)r["id"] == id);
+
+        /// <summary>
+        /// Job 7: the purchase order PO-4012 is picked on the stock in's documents page and its lines fill the cart;
+        /// 3 of its 7 Soy Sauce are received and nothing of the cans: the server keeps the received quantities on
+        /// that document (no new order), now goods received, and the branch's stock rises by 3.
+        /// </summary>
+        [Fact]
+        public void APurchaseOrderIsPartlyReceivedIntoItsOwnDocument()
+        {
+            using var run = EnterCompany();
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            Shown(run, "#4012 / PO-4012");
+            run.Send("tap LIST 0");
+            Shown(run, "[chkSelectDocument] on");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Soft Drink Cans | SODA | Piece | 0");
+            var before = run.State(Site, "products");
+            var orders = run.State(Site, "orders").Count;
+
+            run.Send("tap lblQuantity 0", "txtQuantity");
+            run.Send("type txtQuantity 3");
+            run.Send("tap btnConfirmQuantity");
+            Shown(run, "Soy Sauce | SOY | Piece | 3");
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var document = Find(run.State(Site, "orders"), 4012);
+            Assert.Equal("goods-received", (string)document["status"]);
+            Assert.Equal(new[] { 3m, 0m }, document["line_items"].Select(l => (decimal)l["partial_order_details"].Single()["received_quantity"]));
+            Assert.Equal(orders, run.State(Site, "orders").Count);
+            Assert.Equal(Stock(before, 2221) + 3, Stock(run.State(Site, "products"), 2221));
+        }
+
+        /// <summary>The stock a variation holds at Northwind HQ in the server's products.</summary>
+        static decimal Stock(JArray products, int variationId) => products.SelectMany(p => p["variations"] ?? new JArray())
+            .Single(v => (int)v["id"] == variationId)["inventory"].Where(i => (int)i["branch_id"] == 101).Sum(i => (decimal)i["stock_quantity"]);
 
         /// <summary>
         /// Job 15: the History tab lists the manager's stock out documents from the server, the second page of
