@@ -221,7 +221,8 @@ namespace AndroidLauncher
             }
 
             var node = Classify(e);
-            if (node != null && !(inTappable && node.Kind == "label"))
+            // A label inside a tappable view names that view, unless it takes taps itself (a tab header in a popup).
+            if (node != null && !(inTappable && node.Kind == "label" && !node.IsTappable))
             {
                 node.List = list;
                 node.Row = row;

@@ -138,12 +138,19 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 14: the HQ count in progress is opened, a product counted from the catalog (7, one damaged) and
-        /// the count approved: the server keeps the counted line and the approval.
+        /// Job 14: the HQ count in progress is opened, a product counted from the catalog (7, one damaged), another
+        /// scanned twice by the hardware scanner (2), one of them marked damaged with a photo from the gallery, which
+        /// opens in the image view; the count approved: the server keeps the counted lines, the uploaded photo on
+        /// its line and the approval.
         /// </summary>
         [Fact]
         public void CountedLinesAreSubmittedAndTheCountApproved()
         {
+            var photo = Path.Combine(TestEnvironment.Root, "damaged.jpg");
+            using (var bitmap = new SkiaSharp.SKBitmap(4, 4))
+            using (var data = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80))
+                File.WriteAllBytes(photo, data.ToArray());
+            Environment.SetEnvironmentVariable("ALVEVO_PICK_PHOTO", photo);
             using var run = EnterCompany();
             run.Send("tap tabCount");
             Shown(run, "NW-HQ | Northwind HQ | started");
@@ -158,12 +165,28 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap btnSave");
             run.Send("tap btnGoToStockCountCart", Pages + "StockCountDetailsPage");
             Shown(run, "Bread Loaf | BREAD | Piece | 7");
+
+            run.Send("scan 9550000022119");
+            Shown(run, "Canned Tuna | TUNA | Piece | 1");
+            run.Send("scan 9550000022119");
+            Shown(run, "Canned Tuna | TUNA | Piece | 2");
+            run.Send("tap btnEditItem 0", "txtStockCountDamagedQuantity");
+            run.Send("type txtStockCountDamagedQuantity 1");
+            run.Send("tap Additional information", "btnAttachments");
+            run.Send("tap btnAttachments", "btnSelectPhoto");
+            run.Send("tap btnSelectPhoto", "imgDamagedItemPhoto");
+            run.Send("tap imgDamagedItemPhoto", Pages + "ViewImageAttachmentPage");
+            run.Send("back", Pages + "StockCountDetailsPage");
+            run.Send("tap btnSave");
             run.Send("tap btnApprove", "[dialog] alert | message: Confirm approve stock count message");
             run.Send("OK");
             run.WaitFor("[dialogs] toast Stock Count Approved");
 
-            var counted = run.State(Site, "stock_take_event_items").OfType<JObject>().Single(i => (int)i["id"] > 7003);
-            Assert.Equal((301, 7m, 1m), ((int)counted["event_id"], (decimal)counted["quantity"], (decimal)counted["damaged_quantity"]));
+            var counted = run.State(Site, "stock_take_event_items").OfType<JObject>().Where(i => (int)i["id"] > 7003).ToList();
+            Assert.All(counted, i => Assert.Equal(301, (int)i["event_id"]));
+            Assert.Equal(new[] { (2211, 2m, 1m), (2461, 7m, 1m) }, counted.Select(i => ((int)i["product_id"], (decimal)i["quantity"], (decimal)i["damaged_quantity"])).OrderBy(i => i));
+            var image = counted.Single(i => (int)i["product_id"] == 2211)["damaged_item_images"].Single();
+            Assert.Equal((string)run.State(Site, "media").Last()["source_url"], (string)image["src"]);
             Assert.Equal("approved", (string)Find(run.State(Site, "stock_take_events"), 301)["status"]);
             Assert.Contains(run.State(Site, "stock_take_event_updates"), u => (int)u["event_id"] == 301 && (string)u["status"] == "approved");
         }
