@@ -189,7 +189,7 @@ namespace BackendServer.Routes
 
         /// <summary>
         /// The stored order with that id updated (a copy), or null when there is none (the caller holds the site's lock):
-        /// the fields sent replace the stored ones, except empty ones, and custom fields are set one by one (line items
+        /// the fields sent replace the stored ones, except empty ones, and custom fields are set one by one, the creator kept (line items
         /// are replaced whole, as the app sends them with their partial details and untransferred quantities); a status
         /// change and a customer note are recorded as order notes, as WooCommerce does. The create route calls it too for
         /// an order sent with a stored one's id (a document fulfilled in guided mode).
@@ -203,7 +203,7 @@ namespace BackendServer.Routes
             foreach (var field in sent.Properties().Where(f => f.Name != "id" && f.Value.Type != JTokenType.Null))
             {
                 if (field.Value is JObject fields && order[field.Name] is JObject stored && field.Name == "custom_fields")
-                    stored.Merge(fields);
+                    stored.Merge(new JObject(fields.Properties().Where(f => f.Name != "Created By" || stored["Created By"] == null)));
                 else
                     order[field.Name] = field.Value.DeepClone();
             }

@@ -47,7 +47,8 @@ namespace Alvevo.Tests.Jobs
         /// <summary>
         /// Job 7: the purchase order PO-4012 is picked on the stock in's documents page and its lines fill the cart;
         /// 3 of its 7 Soy Sauce are received and nothing of the cans: the server keeps the received quantities on
-        /// that document (no new order), now goods received, and the branch's stock rises by 3.
+        /// that document (no new order), now goods received, and the branch's stock rises by 3; History's Stock In
+        /// lists it so (job 15: a document of this run).
         /// </summary>
         [Fact]
         public void APurchaseOrderIsPartlyReceivedIntoItsOwnDocument()
@@ -76,6 +77,11 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal(new[] { 3m, 0m }, document["line_items"].Select(l => (decimal)l["partial_order_details"].Single()["received_quantity"]));
             Assert.Equal(orders, run.State(Site, "orders").Count);
             Assert.Equal(Stock(before, 2221) + 3, Stock(run.State(Site, "products"), 2221));
+
+            run.Send("tap Done", Pages + "RootPage");
+            run.Send("tap tabHistory");
+            run.Send("tap Stock In");
+            Shown(run, "4012 | goods-received");
         }
 
         /// <summary>The stock a variation holds at Northwind HQ in the server's products.</summary>
@@ -204,7 +210,7 @@ namespace Alvevo.Tests.Jobs
             Shown(run, "#5000 / SO-05000");
             run.Send("tap LIST 1", Pages + "InventoryOrderDetailsPage");
             Shown(run, "Collected at the back door by the East Depot van.");
-            run.WaitFor("Jasmine Rice 5kg | 1");
+            run.WaitFor("Canned Tuna | 1");
             Assert.Contains("GET northwind.shop.example/wc-api/v3/orders/5000/notes -> 200", run.ServerOutput);
 
             run.Send("tap PDF", Pages + "PdfViewerPage");
@@ -230,6 +236,7 @@ namespace Alvevo.Tests.Jobs
         public void PushedOrderOpensFromTheInbox()
         {
             using var run = EnterCompany();
+            run.Send("tap tabIn", "Stock In");
             run.Send("push {\"message\":\"[NW] Order 5003 is ready\",\"target_subdomain\":\"northwind\",\"target_view\":\"order\",\"target_order_id\":\"5003\"}");
             Shown(run, "sfbadgeview \"Notifications 1\"");
             run.Send("tap Notifications", Pages + "PushNotificationsPage");
