@@ -142,8 +142,9 @@ namespace Syncfusion.XForms.Buttons
 
 		void OnCanExecuteChanged(object sender, EventArgs e)
 		{
+			// As Forms' own Button does: the value is set without clearing a binding on IsEnabled.
 			if (Command != null)
-				IsEnabled = Command.CanExecute(CommandParameter);
+				SetValueCore(IsEnabledProperty, Command.CanExecute(CommandParameter), Xamarin.Forms.Internals.SetValueFlags.None);
 		}
 	}
 }

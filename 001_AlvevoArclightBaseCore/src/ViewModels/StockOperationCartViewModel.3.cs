@@ -149,6 +149,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 Product = productModel,
                 ProductUnitBasePrice = _productIntegrity.GetBasePrice(productModel, selectedVariation.Id),
                 CanModifyQuantity = CanModifyQuantity,
+                Barcode = selectedVariation.Barcode,
                 StockQuantityViewModel = stockQuantityViewModel,
             };
         }
