@@ -5,26 +5,35 @@ using Xunit;
 namespace Alvevo.Tests.Jobs
 {
     /// <summary>
-    /// The stock jobs (4-6, 8, 9, 12) as a user does them, through the launcher's input lines against the backend
-    /// stand-in: signed in as the seeded manager, inside Northwind Traders (branches Northwind HQ 101 and East Depot 102).
+    /// The stock jobs (4-6, 8-12) as a user does them, through the launcher's input lines against the backend
+    /// stand-in: signed in as the seeded manager or storekeeper, inside Northwind Traders (branches Northwind HQ 101 and
+    /// East Depot 102; batches on) or Harbour Supplies (serial numbers on).
     /// </summary>
     public class StockJobTests
     {
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
+        const string Harbour = "harbour.shop.example";
 
-        static AppRun EnterNorthwind()
+        /// <summary>Signs in and enters the company in row (the manager's rows: 0 Harbour Supplies, 1 Northwind Traders).</summary>
+        static AppRun Enter(string address = "manager@alvevo.example", int row = 1)
         {
             var run = AppRun.Start();
             run.WaitFor(Pages + "SignInPage");
-            run.SignIn("manager@alvevo.example");
-            run.EnterCompany(1);
+            run.SignIn(address);
+            run.EnterCompany(row);
             return run;
         }
 
         /// <summary>The stock a variation holds at a branch (all its batches) in the server's products.</summary>
         static decimal Stock(JArray products, int variationId, int branch) => products.SelectMany(p => p["variations"] ?? new JArray())
             .Single(v => (int)v["id"] == variationId)["inventory"].Where(i => (int)i["branch_id"] == branch).Sum(i => (decimal)i["stock_quantity"]);
+
+        /// <summary>Fresh Milk's (variation 2411) stock of one batch at Northwind HQ.</summary>
+        static decimal BatchStock(JArray products, string batch) => products.SelectMany(p => p["variations"] ?? new JArray())
+            .Single(v => (int)v["id"] == 2411)["inventory"].Single(i => (int)i["branch_id"] == 101 && (string)i["batch_id"] == batch).Value<decimal>("stock_quantity");
+
+        static string BatchOf(JToken line) => (string)line["meta"].Single(m => (string)m["key"] == "batch_id")["value"];
 
         /// <summary>
         /// Jobs 4, 6, 8, 12: a stock in from a supplier chosen on the destinations page, two products added from the
@@ -35,7 +44,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void StockInFromASupplierThroughTheCatalogIsStoredAndOpensAsTheCreatedDocument()
         {
-            using var run = EnterNorthwind();
+            using var run = Enter();
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Suppliers", "Northwind Farms");
@@ -75,30 +84,128 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Jobs 5, 9: a stock out from one branch to the other; an unknown barcode gets the app's message, a seeded
-        /// barcode adds its product to the cart, and a quantity above the source branch's stock is flagged.
+        /// Job 5, signed in as the seeded storekeeper (no read_physical_stocks, so the check reads the stock on hand):
+        /// a stock out from Northwind HQ (60 Canned Tuna pieces) to East Depot; 61 is flagged and blocks Confirm,
+        /// 5 is confirmed, stored as a transfer note from branch 101 and taken off its stock.
         /// </summary>
         [Fact]
-        public void AScannedProductJoinsTheStockOutAndAQuantityAboveTheStockIsFlagged()
+        public void AStockOutAboveTheStockOnHandIsBlockedAndAValidOneLowersTheSourceStock()
         {
-            using var run = EnterNorthwind();
+            using var run = Enter("storekeeper@alvevo.example", 0);
             run.Send("tap tabOut", "Stock Out");
-            run.Send("tap Northwind HQ", Pages + "DestinationsPage");
-            run.Send("tap LIST 1", Pages + "RootPage"); // [0] Northwind East Depot, [1] Northwind HQ
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Resources", "Northwind East Depot");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
+            foreach (var quantity in new[] { 61, 5 })
+            {
+                run.Send("tap lblQuantity", "txtQuantity");
+                run.Send("type txtQuantity " + quantity);
+                run.Send("tap btnConfirmQuantity", quantity == 61 ? "Not enough stocks" : "Canned Tuna | TUNA | Piece | 5  {");
+                Assert.Equal(quantity == 61, run.Show().Contains("[btnConfirm] (disabled)"));
+            }
+
+            var before = run.State(Site, "products");
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal("transfer-note", (string)order["status"]);
+            Assert.Equal(("101", "102"), ((string)order["custom_fields"]["From Branch"], (string)order["custom_fields"]["To Branch"]));
+            Assert.Equal(new[] { (2211, 5m) }, order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
+            Assert.Equal(Stock(before, 2211, 101) - 5, Stock(run.State(Site, "products"), 2211, 101));
+        }
+
+        /// <summary>
+        /// Job 9 on the stock-in cart: the hardware scanner adds a seeded barcode and a second scan raises its
+        /// quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens its
+        /// line at the cart's quantity, raised by one on Confirm.
+        /// </summary>
+        [Fact]
+        public void ScansAddAProductAndRepeatedScansRaiseItsQuantity()
+        {
+            using var run = Enter();
+            run.Send("tap tabIn", "Stock In");
+            run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
+            run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 2.0  {");
+            run.Send("tap Scan", Pages + "NewProductScanningPage");
+            run.Send("scan 9550000099999", "[dialog] alert | title: Product doesnt exist");
+            run.Send("Close");
+            run.Send("scan 9550000022119", "\"Canned Tuna TUNA 2\" [Popup");
+            run.Send("tap btnIncreaseQuantity");
+            run.Send("tap btnConfirm", Pages + "RootPage");
+            run.WaitFor("Canned Tuna | TUNA | Piece | 3  {");
+            Assert.Contains("list [listView]: 1 rows", run.Show());
+        }
+
+        /// <summary>
+        /// Job 10, a batch-tracked product (Northwind's Fresh Milk) out of Northwind HQ: batch B2611-01 typed on the batch
+        /// page, B2612-01 scanned while the line's popup is open; the stored order has a line per batch and each
+        /// batch's stock at HQ falls.
+        /// </summary>
+        [Fact]
+        public void TypedAndScannedBatchesReachTheStoredStockOut()
+        {
+            using var run = Enter("storekeeper@alvevo.example", 0);
+            run.Send("tap tabOut", "Stock Out");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Resources", "Northwind East Depot");
             run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("tap Scan", Pages + "NewProductScanningPage");
-            run.Send("scan 9550000099999", "[dialog] alert | title: Product doesnt exist");
-            run.Send("Close");
-            run.Send("scan 9550000022119", "[Popup");
-            run.Send("tap btnIncreaseQuantity");
-            run.Send("tap btnConfirm", Pages + "RootPage");
-            Assert.Contains("Canned Tuna", run.Show());
-            run.Send("tap lblQuantity", "txtQuantity");
-            run.Send("type txtQuantity 61");
-            run.Send("tap btnConfirmQuantity");
-            Assert.Contains("Not enough stocks", run.Show());
+            run.Send("scan 9550000024113", "[Popup");
+            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 0  {");
+            run.Send("tap btnBatches 0", Pages + "NewBatchPage");
+            run.Send("type txtBatchNumber B2611-01");
+            run.Send("type txtBatchQuantity 2");
+            run.Send("tap btnAddBatch", "B2611-01 | 2");
+            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 2  {");
+            run.Send("tap lblQuantity", "txtBatchNumber");
+            run.Send("scan B2612-01", "text: \"B2612-01\"");
+            run.Send("type txtBatchQuantity 1");
+            run.Send("tap btnAddBatch");
+            run.Send("tap btnConfirmQuantity", "Fresh Milk 1L | MILK | Piece | 3  {");
+
+            var before = run.State(Site, "products");
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
+            var batches = new[] { ("B2611-01", 2m), ("B2612-01", 1m) };
+            Assert.Equal(batches, order["line_items"].Select(l => (BatchOf(l), (decimal)l["quantity"])));
+            var after = run.State(Site, "products");
+            Assert.All(batches, b => Assert.Equal(BatchStock(before, b.Item1) - b.Item2, BatchStock(after, b.Item1)));
+        }
+
+        /// <summary>
+        /// Job 11 in Harbour Supplies (serial numbers on): a stock in of a serial-tracked radio from Harbour Farms, serial
+        /// RAD-001 typed and RAD-002 scanned on the serial scanner page, RAD-001 scanned again is not listed twice; the
+        /// stored order's line holds both serials and a quantity of 2.
+        /// </summary>
+        [Fact]
+        public void TypedAndScannedSerialsReachTheStoredStockIn()
+        {
+            using var run = Enter(row: 0);
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Harbour Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("scan 8880000034111", "Handheld Radio VHF | RADIO | Unit | 1  {");
+            run.Send("tap btnSerialNumbers 0", Pages + "NewSerialNumberPage");
+            run.Send("tap btnScanBarcode", "scanner [scannerView] scanning: True");
+            run.Send("type txtSerialNumber RAD-001");
+            run.Send("tap btnAdd", "\"RAD-001\" [textSerialNumber]");
+            run.Send("scan RAD-002", "\"RAD-002\" [textSerialNumber]");
+            run.Send("scan RAD-001");
+            run.Send("tap btnConfirm", Pages + "NewSerialNumberPage");
+            run.WaitFor("2 / 1 Unit");
+            run.Send("tap btnConfirm", "Handheld Radio VHF | RADIO | Unit | 2  {");
+
+            var seeded = run.State(Harbour, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var line = run.State(Harbour, "orders").Skip(seeded).Single()["line_items"].Single();
+            Assert.Equal(2m, (decimal)line["quantity"]);
+            Assert.Equal("RAD-001,RAD-002", (string)line["meta"].Single(m => (string)m["key"] == "serial_numbers")["value"]);
         }
     }
 }
