@@ -1,0 +1,99 @@
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Alvevo.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 20 and 19 as a user does them, through the launcher's input lines against the backend stand-in: offline
+    /// mode switched on and off on the Settings tab, signed in as the seeded manager inside Northwind Traders.
+    /// </summary>
+    public class OfflineJobTests
+    {
+        const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
+        const string Site = "northwind.shop.example";
+
+        static AppRun EnterNorthwind()
+        {
+            var run = AppRun.Start();
+            run.WaitFor(Pages + "SignInPage");
+            run.SignIn("manager@alvevo.example");
+            run.EnterCompany(1);
+            return run;
+        }
+
+        static void ToggleOfflineMode(AppRun run, string nowIs)
+        {
+            run.Send("tap tabSettings", "[btnToggleOfflineMode]");
+            run.Send("tap btnToggleOfflineMode", "[dialogs] toast Offline mode is now " + nowIs);
+        }
+
+        /// <summary>
+        /// Job 20, the stock cart: it asks for no pending copy, so with offline mode on a confirmed stock in gets
+        /// the no-internet message, nothing reaches the server and the cart keeps its line; with offline mode
+        /// off the same cart is confirmed and the server stores the order.
+        /// </summary>
+        [Fact]
+        public void AStockInConfirmedInOfflineModeIsKeptInTheCartAndStoredOnceBackOnline()
+        {
+            using var run = EnterNorthwind();
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("tap Dairy", "Butter 250g");
+            run.Send("tap btnSelectProduct 0", "[Popup]");
+            run.Send("type txtQuantity 3");
+            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            run.Send("back", "title: Catalog");
+            run.Send("back", Pages + "RootPage");
+            ToggleOfflineMode(run, "on");
+
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap tabIn", "[btnConfirm]");
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", "[dialog] alert | title: No Internet Connection");
+            run.Send("OK", "[dialog] answered");
+            Assert.Equal(seeded, run.State(Site, "orders").Count);
+            Assert.Contains("Butter 250g | BUTTER | Piece | 3", run.Show());
+
+            ToggleOfflineMode(run, "off");
+            run.Send("tap tabIn", "[btnConfirm]");
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(new[] { ("Butter 250g", 3m) }, order["line_items"].Select(l => ((string)l["name"], (decimal)l["quantity"])));
+        }
+
+        /// <summary>
+        /// Jobs 20 and 19, the offline queue: a stock count started in offline mode is queued (the row shows
+        /// pending-started, the server has no new event) and the sync manager lists it as pending; with
+        /// offline mode off the background upload starts the count on the server and the list empties.
+        /// </summary>
+        [Fact]
+        public void AStockCountStartedOfflineIsListedAsPendingAndUploadedBackOnline()
+        {
+            using var run = EnterNorthwind();
+            ToggleOfflineMode(run, "on");
+            var seeded = run.State(Site, "stock_take_events").Count;
+            run.Send("tap tabCount", "NW-EAST | Northwind East Depot");
+            run.Send("tap btnStartStockCount 0", "[dialog] alert | title: Count");
+            run.Send("OK", "NW-EAST | Northwind East Depot | pending-started");
+            Assert.Equal(seeded, run.State(Site, "stock_take_events").Count);
+
+            run.Send("tap tabSettings", "Sync Manager");
+            run.Send("tap Sync Manager", Pages + "SyncManagerPage");
+            run.WaitFor("label \"1 Item\"");
+            Assert.EndsWith("| Pending", run.WaitFor("[0] Count | Northwind East Depot(0 items) | "));
+            run.Send("back", Pages + "RootPage");
+
+            ToggleOfflineMode(run, "off");
+            Assert.True(SpinWait.SpinUntil(() => run.State(Site, "stock_take_events").Count > seeded, 30_000), run.Output);
+            var started = run.State(Site, "stock_take_events").Skip(seeded).Single();
+            Assert.Equal((102, "started"), ((int)started["branch_id"], (string)started["status"]));
+            run.Send("tap Sync Manager", Pages + "SyncManagerPage");
+            run.WaitFor("label \"0 Items\"");
+        }
+    }
+}
