@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -67,33 +68,70 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Jobs 20 and 19, the offline queue: a stock count started in offline mode is queued (the row shows
-        /// pending-started, the server has no new event) and the sync manager lists it as pending; with
-        /// offline mode off the background upload starts the count on the server and the list empties.
+        /// Jobs 20 and 19, the offline queue: a product counted at the HQ count, whose approval in offline mode
+        /// is queued (nothing reaches the server, the branch shows the pending count) and listed as pending by
+        /// the sync manager; with offline mode off the background upload replaces the open count with a new one
+        /// carrying the counted line, approved, and the list empties.
         /// </summary>
         [Fact]
-        public void AStockCountStartedOfflineIsListedAsPendingAndUploadedBackOnline()
+        public void AStockCountApprovedOfflineIsListedAsPendingAndUploadedBackOnline()
         {
             using var run = EnterNorthwind();
+            run.Send("tap tabCount");
+            Shown(run, "NW-HQ | Northwind HQ | started");
+            run.Send("tap LIST 1", Pages + "StockCountDetailsPage");
+            run.Send("tap btnAddProducts", Pages + "Catalogs.ProductStockCountCatalogPage");
+            run.Send("tap Groceries");
+            Shown(run, "BREAD | Bread Loaf");
+            run.Send("tap btnSelectProduct 0");
+            Shown(run, "txtStockCountQuantity");
+            run.Send("type txtStockCountQuantity 7");
+            run.Send("tap btnSave");
+            run.Send("tap btnGoToStockCountCart", Pages + "StockCountDetailsPage");
+            Shown(run, "Bread Loaf | BREAD | Piece | 7");
+            run.Send("back", Pages + "RootPage");
             ToggleOfflineMode(run, "on");
+
             var seeded = run.State(Site, "stock_take_events").Count;
-            run.Send("tap tabCount", "NW-EAST | Northwind East Depot");
-            run.Send("tap btnStartStockCount 0", "[dialog] alert | title: Count");
-            run.Send("OK", "NW-EAST | Northwind East Depot | pending-started");
+            run.Send("tap tabCount");
+            run.Send("tap LIST 1", Pages + "StockCountDetailsPage");
+            run.Send("tap btnApprove", "[dialog] alert | message: Confirm approve stock count message");
+            run.Send("OK", "[dialog] alert | title: No Internet Connection");
+            run.Send("OK", Pages + "RootPage");
+            Shown(run, "NW-HQ | Northwind HQ | pending");
             Assert.Equal(seeded, run.State(Site, "stock_take_events").Count);
 
             run.Send("tap tabSettings", "Sync Manager");
             run.Send("tap Sync Manager", Pages + "SyncManagerPage");
             run.WaitFor("label \"1 Item\"");
-            Assert.EndsWith("| Pending", run.WaitFor("[0] Count | Northwind East Depot(0 items) | "));
+            Assert.EndsWith("| Pending", run.WaitFor("[0] Count | Northwind HQ(1 items) | "));
             run.Send("back", Pages + "RootPage");
 
             ToggleOfflineMode(run, "off");
-            Assert.True(SpinWait.SpinUntil(() => run.State(Site, "stock_take_events").Count > seeded, 30_000), run.Output);
-            var started = run.State(Site, "stock_take_events").Skip(seeded).Single();
-            Assert.Equal((102, "started"), ((int)started["branch_id"], (string)started["status"]));
+            Assert.True(SpinWait.SpinUntil(() => run.State(Site, "stock_take_events").Skip(seeded).Any(e => (string)e["status"] == "approved"), 30_000), run.Output);
+            var uploaded = run.State(Site, "stock_take_events").Skip(seeded).Single();
+            Assert.Equal(101, (int)uploaded["branch_id"]);
+            var line = run.State(Site, "stock_take_event_items").Single(i => (int)i["event_id"] == (int)uploaded["id"]);
+            Assert.Equal(7m, (decimal)line["quantity"]);
             run.Send("tap Sync Manager", Pages + "SyncManagerPage");
             run.WaitFor("label \"0 Items\"");
+        }
+
+        /// <summary>Sends show until the page holds text (lists fill in the background).</summary>
+        static void Shown(AppRun run, string text)
+        {
+            for (var i = 0; ; i++)
+            {
+                run.Send("show");
+                try
+                {
+                    run.WaitFor(text, TimeSpan.FromSeconds(4));
+                    return;
+                }
+                catch (TimeoutException) when (i < 20)
+                {
+                }
+            }
         }
     }
 }
