@@ -45,7 +45,8 @@ namespace Alvevo.Tests.Jobs
         static JObject Find(JArray records, int id) => records.OfType<JObject>().Single(r => (int)r["id"] == id);
 
         /// <summary>
-        /// Job 7: the purchase order PO-4012 is picked on the stock in's documents page and its lines fill the cart;
+        /// Job 7: the purchase order PO-4012 is picked on the stock in's documents page (a Confirm with none picked
+        /// first keeps the page) and its lines fill the cart;
         /// 3 of its 7 Soy Sauce are received and nothing of the cans: the server keeps the received quantities on
         /// that document (no new order), now goods received, and the branch's stock rises by 3; History's Stock In
         /// lists it so (job 15: a document of this run).
@@ -58,6 +59,7 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Document");
             run.Send("tap documentField", Pages + "History.HistoryPage");
             Shown(run, "#4012 / PO-4012");
+            run.Send("tap btnConfirmDocuments"); // nothing picked yet: the page stays
             run.Send("tap LIST 0");
             Shown(run, "[chkSelectDocument] on");
             run.Send("tap btnConfirmDocuments", Pages + "RootPage");
