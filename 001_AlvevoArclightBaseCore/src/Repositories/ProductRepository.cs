@@ -501,8 +501,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             }
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             variationSku = variationSku.ToLower();
-            // The SKU is lowercased to match the lowercase variation SKU expression.
-            queryBuilder.In("VariationsSkuLowerExpression", variationSku);
+            // The SKU is lowercased to match the lowercase variation SKU expression (LiteDB 5 takes
+            // it written out: a name here is a field, and LOWER of the SKU array is null).
+            queryBuilder.In("MAP($.Variations[*] => LOWER(@.Sku)) ANY", variationSku);
             WpProduct product = _database.GetOne<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
             if (product != null)
             {

@@ -15,12 +15,13 @@ namespace Alvevo.Tests.Jobs
         const string Site = "northwind.shop.example";
 
         /// <summary>
-        /// Job 17, as far as it runs: the seeded clerk (no assembly permission) has no Tasks tab; the manager
-        /// opens Manufacture from it, picks the destination branch (kept for the assembly) and finds the
-        /// finished good in the catalog's gift sets.
+        /// Job 17: the seeded clerk (no assembly permission) has no Tasks tab; the manager opens Manufacture from it,
+        /// picks the destination branch and the finished good (two hampers), whose bill of materials brings its
+        /// components; with their quantities left at 0 Confirm answers the code's message; filled (2 baskets, 4 tins)
+        /// and confirmed, the site keeps the assembly and moves the stock at the destination.
         /// </summary>
         [Fact]
-        public void AssemblyIsOfferedWithThePermissionAndKeepsItsDestination()
+        public void AssemblyIsPostedAndMovesTheStockAtTheDestination()
         {
             using (var clerk = EnterCompany("clerk@alvevo.example"))
             {
@@ -36,7 +37,30 @@ namespace Alvevo.Tests.Jobs
             run.WaitFor("stacklayout \"Northwind HQ\"");
             run.Send("tap Add", Pages + "Catalogs.ProductSelectionCatalogPage");
             run.WaitFor("Gift Sets  {categorylistitemtemplate");
-            run.Send("tap Gift Sets", "HAMPER | In Stock | Festive Gift Hamper");
+            run.Send("tap Gift Sets", "HAMPER | Piece | In Stock | Festive Gift Hamper");
+            run.Send("tap btnSelectProduct 1", "[Popup]");
+            run.Send("type txtQuantity 2", "text: \"2\"");
+            run.Send("tap btnConfirmSelectedProduct", Pages + "ManufacturePage");
+            run.WaitFor("label \"Butter Cookies Tin\"");
+            run.Send("tap btnSaveRawMaterials", "[dialogs] toast Raw materials are saved");
+            run.Send("tap Confirm", "[dialog] alert | title: Error | message: Resolve error(s) before proceeding.");
+            run.Send("OK");
+            run.Send("tap btnEditFinishGood", "label \"2.00\" [lblFinishGoodQuantity]");
+            run.Send("tap btnFillRemaining", "[dialog] alert | message: Do you want to transfer the balance");
+            run.Send("OK", "text: \"4\"");
+            run.Send("tap btnSaveRawMaterials", "[dialogs] toast Raw materials are saved");
+            run.Send("tap Confirm", "[dialog] alert | title: Confirm stock item assembly");
+            run.Send("Confirm", Pages + "InventoryOrderDetailsPage");
+            run.Send("tap btnConfirmManufacture", "[dialog] alert | title: Confirm stock item assembly");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var order = run.State(Site, "orders").OfType<JObject>().Single(o => (string)o["status"] == "temporary-stock-item-assembly");
+            Assert.Equal("101", (string)order["custom_fields"]["To Branch"]);
+            Assert.Equal(new[] { "HAMPER-PC 2", "BASKET-PC 2", "COOKIE-TIN 4" },
+                order["line_items"].Select(l => $"{l["sku"]} {(decimal)l["quantity"]:0}"));
+            var variations = run.State(Site, "products").SelectMany(p => p["variations"] ?? new JArray()).ToList();
+            Assert.Equal(new[] { 4m, 8m, 26m }, new[] { "HAMPER-PC", "BASKET-PC", "COOKIE-TIN" }.Select(sku =>
+                (decimal)variations.Single(v => (string)v["sku"] == sku)["inventory"].Single(i => (int)i["branch_id"] == 101)["stock_quantity"]));
         }
 
         /// <summary>
