@@ -17,8 +17,9 @@ namespace Alvevo.Tests.Jobs
         /// <summary>
         /// Job 17: the seeded clerk (no assembly permission) has no Tasks tab; the manager opens Manufacture from it,
         /// picks the destination branch and the finished good (two hampers), whose bill of materials brings its
-        /// components; with their quantities left at 0 Confirm answers the code's message; filled (2 baskets, 4 tins)
-        /// and confirmed, the site keeps the assembly and moves the stock at the destination.
+        /// components; Confirm is disabled with no finished good and at a quantity of 0, and with the components
+        /// left at 0 it answers the code's message; filled (2 baskets, 4 tins) and confirmed, the site keeps the
+        /// assembly and moves the stock at the destination.
         /// </summary>
         [Fact]
         public void AssemblyIsPostedAndMovesTheStockAtTheDestination()
@@ -31,6 +32,7 @@ namespace Alvevo.Tests.Jobs
 
             using var run = EnterCompany();
             run.Send("tap Manufacture", Pages + "ManufacturePage");
+            run.Send("tap btnConfirm", "[input] 'Confirm' is disabled");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.WaitFor("[1] Northwind HQ | NW-HQ");
             run.Send("tap Northwind HQ", Pages + "ManufacturePage");
@@ -39,6 +41,7 @@ namespace Alvevo.Tests.Jobs
             run.WaitFor("Gift Sets  {categorylistitemtemplate");
             run.Send("tap Gift Sets", "HAMPER | Piece | In Stock | Festive Gift Hamper");
             run.Send("tap btnSelectProduct 1", "[Popup]");
+            run.Send("tap btnConfirmSelectedProduct", "[input] 'Confirm' is disabled");
             run.Send("type txtQuantity 2", "text: \"2\"");
             run.Send("tap btnConfirmSelectedProduct", Pages + "ManufacturePage");
             run.WaitFor("label \"Butter Cookies Tin\"");
