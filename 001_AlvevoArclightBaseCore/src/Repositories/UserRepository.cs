@@ -128,11 +128,11 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 filterText = filterText.ToLower();
 
                 queryBuilder.Or(
-                    LiteDbQueryBuilder.NewQuery().Contains("BillingAddressCompanyLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("BillingAddressPhoneLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("DebtorCodeToLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("EmailLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("FullNameLowerExpression", filterText).ToQuery());
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.BillingAddressCompanyLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.BillingAddressPhoneLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.DebtorCodeToLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.EmailLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.FullNameLowerExpression, filterText).ToQuery());
             }
 
             // Start 0 and int.MaxValue take every matching row; there is no paging here.
@@ -181,11 +181,11 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 filterText = filterText.ToLower();
 
                 queryBuilder.Or(
-                    LiteDbQueryBuilder.NewQuery().Contains("BillingAddressCompanyLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("BillingAddressPhoneLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("DebtorCodeToLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("EmailLowerExpression", filterText).ToQuery(),
-                    LiteDbQueryBuilder.NewQuery().Contains("FullNameLowerExpression", filterText).ToQuery());
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.BillingAddressCompanyLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.BillingAddressPhoneLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.DebtorCodeToLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.EmailLowerExpression, filterText).ToQuery(),
+                    LiteDbQueryBuilder.NewQuery().Contains(WpUser.FullNameLowerExpression, filterText).ToQuery());
             }
 
             return _database.Get<WpUser>(supplier.Subdomain, queryBuilder.ToQuery(), 0, int.MaxValue);

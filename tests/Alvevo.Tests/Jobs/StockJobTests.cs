@@ -36,7 +36,7 @@ namespace Alvevo.Tests.Jobs
         static string BatchOf(JToken line) => (string)line["meta"].Single(m => (string)m["key"] == "batch_id")["value"];
 
         /// <summary>
-        /// Jobs 4, 6, 8, 12: a stock in from a supplier chosen on the destinations page, two products added from the
+        /// Jobs 4, 6, 8, 12: a stock in from a supplier found by a search on the destinations page, two products added from the
         /// catalog with their quantities; a first Confirm declined posts nothing; confirmed, the server stores the
         /// order (lines, quantities, supplier, branch), the branch's stock rises, and the created document opens with
         /// the number the server gave.
@@ -47,7 +47,8 @@ namespace Alvevo.Tests.Jobs
             using var run = Enter();
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Please select", Pages + "DestinationsPage");
-            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap Suppliers", "Northwind Packaging");
+            run.Send("type txtSearchLocation farms", "list (unnamed): 1 rows");
             run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
             run.Send("tap Dairy", "Fresh Milk 1L");
