@@ -95,7 +95,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             if (!string.IsNullOrWhiteSpace(filterText))
             {
                 filterText = filterText.ToLower();
-                queryBuilder.Contains("NameLowerExpression", filterText);
+                queryBuilder.Contains(WpCategory.NameLowerExpression, filterText);
             }
             return _database.Get<WpCategory>(supplier.Subdomain, queryBuilder.ToQuery());
         }
@@ -124,7 +124,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             if (!string.IsNullOrWhiteSpace(filterText))
             {
                 filterText = filterText.ToLower();
-                queryBuilder.Contains("NameLowerExpression", filterText);
+                queryBuilder.Contains(WpCategory.NameLowerExpression, filterText);
             }
 
             var dbCategories = _database.Get<WpCategory>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -415,13 +415,13 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 if (toFilterByName)
                 {
-                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains("ProductDisplayNameLowerExpression", filterText).ToQuery());
+                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, filterText).ToQuery());
 
                 }
 
                 if (toFilterBySku)
                 {
-                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", filterText).ToQuery());
+                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, filterText).ToQuery());
                 }
 
                 // Each SKU from the serial-number lookup adds its own OR branch, so any one of
@@ -430,7 +430,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 {
 					foreach (var productSku in productSkusFilterBySerialNumber)
 					{
-						orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", productSku.ToLower()).ToQuery());
+						orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, productSku.ToLower()).ToQuery());
 					}
                 }
 
@@ -519,7 +519,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         private WpProduct GetProductBySku(Supplier supplier, string sku, bool shouldAnnotateAdditionaInformation)
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
-            queryBuilder.In("SkuLowerExpression", sku.ToLower());
+            queryBuilder.In(WpProduct.SkuLowerExpression, sku.ToLower());
             WpProduct product = _database.GetOne<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
             if (product != null)
             {
@@ -589,7 +589,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             string name = text.ToLower();
-            queryBuilder.In("SkuLowerExpression", name);
+            queryBuilder.In(WpProduct.SkuLowerExpression, name);
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
             UpdateProductsInformation(supplier, productList, shouldFilterProducts);
             return productList;
@@ -621,7 +621,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 LiteDbQueryBuilder.NewQuery().Contains("VariationsBarcodeLowerExpression", name).ToQuery(),
                 LiteDbQueryBuilder.NewQuery().Contains("VariationsSkuLowerExpression", name).ToQuery(),
                 LiteDbQueryBuilder.NewQuery().Contains("BarcodesLowerExpression", name).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", name).ToQuery()
+                LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, name).ToQuery()
             );
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
 
@@ -690,8 +690,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     filterText = filterText.ToLower();
                     queryBuilder.Or(
                         LiteDbQueryBuilder.NewQuery().Contains("BarcodesLowerExpression", filterText).ToQuery(),
-                        LiteDbQueryBuilder.NewQuery().Contains("ProductDisplayNameLowerExpression", filterText).ToQuery(),
-                        LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", filterText).ToQuery()
+                        LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, filterText).ToQuery(),
+                        LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, filterText).ToQuery()
                     );
                 }
 
@@ -987,8 +987,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     filterText = filterText.ToLower();
                     queryBuilder.Or(
                         LiteDbQueryBuilder.NewQuery().Contains("BarcodesLowerExpression", filterText).ToQuery(),
-                        LiteDbQueryBuilder.NewQuery().Contains("ProductDisplayNameLowerExpression", filterText).ToQuery(),
-                        LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", filterText).ToQuery()
+                        LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, filterText).ToQuery(),
+                        LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, filterText).ToQuery()
                     );
                 }
 
@@ -1189,9 +1189,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
 
             queryBuilder = queryBuilder.Or(
-                LiteDbQueryBuilder.NewQuery().Contains("ProductDisplayNameLowerExpression", searchText).ToQuery(),
+                LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, searchText).ToQuery(),
                 LiteDbQueryBuilder.NewQuery().Contains("VariationsSkuLowerExpression", searchText).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().Contains("SkuLowerExpression", searchText).ToQuery()
+                LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, searchText).ToQuery()
             );
 
             IList<WpProduct> products = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());

@@ -36,10 +36,10 @@ namespace Alvevo.Tests.Jobs
         static string BatchOf(JToken line) => (string)line["meta"].Single(m => (string)m["key"] == "batch_id")["value"];
 
         /// <summary>
-        /// Jobs 4, 6, 8, 12: a stock in from a supplier found by a search on the destinations page, two products added from the
-        /// catalog with their quantities; a first Confirm declined posts nothing; confirmed, the server stores the
-        /// order (lines, quantities, supplier, branch), the branch's stock rises, and the created document opens with
-        /// the number the server gave.
+        /// Jobs 4, 6, 8, 12: a stock in from a supplier found by a search on the destinations page; the catalog's search
+        /// finds a product; two products added from a category with their quantities; a first Confirm declined posts
+        /// nothing; confirmed, the server stores the order (lines, quantities, supplier, branch), the branch's stock
+        /// rises, and the created document opens with the number the server gave.
         /// </summary>
         [Fact]
         public void StockInFromASupplierThroughTheCatalogIsStoredAndOpensAsTheCreatedDocument()
@@ -51,6 +51,9 @@ namespace Alvevo.Tests.Jobs
             run.Send("type txtSearchLocation farms", "list (unnamed): 1 rows");
             run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("type txtSearchProduct x", Pages + "CatalogSearchPage");
+            run.Send("type txtCatalogSearch milk", "[searchResultsListView]: 1 rows");
+            run.Send("back", "title: Catalog");
             run.Send("tap Dairy", "Fresh Milk 1L");
             var before = run.State(Site, "products");
             foreach (var (row, quantity) in new[] { (0, 3), (1, 4) })
