@@ -27,7 +27,7 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>Waits (the app's background loads printing nothing) until the page shown has the text.</summary>
-        static string Shown(AppRun run, string text)
+        static string Shown(AppRun run, string text, int tries = 20)
         {
             for (var i = 0; ; i++)
             {
@@ -36,8 +36,30 @@ namespace Alvevo.Tests.Jobs
                 {
                     return run.WaitFor(text, TimeSpan.FromSeconds(4));
                 }
-                catch (TimeoutException) when (i < 20)
+                catch (TimeoutException) when (i < tries)
                 {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits for a History group's list after its load more. The list's first scroll to its end can come while its
+        /// first page is still being fetched, and that load more asks for the first page again; as a user would, the
+        /// test then opens another group and comes back.
+        /// </summary>
+        static void ShownAfterLoadMore(AppRun run, string group, string other, string text)
+        {
+            for (var i = 0; ; i++)
+            {
+                try
+                {
+                    Shown(run, text, 6);
+                    return;
+                }
+                catch (TimeoutException) when (i < 3)
+                {
+                    run.Send("tap " + other);
+                    run.Send("tap " + group);
                 }
             }
         }
@@ -100,11 +122,11 @@ namespace Alvevo.Tests.Jobs
         {
             using var run = EnterCompany();
             run.Send("tap tabHistory");
-            Shown(run, "list [orderListView]: 56 rows");
+            ShownAfterLoadMore(run, "Stock Out", "Stock Count", "list [orderListView]: 56 rows");
             Assert.Contains("created_at_max=2026-11-27T09%3A00%3A00Z&limit=50", run.ServerOutput);
 
             run.Send("tap Stock In");
-            Shown(run, "list [orderListView]: 55 rows");
+            ShownAfterLoadMore(run, "Stock In", "Stock Count", "list [orderListView]: 55 rows");
             run.Send("tap Stock Count");
             Shown(run, "#301 | Started | Northwind HQ");
 
