@@ -169,6 +169,19 @@ namespace Alvevo.Tests.Jobs
             Send("2");
         }
 
+        /// <summary>
+        /// Starts the server (serverArgs) and the app, signs in as address with the emailed code and enters the company
+        /// named on the company list (its first sync runs).
+        /// </summary>
+        public static AppRun SignedInto(string company = "Northwind Traders", string address = "manager@alvevo.example", string serverArgs = "")
+        {
+            var run = Start(serverArgs);
+            run.WaitFor("[page] Alvevo.Arclight.Base.UI.Pages.SignInPage");
+            run.SignIn(address);
+            run.Send("tap " + company, "[page] Alvevo.Arclight.Base.UI.Pages.RootPage");
+            return run;
+        }
+
         /// <summary>Taps row n of the company list and waits for the company's first page (RootPage).</summary>
         public void EnterCompany(int row)
         {

@@ -16,16 +16,6 @@ namespace Alvevo.Tests.Jobs
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
 
-        /// <summary>Signs in with the emailed code and enters Northwind Traders (the first sync runs).</summary>
-        static AppRun EnterCompany()
-        {
-            var run = AppRun.Start("--log");
-            run.WaitFor(Pages + "SignInPage");
-            run.SignIn("manager@alvevo.example");
-            run.Send("tap Northwind Traders", Pages + "RootPage");
-            return run;
-        }
-
         /// <summary>Waits (the app's background loads printing nothing) until the page shown has the text.</summary>
         static string Shown(AppRun run, string text, int tries = 20)
         {
@@ -76,7 +66,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void APurchaseOrderIsPartlyReceivedIntoItsOwnDocument()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Document");
             run.Send("tap documentField", Pages + "History.HistoryPage");
@@ -120,7 +110,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void HistoryListsEachTypeFromTheServerWithSearchAndLoadMore()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabHistory");
             ShownAfterLoadMore(run, "Stock Out", "Stock Count", "list [orderListView]: 56 rows");
             Assert.Contains("created_at_max=2026-11-27T09%3A00%3A00Z&limit=50", run.ServerOutput);
@@ -144,7 +134,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void StockCountsStartAndCancelOnTheServer()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabCount");
             Shown(run, "NW-HQ | Northwind HQ | started");
 
@@ -181,7 +171,7 @@ namespace Alvevo.Tests.Jobs
             using (var data = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80))
                 File.WriteAllBytes(photo, data.ToArray());
             Environment.SetEnvironmentVariable("ALVEVO_PICK_PHOTO", photo);
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabCount");
             Shown(run, "NW-HQ | Northwind HQ | started");
             run.Send("tap LIST 1", Pages + "StockCountDetailsPage");
@@ -229,7 +219,7 @@ namespace Alvevo.Tests.Jobs
         public void DocumentShowsNotesBuildsAPdfAndPrints()
         {
             Environment.SetEnvironmentVariable("ALVEVO_BLE_DEVICES", "RPP300-Docs");
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabHistory");
             Shown(run, "#5000 / SO-05000");
             run.Send("tap LIST 1", Pages + "InventoryOrderDetailsPage");
@@ -259,7 +249,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void PushedOrderOpensFromTheInbox()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabIn", "Stock In");
             run.Send("push {\"message\":\"[NW] Order 5003 is ready\",\"target_subdomain\":\"northwind\",\"target_view\":\"order\",\"target_order_id\":\"5003\"}");
             Shown(run, "sfbadgeview \"Notifications 1\"");

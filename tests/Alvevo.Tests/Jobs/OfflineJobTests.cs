@@ -14,15 +14,6 @@ namespace Alvevo.Tests.Jobs
         const string Pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
         const string Site = "northwind.shop.example";
 
-        static AppRun EnterNorthwind()
-        {
-            var run = AppRun.Start();
-            run.WaitFor(Pages + "SignInPage");
-            run.SignIn("manager@alvevo.example");
-            run.EnterCompany(1);
-            return run;
-        }
-
         static void ToggleOfflineMode(AppRun run, string nowIs)
         {
             run.Send("tap tabSettings", "[btnToggleOfflineMode]");
@@ -37,7 +28,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void AStockInConfirmedInOfflineModeIsKeptInTheCartAndStoredOnceBackOnline()
         {
-            using var run = EnterNorthwind();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Suppliers", "Northwind Farms");
@@ -76,7 +67,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void AStockCountApprovedOfflineIsListedAsPendingAndUploadedBackOnline()
         {
-            using var run = EnterNorthwind();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabCount");
             Shown(run, "NW-HQ | Northwind HQ | started");
             run.Send("tap LIST 1", Pages + "StockCountDetailsPage");

@@ -15,16 +15,6 @@ namespace Alvevo.Tests.Jobs
         const string Site = "northwind.shop.example";
         const string Harbour = "harbour.shop.example";
 
-        /// <summary>Signs in and enters the company in row (the manager's rows: 0 Harbour Supplies, 1 Northwind Traders).</summary>
-        static AppRun Enter(string address = "manager@alvevo.example", int row = 1)
-        {
-            var run = AppRun.Start();
-            run.WaitFor(Pages + "SignInPage");
-            run.SignIn(address);
-            run.EnterCompany(row);
-            return run;
-        }
-
         /// <summary>The stock a variation holds at a branch (all its batches) in the server's products.</summary>
         static decimal Stock(JArray products, int variationId, int branch) => products.SelectMany(p => p["variations"] ?? new JArray())
             .Single(v => (int)v["id"] == variationId)["inventory"].Where(i => (int)i["branch_id"] == branch).Sum(i => (decimal)i["stock_quantity"]);
@@ -44,7 +34,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void StockInFromASupplierThroughTheCatalogIsStoredAndOpensAsTheCreatedDocument()
         {
-            using var run = Enter();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Suppliers", "Northwind Packaging");
@@ -95,7 +85,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void AStockOutAboveTheStockOnHandIsBlockedAndAValidOneLowersTheSourceStock()
         {
-            using var run = Enter("storekeeper@alvevo.example", 0);
+            using var run = AppRun.SignedInto(address: "storekeeper@alvevo.example");
             run.Send("tap tabOut", "Stock Out");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Resources", "Northwind East Depot");
@@ -128,7 +118,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void ScansAddAProductAndRepeatedScansRaiseItsQuantity()
         {
-            using var run = Enter();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabIn", "Stock In");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 2.0  {");
@@ -150,7 +140,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void TypedAndScannedBatchesReachTheStoredStockOut()
         {
-            using var run = Enter("storekeeper@alvevo.example", 0);
+            using var run = AppRun.SignedInto(address: "storekeeper@alvevo.example");
             run.Send("tap tabOut", "Stock Out");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Resources", "Northwind East Depot");
@@ -188,7 +178,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void TypedAndScannedSerialsReachTheStoredStockIn()
         {
-            using var run = Enter(row: 0);
+            using var run = AppRun.SignedInto("Harbour Supplies");
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Suppliers", "Harbour Farms");

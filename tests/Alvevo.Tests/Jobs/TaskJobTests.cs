@@ -24,13 +24,13 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void AssemblyIsPostedAndMovesTheStockAtTheDestination()
         {
-            using (var clerk = EnterCompany("clerk@alvevo.example"))
+            using (var clerk = AppRun.SignedInto(address: "clerk@alvevo.example"))
             {
                 clerk.Send("show", "[show] RootPage");
                 Assert.DoesNotContain("[tabTasks]", clerk.Output);
             }
 
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap Manufacture", Pages + "ManufacturePage");
             run.Send("tap btnConfirm", "[input] 'Confirm' is disabled");
             run.Send("tap Please select", Pages + "DestinationsPage");
@@ -74,7 +74,7 @@ namespace Alvevo.Tests.Jobs
         public void SyncManagerTestsTheSpeedRetriesAndDownloadsAgain()
         {
             const string speedTest = "GET shop.example/wp-content/speedtest.txt -> 200";
-            using var run = EnterCompany(serverArgs: "--log");
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabSettings", "Sync Manager");
             run.Send("tap Sync Manager", Pages + "SyncManagerPage");
             run.WaitFor("label \"Good internet connection\"");
@@ -97,7 +97,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void ScannerSettingsAreKeptOverARestartAndTheTestScanReadsABarcode()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabSettings", "Barcode scanner settings");
             run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
             run.Send("type txtDelayBetweenAnalyzing 0");
@@ -125,7 +125,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void ChosenLanguageIsFollowedByThePagesAndKeptOverARestart()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabSettings", "Language settings");
             run.Send("tap Language settings", Pages + "LanguageSettingsPage");
             run.Send("tap listView 1", "[dialogs] toast Language has been changed to 中文(简体)");
@@ -149,7 +149,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void OwnProfileEditIsSavedOnTheServer()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabSettings", "User Details");
             run.Send("tap User Details", Pages + "UserDetailsPage");
             run.Send("type txtFirstName");
@@ -174,7 +174,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void SubUsersAreListedAddedAndEditedOnTheServer()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap tabSettings", "Sub User");
             run.Send("tap Sub User", Pages + "SubUserPage");
             run.WaitFor("label \"Tina Till\"");
@@ -206,7 +206,7 @@ namespace Alvevo.Tests.Jobs
         public void ClearCacheShowsTheCompanyListAndEnteringSyncsAgain()
         {
             const string branchesFetched = "GET northwind.shop.example/wp-json/wp/v2/branches";
-            using var run = EnterCompany(serverArgs: "--log");
+            using var run = AppRun.SignedInto(serverArgs: "--log");
             run.Send("tap tabSettings", "Clear cache");
             run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
             run.Send("Cancel", "[dialog] answered: (cancel)");
@@ -226,7 +226,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void TripsAndTheirDocumentsComeFromTheServer()
         {
-            using var run = EnterCompany();
+            using var run = AppRun.SignedInto();
             run.Send("tap Trip Summary", Pages + "TripSummaryPage");
             run.WaitFor("list [textOrderItems]: 2 rows");
             run.WaitFor("Trip ID AG1-" + System.DateTime.Now.ToString("yyyyMMdd") + "-2 | Ended");
@@ -235,22 +235,6 @@ namespace Alvevo.Tests.Jobs
             run.WaitFor("label \"Dan Driver\"");
             run.WaitFor("label \"2 - RM200.50\"");
             run.WaitFor("[0] 3002 | processing");
-        }
-
-        /// <summary>Signs in with the emailed code and enters Northwind Traders (the first sync runs).</summary>
-        static AppRun EnterCompany(string email = "manager@alvevo.example", string serverArgs = "")
-        {
-            var run = AppRun.Start(serverArgs);
-            run.WaitFor(Pages + "SignInPage");
-            run.Send("tap Sign in with email", Pages + "SignInWithEmailPage");
-            run.Send("type Email " + email);
-            run.Send("tap Send verification code");
-            run.Send("type txtVerificationCode " + run.Code(email));
-            run.Send("tap Sign in", Pages + "SuppliersPage");
-            run.WaitFor("[dialog] alert | title: New updates");
-            run.Send("OK");
-            run.Send("tap Northwind Traders", Pages + "RootPage");
-            return run;
         }
 
         static JObject Find(JArray records, string field, string value) =>
