@@ -267,6 +267,8 @@ namespace AndroidLauncher
 
         private void Loop()
         {
+            // As Android's main looper: awaits on the UI thread resume on it.
+            SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext(this));
             foreach (var action in _work.GetConsumingEnumerable())
             {
                 _busy = true;
@@ -289,6 +291,42 @@ namespace AndroidLauncher
                     Touch();
                 }
             }
+        }
+
+        /// <summary>The UI thread's SynchronizationContext: work posted to it joins the host thread's queue.</summary>
+        private sealed class HostSynchronizationContext : SynchronizationContext
+        {
+            private readonly AppHost _host;
+
+            public HostSynchronizationContext(AppHost host) => _host = host;
+
+            public override void Post(SendOrPostCallback d, object state) => _host.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (Thread.CurrentThread == _host._thread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim())
+                {
+                    Exception error = null;
+                    _host.Post(() =>
+                    {
+                        try { d(state); }
+                        catch (Exception ex) { error = ex; }
+                        finally { done.Set(); }
+                    });
+                    while (!done.Wait(100) && !_host.Finished)
+                    {
+                    }
+                    if (error != null)
+                        throw error;
+                }
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         private void CreateApplication()

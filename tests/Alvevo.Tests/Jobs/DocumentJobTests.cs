@@ -213,7 +213,8 @@ namespace Alvevo.Tests.Jobs
 
         /// <summary>
         /// Job 16: a history document opens with its notes from the server and its lines; its PDF is built
-        /// (a real file, shared from the viewer) and it prints to the BLE printer, whose bytes are ESC/POS.
+        /// (a real file, shared from the viewer) and it prints to the BLE printer, whose bytes are ESC/POS; back
+        /// returns to History, which opens the next document.
         /// </summary>
         [Fact]
         public void DocumentShowsNotesBuildsAPdfAndPrints()
@@ -240,6 +241,11 @@ namespace Alvevo.Tests.Jobs
             var bytes = File.ReadAllBytes(Path.Combine(run.DataDir, "ble", "RPP300-Docs.bin"));
             Assert.Equal(new byte[] { 0x1B, 0x21 }, bytes.Take(2));
             Assert.Contains("Order #5000", System.Text.Encoding.ASCII.GetString(bytes));
+
+            run.Send("back", Pages + "RootPage");
+            Shown(run, "[tabHistory] (selected)");
+            run.Send("tap LIST 2", Pages + "InventoryOrderDetailsPage");
+            Shown(run, "SO-05001");
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Alvevo.Tests.Jobs
         /// Jobs 4, 6, 8, 12: a stock in from a supplier found by a search on the destinations page; the catalog's search
         /// finds a product; two products added from a category with their quantities; a first Confirm declined posts
         /// nothing; confirmed, the server stores the order (lines, quantities, supplier, branch), the branch's stock
-        /// rises, and the created document opens with the number the server gave.
+        /// rises, and the created document opens with the number the server gave; back returns to the success page.
         /// </summary>
         [Fact]
         public void StockInFromASupplierThroughTheCatalogIsStoredAndOpensAsTheCreatedDocument()
@@ -75,6 +75,8 @@ namespace Alvevo.Tests.Jobs
 
             run.Send("tap View Details", Pages + "InventoryOrderDetailsPage");
             Assert.Contains((string)order["document_number"], run.Show());
+            run.Send("back", Pages + "SuccessfulStockOperationPage");
+            run.Send("tap Done", Pages + "RootPage");
         }
 
         /// <summary>
