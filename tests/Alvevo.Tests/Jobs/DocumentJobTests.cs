@@ -105,7 +105,7 @@ namespace Alvevo.Tests.Jobs
         /// <summary>
         /// Job 15: the History tab lists the manager's stock out documents from the server, the second page of
         /// them too (55 seeded, 50 a page); a search by document number asks the server for that number; the
-        /// Stock In and Stock Count groups list theirs.
+        /// Stock In and Stock Count groups list theirs; the filters open and Cancel closes them.
         /// </summary>
         [Fact]
         public void HistoryListsEachTypeFromTheServerWithSearchAndLoadMore()
@@ -117,6 +117,11 @@ namespace Alvevo.Tests.Jobs
 
             run.Send("tap Stock In");
             ShownAfterLoadMore(run, "Stock In", "Stock Count", "list [orderListView]: 55 rows");
+            run.Send("tap Filter");
+            Shown(run, "btnSelectgoods-received");
+            run.Send("tap Cancel");
+            for (var i = 0; run.Show().Contains("btnSelectgoods-received"); i++) // the pages printed before it first
+                Assert.True(i < 5, "Cancel left the filters open");
             run.Send("tap Stock Count");
             Shown(run, "#301 | Started | Northwind HQ");
 
