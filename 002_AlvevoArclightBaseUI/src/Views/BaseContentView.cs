@@ -16,9 +16,6 @@ namespace Alvevo.Arclight.Base.UI.Views
                 propertyChanged: (bindable, oldValue, newValue) =>
                 {
                     var control = (BaseContentView<TViewModel>)bindable;
-                    // Setting the property again with the value it already holds raises no further
-                    // change, so this write does not loop back into this callback.
-                    control.ViewModel = (TViewModel)newValue;
                     // Assumes Content is already set; a view model assigned before Content throws
                     // here.
                     control.Content.BindingContext = control.ViewModel;

@@ -163,10 +163,10 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 14: the HQ count in progress is opened, a product counted from the catalog (7, one damaged), another
-        /// scanned twice by the hardware scanner (2), one of them marked damaged with a photo from the gallery, which
-        /// opens in the image view; the count approved: the server keeps the counted lines, the uploaded photo on
-        /// its line and the approval.
+        /// Job 14: the HQ count in progress is opened, two products counted from the catalog (7, one damaged, then 4:
+        /// Save closes the popup, which then shows the second product), another scanned twice by the hardware scanner
+        /// (2), one of them marked damaged with a photo from the gallery, which opens in the image view; the count
+        /// approved: the server keeps the counted lines, the uploaded photo on its line and the approval.
         /// </summary>
         [Fact]
         public void CountedLinesAreSubmittedAndTheCountApproved()
@@ -188,8 +188,15 @@ namespace Alvevo.Tests.Jobs
             run.Send("type txtStockCountQuantity 7");
             run.Send("type txtStockCountDamagedQuantity 1");
             run.Send("tap btnSave");
+            for (var i = 0; run.Show().Contains("txtStockCountQuantity"); i++) // the pages printed before it first
+                Assert.True(i < 5, "Save left the popup open");
+            run.Send("tap btnSelectProduct 1");
+            Shown(run, "label \"Canned Beans\"");
+            run.Send("type txtStockCountQuantity 4");
+            run.Send("tap btnSave");
             run.Send("tap btnGoToStockCountCart", Pages + "StockCountDetailsPage");
             Shown(run, "Bread Loaf | BREAD | Piece | 7");
+            Shown(run, "Canned Beans | BEANS | Piece | 4");
 
             run.Send("scan 9550000022119");
             Shown(run, "Canned Tuna | TUNA | Piece | 1");
@@ -209,7 +216,7 @@ namespace Alvevo.Tests.Jobs
 
             var counted = run.State(Site, "stock_take_event_items").OfType<JObject>().Where(i => (int)i["id"] > 7003).ToList();
             Assert.All(counted, i => Assert.Equal(301, (int)i["event_id"]));
-            Assert.Equal(new[] { (2211, 2m, 1m), (2461, 7m, 1m) }, counted.Select(i => ((int)i["product_id"], (decimal)i["quantity"], (decimal)i["damaged_quantity"])).OrderBy(i => i));
+            Assert.Equal(new[] { (2211, 2m, 1m), (2291, 4m, 0m), (2461, 7m, 1m) }, counted.Select(i => ((int)i["product_id"], (decimal)i["quantity"], (decimal)i["damaged_quantity"])).OrderBy(i => i));
             var image = counted.Single(i => (int)i["product_id"] == 2211)["damaged_item_images"].Single();
             Assert.Equal((string)run.State(Site, "media").Last()["source_url"], (string)image["src"]);
             Assert.Equal("approved", (string)Find(run.State(Site, "stock_take_events"), 301)["status"]);
