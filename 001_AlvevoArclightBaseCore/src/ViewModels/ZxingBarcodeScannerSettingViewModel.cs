@@ -121,9 +121,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception e)
             {
-                // Only a parse failure shows a toast here, recognised by its message text; any
+                // Only a parse failure shows a toast here, recognised by its type; any
                 // other exception ends the test without a message.
-                if (e.Message.Contains("Input string was not in a correct format"))
+                if (e is FormatException)
                 {
                     Dialog.ShowToast("Please ensure parameter input is a whole number.");
                 }
@@ -162,7 +162,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch (Exception e)
             {
-                if (e.Message.Contains("Input string was not in a correct format"))
+                if (e is FormatException)
                 {
                     Dialog.ShowToast("Please ensure parameter input is a whole number.");
                 }

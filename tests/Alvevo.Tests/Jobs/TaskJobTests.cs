@@ -91,7 +91,7 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 21: the scanner delays are checked (0 is refused), the test scan reads what the camera sees, and
+        /// Job 21: the scanner delays are checked (0 and a non-number are refused), the test scan reads what the camera sees, and
         /// the saved delays are still there after the app is started again.
         /// </summary>
         [Fact]
@@ -102,6 +102,8 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
             run.Send("type txtDelayBetweenAnalyzing 0");
             run.Send("tap Scan", "[dialogs] toast Please ensure parameter is greater than 0.");
+            run.Send("type txtDelayBetweenAnalyzing abc");
+            run.Send("tap Scan", "[dialogs] toast Please ensure parameter input is a whole number.");
             run.Send("type txtDelayBetweenAnalyzing 40");
             run.Send("type txtInitialDelay 25");
             run.Send("tap Scan", Pages + "ZxingBarcodeScannerPage");
