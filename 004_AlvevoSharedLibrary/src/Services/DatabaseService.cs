@@ -16,6 +16,9 @@ namespace Alvevo.SharedLibrary.Services
 	{
 		// normally e-ordering must use only 1 collection for all project
 		private const string DBFILENAME = "LiteCacheV4.db";
+		// LiteDB 5 keeps written pages in this log beside the data file until a checkpoint, which Dispose
+		// skips while another thread still reads or writes; a log left behind is read into the next database
+		private const string LOGFILENAME = "LiteCacheV4-log.db";
 
 		/// <summary>
 		/// current only ffm need to be cache on new database
@@ -812,6 +815,9 @@ namespace Alvevo.SharedLibrary.Services
 					var projectDatebaseFullPath = System.IO.Path.Combine(myDocsfPath, directory, DBFILENAME);
 					if (System.IO.File.Exists(projectDatebaseFullPath))
 						System.IO.File.Delete(projectDatebaseFullPath);
+					var projectLogFullPath = System.IO.Path.Combine(myDocsfPath, directory, LOGFILENAME);
+					if (System.IO.File.Exists(projectLogFullPath))
+						System.IO.File.Delete(projectLogFullPath);
 				}
 		}
 
@@ -826,6 +832,9 @@ namespace Alvevo.SharedLibrary.Services
 			var sharedDatabaseFullPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DBFILENAME);
 			if (System.IO.File.Exists(sharedDatabaseFullPath))
 				System.IO.File.Delete(sharedDatabaseFullPath);
+			var sharedLogFullPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), LOGFILENAME);
+			if (System.IO.File.Exists(sharedLogFullPath))
+				System.IO.File.Delete(sharedLogFullPath);
 		}
 
 		/// <summary>

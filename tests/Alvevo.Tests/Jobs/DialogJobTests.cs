@@ -61,7 +61,8 @@ namespace Alvevo.Tests.Jobs
 
         /// <summary>
         /// Job 25: once the user confirms, Clear cache deletes the local databases (the stored push inbox with
-        /// them), turns offline mode off and opens the company list in place of the app's pages.
+        /// them, even while background work is still reading it), turns offline mode off and opens the company
+        /// list in place of the app's pages.
         /// </summary>
         [Fact]
         public async Task ClearingTheCacheDeletesTheLocalDatabasesAndOpensTheCompanyList()
@@ -69,9 +70,31 @@ namespace Alvevo.Tests.Jobs
             var session = Mvx.IoCProvider.Resolve<ISessionService>();
             var notifications = Mvx.IoCProvider.Resolve<INotificationCenterService>();
             var background = new BackgroundWork();
+            using var reading = new System.Threading.ManualResetEventSlim();
+            using var cleared = new System.Threading.ManualResetEventSlim();
+            // background work reading the inbox when the user clears: the database cannot write its log into
+            // its data file as it closes, so the log must go too
+            var reader = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using var rows = Mvx.IoCProvider.Resolve<Alvevo.SharedLibrary.Services.IDatabaseService>().GetSharedCollection<Notification>().FindAll().GetEnumerator();
+                    rows.MoveNext();
+                    reading.Set();
+                    cleared.Wait();
+                    rows.MoveNext();
+                }
+                catch (Exception)
+                {
+                    // the clear closed the database under the reader
+                }
+                reading.Set();
+            });
             try
             {
                 notifications.UpsertNotificationAndIncreaseNotificationCount(new Notification { Subdomain = session.Supplier.Subdomain, Message = "kept locally" });
+                reader.Start();
+                reading.Wait();
                 session.SetOfflineMode(true);
                 var more = Load<MoreViewModel>();
                 // the tab builds its menu in the background, then names the company
@@ -88,6 +111,9 @@ namespace Alvevo.Tests.Jobs
             }
             finally
             {
+                cleared.Set();
+                if (reader.IsAlive)
+                    reader.Join();
                 // the company list loads in the background; it ends before the company is entered again
                 await background.WhenIdleAsync();
                 // the company list would sign out of the company again each time it reappears

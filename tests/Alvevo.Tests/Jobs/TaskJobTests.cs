@@ -201,8 +201,9 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list; entering the
-        /// company again syncs it from the site anew. (DialogJobTests checks what it deletes locally.)
+        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list with the company's
+        /// database emptied of its data (its branches); entering the company again syncs it from the site anew.
+        /// (DialogJobTests checks what it deletes locally.)
         /// </summary>
         [Fact]
         public void ClearCacheShowsTheCompanyListAndEnteringSyncsAgain()
@@ -213,16 +214,43 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
             run.Send("Cancel", "[dialog] answered: (cancel)");
             run.Send("show", "[show] RootPage");
+            Assert.True(SpinWait.SpinUntil(() => StoredBranches(run) > 0, 10_000));
             var fetchesBefore = Count(run.ServerOutput, branchesFetched);
 
             run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
             run.Send("OK", Pages + "SuppliersPage");
+            var branches = -1;
+            SpinWait.SpinUntil(() => (branches = StoredBranches(run)) >= 0, 10_000);
+            Assert.Equal(0, branches);
             run.Send("tap Northwind Traders", Pages + "RootPage");
             run.Send("tap tabSettings", "label \"Northwind Traders\" [textSupplierName]");
             Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, branchesFetched) > fetchesBefore, 10_000), run.ServerOutput);
+            Assert.True(SpinWait.SpinUntil(() => StoredBranches(run) > 0, 10_000));
         }
 
         static int Count(string text, string part) => text.Split(part).Length - 1;
+
+        /// <summary>The branches in Northwind's database as the app has it on disk (read from a copy of its files, which the app keeps open; -1 while they are being written).</summary>
+        static int StoredBranches(AppRun run)
+        {
+            var copy = System.IO.Path.Combine(run.Folder, "copy-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(copy);
+            try
+            {
+                foreach (var file in System.IO.Directory.GetFiles(System.IO.Path.Combine(run.Folder, "Documents", "northwind")))
+                    System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)));
+                using var database = new LiteDB.LiteDatabase(System.IO.Path.Combine(copy, "LiteCacheV4.db"));
+                return database.GetCollection("wpb").Count();
+            }
+            catch (System.Exception)
+            {
+                return -1;
+            }
+            finally
+            {
+                System.IO.Directory.Delete(copy, true);
+            }
+        }
 
         /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
         [Fact]
