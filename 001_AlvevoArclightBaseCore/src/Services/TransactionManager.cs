@@ -172,6 +172,8 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                 _cart.AnnotateActionOwner(order);
                 _cart.AnnotateDocumentDate(order, false);
+                if (!(isExistingOrderUpdateEnabled && order.Id > 0))
+                    CreateTripSummaryOrder(order);
 
                 // The order is stored as "Pending" first, so the upsert of invoice, credit note or
                 // payment documents and the running-number update below only run once that insert
@@ -206,17 +208,14 @@ namespace Alvevo.Arclight.Base.Core.Services
             if (_session.CurrentUser?.Can("create_trips") ?? false)
             {
                 var startEndTripSummaryModels = _tripSummaryRepository.GetAllLocalStartEndTripSummary(_session.Supplier);
-                var hasTripBeenSet = startEndTripSummaryModels.Count > 0;
+                // Only a started trip (the summary with Id 0, stored alone) is set on the order; an ended
+                // trip (Id 1) is not.
+                var hasTripBeenSet = startEndTripSummaryModels.Any(i => i.Id == 0);
                 if (hasTripBeenSet)
                 {
-                    // The trip ID and start time come from the first stored summary, while the
-                    // reset is applied to the summary whose Id is 0. These can be different
-                    // records.
                     order.TripID = startEndTripSummaryModels[0].TripID;
                     order.TripStartDateTime = startEndTripSummaryModels[0].TripStartDateTime.ToString();
                     StartEndTripSummaryModel startTrip = startEndTripSummaryModels.FirstOrDefault(i => i.Id == 0); // reset trip to start
-                    // The reset assumes a summary with Id 0 is present. If none matches,
-                    // FirstOrDefault returns null and this line throws.
                     startTrip.IsTripIdAvailable = false;
                     _tripSummaryRepository.UpsertLocalStartEndTripSummary(_session.Supplier, startTrip);
                 }
@@ -312,6 +311,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                 _cart.AnnotateActionOwner(order);
                 _cart.AnnotateDocumentDate(order, false);
+                // an order created during a started trip carries the trip's ID and start time
+                if (!(isExistingOrderUpdateEnabled && order.Id > 0))
+                    CreateTripSummaryOrder(order);
 
                 var placedOrder = isExistingOrderUpdateEnabled && order.Id > 0
                     ? await _fetch.PostUpdateOrderAsync(_session.Supplier, order)

@@ -252,10 +252,15 @@ namespace Alvevo.Tests.Jobs
             }
         }
 
-        /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
+        /// <summary>
+        /// Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its
+        /// documents. A trip started there takes the day's next number: the stock in posted during it carries its
+        /// Trip ID on the server, and once ended the summary lists it with its total.
+        /// </summary>
         [Fact]
         public void TripsAndTheirDocumentsComeFromTheServer()
         {
+            var tripId = "AG1-" + System.DateTime.Now.ToString("yyyyMMdd") + "-3";
             using var run = AppRun.SignedInto();
             run.Send("tap Trip Summary", Pages + "TripSummaryPage");
             run.WaitFor("list [textOrderItems]: 2 rows");
@@ -265,6 +270,38 @@ namespace Alvevo.Tests.Jobs
             run.WaitFor("label \"Dan Driver\"");
             run.WaitFor("label \"2 - RM200.50\"");
             run.WaitFor("[0] 3002 | processing");
+
+            run.Send("back", Pages + "TripSummaryPage");
+            run.Send("back", Pages + "RootPage");
+            run.Send("tap btnStartEndTrip", "label \"Start A Trip\"");
+            run.Send("tap Confirm");
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("tap Dairy", "Butter 250g");
+            run.Send("tap btnSelectProduct 0", "[Popup]");
+            run.Send("type txtQuantity 3");
+            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            run.Send("tap btnSelectProduct 1", "[Popup]");
+            run.Send("type txtQuantity 2");
+            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            run.Send("back", "title: Catalog");
+            run.Send("back", Pages + "RootPage");
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(tripId, (string)order["custom_fields"]["Trip ID"]);
+
+            run.Send("tap btnDone", Pages + "RootPage");
+            run.Send("tap tabTasks", "[btnStartEndTrip]");
+            run.Send("tap btnStartEndTrip", "label \"End a Trip\"");
+            run.Send("tap Confirm", "button \"Later\"");
+            run.Send("tap Later");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            Assert.EndsWith("| RM0.00", run.WaitFor("Trip ID " + tripId + " | Ended | ").TrimEnd());
         }
 
         static JObject Find(JArray records, string field, string value) =>
