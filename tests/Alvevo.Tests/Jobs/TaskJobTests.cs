@@ -91,7 +91,7 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 21: the scanner delays are checked (0 is refused), the test scan reads what the camera sees, and
+        /// Job 21: the scanner delays are checked (0 and a non-number are refused), the test scan reads what the camera sees, and
         /// the saved delays are still there after the app is started again.
         /// </summary>
         [Fact]
@@ -102,6 +102,8 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Barcode scanner settings", Pages + "ZxingBarcodeScannerSettingPage");
             run.Send("type txtDelayBetweenAnalyzing 0");
             run.Send("tap Scan", "[dialogs] toast Please ensure parameter is greater than 0.");
+            run.Send("type txtDelayBetweenAnalyzing abc");
+            run.Send("tap Scan", "[dialogs] toast Please ensure parameter input is a whole number.");
             run.Send("type txtDelayBetweenAnalyzing 40");
             run.Send("type txtInitialDelay 25");
             run.Send("tap Scan", Pages + "ZxingBarcodeScannerPage");
@@ -199,8 +201,9 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list; entering the
-        /// company again syncs it from the site anew. (DialogJobTests checks what it deletes locally.)
+        /// Job 25: Clear cache asks first (Cancel keeps everything), then shows the company list with the company's
+        /// database emptied of its data (its branches); entering the company again syncs it from the site anew.
+        /// (DialogJobTests checks what it deletes locally.)
         /// </summary>
         [Fact]
         public void ClearCacheShowsTheCompanyListAndEnteringSyncsAgain()
@@ -211,21 +214,53 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
             run.Send("Cancel", "[dialog] answered: (cancel)");
             run.Send("show", "[show] RootPage");
+            Assert.True(SpinWait.SpinUntil(() => StoredBranches(run) > 0, 10_000));
             var fetchesBefore = Count(run.ServerOutput, branchesFetched);
 
             run.Send("tap Clear cache", "[dialog] alert | title: Clear cache");
             run.Send("OK", Pages + "SuppliersPage");
+            var branches = -1;
+            SpinWait.SpinUntil(() => (branches = StoredBranches(run)) >= 0, 10_000);
+            Assert.Equal(0, branches);
             run.Send("tap Northwind Traders", Pages + "RootPage");
             run.Send("tap tabSettings", "label \"Northwind Traders\" [textSupplierName]");
             Assert.True(SpinWait.SpinUntil(() => Count(run.ServerOutput, branchesFetched) > fetchesBefore, 10_000), run.ServerOutput);
+            Assert.True(SpinWait.SpinUntil(() => StoredBranches(run) > 0, 10_000));
         }
 
         static int Count(string text, string part) => text.Split(part).Length - 1;
 
-        /// <summary>Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its documents.</summary>
+        /// <summary>The branches in Northwind's database as the app has it on disk (read from a copy of its files, which the app keeps open; -1 while they are being written).</summary>
+        static int StoredBranches(AppRun run)
+        {
+            var copy = System.IO.Path.Combine(run.Folder, "copy-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(copy);
+            try
+            {
+                foreach (var file in System.IO.Directory.GetFiles(System.IO.Path.Combine(run.Folder, "Documents", "northwind")))
+                    System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)));
+                using var database = new LiteDB.LiteDatabase(System.IO.Path.Combine(copy, "LiteCacheV4.db"));
+                return database.GetCollection("wpb").Count();
+            }
+            catch (System.Exception)
+            {
+                return -1;
+            }
+            finally
+            {
+                System.IO.Directory.Delete(copy, true);
+            }
+        }
+
+        /// <summary>
+        /// Job 31: the Tasks tab's trip summary lists the seeded trips of the user's agent code; a trip opens with its
+        /// documents. A trip started there takes the day's next number: the stock in posted during it carries its
+        /// Trip ID on the server, and once ended the summary lists it with its total.
+        /// </summary>
         [Fact]
         public void TripsAndTheirDocumentsComeFromTheServer()
         {
+            var tripId = "AG1-" + System.DateTime.Now.ToString("yyyyMMdd") + "-3";
             using var run = AppRun.SignedInto();
             run.Send("tap Trip Summary", Pages + "TripSummaryPage");
             run.WaitFor("list [textOrderItems]: 2 rows");
@@ -235,6 +270,38 @@ namespace Alvevo.Tests.Jobs
             run.WaitFor("label \"Dan Driver\"");
             run.WaitFor("label \"2 - RM200.50\"");
             run.WaitFor("[0] 3002 | processing");
+
+            run.Send("back", Pages + "TripSummaryPage");
+            run.Send("back", Pages + "RootPage");
+            run.Send("tap btnStartEndTrip", "label \"Start A Trip\"");
+            run.Send("tap Confirm");
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("tap Dairy", "Butter 250g");
+            run.Send("tap btnSelectProduct 0", "[Popup]");
+            run.Send("type txtQuantity 3");
+            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            run.Send("tap btnSelectProduct 1", "[Popup]");
+            run.Send("type txtQuantity 2");
+            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            run.Send("back", "title: Catalog");
+            run.Send("back", Pages + "RootPage");
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(tripId, (string)order["custom_fields"]["Trip ID"]);
+
+            run.Send("tap btnDone", Pages + "RootPage");
+            run.Send("tap tabTasks", "[btnStartEndTrip]");
+            run.Send("tap btnStartEndTrip", "label \"End a Trip\"");
+            run.Send("tap Confirm", "button \"Later\"");
+            run.Send("tap Later");
+            run.Send("tap Trip Summary", Pages + "TripSummaryPage");
+            Assert.EndsWith("| RM0.00", run.WaitFor("Trip ID " + tripId + " | Ended | ").TrimEnd());
         }
 
         static JObject Find(JArray records, string field, string value) =>
