@@ -309,21 +309,19 @@ namespace AndroidLauncher
                     d(state);
                     return;
                 }
-                using (var done = new ManualResetEventSlim())
+                var done = new ManualResetEventSlim();
+                Exception error = null;
+                _host.Post(() =>
                 {
-                    Exception error = null;
-                    _host.Post(() =>
-                    {
-                        try { d(state); }
-                        catch (Exception ex) { error = ex; }
-                        finally { done.Set(); }
-                    });
-                    while (!done.Wait(100) && !_host.Finished)
-                    {
-                    }
-                    if (error != null)
-                        throw error;
+                    try { d(state); }
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                });
+                while (!done.Wait(100) && !_host.Finished)
+                {
                 }
+                if (error != null)
+                    throw error;
             }
 
             public override SynchronizationContext CreateCopy() => this;
