@@ -72,8 +72,12 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             _session = sessionService ?? MvvmCross.Mvx.IoCProvider.Resolve<ISessionService>();
             _settings = settingsService ?? MvvmCross.Mvx.IoCProvider.Resolve<ISettingsService>();
 
-            // On this branch _stockQuantity and IsInStock stay at their defaults (0 and false),
-            // and stockQuantityModel must be non-null unless the early return is taken.
+            var stockQuantity = stockQuantityModel?.StockQuantity;
+
+            _stockQuantity = stockQuantity == null ? decimal.Zero : stockQuantity.Value;
+            IsInStock = inStock || stockQuantity > decimal.Zero;
+
+            // On this branch stockQuantityModel must be non-null unless the early return is taken.
             if (EnableReadPhysicalStocks)
             {
                 if (!manageStock && !backorderAllowedValueIsOverwritten)
@@ -89,11 +93,6 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
             else
             {
-                var stockQuantity = stockQuantityModel?.StockQuantity;
-
-                _stockQuantity = stockQuantity == null ? decimal.Zero : stockQuantity.Value;
-                IsInStock = inStock || stockQuantity > decimal.Zero;
-
                 // Unlike the physical-stock branch, the overwritten-backorder flag is ignored
                 // here, so unmanaged stock always shows the plain in/out label.
                 if (!manageStock)

@@ -6,6 +6,7 @@ using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.UI.Pages;
@@ -40,25 +41,39 @@ namespace Alvevo.Tests.Core
 
         /// <summary>
         /// Job 5: a stock-out line asking for more than the source branch holds gets "not enough stocks" and the
-        /// cart cannot be confirmed; a line within the stock passes, and a stock in is never checked.
+        /// cart cannot be confirmed; a line within the stock passes, and a stock in is never checked. Alike for a
+        /// user who reads physical stocks (the manager: the stock label shows sellable and physical stock) and one
+        /// who does not (the storekeeper).
         /// </summary>
         [Theory]
-        [InlineData(InventoryMode.StockOut, 5, false)]
-        [InlineData(InventoryMode.StockOut, 6, true)]
-        [InlineData(InventoryMode.StockIn, 6, false)]
-        public void ALineAboveTheSourceBranchStockIsRefusedOnlyInAStockOut(InventoryMode mode, int quantity, bool refused)
+        [InlineData(InventoryMode.StockOut, 5, false, false)]
+        [InlineData(InventoryMode.StockOut, 6, true, false)]
+        [InlineData(InventoryMode.StockIn, 6, false, false)]
+        [InlineData(InventoryMode.StockOut, 5, false, true)]
+        [InlineData(InventoryMode.StockOut, 6, true, true)]
+        public void ALineAboveTheSourceBranchStockIsRefusedOnlyInAStockOut(InventoryMode mode, int quantity, bool refused, bool readsPhysicalStocks)
         {
-            var cart = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-            cart.Prepare(new StockOperationCartParameter(null, mode));
-            var product = Product(7, 5);
-            cart.Items.Add(new InventoryOrderLineItemViewModel { Product = product, ProductId = 70, SelectedVariation = product.Variations[0], Quantity = quantity, TemporaryItemId = "1" });
-            cart.FromBranch = new WpBranch { Id = 101 };
+            var user = Mvx.IoCProvider.Resolve<ISessionService>().CurrentUser;
+            var capabilities = user.Capabilities;
+            user.Capabilities = readsPhysicalStocks ? capabilities.Append("read_physical_stocks").ToList() : capabilities;
+            try
+            {
+                var cart = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                cart.Prepare(new StockOperationCartParameter(null, mode));
+                var product = Product(7, 5);
+                cart.Items.Add(new InventoryOrderLineItemViewModel { Product = product, ProductId = 70, SelectedVariation = product.Variations[0], Quantity = quantity, TemporaryItemId = "1" });
+                cart.FromBranch = new WpBranch { Id = 101 };
 
-            cart.ToBranch = new WpBranch { Id = 102 };
+                cart.ToBranch = new WpBranch { Id = 102 };
 
-            Assert.Equal(refused ? AppResource.NotEnoughStocks : null, cart.Items[0].ErrorMessage);
-            Assert.Equal(refused, cart.HasError);
-            Assert.Equal(!refused, cart.CanConfirm);
+                Assert.Equal(refused ? AppResource.NotEnoughStocks : null, cart.Items[0].ErrorMessage);
+                Assert.Equal(refused, cart.HasError);
+                Assert.Equal(!refused, cart.CanConfirm);
+            }
+            finally
+            {
+                user.Capabilities = capabilities;
+            }
         }
 
         /// <summary>Job 11: typed serials are listed once each (a repeated one is dropped, a blank one ignored) and handed back on confirm.</summary>

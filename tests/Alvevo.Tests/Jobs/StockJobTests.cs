@@ -78,22 +78,24 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 5, signed in as the seeded storekeeper (no read_physical_stocks, so the check reads the stock on hand):
-        /// a stock out from Northwind HQ (60 Canned Tuna pieces) to East Depot; 61 is flagged and blocks Confirm,
-        /// 5 is confirmed, stored as a transfer note from branch 101 and taken off its stock.
+        /// Job 5, signed in as the seeded manager (who reads physical stocks; the storekeeper's check is the other case
+        /// of the rule test): a stock out from Northwind HQ (60 Canned Tuna pieces, 58 Paper Cups) to East Depot; Canned
+        /// Tuna at 61 is flagged and blocks Confirm, at 5 beside one Paper Cup it is confirmed, stored as a transfer note
+        /// from branch 101 and both lines are taken off its stock.
         /// </summary>
         [Fact]
         public void AStockOutAboveTheStockOnHandIsBlockedAndAValidOneLowersTheSourceStock()
         {
-            using var run = AppRun.SignedInto(address: "storekeeper@alvevo.example");
+            using var run = AppRun.SignedInto();
             run.Send("tap tabOut", "Stock Out");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Resources", "Northwind East Depot");
             run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
+            run.Send("scan 9550000022317", "Paper Cups | CUP | Piece | 1  {");
             foreach (var quantity in new[] { 61, 5 })
             {
-                run.Send("tap lblQuantity", "txtQuantity");
+                run.Send("tap lblQuantity 0", "txtQuantity");
                 run.Send("type txtQuantity " + quantity);
                 run.Send("tap btnConfirmQuantity", quantity == 61 ? "Not enough stocks" : "Canned Tuna | TUNA | Piece | 5  {");
                 Assert.Equal(quantity == 61, run.Show().Contains("[btnConfirm] (disabled)"));
@@ -106,8 +108,10 @@ namespace Alvevo.Tests.Jobs
             var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
             Assert.Equal("transfer-note", (string)order["status"]);
             Assert.Equal(("101", "102"), ((string)order["custom_fields"]["From Branch"], (string)order["custom_fields"]["To Branch"]));
-            Assert.Equal(new[] { (2211, 5m) }, order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
-            Assert.Equal(Stock(before, 2211, 101) - 5, Stock(run.State(Site, "products"), 2211, 101));
+            var lines = new[] { (2211, 5m), (2231, 1m) };
+            Assert.Equal(lines, order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
+            var after = run.State(Site, "products");
+            Assert.All(lines, l => Assert.Equal(Stock(before, l.Item1, 101) - l.Item2, Stock(after, l.Item1, 101)));
         }
 
         /// <summary>
