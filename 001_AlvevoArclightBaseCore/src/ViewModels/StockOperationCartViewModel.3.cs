@@ -518,9 +518,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             var itemViewModel = ToInventoryOrderLineItemViewModel(lineItem);
             if (itemViewModel != null)
             {
+                GuidedModeOrder.LineItems.Add(lineItem);
                 Items.Add(itemViewModel);
                 FilteredItems.Add(itemViewModel);
-                GuidedModeOrder.LineItems.Add(lineItem);
                 return;
             }
 

@@ -1,6 +1,6 @@
 // Stands in for the supplier site's document endpoints (WooCommerce + the BO cached-API plugin):
 // the V4 cached /orders list with its query forms (gzip-compressed when to_compress=true, as the app's
-// GzipService unpacks it), the V3 order, its update and its notes. Answers from the site's
+// GzipService unpacks it), the V3 order, its update (one or in bulk) and its notes. Answers from the site's
 // "orders" and "order_notes" collections.
 using System;
 using System.Collections.Generic;
@@ -27,6 +27,7 @@ namespace BackendServer.Routes
             app.MapGet(V4 + "/orders", ListOrders);
             app.MapGet(V3 + "/orders/{id:int}", GetOrder);
             app.MapPost(V3 + "/orders/{id:int}", UpdateOrder);
+            app.MapPost(V3 + "/orders/bulk", UpdateOrders);
             app.MapGet(V3 + "/orders/{id:int}/notes", ListNotes);
         }
 
@@ -188,8 +189,24 @@ namespace BackendServer.Routes
         }
 
         /// <summary>
+        /// POST /wc-api/v3/orders/bulk ({ "orders": [...] }): each order sent updates the stored one with its id (see
+        /// <see cref="Update"/>; the app sends the picked documents' pick details); { "orders": [...] } with those updated.
+        /// </summary>
+        static async Task<IResult> UpdateOrders(HttpContext context)
+        {
+            if (SiteRoutes.Deny(context, out var site) is IResult denied)
+                return denied;
+            var sent = (await Reply.Body(context))?["orders"] as JArray ?? new JArray();
+            JArray updated;
+            lock (site.Sync)
+                updated = new JArray(sent.OfType<JObject>().Select(order => Update(site, order.Value<int?>("id") ?? 0, order)).Where(order => order != null));
+            return Reply.Json(new JObject { ["orders"] = updated });
+        }
+
+        /// <summary>
         /// The stored order with that id updated (a copy), or null when there is none (the caller holds the site's lock):
-        /// the fields sent replace the stored ones, except empty ones, and custom fields are set one by one, the creator kept (line items
+        /// the fields sent replace the stored ones, except empty ones (null, or the unset date 0001-01-01 the app's models
+        /// send), and custom fields are set one by one, the creator kept (line items
         /// are replaced whole, as the app sends them with their partial details and untransferred quantities); a status
         /// change and a customer note are recorded as order notes, as WooCommerce does. The create route calls it too for
         /// an order sent with a stored one's id (a document fulfilled in guided mode).
@@ -200,7 +217,7 @@ namespace BackendServer.Routes
             if (order == null)
                 return null;
             var oldStatus = (string)order["status"];
-            foreach (var field in sent.Properties().Where(f => f.Name != "id" && f.Value.Type != JTokenType.Null))
+            foreach (var field in sent.Properties().Where(f => f.Name != "id" && f.Value.Type != JTokenType.Null && !(f.Value.Type == JTokenType.Date && (DateTime)f.Value == DateTime.MinValue)))
             {
                 if (field.Value is JObject fields && order[field.Name] is JObject stored && field.Name == "custom_fields")
                     stored.Merge(new JObject(fields.Properties().Where(f => f.Name != "Created By" || stored["Created By"] == null)));

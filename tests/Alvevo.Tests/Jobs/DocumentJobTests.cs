@@ -98,6 +98,75 @@ namespace Alvevo.Tests.Jobs
             Shown(run, "4012 | goods-received");
         }
 
+        /// <summary>
+        /// Job 7 from and to a location: the transfer note TN-4011 picked on the stock in's documents page fills the
+        /// cart from the East Depot and is received in full: it is transfer received on the server and HQ's stock
+        /// rises by its lines. The transfer requests TR-4001 and TR-4002 picked together on the stock out's page fill
+        /// the cart (their Soy Sauce in one row) and are shipped in full: the server keeps both picked by the manager
+        /// and stores the pick list with the shipped quantities.
+        /// </summary>
+        [Fact]
+        public void ATransferNoteIsReceivedAndTransferRequestsAreShippedTogether()
+        {
+            using var run = AppRun.SignedInto();
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            run.Send("tap From Location");
+            Shown(run, "[0] Order id text 4011");
+            run.Send("tap LIST 0");
+            Shown(run, "TN-4011  {checkbox \"\" [chkSelectDocument] on}");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Paper Cups | CUP | Piece | 0");
+            var cart = run.Show();
+            Assert.Contains("\"Northwind East Depot\"", cart);
+            Assert.Contains("\"4011\" [documentField]", cart);
+            foreach (var (row, line, quantity) in new[] { (0, "Canned Tuna | TUNA", 5), (1, "Paper Cups | CUP", 3) })
+            {
+                run.Send($"tap lblQuantity {row}", "txtQuantity");
+                run.Send("type txtQuantity " + quantity);
+                run.Send("tap btnConfirmQuantity", $"{line} | Piece | {quantity}  {{");
+            }
+            var before = run.State(Site, "products");
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var note = Find(run.State(Site, "orders"), 4011);
+            Assert.Equal("transfer-received", (string)note["status"]);
+            Assert.Equal(new[] { 5m, 3m }, note["line_items"].Select(l => (decimal)l["partial_order_details"].Single()["received_quantity"]));
+            var after = run.State(Site, "products");
+            Assert.Equal((Stock(before, 2211) + 5, Stock(before, 2231) + 3), (Stock(after, 2211), Stock(after, 2231)));
+
+            run.Send("tap Done", Pages + "RootPage");
+            run.Send("tap tabOut", "Stock Out");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            run.Send("tap To Location");
+            Shown(run, "#4002 / TR-4002");
+            run.Send("tap LIST 0");
+            run.Send("tap LIST 1");
+            Shown(run, "TR-4002  {checkbox \"\" [chkSelectDocument] on}");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Paper Cups | CUP | Piece | 0");
+            foreach (var (row, line, quantity) in new[] { (0, "Canned Tuna | TUNA", 10), (1, "Soy Sauce | SOY", 10), (2, "Paper Cups | CUP", 8) })
+            {
+                run.Send($"tap lblQuantity {row}", "txtQuantity");
+                run.Send("type txtQuantity " + quantity);
+                run.Send("tap btnConfirmQuantity", $"{line} | Piece | {quantity}  {{");
+            }
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var orders = run.State(Site, "orders");
+            Assert.All(new[] { 4001, 4002 }, id => Assert.Equal(("True", "101"),
+                ((string)Find(orders, id)["custom_fields"]["Is Picking Completed"], (string)Find(orders, id)["custom_fields"]["Picked Up By ID"])));
+            var pickList = orders.Skip(seeded).Single();
+            Assert.Equal("pick-list", (string)pickList["status"]);
+            Assert.Equal(new[] { (2211, 10m), (2221, 10m), (2231, 8m) },
+                pickList["line_items"].Select(l => ((int)l["product_id"], (decimal)l["partial_order_details"].Single()["shipped_quantity"])));
+        }
+
         /// <summary>The stock a variation holds at Northwind HQ in the server's products.</summary>
         static decimal Stock(JArray products, int variationId) => products.SelectMany(p => p["variations"] ?? new JArray())
             .Single(v => (int)v["id"] == variationId)["inventory"].Where(i => (int)i["branch_id"] == 101).Sum(i => (decimal)i["stock_quantity"]);
