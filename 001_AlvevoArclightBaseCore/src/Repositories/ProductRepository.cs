@@ -114,7 +114,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             {
                 // With child categories included, this matches any category that has the parent as
                 // an ancestor, not only direct children.
-                queryBuilder.In("AncestorIdsExpression", parentCategoryId);
+                queryBuilder.Add(Query.Any().EQ(WpCategory.AncestorIdsExpression, parentCategoryId));
             }
             else
             {
@@ -269,7 +269,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             queryBuilder.Or(
                 LiteDbQueryBuilder.NewQuery().In("_id", queryParameters).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().In("VariationsIdExpression", queryParameters).ToQuery()
+                BsonExpression.Create($"{WpProduct.VariationsIdExpression} ANY IN @0", new BsonArray(queryParameters))
             );
 
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -384,14 +384,14 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     // product in the target collection matches.
                     if (categoryId != 0 && categoryId != -2)
                     {
-                        queryBuilder.In("CategoryAncestorIdsExpression", categoryId.Value);
+                        queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryAncestorIdsExpression, categoryId.Value));
                     }
                 }
                 else
                 {
                     // Without children, the category id goes straight into the filter, so 0 or -2
                     // must appear in CategoryIdsExpression to match.
-                    queryBuilder.In("CategoryIdsExpression", categoryId.Value);
+                    queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryIdsExpression, categoryId.Value));
                 }
             }
 
@@ -403,7 +403,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 if (toFilterByBarcode)
                 {
-                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains("BarcodesLowerExpression", filterText).ToQuery());
+                    orQueryBuilder.Add(BsonExpression.Create($"{WpProduct.BarcodesLowerExpression} ANY LIKE @0", $"%{filterText}%"));
                 }
 
                 if (toFilterByDescription)
@@ -468,7 +468,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         public IList<WpProduct> GetProducts(Supplier supplier, int categoryId)
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
-            queryBuilder.In("CategoryIdsExpression", categoryId);
+            queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryIdsExpression, categoryId));
             return _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
         }
 
@@ -618,9 +618,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             string name = input.ToLower();
             queryBuilder.Or(
-                LiteDbQueryBuilder.NewQuery().Contains("VariationsBarcodeLowerExpression", name).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().Contains("VariationsSkuLowerExpression", name).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().Contains("BarcodesLowerExpression", name).ToQuery(),
+                BsonExpression.Create($"{WpProduct.VariationsBarcodeLowerExpression} ANY LIKE @0", $"%{name}%"),
+                BsonExpression.Create($"{WpProduct.VariationsSkuLowerExpression} ANY LIKE @0", $"%{name}%"),
+                BsonExpression.Create($"{WpProduct.BarcodesLowerExpression} ANY LIKE @0", $"%{name}%"),
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, name).ToQuery()
             );
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -1190,7 +1190,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             queryBuilder = queryBuilder.Or(
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, searchText).ToQuery(),
-                LiteDbQueryBuilder.NewQuery().Contains("VariationsSkuLowerExpression", searchText).ToQuery(),
+                BsonExpression.Create($"{WpProduct.VariationsSkuLowerExpression} ANY LIKE @0", $"%{searchText}%"),
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, searchText).ToQuery()
             );
 

@@ -291,7 +291,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         {
                             ScanningMode = ScanningMode.ScanContinuously,
                             Product = InitialParameter.Product,
-                            IsShowingManuallyAddingControls = true
+                            IsShowingManuallyAddingControls = true,
+                            IsShowingScannerOverlay = true
                         });
 
                     // A null result means the scanner closed without returning batches, and the

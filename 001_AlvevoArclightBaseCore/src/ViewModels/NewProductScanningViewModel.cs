@@ -543,8 +543,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             foreach (var lineItem in inventoryOrderLineItems)
             {
                 // When order lines exist, the variation comes from the order line whose barcode or
-                // SKU equals the scanned code. If no line equals it, null is returned even though
-                // variations matched.
+                // SKU equals the scanned code. If no line equals it, the first match is taken, as
+                // with no order lines.
                 if (!lineItem.Barcode.Equals(barcode, StringComparison.OrdinalIgnoreCase)
                     && !lineItem.ProductSku.Equals(barcode, StringComparison.OrdinalIgnoreCase)) continue;
 
@@ -554,7 +554,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return defaultVariationMatch;
             }
 
-            return null;
+            return matchingProductVariations.FirstOrDefault();
         }
 
         private InventoryOrderLineItemViewModel ToInventoryOrderLineItem(WpProduct product)

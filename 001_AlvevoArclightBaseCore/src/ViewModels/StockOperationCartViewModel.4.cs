@@ -79,9 +79,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                         if (matchingItem != null)
                         {
-                            // The row shows the newly scanned quantity, while the stored cart line
-                            // adds it to what it already held. The two can differ after a repeat
-                            // scan.
+                            // The row and the stored cart line both take the scanned quantity (the
+                            // popup opens at the row's quantity).
                             matchingItem.Quantity = scannedProduct.Quantity;
 
                             if (scannedProduct.HasBatches)
@@ -90,7 +89,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                             }
 
                             var existingCartLineItem = _cart.GetCartItemById(matchingItem.TemporaryItemId.ToString(), CartName);
-                            existingCartLineItem.Quantity += scannedProduct.Quantity;
+                            existingCartLineItem.Quantity = scannedProduct.Quantity;
                             _cart.UpdateCartItem(existingCartLineItem, CartName);
 
                             // Returning early skips the HasItems notification, which is fine

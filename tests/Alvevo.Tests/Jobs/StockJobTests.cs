@@ -111,15 +111,19 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 9 on the stock-in cart: the hardware scanner adds a seeded barcode and a second scan raises its
-        /// quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens its
-        /// line at the cart's quantity, raised by one on Confirm.
+        /// Job 9 on the stock-in cart from Northwind Farms: the hardware scanner adds a seeded barcode and a second scan
+        /// raises its quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens
+        /// its line at the cart's quantity, raised by one on Confirm; the hardware scanner adds a simple product (Kitchen
+        /// Towels) and the camera a product not yet in the cart (Paper Cups); the stored order holds what the rows show.
         /// </summary>
         [Fact]
         public void ScansAddAProductAndRepeatedScansRaiseItsQuantity()
         {
             using var run = AppRun.SignedInto();
             run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 2.0  {");
             run.Send("tap Scan", Pages + "NewProductScanningPage");
@@ -130,12 +134,25 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap btnConfirm", Pages + "RootPage");
             run.WaitFor("Canned Tuna | TUNA | Piece | 3  {");
             Assert.Contains("list [listView]: 1 rows", run.Show());
+            run.Send("scan 9550000002081", "Kitchen Towels (2 rolls) | TOWEL-2 | Piece | 1  {");
+            run.Send("tap Scan", Pages + "NewProductScanningPage");
+            run.Send("scan 9550000022317", "\"Paper Cups CUP 0\" [Popup");
+            run.Send("tap btnIncreaseQuantity");
+            run.Send("tap btnConfirm", Pages + "RootPage");
+            run.WaitFor("Paper Cups | CUP | Piece | 1  {");
+
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(new[] { (2081, 1m), (2211, 3m), (2231, 1m) },
+                order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])).OrderBy(l => l.Item1));
         }
 
         /// <summary>
         /// Job 10, a batch-tracked product (Northwind's Fresh Milk) out of Northwind HQ: batch B2611-01 typed on the batch
-        /// page, B2612-01 scanned while the line's popup is open; the stored order has a line per batch and each
-        /// batch's stock at HQ falls.
+        /// page, whose Scan opens a scanning camera that takes B2612-01; B2612-01 scanned while the line's popup is open;
+        /// the stored order has a line per batch and each batch's stock at HQ falls.
         /// </summary>
         [Fact]
         public void TypedAndScannedBatchesReachTheStoredStockOut()
@@ -152,6 +169,9 @@ namespace Alvevo.Tests.Jobs
             run.Send("type txtBatchNumber B2611-01");
             run.Send("type txtBatchQuantity 2");
             run.Send("tap btnAddBatch", "B2611-01 | 2");
+            run.Send("tap btnScanBarcode", "scanner [scannerView] scanning: True");
+            run.Send("scan B2612-01", "label \"B2612-01\"");
+            run.Send("tap CONFIRM", Pages + "NewBatchPage");
             run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 2  {");
             run.Send("tap lblQuantity", "txtBatchNumber");
             run.Send("scan B2612-01", "text: \"B2612-01\"");

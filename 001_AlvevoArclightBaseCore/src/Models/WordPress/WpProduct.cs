@@ -58,12 +58,12 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         public const string CategoryAncestorIdsExpression = "$.CategoryAncestorIds[*]";
         public const string CategoryIdsExpression = "$.Categories[*]._id";
         public const string ProductDisplayNameLowerExpression = "LOWER($.ProductDisplayName)";
-        public const string BarcodesLowerExpression = "LOWER($.Barcodes[*])";
+        public const string BarcodesLowerExpression = "MAP($.Barcodes[*] => LOWER(@))";
         public const string SkuLowerExpression = "LOWER($.Sku)";
         public const string TagsIdExpression = "$.Tags[*]._id";
-        public const string VariationsBarcodeLowerExpression = "LOWER($.Variations[*].Barcode)";
+        public const string VariationsBarcodeLowerExpression = "MAP($.Variations[*] => LOWER(@.Barcode))";
         public const string VariationsIdExpression = "$.Variations[*]._id";
-        public const string VariationsSkuLowerExpression = "LOWER($.Variations[*].Sku)";
+        public const string VariationsSkuLowerExpression = "MAP($.Variations[*] => LOWER(@.Sku))";
         public const string ProductGroupLowerExpression = "LOWER($.ProductGroup)";
 
 
