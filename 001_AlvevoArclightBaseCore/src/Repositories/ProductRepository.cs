@@ -114,7 +114,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             {
                 // With child categories included, this matches any category that has the parent as
                 // an ancestor, not only direct children.
-                queryBuilder.Add(Query.Any().EQ(WpCategory.AncestorIdsExpression, parentCategoryId));
+                queryBuilder.In($"{WpCategory.AncestorIdsExpression} ANY", parentCategoryId);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             queryBuilder.Or(
                 LiteDbQueryBuilder.NewQuery().In("_id", queryParameters).ToQuery(),
-                BsonExpression.Create($"{WpProduct.VariationsIdExpression} ANY IN @0", new BsonArray(queryParameters))
+                LiteDbQueryBuilder.NewQuery().In($"{WpProduct.VariationsIdExpression} ANY", queryParameters).ToQuery()
             );
 
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -384,14 +384,14 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     // product in the target collection matches.
                     if (categoryId != 0 && categoryId != -2)
                     {
-                        queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryAncestorIdsExpression, categoryId.Value));
+                        queryBuilder.In($"{WpProduct.CategoryAncestorIdsExpression} ANY", categoryId.Value);
                     }
                 }
                 else
                 {
                     // Without children, the category id goes straight into the filter, so 0 or -2
                     // must appear in CategoryIdsExpression to match.
-                    queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryIdsExpression, categoryId.Value));
+                    queryBuilder.In($"{WpProduct.CategoryIdsExpression} ANY", categoryId.Value);
                 }
             }
 
@@ -403,7 +403,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 if (toFilterByBarcode)
                 {
-                    orQueryBuilder.Add(BsonExpression.Create($"{WpProduct.BarcodesLowerExpression} ANY LIKE @0", $"%{filterText}%"));
+                    orQueryBuilder.Add(LiteDbQueryBuilder.NewQuery().Contains($"{WpProduct.BarcodesLowerExpression} ANY", filterText).ToQuery());
                 }
 
                 if (toFilterByDescription)
@@ -468,7 +468,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         public IList<WpProduct> GetProducts(Supplier supplier, int categoryId)
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
-            queryBuilder.Add(Query.Any().EQ(WpProduct.CategoryIdsExpression, categoryId));
+            queryBuilder.In($"{WpProduct.CategoryIdsExpression} ANY", categoryId);
             return _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
         }
 
@@ -618,9 +618,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             string name = input.ToLower();
             queryBuilder.Or(
-                BsonExpression.Create($"{WpProduct.VariationsBarcodeLowerExpression} ANY LIKE @0", $"%{name}%"),
-                BsonExpression.Create($"{WpProduct.VariationsSkuLowerExpression} ANY LIKE @0", $"%{name}%"),
-                BsonExpression.Create($"{WpProduct.BarcodesLowerExpression} ANY LIKE @0", $"%{name}%"),
+                LiteDbQueryBuilder.NewQuery().Contains($"{WpProduct.VariationsBarcodeLowerExpression} ANY", name).ToQuery(),
+                LiteDbQueryBuilder.NewQuery().Contains($"{WpProduct.VariationsSkuLowerExpression} ANY", name).ToQuery(),
+                LiteDbQueryBuilder.NewQuery().Contains($"{WpProduct.BarcodesLowerExpression} ANY", name).ToQuery(),
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, name).ToQuery()
             );
             List<WpProduct> productList = _database.Get<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -1190,7 +1190,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             queryBuilder = queryBuilder.Or(
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.ProductDisplayNameLowerExpression, searchText).ToQuery(),
-                BsonExpression.Create($"{WpProduct.VariationsSkuLowerExpression} ANY LIKE @0", $"%{searchText}%"),
+                LiteDbQueryBuilder.NewQuery().Contains($"{WpProduct.VariationsSkuLowerExpression} ANY", searchText).ToQuery(),
                 LiteDbQueryBuilder.NewQuery().Contains(WpProduct.SkuLowerExpression, searchText).ToQuery()
             );
 

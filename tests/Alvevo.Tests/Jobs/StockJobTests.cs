@@ -151,8 +151,8 @@ namespace Alvevo.Tests.Jobs
 
         /// <summary>
         /// Job 10, a batch-tracked product (Northwind's Fresh Milk) out of Northwind HQ: batch B2611-01 typed on the batch
-        /// page, whose Scan opens a scanning camera that takes B2612-01; B2612-01 scanned while the line's popup is open;
-        /// the stored order has a line per batch and each batch's stock at HQ falls.
+        /// page and B2612-01 (1) scanned through the batch page's Scan, B2612-01 (1 more) scanned while the line's popup
+        /// is open; the stored order has a line per batch and each batch's stock at HQ falls.
         /// </summary>
         [Fact]
         public void TypedAndScannedBatchesReachTheStoredStockOut()
@@ -170,21 +170,22 @@ namespace Alvevo.Tests.Jobs
             run.Send("type txtBatchQuantity 2");
             run.Send("tap btnAddBatch", "B2611-01 | 2");
             run.Send("tap btnScanBarcode", "scanner [scannerView] scanning: True");
-            run.Send("scan B2612-01", "label \"B2612-01\"");
-            run.Send("tap CONFIRM", Pages + "NewBatchPage");
-            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 2  {");
+            run.Send("type txtScannedQuantity 1");
+            run.Send("scan B2612-01", "B2612-01 1 Piece");
+            run.Send("tap CONFIRM", "B2612-01 | 1");
+            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 3  {");
             run.Send("tap lblQuantity", "txtBatchNumber");
             run.Send("scan B2612-01", "text: \"B2612-01\"");
             run.Send("type txtBatchQuantity 1");
             run.Send("tap btnAddBatch");
-            run.Send("tap btnConfirmQuantity", "Fresh Milk 1L | MILK | Piece | 3  {");
+            run.Send("tap btnConfirmQuantity", "Fresh Milk 1L | MILK | Piece | 4  {");
 
             var before = run.State(Site, "products");
             var seeded = run.State(Site, "orders").Count;
             run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
             run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
             var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
-            var batches = new[] { ("B2611-01", 2m), ("B2612-01", 1m) };
+            var batches = new[] { ("B2611-01", 2m), ("B2612-01", 2m) };
             Assert.Equal(batches, order["line_items"].Select(l => (BatchOf(l), (decimal)l["quantity"])));
             var after = run.State(Site, "products");
             Assert.All(batches, b => Assert.Equal(BatchStock(before, b.Item1) - b.Item2, BatchStock(after, b.Item1)));
