@@ -80,22 +80,24 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 5, signed in as the seeded storekeeper (no read_physical_stocks, so the check reads the stock on hand):
-        /// a stock out from Northwind HQ (60 Canned Tuna pieces) to East Depot; 61 is flagged and blocks Confirm,
-        /// 5 is confirmed, stored as a transfer note from branch 101 and taken off its stock.
+        /// Job 5, signed in as the seeded manager (who reads physical stocks; the storekeeper's check is the other case
+        /// of the rule test): a stock out from Northwind HQ (60 Canned Tuna pieces, 58 Paper Cups) to East Depot; Canned
+        /// Tuna at 61 is flagged and blocks Confirm, at 5 beside one Paper Cup it is confirmed, stored as a transfer note
+        /// from branch 101 and both lines are taken off its stock.
         /// </summary>
         [Fact]
         public void AStockOutAboveTheStockOnHandIsBlockedAndAValidOneLowersTheSourceStock()
         {
-            using var run = AppRun.SignedInto(address: "storekeeper@alvevo.example");
+            using var run = AppRun.SignedInto();
             run.Send("tap tabOut", "Stock Out");
             run.Send("tap Please select", Pages + "DestinationsPage");
             run.Send("tap Resources", "Northwind East Depot");
             run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
+            run.Send("scan 9550000022317", "Paper Cups | CUP | Piece | 1  {");
             foreach (var quantity in new[] { 61, 5 })
             {
-                run.Send("tap lblQuantity", "txtQuantity");
+                run.Send("tap lblQuantity 0", "txtQuantity");
                 run.Send("type txtQuantity " + quantity);
                 run.Send("tap btnConfirmQuantity", quantity == 61 ? "Not enough stocks" : "Canned Tuna | TUNA | Piece | 5  {");
                 Assert.Equal(quantity == 61, run.Show().Contains("[btnConfirm] (disabled)"));
@@ -108,20 +110,26 @@ namespace Alvevo.Tests.Jobs
             var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
             Assert.Equal("transfer-note", (string)order["status"]);
             Assert.Equal(("101", "102"), ((string)order["custom_fields"]["From Branch"], (string)order["custom_fields"]["To Branch"]));
-            Assert.Equal(new[] { (2211, 5m) }, order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
-            Assert.Equal(Stock(before, 2211, 101) - 5, Stock(run.State(Site, "products"), 2211, 101));
+            var lines = new[] { (2211, 5m), (2231, 1m) };
+            Assert.Equal(lines, order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
+            var after = run.State(Site, "products");
+            Assert.All(lines, l => Assert.Equal(Stock(before, l.Item1, 101) - l.Item2, Stock(after, l.Item1, 101)));
         }
 
         /// <summary>
-        /// Job 9 on the stock-in cart: the hardware scanner adds a seeded barcode and a second scan raises its
-        /// quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens its
-        /// line at the cart's quantity, raised by one on Confirm.
+        /// Job 9 on the stock-in cart from Northwind Farms: the hardware scanner adds a seeded barcode and a second scan
+        /// raises its quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens
+        /// its line at the cart's quantity, raised by one on Confirm; the hardware scanner adds a simple product (Kitchen
+        /// Towels) and the camera a product not yet in the cart (Paper Cups); the stored order holds what the rows show.
         /// </summary>
         [Fact]
         public void ScansAddAProductAndRepeatedScansRaiseItsQuantity()
         {
             using var run = AppRun.SignedInto();
             run.Send("tap tabIn", "Stock In");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Suppliers", "Northwind Farms");
+            run.Send("tap LIST 0", Pages + "RootPage");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 1  {");
             run.Send("scan 9550000022119", "Canned Tuna | TUNA | Piece | 2.0  {");
             run.Send("tap Scan", Pages + "NewProductScanningPage");
@@ -132,12 +140,25 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap btnConfirm", Pages + "RootPage");
             run.WaitFor("Canned Tuna | TUNA | Piece | 3  {");
             Assert.Contains("list [listView]: 1 rows", run.Show());
+            run.Send("scan 9550000002081", "Kitchen Towels (2 rolls) | TOWEL-2 | Piece | 1  {");
+            run.Send("tap Scan", Pages + "NewProductScanningPage");
+            run.Send("scan 9550000022317", "\"Paper Cups CUP 0\" [Popup");
+            run.Send("tap btnIncreaseQuantity");
+            run.Send("tap btnConfirm", Pages + "RootPage");
+            run.WaitFor("Paper Cups | CUP | Piece | 1  {");
+
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(new[] { (2081, 1m), (2211, 3m), (2231, 1m) },
+                order["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])).OrderBy(l => l.Item1));
         }
 
         /// <summary>
         /// Job 10, a batch-tracked product (Northwind's Fresh Milk) out of Northwind HQ: batch B2611-01 typed on the batch
-        /// page, B2612-01 scanned while the line's popup is open; the stored order has a line per batch and each
-        /// batch's stock at HQ falls.
+        /// page and B2612-01 (1) scanned through the batch page's Scan, B2612-01 (1 more) scanned while the line's popup
+        /// is open; the stored order has a line per batch and each batch's stock at HQ falls.
         /// </summary>
         [Fact]
         public void TypedAndScannedBatchesReachTheStoredStockOut()
@@ -154,19 +175,23 @@ namespace Alvevo.Tests.Jobs
             run.Send("type txtBatchNumber B2611-01");
             run.Send("type txtBatchQuantity 2");
             run.Send("tap btnAddBatch", "B2611-01 | 2");
-            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 2  {");
+            run.Send("tap btnScanBarcode", "scanner [scannerView] scanning: True");
+            run.Send("type txtScannedQuantity 1");
+            run.Send("scan B2612-01", "B2612-01 1 Piece");
+            run.Send("tap CONFIRM", "B2612-01 | 1");
+            run.Send("tap btnConfirm", "Fresh Milk 1L | MILK | Piece | 3  {");
             run.Send("tap lblQuantity", "txtBatchNumber");
             run.Send("scan B2612-01", "text: \"B2612-01\"");
             run.Send("type txtBatchQuantity 1");
             run.Send("tap btnAddBatch");
-            run.Send("tap btnConfirmQuantity", "Fresh Milk 1L | MILK | Piece | 3  {");
+            run.Send("tap btnConfirmQuantity", "Fresh Milk 1L | MILK | Piece | 4  {");
 
             var before = run.State(Site, "products");
             var seeded = run.State(Site, "orders").Count;
             run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
             run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
             var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
-            var batches = new[] { ("B2611-01", 2m), ("B2612-01", 1m) };
+            var batches = new[] { ("B2611-01", 2m), ("B2612-01", 2m) };
             Assert.Equal(batches, order["line_items"].Select(l => (BatchOf(l), (decimal)l["quantity"])));
             var after = run.State(Site, "products");
             Assert.All(batches, b => Assert.Equal(BatchStock(before, b.Item1) - b.Item2, BatchStock(after, b.Item1)));
