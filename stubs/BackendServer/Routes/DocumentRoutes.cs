@@ -103,14 +103,14 @@ namespace BackendServer.Routes
             return true;
         }
 
-        static string CustomerId(JObject order) => (string)order["customer_id"] ?? (string)order["customer"]?["id"];
+        static string CustomerId(JObject order) => (string)order["customer_id"] ?? (string)(order["customer"] as JObject)?["id"];
 
         /// <summary>
         /// A representative's orders: those the user created (the "Created By" field the app writes, "Name (email)"),
         /// those for the user, or those of a customer the user represents.
         /// </summary>
         static bool IsOfRepresentative(JObject order, string repId, string repEmail)
-            => CustomerId(order) == repId || (string)order["customer"]?["representative_id"] == repId
+            => CustomerId(order) == repId || (string)(order["customer"] as JObject)?["representative_id"] == repId
                || (repEmail != null && ((string)order["custom_fields"]?["Created By"])?.EndsWith("(" + repEmail + ")", StringComparison.OrdinalIgnoreCase) == true);
 
         static string RepresentativeEmail(Site site, string repId)

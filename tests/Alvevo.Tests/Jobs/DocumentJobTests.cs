@@ -99,16 +99,46 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
-        /// Job 7 from and to a location: the transfer note TN-4011 picked on the stock in's documents page fills the
-        /// cart from the East Depot and is received in full: it is transfer received on the server and HQ's stock
-        /// rises by its lines. The transfer requests TR-4001 and TR-4002 picked together on the stock out's page fill
-        /// the cart (their Soy Sauce in one row) and are shipped in full: the server keeps both picked by the manager
-        /// and stores the pick list with the shipped quantities.
+        /// Job 7 from and to a location: the transfer requests TR-4001 and TR-4002 picked together on the stock out's
+        /// page fill the cart (their Soy Sauce in one row) and are shipped in full: the server keeps both picked by the
+        /// manager and stores the pick list with the shipped quantities. Then the transfer note TN-4011 picked on the
+        /// stock in's documents page fills the cart from the East Depot and is received in full: it is transfer received
+        /// on the server and HQ's stock rises by its lines. History (job 15) still lists the server's documents: the
+        /// pick list stored without a customer does not break the site's document list.
         /// </summary>
         [Fact]
         public void ATransferNoteIsReceivedAndTransferRequestsAreShippedTogether()
         {
-            using var run = AppRun.SignedInto();
+            using var run = AppRun.SignedInto(serverArgs: "--log");
+            run.Send("tap tabOut", "Stock Out");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            run.Send("tap To Location");
+            Shown(run, "#4002 / TR-4002");
+            run.Send("tap LIST 0");
+            run.Send("tap LIST 1");
+            Shown(run, "TR-4002  {checkbox \"\" [chkSelectDocument] on}");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Paper Cups | CUP | Piece | 0");
+            foreach (var (row, line, quantity) in new[] { (0, "Canned Tuna | TUNA", 10), (1, "Soy Sauce | SOY", 10), (2, "Paper Cups | CUP", 8) })
+            {
+                run.Send($"tap lblQuantity {row}", "txtQuantity");
+                run.Send("type txtQuantity " + quantity);
+                run.Send("tap btnConfirmQuantity", $"{line} | Piece | {quantity}  {{");
+            }
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var orders = run.State(Site, "orders");
+            Assert.All(new[] { 4001, 4002 }, id => Assert.Equal(("True", "101"),
+                ((string)Find(orders, id)["custom_fields"]["Is Picking Completed"], (string)Find(orders, id)["custom_fields"]["Picked Up By ID"])));
+            var pickList = orders.Skip(seeded).Single();
+            Assert.Equal("pick-list", (string)pickList["status"]);
+            Assert.Equal(new[] { (2211, 10m), (2221, 10m), (2231, 8m) },
+                pickList["line_items"].Select(l => ((int)l["product_id"], (decimal)l["partial_order_details"].Single()["shipped_quantity"])));
+
+            run.Send("tap Done", Pages + "RootPage");
             run.Send("tap tabIn", "Stock In");
             run.Send("tap Document");
             run.Send("tap documentField", Pages + "History.HistoryPage");
@@ -138,33 +168,9 @@ namespace Alvevo.Tests.Jobs
             Assert.Equal((Stock(before, 2211) + 5, Stock(before, 2231) + 3), (Stock(after, 2211), Stock(after, 2231)));
 
             run.Send("tap Done", Pages + "RootPage");
-            run.Send("tap tabOut", "Stock Out");
-            run.Send("tap Document");
-            run.Send("tap documentField", Pages + "History.HistoryPage");
-            run.Send("tap To Location");
-            Shown(run, "#4002 / TR-4002");
-            run.Send("tap LIST 0");
-            run.Send("tap LIST 1");
-            Shown(run, "TR-4002  {checkbox \"\" [chkSelectDocument] on}");
-            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
-            Shown(run, "Paper Cups | CUP | Piece | 0");
-            foreach (var (row, line, quantity) in new[] { (0, "Canned Tuna | TUNA", 10), (1, "Soy Sauce | SOY", 10), (2, "Paper Cups | CUP", 8) })
-            {
-                run.Send($"tap lblQuantity {row}", "txtQuantity");
-                run.Send("type txtQuantity " + quantity);
-                run.Send("tap btnConfirmQuantity", $"{line} | Piece | {quantity}  {{");
-            }
-            var seeded = run.State(Site, "orders").Count;
-            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
-            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
-
-            var orders = run.State(Site, "orders");
-            Assert.All(new[] { 4001, 4002 }, id => Assert.Equal(("True", "101"),
-                ((string)Find(orders, id)["custom_fields"]["Is Picking Completed"], (string)Find(orders, id)["custom_fields"]["Picked Up By ID"])));
-            var pickList = orders.Skip(seeded).Single();
-            Assert.Equal("pick-list", (string)pickList["status"]);
-            Assert.Equal(new[] { (2211, 10m), (2221, 10m), (2231, 8m) },
-                pickList["line_items"].Select(l => ((int)l["product_id"], (decimal)l["partial_order_details"].Single()["shipped_quantity"])));
+            run.Send("tap tabHistory");
+            Shown(run, "#5001 / SO-05001");
+            Assert.Matches(@"bo/orders\?to_compress=true&rep_id=101&\S*status=stock-issue\S* -> 200", run.ServerOutput);
         }
 
         /// <summary>The stock a variation holds at Northwind HQ in the server's products.</summary>
