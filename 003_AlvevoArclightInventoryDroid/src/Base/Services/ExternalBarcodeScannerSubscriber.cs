@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Text;
 using Android.Views;
 using Alvevo.Arclight.Base.Core.Services;
@@ -7,22 +8,24 @@ namespace Alvevo.Arclight.Base.Droid.Services
 {
     /// <summary>
     /// Collects the keys a hardware barcode scanner types (in keyboard mode) and hands the code to
-    /// the current subscriber when the scanner sends Enter. Only one page listens at a time.
+    /// the current subscriber when the scanner sends Enter. Only one page listens at a time: the latest
+    /// still subscribed, so a page that unsubscribes hands the keys back to the one it covered (the
+    /// stock cart, a tab, is not told when it is shown again).
     /// </summary>
     public class ExternalBarcodeScannerSubscriber : IExternalBarcodeScannerSubscriber
     {
         private readonly StringBuilder _scannedText = new StringBuilder();
-        private Action<string> _resultHandler;
+        private readonly ConcurrentStack<Action<string>> _resultHandlers = new ConcurrentStack<Action<string>>();
 
         public void Subscribe(Action<string> resultHandler)
         {
             _scannedText.Clear();
-            _resultHandler = resultHandler;
+            _resultHandlers.Push(resultHandler);
         }
 
         public void Unsubscribe()
         {
-            _resultHandler = null;
+            _resultHandlers.TryPop(out _);
             _scannedText.Clear();
         }
 
@@ -32,7 +35,7 @@ namespace Alvevo.Arclight.Base.Droid.Services
         /// </summary>
         public bool OnKeyEvent(KeyEvent e)
         {
-            var resultHandler = _resultHandler;
+            _resultHandlers.TryPeek(out var resultHandler);
             if (resultHandler == null || e == null || e.KeyCode == Keycode.Back)
                 return false;
 
