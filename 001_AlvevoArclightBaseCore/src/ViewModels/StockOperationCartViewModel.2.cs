@@ -389,10 +389,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                 // This flag also gates the subscription above, so scans that
                                 // arrive while a lookup is running are dropped instead of queued.
                                 IsExternalBarcodeScanning = true;
-                                Task<ExternalBarcodeScannerResult> barcodeResult = _externalBarcodeScannerService.GetOrderOrProductScannedAsync(CurrentSupplier, barcodeText, FromBranch?.Id ?? default, CartName);
-                                barcodeResult.Wait();
-                                HandleExternalBarcodeScanningResultAsync(barcodeResult.Result).Wait();
-                                IsExternalBarcodeScanning = false;
+                                try
+                                {
+                                    Task<ExternalBarcodeScannerResult> barcodeResult = _externalBarcodeScannerService.GetOrderOrProductScannedAsync(CurrentSupplier, barcodeText, FromBranch?.Id ?? default, CartName);
+                                    barcodeResult.Wait();
+                                    HandleExternalBarcodeScanningResultAsync(barcodeResult.Result).Wait();
+                                }
+                                finally
+                                {
+                                    IsExternalBarcodeScanning = false;
+                                }
                             }
                         }
                     }, false, false);

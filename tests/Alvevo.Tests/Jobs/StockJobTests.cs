@@ -119,8 +119,9 @@ namespace Alvevo.Tests.Jobs
         /// <summary>
         /// Job 9 on the stock-in cart from Northwind Farms: the hardware scanner adds a seeded barcode and a second scan
         /// raises its quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens
-        /// its line at the cart's quantity, raised by one on Confirm; the hardware scanner adds a simple product (Kitchen
-        /// Towels) and the camera a product not yet in the cart (Paper Cups); the stored order holds what the rows show.
+        /// its line at the cart's quantity, raised by one on Confirm; after the catalog search page and a scan whose lookup
+        /// fails (the hamper's variation has no barcode) the hardware scanner still adds a simple product (Kitchen Towels),
+        /// and the camera a product not yet in the cart (Paper Cups); the stored order holds what the rows show.
         /// </summary>
         [Fact]
         public void ScansAddAProductAndRepeatedScansRaiseItsQuantity()
@@ -140,6 +141,12 @@ namespace Alvevo.Tests.Jobs
             run.Send("tap btnConfirm", Pages + "RootPage");
             run.WaitFor("Canned Tuna | TUNA | Piece | 3  {");
             Assert.Contains("list [listView]: 1 rows", run.Show());
+            run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("type txtSearchProduct x", Pages + "CatalogSearchPage");
+            run.Send("type txtCatalogSearch milk", "[searchResultsListView]: 1 rows");
+            run.Send("back", Pages + "Catalogs.ProductSelectionCatalogPage");
+            run.Send("back", Pages + "RootPage");
+            run.Send("scan HAMPER-PC", "[show] RootPage");
             run.Send("scan 9550000002081", "Kitchen Towels (2 rolls) | TOWEL-2 | Piece | 1  {");
             run.Send("tap Scan", Pages + "NewProductScanningPage");
             run.Send("scan 9550000022317", "\"Paper Cups CUP 0\" [Popup");
