@@ -472,7 +472,14 @@ namespace Syncfusion.ListView.XForms
 			return content as View;
 		}
 
+		// The app changes a list's items from worker threads while the UI thread binds it: one render at a time.
 		void Render()
+		{
+			lock (rows)
+				RenderRows();
+		}
+
+		void RenderRows()
 		{
 			if (DataSource == null)
 				return;
