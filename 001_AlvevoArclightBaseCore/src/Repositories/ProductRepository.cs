@@ -501,9 +501,8 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             }
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             variationSku = variationSku.ToLower();
-            // The SKU is lowercased to match the lowercase variation SKU expression (LiteDB 5 takes
-            // it written out: a name here is a field, and LOWER of the SKU array is null).
-            queryBuilder.In("MAP($.Variations[*] => LOWER(@.Sku)) ANY", variationSku);
+            // The SKU is lowercased to match the lowercase variation SKU expression.
+            queryBuilder.In($"{WpProduct.VariationsSkuLowerExpression} ANY", variationSku);
             WpProduct product = _database.GetOne<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
             if (product != null)
             {
@@ -560,7 +559,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             try
             {
                 var queryBuilder = LiteDbQueryBuilder.NewQuery();
-                queryBuilder.Add(Query.Any().EQ(WpProduct.VariationsIdExpression, variationId));
+                queryBuilder.In($"{WpProduct.VariationsIdExpression} ANY", variationId);
                 WpProduct product = _database.GetOne<WpProduct>(supplier.Subdomain, queryBuilder.ToQuery());
                 if (product != null)
                 {

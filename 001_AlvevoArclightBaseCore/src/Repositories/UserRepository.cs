@@ -844,7 +844,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
             // Branch users are found by role id "branch", not by the IsBranch flag used in
             // GetBranchesAsUsers.
-            queryBuilder.Add(Query.Any().EQ(WpUser.RolesIdExpression, "branch"));
+            queryBuilder.In($"{WpUser.RolesIdExpression} ANY", "branch");
             queryBuilder.Equals("BranchId", branchId);
 
             return _database.GetOne<WpUser>(supplier.Subdomain, queryBuilder.ToQuery());
@@ -853,7 +853,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         public IList<WpUser> GetBranchUsers(Supplier supplier)
         {
             var queryBuilder = LiteDbQueryBuilder.NewQuery();
-            queryBuilder.Add(Query.Any().EQ(WpUser.RolesIdExpression, "branch"));
+            queryBuilder.In($"{WpUser.RolesIdExpression} ANY", "branch");
 
             return _database.Get<WpUser>(supplier.Subdomain, queryBuilder.ToQuery(), 0, int.MaxValue);
         }
