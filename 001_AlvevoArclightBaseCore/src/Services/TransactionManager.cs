@@ -208,14 +208,13 @@ namespace Alvevo.Arclight.Base.Core.Services
             if (_session.CurrentUser?.Can("create_trips") ?? false)
             {
                 var startEndTripSummaryModels = _tripSummaryRepository.GetAllLocalStartEndTripSummary(_session.Supplier);
+                StartEndTripSummaryModel startTrip = startEndTripSummaryModels.FirstOrDefault(i => i.Id == 0); // reset trip to start
                 // Only a started trip (the summary with Id 0, stored alone) is set on the order; an ended
                 // trip (Id 1) is not.
-                var hasTripBeenSet = startEndTripSummaryModels.Any(i => i.Id == 0);
-                if (hasTripBeenSet)
+                if (startTrip != null)
                 {
                     order.TripID = startEndTripSummaryModels[0].TripID;
                     order.TripStartDateTime = startEndTripSummaryModels[0].TripStartDateTime.ToString();
-                    StartEndTripSummaryModel startTrip = startEndTripSummaryModels.FirstOrDefault(i => i.Id == 0); // reset trip to start
                     startTrip.IsTripIdAvailable = false;
                     _tripSummaryRepository.UpsertLocalStartEndTripSummary(_session.Supplier, startTrip);
                 }
