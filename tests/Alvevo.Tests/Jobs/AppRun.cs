@@ -182,6 +182,29 @@ namespace Alvevo.Tests.Jobs
             return run;
         }
 
+        /// <summary>
+        /// On the Stock In tab: Northwind Farms picked as the supplier, then the first rows of the catalog's Dairy
+        /// category added at these quantities; returns on the cart.
+        /// </summary>
+        public void StockInFromNorthwindFarmsDairy(params int[] quantities)
+        {
+            const string pages = "[page] Alvevo.Arclight.Base.UI.Pages.";
+            Send("tap tabIn", "Stock In");
+            Send("tap Please select", pages + "DestinationsPage");
+            Send("tap Suppliers", "Northwind Farms");
+            Send("tap LIST 0", pages + "RootPage");
+            Send("tap Products", pages + "Catalogs.ProductSelectionCatalogPage");
+            Send("tap Dairy", "Butter 250g");
+            for (var row = 0; row < quantities.Length; row++)
+            {
+                Send("tap btnSelectProduct " + row, "[Popup]");
+                Send("type txtQuantity " + quantities[row]);
+                Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
+            }
+            Send("back", "title: Catalog");
+            Send("back", pages + "RootPage");
+        }
+
         /// <summary>Taps row n of the company list and waits for the company's first page (RootPage).</summary>
         public void EnterCompany(int row)
         {

@@ -29,17 +29,7 @@ namespace Alvevo.Tests.Jobs
         public void AStockInConfirmedInOfflineModeIsKeptInTheCartAndStoredOnceBackOnline()
         {
             using var run = AppRun.SignedInto();
-            run.Send("tap tabIn", "Stock In");
-            run.Send("tap Please select", Pages + "DestinationsPage");
-            run.Send("tap Suppliers", "Northwind Farms");
-            run.Send("tap LIST 0", Pages + "RootPage");
-            run.Send("tap Products", Pages + "Catalogs.ProductSelectionCatalogPage");
-            run.Send("tap Dairy", "Butter 250g");
-            run.Send("tap btnSelectProduct 0", "[Popup]");
-            run.Send("type txtQuantity 3");
-            run.Send("tap btnConfirmSelectedProduct", "[dialogs] toast Added");
-            run.Send("back", "title: Catalog");
-            run.Send("back", Pages + "RootPage");
+            run.StockInFromNorthwindFarmsDairy(3);
             ToggleOfflineMode(run, "on");
 
             var seeded = run.State(Site, "orders").Count;
