@@ -189,13 +189,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 						question.AnswerText = questionWithAnswer.AnswerText;
 						break;
 					case "select":
-						// If either side has no choice, the choice is cleared. Otherwise the
-						// Option is copied into the existing option object, and the reference is
-						// not replaced.
-						if (question.SelectedDropdownOption is null || questionWithAnswer.SelectedDropdownOption is null)
+						// If the answer has no choice, the choice is cleared. If the question has
+						// no choice yet, the answer's choice is taken. Otherwise the Option is
+						// copied into the existing option object, and the reference is not replaced.
+						if (questionWithAnswer.SelectedDropdownOption is null)
 							question.SelectedDropdownOption = null;
 						else if (question.SelectedDropdownOption is LvTaskQuestionOption questionOption && questionWithAnswer.SelectedDropdownOption is LvTaskQuestionOption questionWithAnswerOption)
 							questionOption.Option = questionWithAnswerOption.Option;
+						else
+							question.SelectedDropdownOption = questionWithAnswer.SelectedDropdownOption;
 						break;
 					default:
 						break;
