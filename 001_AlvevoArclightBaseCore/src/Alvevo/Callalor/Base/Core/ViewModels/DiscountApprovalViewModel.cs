@@ -344,7 +344,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // If the package is priced individually, we need 
                 // to make parent's regular price equals to total of children's regular price, 
                 // and parent's unit price equals to total of children's unit price.
-                if ((lineItem.Total, lineItem.Subtotal) == (0, 0) || product!.IsPricedIndividually)
+                if ((lineItem.Total, lineItem.Subtotal) == (0, 0) || product?.IsPricedIndividually == true)
                 {
                     // Parent prices here are per parent unit. For example, with quantity 2 and
                     // children with subtotals 10 and 6 and totals 8 and 4, the regular price is 8
@@ -486,8 +486,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         void Confirm()
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
+            IsBusy = true;
             RunInBackground(async () =>
             {
+                try
+                {
                 // This submission is always sent as a first-time order that is not yet done.
                 const bool IsSecondTimeOrder = false;
                 const bool IsDone = false;
@@ -526,6 +534,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var result = await _transaction.PlaceOrderAsync(committedOrder, IsSecondTimeOrder, IsDone);
 
                 await HandleTransactionResultAsync(committedOrder, result, AppResource.OrderUpdatedSuccessful);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             });
         }
 
