@@ -46,7 +46,7 @@ namespace Alvevo.Arclight.Base.Core
                 return;
             }
 
-            RedirectToDefaultPageAsync(hint).Wait();
+            await RedirectToDefaultPageAsync(hint);
         }
 
         private async Task<bool> RedirectToDefaultPageAsync(object hint)
