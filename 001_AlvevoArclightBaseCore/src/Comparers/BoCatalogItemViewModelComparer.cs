@@ -22,8 +22,8 @@ namespace Alvevo.Arclight.Base.Core.Comparers
         }
 
         /// <summary>
-        /// Category vs non-category: -1/0/1 is not returned symmetrically, since a category in x
-        /// gives 0 but a non-category in x gives 1.
+        /// Category vs non-category: a category in x gives -1 and a non-category in x gives 1,
+        /// so categories come first.
         /// </summary>
         public int Compare(IBoCatalogItemViewModel x, IBoCatalogItemViewModel y)
         {
@@ -152,9 +152,9 @@ namespace Alvevo.Arclight.Base.Core.Comparers
             }
             else
             {
-                // With one category and one product, x = category gives 0 (equal), while x =
+                // With one category and one product, x = category gives -1 (first), while x =
                 // product gives 1.
-                returnValue = isXCategory ? 0 : 1;
+                returnValue = isXCategory ? -1 : 1;
             }
 
             return returnValue;
