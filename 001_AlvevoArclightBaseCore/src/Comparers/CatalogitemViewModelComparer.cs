@@ -94,9 +94,8 @@ namespace Alvevo.Arclight.Base.Core.Comparers
             }
             else
             {
-                // Mixed pairs return 1 or 2, both positive, so the result is the same no matter
-                // which side is the category.
-                returnValue = isXCategory ? 1 : 2;
+                // Mixed pairs: categories sort before products.
+                returnValue = isXCategory ? -1 : 1;
             }
 
             return returnValue;
