@@ -84,8 +84,8 @@ namespace Alvevo.Arclight.Base.Core.Comparers
             }
             else
             {
-                // A category against a product gives 0 and a product against a category gives 1.
-                result = (xIsCategory) ? 0 : 1;
+                // A category against a product gives -1 and a product against a category gives 1.
+                result = (xIsCategory) ? -1 : 1;
             }
             return result;
         }
