@@ -450,11 +450,11 @@ namespace Alvevo.Arclight.Base.Core.Enums
 
             var status = priceApprovalStatusModel.Slug;
             // Compares case-sensitively, unlike GetPriceApprovalLineItemStatusString.
-            if (status.Equals(ApprovedStatusSlug))
+            if (string.Equals(status, ApprovedStatusSlug))
             {
                 return "Success";
             }
-            if (status.Equals(RejectedStatusSlug))
+            if (string.Equals(status, RejectedStatusSlug))
             {
                 return "Warning";
             }
