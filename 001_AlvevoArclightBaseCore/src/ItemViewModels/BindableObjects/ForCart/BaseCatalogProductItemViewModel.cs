@@ -290,14 +290,14 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.BindableObjects.ForCart
 
         /// <summary>
         /// The medium image of the variation is preferred, and the product's medium image is the
-        /// fallback. SelectedVariation is not null-checked here, unlike in
+        /// fallback. SelectedVariation is null-checked here, as in
         /// UpdateProductBarcodeAndVariationShelf.
         /// </summary>
         protected virtual void UpdateProductImage()
         {
             // try variation's medium url first
             // fallback to the parent one
-            var vImageUrl = SelectedVariation.GetMediumThumbnailImageUrl();
+            var vImageUrl = SelectedVariation?.GetMediumThumbnailImageUrl();
 
             if (!string.IsNullOrEmpty(vImageUrl))
             {
