@@ -100,9 +100,12 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
         private void UpdateProductStockQuantity()
         {
+            // Without a variation there is no stock to show, so the stock view model stays unset.
+            if (AllowedVariation == null) return;
+
             var productStockQuantity = _productIntegrityService.GetStockQuantity(AllowedVariation);
-            // Reads BackordersAllowed without a null check, unlike ProductWeight and
-            // ProductVolume, so AllowedVariation must be set before this runs.
+            // Reads BackordersAllowed directly, which is safe only after the null check above,
+            // so AllowedVariation must be set before this runs.
             ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(productStockQuantity, AllowedVariation.BackordersAllowed,
                 true, false, false, _sessionService, _settingsService);
         }
