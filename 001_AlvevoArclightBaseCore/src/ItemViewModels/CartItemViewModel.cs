@@ -163,15 +163,15 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             TaxRate = selectedUser?.IsTaxExempted == true ? (decimal) 0 : cartItem.TaxRate;
             // An edited price is rebuilt from the stored regular price and discounts rather than
             // taken from the stored unit price. Otherwise GetProductPrice with its default gives
-            // the price for a quantity of 1. ProductRegularPrice is still 0 at this point, and
-            // GetProductPrice handles that by falling back to the stored unit price.
+            // the price for a quantity of 1. ProductRegularPrice is set first, so GetProductPrice
+            // uses the stored regular price as its discount base.
+            ProductRegularPrice = cartItem.ProductRegularPrice;
             ProductUnitPrice = IsPriceEdited ? 
                 _lineItemDiscountService.GetProductUnitPriceAfterDiscount(
                     cartItem.ProductRegularPrice, Discounts,
                     cartItem.Product, ShouldDisplayPriceInclusiveOfTax, TaxRate,
                     CurrencySymbol, true, Quantity)
                     : GetProductPrice();
-            ProductRegularPrice = cartItem.ProductRegularPrice;
             // ConversionRate is above 1 whenever HasProductBaseUnitPrice is true, so this never
             // divides by zero. Example: unit price 24.00 at conversion rate 12 gives a base price
             // of 2.00. IsPackageChild is still false here, so SelectedVariation is looked up by
@@ -2303,6 +2303,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 {
                     return string.Empty;
                 }
+                return cartDocumentType;
             }
 
             cartDocumentType = _cart.GetCartDocumentType(CartName);
@@ -2414,7 +2415,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
 
             // For a package, composite or bundle parent, the price is the sum over children of
-            // child unit price × Quantity × suggested quantity. Example: with Quantity 2, child A
+            // child unit price × requested quantity × suggested quantity. Example: with a requested
+            // quantity of 2, child A
             // suggested 3 at 1.50 and child B suggested 1 at 4.00 give 9.00 + 8.00 = 17.00.
             if (CartLineItem.IsParent || CartLineItem.IsCompositeParent || CartLineItem.IsBundleParent)
             {
@@ -2425,7 +2427,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                         ? component.CompositeComponentSuggestedQuantity
                         : component.BundleComponentSuggestedQuantity;
                     
-                    var kitQuantity = Quantity;
+                    var kitQuantity = quantity;
                     var componentQuantity = kitQuantity * suggestedQuantity;
 
                     totalCompositePrice += component.ProductUnitPrice * componentQuantity;
