@@ -1586,6 +1586,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels {
                                                 return;
                                     } else if(Product.IsVariable || Product.IsCompositeChild)
                                     {
+                                                // No variation matches the selected option, so there
+                                                // is no stock to show for it.
+                                                if (SelectedVariation == null)
+                                                {
+                                                            ProductStockQuantityItemViewModel = null;
+                                                            return;
+                                                }
                                                 // Variable and composite-child products are counted
                                                 // per variation at this branch. Backorder permission
                                                 // comes from the variation, and stock is always

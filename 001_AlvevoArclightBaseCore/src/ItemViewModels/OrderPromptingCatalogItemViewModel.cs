@@ -861,6 +861,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // Get product stock quantity.
             if (Product.IsVariable || Product.IsCompositeChild)
             {
+                // No variation matches the selected option, so there is no stock to show for it.
+                if (SelectedVariation == null)
+                {
+                    ProductStockQuantityItemViewModel = null;
+                    return;
+                }
+
                 // When the stock-count option triggered this update, stock is read for the counted
                 // variation; otherwise it is read for the ordered variation. Whether stock from
                 // other branches is included depends on the catalog setting.
