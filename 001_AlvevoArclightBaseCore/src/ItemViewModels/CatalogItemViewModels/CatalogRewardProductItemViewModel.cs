@@ -50,9 +50,10 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             UpdateVisibleAttributeOption(product);
             
             // The handler is registered after UpdateVisibleAttributeOption has set the default
-            // option. That first assignment does not run it, so stock and redeem points are only
-            // computed once the option changes.
+            // option. That first assignment does not run it, so the handler is called once here to
+            // compute stock and redeem points for the default option.
             this.OnChanged(this, () => SelectedVisibleAttributeOption, SelectedVisibleAttributeOptionChanged);
+            SelectedVisibleAttributeOptionChanged();
 
             this.OnChanged(this, () => Quantity, () =>
             {
@@ -197,9 +198,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 
         private void UpdateProductStockQuantity()
         {
-            // Stock is only shown for a selected user. Without one, the stock view model is
-            // cleared.
-            if (SelectedUser == null)
+            // Stock is only shown for a selected user and variation. Without both, the stock view
+            // model is cleared.
+            if (SelectedUser == null || SelectedVariation == null)
             {
                 ProductStockQuantityItemViewModel = null;
                 return;
@@ -212,8 +213,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             var variation = SelectedVariation;
             ProductStockQuantityModel = ProductIntegrity.GetSellableAndPhysicalStockQuantityBasedOnBranchId(variation, branchId, shareBranchIds);
             ProductStockQuantity = ProductStockQuantityModel.StockQuantity;
-            // The variation is dereferenced here, so this path expects SelectedVariation to be set
-            // whenever a user is selected.
+            // The variation is dereferenced here; the check above ensures SelectedVariation is set.
             ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantityModel, variation.BackordersAllowed, variation.ManageStock, variation.InStock, false, _sessionService, _settings);
         }
 
