@@ -20,6 +20,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 	{
 		private readonly SalesReturnValidationMode _mode;
 		private readonly ICartService _cart;
+		private readonly string _cartName;
 
 		#region Properties
 		/// <summary>
@@ -725,7 +726,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 		/// <summary>
 		/// Cart used for the document type lookup when editing a price. Subclasses may override it.
 		/// </summary>
-		public virtual string CartName => "SalesReturn";
+		public virtual string CartName => _cartName ?? "SalesReturn";
 		public virtual string AddToCartIcon => BaseCatalogProductItemViewModel.GetAddToCartIcon(this);
 
 		public bool IsEditMode => false;
@@ -995,6 +996,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 			ProductManager = productManager;
 			_mode = mode;
 			_cart = cart;
+			_cartName = cartName;
 
 			// Product has to be set before UpdateProductImage and UpdateVisibleAttributeOption,
 			// since both read the Product property rather than the parameter.
