@@ -69,7 +69,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 if (filter.SearchFilter == SearchFilterOption.Name)
                 {
                     // Add highlight to the keywords if this filter option is selected and the name contains any of the keywords
-                    if (filter.IsSelected && this.Name.ToLower().Contains(loweredSearchWord))
+                    if (filter.IsSelected && this.Name != null && this.Name.ToLower().Contains(loweredSearchWord))
                     {
                         // Replace any unencoded HTML entity like "<" to "&lt;"
                         var htmlEncodedName = HttpUtility.HtmlEncode(this.Name);
@@ -90,7 +90,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 if (filter.SearchFilter == SearchFilterOption.Sku)
                 {
                     // Add highlight to the keywords if this filter option is selected and the SKU contains any of the keywords
-                    if (filter.IsSelected && this.Sku.ToLower().Contains(loweredSearchWord))
+                    if (filter.IsSelected && this.Sku != null && this.Sku.ToLower().Contains(loweredSearchWord))
                     {
                         // The SKU is encoded before highlighting, matching the order used for the
                         // name.
