@@ -34,7 +34,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // when there are no options.
             if (string.IsNullOrEmpty(Value))
             {
-                Value = VisibleCheckoutAddonOptions.FirstOrDefault();
+                Value = VisibleCheckoutAddonOptions?.FirstOrDefault();
             }
         }
 
