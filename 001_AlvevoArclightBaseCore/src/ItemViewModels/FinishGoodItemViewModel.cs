@@ -147,6 +147,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // A single line means the order has a finish good without raw materials.
             if (count <= 1)
             {
+                FileCheckoutAddon = GetFileCheckoutAddonFromOrder();
                 return;
             }
             for (int i = 1; i < count; i++)
@@ -617,7 +618,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             get
             {
                 // Falls back to the cart line's product. When neither exists the result is false.
-                var product = Product ?? FinishGoodCartLineItem.Product;
+                var product = Product ?? FinishGoodCartLineItem?.Product;
                 return product?.IsContainingBillOfMaterials() ?? false;
             }
         }
@@ -939,8 +940,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
         public async Task<bool> ConfirmRawMaterialsAsync()
         {
-            // The save result is not checked, so the toast and close run even when saving fails.
-            await SaveFinishGoodToLocalDatabaseAsync();
+            // The toast and close run only when saving succeeds.
+            if (!await SaveFinishGoodToLocalDatabaseAsync())
+                return false;
             Dialog.ShowToast(AppResource.RawMaterialsAreSaved);
             var currentItem = Parent.SelectedFinishGoodItem ?? CurrentFinishGoodItem;
             currentItem?.UpdateUi();
@@ -980,7 +982,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         private Dictionary<string, WpCheckoutAddOn> CreateCartCheckoutAddonList()
         {
             var list = new Dictionary<string, WpCheckoutAddOn>();
-            if (FileCheckoutAddon.HasValue)
+            if (FileCheckoutAddon?.HasValue == true)
             {
                 var fileCheckoutAddOn = FileCheckoutAddon.ConvertToWpCheckoutAddon();
                 // The key must match the "Attachment" key read back in
