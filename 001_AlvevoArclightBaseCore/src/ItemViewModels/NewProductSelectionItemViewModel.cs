@@ -741,6 +741,11 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // for the source branch. Other products use product-level stock.
             if (Product.IsVariable || Product.IsCompositeChild)
             {
+                if (SelectedVariation == null)
+                {
+                    ProductStockQuantityItemViewModel = null;
+                    return;
+                }
                 ProductStockQuantityModel =
                     _productIntegrity.GetSellableAndPhysicalStockQuantityBasedOnBranchId(SelectedVariation,
                         FromBranchId, Settings.CloudSettings.SettingsCatalog.ShareBranchIdsInventoryDuringOrdering);
