@@ -76,7 +76,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     return;
 
                 _noteAttachment = value;
-                // The three attachment flags read NoteAttachment with no null check, so they are
+                // The three attachment flags are derived from NoteAttachment, so they are
                 // raised together with the value they depend on.
                 RaisePropertyChanged(() => IsImage);
                 RaisePropertyChanged(() => IsPdf);
@@ -90,17 +90,18 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         /// neither an image nor a PDF and counts as unsupported.
         /// </summary>
         public bool IsImage =>
-            NoteAttachment.EndsWith(".png") ||
-            NoteAttachment.EndsWith(".jpg") ||
-            NoteAttachment.EndsWith(".jpeg");
+            NoteAttachment?.EndsWith(".png") == true ||
+            NoteAttachment?.EndsWith(".jpg") == true ||
+            NoteAttachment?.EndsWith(".jpeg") == true;
 
-        public bool IsPdf => NoteAttachment.EndsWith(".pdf");
+        public bool IsPdf => NoteAttachment?.EndsWith(".pdf") == true;
 
         /// <summary>
         /// This is exactly the complement of IsImage or IsPdf, so exactly one of the three flags is
         /// true for any non-null name.
         /// </summary>
         public bool IsUnsupported =>
+            NoteAttachment != null &&
             NoteAttachment.EndsWith(".pdf") == false &&
             NoteAttachment.EndsWith(".png") == false &&
             NoteAttachment.EndsWith(".jpg") == false &&
