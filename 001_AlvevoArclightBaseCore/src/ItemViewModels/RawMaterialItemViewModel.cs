@@ -157,13 +157,14 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 // This is empty when the bill's location code is not in the offered list. In that
                 // case no Location is resolved and GetAvailableStock returns 0.
                 LocationCode = GetBillOfMaterialLocationCodeFromLocationList();
+                IRawMaterialMeta bomLocation = null;
 
                 if (!string.IsNullOrEmpty(LocationCode))
                 {
                     var r = _branchRepository.GetBranchByLocationCode(Supplier, LocationCode);
                     if (r != null)
                     {
-                        Location = r;
+                        bomLocation = r;
                         LocationId = r.Id;
                     }
                 }
@@ -183,6 +184,10 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 // The cart line item is built from this instance last, after product, quantities
                 // and stock are set above.
                 RawMaterialCartLineItemSource = new RawMaterialCartLineItem(this);
+                if (bomLocation != null)
+                {
+                    Location = bomLocation;
+                }
 
             }
             catch (Exception e)
