@@ -178,7 +178,7 @@ public partial class SalesReturnDocumentBindingItemViewModel : BaseItemViewModel
             var baseVariation = ProductIntegrity.GetBaseVariation(Product);
             var attr = ProductIntegrity.GetFirstVisibleProductAttribute(Product, false);
 
-            var foundAttribute = baseVariation.Attributes.FirstOrDefault(x => x.Name == attr.Name);
+            var foundAttribute = attr == null ? null : baseVariation.Attributes.FirstOrDefault(x => x.Name == attr.Name);
             if (foundAttribute != null)
             {
                 SelectedVisibleAttributeOption = foundAttribute.Option;
