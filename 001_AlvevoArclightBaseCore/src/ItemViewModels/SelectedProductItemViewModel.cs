@@ -464,9 +464,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     foreach (IBoCatalogItemViewModel oldSelectedCatalogItem in e.OldItems)
                     {
                         CatalogItemSubscribeToPropertyChanged(oldSelectedCatalogItem, false);
-                        // Removed items also re-initialise product info, so after a removal the
-                        // displayed prices can come from the item just removed.
-                        InitializeProductInfo(oldSelectedCatalogItem);
+                        // After a removal, product info is reloaded from the remaining selection.
+                        InitializeProductInfo(SelectedCatalogItems);
                     }
                 }
             }
