@@ -92,10 +92,10 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
         }
         /// <summary>
-        /// Indexes the option list with the stored index without a range check; an index outside
-        /// the list throws, and a null list gives null instead.
+        /// Indexes the option list with the stored index; an index outside the list, or a null
+        /// list, gives null.
         /// </summary>
-        public string StockCountSelectedVisibleAttributeOption => ProductAttributeOptions?[StockCountSelectedVisibleAttributeOptionIndex].AttributeName;
+        public string StockCountSelectedVisibleAttributeOption => ProductAttributeOptions != null && StockCountSelectedVisibleAttributeOptionIndex >= 0 && StockCountSelectedVisibleAttributeOptionIndex < ProductAttributeOptions.Count ? ProductAttributeOptions[StockCountSelectedVisibleAttributeOptionIndex].AttributeName : null;
 
         public int StockCountSelectedVisibleAttributeOptionIndex
         {
