@@ -1291,6 +1291,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             // ManageStock is set. Otherwise the quantity is 0.
             if (Product.IsVariable || Product.IsCompositeChild)
             {
+                // No variation matches the selected option, so there is no stock to show for it.
+                if (SelectedVariation == null)
+                {
+                    ProductStockQuantityItemViewModel = null;
+                    return;
+                }
+
                 ProductStockQuantity = _productIntegrity.GetStockQuantityBasedOnBranchId(
                     SelectedVariation,
                     FromBranchId,
