@@ -256,9 +256,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             {
                 try
                 {
-                    // Not awaited, so the confirmation alert is shown right after this call
-                    // returns.
-                    FetchService.SendVerificationSms(Supplier, User);
+                    // Awaited, so the confirmation alert is shown only after the send
+                    // completes.
+                    await FetchService.SendVerificationSms(Supplier, User);
                     await Sender.Dialog.AlertAsync(AppResource.VerificationSmsIsSent);
                 }
                 catch (Exception e)
