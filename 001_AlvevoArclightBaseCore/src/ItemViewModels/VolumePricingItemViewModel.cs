@@ -251,13 +251,13 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                                      AppResource.Off);
             }
 
-            // Absolute offers show the tax-exclusive unit price even when prices are displayed
-            // inclusive of tax.
+            // Absolute offers show the tax-inclusive unit price when prices are displayed
+            // inclusive of tax, and the tax-exclusive unit price otherwise.
             return string.Format("{0} {1}, {2}{3} {4}",
                                      AppResource.Buy,
                                      ConditionValueUnitString,
                                      CurrencySymbol,
-                                     TaxExclusiveUnitPrice,
+                                     ShouldDisplayPriceInclusiveOfTax ? TaxInclusiveUnitPrice : TaxExclusiveUnitPrice,
                                      AppResource.Each);
         }
 
