@@ -1423,6 +1423,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 				}
 			}
 
+			Total = LineItems.Sum(c => c.Quantity * c.ProductUnitPrice);
 			IsApplyBulkEditInProgress = false;
 			ResetAllBulkEditInformation();
 			ChangeAllLineItemsSelection(false);
