@@ -176,14 +176,17 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 				if (isImageDeleted)
 				{
 					// DamagedItemPhotos is the same instance here, so the setter below sees an
-					// equal value and returns early. Only the explicit DamagedItemPhotos
-					// notification after it is raised, not the count, HasDamagedItemPhotos or
-					// validity ones.
+					// equal value and returns early. The DamagedItemPhotos, count,
+					// HasDamagedItemPhotos and validity notifications are therefore raised
+					// explicitly after it.
 					var items = DamagedItemPhotos;
 					items.Remove(attachment);
 
 					DamagedItemPhotos = items;
 					RaisePropertyChanged(() => DamagedItemPhotos);
+					RaisePropertyChanged(() => DamagedItemPhotosCount);
+					RaisePropertyChanged(() => HasDamagedItemPhotos);
+					RaisePropertyChanged(() => IsValidStockCountDamage);
 				}
 			});
 		}
