@@ -49,6 +49,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         {
             _productIntegrity = productIntegrity;
             _navigation = navigation;
+            _settings = settings;
 
             GroupAttributeName = product.BulkVariationInput.RowAttributeName;
             LineItemAttributeName = product.BulkVariationInput.ColumnAttributeName;
@@ -84,6 +85,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 () =>
                 {
                     RaisePropertyChanged(() => StockCountDamagedQuantity);
+                    RaisePropertyChanged(() => StockCountingQuantity);
                     RaisePropertyChanged(() => CanConfirmStockCounting);
                     RaisePropertyChanged(() => ConfirmStockCountingCommand);
                     return;
