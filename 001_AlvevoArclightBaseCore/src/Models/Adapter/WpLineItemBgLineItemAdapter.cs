@@ -42,7 +42,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Adapter
 							Id = lineItem.ProductId.GetValueOrDefault(),
 							Name = lineItem.Name,
 							Sku = lineItem.Sku,
-							Images = wpImageBgImageAdapter.ConvertTo(lineItem.Product.Images.ToList()),
+							Images = wpImageBgImageAdapter.ConvertTo(lineItem.Product.Images?.ToList()),
 							Price = lineItem.Product.SalePrice ?? lineItem.Product.RegularPrice ?? 0,
 							Description = lineItem.Product.Description
 						},
