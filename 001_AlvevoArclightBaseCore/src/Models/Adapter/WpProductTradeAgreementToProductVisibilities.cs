@@ -33,7 +33,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Adapter
                         var isRole = user.Roles != null && user.Roles.Any(role => role == "sales_rep_role");
                         WpProductVisibility productVisibility = new WpProductVisibility
                         {
-                            IsVisible = user.Value.IsActive,
+                            IsVisible = user.Value?.IsActive ?? true,
                             DefaultVisibility = rule.Product.Value?.IsActive ?? true,
                             IsRepRole = isRole
                         };
