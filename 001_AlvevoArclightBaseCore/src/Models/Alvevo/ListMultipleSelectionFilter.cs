@@ -37,6 +37,8 @@ public class ListMultipleSelectionFilter : BaseFilter
 
     private string _searchText;
 
+    private IDisposable _displaySelectionSubscription;
+
     protected IUserDialogs Dialog
     {
         get => _dialog;
@@ -75,10 +77,17 @@ public class ListMultipleSelectionFilter : BaseFilter
         var displaySelectionOptions = SelectionOptions.Select(x => x.Copy());
         DisplaySelectionOptions = new List<FilterOptionItemViewModel>(displaySelectionOptions);
 
-        // Subscribes only to the items in the list that exists now. After Cancel replaces
-        // DisplaySelectionOptions, the new items have no subscription, so the summary values stop
-        // updating for them.
-        DisplaySelectionOptions.ToObservable()
+        SubscribeToDisplaySelectionOptions();
+    }
+
+    /// <summary>
+    /// Subscribes to the items in the current working list. Cancel calls this again after it
+    /// replaces DisplaySelectionOptions, so the summary values follow the new items.
+    /// </summary>
+    private void SubscribeToDisplaySelectionOptions()
+    {
+        _displaySelectionSubscription?.Dispose();
+        _displaySelectionSubscription = DisplaySelectionOptions.ToObservable()
             .SelectMany(x => x.GetIsSelectedObservable())
             .Subscribe(x =>
             {
@@ -286,6 +295,7 @@ public class ListMultipleSelectionFilter : BaseFilter
     {
         var displaySelectionOptions = SelectionOptions.Select(x => x.Copy());
         DisplaySelectionOptions = new List<FilterOptionItemViewModel>(displaySelectionOptions);
+        SubscribeToDisplaySelectionOptions();
     }
 
     public ICommand SelectItemCommand => new Command<FilterOptionItemViewModel>(item =>
@@ -318,9 +328,9 @@ public class ListMultipleSelectionFilter : BaseFilter
         var searchText = SearchText?.Trim().ToLower();
         var isSearching = !searchText.IsNullOrEmpty();
 
-        // Visibility is set on the saved options, not on the working copies in
-        // DisplaySelectionOptions.
-        foreach (var item in SelectionOptions)
+        // Visibility is set on the working copies in DisplaySelectionOptions, which are the
+        // items shown.
+        foreach (var item in DisplaySelectionOptions)
         {
             // Matching is a case-insensitive substring test on the trimmed text; "  red " matches
             // "Dark Red".
@@ -336,7 +346,7 @@ public class ListMultipleSelectionFilter : BaseFilter
     private void ClearSearch()
     {
         SearchText = string.Empty;
-        foreach (var item in SelectionOptions)
+        foreach (var item in DisplaySelectionOptions)
         {
             item.IsVisible = true;
         }
