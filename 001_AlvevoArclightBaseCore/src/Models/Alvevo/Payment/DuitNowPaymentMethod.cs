@@ -95,12 +95,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment
         }
 
         /// <summary>
-        /// The amount is formatted into the query string with the current culture, and the token is
-        /// appended without encoding.
+        /// The amount is formatted into the query string with the invariant culture, and the token is
+        /// appended URL-encoded.
         /// </summary>
         internal static string GetDuitNowQrCodeUrl(Supplier supplier, WpOrder order, decimal amount, string token)
         {
-            return $"{supplier.PortalSiteDomainUrl}/payment/duitnow_qr?paymentId={order.Id}&amount={amount}&_client_token={token}";
+            return $"{supplier.PortalSiteDomainUrl}/payment/duitnow_qr?paymentId={order.Id}&amount={amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}&_client_token={System.Uri.EscapeDataString(token ?? string.Empty)}";
         }
     }
 }
