@@ -17,8 +17,8 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo
             }
 
             // Writes the store, then the date, then the 12-hour time on separate lines, in the
-            // current culture. The "Pickup" prefix that PickupSummary expects is not added here.
-            return $"{Store}\n{PickupDateTime.Value:dd/MM/yy}\n{PickupDateTime.Value:hh:mm tt}";
+            // invariant culture. The "Pickup" prefix that PickupSummary expects is not added here.
+            return FormattableString.Invariant($"{Store}\n{PickupDateTime.Value:dd/MM/yy}\n{PickupDateTime.Value:hh:mm tt}");
         }
     }
 }
