@@ -132,7 +132,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
             {
                 foreach (var trans in documents.OrderBy(i => i.GetPaymentNumber(false)))
                 {
-                    string documentNumber = trans.GetPaymentNumber(false);
+                    string documentNumber = trans.GetPaymentNumber(false) ?? string.Empty;
                     string customerName = string.IsNullOrEmpty(trans.User.BillingAddress?.CompanyName) ? AppResource.Dash : trans.User.BillingAddress?.CompanyName;
                     string paymentAmount = $"{currencySymbol}{trans.PaymentAmount:N2}";
                     // Names shorter than the column keep at least one trailing space from padding.
