@@ -96,9 +96,15 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
         {
             builder.SetStyles(ESCPOS_NET.Emitters.PrintStyle.Bold).PrintLine("=============== Van Sales Summary ==============").SetStyles(ESCPOS_NET.Emitters.PrintStyle.None).PrintLine(null);
 
-            // The amount column is the longest raw amount plus 3 characters, but never narrower
-            // than the minimum width. For example, 12345.67 is 8 characters, giving 11.
-            int a4Width = (int)vanSalesItems.Select(i => i.TotalSalesAmount.ToString().Length).DefaultIfEmpty(0).Max() + 3;
+            var tripSummaryStatusList = WpOrderStatuses.GetTripSummaryOrderStatusList(settings.CloudSettings);
+            var processedOrders = documents.Where(i => tripSummaryStatusList.Contains(i.StatusSlug)).ToList();
+            // Cash and credit totals come from the orders, not from the van items. They need not
+            // match the van item total.
+            var finalSales = processedOrders?.Where(i => i.Terms == 0).Where(i => i.Terms == 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
+            var creditSales = processedOrders?.Where(i => i.Terms > 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
+            // The amount column is the longest printed amount, totals included, plus 3 characters, but never narrower
+            // than the minimum width. For example, $12,345.67 is 10 characters, giving 13.
+            int a4Width = vanSalesItems.Select(i => $"{currencySymbol}{i.TotalSalesAmount:N2}".Length).Concat(new[] { $"{currencySymbol}{vanSalesItems.Sum(i => i.TotalSalesAmount):N2}".Length, $"{currencySymbol}{finalSales:N2}".Length, $"{currencySymbol}{creditSales:N2}".Length }).Max() + 3;
             a4Width = Math.Max(a4Width, ReceiptAmountColumnWidth);
             int b3Width = (int)vanSalesItems.Select(i => i.TotalSalesQuantity.ToString().Length).DefaultIfEmpty(0).Max() + 1;
             b3Width = Math.Max(b3Width, ReceiptQuantityColumnWidth);
@@ -126,12 +132,6 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
                     builder.PrintLine(item.ProductSkuName.PadRight(c4Width).Substring(0, c4Width) + item.TotalSalesQuantity.ToString().PadRight(b3Width).Substring(0, b3Width) + item.ProductBaseUom.ToString().PadRight(b4Width).Substring(0, b4Width) + itemAmount.PadRight(a4Width).Substring(0, a4Width));
                 }
             }
-            var tripSummaryStatusList = WpOrderStatuses.GetTripSummaryOrderStatusList(settings.CloudSettings);
-            var processedOrders = documents.Where(i => tripSummaryStatusList.Contains(i.StatusSlug)).ToList();
-            // Cash and credit totals come from the orders, not from the van items. They need not
-            // match the item total above.
-            var finalSales = processedOrders?.Where(i => i.Terms == 0).Where(i => i.Terms == 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
-            var creditSales = processedOrders?.Where(i => i.Terms > 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
             builder.SetStyles(ESCPOS_NET.Emitters.PrintStyle.Bold);
             var vanTotalAmount = $"{currencySymbol}{vanSalesAmount:N2}";
             var finalSalesAmount = $"{currencySymbol}{finalSales:N2}";
