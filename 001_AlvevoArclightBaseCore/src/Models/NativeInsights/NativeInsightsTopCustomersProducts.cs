@@ -57,6 +57,10 @@ namespace Alvevo.Arclight.Base.Core.Models.NativeInsights
                     return CustomerName;
                 return ProductName;
             }
+            private set
+            {
+                CustomerName = value;
+            }
         }
 
         [Newtonsoft.Json.JsonIgnore]
