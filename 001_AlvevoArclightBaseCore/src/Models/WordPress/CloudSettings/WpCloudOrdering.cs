@@ -42,6 +42,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings
             OrderPdfColumnDiscount,
             OrderPdfColumnMultiDiscount,
             OrderPdfColumnOriginalPrice,
+            OrderPdfColumnDiscountedPrice,
             OrderPdfColumnTotal,
             OrderPdfColumnUnitPrice
         };
