@@ -713,10 +713,10 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
 
         public void GenerateUniqueIdBasedOnCurrentTime()
         {
-            // Hashes the 64-bit UTC tick count down to an int. The sign of the result is not
-            // controlled here, yet IsCommittedOrder and IsPendingOrder classify the order by the
+            // Hashes the 64-bit UTC tick count down to an int. The result is always negative,
+            // because IsCommittedOrder and IsPendingOrder classify the order by the
             // sign of Id.
-            Id = DateTime.UtcNow.Ticks.GetHashCode();
+            Id = -(DateTime.UtcNow.Ticks.GetHashCode() & int.MaxValue) - 1;
         }
 
         public void GenerateUniqueReferenceRandomly()
