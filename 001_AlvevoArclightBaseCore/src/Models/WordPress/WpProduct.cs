@@ -358,19 +358,17 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
 
         /// <summary>
         /// Uses the first visible product image, then the first variation that has one. The result
-        /// is never null here, but Variations must not be null when the product has no usable
-        /// image.
+        /// is never null here, and a missing Variations list is treated as empty.
         /// </summary>
         public string GetSmallThumbnailImageUrl()
         {
             var productImage = VisibleImages?.FirstOrDefault()?.GetSmallThumbnailImageUrl()
                                      ?? string.Empty;
 
-            // This loop does not null-check Variations, so a product without images and without
-            // variations throws here.
+            // A product without images and without variations keeps the empty string.
             if (string.IsNullOrEmpty(productImage))
             {
-                foreach (var variation in this.Variations)
+                foreach (var variation in this.Variations ?? new List<WpVariation>())
                 {
                     if (variation.VisibleImages != null && variation.VisibleImages.Any())
                     {
@@ -397,7 +395,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
 
             if (string.IsNullOrEmpty(productImage))
             {
-                foreach (var variation in this.Variations)
+                foreach (var variation in this.Variations ?? new List<WpVariation>())
                 {
                     if (variation.VisibleImages != null && variation.VisibleImages.Any())
                     {
@@ -423,7 +421,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
 
             if (string.IsNullOrEmpty(productImage))
             {
-                foreach (var variation in this.Variations)
+                foreach (var variation in this.Variations ?? new List<WpVariation>())
                 {
                     if (variation.VisibleImages != null && variation.VisibleImages.Any())
                     {
@@ -866,9 +864,9 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
             {
                 List<string> fieldValues = new List<string>();
                 // If any one variation lacks the value, the whole result is null, not a partial
-                // list. Values are comma-joined in variation order. Variations must not be null
-                // here.
-                foreach (var variation in Variations)
+                // list. Values are comma-joined in variation order. A missing Variations list is
+                // treated as empty.
+                foreach (var variation in Variations ?? new List<WpVariation>())
                 {
                     var fieldValueVariation = variation.GetType().GetProperty(field.Name)?.GetValue(variation, null);
                     if (WpVariation.FieldsOfSpecialPath.Contains(field.Name))
@@ -887,11 +885,11 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
                 fieldValue = string.Join(",", fieldValues);
             }
 
-            // This pass also needs non-null Variations and runs even when the product itself had
-            // the field.
+            // This pass runs even when the product itself had the field; a missing Variations
+            // list is treated as empty.
             if (field.Object == "product" && field.IsCustomField)
             {
-                foreach (var variation in Variations)
+                foreach (var variation in Variations ?? new List<WpVariation>())
                 {
                     if (!variation.CustomFieldsV2.IsNullOrEmpty())
                     {
