@@ -8,7 +8,7 @@ namespace Alvevo.Arclight.Base.Core
         public PhonePageParameter(string phone, bool isSendingVerficationCodeOnLoad, bool isRegisteringNewUser)
         {
             Phone = phone;
-            IsSendingVerficationCodeOnLoad = false;
+            IsSendingVerficationCodeOnLoad = isSendingVerficationCodeOnLoad;
             IsRegisteringNewUser = isRegisteringNewUser;
         }
 
