@@ -173,7 +173,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                             // A customer is matched to a branch through its debtor code, so a
                             // branch is visible only when its location code equals that code
                             // exactly.
-                            if (allCustomerBranchesDict.ContainsKey(i.DebtorCode) && allCustomerBranchesDict[i.DebtorCode] != null)
+                            if (i.DebtorCode != null && allCustomerBranchesDict.ContainsKey(i.DebtorCode) && allCustomerBranchesDict[i.DebtorCode] != null)
                             {
                                 visibleBranches.Add(allCustomerBranchesDict[i.DebtorCode]);
                             }
