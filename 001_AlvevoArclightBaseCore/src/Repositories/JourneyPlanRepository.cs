@@ -170,9 +170,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
 	        var usersToVisit = _database.GetAll<UserToVisit>(supplier.Subdomain);
 	        UserToVisit userToVisit = new UserToVisit();
-	        // Only the first cached visit dated today is checked. If that visit is for another
-	        // customer, the result is empty even when a later entry would match.
-	        userToVisit = usersToVisit.FirstOrDefault(i => i.Date == customerToVisitDate.Date);
+	        // The first cached visit dated today for the selected customer is used. If there is
+	        // none, the result is empty.
+	        userToVisit = usersToVisit.FirstOrDefault(i => i.Date == customerToVisitDate.Date && i.User?.Id == customerToVisitId);
 
 	        if(userToVisit == null)
 	        {
