@@ -1061,10 +1061,10 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 _orderIntegrity.AnnotateLastUpdateForPagination(orders);
 
-                // A page shorter than the configured limit is taken as the last one, so the loop
+                // A page shorter than the requested limit is taken as the last one, so the loop
                 // ends after this page is stored. With a limit of 0 this test never holds, and
                 // only an empty page ends the loop.
-                if (orders.Any() && orders.Count < documentFetchLimit)
+                if (orders.Any() && orders.Count < documentApiFetchLimit)
                 {
                     anyPaginationDataFetched = false;
                 }
