@@ -146,7 +146,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             catch (Exception e)
             {
                 PrintingService.PrintDebugInfo(e);
-                return new List<WpProductTradeAgreement>();
+                throw;
             }
         }
 
@@ -162,7 +162,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             catch (Exception e)
             {
                 PrintingService.PrintDebugInfo(e);
-                return new List<WpProductTradeAgreementItem>();
+                throw;
             }
         }
 
