@@ -160,9 +160,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         {
             IList<WpCategory> dbCategories = _memoryCache.UpdateMemoryFromDb<IList<WpCategory>>("categories", new List<WpCategory>(), () =>
             {
-                // The loader passes filterText, but the result is stored under a single
-                // "categories" key. The text filter is also applied in memory below.
-                return GetCategories(supplier, filterText);
+                // The loader reads all categories, because the result is stored under a single
+                // "categories" key. The text filter is applied in memory below.
+                return GetCategories(supplier);
             }).DeepClone();
 
             dbCategories = dbCategories
@@ -789,15 +789,15 @@ namespace Alvevo.Arclight.Base.Core.Repositories
         {
             IList<WpProduct> fetchedData = await FetchProductsByIdAsync(supplier, productIds);
             IList<WpCategory> categories = GetCategories(supplier);
-            // GetProducts here also filters and prices the current set. Products that are not
-            // visible are left out of the set being replaced.
-            IList<WpProduct> currentData = GetProducts(supplier, productIds.ToList());
-            // Pricing is applied before the products are stored, so the stored objects carry
-            // prices for the selected customer.
-            UpdateProductsInformation(supplier, fetchedData);
+            // GetProducts here reads the current set without filtering or pricing, so every
+            // current copy is part of the set being replaced.
+            IList<WpProduct> currentData = GetProducts(supplier, productIds.ToList(), false);
             _productIntegrity.AnnotateProducts(fetchedData, categories);
 
             _database.ReplaceBulk(supplier.Subdomain, currentData, fetchedData);
+            // Pricing is applied after the products are stored, so only the returned objects
+            // carry prices for the selected customer.
+            UpdateProductsInformation(supplier, fetchedData);
             return fetchedData;
         }
 
