@@ -70,7 +70,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             if (customer != null)
             {
-                query.Equals("Id", customer.BranchId).ToQuery();
+                query.Equals("BranchId", customer.BranchId).ToQuery();
             }
 
             return _database.Get<WpStockCountEvent>(supplier.Subdomain, query.ToQuery());
@@ -135,6 +135,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                         var fetchedData = new List<WpOrderPromptHistory>();
                         var productAndVariationsTable = new List<ProductAndVariationIds>();
                         var fetchTasks = new List<Task>();
+                        var listLock = new object();
 
                         // Event items are fetched concurrently, one task per event. fetchedData
                         // and productAndVariationsTable are plain lists shared by all of these
@@ -153,19 +154,28 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                                     // Products are looked up again only when some product in this
                                     // event is not yet in the table. The existing rows are not
                                     // removed, so a product can appear in more than one row.
-                                    if (productIds.All(x => productAndVariationsTable.Select(row => row.ProductId).Contains(x)) == false)
+                                    bool hasMissingProducts;
+                                    lock (listLock)
                                     {
-                                        foreach (var product in await _fetch.GetProductsFromCachedApiV4ByIdsAsync(supplier, productIds))
+                                        hasMissingProducts = productIds.All(x => productAndVariationsTable.Select(row => row.ProductId).Contains(x)) == false;
+                                    }
+                                    if (hasMissingProducts)
+                                    {
+                                        var products = await _fetch.GetProductsFromCachedApiV4ByIdsAsync(supplier, productIds);
+                                        lock (listLock)
                                         {
-                                            var productVariationTable = new ProductAndVariationIds() { ProductId = product.Id, VariationIds = product.Variations.Select(i => i.Id).ToList() };
-                                            productAndVariationsTable.Add(productVariationTable);
+                                            foreach (var product in products)
+                                            {
+                                                var productVariationTable = new ProductAndVariationIds() { ProductId = product.Id, VariationIds = product.Variations.Select(i => i.Id).ToList() };
+                                                productAndVariationsTable.Add(productVariationTable);
+                                            }
                                         }
                                     }
 
                                     // Orders are paired with an event by calendar day. The order
                                     // date is converted to local time and compared with the
                                     // event's StartedAt date.
-                                    fetchedData.Add(new WpOrderPromptHistory()
+                                    var history = new WpOrderPromptHistory()
                                     {
                                         Id = stockCount.Id,
                                         BranchId = stockCount.BranchId,
@@ -185,7 +195,11 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                                                 VariationId = lineItemGroup.Key,
                                                 VariationQuantity = lineItemGroup.DefaultIfEmpty().Sum(lineItem => lineItem.Quantity),
                                             })
-                                    });
+                                    };
+                                    lock (listLock)
+                                    {
+                                        fetchedData.Add(history);
+                                    }
 
                                 }
                             });
@@ -311,7 +325,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
             if (customer != null)
             {
-                query.Equals("Id", customer.BranchId).ToQuery();
+                query.Equals("BranchId", customer.BranchId).ToQuery();
             }
 
             return _database.Get<WpStockCountEvent>(supplier.Subdomain, OfflineStockCountDatabaseKey, query.ToQuery());
