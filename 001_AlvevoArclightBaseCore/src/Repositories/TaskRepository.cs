@@ -344,28 +344,28 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var representativeCanCreateInvoices = _session.CurrentUser.Can("create_invoices");
             var representativeCanCreateCreditNotes = _session.CurrentUser.Can("create_credit_notes");
 
-            // The count covers only this visitee's tasks, but the loop indexes trip.Tasks from 0.
-            // The entries used are the first N of the whole trip.
-            int countOfCompletedTasksOnCurrentUserToVisit = trip.Tasks.Where(task => task.LvCustomerUserId == visiteeId).Count();
+            // Only this visitee's tasks are counted and walked, in trip order.
+            var tasksOfCurrentUserToVisit = trip.Tasks.Where(task => task.LvCustomerUserId == visiteeId).ToList();
+            int countOfCompletedTasksOnCurrentUserToVisit = tasksOfCurrentUserToVisit.Count;
 
             var wpCloudSettingTasks = new List<WpCloudSettingTasks>();
 
             for (int i = 0; i < countOfCompletedTasksOnCurrentUserToVisit; i++)
             {
-                if (representativeCanCreateInvoices == false && trip.Tasks[i].TaskType == "invoice")
+                if (representativeCanCreateInvoices == false && tasksOfCurrentUserToVisit[i].TaskType == "invoice")
                 {
                     continue;
                 }
 
-                if (representativeCanCreateCreditNotes == false && trip.Tasks[i].TaskType == "return")
+                if (representativeCanCreateCreditNotes == false && tasksOfCurrentUserToVisit[i].TaskType == "return")
                 {
                     continue;
                 }
 
                 wpCloudSettingTasks.Add(new WpCloudSettingTasks
                 {
-                    TaskLabel = trip.Tasks[i].TaskType.Humanize(),
-                    TaskType = trip.Tasks[i].TaskType,
+                    TaskLabel = tasksOfCurrentUserToVisit[i].TaskType.Humanize(),
+                    TaskType = tasksOfCurrentUserToVisit[i].TaskType,
                     DisplayOrder = i + 1,
                     Enabled = new WpCloudAppToShow
                     {
@@ -1128,31 +1128,30 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                     case "question":
 
-                        // This reads journeyPlan directly rather than the null-guarded
-                        // journeyPlanTask, so a question or product-check task needs a non-null
-                        // journeyPlan.
-                        taskObject = journeyPlan.JourneyPlanTask.IsNullOrEmpty() ? new QuestionTask() : new QuestionTask
+                        // This reads the null-guarded journeyPlanTask, so a question or
+                        // product-check task can be built without a journeyPlan.
+                        taskObject = journeyPlanTask.IsNullOrEmpty() ? new QuestionTask() : new QuestionTask
                         {
                             Questions = GetTaskQuestions(journeyPlanTask, visiteeUser, "question", task.JourneyPlanTaskId),
                             TaskRuleId = ruleId
                         };
                         break;
                     case "share_of_shelf_advanced":
-                        taskObject = journeyPlan.JourneyPlanTask.IsNullOrEmpty() ? new ShareOfShelfTask() : new ShareOfShelfTask
+                        taskObject = journeyPlanTask.IsNullOrEmpty() ? new ShareOfShelfTask() : new ShareOfShelfTask
                         {
                             ProductCheckItemViewModels = GetProductCheckItemViewModel(journeyPlanTask, visiteeUser, "share_of_shelf_advanced", task.JourneyPlanTaskId),
                             TaskRuleId = ruleId
                         };
                         break;
                     case "stock_count_advanced":
-                        taskObject = journeyPlan.JourneyPlanTask.IsNullOrEmpty() ? new StockCountAdvancedTask() : new StockCountAdvancedTask
+                        taskObject = journeyPlanTask.IsNullOrEmpty() ? new StockCountAdvancedTask() : new StockCountAdvancedTask
                         {
                             ProductCheckItemViewModels = GetProductCheckItemViewModel(journeyPlanTask, visiteeUser, "stock_count_advanced", task.JourneyPlanTaskId),
                             TaskRuleId = ruleId
                         };
                         break;
                     case "price_check":
-                        taskObject = journeyPlan.JourneyPlanTask.IsNullOrEmpty() ? new CompetitorPricingTask() : new CompetitorPricingTask
+                        taskObject = journeyPlanTask.IsNullOrEmpty() ? new CompetitorPricingTask() : new CompetitorPricingTask
                         {
                             ProductCheckItemViewModels = GetProductCheckItemViewModel(journeyPlanTask, visiteeUser, "price_check", task.JourneyPlanTaskId),
                             TaskRuleId = ruleId
