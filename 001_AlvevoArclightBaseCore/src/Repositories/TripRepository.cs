@@ -144,9 +144,9 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             {
                 from ??= to.Value.AddDays(-dayRange).ToUniversalTime();
             }
-            else // full query without default dates. Return all
+            else if (!from.HasValue && !to.HasValue) // full query without default dates. Return all
             {
-                // When both dates are given or both are missing, no filter is applied and every
+                // When both dates are missing, no filter is applied and every
                 // cached trip is returned.
                 return _database.GetAll<LvTrip>(supplier.Subdomain);
             }
