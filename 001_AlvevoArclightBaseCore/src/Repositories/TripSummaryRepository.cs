@@ -91,15 +91,15 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     UpsertLocalStartEndTripSummary(supplier, modelToBeReturn);
                     return modelToBeReturn;
                 }
-                // The number is one more than the count of cached summaries. For example, 2 cached
-                // summaries give the suffix "-3".
-                modelToBeReturn = new StartEndTripSummaryModel { Id = 0, TripID = $"{agentCode}-{tripStartDateTimeString}-{currentTripSummary.Count + 1}", TripStartDateTime = tripStartDateTime, IsTripIdAvailable = true };
+                // The number is one more than the count of cached summaries for this agent and day.
+                // For example, 2 such summaries give the suffix "-3".
+                modelToBeReturn = new StartEndTripSummaryModel { Id = 0, TripID = $"{agentCode}-{tripStartDateTimeString}-{currentTripSummary.Count(i => i.TripID?.Contains(tripIDWithoutIndex) == true) + 1}", TripStartDateTime = tripStartDateTime, IsTripIdAvailable = true };
                 UpsertLocalStartEndTripSummary(supplier, modelToBeReturn);
                 return modelToBeReturn;
             }
-            // This expects the stored record to be an ended trip (Id 1), as written by
-            // EndTripSummary.
-            var startEndTripModelSelected = startEndTripModel.Where(i => i.Id == 1).FirstOrDefault();
+            // This prefers an ended trip record (Id 1), as written by EndTripSummary, and
+            // otherwise uses the stored record.
+            var startEndTripModelSelected = startEndTripModel.Where(i => i.Id == 1).FirstOrDefault() ?? startEndTripModel.FirstOrDefault();
             var previousTripIDNumber = GetTripIDNumber(startEndTripModelSelected.TripID);
             var fetchCloudTripSummary = await FetchCloudTripSummaryBasedOnTripIDAsync(supplier, startEndTripModelSelected.TripID);
             // The number advances only if the previous trip ID has online orders. A trip that
@@ -122,7 +122,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             {
                 // An ongoing trip is the record with Id 0. Ending it rewrites the same trip as Id
                 // 1, keeping only the first three dash-separated parts of its ID.
-                var startEndTripModelSelected = startEndTripModel.Where(i => i.Id == 0).FirstOrDefault();
+                var startEndTripModelSelected = startEndTripModel.Where(i => i.Id == 0).FirstOrDefault() ?? startEndTripModel.FirstOrDefault();
                 var str = GetTripIDArray(startEndTripModelSelected.TripID);
                 var endTripModel = new StartEndTripSummaryModel { Id = 1, TripID = $"{str[0]}-{str[1]}-{str[2]}", TripStartDateTime = startEndTripModelSelected.TripStartDateTime, IsTripIdAvailable = startEndTripModelSelected.IsTripIdAvailable };
                 // Delete before upsert, so the ended record replaces the ongoing one instead of
