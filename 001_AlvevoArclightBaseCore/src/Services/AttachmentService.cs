@@ -6,6 +6,7 @@ using Plugin.Media.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -71,8 +72,8 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public void RemoveAttachmentFile(string filePath, IList<MediaAttachmentItemViewModel> mediaAttachments)
         {
-            var attachment = new MediaAttachmentItemViewModel(null, filePath);
-            mediaAttachments.Add(attachment);
+            var attachment = mediaAttachments.FirstOrDefault(a => a.ImageToUploadPath == filePath);
+            mediaAttachments.Remove(attachment);
         }
 
         /// <summary>
