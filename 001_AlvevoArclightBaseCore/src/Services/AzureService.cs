@@ -426,9 +426,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                 _client.CurrentUser = null;
                 _fastPreferencesService.Remove(UserKey);
 
-                // Purging needs the local store to be initialized. If it was never initialized in
-                // this process, the exception is caught, sign-out returns false, and the session
-                // credentials are left set.
+                // Purging needs the local store to be initialized, so it is initialized here if
+                // this process has not done so yet.
+                await InitializeLocalDatabaseAsync();
                 await _client.GetSyncTable<Supplier>().PurgeAsync();
                 await _client.GetSyncTable<User>().PurgeAsync();
                 await _client.GetSyncTable<WcUser>().PurgeAsync();
