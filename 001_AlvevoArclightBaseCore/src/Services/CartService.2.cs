@@ -265,7 +265,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             var unavailableItems = new List<string>();
             string documentType = GetCartDocumentType(cartName);
             var unavailablePriceApprovalItems = new List<string>();
-            bool isTradeAgreementValidationEnabled = _tradeAgreement.IsTradeAgreementValidationEnabled(cartName);
+            bool isTradeAgreementValidationEnabled = _tradeAgreement.IsTradeAgreementValidationEnabled(documentType);
             int itemIndex = 0;
             foreach (var lineItem in order.LineItems)
             {
@@ -392,7 +392,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                                             if (!childItem.IsCompositeChild)
                                             {
                                                 // Retain the price allow uses manually set on the line item when copying / editing the price
-                                                if (!shouldCopyAll || !shouldCopyPrices)
+                                                if (!shouldCopyAll && !shouldCopyPrices)
                                                 {
                                                     decimal compositeComponentDiscountPercentage = compositeComponents[compositeComponentIndex].DiscountPercentage ?? 0;
                                                     childItem.ProductRegularPrice = compositeComponents[compositeComponentIndex].FixedPrice ?? _productIntegrity.GetBasePrice(childProduct, childProduct.AllowedVariation.Id);
