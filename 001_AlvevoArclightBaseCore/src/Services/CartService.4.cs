@@ -498,11 +498,10 @@ namespace Alvevo.Arclight.Base.Core.Services
                     switch (item)
                     {
                         case DocumentTransferCartLineItem transferItem:
-                            foreach (var childItem in result)
+                            foreach (var childItem in result.Skip(result.IndexOf(lineItem) + 1))
                             {
-                                // This walks the whole result, so every non-parent line added so
-                                // far, not only this parent's children, gets this parent's
-                                // transfer link.
+                                // Only the lines after this parent, which are its children, get
+                                // this parent's transfer link.
                                 if (!childItem.IsParent)
                                 {
                                     childItem.TransferredFrom = new WcTransferredFrom
