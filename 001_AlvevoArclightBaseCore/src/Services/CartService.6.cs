@@ -238,7 +238,8 @@ namespace Alvevo.Arclight.Base.Core.Services
                 var roundingTotal = MathUtil.RoundToFiveCents(total);
                 // Only a rounding line that already carries an Id is reused. Its Id goes on the
                 // new line so the existing server-side line is updated rather than duplicated.
-                var existingRounding = cartFeeLines.FirstOrDefault(i => i.Title == "Rounding Adjustment" && i.Id.HasValue);
+                var existingRounding = cartFeeLines?.FirstOrDefault(i => i.Title == "Rounding Adjustment" && i.Id.HasValue);
+                feeLines ??= new List<WpFeeLine>();
 
                 if (roundingTotal - total != 0)
                 {
