@@ -45,7 +45,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                     compositeComponentItems.AddRange(new List<CompositeComponentItemViewModel>(catalogCountOrderItem.FreeCompositeComponentItems));
                 }
 
-                var iLineItemViewModel = this as ILineItemViewModel;
+                var iLineItemViewModel = catalogCountOrderItem as ILineItemViewModel;
                 return _productManagerService.ToCompositeCartItem(_tax, iLineItemViewModel, catalogCountOrderItem.SelectedUser, compositeComponentItems, false, catalogCountOrderItem.StockCountQuantity, catalogCountOrderItem.StockCountSelectedVisibleAttributeOption, catalogCountOrderItem.Discounts);
             }
             else
