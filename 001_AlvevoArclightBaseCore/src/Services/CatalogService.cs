@@ -47,9 +47,14 @@ namespace Alvevo.Arclight.Base.Core.Services
             var productCategoryIds = product.CategoryIds;
 
             // The product is removed from every category it lists. A category with no cached entry
-            // gets an empty list written for it.
+            // is skipped.
             foreach (var categoryId in productCategoryIds)
             {
+                if (!CategoryRawProductsCache.ContainsKey(categoryId))
+                {
+                    continue;
+                }
+
                 var existingItems = GetCategoryRawProductsFromCache(categoryId);
                 var productToBeRemoved = existingItems.FirstOrDefault(x => x.Id == product.Id);
 
@@ -68,11 +73,16 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var categoryId in productCategoryIds)
             {
+                if (!CategoryRawProductsCache.ContainsKey(categoryId))
+                {
+                    continue;
+                }
+
                 var existingItems = GetCategoryRawProductsFromCache(categoryId);
                 var productToBeReplaced = existingItems.FirstOrDefault(x => x.Id == product.Id);
 
                 // Only products already in the cache are replaced; new ones are not added. As with
-                // deletion, a missing category is stored as an empty list.
+                // deletion, a missing category is skipped.
                 if (productToBeReplaced != null)
                 {
                     var replaceIndex = existingItems.IndexOf(productToBeReplaced);
