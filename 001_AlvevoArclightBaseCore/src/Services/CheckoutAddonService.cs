@@ -684,12 +684,17 @@ namespace Alvevo.Arclight.Base.Core.Services
                 return;
             }
 
+            order.Attachments ??= new List<WpAttachment>();
+
             foreach (var existingAddon in addons)
             {
                 if (HasPhotosToUpload(existingAddon))
                 {
                     var epodAttachments = await UploadCheckoutAddonPhotosAsync(supplier, existingAddon);
-                    (order.Attachments as List<WpAttachment>)!.AddRange(epodAttachments);
+                    foreach (var epodAttachment in epodAttachments)
+                    {
+                        order.Attachments.Add(epodAttachment);
+                    }
                 }
             }
 
