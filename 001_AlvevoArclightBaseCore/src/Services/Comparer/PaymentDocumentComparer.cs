@@ -12,17 +12,17 @@ namespace Alvevo.Arclight.Base.Core.Services.Comparer
     {
         public int Compare(DocumentItemViewModel paymentDoc1, DocumentItemViewModel paymentDoc2)
         {
-            // Returns 1 when both are proforma, so swapping the arguments gives the same sign.
+            // Returns 0 when both are proforma, so swapping the arguments gives the opposite sign.
             if (paymentDoc1.IsProformaInvoice)
             {
-                if (paymentDoc2.IsOverdue)
+                if (paymentDoc2.IsOverdue && !paymentDoc2.IsProformaInvoice)
                 {
                     return 1;
                 }
 
                 if (paymentDoc2.IsProformaInvoice)
                 {
-                    return 1;
+                    return 0;
                 }
                 return -1;
             }
