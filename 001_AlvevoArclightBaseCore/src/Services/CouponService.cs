@@ -97,7 +97,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             // Checks run in order, so the first failure decides the message. An empty string means
             // the coupon may be applied.
-            var appliedCoupons = appliedCouponVms.Select(c => c.Coupon).ToList();
+            var appliedCoupons = appliedCouponVms?.Select(c => c.Coupon).ToList() ?? new List<WpCoupon>();
 
             if (DoesCouponExistInCouponList(appliedCoupons, coupon.Code))
                 return AppResource.CouponIsAppliedAlready;
@@ -114,29 +114,29 @@ namespace Alvevo.Arclight.Base.Core.Services
         public bool CouponIsValidBasedOnAccountIdAndTier(WpCoupon coupon, WpUser customer)
         {
             // The early return covers only the case where both lists are null. If just one of them
-            // is null, the lookups below throw.
+            // is null, it is treated as empty below.
             if (coupon.Tiers == null && coupon.AccountIds == null)
                 return true;
 
-            bool isCustomerExistInAllowedAccountIds = coupon.AccountIds
+            bool isCustomerExistInAllowedAccountIds = coupon.AccountIds != null && coupon.AccountIds
                 .ToList()
                 .Exists(id => id == customer.Id);
 
-            bool isCustomerInListOfAllowedTiers = coupon.Tiers
+            bool isCustomerInListOfAllowedTiers = coupon.Tiers != null && coupon.Tiers
                 .ToList()
                 .Select(tier => tier.Name)
                 .Intersect(customer.PriceTags)
                 .Count() > 0;
 
-            if (coupon.AccountIds.Count() == 0 &&
-                coupon.Tiers.Count() == 0)
+            if ((coupon.AccountIds == null || coupon.AccountIds.Count() == 0) &&
+                (coupon.Tiers == null || coupon.Tiers.Count() == 0))
             {
                 return true;
             }
 
             // Account rules are looked at first. A listed account is accepted or rejected at once;
             // an unlisted account falls through to the tier rules.
-            if (coupon.AccountIds.Count() > 0)
+            if (coupon.AccountIds != null && coupon.AccountIds.Count() > 0)
             {
                 if (coupon.IsAccountsExcluded && isCustomerExistInAllowedAccountIds)
                 {
@@ -148,7 +148,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 }
             }
 
-            if (coupon.Tiers.Count() > 0)
+            if (coupon.Tiers != null && coupon.Tiers.Count() > 0)
             {
                 if (coupon.IsTiersExcluded && isCustomerInListOfAllowedTiers)
                 {
@@ -160,9 +160,10 @@ namespace Alvevo.Arclight.Base.Core.Services
                 }
             }
 
-            // Reached when the customer matched no rule that applies. Under an exclusion-only rule
-            // this also rejects customers who are not excluded.
-            return false;
+            // Reached when the customer matched no rule that applies. Customers who are not
+            // excluded are accepted unless an inclusion rule exists that they did not match.
+            return (coupon.AccountIds == null || coupon.AccountIds.Count() == 0 || coupon.IsAccountsExcluded) &&
+                   (coupon.Tiers == null || coupon.Tiers.Count() == 0 || coupon.IsTiersExcluded);
         }
 
         public WpCouponLineItem ToCouponLineItem(CouponItemViewModel couponIVm)
