@@ -39,7 +39,14 @@ namespace Alvevo.Arclight.Base.Core.Services
         public ImageSource GetQrImageSource(EpodQrCodeData epodQrCodeData)
         {
             var qrCodeStream = GetQrCodeForEpod(epodQrCodeData);
-            ImageSource imageSource = ImageSource.FromStream(() => qrCodeStream);
+            byte[] qrCodeBytes;
+            using (var memoryStream = new MemoryStream())
+            {
+                qrCodeStream.CopyTo(memoryStream);
+                qrCodeBytes = memoryStream.ToArray();
+            }
+            qrCodeStream.Dispose();
+            ImageSource imageSource = ImageSource.FromStream(() => new MemoryStream(qrCodeBytes));
             return imageSource;
         }
 

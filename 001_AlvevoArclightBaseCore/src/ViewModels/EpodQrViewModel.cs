@@ -53,11 +53,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void SetQrCodeValue(object state)
         {
             var qrCodeData = GetEpodQrCodeData();
-            var qrCodeStream = _epod.GetQrCodeForEpod(qrCodeData);
-
-            // The factory hands back the same stream on each call, so the image source can be read
-            // only once.
-            QrCodeImage = ImageSource.FromStream(() => qrCodeStream);
+            QrCodeImage = _epod.GetQrImageSource(qrCodeData);
         }
 
         private EpodQrCodeData GetEpodQrCodeData()
