@@ -48,10 +48,6 @@ namespace Alvevo.Arclight.Base.Core.Services
             _preferences.Clear(sharedName);
         }
 
-        /// <summary>
-        /// A default value read through Get is cached, so ContainsKey returns true afterwards even
-        /// if the store never held the key.
-        /// </summary>
         public bool ContainsKey(string key)
         {
             if (Memory.ContainsKey(key))
@@ -82,9 +78,11 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            // The default value is cached too, so a later Get with a different default still
-            // returns the first one.
-            Memory[key] = value;
+            // Only a value held in the store is cached; a default value is not.
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -97,7 +95,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -109,7 +110,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -121,7 +125,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -133,7 +140,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -145,7 +155,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -157,7 +170,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -169,7 +185,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -184,7 +203,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -196,7 +218,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -208,7 +233,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -220,7 +248,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -232,7 +263,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -244,7 +278,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
@@ -260,7 +297,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.GetObject(key, defaultValue);
-            Memory[key] = value;
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
             return value;
         }
 
@@ -272,7 +312,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.GetObject(key, defaultValue, sharedName);
-            UpdateSharedNameMemoryValue(key, value, sharedName);
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
             return value;
         }
 
