@@ -296,8 +296,8 @@ namespace Alvevo.Arclight.Base.Core.Services
                         // fees its shipping class. Items with no matching class, or with no
                         // selected variation, add nothing.
                         var feeZoneCostsClass = feeLinesType == FeeLinesType.Insurance
-                                    ? feeMethod.Costs.Classes?.FirstOrDefault(x => x.ClassId == selectedVariation.InsuranceClassId)
-                                    : feeMethod.Costs.Classes?.FirstOrDefault(x => x.ClassId == selectedVariation.ShippingClassId);
+                                    ? feeMethod.Costs?.Classes?.FirstOrDefault(x => x.ClassId == selectedVariation.InsuranceClassId)
+                                    : feeMethod.Costs?.Classes?.FirstOrDefault(x => x.ClassId == selectedVariation.ShippingClassId);
 
                         if (feeZoneCostsClass != null && !string.IsNullOrWhiteSpace(feeZoneCostsClass.CostFormula))
                         {
@@ -441,10 +441,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         bool ZoneIsCorrect(WpSmFeeZone zone, WpAddress address)
         {
-            // Only the first country location is checked, so a zone with several countries matches
-            // only its first.
-            var location = zone.Locations.FirstOrDefault(l => l.Type == "country");
-            var checkCountry = location != null && IsInCountry(location, address);
+            // Every country location is checked, so a zone with several countries matches any of
+            // them.
+            var checkCountry = zone.Locations.Where(l => l.Type == "country").Any(c => IsInCountry(c, address));
             var checkPostcode = zone.Locations.Where(l => l.Type == "postcode").Any(p => IsInPostcode(p, address));
             var checkState = zone.Locations.Where(l => l.Type == "state").Any(s => IsInState(s, address));
 
