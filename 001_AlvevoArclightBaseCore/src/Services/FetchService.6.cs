@@ -265,7 +265,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 return await endpoint.GetNativeInsightsTopCustomers(userId, dateTime.Month, dateTime.Year, subdomain, consumerKey, consumerSecret);
             });
 
-            var topCustomers = topCustomersContainer.Items.ToList();
+            var topCustomers = topCustomersContainer == null ? new List<NativeInsightsTopCustomerProductItem>() : topCustomersContainer.Items.ToList();
 
             return topCustomers;
         }
@@ -284,7 +284,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 return await endpoint.GetNativeInsightsTopProducts(userId, dateTime.Month, dateTime.Year, subdomain, consumerKey, consumerSecret);
             });
 
-            var topProducts = topProductsContainer.Items.ToList();
+            var topProducts = topProductsContainer == null ? new List<NativeInsightsTopCustomerProductItem>() : topProductsContainer.Items.ToList();
 
             return topProducts;
         }
@@ -344,10 +344,10 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             try
             {
-                // Starts at 1 so the first request always goes out; each response then replaces it
+                // Starts at pageNumber so the first request always goes out; each response then replaces it
                 // with the page total from the header, so with pageNumber 1 and a header of 3,
                 // pages 1, 2 and 3 are fetched and merged in that order.
-                var totalPages = 1;
+                var totalPages = pageNumber;
                 var allPosts = new List<WpPost>();
                 var endpoint = _restConnectivity.GetRestServiceV2<IWpRestApiPostsV2>(supplier);
 
@@ -387,9 +387,9 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             try
             {
-                // Same paging as the category overload: begins at 1 so at least one request is
+                // Same paging as the category overload: begins at pageNumber so at least one request is
                 // made, then follows the header total.
-                var totalPages = 1;
+                var totalPages = pageNumber;
                 var allPosts = new List<WpPost>();
                 var endpoint = _restConnectivity.GetRestServiceV2<IWpRestApiPostsV2>(supplier);
 
