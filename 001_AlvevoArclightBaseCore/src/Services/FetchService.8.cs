@@ -64,11 +64,13 @@ namespace Alvevo.Arclight.Base.Core.Services
                 var restServiceEndpointAlvevo = _restConnectivity.GetRestServiceFromRootUrl<IWpRestApiCouponsV1>(supplier);
 
                 var consumerCoupons = await CallWpEndpointAsync(async () => await restServiceEndpointAlvevo.GetRedeemedCoupons(ConstantValues.PageSizeForRedeeemedCoupons));
-                // This loop runs before the null check below, so a null result from the endpoint
-                // call would throw here rather than becoming an empty list.
-                foreach (var consumerCoupon in consumerCoupons)
+                // A null result from the endpoint call is skipped, leaving the list empty.
+                if (consumerCoupons != null)
                 {
-                    coupons.Add(wpConverter.ConvertTo(consumerCoupon.Coupon));
+                    foreach (var consumerCoupon in consumerCoupons)
+                    {
+                        coupons.Add(wpConverter.ConvertTo(consumerCoupon.Coupon));
+                    }
                 }
             }
             else
