@@ -68,8 +68,12 @@ namespace Alvevo.Arclight.Base.Core.Services
             if (groups != null)
             {
                 // Takes the first view whose code is in the group. If none matches, documentView
-                // is null and the next line throws.
+                // is null and no filters are returned.
                 var documentView = wpCloudDocumentViewConfiguration.GetDocumentViews(_appConfiguration).FirstOrDefault(i => groups.DocumentViewCodes.Contains(i.Code));
+                if (documentView == null)
+                {
+                    return null;
+                }
 
                 var filters = documentView.Filters;
                 var docStatuses = documentView.Statuses;
