@@ -391,12 +391,12 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
                 foreach (var document in documentGroup.Documents)
                 {
                     document.BoFilters = this.CreateFilters(document, viewModel);
-                    // For the activity tab, the first filter in sequence order is expected to be a
-                    // DateRangeFilter. Its span is set to 120 days instead of the filter's own
+                    // For the activity tab, the first DateRangeFilter in sequence order, if any,
+                    // has its span set to 120 days instead of the filter's own
                     // default.
-                    if (isActivityTab && !document.BoFilters.IsNullOrEmpty())
+                    if (isActivityTab && !document.BoFilters.IsNullOrEmpty() && document.BoFilters.OfType<DateRangeFilter>().FirstOrDefault() is DateRangeFilter activityDateRangeFilter)
                     {
-                        (document.BoFilters.FirstOrDefault() as DateRangeFilter).DaysBetweenStartDateAndEndDate = DefaultActivityTabDaysBetweenStartDateAndEndDate;
+                        activityDateRangeFilter.DaysBetweenStartDateAndEndDate = DefaultActivityTabDaysBetweenStartDateAndEndDate;
                     }
                 }
             }
