@@ -115,7 +115,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                 product,
                 shouldDisplayPriceInclusiveOfTax,
                 taxRate,
-                quantity);
+                quantity,
+                returnUnitPrice,
+                isZeroQuantityAllowed);
         }
 
         /// <summary>
@@ -380,6 +382,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 // remove coupon discount
                 filteredDiscounts = discounts?.Where(i => i.Value > decimal.Zero && !(i is CouponDiscount)).ToList() ?? new List<Discount>();
+            }
+            else
+            {
+                filteredDiscounts = discounts?.Where(i => i.Value > decimal.Zero).ToList() ?? new List<Discount>();
             }
 
             if (filteredDiscounts.IsNullOrEmpty())
