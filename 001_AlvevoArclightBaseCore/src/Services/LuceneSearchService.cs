@@ -732,7 +732,10 @@ namespace Alvevo.Arclight.Base.Core.Services
             var replacement = StartTag + highlighted + EndTag;
 
             //doc - https://stackoverflow.com/questions/5576182/using-c-sharp-how-should-i-best-find-text-in-another-string-and-highlight-it-in
-            oldText = oldText.Replace(highlighted, replacement, StringComparison.OrdinalIgnoreCase);
+            // Markup is matched first and kept as it is, so only text outside tags is wrapped.
+            var pattern = "(<[^>]*>)|" + Regex.Escape(highlighted);
+            oldText = Regex.Replace(oldText, pattern, m => m.Groups[1].Success ? m.Value : replacement,
+                RegexOptions.IgnoreCase);
             return oldText;
         }
 
