@@ -977,7 +977,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             {
                 // Reward points are only computed in confirmation mode when price and rewards are
                 // available; negative results are clamped to zero.
-                rewardPoints = product.IsBundle
+                rewardPoints = product?.IsBundle == true
                     ? _reward.GetRewardPointsForBundle(product, lineItem.UnitPrice)
                     : _reward.GetRewardPoints(selectedVariation, lineItem.UnitPrice);
                 rewardPoints = rewardPoints < decimal.Zero ? decimal.Zero : rewardPoints;
