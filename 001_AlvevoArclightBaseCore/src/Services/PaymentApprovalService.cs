@@ -58,18 +58,17 @@ namespace Alvevo.Arclight.Base.Core.Services
                     {
                         if (invoiceDetail != null)
                         {
-                            // Rows are matched by Order.InvoiceId, but the amount below is looked
-                            // up by DocumentNumber.
+                            // Rows are matched by DocumentNumber, and the amount below is looked
+                            // up by the same number.
                             var invoiceList = paymentRelatedInvoices.Where(i =>
-                                invoiceDetail.KnockedOffInvoiceIds.Contains(i.Order.InvoiceId)).ToList();
+                                invoiceDetail.KnockedOffInvoiceIds.Contains(i.DocumentNumber)).ToList();
                             if (invoiceList.Any())
                             {
                                 foreach (var i in invoiceList)
                                 {
                                     // KnockedOffInvoiceIds and KnockedOffInvoiceAmounts are read
                                     // as parallel lists, where the amount sits at the same
-                                    // position as its id. If IndexOf returns -1, the indexer
-                                    // throws.
+                                    // position as its id.
                                     var paymentAmountIndex =
                                         invoiceDetail.KnockedOffInvoiceIds.IndexOf(i.DocumentNumber);
 
