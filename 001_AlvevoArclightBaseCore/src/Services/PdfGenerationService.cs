@@ -188,12 +188,12 @@ namespace Alvevo.Arclight.Base.Core.Services
                         dt.Columns.Add(OrderPdfColumnUnitPrice);
                         break;
                     case WpCloudOrdering.OrderPdfLineItemFormatSetting.UnitPriceBeforeDiscount:
-                        // Both price variants reuse the "Unit Price" name. Enabling more than one
-                        // of them adds a duplicate column name, which DataTable rejects.
-                        dt.Columns.Add(OrderPdfColumnUnitPrice);
+                        // Each price variant has its own column name, so it can be enabled
+                        // together with the "Unit Price" column.
+                        dt.Columns.Add(OrderPdfColumnOriginalPrice);
                         break;
                     case WpCloudOrdering.OrderPdfLineItemFormatSetting.UnitPriceAfterDiscount:
-                        dt.Columns.Add(OrderPdfColumnUnitPrice);
+                        dt.Columns.Add(OrderPdfColumnDiscountedPrice);
                         break;
                     case WpCloudOrdering.OrderPdfLineItemFormatSetting.Tax:
                         dt.Columns.Add(OrderPdfColumnTax);
