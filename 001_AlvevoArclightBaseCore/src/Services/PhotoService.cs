@@ -21,12 +21,12 @@ public class PhotoService : IPhotoService
     {
         var origin = GetEncodedOrientation(filePath);
         var rotationDegree = GetRotationDegree(origin);
-        var bitmap = SKBitmap.Decode(filePath);
-        var resizeBitmap = ResizeImage(bitmap);
+        using var bitmap = SKBitmap.Decode(filePath);
+        using var resizeBitmap = ResizeImage(bitmap);
         // The orientation degree is negated because RotateImage turns by the given angle and the
         // EXIF value gives the turn in the opposite direction.
-        var rotatedBitmap = RotateImage(resizeBitmap, -rotationDegree);
-        var image = WatermarkImage(rotatedBitmap, waterMarkStrings);
+        using var rotatedBitmap = RotateImage(resizeBitmap, -rotationDegree);
+        using var image = WatermarkImage(rotatedBitmap, waterMarkStrings);
 
         CompressAndSaveImageToStorage(image, filePath);
     }
@@ -38,10 +38,10 @@ public class PhotoService : IPhotoService
     public void CompressImageAndWatermarkInStorage(string filePath, double rotationDegree, string[] waterMarkStrings)
     {
         var rotationDegreeInt = (int)rotationDegree;
-        var bitmap = SKBitmap.Decode(filePath);
-        var resizeBitmap = ResizeImage(bitmap);
-        var rotatedBitmap = RotateImage(resizeBitmap, rotationDegreeInt);
-        var image = WatermarkImage(rotatedBitmap, waterMarkStrings);
+        using var bitmap = SKBitmap.Decode(filePath);
+        using var resizeBitmap = ResizeImage(bitmap);
+        using var rotatedBitmap = RotateImage(resizeBitmap, rotationDegreeInt);
+        using var image = WatermarkImage(rotatedBitmap, waterMarkStrings);
 
         CompressAndSaveImageToStorage(image, filePath);
     }
@@ -50,9 +50,9 @@ public class PhotoService : IPhotoService
     {
         var origin = GetEncodedOrientation(filePath);
         var rotationDegree = GetRotationDegree(origin);
-        var bitmap = SKBitmap.Decode(filePath);
-        var resizeBitmap = ResizeImage(bitmap);
-        var rotatedBitmap = RotateImage(resizeBitmap, -rotationDegree);
+        using var bitmap = SKBitmap.Decode(filePath);
+        using var resizeBitmap = ResizeImage(bitmap);
+        using var rotatedBitmap = RotateImage(resizeBitmap, -rotationDegree);
 
         CompressAndSaveImageToStorage(rotatedBitmap, filePath);
     }
@@ -60,9 +60,9 @@ public class PhotoService : IPhotoService
     public void CompressImageInStorage(string filePath, double rotationDegree)
     {
         var rotationDegreeInt = (int)rotationDegree;
-        var bitmap = SKBitmap.Decode(filePath);
-        var resizeBitmap = ResizeImage(bitmap);
-        var rotatedBitmap = RotateImage(resizeBitmap, rotationDegreeInt);
+        using var bitmap = SKBitmap.Decode(filePath);
+        using var resizeBitmap = ResizeImage(bitmap);
+        using var rotatedBitmap = RotateImage(resizeBitmap, rotationDegreeInt);
 
         CompressAndSaveImageToStorage(rotatedBitmap, filePath);
     }
