@@ -196,9 +196,9 @@ public class PriceService : IPriceService
             return;
         }
 
-        // The replacement list is local to this method, so a null or empty input list never gets
+        // The replacement list is local to this method, so a null input list never gets
         // the discount back to the caller.
-        if (discount.IsNullOrEmpty())
+        if (discount == null)
         {
             discount = new List<Discount>();
         }
