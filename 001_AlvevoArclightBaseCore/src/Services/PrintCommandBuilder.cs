@@ -52,8 +52,8 @@ public class PrintCommandBuilder
         else
         {
             // The encoding is done before splitting, so chunk widths count GBK bytes: each Chinese
-            // character uses two columns, which matches the printer's cell width. A chunk boundary
-            // can fall inside a character.
+            // character uses two columns, which matches the printer's cell width. Chunk boundaries
+            // fall between characters.
             foreach (var item in GetSimplifiedChineseFriendlyEncodedText(text).SafeSplit("\n"))
             {
                 if (widthOption is null)
@@ -62,7 +62,7 @@ public class PrintCommandBuilder
                 }
                 else
                 {
-                    foreach (var line in item.SplitToChunks((int)widthOption.Value))
+                    foreach (var line in SplitGbkToChunks(item, (int)widthOption.Value))
                     {
                         _commandBytes.Add(Emitter.PrintLine(line));
                     }
@@ -70,6 +70,28 @@ public class PrintCommandBuilder
             }
         }
         return this;
+    }
+
+    private static IEnumerable<string> SplitGbkToChunks(string text, int width)
+    {
+        var chunks = new List<string>();
+        var start = 0;
+        var i = 0;
+        while (i < text.Length)
+        {
+            var size = text[i] >= 0x81 && text[i] <= 0xFE && i + 1 < text.Length ? 2 : 1;
+            if (i + size - start > width && i > start)
+            {
+                chunks.Add(text.Substring(start, i - start));
+                start = i;
+            }
+            i += size;
+        }
+        if (start < text.Length)
+        {
+            chunks.Add(text.Substring(start));
+        }
+        return chunks;
     }
 
     /// <summary>
