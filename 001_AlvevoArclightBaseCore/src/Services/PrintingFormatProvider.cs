@@ -153,7 +153,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 					.PrintLine("Billing Address:")
 					.SetStyles(ESCPOS_NET.Emitters.PrintStyle.None)
 					.PrintLine(billingAddressString)
-					.PrintLine($"Contact: {order.BillingAddress.Phone}")
+					.PrintLine($"Contact: {order.BillingAddress?.Phone}")
 					.PrintLine();
 			}
 
@@ -166,7 +166,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 					.PrintLine("Delivery Address:")
 					.SetStyles(ESCPOS_NET.Emitters.PrintStyle.None)
 					.PrintLine(deliveryAddressString)
-					.PrintLine($"Contact: {order.ShippingAddress.Phone}")
+					.PrintLine($"Contact: {order.ShippingAddress?.Phone}")
 					.PrintLine();
 			}
 
@@ -765,7 +765,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
 			var matchingLayouts = layouts
 				.Where(l => l.SectionType == sectionType &&
-					l.OrderStatusSlugs.Contains(orderStatusSlug) &&
+					l.OrderStatusSlugs?.Contains(orderStatusSlug) == true &&
 					!l.Departments.IsNullOrEmpty() &&
 					l.Departments.Any(d => d.Equals(userDepartment))
 				);
@@ -774,7 +774,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
 			matchingLayouts = layouts
 				.Where(l => l.SectionType == sectionType &&
-					l.OrderStatusSlugs.Contains(orderStatusSlug) &&
+					l.OrderStatusSlugs?.Contains(orderStatusSlug) == true &&
 					l.Departments.IsNullOrEmpty()
 				);
 			if (!matchingLayouts.IsNullOrEmpty())
