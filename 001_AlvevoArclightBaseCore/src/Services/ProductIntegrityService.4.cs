@@ -366,7 +366,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             // Quantities from every selected line are added together, not counted per distinct
             // product.
             var totalSelectedQuantities = selectedProducts?.Sum(i => i.Quantity) ?? 0;
-            var isQtyValid = false;
+            var isQtyValid = true;
 
             var qtyText = string.Empty;
             if (hasMin && hasMax)
