@@ -68,15 +68,14 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
         }
         /// <summary>
-        /// The pattern is built from the current culture's decimal separator, so the discount text
-        /// follows the device culture.
+        /// The "." in the pattern is the format's decimal placeholder, which is rendered with the
+        /// current culture's decimal separator, so the discount text follows the device culture.
         /// </summary>
         string DefaultNumberFormat
         {
             get
             {
-                var numberDecimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                return $"#{numberDecimalSeparator}##";
+                return "#.##";
             }
         }
 
