@@ -113,7 +113,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 // matches only a null selection.
                 if (!string.IsNullOrEmpty(attributeOptionName))
                 {
-                    return product.Variations?.FirstOrDefault(v => v.Attributes.Any(a => a.Name.Equals(attributeOptionName, StringComparison.OrdinalIgnoreCase) && (a.Option == null && selectedAttributeOption == null || a.Option.Equals(selectedAttributeOption, StringComparison.OrdinalIgnoreCase))));
+                    return product.Variations?.FirstOrDefault(v => v.Attributes.Any(a => a.Name.Equals(attributeOptionName, StringComparison.OrdinalIgnoreCase) && (a.Option == null && selectedAttributeOption == null || a.Option != null && a.Option.Equals(selectedAttributeOption, StringComparison.OrdinalIgnoreCase))));
                 }
 
                 // With no attribute name, the default is the cheapest variation by EffectivePrice.
