@@ -402,7 +402,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
         /// <summary>
         /// The history is rebuilt from a deep copy without entries for this code. If nothing would
-        /// remain, the product keeps its original history unchanged. Entries with an empty code are
+        /// remain, the product is left with an empty history. Entries with an empty code are
         /// never removed.
         /// </summary>
         public void RemoveProductCouponPriceHistory(WpProduct product, CouponItemViewModel couponItemViewModel)
@@ -430,7 +430,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
                 newProductPriceHistory.Add(priceHistoryItem);
             }
 
-            if (!newProductPriceHistory.IsNullOrEmpty())
+            if (!newProductPriceHistory.IsNullOrEmpty() || newProductPriceHistory.Count < productPriceHistory.Count)
             {
                 product.ProductPriceHistory = newProductPriceHistory;
 
@@ -466,8 +466,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
         /// <summary>
         /// Coupon amounts are treated as percentages, which matches the recalculation. A discount
-        /// is added only when no existing coupon discount has a code contained in this coupon's
-        /// code, so the match is by substring, not equality.
+        /// is added only when no existing coupon discount has this coupon's code.
         /// </summary>
         public void UpsertCouponDiscount(ILineItemViewModel lineItemViewModel, CouponDiscountPriceHistoryModel couponDiscountPriceHistory)
         {
@@ -487,7 +486,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
             var existingDiscount = lineItemViewModel.Discounts.FirstOrDefault(i => (i is CouponDiscount couponDiscountItem && !string.IsNullOrEmpty(couponDiscountItem.Coupon.CouponCode)) &&
                                                                                    (!string.IsNullOrEmpty(couponDiscountPriceHistory?.CouponItemViewModel?.Coupon?.Code ?? string.Empty)) &&
-                                                                                     (couponDiscountPriceHistory?.CouponItemViewModel?.Coupon?.Code ?? string.Empty).Contains(couponDiscountItem.Coupon.CouponCode));
+                                                                                     (couponDiscountPriceHistory?.CouponItemViewModel?.Coupon?.Code ?? string.Empty).Equals(couponDiscountItem.Coupon.CouponCode));
 
             if (existingDiscount == null)
             {
@@ -538,9 +537,8 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
         }
 
         /// <summary>
-        /// Removes coupon discounts whose code contains the given code, so a short code can also
-        /// remove longer ones that include it. The result is written as a new list built from a
-        /// deep copy of the original discounts.
+        /// Removes coupon discounts whose code equals the given code. The result is written as a
+        /// new list built from a deep copy of the original discounts.
         /// </summary>
         public void RemoveCouponDiscount(ILineItemViewModel lineItemViewModel, CouponItemViewModel couponItemViewModel)
         {
@@ -562,7 +560,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
             {
                 if (discount is CouponDiscount couponDiscount)
                 {
-                    if (!string.IsNullOrEmpty(couponDiscount.Coupon.CouponCode) && !string.IsNullOrEmpty(couponCode) && couponDiscount.Coupon.CouponCode.Contains(couponCode))
+                    if (!string.IsNullOrEmpty(couponDiscount.Coupon.CouponCode) && !string.IsNullOrEmpty(couponCode) && couponDiscount.Coupon.CouponCode.Equals(couponCode))
                     {
                         continue;
                     }
@@ -616,10 +614,9 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
                 var prevCoupon = coupons[i - 1];
                 var prevDiscountedProductPrice = prevCoupon.ProductPriceAfterCouponDiscount;
-                // The tax-inclusive value copied forward is the previous coupon's price before
-                // discount. Every coupon in the chain therefore carries the first coupon's
-                // tax-inclusive starting price.
-                var prevTaxInclusiveDiscountedProductPrice = prevCoupon.ProductTaxInclusivePriceBeforeCouponDiscount;
+                // The tax-inclusive value carried forward is the previous coupon's tax-inclusive
+                // price after its discount.
+                var prevTaxInclusiveDiscountedProductPrice = prevCoupon.ProductTaxInclusivePriceBeforeCouponDiscount * (1 - (prevCoupon.CouponItemViewModel.Coupon.Amount / 100));
 
                 coupons[i].CouponSequence = i;
                 coupons[i].ProductTaxInclusivePriceBeforeCouponDiscount = prevTaxInclusiveDiscountedProductPrice;
@@ -668,7 +665,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
                 var prevCoupon = coupons[i - 1];
                 var prevDiscountedProductPrice = prevCoupon.ProductPriceAfterCouponDiscount;
-                var prevTaxInclusiveDiscountedProductPrice = prevCoupon.ProductTaxInclusivePriceBeforeCouponDiscount;
+                var prevTaxInclusiveDiscountedProductPrice = prevCoupon.ProductTaxInclusivePriceBeforeCouponDiscount * (1 - (prevCoupon.CouponItemViewModel.Coupon.Amount / 100));
 
                 coupons[i].CouponSequence = i;
                 coupons[i].ProductTaxInclusivePriceBeforeCouponDiscount = prevTaxInclusiveDiscountedProductPrice;
@@ -702,7 +699,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
         /// <summary>
         /// Only cart items are searched. Any other line item yields null. Codes match when the
-        /// stored code contains the requested one.
+        /// stored code equals the requested one.
         /// </summary>
         public CouponDiscount GetCouponDiscount(ILineItemViewModel lineItemViewModel, string couponCode)
         {
@@ -719,7 +716,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
                 {
                     if (discount is CouponDiscount couponDiscount)
                     {
-                        if (couponDiscount?.Coupon != null && !string.IsNullOrEmpty(couponDiscount.Coupon.CouponCode) && !string.IsNullOrEmpty(couponCode) && couponDiscount.Coupon.CouponCode.Contains(couponCode))
+                        if (couponDiscount?.Coupon != null && !string.IsNullOrEmpty(couponDiscount.Coupon.CouponCode) && !string.IsNullOrEmpty(couponCode) && couponDiscount.Coupon.CouponCode.Equals(couponCode))
                         {
                             return couponDiscount;
                         }
@@ -759,7 +756,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
 
         /// <summary>
         /// Returns the non-excluded coupon with the highest sequence, or null if there is none. A
-        /// coupon is excluded when an excluded code contains its code. If several share the top
+        /// coupon is excluded when an excluded code equals its code. If several share the top
         /// sequence, the first in list order wins.
         /// </summary>
         public CouponDiscountPriceHistoryModel GetLatestCoupon(ILineItemViewModel lineItemViewModel, IList<CouponItemViewModel> excludedCoupons = null)
@@ -770,7 +767,7 @@ namespace Alvevo.Arclight.Base.Core.Services.ProductPriceHistory
             {
                 if (priceHistory is CouponDiscountPriceHistoryModel couponDiscountPriceHistoryModel)
                 {
-                    if (excludedCoupons.IsNullOrEmpty() || !excludedCoupons.Any(i => i.CouponCode.Contains(couponDiscountPriceHistoryModel.CouponItemViewModel.CouponCode)))
+                    if (excludedCoupons.IsNullOrEmpty() || !excludedCoupons.Any(i => i.CouponCode.Equals(couponDiscountPriceHistoryModel.CouponItemViewModel.CouponCode)))
                     {
                         couponPriceHistory.Add(priceHistory);
                     }
