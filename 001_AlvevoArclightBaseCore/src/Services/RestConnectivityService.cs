@@ -285,18 +285,14 @@ namespace Alvevo.Arclight.Base.Core.Services
                             $"todo: debug: BEFORE INVOKING SUPPLIER URL VIA HTTP CLIENT: url:[{url}], method:[{method}], requestBody:");
                         PrintingService.PrintDebugInfo(requestBody);
 
-                        // GET and POST go through the HttpClient helpers; other methods send the
-                        // prepared message. With GET and POST the message's own X-Bo-Key header is
-                        // therefore not sent.
-                        var httpResponseMessage = method == HttpMethod.Get
-                            ? httpClient.GetAsync(url)?.Result
-                            : method == HttpMethod.Post
-                                ? httpClient.PostAsync(url, httpRequestMessage.Content)?.Result
-                                : httpClient.SendAsync(httpRequestMessage)?.Result;
+                        // Every method sends the prepared message, so its own X-Bo-Key header is
+                        // always sent.
+                        var httpResponseMessage = httpClient.SendAsync(httpRequestMessage)?.Result;
 
-                        // Yields null if no response or content arrives; no status check is made,
-                        // so error bodies are returned as they are.
+                        // Yields null if no response or content arrives; an error status throws
+                        // after the body is read, so the error body is logged, not returned.
                         responseAsString = httpResponseMessage?.Content?.ReadAsStringAsync()?.Result;
+                        httpResponseMessage?.EnsureSuccessStatusCode();
 
                         PrintingService.PrintDebugInfo(
                             $"todo: debug: AFTER INVOKING SUPPLIER URL VIA HTTP CLIENT: url:[{url}], method:[{method}], requestBody:");
