@@ -127,17 +127,17 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             _dialog.ShowLoading(string.Empty);
-            // The document type is written to "MainCart" whatever _cartName is, and this happens
-            // before the branch is resolved, which reads the cart's state.
-            _cart.UpdateCartDocumentType(_orderDocumentType, "MainCart");
+            // The document type is written to the target cart, and this happens before the
+            // branch is resolved, which reads the cart's state.
+            _cart.UpdateCartDocumentType(_orderDocumentType, _cartName);
             // The branch is resolved and stored before the cart is rebuilt. The name returned here
             // is the one reported even if rebuilding fails.
             var fromBranchId = GetFromBranch(_orderDocumentType, true);
 
             try
             {
-                // A failure while rebuilding is only logged. The method still returns true, and
-                // the draft is then not deleted because that call comes after the rebuild.
+                // A failure while rebuilding is logged and the method returns false, and the
+                // draft is then not deleted because that call comes after the rebuild.
                 await PrepareCartAsync();
 
                 // The draft is deleted only after the cart has been rebuilt from it, so an aborted
@@ -147,6 +147,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             catch (Exception e)
             {
                 PrintingService.PrintDebugInfo(e);
+                return (false, fromBranchId);
             }
             finally
             {
@@ -193,10 +194,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                 //Approved Coupon WpOrders Retrieved contains no data filling up the property Coupon in WpCouponLineItem. Have to retrieve and apply to the couponLineItems in such cases.
                 await InitializeWpCoupon(_session.Supplier, order.CouponLineItems);
 
-                // Only CartItems is copied into the new result, so UnavailableItems and
-                // UnavailablePriceApprovalItems from the restore are dropped whenever coupons are
-                // present.
-                var cartItemsAndErrorMessageCloned = new CartItemsAndErrorMessage { CartItems = restoreResult.CartItems };
+                // CartItems, UnavailableItems and UnavailablePriceApprovalItems are copied into
+                // the new result.
+                var cartItemsAndErrorMessageCloned = new CartItemsAndErrorMessage { CartItems = restoreResult.CartItems, UnavailableItems = restoreResult.UnavailableItems, UnavailablePriceApprovalItems = restoreResult.UnavailablePriceApprovalItems };
                 cartItemsAndErrorMessageCloned.CartItems.ForEach(item =>
                 {
                     item.ProductUnitPrice = item.GetSubtotal(false) / item.Quantity;
@@ -313,7 +313,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         /// <summary>
         /// The branch rule depends on the cart name. "_Edit" carts use the order's branch. The main
-        /// cart for a van sales rep with a selected customer, whose location was never changed,
+        /// cart for a van sales rep restoring an order with a customer, whose location was never changed,
         /// uses the customer's branch for sales orders when that setting is off, and the rep's own
         /// branch otherwise.
         /// </summary>
@@ -346,10 +346,10 @@ namespace Alvevo.Arclight.Base.Core.Services
                 var IsFromLocationChangedOnce = _cart.GetCartIsFromLocationChangedOnce(_cartName);
 
                 // isMainCart is always true inside this block.
-                if (isMainCart && IsFromLocationChangedOnce == false && isVanSalesRep && _session.SelectedCustomer != null)
+                if (isMainCart && IsFromLocationChangedOnce == false && isVanSalesRep && _initialOrder.User != null)
                 {
                     if (_settings.CloudSettings.SettingsStock.ShouldSalesOrderFromBranchDefaultToVanBranch == false && IsSalesOrder)
-                        fromBranchId = _session.SelectedCustomer.BranchId;
+                        fromBranchId = _initialOrder.User.BranchId;
                     else
                         fromBranchId = _session.CurrentUser.BranchId;
                 }
