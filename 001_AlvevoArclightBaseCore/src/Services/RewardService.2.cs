@@ -86,6 +86,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 else
                 {
                     var variation = bundleProduct.Product.AllowedVariation;
+                    if (variation != null)
                     productPrice = 
                         _productIntegrity.GetBasePrice(bundleProduct.Product, variation.Id) 
                         * bundleProduct.MinimumQuantity.GetValueOrDefault() 

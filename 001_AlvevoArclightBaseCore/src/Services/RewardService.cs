@@ -96,6 +96,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 				{
                     var allowedVariation = bundleProduct.Product.AllowedVariation;
 
+                    if (allowedVariation != null)
                     basePrice = _productIntegrity.GetBasePrice(bundleProduct.Product, allowedVariation.Id)
                                    * bundleProduct.MinimumQuantity.Value
                                    * ((100 - (decimal)bundleProduct.DiscountPercentage.GetValueOrDefault()) / 100);
