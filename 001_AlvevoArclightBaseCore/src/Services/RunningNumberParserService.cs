@@ -298,10 +298,10 @@ namespace Alvevo.Arclight.Base.Core.Services
 			string temporaryNumberToExtract)
 		{
 			// Turns the filled template into a pattern by swapping the running-number token for a
-			// fixed-width digit group. For example, "SO-240105-[0001]" becomes
-			// "SO-240105-(\d{4})", which matches "SO-240105-0007", extracts 7 and returns 8. The
-			// rest of the template text is used as pattern text as it stands.
-			var altRegex = new Regex(regex.Replace(temporaryNumberWithNoPlaceholderExceptRunningNumber, $"(\\d{{{digits}}})"));
+			// digit group of at least the placeholder width. For example, "SO-240105-[0001]" becomes
+			// "SO-240105-(\d{4,})", which matches "SO-240105-0007", extracts 7 and returns 8. The
+			// rest of the template text is escaped so it matches only as literal text.
+			var altRegex = new Regex(Regex.Replace(Regex.Escape(temporaryNumberWithNoPlaceholderExceptRunningNumber), @"\\\[\d+]", $"(\\d{{{digits},}})"));
 			var extractedRunningNumber = IntUtil.ParseOrDefault(altRegex.Match(temporaryNumberToExtract).Groups[1].Value, -1);
 			
 			if (extractedRunningNumber >= 0)
