@@ -141,9 +141,9 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         public string GetCurrencySymbol(string currencyCode)
         {
-            // SiteMeta may fetch on a miss, and Store.Meta is dereferenced without null checks; a
-            // cached SiteMeta always has Store, but Meta may still be null.
-            var availableCurrencies = SiteMeta.Store.Meta.SupportedCurrencies;
+            // SiteMeta may fetch on a miss, and a fetched SiteMeta may lack Store or Meta, so each
+            // step is null-checked.
+            var availableCurrencies = SiteMeta?.Store?.Meta?.SupportedCurrencies;
             string currencyFormat = availableCurrencies?.FirstOrDefault(c => c.Currency == currencyCode)?.CurrencyFormat;
 
             return string.IsNullOrWhiteSpace(currencyFormat) ? currencyCode : currencyFormat;
@@ -495,9 +495,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var zone in shipping.Zones.OrderBy(z => z.ZoneOrder).ToList())
             {
-                // Sorting writes back into the zone objects; a zone whose Methods is null makes
-                // this throw.
-                zone.Methods = zone.Methods.OrderBy(m => m.Order).ToList();
+                // Sorting writes back into the zone objects; a zone whose Methods is null keeps
+                // null.
+                zone.Methods = zone.Methods?.OrderBy(m => m.Order).ToList();
                 zones.Add(zone);
             }
 
@@ -664,9 +664,9 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public string GetStatusDisplayName(string slug)
         {
-            // Reading SettingsPortal may block on a fetch; a cached portal always has
-            // CustomOrderStatuses, so this lookup needs no null check.
-            var statusName = SettingsPortal.CustomOrderStatuses.FirstOrDefault(s => s.Slug == slug);
+            // Reading SettingsPortal may block on a fetch; a fetched portal may lack
+            // CustomOrderStatuses, so this lookup is null-checked.
+            var statusName = SettingsPortal?.CustomOrderStatuses?.FirstOrDefault(s => s.Slug == slug);
 
             if (statusName != null)
             {
