@@ -46,6 +46,11 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             client.OpenReadCompleted += async (s, e) =>
             {
+                if (e.Error != null)
+                {
+                    return;
+                }
+
                 // A new GUID name for each share keeps files in the cache folder from overwriting
                 // each other.
                 var fileName = Guid.NewGuid().ToString() + extension;
