@@ -70,9 +70,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                 watch.Stop();
             }
 
-            // Bytes per second divided by 1000, so this is kilobytes, not kilobits, per second;
-            // e.g. 500000 bytes in 2 s gives 250. A missing Content-Length also yields 0.
-            var speedinKbps = (decimal)((length / watch.Elapsed.TotalSeconds) / 1000);
+            // Bits per second divided by 1000, so this is kilobits per second;
+            // e.g. 500000 bytes in 2 s gives 2000. A missing Content-Length also yields 0.
+            var speedinKbps = (decimal)((length * 8 / watch.Elapsed.TotalSeconds) / 1000);
 
             return speedinKbps;
         }
