@@ -369,10 +369,10 @@ namespace Alvevo.Arclight.Base.Core.Services
                     // uploaded SourceUrl; items are posted afterwards with the cloud URL and media
                     // Id.
                     var stream = new MemoryStream(File.ReadAllBytes(damagedItemPhoto.Url));
-                    // Blocks on .Result for each photo one after another, so the caller waits for
+                    // Blocks on each photo upload one after another, so the caller waits for
                     // every upload before any item batch is posted; a failed upload throws out of
                     // the whole submission.
-                    var postMedia = _fetch.UploadMedia(supplier, $"ProofOfDamage", stream).Result;
+                    var postMedia = Task.Run(() => _fetch.UploadMedia(supplier, $"ProofOfDamage", stream)).GetAwaiter().GetResult();
                     damagedItemPhoto.Id = postMedia.Id;
                     damagedItemPhoto.Url = postMedia.SourceUrl;
                 }
