@@ -27,12 +27,11 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         }
 
         /// <summary>
-        /// Reads the label of the enabled delivery task, falling back to TakeOrder.
+        /// Returns the check-in task name.
         /// </summary>
         public override string GetTaskName()
         {
-            var task = _taskRepository.GetAvailableEnabledTask().FirstOrDefault(t => t.TaskType == TaskConstants.TaskTypes.Delivery.Slug);
-            return task?.TaskLabel ?? AppResource.TakeOrder;
+            return AppResource.CheckIn;
         }
 
         protected override async Task CommitToCloud(CheckInTask task)
