@@ -185,6 +185,7 @@ namespace Alvevo.Arclight.Base.Core.Services {
             tradeAgreementPrice.UnitPrice = GetTaxExclusivePrice(tradeAgreementPrice.UnitPrice, taxClasss);
             tradeAgreementPrice.SaleUnitPrice = GetTaxExclusivePrice(tradeAgreementPrice.SaleUnitPrice, taxClasss);
 
+            ExcludeTax(product);
             product.IsTaxExclusionCalculated = true;
             if (tradeAgreementPrice != null)
                 tradeAgreementPrice.IsTaxExclusionCalculated = true;
