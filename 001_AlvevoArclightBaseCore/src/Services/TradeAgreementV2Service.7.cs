@@ -400,7 +400,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 productTradeAgreementItem.TradeAgreementData;
             // When there is no discount expression, "0" is used so the steps below still have a
             // first character and one segment to work on.
-            string discountString = tradeAgreementData.Discount ?? "0";
+            string discountString = string.IsNullOrEmpty(tradeAgreementData.Discount) ? "0" : tradeAgreementData.Discount;
 
             string firstChar = discountString[0].ToString();
             bool isFirstCharNotAnOperator = operatorRegexObj.IsMatch(firstChar) == false;
@@ -412,6 +412,12 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             string[] discountStrings = discountString.Split(characters);
+            if (!isFirstCharNotAnOperator)
+            {
+                // A leading sign leaves an empty first segment that has no value of its own.
+                discountStrings = discountStrings.Skip(1).ToArray();
+            }
+
             int count = discountStrings.Length;
             if (count == 0)
             {
