@@ -21,8 +21,8 @@ namespace Alvevo.Arclight.Base.Core.Utils
     public static class PdfGenerationBuilderUtil
     {
         /// <summary>
-        /// One embedded font resource stream is shared by every Chinese font field below, so all of
-        /// them read from the same stream.
+        /// The first Chinese font field below reads this embedded font resource stream; the other
+        /// Chinese font fields each open their own copy of the resource.
         /// </summary>
         public static readonly Stream ChineseFontStream = typeof(App).GetTypeInfo().Assembly
            .GetManifestResourceStream("Alvevo.Arclight.Base.Core.Resources.Fonts.Jhenghei.ttf");
@@ -47,9 +47,9 @@ namespace Alvevo.Arclight.Base.Core.Utils
         public static readonly PdfFont BoldTitleFont = new PdfStandardFont(PdfFontFamily.TimesRoman, 14f, PdfFontStyle.Bold);
         private static readonly PdfTrueTypeFont BoldTitleChineseFont = new PdfTrueTypeFont(ChineseFontStream, 14f, PdfFontStyle.Bold);
         public static readonly PdfFont NoBoldTitleFont = new PdfStandardFont(PdfFontFamily.TimesRoman, 14f);
-        private static readonly PdfFont NoBoldTitleChineseFont = new PdfTrueTypeFont(ChineseFontStream, 14f);
+        private static readonly PdfFont NoBoldTitleChineseFont = new PdfTrueTypeFont(OpenChineseFontStream(), 14f);
         public static readonly PdfFont BoldFont = new PdfStandardFont(PdfFontFamily.TimesRoman, 10f, PdfFontStyle.Bold);
-        private static readonly PdfTrueTypeFont BoldChineseFont = new PdfTrueTypeFont(ChineseFontStream, 10f, PdfFontStyle.Bold);
+        private static readonly PdfTrueTypeFont BoldChineseFont = new PdfTrueTypeFont(OpenChineseFontStream(), 10f, PdfFontStyle.Bold);
         public static readonly PdfFont StandardFont = new PdfStandardFont(PdfFontFamily.TimesRoman, 10f);
         #endregion This region holds font related objects or constants
 
@@ -62,9 +62,9 @@ namespace Alvevo.Arclight.Base.Core.Utils
         #endregion This region holds regular expression patterns
 
         #region == CellStyles ==
-        public static readonly PdfTrueTypeFont ChineseStandardFont = new PdfTrueTypeFont(ChineseFontStream, 10f);
+        public static readonly PdfTrueTypeFont ChineseStandardFont = new PdfTrueTypeFont(OpenChineseFontStream(), 10f);
 
-        public static readonly PdfTrueTypeFont ChineseStandardSmallFont = new PdfTrueTypeFont(ChineseFontStream, 10f);
+        public static readonly PdfTrueTypeFont ChineseStandardSmallFont = new PdfTrueTypeFont(OpenChineseFontStream(), 10f);
 
         public static readonly PdfGridCellStyle BoldTitleHeaderCellStyle = new PdfGridCellStyle
         {
@@ -426,6 +426,12 @@ namespace Alvevo.Arclight.Base.Core.Utils
 
 
         #region == Private methods ==
+        private static Stream OpenChineseFontStream()
+        {
+            return typeof(App).GetTypeInfo().Assembly
+                .GetManifestResourceStream("Alvevo.Arclight.Base.Core.Resources.Fonts.Jhenghei.ttf");
+        }
+
         private static PdfGrid GenerateGridTable(DataTable dataTable, int columnSpan = 2, bool boldTextForColumnSpanContents = false)
         {
             //Create a PDF grid
