@@ -102,11 +102,16 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         }
 
         /// <summary>
-        /// Runs the action only when no navigation is already in progress. The finally block clears
-        /// the flag even when the call was skipped, so a skipped call also resets it.
+        /// Runs the action only when no navigation is already in progress. A skipped call returns
+        /// before the finally block, so it leaves the flag of the running call set.
         /// </summary>
         public async Task EnsureSingleNavigationAsync(Func<Task> action)
         {
+            if (IsNavigating)
+            {
+                return;
+            }
+
             try
             {
                 if (!IsNavigating)

@@ -574,6 +574,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public async Task<bool>  EnsureSingleNavigationAsync(Func<Task> action)
         {
+            if (IsNavigating)
+            {
+                return true;
+            }
+
             try
             {
                 if (!IsNavigating)
@@ -600,6 +605,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public async Task<bool> EnsureOneButtonPressedAsync(Func<Task> action)
         {
+            if (IsButtonPressed)
+            {
+                return true;
+            }
+
             try
             {
                 if (!IsButtonPressed)
@@ -648,6 +658,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public async Task EnsureSingleOperationAsync(Func<Task> action, string key)
         {
+            if (IsOperating.ContainsKey(key) && IsOperating[key])
+            {
+                return;
+            }
+
             try
             {
                 if (!IsOperating.ContainsKey(key) || (IsOperating.ContainsKey(key) && !IsOperating[key]))
@@ -692,7 +707,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     // The exception is reported before the database is cleared, so it is tracked
                     // even if clearing navigates away.
-                    await HandleExceptionAsync(ex, shouldPromptWhenNoInternet);
+                    PrintingService.PrintDebugInfo(ex);
+                    AppCenter.TrackError(ex);
                     await ClearDatabaseAndNavigateBackAsync(ex);
                 
                 }
