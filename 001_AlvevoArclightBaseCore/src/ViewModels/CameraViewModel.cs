@@ -42,8 +42,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public async Task ExternalTakePhotoCommandAsync()
         {
             _dialogs.ShowLoading();
-            await _media.Initialize();
-            var mediaFile = await _media.TakePhotoAsync(new StoreCameraMediaOptions());
+            MediaFile mediaFile;
+            try {
+                await _media.Initialize();
+                mediaFile = await _media.TakePhotoAsync(new StoreCameraMediaOptions());
+            } catch (Exception) {
+                _dialogs.HideLoading();
+                ShowToast(AppResource.PhotoCapturedError);
+                return;
+            }
 
             // A null media file means the user cancelled; the screen still closes, with a null
             // result.
@@ -84,9 +91,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 _photo.CompressImageInStorage(filePath, rotationDegree);
-                // The returned file's stream delegate hands back ms, which is disposed when this
-                // using block ends.
-                mediaFile = new MediaFile(filePath, () => ms);
+                // The returned file's stream delegate opens the compressed file on disk.
+                mediaFile = new MediaFile(filePath, () => File.OpenRead(filePath));
             }
 
             await Navigation.Close(this, mediaFile);
