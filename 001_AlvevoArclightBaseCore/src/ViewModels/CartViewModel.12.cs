@@ -148,15 +148,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 			// The prompt changes only the time. The date stays that of the preferred pickup.
 			var selectedDateTime = new DateTime(date.Year, date.Month, date.Day) + timeOfSelectedDay;
 
-			// On cancel the selection is discarded. The past-time alert is only shown on this
-			// cancel path.
+			// On cancel the selection is discarded. A confirmed time earlier than the minimum
+			// pickup time is rejected with an alert.
 			if (!timePromptResult.Ok)
 			{
-				if (selectedDateTime < MinimumPickupDateTime)
-				{
-					Dialog.Alert(AppResource.SelectedDateMustBeInFuture, AppResource.InvalidDate, null);
-				}
+				return;
+			}
 
+			if (selectedDateTime < MinimumPickupDateTime)
+			{
+				Dialog.Alert(AppResource.SelectedDateMustBeInFuture, AppResource.InvalidDate, null);
 				return;
 			}
 
