@@ -397,13 +397,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 				{
 					ApplyCouponOnCartItem(coupon,
 							 cartItem,
-							 false,
+							 isInitializing,
 							 cartItemsBasedOnRestriction);
 				}
 			}
 			else
 			{
-				ApplyCouponOnCartItem(coupon, cartItem, false);
+				ApplyCouponOnCartItem(coupon, cartItem, isInitializing);
 			}
 		}
 

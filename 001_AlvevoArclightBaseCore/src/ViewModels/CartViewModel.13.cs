@@ -212,7 +212,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
 
                 var couponCode = couponVm.CouponCode;
-                var discountItem = DiscountItems.FirstOrDefault(i => i.CouponItem != null && i.CouponItem.CouponCode.Contains(couponCode));
+                var discountItem = DiscountItems.FirstOrDefault(i => i.CouponItem != null && i.CouponItem.CouponCode.Equals(couponCode));
 
                 if (discountItem == null)
                     return;
@@ -294,7 +294,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 return;
             }
 
-            Items.ForEach(cartItem => ApplyCouponOnCartLineItem(coupon, cartItem));
+            Items.ForEach(cartItem => ApplyCouponOnCartLineItem(coupon, cartItem, isInitializingCoupons));
         }
 
         private void ApplyCouponOnCartItem(
