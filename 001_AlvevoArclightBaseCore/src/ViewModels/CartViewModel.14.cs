@@ -309,7 +309,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Each restriction type is checked only when the coupon defines it. A coupon with
                 // no restrictions lets every cart line count toward the total.
                 if (couponVm.CouponHasProductsInclusions && !IsCartItemCouponRestrictionPassed(ProductInclusion, couponVm, cartItem)) continue;
-                if (couponVm.CouponHasProductsExclusions && IsCartItemCouponRestrictionPassed(ProductExclusion, couponVm, cartItem)) continue;
+                if (couponVm.CouponHasProductsExclusions && !IsCartItemCouponRestrictionPassed(ProductExclusion, couponVm, cartItem)) continue;
 
                 if (couponVm.CouponHasCategoriesInclusions && !IsCartItemCouponRestrictionPassed(CategoryInclusion, couponVm, cartItem)) continue;
                 if (couponVm.CouponHasCategoriesExclusions && !IsCartItemCouponRestrictionPassed(CategoryExclusion, couponVm, cartItem)) continue;
