@@ -72,6 +72,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         ))
                     {
                         _cart.UpdateCartDocumentType("Credit Note", cartName);
+                        SelectedDocumentType = _cart.GetCartDocumentType(cartName);
                     }
                     else
                     {
