@@ -126,8 +126,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 InitializeDiscountItems();
                 if (IsCouponEnabled)
                 {
-                    // Returns a Task that is not awaited, so the deduction below may run before
-                    // the applied coupons are loaded.
                     InitializeAppliedCouponsAsync();
                     CalculateCouponsDeductionAmount();
                 }
@@ -239,6 +237,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     .IsInEnumerable(WpOrderStatuses.SalesReturnCreditNoteRelatedStatusSlugs))
                 {
                     _cart.UpdateCartDocumentType("Credit Note", cartName);
+                    SelectedDocumentType = "Credit Note";
                 }
                 else
                 {
