@@ -14,9 +14,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel : BasePriceViewModel<CartParameter>, IAddToCartContainer, IPriceEditorConsumer
     {
+        private IDisposable _itemsCollectionChangedSubscription;
+
         public void SubscribeToChangesToItemsSalesReturn()
         {
-            Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+            _itemsCollectionChangedSubscription?.Dispose();
+            _itemsCollectionChangedSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                     h => Items.CollectionChanged += h,
                     h => Items.CollectionChanged -= h)
                 .Subscribe(_ =>
@@ -81,7 +84,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private void SubscribeToChangesToItems()
         {
-            Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+            _itemsCollectionChangedSubscription?.Dispose();
+            _itemsCollectionChangedSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                     h => Items.CollectionChanged += h,
                     h => Items.CollectionChanged -= h)
                 .Subscribe(i =>
@@ -187,7 +191,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // that the price updates it writes do not re-enter Update.
                         UnsubscribeToChangesToItems();
                         UpdateProductPrice(item, Items);
-                        SubscribeToChangesToItems();
+                        if (IsSalesReturnMode)
+                        {
+                            SubscribeToChangesToItemsSalesReturn();
+                        }
+                        else
+                        {
+                            SubscribeToChangesToItems();
+                        }
                     }
                     else
                     {
