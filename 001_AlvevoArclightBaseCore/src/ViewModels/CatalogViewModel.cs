@@ -290,14 +290,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         #region Private
 
         /// <summary>
-        /// Validation covers only the visible line items, but the loop below reads every line item.
+        /// Validation covers every line item, and the loop below reads every line item.
         /// Lines with zero quantity are skipped, and all lines are added to the cart in one call.
         /// </summary>
         private void AddWholesaleProductToCart(WholesaleProductDetailsItemViewModel item)
         {
             RunInBackground(() =>
             {
-                var productQuantityMetas = item.VisibleLineItems
+                var productQuantityMetas = item.LineItems
                     .Select(x => x.ConvertToProductQuantityMeta()).ToList();
 
                 var invalidProductQuantityMetas = ProductIntegrity.GetInvalidProductQuantityMetas(productQuantityMetas);

@@ -712,7 +712,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
         }
 
         /// <summary>
-        /// Validates the visible line items before the CanAddToCart check, so invalid quantities
+        /// Validates every line item before the CanAddToCart check, so invalid quantities
         /// are reported even on an item that cannot be added yet. Any error ends the whole add, so
         /// nothing from the batch reaches the cart.
         /// </summary>
@@ -721,7 +721,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
             RunInBackground(() =>
             {
                 var metas =
-                    item.VisibleLineItems.Select(x => x.ConvertToProductQuantityMeta()).ToList();
+                    item.LineItems.Select(x => x.ConvertToProductQuantityMeta()).ToList();
 
                 var invalidMetas = ProductIntegrity.GetInvalidProductQuantityMetas(metas);
 
@@ -744,7 +744,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
 
                 var cartItems = new List<CartLineItem>();
 
-                // Builds from LineItems, not only the visible ones checked above, and skips zero
+                // Builds from LineItems, the same lines checked above, and skips zero
                 // quantities. The per-line message is sent before the cart is updated, so its
                 // handlers see the cart without this batch.
                 foreach (var lineItem in item.LineItems)
