@@ -760,6 +760,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 }
 
                 Cart.AddToCart(cartItems, CartName);
+                UpdateShippingMethodProgressUi();
+                UpdateShippingMethodOptionToCart();
                 UpdateDisplayCartInformation();
                 IsPopupVisible = false;
             }, false, true);
