@@ -554,7 +554,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 {
                     // The shared cache is updated before the current category is rebuilt from it.
                     Catalog.UpdateProductsInCache(items);
-                    UpdateProductItems(CurrentCategoryId);
+                    SecondLoad(CurrentCategoryId);
                 });
 
             MessagingCenter.Subscribe<object>(
@@ -903,7 +903,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                         if (CurrentCategoryId == _globalSearchCategoryId)
                         {
                             PopCategory();
-                            AdvanceSearchParameters.Clear();
+                            AdvanceSearchParameters?.Clear();
                             AdvanceSearchResultIsMoreThanHundred = false;
                         }
                     }
