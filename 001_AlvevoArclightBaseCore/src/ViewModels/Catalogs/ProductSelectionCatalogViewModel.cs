@@ -142,14 +142,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
         }
 
         /// <summary>
-        /// In modes listed for the to-location, the from-branch is used when both branches are set
-        /// and the to-branch otherwise; a missing branch yields 0.
+        /// In modes listed for the to-location, the from-branch is used when it is set and the
+        /// to-branch otherwise; a missing branch yields 0.
         /// </summary>
         protected override int GetBranchId()
         {
             if (IsUsingToLocationWhenFromLocationIsNull(InitialParameter.Mode))
             {
-                return ToBranchId != null && FromBranchId != null ?
+                return FromBranchId != null ?
                     FromBranchId ?? 0 :
                     ToBranchId ?? 0;
             }
