@@ -214,6 +214,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                     RunInBackground(async () =>
                     {
                         IsExternalBarcodeScanning = true;
+                        try
+                        {
                         // A missing source branch is passed as 0 rather than null.
                         var cartlineItem = await _externalBarcodeScannerService.GetProductScannedAsync(CurrentSupplier, barcodeText, FromBranchId ?? 0, CartName);
                         // A result counts as a success only when it is non-null and carries no
@@ -231,9 +233,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                             _ = Dialog.Alert(AppResource.ProductDoesntExist, AppResource.Invalid);
                         }
 
-                        // The flag is reset only after the alert or toast has been started, which
-                        // reopens the screen to new scans.
-                        IsExternalBarcodeScanning = false;
+                        }
+                        finally
+                        {
+                            // The flag is reset only after the alert or toast has been started, which
+                            // reopens the screen to new scans.
+                            IsExternalBarcodeScanning = false;
+                        }
                     });
                 }
             });
@@ -420,7 +426,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 if (result.ProductId.HasValue)
                 {
                     var item = Items.FirstOrDefault(x => x.Id == result.ProductId);
-                    SelectProduct(item);
+                    if (item != null)
+                        SelectProduct(item);
                 }
             }
         }
