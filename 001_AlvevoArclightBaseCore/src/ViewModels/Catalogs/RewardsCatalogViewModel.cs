@@ -298,11 +298,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
 			Session.SelectedCustomer.Id, ConstantValues.PageSizeForPoints);
 
 			WpLoyaltyPoint loyaltyPoints = LoyaltyPointRepository.GetCustomerPointHistory(Session.Supplier, Session.SelectedCustomer.Id);
-			// If no point history comes back, the previous balance stays on screen; it is not
-			// reset to zero here.
+			// If no point history comes back, the balance is reset to zero.
 			if (loyaltyPoints != null)
 			{
 				TotalLoyaltyPoint = loyaltyPoints.Points;
+			}
+			else
+			{
+				TotalLoyaltyPoint = 0m;
 			}
 		}
 
