@@ -159,8 +159,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // The variation is expected to be among the product's variations; a missing one
                 // leaves variation null.
                 var variation = productInfo.Variations.FirstOrDefault(variation => variation.Id == item.VariationId);
-                item.ProductSku = variation.Sku;
-                item.ProductImage = variation.GetSmallThumbnailImageUrl();
+                item.ProductSku = variation?.Sku ?? string.Empty;
+                item.ProductImage = variation?.GetSmallThumbnailImageUrl() ?? string.Empty;
             }
             else
             {
@@ -191,13 +191,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             var isOkayToUpdateTask = await Dialog.ConfirmAsync(Resources.AppResource.AreYouSureYouWantToSaveYourChanges, Resources.AppResource.Confirm);
             if (!isOkayToUpdateTask) return;
 
-            // Only rows with an entered price are saved; rows left blank are dropped rather than
+            // Only rows with an entered price and a product id are saved; rows left blank are dropped rather than
             // stored as empty prices.
             InitialParameter.SetTaskData(new LvTaskProductData
             {
                 TaskRuleId = InitialParameter.TaskRuleId,
                 LineItems = Items
-                            .Where(x => x.Price.HasValue)
+                            .Where(x => x.Price.HasValue && x.ProductId.HasValue)
                             .Select(x => ConvertToLineItemTaskData(x))
                             .ToList()
             });
