@@ -336,7 +336,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     SubscribeToEvents();
                     // The redeemed list must be loaded before the flags below are computed,
                     // because IsCouponUsable looks up Redeemed in it when CouponLogId is 0. A
-                    // failed fetch yields an empty list, so the coupon then counts as not usable.
+                    // failed fetch yields no list, which is read as empty, so the coupon then
+                    // counts as not usable.
                     RedeemedList = await GetRedeemedCouponListFromApiAsync();
 
                     BarcodeValue = CreateBarcode();
@@ -371,7 +372,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private async Task<bool> CheckLastScanningStatusAfterUsedAsync()
         {
             // check qr code only after scan qr coupon
-            RedeemedList = await GetRedeemedCouponListFromApiAsync();
+            var fetchedList = await GetRedeemedCouponListFromApiAsync();
+            if (fetchedList == null)
+                return false;
+            RedeemedList = fetchedList;
             Redeemed = GetRedeemed();
 
             // A missing entry is treated the same as a used one. The log is no longer among the
@@ -404,7 +408,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             catch (Exception ex)
             {
                 PrintingService.PrintDebugInfo(ex);
-                return new List<ConsumerRedeemedCouponItem>();
+                return null;
             }
         }
 
@@ -497,6 +501,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IsRedeemCouponPopupVisible = false;
             RedeemCouponFailPopupVisible = false;
             IsRedeemCouponSuccessMessageVisible = false;
+            IsUsingCouponPopupVisible = false;
             UpdateUi();
         }
 
