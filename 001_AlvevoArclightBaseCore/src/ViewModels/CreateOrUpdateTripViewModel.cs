@@ -231,7 +231,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             if (InitialParameter.Trip.StartedAtScheduled != default(DateTime))
             {
-                SelectDate(InitialParameter.Trip.StartedAtScheduled);
+                SelectDate(InitialParameter.Trip.StartedAtScheduled.ToLocalTime());
             }
 
             // Drivers are fetched and cached before the visible list is built, so that list comes
