@@ -343,9 +343,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         // once.
         await EnsureSingleNavigationAsync(async () =>
         {
-          // The PDF is always built from the parsed AgeingReportHtml, even when the on-screen list
-          // came from the local database on the API path.
-          var statementDocuments = await _ageingReport.GetStatementDocumentsAsync(AgeingReportHtml);
+          // The PDF is built from the same source as the on-screen list: the local database on the
+          // API path, and the parsed AgeingReportHtml otherwise.
+          var statementDocuments = IsAgeingReportGenerateFromApiEnabled
+            ? _ageingReport.GetStatementDocumentsFromLocalDatabase(Session.SelectedCustomer)
+            : await _ageingReport.GetStatementDocumentsAsync(AgeingReportHtml);
 
           var letterHeadImageUrl = Settings.CloudSettings.SettingsSite.DocumentsLetterHead.Url;
           // The PDF without credit info is always produced. The version with credit info is
