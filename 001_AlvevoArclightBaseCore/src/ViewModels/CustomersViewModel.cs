@@ -174,9 +174,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private bool IsValid(string searchText, IList<string> filterStatusCodes, UserItemViewModel itemVm)
         {
             // Starting value is also the result when there is no search text and no status filter.
-            // Rep or drive builds then show every user and other builds show none. If an exception
-            // is thrown, this value is returned at whatever point it had reached.
-            var isMatch = AppConfiguration.IsRepOrDrive;
+            // Rep or drive builds, or a screen that must show all users, then show every user and
+            // other builds show none. If an exception is thrown, this value is returned at
+            // whatever point it had reached.
+            var isMatch = AppConfiguration.IsRepOrDrive || MustShowAllUsers;
             try
             {
                 searchText = (searchText ?? "").Trim();
@@ -210,8 +211,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     var isMatchedCompany =
                         (itemVm.User?.BillingAddress?.Company ?? string.Empty).Contains(searchText, StringComparison.OrdinalIgnoreCase);
-                    var isMatchedPhone = itemVm.User.Phone.Contains(searchText, StringComparison.OrdinalIgnoreCase);
-                    var isMatchedDebtorCode = itemVm.User.DebtorCode.Contains(searchText, StringComparison.OrdinalIgnoreCase);
+                    var isMatchedPhone = (itemVm.User.Phone ?? string.Empty).Contains(searchText, StringComparison.OrdinalIgnoreCase);
+                    var isMatchedDebtorCode = (itemVm.User.DebtorCode ?? string.Empty).Contains(searchText, StringComparison.OrdinalIgnoreCase);
                     var isMatchedEmail = itemVm.User.IsMatchingEmail(searchText);
                     var isMatchedFullName = itemVm.FullName.Contains(searchText, StringComparison.OrdinalIgnoreCase);
                     var isMatchedPhoneNumber = itemVm.Phone.Contains(searchText, StringComparison.OrdinalIgnoreCase);
