@@ -323,6 +323,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     order.StatusSlug = "delivered";
 
                     var result = await _transaction.PlaceOrderAsync(order, true);
+                    if (!result.IsSuccessful)
+                    {
+                        // A failed placement is reported the same way as a failed upload above,
+                        // and the tab stays on Confirmation.
+                        Dialog.Alert(result.Exception?.Message);
+                        BusyProcessesCount--;
+                        break;
+                    }
                     // The placed order is kept so ViewDetailsCommand can open its detail page
                     // later.
                     ResultCloudOrder = result.Value;
