@@ -304,9 +304,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
 
         void HandlePriceResultForMultiDiscounts(PriceResult result, ILineItemViewModel lineItemViewModel, string documentType)
         {
-            // Nothing changes when the line was never edited and the dialog reports no edit. A
-            // cancelled dialog with a null result on an already edited line reaches result members
-            // below.
+            // Nothing changes when the dialog was cancelled with a null result, or when the line
+            // was never edited and the dialog reports no edit.
+            if (result == null)
+            {
+                return;
+            }
+
             if (!lineItemViewModel.IsPriceEdited)
             {
                 if (!(result?.IsEdited ?? false))
@@ -420,7 +424,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
             lineItemViewModel.IsPriceChangedDisabled = true;
 
             WpVariation variation = lineItemViewModel.SelectedVariation;
-            LineItemStatus status = GetStatusForLineItem(variation, unitPrice, documentType, lineItemViewModel.IsPriceEdited, lineItemViewModel);
+            LineItemStatus status = GetStatusForLineItem(variation, unitPrice, documentType, true, lineItemViewModel);
             bool allowPriceEdit = status != LineItemStatus.InvalidMinimumPrice;
 
             // A price below an allowed minimum is rejected by keeping the old unit price and
@@ -432,9 +436,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
             lineItemViewModel.Status = status;
             bool requiresPriceApprovalStatus = (status == LineItemStatus.PendingApproval) || (lineItemViewModel.PriceApprovalType != PriceApprovalType.None);
             lineItemViewModel.IsPriceApprovalNeeded = requiresPriceApprovalStatus;
-            // This uses the entered price even when it was rejected above, and ignores
-            // ShowBaseUnitPrice.
-            lineItemViewModel.ProductBaseUnitPrice = unitPrice / (variation?.ConversionRate ?? decimal.One);
+            // This uses the kept unit price and ignores ShowBaseUnitPrice.
+            lineItemViewModel.ProductBaseUnitPrice = lineItemViewModel.ProductUnitPrice / (variation?.ConversionRate ?? decimal.One);
             var percentage = lineItemViewModel.ProductRegularPrice - lineItemViewModel.ProductUnitPrice;
 
             var discount = new Discount
@@ -472,9 +475,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                 return;
             }
 
-            // The alert shows the variation's own minimum, which can differ from a trade agreement
-            // minimum used when setting the status.
-            decimal minimumPrice = variation.MinimumPrice;
+            // The alert shows the same minimum used when setting the status: a trade agreement
+            // minimum when one exists, otherwise the variation's own minimum.
+            decimal minimumPrice = _tradeAgreementV2Service.GetTradeAgreementMinimumPrice(_tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(lineItemViewModel)) ?? variation.MinimumPrice;
             string currencySymbol = lineItemViewModel.CurrencySymbol;
             string alertMessage = string.Empty;
 
@@ -704,8 +707,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
 
                 if (lineItemViewModel is CatalogProductItemViewModel catalogProductItemViewModel)
                 {
-                    catalogProductItemViewModel.ParentProductTaxInclusiveRegularPrice = GetCompositeParentPrice(lineItemViewModel, true);
-                    catalogProductItemViewModel.ParentProductTaxInclusiveUnitPrice = GetCompositeParentPrice(lineItemViewModel, false);
+                    catalogProductItemViewModel.ParentProductTaxInclusiveRegularPrice = GetCompositeParentPrice(lineItemViewModel, true, true);
+                    catalogProductItemViewModel.ParentProductTaxInclusiveUnitPrice = GetCompositeParentPrice(lineItemViewModel, false, true);
                 }
 
                 _productPriceHistoryService.AddProductPriceHistory(ProductPriceHistoryType.Composite, lineItemViewModel);
@@ -843,8 +846,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
 
                 if (lineItemViewModel is CatalogProductItemViewModel catalogProductItemViewModel)
                 {
-                    // V2 asks for tax-inclusive composite parent prices here, whereas V1 passes
-                    // only the regular/unit flag.
+                    // V2 asks for tax-inclusive composite parent prices here, as V1 does.
                     catalogProductItemViewModel.ParentProductTaxInclusiveRegularPrice = GetCompositeParentPrice(lineItemViewModel, isProductRegularPrice: true, isTaxInclusive: true);
                     catalogProductItemViewModel.ParentProductTaxInclusiveUnitPrice = GetCompositeParentPrice(lineItemViewModel, isProductRegularPrice: false, isTaxInclusive: true);
                 }
@@ -1349,6 +1351,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
             int orderLinesCount = lineItems.Count();
             int orderLinesWithPriceApprovalCount = 0;
             int iterationCount = 0;
+            int orderLinesApprovedCount = 0;
 
             foreach (WpLineItem lineItem in lineItems)
             {
@@ -1358,6 +1361,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                 if (priceApprovalStatus != null)
                 {
                     orderLinesWithPriceApprovalCount++;
+                }
+
+                if (IsPriceApprovalStatusSlugMatched(lineItem, "approved"))
+                {
+                    orderLinesApprovedCount++;
                 }
 
                 // The first line carrying any approval status moves the machine out of "not
@@ -1417,15 +1425,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors
                     }
                 }
 
-                // In mode 6, any later line that has a status (even pending) makes the order
-                // PartiallyApproved and ends the scan.
+                // In mode 6, a later approved line keeps the scan going while every line with a
+                // status is approved; any other later line that has a status (even pending) makes
+                // the order PartiallyApproved and ends the scan.
                 if (priceApprovalStausMode == 6)
                 {
-                    if (priceApprovalStatus != null)
+                    bool areAllApprovalLinesApproved = orderLinesApprovedCount == orderLinesWithPriceApprovalCount;
+
+                    if (priceApprovalStatus != null && !(areAllApprovalLinesApproved && IsPriceApprovalStatusSlugMatched(lineItem, "approved")))
                     {
                         return GetPriceApprovalStatusModel(PriceApprovalStatus.PartiallyApproved);
                     }
-                    else if (orderLinesCount == iterationCount && orderLinesWithPriceApprovalCount == 1)
+                    else if (orderLinesCount == iterationCount && areAllApprovalLinesApproved)
                     {
                         return GetPriceApprovalStatusModel(PriceApprovalStatus.Approved);
                     }
