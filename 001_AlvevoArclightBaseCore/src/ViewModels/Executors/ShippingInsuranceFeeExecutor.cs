@@ -105,9 +105,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Executors {
                 if (feeLinesType == FeeLinesType.Shipping) {
                     await UpdateShippingLinesAsync(order, cartName, feeLines, num, true);
                 } else {
-                    // The stored original insurance fee is set to zero here, so a later reset
-                    // restores 0 rather than the fee before this edit.
-                    _cart.UpdateOverwrittenInsuranceFee(cartName, true, 0m);
+                    // The stored original insurance fee is the fee before the first overwrite, so a
+                    // later reset restores it.
+                    _cart.UpdateOverwrittenInsuranceFee(cartName, true,
+                        _cart.GetIsInsuranceFeeOverwritten(cartName)
+                            ? _cart.GetOverwrittenInsuranceFee(cartName)
+                            : (fieldSeedValue ?? 0m));
                     UpdateInsuranceLines(feeLines, num);
                 }
             } else {
