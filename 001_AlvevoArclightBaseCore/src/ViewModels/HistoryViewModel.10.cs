@@ -26,6 +26,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IList<WpOrder> histories = _historyStrategy.GetOrdersBasedOnFilters(CurrentSupplier, userId, Filters, SearchText);
             IEnumerable<string> statuses = null;
             IEnumerable<WpOrder> historyBasedOnDocumentView = null;
+            localOrderDateTimeMin = null;
             if (histories.Count > 0)
             {
                 if (SelectedDocumentView != null)
@@ -71,7 +72,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 fetchOrderDateTimeMin = histories.Min(x => x.CreatedAt);
                 // With no matching cached orders, paging continues from the oldest fetched order
                 // alone.
-                if (localOrderDateTimeMin == null)
+                if (SelectedDocumentView == null)
+                {
+                    // No view to carry the paging start date.
+                }
+                else if (localOrderDateTimeMin == null)
                 {
                     SelectedDocumentView.FetchMoreOldestDate = fetchOrderDateTimeMin.Value;
                 }
