@@ -326,7 +326,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (isFirstTimeLoadActivity)
                     {
                         // This on first load
-                        FirstLoadTaskHistoryCommand.Execute();
+                        FirstLoadTaskHistoryCommand.Execute().Subscribe().DisposeWith(Subscriptions);
                         isFirstTimeLoadActivity = false;
                     }
 
@@ -347,7 +347,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // trip documents.
                     if (isFirstTimeLoadTripDocuments)
                     {
-                        FirstLoadTripDocumentHistoryCommand.Execute();
+                        FirstLoadTripDocumentHistoryCommand.Execute().Subscribe().DisposeWith(Subscriptions);
                         isFirstTimeLoadTripDocuments = false;
                     }
 
