@@ -434,7 +434,7 @@ public partial class HistoryViewModel : BasePriceViewModelWithResult<HistoryPara
                     }
 
                     var taskTypeMatchesSelectedDocumentView = FilterByTaskTypeWithSelectedDocumentView(SelectedDocumentView.Code, wpTask);
-                    if (!filters.IsNullOrEmpty())
+                    if (!filters.IsNullOrEmpty() && filters.FirstOrDefault() is DateRangeFilter)
                     {
                         // Only the first filter is read as a date range for tasks; other filters
                         // do not affect task rows.
