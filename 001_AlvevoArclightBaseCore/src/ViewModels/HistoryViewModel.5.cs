@@ -38,9 +38,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             var allStatuses = Settings.SettingsPortal.CustomOrderStatuses;
             // Takes the first selected order's display name and looks it up by Name; an empty list
-            // throws at First(), and a name that matches no custom status throws on .Name of the
-            // null result.
-            SelectedOrdersOriginalStatusSlug = allStatuses.FirstOrDefault(status => status.Name == orders.First().Status).Name;
+            // throws at First(), and a name that matches no custom status falls back to the
+            // order's own display name.
+            SelectedOrdersOriginalStatusSlug = allStatuses.FirstOrDefault(status => status.Name == orders.First().Status)?.Name ?? orders.First().Status;
 
             var currentUser = CurrentUser;
             var statusesToCheckAgainst = new List<string>();
@@ -66,12 +66,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     statusesToCheckAgainst = validStatuses
                             .Select(status => status.Slug).ToList();
 
-                    // The first order only seeds the set. A later order flags a mismatch only when
-                    // it offers some slug not seen yet; a later order that offers fewer slugs is
-                    // not flagged. For example, if A offers {x,y} and B offers {x,z}, the flag is
-                    // set by z.
+                    // The first order only seeds the set. A later order flags a mismatch when it
+                    // offers some slug not seen yet or lacks a slug seen before. For example, if
+                    // A offers {x,y} and B offers {x,z}, the flag is set by z.
                     if (distinctsStatuses.Count > 0 && statusesToCheckAgainst.Count > 0)
                     {
+                        if (distinctsStatuses.Any(seen => !statusesToCheckAgainst.Contains(seen)))
+                        {
+                            MultipleStatusesInSelectedOrders = true;
+                        }
+
                         foreach (var uniqueStatus in statusesToCheckAgainst)
                         {
                             if (!distinctsStatuses.Contains(uniqueStatus))
@@ -159,10 +163,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 AddCurrentErrorMessages(AppResource.MultipleStatusError);
             }
 
-            // When targets exist and no blank or mixed-status problem was found, everything is
-            // cleared, including any draft-order error added above. That draft error then never
-            // reaches the UI.
-            if (statusSlugsList.Any() && BlankStatusNameList.Count == 0 && !MultipleStatusesInSelectedOrders)
+            // When targets exist and no blank, draft or mixed-status problem was found, everything
+            // is cleared.
+            if (statusSlugsList.Any() && BlankStatusNameList.Count == 0 && !MultipleStatusesInSelectedOrders
+                && !SelectedOrders.Any(order => order.IsDraftOrder))
             {
                 ClearValidatorErrorMessage();
             }
