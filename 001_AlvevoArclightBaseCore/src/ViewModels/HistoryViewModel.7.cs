@@ -55,8 +55,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             MessagingCenter.Subscribe<object>(this, "UpdateTaskHistoryPageUi", (obj) =>
             {
                 IEnumerable<WpTask> wpTasks = _taskHistoryService.GetTasksBasedOnDayOffset(0, CurrentUser.Id, Session.Supplier);
-                WpTask wpTask = wpTasks.FirstOrDefault();
-                _sourceCache.AddOrUpdate(wpTask);
+                WpTask wpTask = wpTasks?.FirstOrDefault();
+                if (wpTask != null)
+                {
+                    _sourceCache.AddOrUpdate(wpTask);
+                }
             });
 
             // A change to the whole order cache triggers a full reload instead of an
