@@ -385,7 +385,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (isFirstTimeLoadActivity)
                 {
-                    FirstLoadTaskHistoryCommand.Execute();
+                    FirstLoadTaskHistoryCommand.Execute().Subscribe().DisposeWith(Subscriptions);
                     isFirstTimeLoadActivity = false;
                 }
 
@@ -410,7 +410,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (isFirstTimeLoadTripDocuments)
                 {
-                    FirstLoadTripDocumentHistoryCommand.Execute();
+                    FirstLoadTripDocumentHistoryCommand.Execute().Subscribe().DisposeWith(Subscriptions);
                     isFirstTimeLoadTripDocuments = false;
                 }
 
