@@ -28,9 +28,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInBackground(() =>
             {
-                var products = item.VisibleLineItems.Select(x => x.ConvertToProductQuantityMeta()).ToList();
+                var products = item.LineItems.Select(x => x.ConvertToProductQuantityMeta()).ToList();
 
-                // Every visible line is checked before anything is added. A single invalid
+                // Every line is checked before anything is added. A single invalid
                 // quantity shows the combined error text and cancels the whole add, so the cart
                 // never gets a partial batch.
                 var invalidItems = _productIntegrity.GetInvalidProductQuantityMetas(products, null);
@@ -59,9 +59,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 var lineItems = new List<CartLineItem>();
 
-                // This loop walks LineItems, not VisibleLineItems, so lines that were not
-                // validated above can still be added if their quantity is non-zero. Lines with
-                // zero quantity are skipped.
+                // This loop walks LineItems, the same lines validated above. Lines with zero
+                // quantity are skipped.
                 foreach (var lineItem in item.LineItems)
                 {
                     if (lineItem.Quantity != 0)
