@@ -118,22 +118,28 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 };
                 this.Languages.Add(languageItemViewModel6);
             }
-            // Needs a saved culture that matches one of the items added above, or First throws.
+            // Falls back to the first item when no saved culture matches the items added above.
             this.SelectCurrentlySelectedLanguage();
             return Task.CompletedTask;
         }
 
         /// <summary>
-        /// Marks exactly the item whose culture equals the saved session culture and sets the
-        /// backing field directly, so the setter's SetAppLanguage is not run again.
+        /// Marks exactly the item whose culture equals the saved session culture, or the first item
+        /// when none does, and sets the backing field directly, so the setter's SetAppLanguage is
+        /// not run again.
         /// </summary>
         private void SelectCurrentlySelectedLanguage() 
         {
             string savedCulture = Session.LanguageCulture;
             this.Languages.ForEach<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>((Action<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>)(l => l.IsSelected = l.Culture == savedCulture));
-            // Throws InvalidOperationException when nothing matches, such as a saved culture of a
-            // B2B-only language in a non-B2B session.
-            this._selectedLanguage = this.Languages.First<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>((Func<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel, bool>)(l => l.IsSelected));
+            // When nothing matches, such as a saved culture of a B2B-only language in a non-B2B
+            // session, the first item is marked instead.
+            this._selectedLanguage = this.Languages.FirstOrDefault<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>((Func<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel, bool>)(l => l.IsSelected));
+            if (this._selectedLanguage == null)
+            {
+                this._selectedLanguage = this.Languages.First<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>();
+                this._selectedLanguage.IsSelected = true;
+            }
         }
 
         private void SetAppLanguage()
