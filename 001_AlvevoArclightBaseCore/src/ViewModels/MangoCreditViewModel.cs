@@ -385,10 +385,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // index i of both lists describes one invoice.
                     var knockedOffDocumentNumbers = mangoCreditDocumentsToPay.Select(i => i.DocumentNumber).ToList();
                     var knockedOffDocumentAmounts = mangoCreditDocumentsToPay.Select(i => i.OutstandingAmount).ToList();
-                    // TotalAmountToPay is read again after the payment method screen returns, and
-                    // it sums the same selected items as the knocked-off amounts, so the order
-                    // total matches the sum of those amounts.
-                    var committedOrder = GetLoanPaymentOrder(TotalAmountToPay, payingUser, result.PaymentMethod, knockedOffDocumentNumbers, knockedOffDocumentAmounts);
+                    // The order total is the sum of the knocked-off amounts, so it always matches
+                    // the invoices listed on the order.
+                    var committedOrder = GetLoanPaymentOrder(knockedOffDocumentAmounts.Sum(), payingUser, result.PaymentMethod, knockedOffDocumentNumbers, knockedOffDocumentAmounts);
 
                     // execute payment flow
                     var paymentFlowResult = await ExecutePaymentFlowAsync(committedOrder, result.PaymentMethod);
