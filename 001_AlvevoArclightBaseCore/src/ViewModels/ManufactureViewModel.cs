@@ -734,8 +734,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (!await Dialog.ConfirmStockItemAssemblyAsync()) return;
                 // The loading bar is hidden after the order page returns, whatever its result.
                 ShowLoadingBar(true);
-                await OpenConfirmationPageAsync();
-                ShowLoadingBar(false);
+                try
+                {
+                    await OpenConfirmationPageAsync();
+                }
+                finally
+                {
+                    ShowLoadingBar(false);
+                }
             });
 
             return true;
