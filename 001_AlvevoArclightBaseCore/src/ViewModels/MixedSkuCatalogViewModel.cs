@@ -594,6 +594,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void AddSelectedItemToCart()
         {
             var itemsToAdd = new List<CartLineItem>();
+            var restoreQuantities = new List<Action>();
 
             foreach (var catalogItem in Items)
             {
@@ -621,6 +622,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         });
 
                         catalogItem.IsPriceChangedDisabled = false;
+                        restoreQuantities.ForEach(restore => restore());
                         return;
                     }
 
@@ -628,6 +630,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     // reads the current quantities.
                     var cartLineItem = catalogItem.ToCartItem();
                     cartLineItem.IsPartOfMixedSkuGroup = true;
+                    var clearedItem = catalogItem;
+                    var clearedQuantity = catalogItem.Quantity;
+                    var clearedFocQuantity = catalogItem.FocQuantity;
+                    restoreQuantities.Add(() =>
+                    {
+                        clearedItem.IsPriceChangedDisabled = true;
+                        clearedItem.Quantity = clearedQuantity;
+                        clearedItem.FocQuantity = clearedFocQuantity;
+                        clearedItem.IsPriceChangedDisabled = false;
+                    });
                     catalogItem.Quantity = 0;
                     itemsToAdd.Add(cartLineItem);
 
