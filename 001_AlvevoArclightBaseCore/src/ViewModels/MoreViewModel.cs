@@ -388,7 +388,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         
         /// <summary>
         /// ClearCacheAndGoToOldSupplierPageAsync returns false only for a rep with
-        /// mustGoToOldSupplierPage false. With true passed here, the rest of this method runs only
+        /// mustGoToOldSupplierPage false. With false passed here, the rest of this method runs only
         /// when that call returns false.
         /// </summary>
         async Task ClearCacheAsync()
@@ -396,7 +396,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             try
             {
                 //Check if Current App should go To New Supplier Page to show available markets
-                if (await ClearCacheAndGoToOldSupplierPageAsync(true)) return;
+                if (await ClearCacheAndGoToOldSupplierPageAsync(false)) return;
 
                 if (!await Dialog.ConfirmAsync(AppResource.ClearCacheConfirmationMessage, AppResource.ClearCache))
                 {
