@@ -237,9 +237,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public override Task Initialize()
         {
             ProductRemarks = InitialParameter.Product.Remark;
-            // The remarks and batches are loaded from the incoming product, so Confirm sends back
-            // this same list, edited.
-            Items = InitialParameter.Product.Batches.ToObservableCollection();
+            // The remarks and batches are loaded from the incoming product. The batches are copied,
+            // so Confirm sends back the edited copy and Cancel leaves the product's batches as they were.
+            Items = InitialParameter.Product.Batches
+                .Select(batch => new BatchItem { BatchNumber = batch.BatchNumber, Count = batch.Count })
+                .ToObservableCollection();
             IsProductRemarksVisible = InitialParameter.Product.IsRemarksVisible;
 
             return Task.CompletedTask;
