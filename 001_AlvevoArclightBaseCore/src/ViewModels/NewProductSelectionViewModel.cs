@@ -274,6 +274,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             SelectedProductItem = item as NewProductSelectionItemViewModel;
             // The first visible option is preselected so that ConfirmItemDetails always finds a
             // selected option. First() throws when the product has no visible options.
+            SelectedProductItem.VisibleAttributeOptions.ForEach(a => a.IsSelected = false);
             SelectedProductItem.VisibleAttributeOptions.First().IsSelected = true;
         }
 
