@@ -247,12 +247,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var exception = result.Exception;
                 PrintingService.PrintDebugInfo(exception);
 
-                // This cast assumes a failed placement always wraps a Refit ApiException as its
-                // inner exception, and reading Errors[0] assumes at least one error entry; other
-                // failure shapes throw here instead of showing the alert.
-                var wpException = WpExceptionFactory.GetWpException((Refit.ApiException)exception.InnerException, null);
+                // A Refit ApiException wrapped as the inner exception supplies the first error
+                // entry as the message; other failure shapes fall back to the exception text.
+                var apiException = exception?.InnerException as Refit.ApiException;
+                var wpException = apiException != null ? WpExceptionFactory.GetWpException(apiException, null) : null;
 
-                var errorMessage = wpException.Errors[0].Message;
+                var errorMessage = wpException?.Errors?.FirstOrDefault()?.Message ?? exception?.Message;
                 await Dialog.AlertAsync(errorMessage, AppResource.Oops);
 
                 AnalyticsServiceUtil.TrackError(Analytics, InvalidOrderKey, exception.Message);
@@ -362,6 +362,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         {
                             PrintingService.PrintDebugInfo(ex);
                             Dialog.AlertInvoiceIdException();
+
+                            // A payment that was not stored must not reduce the invoice outstanding amount.
+                            payingWithDocumentItems.Remove(document);
+                            if (i == 0)
+                            {
+                                foreach (var creditNote in creditNotes)
+                                    payingWithDocumentItems.Remove(creditNote);
+                            }
                         }
                     }
                 }
@@ -391,6 +399,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     {
                         PrintingService.PrintDebugInfo(ex);
                         Dialog.AlertInvoiceIdException();
+
+                        // A payment that was not stored must not reduce the invoice outstanding amount.
+                        foreach (var creditNote in creditNotes)
+                            payingWithDocumentItems.Remove(creditNote);
                     }
                 }
             }

@@ -395,6 +395,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // A failure for one payment method is shown and the loop goes on to the
                         // next one.
                         Dialog.Alert(AppResource.UnablePlaceOfflineDocumentMessage, AppResource.UnableToPlaceOfflineDocument);
+
+                        // A payment that was not stored must not reduce the invoice outstanding amount.
+                        payingWithDocumentItems.Remove(paymentMethodDocument);
+                        if (i == 0)
+                        {
+                            foreach (var creditNote in creditNotes)
+                                payingWithDocumentItems.Remove(creditNote);
+                        }
                     }
                 }
             }
@@ -413,6 +421,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 catch
                 {
                     Dialog.Alert(AppResource.UnablePlaceOfflineDocumentMessage, AppResource.UnableToPlaceOfflineDocument);
+
+                    // A payment that was not stored must not reduce the invoice outstanding amount.
+                    foreach (var creditNote in creditNotes)
+                        payingWithDocumentItems.Remove(creditNote);
                 }
             }
         }
