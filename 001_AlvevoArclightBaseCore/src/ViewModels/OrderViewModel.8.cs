@@ -321,8 +321,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 .Where(x => x?.OrderStatuses?.To != null && x.IsFor(this.Session.CurrentUser) && x.IsFrom(this.InitialParameter.Order.StatusSlug))
                 .SelectMany(x => x.UserRoles);
             // This only holds when some constraint matched. If WorkflowConstraints is null,
-            // rolesToEdit is null too, and Contains would throw for any user with a role.
-            this.CanUserRoleEditThisOrder = this.Session.CurrentUser.Roles.Any(role => rolesToEdit.Contains(role.Id));
+            // rolesToEdit is null too, and no role matches.
+            this.CanUserRoleEditThisOrder = this.Session.CurrentUser.Roles.Any(role => rolesToEdit != null && rolesToEdit.Contains(role.Id));
 
             // Clearing the notes first keeps stale notes from showing while fresh ones load. Notes
             // are fetched only for committed orders.
