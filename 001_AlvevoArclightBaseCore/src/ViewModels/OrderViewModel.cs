@@ -344,10 +344,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <summary>
         /// Discount is the gross amount minus TotalAfterDiscount, using the tax-inclusive or plain
         /// total to match the current display mode. Example: tax-inclusive total 110, shipping 5,
-        /// insurance 0, after-discount 100 gives a discount of 15. TaxInclusiveTotal already
-        /// contains ShippingFee, so in tax-inclusive mode shipping is counted twice here.
+        /// insurance 0, after-discount 100 gives a discount of 10. TaxInclusiveTotal already
+        /// contains ShippingFee, so it is taken out first and shipping is counted once.
         /// </summary>
-        public decimal TotalDiscount => ((ShouldDisplayPriceInclusiveOfTax ? TaxInclusiveTotal : Total) + ShippingFee + InsuranceFee) - TotalAfterDiscount;
+        public decimal TotalDiscount => ((ShouldDisplayPriceInclusiveOfTax ? TaxInclusiveTotal - ShippingFee : Total) + ShippingFee + InsuranceFee) - TotalAfterDiscount;
 
         /// <summary>
         /// The discount row shows only for a positive discount; a zero or negative difference hides
