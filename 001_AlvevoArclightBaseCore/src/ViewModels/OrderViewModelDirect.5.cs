@@ -143,6 +143,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // When the pending order cannot be created, the result is reported here and the
                 // caller only gets a failure, so it does not report it again.
                 await HandleTransactionResultAsync(order, paymentOrderResult, AppResource.OrderSuccessfullyPlacedMessage, AppResource.OrderPlacingFailedDueToInternetMessage, AppResource.OrderPlaced);
+                order.StatusSlug = initialStatusSlug;
                 return TransactionResult<WpOrder>.GetFailedTransactionResult(paymentOrderResult.Exception);
             }
 
