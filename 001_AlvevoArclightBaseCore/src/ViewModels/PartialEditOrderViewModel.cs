@@ -401,7 +401,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // than the original one. The original is therefore not offered in the picker for
                 // that mode.
                 OrderStatusSlug = PossibleTransitionStatusSlugs.FirstOrDefault();
-                OrderStatus = allStatuses.FirstOrDefault(status => status.Slug == OrderStatusSlug).Name;
+                OrderStatus = allStatuses.FirstOrDefault(status => status.Slug == OrderStatusSlug)?.Name;
                 return;
             }
 
