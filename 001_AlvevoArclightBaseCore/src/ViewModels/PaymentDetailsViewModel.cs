@@ -1105,10 +1105,10 @@ public class PaymentDetailsViewModel : BaseViewModel<PaymentDetailsParameter>
                     earlyPaymentDiscountItem?.DiscountValue ?? 0;
                 payingForDocumentItem.DiscountedAmount = invoiceOrder.DocumentTotal *
                                                          (payingForDocumentItem.EarlyPaymentDiscountPercentage / 100);
-                // OutstandingAmount was already reduced by the earlier DiscountedAmount above, so
-                // any nonzero earlier value ends up subtracted twice.
+                // Starts from the invoice's raw outstanding amount, so a repeated run subtracts
+                // the discount only once.
                 payingForDocumentItem.OutstandingAmount =
-                    payingForDocumentItem.OutstandingAmount - payingForDocumentItem.DiscountedAmount -
+                    invoiceOrder.Outstanding - payingForDocumentItem.DiscountedAmount -
                     payingForDocumentItem.KnockedOffAmount;
             }
         }
@@ -1129,6 +1129,11 @@ public class PaymentDetailsViewModel : BaseViewModel<PaymentDetailsParameter>
                     foreach (var payingForDocumentItem in PayingForDocumentItems)
                     {
                         var invoice = payingForDocumentItem.Order;
+                        if (invoice == null)
+                        {
+                            continue;
+                        }
+
                         var paymentDate = payingWithDocumentItem.PaymentDate;
 
                         // Starts again from the invoice's raw outstanding amount, discarding the
