@@ -586,9 +586,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // list shows, even while the picker values are being changed.
             FilteredStartDate = StartDate.Date;
             FilteredEndDate = EndDate.Date;
+            SelectedPaymentMethod = PossiblePaymentMethods.FirstOrDefault(i => (i?.Name ?? string.Empty).Equals(SelectedPaymentMethodName, StringComparison.OrdinalIgnoreCase)) ?? PaymentMethodOption.All;
             FilteredPaymentMethod = SelectedPaymentMethod ?? PaymentMethodOption.All;
-            // Status and payment method are matched by their selected names. An empty name falls
-            // back to the All name, which lets every item through.
+            // Status is matched by the slug of its selected name, payment method by its selected
+            // name. An empty name falls back to the All name, which lets every item through.
             SelectedPaymentMethodName = !string.IsNullOrEmpty(SelectedPaymentMethodName) ? SelectedPaymentMethodName : PaymentMethodOption.All.Name;
             SelectedRepresentativeName = !string.IsNullOrEmpty(SelectedRepresentativeName) ? SelectedRepresentativeName : UserOption.All.Name;
             // The representative object is looked up again from its picked name, ignoring case. If
@@ -598,6 +599,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             var filteredRepresentativeUser = FilteredRepresentative.User;
             FilteredStatus = SelectedStatus ?? StatusOption.All;
             SelectedStatusName = !string.IsNullOrEmpty(SelectedStatusName) ? SelectedStatusName : StatusOption.All.Name;
+            var selectedStatusSlug = PossibleStatuses.FirstOrDefault(i => (i?.Name ?? string.Empty).Equals(SelectedStatusName, StringComparison.OrdinalIgnoreCase))?.Slug ?? SelectedStatusName;
             
             // The repository is queried with date-only bounds; the fetch step widens the end to
             // the end of the day.
@@ -605,7 +607,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 .Where(o =>
                     SelectedStatusName.Equals(StatusOption.All.Name, StringComparison.OrdinalIgnoreCase) ||
                     string.IsNullOrEmpty(SelectedStatusName) ||
-                    (o.Status ?? string.Empty).Equals(SelectedStatusName, StringComparison.OrdinalIgnoreCase)
+                    (o.StatusSlug ?? string.Empty).Equals(selectedStatusSlug, StringComparison.OrdinalIgnoreCase)
                 )
                 .Where(o => IsCreatedInApp(o) && IsVisibleToCurrentUser(o))
                 .Where(o =>
