@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Alvevo.Tests.Core
 {
-    /// <summary>Push-notification inbox (job 18).</summary>
+    /// <summary>Push-notification inbox (job 18), and the cached preference reads it and the scanner rely on (job 21).</summary>
     public class NotificationTests
     {
         class RecordingBadge : IBadge
@@ -65,6 +65,22 @@ namespace Alvevo.Tests.Core
             Assert.Empty(center.GetNotifications(mine));
             Assert.Equal(1, center.GetUnreadNotificationsCount(other));
             Assert.Equal(badgeBefore + 1, badge.Shown);
+        }
+
+        /// <summary>
+        /// Job 21 (scanner delays, as every preference read): a key read with a default is not stored by the read,
+        /// so it stays unset and a later read with another default gets that default.
+        /// </summary>
+        [Fact]
+        public void AKeyReadWithADefaultStaysUnsetAndTakesTheNextDefault()
+        {
+            var preferences = new FastPreferencesService(new PreferencesImplementation());
+            var key = "unset-" + Guid.NewGuid().ToString("N");
+
+            Assert.False(preferences.Get(key, false));
+            Assert.False(preferences.ContainsKey(key));
+            Assert.Equal(10, preferences.Get(key + ".delay", 10));
+            Assert.Equal(15, preferences.Get(key + ".delay", 15));
         }
     }
 }

@@ -12,6 +12,7 @@ using Alvevo.Tests.UI;
 using MvvmCross;
 using MvvmCross.Navigation;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Alvevo.Tests.Jobs
@@ -89,6 +90,41 @@ namespace Alvevo.Tests.Jobs
 
             var result = await closed.WaitAsync(System.TimeSpan.FromSeconds(10));
             Assert.Equal(new[] { ("MLK-1", 3m), ("MLK-2", 2m) }, result.Select(b => (b.BatchNumber, b.Count)));
+        }
+
+        /// <summary>
+        /// Job 10: a count changed on the batch page and then discarded (Cancel, yes to discard) leaves the
+        /// product's batches as they were.
+        /// </summary>
+        [Fact]
+        public async Task DiscardedBatchChangesLeaveTheProductsBatchesAsTheyWere()
+        {
+            var cart = new ContentPage();
+            forms.Application.MainPage = new NavigationPage(cart);
+            if (FormsHost.Application != forms.Application)
+                FormsHost.Show(forms.Application);
+            var product = new BatchesSerialNumberProductItemViewModel { ProductName = "Rice", Batches = new List<BatchItem> { new BatchItem { BatchNumber = "A1", Count = 1 } } };
+            var previous = FormsHost.DialogAnswerer;
+            FormsHost.DialogAnswerer = request => request.Answer(request.Accept);
+            try
+            {
+                var closed = Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<NewBatchViewModel, NewBatchParameter, NewBatchesResult>(new NewBatchParameter { Product = product });
+                var batches = Assert.IsType<NewBatchPage>(forms.ShownPage).ViewModel;
+                batches.AddedBatch = "A1";
+                batches.AddedBatchQuantity = 2m;
+                batches.AddBatchCommand.Execute(null);
+                Assert.Equal(3m, batches.TotalItemsCount);
+                batches.CancelBatchSelectionCommand.Execute(null);
+
+                Assert.Null(await closed.WaitAsync(System.TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                FormsHost.DialogAnswerer = previous;
+            }
+
+            Assert.Equal(new[] { ("A1", 1m) }, product.Batches.Select(b => (b.BatchNumber, b.Count)));
+            Assert.Same(cart, forms.ShownPage);
         }
     }
 }
