@@ -13,7 +13,7 @@ namespace Alvevo.Arclight.Base.Core.ExtensionMethods
         public static void Upsert<T>(this IList<T> list, Func<T, bool> predicate, T item)
         {
             var existingItem = list.FirstOrDefault(predicate);
-            if (existingItem != null && !EqualityComparer<T>.Default.Equals(existingItem, default(T))) 
+            if (!EqualityComparer<T>.Default.Equals(existingItem, default(T))) 
             {
                 var index = list.IndexOf(existingItem);
                 // Inserting before removing keeps the replacement at the old position; Remove then

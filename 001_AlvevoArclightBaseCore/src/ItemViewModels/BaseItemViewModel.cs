@@ -114,11 +114,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
             try
             {
-                if (!IsNavigating)
-                {
-                    IsNavigating = true;
-                    await action.Invoke();
-                }
+                IsNavigating = true;
+                await action.Invoke();
             }
             finally
             {

@@ -464,9 +464,9 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     foreach (IBoCatalogItemViewModel oldSelectedCatalogItem in e.OldItems)
                     {
                         CatalogItemSubscribeToPropertyChanged(oldSelectedCatalogItem, false);
-                        // After a removal, product info is reloaded from the remaining selection.
-                        InitializeProductInfo(SelectedCatalogItems);
                     }
+                    // After a removal, product info is reloaded from the remaining selection.
+                    InitializeProductInfo(SelectedCatalogItems);
                 }
             }
             catch

@@ -95,7 +95,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
         /// Indexes the option list with the stored index; an index outside the list, or a null
         /// list, gives null.
         /// </summary>
-        public string StockCountSelectedVisibleAttributeOption => ProductAttributeOptions != null && StockCountSelectedVisibleAttributeOptionIndex >= 0 && StockCountSelectedVisibleAttributeOptionIndex < ProductAttributeOptions.Count ? ProductAttributeOptions[StockCountSelectedVisibleAttributeOptionIndex].AttributeName : null;
+        public string StockCountSelectedVisibleAttributeOption => ProductAttributeOptions?.ElementAtOrDefault(StockCountSelectedVisibleAttributeOptionIndex)?.AttributeName;
 
         public int StockCountSelectedVisibleAttributeOptionIndex
         {

@@ -50,12 +50,12 @@ namespace Alvevo.Arclight.Base.Core.Services
             // is skipped.
             foreach (var categoryId in productCategoryIds)
             {
-                if (!CategoryRawProductsCache.ContainsKey(categoryId))
+                if (!TryGetCategoryProducts(categoryId, out var cachedItems))
                 {
                     continue;
                 }
 
-                var existingItems = GetCategoryRawProductsFromCache(categoryId);
+                var existingItems = cachedItems.ToList();
                 var productToBeRemoved = existingItems.FirstOrDefault(x => x.Id == product.Id);
 
                 if (productToBeRemoved != null)
@@ -73,12 +73,12 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             foreach (var categoryId in productCategoryIds)
             {
-                if (!CategoryRawProductsCache.ContainsKey(categoryId))
+                if (!TryGetCategoryProducts(categoryId, out var cachedItems))
                 {
                     continue;
                 }
 
-                var existingItems = GetCategoryRawProductsFromCache(categoryId);
+                var existingItems = cachedItems.ToList();
                 var productToBeReplaced = existingItems.FirstOrDefault(x => x.Id == product.Id);
 
                 // Only products already in the cache are replaced; new ones are not added. As with

@@ -78,11 +78,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            // Only a value held in the store is cached; a default value is not.
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -95,10 +91,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -110,10 +103,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -125,10 +115,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -140,10 +127,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -155,10 +139,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -170,10 +151,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -185,10 +163,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -203,10 +178,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -218,10 +190,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -233,10 +202,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -248,10 +214,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -263,10 +226,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -278,10 +238,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.Get(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -297,10 +254,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.GetObject(key, defaultValue);
-            if (_preferences.ContainsKey(key))
-            {
-                Memory[key] = value;
-            }
+            CacheIfStored(key, value);
             return value;
         }
 
@@ -312,10 +266,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             }
 
             var value = _preferences.GetObject(key, defaultValue, sharedName);
-            if (_preferences.ContainsKey(key, sharedName))
-            {
-                UpdateSharedNameMemoryValue(key, value, sharedName);
-            }
+            CacheIfStored(key, value, sharedName);
             return value;
         }
 
@@ -382,6 +333,25 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             Memory[key] = value;
             _preferences.Set(key, value);
+        }
+
+        /// <summary>
+        /// Only a value held in the store is cached; a default value is not.
+        /// </summary>
+        private void CacheIfStored(string key, object value)
+        {
+            if (_preferences.ContainsKey(key))
+            {
+                Memory[key] = value;
+            }
+        }
+
+        private void CacheIfStored(string key, object value, string sharedName)
+        {
+            if (_preferences.ContainsKey(key, sharedName))
+            {
+                UpdateSharedNameMemoryValue(key, value, sharedName);
+            }
         }
 
         /// <summary>

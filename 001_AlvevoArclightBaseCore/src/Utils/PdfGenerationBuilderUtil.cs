@@ -24,8 +24,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// The first Chinese font field below reads this embedded font resource stream; the other
         /// Chinese font fields each open their own copy of the resource.
         /// </summary>
-        public static readonly Stream ChineseFontStream = typeof(App).GetTypeInfo().Assembly
-           .GetManifestResourceStream("Alvevo.Arclight.Base.Core.Resources.Fonts.Jhenghei.ttf");
+        public static readonly Stream ChineseFontStream = OpenChineseFontStream();
 
         #region == Constants ==
         private const float LargeColumnWidth = 130f;
@@ -586,8 +585,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
 
             // This TrueType font gets its own freshly opened resource stream, separate from
             // ChineseFontStream.
-            Stream ChineseFontStreamLocal = typeof(App).GetTypeInfo().Assembly
-                .GetManifestResourceStream("Alvevo.Arclight.Base.Core.Resources.Fonts.Jhenghei.ttf");
+            Stream ChineseFontStreamLocal = OpenChineseFontStream();
             var existChinessFontSize = standardChineseCellStyle.Font.Size;
             standardChineseCellStyle = new PdfGridCellStyle
             {

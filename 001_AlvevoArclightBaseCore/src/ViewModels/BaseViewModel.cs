@@ -581,12 +581,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             try
             {
-                if (!IsNavigating)
-                {
-                    IsNavigating = true;
-                    await action.Invoke();
-                    await Task.Delay(200);
-                }
+                IsNavigating = true;
+                await action.Invoke();
+                await Task.Delay(200);
             }
             catch (Exception ex)
             {
@@ -612,12 +609,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             try
             {
-                if (!IsButtonPressed)
-                {
-                    IsButtonPressed = true;
-                    await action.Invoke();
-                    await Task.Delay(200);
-                }
+                IsButtonPressed = true;
+                await action.Invoke();
+                await Task.Delay(200);
             }
             catch (Exception ex)
             {
@@ -665,11 +659,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             try
             {
-                if (!IsOperating.ContainsKey(key) || (IsOperating.ContainsKey(key) && !IsOperating[key]))
-                {
-                    IsOperating[key] = true;
-                    await action.Invoke();
-                }
+                IsOperating[key] = true;
+                await action.Invoke();
             }
             catch (Exception ex)
             {

@@ -102,9 +102,14 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
             // match the van item total.
             var finalSales = processedOrders?.Where(i => i.Terms == 0).Where(i => i.Terms == 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
             var creditSales = processedOrders?.Where(i => i.Terms > 0).SelectMany(l => l.LineItems).Sum(s => s.GetTaxInclusiveTotalAfterDiscount()) ?? decimal.Zero;
+            decimal vanSalesQuantity = vanSalesItems.Sum(i => i.TotalSalesQuantity);
+            decimal vanSalesAmount = vanSalesItems.Sum(i => i.TotalSalesAmount);
+            var vanTotalAmount = $"{currencySymbol}{vanSalesAmount:N2}";
+            var finalSalesAmount = $"{currencySymbol}{finalSales:N2}";
+            var creditSalesAmount = $"{currencySymbol}{creditSales:N2}";
             // The amount column is the longest printed amount, totals included, plus 3 characters, but never narrower
             // than the minimum width. For example, $12,345.67 is 10 characters, giving 13.
-            int a4Width = vanSalesItems.Select(i => $"{currencySymbol}{i.TotalSalesAmount:N2}".Length).Concat(new[] { $"{currencySymbol}{vanSalesItems.Sum(i => i.TotalSalesAmount):N2}".Length, $"{currencySymbol}{finalSales:N2}".Length, $"{currencySymbol}{creditSales:N2}".Length }).Max() + 3;
+            int a4Width = vanSalesItems.Select(i => $"{currencySymbol}{i.TotalSalesAmount:N2}".Length).Concat(new[] { vanTotalAmount.Length, finalSalesAmount.Length, creditSalesAmount.Length }).Max() + 3;
             a4Width = Math.Max(a4Width, ReceiptAmountColumnWidth);
             int b3Width = (int)vanSalesItems.Select(i => i.TotalSalesQuantity.ToString().Length).DefaultIfEmpty(0).Max() + 1;
             b3Width = Math.Max(b3Width, ReceiptQuantityColumnWidth);
@@ -117,8 +122,6 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
             // Each cell is padded and then cut to its column width, so a long name is truncated
             // and never pushes later columns out of line.
             builder.PrintLine(AppResource.Product.PadRight(c4Width).Substring(0, c4Width) + AppResource.Quantity.PadRight(b3Width).Substring(0, b3Width) + "UOM".PadRight(b4Width).Substring(0, b4Width) + AppResource.Amount.PadRight(a4Width).Substring(0, a4Width));
-            decimal vanSalesQuantity = vanSalesItems.Sum(i => i.TotalSalesQuantity);
-            decimal vanSalesAmount = vanSalesItems.Sum(i => i.TotalSalesAmount);
             if (vanSalesItems.IsNullOrEmpty())
             {
                 // The UOM dash is padded to the quantity width, not the UOM width.
@@ -133,9 +136,6 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
                 }
             }
             builder.SetStyles(ESCPOS_NET.Emitters.PrintStyle.Bold);
-            var vanTotalAmount = $"{currencySymbol}{vanSalesAmount:N2}";
-            var finalSalesAmount = $"{currencySymbol}{finalSales:N2}";
-            var creditSalesAmount = $"{currencySymbol}{creditSales:N2}";
             // The total quantity spans both the quantity and UOM columns, so the amount stays in
             // the last column.
             builder.PrintLine((AppResource.Total + ": ").PadRight(c4Width).Substring(0, c4Width) + vanSalesQuantity.ToString().PadRight(b3Width + b4Width).Substring(0, b3Width + b4Width) + vanTotalAmount.PadRight(a4Width).Substring(0, a4Width));
