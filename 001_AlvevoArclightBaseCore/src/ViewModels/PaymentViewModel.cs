@@ -906,7 +906,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 // Update data from Cloud
-                await FetchAndCacheDataFromCloudAsync(false);
+                try
+                {
+                    await FetchAndCacheDataFromCloudAsync(false);
+                }
+                catch (Exception ex) when (ex.IsWebException())
+                {
+                }
                 // Set once the fetch finishes, so the list is shown again before it is rebuilt
                 // from the fetched data.
                 CurrentState = State.None;
@@ -965,9 +971,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             catch { }
 
-            MessagingCenter.Unsubscribe<object>(this, "PaymentCreatedOrUpdated");
+            MessagingCenter.Unsubscribe<object, WpOrder>(this, "PaymentCreatedOrUpdated");
             MessagingCenter.Unsubscribe<object, WpOrder>(this, "PendingOrderCreated");
-            MessagingCenter.Unsubscribe<object>(this, "PendingOrderPlacedToCloud");
+            MessagingCenter.Unsubscribe<object, WpOrder>(this, "PendingOrderPlacedToCloud");
             MessagingCenter.Unsubscribe<object>(this, "ShouldCloseViewsAfterPlacingOrder");
         }
 
@@ -992,7 +998,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private DateTime GetLastSyncTimeFromPost()
         {
-            var statementModifiedDateTime = _postRepository.GetPost(Session.Supplier, DetailsMode.AgeingReportInternal, SelectedUser.User.Id)?.ModifiedAt ?? DateTime.MinValue;
+            var statementModifiedDateTime = _postRepository.GetPost(Session.Supplier, AppConfiguration.IsDirectOrWhiteLabel ? DetailsMode.AgeingReportExternal : DetailsMode.AgeingReportInternal, SelectedUser.User.Id)?.ModifiedAt ?? DateTime.MinValue;
             var latestSyncerRunStartTime = _syncerRunRepository.GetLatestSuccessfulSyncerRunStartTime(CurrentSupplier, "Debtor Syncer") ?? DateTime.MinValue;
 
             return new[] { statementModifiedDateTime, latestSyncerRunStartTime }.Max();
@@ -1320,6 +1326,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // Summed again because the cheque-date recalculation above may have changed the
             // per-item discounts.
             TotalSavedAmount = OweDocumentItems.Where(i => i.IsSelected).Sum(i => i.DiscountedAmount);
+            TotalSelectedDiscountedOutstandingAmount = OweDocumentItems.Where(i => i.IsSelected).Sum(i => i.DiscountedOutstandingAmount);
+            LeftRectangleAmount = hasSelectedDocumentItems ? TotalSelectedDiscountedOutstandingAmount : TotalOutstandingAmount;
 
             RaisePropertyChanged(() => IsPaymentExceeded);
             RaisePropertyChanged(() => CanGoToPaymentConfirmation);
@@ -1625,6 +1633,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     PrintingService.PrintDebugInfo(e);
                     Dialog.AlertInvoiceIdException();
+                    if (IsSinglePaymentMode)
+                    {
+                        var addedPaymentItem = HaveDocumentItems.FirstOrDefault(d => d.IsNewPayment);
+                        if (addedPaymentItem != null)
+                        {
+                            HaveDocumentItems.Remove(addedPaymentItem);
+                        }
+                        DocumentItemsChanged();
+                    }
                     return;
                 }
 
@@ -1812,7 +1829,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private async Task<IList<StatementDocument>> GetStatementDocumentsFromPostLocalDatabaseAsync()
         {
-            var content = _postRepository.GetPost(Session.Supplier, DetailsMode.AgeingReportInternal, SelectedUser.User.Id)?.Content.Rendered;
+            var content = _postRepository.GetPost(Session.Supplier, AppConfiguration.IsDirectOrWhiteLabel ? DetailsMode.AgeingReportExternal : DetailsMode.AgeingReportInternal, SelectedUser.User.Id)?.Content.Rendered;
             return await _ageingReport.GetStatementDocumentsAsync(content);
         }
 
