@@ -218,7 +218,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (InitialParameter.PdfAlternativeStream != null)
                 {
-                    var alternativeFilePath = GetFileFromStream(InitialParameter.PdfAlternativeStream, ".pdf");
+                    // A distinct suffix keeps the alternative from overwriting the standard file.
+                    var alternativeFilePath = GetFileFromStream(InitialParameter.PdfAlternativeStream, "_alternative.pdf");
                     AlternativeFilePath = alternativeFilePath;
                     PdfDocumentAlternativeStream = InitialParameter.PdfAlternativeStream;
                 }
