@@ -187,17 +187,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // MediaAttachmentItems are never null after initialization.
                 if (images == null || !images.Any()) return;
 
-                // The history list itself becomes the working list, so later Add and Remove calls
-                // act on that same instance.
-                Images = images;
-
                 var attachments = new List<MediaAttachmentItemViewModel>();
                 foreach (var image in images)
                 {
                     attachments.Add(ConvertToItemViewModel(image));
                 }
 
-                MediaAttachmentItems = attachments.ToObservableCollection();
+                // History images are placed ahead of any photos already added on this screen, and the
+                // merged lists become the working lists for later Add and Remove calls.
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    Images = images.Concat(Images).ToList();
+                    MediaAttachmentItems = attachments.Concat(MediaAttachmentItems).ToObservableCollection();
+                });
             });
 
             return Task.CompletedTask;
