@@ -455,7 +455,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var priceResult = new PriceResult
                 {
                     Discounts = DiscountItems.Where(i => i.DiscountValue != 0).Select(ToDiscount).ToList(),
-                    UnitPrice = DiscountItems.First().UnitPrice,
+                    UnitPrice = TaxUtil.ExcludeTaxIfNeeded(DiscountItems.First().UnitPrice, ShouldDisplayPriceInclusiveOfTax, TaxRate),
                     UnitPriceAfterDiscount = NewPrice
                 };
                 // Approval fields are set before IsEdited runs, and they are set whether or not
@@ -621,7 +621,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     .FirstOrDefault(i => i.Name.Contains(discountItem.DiscountTypeName));
                     if (matchedDiscount != null)
                     {
-                        discountItem.DiscountValue = matchedDiscount.Value;
+                        discountItem.DiscountValue = discountItem.DiscountType == "percentage" ? matchedDiscount.Value : TaxUtil.IncludeTaxForDisplayIfNeeded(matchedDiscount.Value, ShouldDisplayPriceInclusiveOfTax, TaxRate);
                     }
                 }
                 return;
@@ -641,9 +641,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (i == 0) // to retain the first discount type, to show unit price
                     {
                         discountItem.ToShowUnitPrice = true;
-                        // The history unit price is used as is here, while the no-discount branch
-                        // below adds tax for display.
-                        discountItem.UnitPrice = priceBeforeDiscount;
+                        // The history unit price gets tax added for display, as in the no-discount
+                        // branch below.
+                        discountItem.UnitPrice = TaxUtil.IncludeTaxForDisplayIfNeeded(priceBeforeDiscount, ShouldDisplayPriceInclusiveOfTax, TaxRate);
                     }
                     else
                     {
