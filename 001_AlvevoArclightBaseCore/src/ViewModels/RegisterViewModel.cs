@@ -414,8 +414,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     ? doesUserExist
                     : await FetchService.GetCustomersByPhoneAndRole(CurrentSupplier, PhoneNumber);
 
-                // This tests the first lookup's result only; a match found by the raw-number
-                // search does not enter this branch and falls through to the web check.
+                isUserExist = doesUserExist?.IsUserExist ?? false;
+
+                // This tests whichever lookup found the user; a match from either the normalized
+                // or the raw-number search enters this branch.
                 if (isUserExist)
                 {
                     // Only the first returned user's roles are checked.
