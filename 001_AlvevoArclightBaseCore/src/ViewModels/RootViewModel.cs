@@ -359,7 +359,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         /// <summary>
         /// Reps always get the task page. Direct and white-label users need one of three create
-        /// permissions, and for them a null CurrentUser would throw here.
+        /// permissions, and for them a null CurrentUser gets no access.
         /// </summary>
         private bool GetCanViewPerformTaskPage()
         {
@@ -368,9 +368,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             if (AppConfiguration.IsDirectOrWhiteLabel)
             {
-                if (Session.CurrentUser.Can("create_stock_counts_and_sales_orders")
-                || Session.CurrentUser.Can("create_credit_notes")
-                || Session.CurrentUser.Can("create_consumer_sales_orders"))
+                if ((Session.CurrentUser?.Can("create_stock_counts_and_sales_orders") ?? false)
+                || (Session.CurrentUser?.Can("create_credit_notes") ?? false)
+                || (Session.CurrentUser?.Can("create_consumer_sales_orders") ?? false))
                 {
                     return true;
                 }
