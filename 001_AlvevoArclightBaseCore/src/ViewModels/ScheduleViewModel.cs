@@ -568,34 +568,40 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     IsIndicatorBottomIsVisible = true;
 
-                    // Extends the list by the calendar week that follows the current LastDate.
-                    // LastDate is moved forward before the load, so a second trigger while the
-                    // indicator is down still asks for the week after.
-                    var newLastDate = LastDate.AddDays(1);
-                    var dates = GetWeekDates(newLastDate);
-                    LastDate = dates.Last();
-                    var newItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
-
-                    newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
-
-                    await FetchAndCacheItemsAsync(dates, Session.CurrentUser.Id);
-
-                    newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
-
-                    if (GroupedItems.IsNullOrEmpty())
+                    try
                     {
-                        GroupedItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
+                        // Extends the list by the calendar week that follows the current LastDate.
+                        // LastDate is moved forward before the load, so a second trigger while the
+                        // indicator is down still asks for the week after.
+                        var newLastDate = LastDate.AddDays(1);
+                        var dates = GetWeekDates(newLastDate);
+                        LastDate = dates.Last();
+                        var newItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
+
+                        newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
+
+                        await FetchAndCacheItemsAsync(dates, Session.CurrentUser.Id);
+
+                        newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
+
+                        if (GroupedItems.IsNullOrEmpty())
+                        {
+                            GroupedItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
+                        }
+
+                        // Appends to the bound collection in place, so the list view receives add
+                        // notifications instead of a full reset.
+                        GroupedItems.AddRange(newItems);
+                        // The fixed delay keeps the indicator visible and the flags unchanged for a
+                        // moment after the rows are appended, before scrolling is turned off.
+                        await Task.Delay(2400);
+
+                        ToScrollToSelectedItem = false;
                     }
-
-                    // Appends to the bound collection in place, so the list view receives add
-                    // notifications instead of a full reset.
-                    GroupedItems.AddRange(newItems);
-                    // The fixed delay keeps the indicator visible and the flags unchanged for a
-                    // moment after the rows are appended, before scrolling is turned off.
-                    await Task.Delay(2400);
-
-                    ToScrollToSelectedItem = false;
-                    IsIndicatorBottomIsVisible = false;
+                    finally
+                    {
+                        IsIndicatorBottomIsVisible = false;
+                    }
                 }
             });
         }
@@ -611,38 +617,43 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     IsIndicatorTopIsVisible = true;
 
                     // The list is disabled while older rows are inserted above, so taps cannot
-                    // land on rows that are moving. It is enabled again only after the delayed
-                    // scroll.
+                    // land on rows that are moving. It is enabled again after the delayed
+                    // scroll, or when the load does not complete.
                     RunInForeground(() => listView.IsEnabled = false, false);
-                    var oldItems = GroupedItems;
-                    var oldFirstItem = GroupedItems.FirstOrDefault();
+                    try
+                    {
+                        var oldItems = GroupedItems;
+                        var oldFirstItem = GroupedItems.FirstOrDefault();
 
-                    // Steps one day before FirstDate and loads the whole Sunday-to-Saturday week
-                    // that holds that day.
-                    var newFirstDate = FirstDate.AddDays(-1);
-                    var dates = GetWeekDates(newFirstDate);
-                    FirstDate = dates.First();
-                    var newItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
+                        // Steps one day before FirstDate and loads the whole Sunday-to-Saturday week
+                        // that holds that day.
+                        var newFirstDate = FirstDate.AddDays(-1);
+                        var dates = GetWeekDates(newFirstDate);
+                        FirstDate = dates.First();
+                        var newItems = new ObservableCollection<ScheduledCustomerItemViewModel>();
 
-                    newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
-                    await FetchAndCacheItemsAsync(dates, Session.CurrentUser.Id);
+                        newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
+                        await FetchAndCacheItemsAsync(dates, Session.CurrentUser.Id);
 
-                    newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
-                    // Older items go in front of the existing ones, and the combined list replaces
-                    // the bound collection as a single change.
-                    newItems.AddRange(oldItems);
-                    GroupedItems = newItems;
+                        newItems = ConvertToItemViewModels(dates, Session.CurrentUser.Id).ToObservableCollection();
+                        // Older items go in front of the existing ones, and the combined list replaces
+                        // the bound collection as a single change.
+                        newItems.AddRange(oldItems);
+                        GroupedItems = newItems;
 
-                    // Points the selection at the item that was first before the insert, so the
-                    // view scrolls back to where the user was instead of jumping to the new top.
-                    int selectedDateIndex = oldFirstItem != null ? GroupedItems.IndexOf(oldFirstItem) : 0;
-                    SelectedDateItemIndex = selectedDateIndex != -1 ? selectedDateIndex : 0;
+                        // Points the selection at the item that was first before the insert, so the
+                        // view scrolls back to where the user was instead of jumping to the new top.
+                        int selectedDateIndex = oldFirstItem != null ? GroupedItems.IndexOf(oldFirstItem) : 0;
+                        SelectedDateItemIndex = selectedDateIndex != -1 ? selectedDateIndex : 0;
 
-                    await Task.Delay(2400);
-                    ToScrollToSelectedItem = true;
-
-                    RunInForeground(() => listView.IsEnabled = true, false);
-                    IsIndicatorTopIsVisible = false;
+                        await Task.Delay(2400);
+                        ToScrollToSelectedItem = true;
+                    }
+                    finally
+                    {
+                        RunInForeground(() => listView.IsEnabled = true, false);
+                        IsIndicatorTopIsVisible = false;
+                    }
                 }
             });
         }
@@ -653,6 +664,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (!userItem.IsEnabled)
             {
                 Dialog.Alert(AppResource.BlockTaskMessage, AppResource.AccessLimit, AppResource.Close);
+                return;
+            }
+
+            if (userItem.User is null)
+            {
                 return;
             }
 
