@@ -433,12 +433,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// Returns the quantity of the first matching selected product, or 0 when nothing matches
+        /// Returns the summed quantity of all matching selected products, or 0 when nothing matches
         /// or there is no selection yet.
         /// </summary>
         private decimal GetSelectedQuantity(WpProduct componentProduct)
         {
-            return GetMatchingSelectedComponentProduct(componentProduct)?.Quantity ?? decimal.Zero;
+            return SelectedComponentProducts?.Where(p => AreMatching(componentProduct, p)).Sum(p => p.Quantity) ?? decimal.Zero;
         }
 
         private CatalogItemViewModel GetMatchingSelectedComponentProduct(WpProduct componentProduct)
