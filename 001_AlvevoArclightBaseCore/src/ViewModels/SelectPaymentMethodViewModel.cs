@@ -198,11 +198,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (InitialParameter.ToAddCreditNotesAsOption)
                 {
                     // The cloud fetch only refreshes the cache; GetVisibleCreditNotes then rereads
-                    // it so CreditNoteItems reflects newly fetched notes. The credit-note option
-                    // itself is not added a second time here, so if the cache was empty at first
-                    // the option stays absent even when the fetch finds notes.
+                    // it so CreditNoteItems reflects newly fetched notes. If the credit-note option
+                    // was absent because the cache was empty at first, it is added now.
                     await FetchAndCacheDataFromCloudAsync();
-                    GetVisibleCreditNotes();
+                    if (Items.Any(i => i.IsCreditNotePaymentMethodOption))
+                    {
+                        GetVisibleCreditNotes();
+                    }
+                    else
+                    {
+                        AddCreditNoteAsOption();
+                    }
                 }
             });
 
