@@ -329,7 +329,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             string productGroup = priceCheckItemViewModel.ProductGroup;
             var productList = new List<PriceCheckItemViewModel>();
             // Group matching uses substring Contains, so a requested group "A" also matches "AB".
-            foreach (var product in dbProducts.Where(i => i.ProductGroup.Contains(productGroup)).ToList())
+            foreach (var product in dbProducts.Where(i => i.ProductGroup?.Contains(productGroup) == true).ToList())
             {
                 var priceCheckProduct = new PriceCheckItemViewModel()
                 {
@@ -349,7 +349,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var isProductMatchByProductId = productIds != null && productIds.Any(i => product.Id == i);
             // A null list counts as no match for that criterion. Product groups are matched by
             // substring.
-            var isProductMatchByProductGroup = productGroups != null && productGroups.Any(i => product.ProductGroup.Contains(i));
+            var isProductMatchByProductGroup = productGroups != null && productGroups.Any(i => product.ProductGroup?.Contains(i) == true);
             if (isProductMatchByProductId || isProductMatchByProductGroup)
             {
                 return true;

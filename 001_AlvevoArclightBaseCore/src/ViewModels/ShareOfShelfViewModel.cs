@@ -117,7 +117,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // This is a substring match, not an equality check. A product whose group is "A"
                 // matches a requested group "AB" too.
-                if (!productGroups.Any(i => i.Contains(product.ProductGroup)))
+                if (string.IsNullOrEmpty(product.ProductGroup) || !productGroups.Any(i => i.Contains(product.ProductGroup)))
                 {
                     continue;
                 }
@@ -215,15 +215,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// This assumes every item has a product id and a variation id. Value throws
-        /// InvalidOperationException when either is null.
+        /// This assumes every item has a product id. Value throws InvalidOperationException
+        /// when it is null. A missing variation id is sent as zero, meaning "no variation".
         /// </summary>
         private LvTaskLineItemData ConvertToLineItemTaskData(ProductCheckItemViewModel item)
         {
             return new LvTaskLineItemData
             {
                 ProductId = item.ProductId.Value,
-                VariationId = item.VariationId.Value,
+                VariationId = item.VariationId.GetValueOrDefault(),
                 Quantity = (decimal)item.Quantity.GetValueOrDefault(),
             };
         }

@@ -130,7 +130,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // The match is by substring, so a group string that contains the product's group
                 // also counts as a match, not only an equal one.
-                if (product.ProductGroup != null && productGroups.Any(i => i.Contains(product.ProductGroup)))
+                if (!String.IsNullOrEmpty(product.ProductGroup) && productGroups.Any(i => i.Contains(product.ProductGroup)))
                 {
                     var variation = product.GetBaseVariation();
                     // Products with no base variation are skipped, and so is any base variation
