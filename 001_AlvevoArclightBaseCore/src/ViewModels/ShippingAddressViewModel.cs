@@ -463,10 +463,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
         private bool IsValidState(WpCountry country, WpState state)
         {
-            // A country with no states never passes, so CanSave stays false for such countries.
+            // A missing country never passes; a country with no states needs no state and passes.
             if (country == null || (country?.States == null || !country.States.Any()))
             {
-                return false;
+                return country != null;
             }
 
             // A null state is looked up as an empty code, which is expected to find nothing and so

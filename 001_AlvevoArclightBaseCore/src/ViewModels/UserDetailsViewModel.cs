@@ -1227,7 +1227,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 		{
 			if (country == null || country?.States == null || !country.States.Any())
 			{
-				return false;
+				return country != null;
 			}
 
 			if (country.GetState(state?.Code ?? string.Empty) == null)
