@@ -33,7 +33,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public override string Title => AppResource.SignIn;
 
         public bool IsRegisterButtonVisible => IsDirectB2C;
-        public bool IsPhoneSignInButtonVisible => IsDirectB2C;
+        public bool IsPhoneSignInButtonVisible => true;
         public int PhoneSignInButtonGridRow => IsDirectB2C ? PhoneButtonGridRowForB2c : PhoneButtonGridRowForB2b;
         public string SignInLogoPath => AppConfiguration.SignInLogoPath;
 
