@@ -62,7 +62,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         
         private string CurrentDeviceId { get; }
 
-        public Command LoadNewHomePageCommand => new Command(async () => await UpdateDeviceIdLoadNewHomePageAsync());
+        public Command LoadNewHomePageCommand => new Command(async () =>
+        {
+            await SignInFlow.InitializeDirectWhiteLabelSignInAsync(AppConfiguration.Type);
+            await UpdateDeviceIdLoadNewHomePageAsync();
+        });
         
         /// <summary>
         /// SignOutAndGoToSignInPage is called synchronously inside an async lambda, and its result
@@ -480,54 +484,60 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (IsDirectB2C) { return false; }
             RunInBackground(async () =>
             {
-                var signInStatus = await SignInFlow.SignInAsync(SentPhoneNumber, VerificationCode);
-                if (signInStatus.IsCorrectVerificationCode)
+                try
                 {
-                    if (!AppConfiguration.IsDirectWhiteLabel && signInStatus.RelatedUsersCount > 1) 
+                    var signInStatus = await SignInFlow.SignInAsync(SentPhoneNumber, VerificationCode);
+                    if (signInStatus.IsCorrectVerificationCode)
                     {
-                        await Navigation.GoToOldSupplierPageAsync();
-                    }
-                    else
-                    {
-                        if (signInStatus.IsCorrectRole)
+                        if (!AppConfiguration.IsDirectWhiteLabel && signInStatus.RelatedUsersCount > 1) 
                         {
-                            if (AppConfiguration.IsDirectWhiteLabel && InitializerService.HasSingleWhiteLabelSupplierSubdomain)
+                            await Navigation.GoToOldSupplierPageAsync();
+                        }
+                        else
+                        {
+                            if (signInStatus.IsCorrectRole)
                             {
-                                var transactionResult = await SignInFlow.InitializeDirectWhiteLabelSignInAsync(AppConfiguration.Type);
-                                if (transactionResult.IsSuccessful)
+                                if (AppConfiguration.IsDirectWhiteLabel && InitializerService.HasSingleWhiteLabelSupplierSubdomain)
                                 {
-                                    var parameter = new RootViewModelParameter(false);
-                                    await Navigation.Navigate<RootViewModel, RootViewModelParameter>(parameter, Presentation.ClearNavigationStack);
-                                }
-                                else if (transactionResult.IsFailed)
-                                {
-                                    Dialog.Alert(transactionResult.Exception.Message);
+                                    var transactionResult = await SignInFlow.InitializeDirectWhiteLabelSignInAsync(AppConfiguration.Type);
+                                    if (transactionResult.IsSuccessful)
+                                    {
+                                        var parameter = new RootViewModelParameter(false);
+                                        await Navigation.Navigate<RootViewModel, RootViewModelParameter>(parameter, Presentation.ClearNavigationStack);
+                                    }
+                                    else if (transactionResult.IsFailed)
+                                    {
+                                        Dialog.Alert(transactionResult.Exception.Message);
+                                    }
+                                    else
+                                    {
+                                        Dialog.ShowNoInternetMessage();
+                                    }
                                 }
                                 else
                                 {
-                                    Dialog.ShowNoInternetMessage();
+                                    await Navigation.Navigate<SuppliersViewModel>(Presentation.ClearNavigationStack);
                                 }
                             }
                             else
                             {
-                                await Navigation.Navigate<SuppliersViewModel>(Presentation.ClearNavigationStack);
+                                await Navigation.GoToSignInPageAsync();
                             }
                         }
-                        else
-                        {
-                            await Navigation.GoToSignInPageAsync();
-                        }
+                    }
+
+                    if (!signInStatus.IsSuccessful)
+                    {
+                        await Dialog.AlertAsync(signInStatus.ErrorMessage);
                     }
                 }
-
-                if (!signInStatus.IsSuccessful)
+                finally
                 {
-                    await Dialog.AlertAsync(signInStatus.ErrorMessage);
+                    // This flow clears the busy flag itself, because SignIn returns right after
+                    // starting it.
+                    IsSigningIn = false;
+                    UpdateUi();
                 }
-                // This flow clears the busy flag itself, because SignIn returns right after
-                // starting it.
-                IsSigningIn = false;
-                UpdateUi();
             }, false, false);
             return true;
         }
