@@ -621,13 +621,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         }
                     }
 
-                    // These are set whatever the outcome above. IsParticipatingStamp makes
+                    // These are set only when participation succeeded. IsParticipatingStamp makes
                     // UpdateUi ask the sender page to reload after Initialize.
-                    CanStartStamp = false;
+                    if (result != null && string.IsNullOrEmpty(result.Code))
+                    {
+                        CanStartStamp = false;
 
-                    stampProgram.IsParticipated = true;
+                        stampProgram.IsParticipated = true;
 
-                    IsParticipatingStamp = true;
+                        IsParticipatingStamp = true;
+                    }
                     await Initialize();
                 }
                 catch (Exception e)
