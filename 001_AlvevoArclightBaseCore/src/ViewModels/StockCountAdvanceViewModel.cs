@@ -171,8 +171,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (item.VariationId.HasValue)
             {
                 var variation = product.Variations.FirstOrDefault(variation => variation.Id == item.VariationId);
-                item.ProductSku = variation.Sku;
-                item.ProductImage = variation.GetSmallThumbnailImageUrl();
+                item.ProductSku = variation?.Sku ?? product?.Sku ?? String.Empty;
+                item.ProductImage = variation?.GetSmallThumbnailImageUrl() ?? product?.GetSmallThumbnailImageUrl() ?? String.Empty;
             }
             else
             {
@@ -282,15 +282,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// ProductId and VariationId are read with .Value, so a row missing either throws here;
-        /// quantity falls back to 0.
+        /// ProductId is read with .Value, so a row missing it throws here; a missing variation ID
+        /// and quantity fall back to 0.
         /// </summary>
         private LvTaskLineItemData ConvertToLineItemTaskData(ProductCheckItemViewModel item)
         {
             return new LvTaskLineItemData
             {
                 ProductId = item.ProductId.Value,
-                VariationId = item.VariationId.Value,
+                VariationId = item.VariationId.GetValueOrDefault(),
                 Quantity = item.Quantity.GetValueOrDefault(),
                 ExpiryDate = item.ExpiryDate
             };
