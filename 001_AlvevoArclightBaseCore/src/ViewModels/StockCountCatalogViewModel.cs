@@ -351,6 +351,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // Photos are copied onto the item before ToCartItem so the cart line carries them;
                 // the popup collection itself is only cleared when the next item is opened or the
                 // popup is cancelled.
+                SelectedItem.DamagedItemPhotos.Clear();
                 SelectedItem.DamagedItemPhotos.AddRange(DamagedSelectedItemImages);
                 var stockCount = SelectedItem;
                 ShowToast($"{AppResource.Added} {stockCount.ProductDisplayName}.");
