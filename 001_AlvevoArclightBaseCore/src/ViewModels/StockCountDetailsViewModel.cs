@@ -430,9 +430,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 		/// <summary>
 		/// Subscribes to events and may open the catalog before InitialParameter is checked for
-		/// null. The background cart load also dereferences InitialParameter.Branch, so a null
-		/// parameter, or a null Branch on the ongoing path, fails there and not at the early
-		/// return.
+		/// null. The background cart load dereferences InitialParameter.Branch, so a null Branch
+		/// on the ongoing path fails there.
 		/// </summary>
 		public override Task Initialize()
 		{
@@ -443,8 +442,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 			if (Settings.CloudSettings.SettingsStock.EnableGuidedMode)
 				OpenCatalogCommand.Execute(this);
 
-			// The background load runs concurrently with the property assignments below. It reads
-			// IsFromHistory, which may not yet be set from InitialParameter when the lambda runs.
+			if (InitialParameter is null)
+				return Task.CompletedTask;
+
+			StockCountEvent = InitialParameter.StockCountEvent;
+			HasStockCountEvent = StockCountEvent is not null;
+			Branch = InitialParameter.Branch;
+			IsFromHistory = InitialParameter.IsFromHistory;
+
+			// The background load reads IsFromHistory, so it starts only after that is set from
+			// InitialParameter.
 			RunInBackground(() =>
 			{
 				if (!IsFromHistory)
@@ -453,14 +460,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 					UpdateItemsFromCart();
 				}
 			});
-
-			if (InitialParameter is null)
-				return Task.CompletedTask;
-
-			StockCountEvent = InitialParameter.StockCountEvent;
-			HasStockCountEvent = StockCountEvent is not null;
-			Branch = InitialParameter.Branch;
-			IsFromHistory = InitialParameter.IsFromHistory;
 			// The updated date is always today, formatted as day/month/year, for example
 			// 05/03/2024. It does not come from the event.
 			UpdatedAtString = DateTime.Today.ToString("dd/MM/yyyy");
@@ -930,13 +929,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 		async Task ApproveAsync()
 		{
 			// prevent multiple alerts stacking due to consecutive clicks which doesn't trigger execute until alert is closed
-			if (!HasItems)
+			if (IsBusy || !HasItems)
 				return;
 
 			if (!await Dialog.ConfirmAsync(AppResource.ConfirmApproveStockCountMessage))
 				return;
 
-			RunInBackground(async () => await ApproveInBackGroundAsync());
+			if (IsBusy)
+				return;
+			IsBusy = true;
+			RunInBackground(async () =>
+			{
+				try
+				{
+					await ApproveInBackGroundAsync();
+				}
+				finally
+				{
+					IsBusy = false;
+				}
+			});
 		}
 
 		/// <summary>
@@ -1179,7 +1191,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 			Items.Replace(currentItem, item);
 			FilteredCountItems.Replace(currentItem, item);
 			var matchingItemInFilteredItems = FilteredItems.FirstOrDefault(f => f.CartItemId == item.CartItemId);
-			if (currentItem is not null)
+			if (matchingItemInFilteredItems is not null)
 				FilteredItems.Replace(matchingItemInFilteredItems, item);
 
 			// Update ItemsSource on the cart
