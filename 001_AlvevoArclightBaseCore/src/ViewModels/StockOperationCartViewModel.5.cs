@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -218,10 +219,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     object transferredStockValues = Settings.CloudSettings.SettingsStock
                         .TransferStockDirectlyBranchIds;
-                    // The branch list is matched as text, so "12" also matches inside "112"; a
-                    // destination branch in the list is marked received immediately, otherwise it
-                    // waits as a transfer note.
-                    order.StatusSlug = transferredStockValues.ToString().Contains(ToBranch.Id.ToString())
+                    // The branch list is matched by whole id; a destination branch in the list is
+                    // marked received immediately, otherwise it waits as a transfer note.
+                    order.StatusSlug = ContainsBranchId(transferredStockValues, ToBranch.Id.ToString())
                         ? "transfer-received"
                         : "transfer-note";
                 }
@@ -257,14 +257,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return false;
                 }
 
-                // Same text containment check as the status choice; any failure, including a null
+                // Same whole id check as the status choice; any failure, including a null
                 // ToBranch, is treated as not direct rather than stopping the stock operation.
-                return transferredStockValues.ToString().Contains(ToBranch.Id.ToString());
+                return ContainsBranchId(transferredStockValues, ToBranch.Id.ToString());
             }
             catch (Exception)
             {
                 return false;
             }
+        }
+
+        private static bool ContainsBranchId(object branchIds, string branchId)
+        {
+            return Regex.Split(branchIds.ToString(), @"\D+").Contains(branchId);
         }
 
         /// <summary>
