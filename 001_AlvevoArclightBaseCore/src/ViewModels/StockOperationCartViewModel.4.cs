@@ -375,12 +375,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 // Rows taken from an existing order carry a LineItemId that must equal the cart
                 // row's TemporaryItemId. New rows have no id and are matched by product id, so two
-                // new rows of one product both resolve to the first such line. First throws when
-                // neither lookup finds a line.
+                // new rows of one product both resolve to the first such line. A row neither lookup
+                // finds, such as an overfulfilment line on the guided order, is skipped.
                 var originalLineItem = order.LineItems.FirstOrDefault(i =>
                                             i.LineItemId.HasValue && i.LineItemId.ToString() == item.TemporaryItemId)
                                             ?? order.LineItems.Where(w => w.LineItemId == null)
-                                            .First(i => i.ProductId == item.ProductId);
+                                            .FirstOrDefault(i => i.ProductId == item.ProductId);
+                if (originalLineItem == null)
+                {
+                    continue;
+                }
 
                 if (item.HasBatches || item.HasSerialNumbers)
                 {

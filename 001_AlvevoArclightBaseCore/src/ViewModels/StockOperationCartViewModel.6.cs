@@ -140,10 +140,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // The guided line is reset to its document quantity before the cart update, so the
             // cart holds the capped amount and not the full entered quantity.
             item.Quantity = item.OriginalGuidedModeQuantity;
-            // The extra line is added only when this update returns false. When it succeeds, the
+            // The extra line is added only when this update succeeds. When it fails, the
             // method returns and no separate line or cart entry is created for the remainder.
             var succeeded = ReplaceItemsInCart(new[] { item }, true);
-            if (succeeded)
+            if (!succeeded)
             {
                 return;
             }
@@ -165,7 +165,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 ProductId = cartProductVariation?.Id ?? item.ProductId,
                 ProductDisplayName = item.ProductName,
                 ProductSku = item.ProductSku,
-                Quantity = item.Quantity - item.OriginalGuidedModeQuantity,
+                Quantity = remainingQuantity,
                 ProductSelectedAttributeOption = item.SelectedAttributeOption,
                 ProductAttributeOptionName = item.SelectedAttributeName,
                 UserId = Session.SelectedCustomer?.Id,
@@ -391,10 +391,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         CreateNewCartLineItemForOverfulfillment(matchingItem);
 
                         var cartItem = _cart.GetCartItemById(matchingItem.TemporaryItemId.ToString(), CartName);
-                        // The cart entry is incremented separately from the view item. The split
-                        // above may already have written the reset quantity, and this adds one
-                        // more unit on top of it.
-                        cartItem.Quantity+= 1.0m;
+                        // The cart entry takes the view item's quantity, which already reflects
+                        // any split above.
+                        cartItem.Quantity = matchingItem.Quantity;
                         _cart.UpdateCartItem(cartItem, CartName);
 
                         matchingItem.RaisePropertyChanged(() => matchingItem.BackgroundColor);
@@ -412,7 +411,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (IsGuidedMode)
                 {
                     //Checks if item exists before adding to the cart to prevent overfulfillment
-                    var matchingItem = Items.FirstOrDefault(x => x.Product.Id == newCartItem.Product.Id);
+                    var matchingItem = Items.FirstOrDefault(x => x?.Product != null && x.Product.Id == newCartItem.Product.Id && x.ProductId == newCartItem.ProductId);
                     if (matchingItem != null)
                     {
                         matchingItem.Quantity += 1.0m;
