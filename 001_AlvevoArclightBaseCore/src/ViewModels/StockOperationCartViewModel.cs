@@ -292,7 +292,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// trailing space kept. If the order or CreatedBy is null, the result is null. The null
         /// check on the order covers only the first access to CreatedBy.
         /// </summary>
-        public string OrderCreatedBy => GuidedModeOrder?.CreatedBy.Contains('(') == true
+        public string OrderCreatedBy => GuidedModeOrder?.CreatedBy?.Contains('(') == true
             ? GuidedModeOrder?.CreatedBy.Remove(GuidedModeOrder.CreatedBy.IndexOf('('))
             : GuidedModeOrder?.CreatedBy;
         public string OrderCreatedByEmail
