@@ -96,8 +96,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     try
                     {
-                        await UpdateUserAsync();
-                        await Navigation.GoToCongratulatePageAsync(this);
+                        if (await UpdateUserAsync())
+                            await Navigation.GoToCongratulatePageAsync(this);
                     }
                     catch (Exception e)
                     {
@@ -142,6 +142,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             catch (Exception e)
             {
                 await HandleExceptionAsync(e, true);
+                return false;
             }
 
             return true;
