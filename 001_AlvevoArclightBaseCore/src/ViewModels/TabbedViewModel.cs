@@ -25,9 +25,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// Throws until a tab is selected, since SelectedTab starts null.
+        /// Null until a tab is selected, since SelectedTab starts null.
         /// </summary>
-        public override string Title => SelectedTab.Title;
+        public override string Title => SelectedTab?.Title;
 
         private BaseViewModel _selectedTab;
         public BaseViewModel SelectedTab
