@@ -156,15 +156,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels {
 
         private TaskItemViewModel ToTaskItemViewModel(ITask task, List<WpOrder> orders) {
             // Falls back to the numeric order id when the order has no document number. The caller
-            // checks only that the list is non-empty, so this assumes the delivery task's order is
-            // in it.
+            // checks only that the list is non-empty, so null is returned when the delivery task's
+            // order is not in it.
             string GetDocumentNumber(List<WpOrder> orders, int? orderId) {
                 var order = orders.FirstOrDefault(x => x.Id == orderId);
 
-                var documentNumber = order.DocumentNumber;
+                var documentNumber = order?.DocumentNumber;
                 if (!documentNumber.IsNullOrEmpty()) { return documentNumber; }
 
-                return order.Id.ToString();
+                return order?.Id.ToString();
             }
 
             var isCompleted = _taskManager.IsCompleted(task);
@@ -184,7 +184,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels {
 
                 // The order is looked up by id, so the status applies only to trip v2 delivery
                 // tasks and only when trip orders were loaded for this refresh.
-                taskItemViewModel.DeliveryOrderStatus = taskItemViewModel.IsTripV2DeliveryTask && !orders.IsNullOrEmpty() ? orders.FirstOrDefault(x => x.Id == orderId).GetStatus(Settings.SettingsPortal) : null;
+                taskItemViewModel.DeliveryOrderStatus = taskItemViewModel.IsTripV2DeliveryTask && !orders.IsNullOrEmpty() ? orders.FirstOrDefault(x => x.Id == orderId)?.GetStatus(Settings.SettingsPortal) : null;
                 taskItemViewModel.DeliveryDocumentNumber = taskItemViewModel.IsTripV2DeliveryTask && !orders.IsNullOrEmpty() ? GetDocumentNumber(orders, orderId) : null;
             }
 
@@ -300,10 +300,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels {
             var taskItemViewModels = tasks.IsNullOrEmpty() ? new ObservableCollection<TaskItemViewModel>() : tasks.Select(task => ToTaskItemViewModel(task, tripOrders)).ToObservableCollection();
 
             try {
-                // Only rows not yet completed are replaced, by position, so a completed row keeps
-                // its view model even if the new list orders tasks differently. If the new list is
-                // shorter than Items, the index throws and the catch swaps in the whole new list;
-                // a longer new list leaves its extra tasks out until that swap happens.
+                // When the new list has a different length or orders tasks differently, the whole
+                // new list is swapped in. Otherwise only rows not yet completed are replaced, by
+                // position, so a completed row keeps its view model.
+                if (Items.Count != taskItemViewModels.Count || Items.Where((x, i) => x.Task.TaskType != taskItemViewModels[i].Task.TaskType || x.Name != taskItemViewModels[i].Name).Any()) {
+                    Items = taskItemViewModels;
+                    return;
+                }
                 for (int i = 0; i < Items.Count; i++) { if (!Items[i].IsCompleted) { Items[i] = taskItemViewModels[i]; } }
             } catch (Exception) {
                 // The first call lands here as well, because Items is still null and reading Count
