@@ -998,8 +998,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             if (userItem.TripId != null)
             {
-                // First() throws when the visit's trip is missing from the cached trips.
-                tripOfDay = allTrips.First(t => t.Id == userItem.TripId)?.TripOfDay;
+                // A visit whose trip is missing from the cached trips falls back to the index label.
+                tripOfDay = allTrips.FirstOrDefault(t => t.Id == userItem.TripId)?.TripOfDay;
             }
 
             // The comparison uses the previous visit's trip before currentTripId is overwritten.
@@ -1142,14 +1142,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var prevDates = firstDates;
 
                 // Each pass steps one day back from the Sunday of the previous block to reach the
-                // week before it. Because each earlier week is appended after the later one, the
-                // result is not in date order here.
+                // week before it. Each earlier week is inserted before the later one, so the
+                // result stays in date order.
                 for (var i = 0; i < 3; i++)
                 {
                     // prevDates.First() is always a Sunday, so one day back is the Saturday of the
                     // preceding week.
                     prevDates = GetWeekDates(prevDates.First().AddDays(-1));
-                    visibleDates.AddRange(prevDates);
+                    visibleDates.InsertRange(0, prevDates);
                 }
 
                 // The week holding givenDate is added last, so in history mode it sits at the end
