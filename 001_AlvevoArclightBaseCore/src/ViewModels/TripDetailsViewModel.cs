@@ -263,11 +263,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 			var trip = _tripRepository.GetTripOfflineFirst(CurrentSupplier, InitialParameter.Id, InitialParameter.OfflineableId);
 
 			// Each task is mapped on its own thread pool task and awaited together; tasks without
-			// an order id yield null entries, which end up in OrderList as nulls.
+			// an order id yield null entries, which are left out of OrderList.
 			var tripTasks = trip.Tasks.Select(task => Task.Run(async () => await ToTripDocumentItemViewModelAsync(task))).ToList();
 			await Task.WhenAll(tripTasks);
 
-			List<TripDocumentItemViewModel> tripDocumentItemViewModels = tripTasks.Select(tripTask => tripTask.Result).ToList();
+			List<TripDocumentItemViewModel> tripDocumentItemViewModels = tripTasks.Select(tripTask => tripTask.Result).Where(item => item != null).ToList();
 			OrderList = tripDocumentItemViewModels.ToObservableCollection();
 		}
 
@@ -278,6 +278,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 await EnsureSingleNavigationAsync(async () =>
 				   {
 					   var result = await Navigation.Navigate<TripDocumentScanningViewModel, TripItemViewModel, IList<TripDocumentItemViewModel>>(InitialParameter);
+
+					   if (result == null)
+						   return;
 
 						// Only scanned documents whose order id is not already in the list are
 						// added, so scanning the same order twice keeps one entry.
