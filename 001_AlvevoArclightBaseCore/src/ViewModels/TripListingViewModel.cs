@@ -236,10 +236,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 await EnsureSingleNavigationAsync(async () =>
                 {
                     // The details screen can change the trip, so its fields are copied back onto
-                    // the matching entry in Trips; FirstOrDefault gives null, and the copy throws,
-                    // if a reload has dropped that Id in the meantime.
+                    // the matching entry in Trips; nothing is copied if a reload has dropped that
+                    // Id in the meantime.
                     var isChanged = await Navigation.Navigate<TripDetailsViewModel, TripItemViewModel, bool>(item);
                     var trip = Trips.FirstOrDefault(trip => trip.Id == item.Id);
+                    if (trip is null)
+                    {
+                        return;
+                    }
                     trip.OfflineableId = item.OfflineableId;
                     trip.Status = item.Status;
                     trip.IsUploaded = item.IsUploaded;
