@@ -2985,9 +2985,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (selectionOptions?.Count > 0)
                 {
                     // Replacing the collection does not move the CollectionChanged handler from
-                    // the constructor to the new one. Items loaded this way do not update
-                    // IsTripSummaryOutputEnabled.
+                    // the constructor to the new one, so the new collection and its items are
+                    // hooked here and the output button follows the loaded checks.
                     TripSummarySelection = selectionOptions.ToObservableCollection();
+                    TripSummarySelection.CollectionChanged += TripSummarySelectionCollectionChanged;
+                    foreach (var item in TripSummarySelection)
+                    {
+                        ((INotifyPropertyChanged)item).PropertyChanged += TripSummarySelectionPropertyChanged;
+                    }
+                    TripSummarySelectionPropertyChanged(this, null);
                 }
                 else
                 {
@@ -3027,36 +3033,47 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private async Task CreateTripSummaryPdfAsync()
         {
             Dialog.ShowLoading();
-
-            // Drive builds its summary from the user alone. Other apps need a branch and the
-            // chosen sections. Without a branch the loading spinner is hidden and nothing is
-            // produced.
-            if (IsDrive)
+            try
             {
-                var pdfStream = await _inventoryReport.GenerateDriveTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser);
 
-                Dialog.HideLoading();
-
-                await _pdfExecutor.ViewAsync(AppResource.TripSummary, pdfStream);
-            }
-            else
-            {
-                if (BranchId == null)
+                // Drive builds its summary from the user alone. Other apps need a branch and the
+                // chosen sections. Without a branch the loading spinner is hidden and nothing is
+                // produced.
+                if (IsDrive)
                 {
+                    var pdfStream = await _inventoryReport.GenerateDriveTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser);
+
                     Dialog.HideLoading();
-                    return;
+
+                    await _pdfExecutor.ViewAsync(AppResource.TripSummary, pdfStream);
                 }
+                else
+                {
+                    if (BranchId == null)
+                    {
+                        Dialog.HideLoading();
+                        return;
+                    }
 
-                var pdfStream = await _inventoryReport.GenerateTripSummaryPdfAsync(
-                    Session.Supplier,
-                    Session.CurrentUser,
-                    (int)BranchId,
-                    TripSummarySelection
-                );
+                    var pdfStream = await _inventoryReport.GenerateTripSummaryPdfAsync(
+                        Session.Supplier,
+                        Session.CurrentUser,
+                        (int)BranchId,
+                        TripSummarySelection
+                    );
 
+                    Dialog.HideLoading();
+
+                    await _pdfExecutor.ViewAsync(AppResource.TripSummary, pdfStream);
+                }
+            }
+            catch (Exception ex)
+            {
+                Dialog.Alert(ex.Message);
+            }
+            finally
+            {
                 Dialog.HideLoading();
-
-                await _pdfExecutor.ViewAsync(AppResource.TripSummary, pdfStream);
             }
         }
 
@@ -3083,28 +3100,39 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
 
             Dialog.ShowLoading();
-
-            if (IsDrive)
+            try
             {
-                await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser);
 
-                Dialog.HideLoading();
-            }
-            else
-            {
-                if (BranchId == null)
+                if (IsDrive)
                 {
+                    await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser);
+
                     Dialog.HideLoading();
-                    return;
                 }
+                else
+                {
+                    if (BranchId == null)
+                    {
+                        Dialog.HideLoading();
+                        return;
+                    }
 
-                await _inventoryReport.GenerateTripSummaryReceiptAsync(
-                    Session.Supplier,
-                    Session.CurrentUser,
-                    (int)BranchId,
-                    TripSummarySelection
-                );
+                    await _inventoryReport.GenerateTripSummaryReceiptAsync(
+                        Session.Supplier,
+                        Session.CurrentUser,
+                        (int)BranchId,
+                        TripSummarySelection
+                    );
 
+                    Dialog.HideLoading();
+                }
+            }
+            catch (Exception ex)
+            {
+                Dialog.Alert(ex.Message);
+            }
+            finally
+            {
                 Dialog.HideLoading();
             }
         }

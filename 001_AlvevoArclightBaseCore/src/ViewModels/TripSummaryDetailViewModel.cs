@@ -838,6 +838,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (tripSummarySelection != null && tripSummarySelection.Count() > 0)
                 {
                     TripSummarySelection = tripSummarySelection.ToObservableCollection();
+                    TripSummarySelection.CollectionChanged += TripSummarySelectionCollectionChanged;
+                    foreach (var item in TripSummarySelection)
+                    {
+                        ((INotifyPropertyChanged)item).PropertyChanged += TripSummarySelectionPropertyChanged;
+                    }
+                    TripSummarySelectionPropertyChanged(this, null);
                 }
                 else
                 {
@@ -946,34 +952,45 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private async Task CreateTripSummaryPdfAsync()
         {
             Dialog.ShowLoading();
-            if (IsDrive)
+            try
             {
-
-                Stream file = await _inventoryReport.GenerateDriveTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser, TripSummaryOrder);
-
-                // Loading is hidden before the viewer opens so the spinner does not stay over it.
-                Dialog.HideLoading();
-
-                await _pdfExecutor.ViewAsync(AppResource.TripSummary, file);
-            }
-            else
-            {
-
-                // Without a branch the popup is closed and no PDF is produced. Loading is hidden
-                // here because the method returns early.
-                if (!this.BranchId.HasValue)
+                if (IsDrive)
                 {
+
+                    Stream file = await _inventoryReport.GenerateDriveTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser, TripSummaryOrder);
+
+                    // Loading is hidden before the viewer opens so the spinner does not stay over it.
+                    Dialog.HideLoading();
+
+                    await _pdfExecutor.ViewAsync(AppResource.TripSummary, file);
+                }
+                else
+                {
+
+                    // Without a branch the popup is closed and no PDF is produced. Loading is hidden
+                    // here because the method returns early.
+                    if (!this.BranchId.HasValue)
+                    {
+                        this.IsPopupVisible = false;
+                        Dialog.HideLoading();
+                        return;
+                    }
+
+                    Stream file = await _inventoryReport.GenerateTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser, this.BranchId.Value, TripSummarySelection, TripSummaryOrder);
+
                     this.IsPopupVisible = false;
                     Dialog.HideLoading();
-                    return;
+                    await _pdfExecutor.ViewAsync(AppResource.TripSummary, file);
+
                 }
-
-                Stream file = await _inventoryReport.GenerateTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser, this.BranchId.Value, TripSummarySelection, TripSummaryOrder);
-
-                this.IsPopupVisible = false;
+            }
+            catch (Exception ex)
+            {
+                Dialog.Alert(ex.Message);
+            }
+            finally
+            {
                 Dialog.HideLoading();
-                await _pdfExecutor.ViewAsync(AppResource.TripSummary, file);
-
             }
         }
 
@@ -984,35 +1001,46 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private async Task CreateTripSummaryReceiptAsync()
         {
             Dialog.ShowLoading();
-            if (IsDrive)
+            try
             {
-
-                await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser, TripSummaryOrder);
-
-
-                Dialog.HideLoading();
-
-
-            }
-            else
-            {
-
-                // Without a branch the popup is closed and no receipt is produced.
-                if (!this.BranchId.HasValue)
+                if (IsDrive)
                 {
+
+                    await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser, TripSummaryOrder);
+
+
+                    Dialog.HideLoading();
+
+
+                }
+                else
+                {
+
+                    // Without a branch the popup is closed and no receipt is produced.
+                    if (!this.BranchId.HasValue)
+                    {
+                        this.IsPopupVisible = false;
+                        Dialog.HideLoading();
+                        return;
+                    }
+
+                    await _inventoryReport.GenerateTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser, this.BranchId.Value, TripSummarySelection, TripSummaryOrder);
+
+
+
                     this.IsPopupVisible = false;
                     Dialog.HideLoading();
-                    return;
+
+
                 }
-
-                await _inventoryReport.GenerateTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser, this.BranchId.Value, TripSummarySelection, TripSummaryOrder);
-
-
-
-                this.IsPopupVisible = false;
+            }
+            catch (Exception ex)
+            {
+                Dialog.Alert(ex.Message);
+            }
+            finally
+            {
                 Dialog.HideLoading();
-
-
             }
         }
         /// <summary>
