@@ -136,19 +136,30 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// Async void: the caller cannot await it, and an exception from the fetch is not caught
-        /// here, so IsLoading stays true.
+        /// Async void: the caller cannot await it, so an exception from the fetch is caught
+        /// here and IsLoading is always cleared.
         /// </summary>
         public async void GetLatestTripSummaryAsync()
         {
             IsLoading = true;
-            // Uses the current time as the reference date and the session user's agent codes;
-            // Session.CurrentUser must be set before the view appears.
-            var result = await _tripSummaryRepository.FetchAndCacheTripSummaryAsync(CurrentSupplier, DateTime.Now, Session.CurrentUser.AgentCodes);
-            TripSummaryModels = result.ToObservableCollection();
-            // Drives the empty state; false whenever the fetch returns no trips.
-            IsLatestTripSummaryAvailable = TripSummaryModels.Count > 0;
-            IsLoading = false;
+            try
+            {
+                // Uses the current time as the reference date and the session user's agent codes;
+                // Session.CurrentUser must be set before the view appears.
+                var result = await _tripSummaryRepository.FetchAndCacheTripSummaryAsync(CurrentSupplier, DateTime.Now, Session.CurrentUser.AgentCodes);
+                TripSummaryModels = result.ToObservableCollection();
+                // Drives the empty state; false whenever the fetch returns no trips.
+                IsLatestTripSummaryAvailable = TripSummaryModels.Count > 0;
+            }
+            catch (Exception ex)
+            {
+                // The previously shown trips, if any, stay in place.
+                await HandleExceptionAsync(ex);
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
     }
 }
