@@ -925,6 +925,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 				var response = apiException.Content;
 				PrintingService.PrintDebugInfo("todo: error: SaveNewUserAsync()");
 				PrintingService.PrintDebugInfo(response);
+				if (!await DisplayErrorsFromApiAsync(response))
+				{
+					HandleException(apiException);
+				}
+
+				return false;
 			}
 			catch (WpException e)
 			{
