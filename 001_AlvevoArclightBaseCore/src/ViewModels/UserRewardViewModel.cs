@@ -86,14 +86,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private void OnChangingSelectedDocumentViewGroupIndex()
         {
+            if (CouponList == null)
+            {
+                return;
+            }
+
             FilteredCouponList = new ObservableCollection<ConsumerRedeemedCouponItem>(
                 GetFilteredCouponList());
         }
 
         private List<ConsumerRedeemedCouponItem> GetFilteredCouponList()
         {
-            // CouponList is null until the first load finishes; this runs only after BindEvents
-            // sees an index change, so a change before data arrives would hit a null list.
+            // CouponList is null until the first load finishes; the change handler skips filtering
+            // until data arrives, and the load rebuilds the filtered list when it completes.
             return SelectedDocumentViewGroupIndex switch
             {
                 0 => CouponList.Where(i => !i.IsPast).ToList(),
