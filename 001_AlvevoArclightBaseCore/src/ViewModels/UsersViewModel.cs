@@ -84,20 +84,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RunInBackground(async () =>
             {
                 Dialog.ShowLoading();
-
-                var supplierUser = item.ItemData as UserSuppliers;
-                // Signs in by the row's e-mail; on failure the screen stays put and only the
-                // loading dialog closes.
-                var result = await _azure.SignIn(supplierUser.Email);
-
-                if (result)
+                try
                 {
-                    // Clears the stack so going back cannot return to this picker; the guard stops
-                    // repeated taps from navigating twice.
-                    await EnsureSingleNavigationAsync(async () => await Navigation.Navigate<SuppliersViewModel>(Presentation.ClearNavigationStack));
-                }
 
-                Dialog.HideLoading();
+                    var supplierUser = item.ItemData as UserSuppliers;
+                    // Signs in by the row's e-mail; on failure the screen stays put and only the
+                    // loading dialog closes.
+                    var result = await _azure.SignIn(supplierUser.Email);
+
+                    if (result)
+                    {
+                        // Clears the stack so going back cannot return to this picker; the guard stops
+                        // repeated taps from navigating twice.
+                        await EnsureSingleNavigationAsync(async () => await Navigation.Navigate<SuppliersViewModel>(Presentation.ClearNavigationStack));
+                    }
+
+                }
+                finally
+                {
+                    Dialog.HideLoading();
+                }
             });
         }
     }
