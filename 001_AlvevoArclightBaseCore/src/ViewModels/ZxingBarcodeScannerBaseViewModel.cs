@@ -71,11 +71,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInBackground(async () => 
             {
-                await TryScanningBarcodeAsync(result);
-                // The flag is cleared once the awaited task finishes. If an override starts
-                // further work in the background without awaiting it, new scans are accepted again
-                // before that work ends.
-                IsScanningBarcode = false;
+                try
+                {
+                    await TryScanningBarcodeAsync(result);
+                }
+                finally
+                {
+                    // The flag is cleared once the awaited task finishes. If an override starts
+                    // further work in the background without awaiting it, new scans are accepted again
+                    // before that work ends.
+                    IsScanningBarcode = false;
+                }
             });
         }
 
