@@ -486,6 +486,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                   p.Variations.Any(v => v.Sku == barcode.ToUpper()) ||
                   p.Barcodes.Contains(barcode));
 
+                if (product == null)
+                {
+                    this.Dialog.Alert(
+                    AppResource.InvalidCodeMessage,
+                    AppResource.ProductDoesntExist,
+                    AppResource.Close);
+                    return;
+                }
+
                 var hasVariationFromScannedBarcode = product.Barcodes.Contains(barcode);
 
                 var scannedIsVariation = product.Variations.Any(v => v.Sku == barcode.ToUpper());
