@@ -72,9 +72,15 @@ namespace Alvevo.Arclight.Base.UI.Pages
             IsFlashlightOn = false;
         }
 
-        protected override void OnDisappearing()
+        protected override async void OnDisappearing()
         {
             base.OnDisappearing();
+
+            if (IsFlashlightOn)
+            {
+                await TurnOffFlashlightAsync();
+                flashButton.Text = "\ue86d";
+            }
 
             // Stop the camera and decoding when the screen closes.
             scannerView.IsScanning = false;
