@@ -44,9 +44,8 @@ namespace Alvevo.Callalor.Base.UI.Pages
 
             DisposeWith(this.OneWayBind(ViewModel, vm => vm.IsBusy, view => view.IndicatorView.IsVisible));
 
-            // The brand image string must be an absolute URI, since new Uri throws on null or
-            // relative text.
-            DisposeWith(this.OneWayBind(ViewModel, vm => vm.SelectedCatalog.Brand.BrandImageSource, view => view.BrandImage.Source, imageSource => ImageSource.FromUri(new Uri(imageSource))));
+            // A brand image string that is null or not an absolute URI leaves the image empty.
+            DisposeWith(this.OneWayBind(ViewModel, vm => vm.SelectedCatalog.Brand.BrandImageSource, view => view.BrandImage.Source, imageSource => Uri.TryCreate(imageSource, UriKind.Absolute, out var imageUri) ? ImageSource.FromUri(imageUri) : null));
 
             DisposeWith(this.OneWayBind(ViewModel, vm => vm.SelectedCatalog.Brand.BrandName, view => view.ContentPage.Title));
 
