@@ -16,7 +16,7 @@ namespace Alvevo.Callalor.Base.UI.Pages
             // Paths are resolved against the page's BindingContext at runtime; nameof only keeps
             // the property names checked at compile time.
             this.SetBinding(TitleProperty, nameof(ViewModel.Title));
-            This.SetBinding(IsPopupVisibleProperty, nameof(ViewModel.IsPopupVisible));
+            this.SetBinding(IsPopupVisibleProperty, nameof(ViewModel.IsPopupVisible));
             DeleteAddressButton.SetBinding(Button.TextProperty, nameof(ViewModel.Title));
             // The delete button shows only while the view model allows deleting shipping
             // addresses.
