@@ -239,7 +239,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
             var dotIndex = newText.IndexOf('.');
             var validate = ValidationHelper.IsNumeric(newText);
 
-            if(firstZeroIndex > dotIndex && dotIndex != -1)
+            if(firstZeroIndex > dotIndex && dotIndex != -1 && !validate)
             {
                 ((Entry)sender).Text = "0";
             }
