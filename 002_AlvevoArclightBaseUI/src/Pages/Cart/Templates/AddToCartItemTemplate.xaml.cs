@@ -43,7 +43,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates {
       if (IsReadOnly) return;
 
       // A value already above MaximumValue is pulled back to it, not incremented.
-      if (Value < MaximumValue) Value += decimal.One;
+      if (Value < MaximumValue) Value = Math.Min(val1: Value + decimal.One, val2: MaximumValue);
       else Value = MaximumValue;
     }
     private void ValueDecrementFunction () {
