@@ -81,7 +81,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
             skuLabel.SetBinding(Label.TextProperty, nameof(CatalogItemViewModel.ProductSku));
 
             var stockQuantityLabel = new Label();
-            stockQuantityLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(CatalogItemViewModel.IsStockQuantityVisible));
+            stockQuantityLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding(
+                $"{nameof(Element.Parent)}.{nameof(BindableObject.BindingContext)}.{nameof(CatalogItemViewModel.IsStockQuantityVisible)}")
+            {
+                Source = RelativeBindingSource.Self
+            });
             // The label's binding context is switched to the stock item view model, so the "."
             // text binding below shows that object's string form. That means its ToString must
             // return the text meant for display.
