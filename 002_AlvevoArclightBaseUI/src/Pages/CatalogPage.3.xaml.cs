@@ -169,7 +169,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                         // The timer callback returns false, so it runs only once, 0.1 s after the
                         // category filter message is sent. The fade, the sort/filter command and
                         // the selection clear all happen in that single delayed pass.
-                        _ = Device.StartTimer(TimeSpan.FromSeconds(0.1),
+                        Device.StartTimer(TimeSpan.FromSeconds(0.1),
                             () =>
                         {
                             // The view is hidden only after the 85 ms fade ends. ContinueWith may
