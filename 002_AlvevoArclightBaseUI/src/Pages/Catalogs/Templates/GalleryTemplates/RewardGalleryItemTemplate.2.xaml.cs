@@ -15,6 +15,10 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
         public static readonly BindableProperty IsSubmissionModeProperty =
             BindableProperty.Create(nameof(IsSubmissionMode), typeof(bool), typeof(RewardGalleryItemTemplate), false, BindingMode.TwoWay);
 
-        public bool IsSubmissionMode { get; set; }
+        public bool IsSubmissionMode
+        {
+            get => (bool)GetValue(IsSubmissionModeProperty);
+            set => SetValue(IsSubmissionModeProperty, value);
+        }
     }
 }
