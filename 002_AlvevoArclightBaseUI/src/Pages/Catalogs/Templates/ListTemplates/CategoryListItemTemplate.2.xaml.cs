@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.ListTemplates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CategoryListItemTemplate : StackLayout
+    public partial class CategoryListItemTemplate
     {
         public CategoryListItemTemplate()
         {
