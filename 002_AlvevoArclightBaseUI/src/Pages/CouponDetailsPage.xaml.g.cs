@@ -72,7 +72,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
         }
         
         private void OnRedeemCouponFailPopupVisibleChanged() {
-            ShowFailPopup(base.ViewModel.RedeemCouponFailPopupVisible);
+            ShowFailPopup(((BaseCouponViewModel)base.ViewModel).IsRedeemCouponFailPopupVisible);
         }
         
         private void OnCouponPopupVisibleChanged() {
