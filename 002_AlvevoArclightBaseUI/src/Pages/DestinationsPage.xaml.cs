@@ -37,7 +37,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             segmentedControl.ItemsSource = selections;
         }
 
-        private void HeaderButtonsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void HeaderButtonsSelectionChanged(object sender, Syncfusion.XForms.Buttons.SelectionChangedEventArgs e)
         {
             var viewModel = DataContext as DestinationsViewModel;
 
