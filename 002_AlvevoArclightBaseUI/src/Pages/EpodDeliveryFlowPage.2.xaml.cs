@@ -38,7 +38,6 @@ namespace Alvevo.Arclight.Base.UI.Pages
             {
                 return;
             }
-            InitializeComponent();
             AddResumeCallToShell();
             ViewModel.InitiateViewModel();
             ViewModel.IsInitiatedPage = true;
