@@ -221,7 +221,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
                             .Subscribe();
                     }
                 }
-                else
+                else if (LastVisibleIndex != dataSourceCount - 1)
                 {
                     IsScrollingToEnd = false;
                 }
