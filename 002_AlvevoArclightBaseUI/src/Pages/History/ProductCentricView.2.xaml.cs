@@ -13,13 +13,13 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
         /// Each property name is reused through nameof in the registrations below, so renaming one
         /// renames its bindable property too.
         /// </summary>
-        public ObservableCollection<LineItemViewModel> LineItems { get; set; }
-        public ICommand TappedCommand { get; set; }
-        public string Title { get; set; }
-        public ICommand CancelCommand { get; set; }
-        public string SearchText { get; set; }
-        public ICommand SearchCommand { get; set; }
-        public ICommand ClearSearchCommand { get; set; }
+        public ObservableCollection<LineItemViewModel> LineItems { get => (ObservableCollection<LineItemViewModel>)GetValue(LineItemsProperty); set => SetValue(LineItemsProperty, value); }
+        public ICommand TappedCommand { get => (ICommand)GetValue(TappedCommandProperty); set => SetValue(TappedCommandProperty, value); }
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public ICommand CancelCommand { get => (ICommand)GetValue(CancelCommandProperty); set => SetValue(CancelCommandProperty, value); }
+        public string SearchText { get => (string)GetValue(SearchTextProperty); set => SetValue(SearchTextProperty, value); }
+        public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
+        public ICommand ClearSearchCommand { get => (ICommand)GetValue(ClearSearchCommandProperty); set => SetValue(ClearSearchCommandProperty, value); }
 
         /// <summary>
         /// The default collection is created once with this static field, so every view that never
