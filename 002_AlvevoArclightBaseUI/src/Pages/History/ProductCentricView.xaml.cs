@@ -99,7 +99,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
             listView.ItemTemplate = (DataTemplate)Resources["itemTemplate"];
             listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("LineItems", source: this));
             listView.SelectionBackgroundColor = Color.Transparent;
-            listView.SelectionMode = SelectionMode.None;
+            listView.SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None;
             listView.SetBinding(SfListView.TapCommandProperty, new Binding("TappedCommand", source: this));
             listView.Behaviors.Add(new SfListViewAnimationBehavior());
             grid.Children.Add(listView);
