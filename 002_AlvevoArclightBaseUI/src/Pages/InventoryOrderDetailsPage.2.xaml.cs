@@ -28,6 +28,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             }
             catch (Exception e)
             {
+                throw;
             }
 
             // Until a view model exists, This keeps whatever binding context it already had.
