@@ -17,8 +17,15 @@ namespace Alvevo.Arclight.Base.UI.Pages
             InitializeComponent();
         }
 
+        private object _detachedBindingContext;
+
         protected override void OnAppearing()
         {
+            if (this.BindingContext == null && _detachedBindingContext != null)
+            {
+                this.BindingContext = _detachedBindingContext;
+            }
+
             base.OnAppearing();
         }
 
@@ -26,8 +33,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
         {
             base.OnDisappearing();
 
-            // Detaches every binding from the view model when the page leaves. OnAppearing never
-            // restores it, so a page shown again stays unbound.
+            // Detaches every binding from the view model when the page leaves. OnAppearing
+            // restores it when the page is shown again.
+            _detachedBindingContext = this.BindingContext;
             this.BindingContext = null;
 
         }
