@@ -212,7 +212,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 Converter = new ItemDetailsPageContainerPackingLabelTextConverter()
 			});
 
-			selectedWarehouseUnitOfMeasurementLabel.SetBinding(Label.TextProperty, new Binding("MOQText"));
+			selectedWarehouseUnitOfMeasurementLabel.SetBinding(Label.TextProperty, new Binding("SelectedUnitOfMeasurement"));
 
 			selectedWarehouseOffTagLabel.SetBinding(Label.TextProperty, new MultiBinding()
             {
