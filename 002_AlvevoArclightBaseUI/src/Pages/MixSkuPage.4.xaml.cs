@@ -762,12 +762,16 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
                 // The quantity spin editor is rebuilt on the UI thread whenever the variation's
                 // discounted state changes.
-                ViewModel.Variation.WhenValueChanged(f => f.IsDiscounted)
+                this.WhenAnyValue(x => x.ViewModel.Variation)
+                    .Where(v => v != null)
+                    .Select(v => v.WhenValueChanged(f => f.IsDiscounted))
+                    .Switch()
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(isDiscounted =>
                     {
                         InitStockQuantitySpinEditor();
-                    });
+                    })
+                    .DisposeWith(ViewModelDisposables);
 
                 #region Discount Actions
 
