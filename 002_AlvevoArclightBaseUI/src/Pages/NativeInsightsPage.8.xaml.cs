@@ -75,12 +75,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
             await Navigation.PushModalAsync(modalPage, true);
         }
         /// <summary>
-        /// Pops every page back to the navigation root, not just the top one; callbacks from the
+        /// Pops the modal page pushed by OpenModalAsync; callbacks from the
         /// selection pages rely on this to dismiss themselves.
         /// </summary>
         private Task CloseAllModalAsync()
         {
-            return Navigation.PopToRootAsync(true);
+            return Navigation.PopModalAsync(true);
         }
         private async void ModalBackgroundTapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
