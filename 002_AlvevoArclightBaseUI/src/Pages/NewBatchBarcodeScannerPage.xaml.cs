@@ -72,6 +72,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            if (IsFlashlightOn)
+            {
+                _ = TurnOffFlashlightAsync();
+                flashButton.Text = "\ue86d";
+            }
             // Stops the camera when the user leaves the screen; the analyzer is disabled as well
             // so no further barcode is reported.
             scannerView.IsScanning = false;

@@ -75,12 +75,17 @@ namespace Alvevo.Arclight.Base.UI.Pages
         }
 
         /// <summary>
-        /// Stops camera capture and frame analysis when the page closes, so scanning does not
-        /// continue in the background.
+        /// Turns the torch off and stops camera capture and frame analysis when the page closes,
+        /// so neither continues in the background.
         /// </summary>
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            if (IsFlashlightOn)
+            {
+                _ = TurnOffFlashlightAsync();
+                this.flashButton.Text = "\uE86D";
+            }
             this.scannerView.IsScanning = false;
             this.scannerView.IsAnalyzing = false;
         }
