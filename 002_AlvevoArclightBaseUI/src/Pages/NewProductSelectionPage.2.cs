@@ -34,11 +34,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     .Where(_ => RxApp.MainThreadScheduler != null)
                     .SelectMany(x => x.Execute())
                     .Select(
-                        x => new[]
+                        x => Observable.Create<bool>(observer => new CompositeDisposable(new[]
                         {
                             this.WhenAnyValue(v => v.ViewModel.AttributeOptions)
                                 .Select(o => o.ToArray())
                                 .Where(o => o.Any())
+                                .Where(_ => !listView.DataSource.GroupDescriptors.Any(g => g.PropertyName == "AttributeName"))
                                 .Subscribe(i => listView.DataSource.GroupDescriptors.Add(
                                     new GroupDescriptor
                                     {
@@ -59,6 +60,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                                 .Where(d => d)
                                 .Subscribe(d =>
                                 {
+                                    if (!listView.DataSource.GroupDescriptors.Any(g => g.PropertyName == "AttributeName"))
                                     listView.DataSource.GroupDescriptors.Add(
                                         new GroupDescriptor
                                         {
@@ -74,12 +76,13 @@ namespace Alvevo.Arclight.Base.UI.Pages
                                             }
                                         });
                                     // The handler is attached only once grouping is on, so
-                                    // selections are not acted on before the list is grouped. Each
-                                    // time Grouped turns true another descriptor and another
-                                    // handler are added.
+                                    // selections are not acted on before the list is grouped. The
+                                    // handler is detached first so it is never attached twice.
+                                    listView.SelectionChanged -= OnSelectionChanged;
                                     listView.SelectionChanged += OnSelectionChanged;
                                 })
-                        })
+                        })))
+                    .Switch()
                     .Subscribe(),
                 this.WhenAnyValue(x => x.ViewModel.AddOptionCommand).Where(x => x != null)
                     .SelectMany(x => x.Execute())
