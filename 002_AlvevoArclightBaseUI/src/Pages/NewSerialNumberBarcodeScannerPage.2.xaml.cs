@@ -21,10 +21,10 @@ namespace Alvevo.Arclight.Base.UI.Pages
         async void ScannerOverlay_FlashButtonClickedAsync(object sender, EventArgs e)
         {
             if (await Permissions.RequestAsync<Permissions.Flashlight>() != PermissionStatus.Granted)
-                await Permissions.RequestAsync<Permissions.Flashlight>();
-
-            if (await Permissions.RequestAsync<Permissions.Flashlight>() != PermissionStatus.Granted)
+            {
                 await Launcher.OpenAsync("app-settings:");
+                return;
+            }
 
             // The torch state comes from scannerView.IsTorchOn, and the Flashlight calls are not
             // awaited.
