@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationPage : BaseContentPage<NotificationViewModel>
     {
         /// <summary>
