@@ -264,6 +264,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // avoid stacking duplicates.
             LeftActionButton.Clicked -= LeftActionButton_Clicked;
             LeftActionButton.Clicked += LeftActionButton_Clicked;
+            TabletMode.OnChanging -= TabletMode_OnChanging;
+            TabletMode.OnChanging += TabletMode_OnChanging;
 
             if (BindingContext is OrderViewModel viewModelOuter)
             {
@@ -309,8 +311,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
         {
             base.OnDisappearing();
 
-            // This event is subscribed in the constructor but removed on every disappearance, so
-            // after the page reappears it no longer receives tablet-mode changes.
+            // This event is subscribed again in OnAppearing and removed on every disappearance, so
+            // tablet-mode changes are received only while the page is shown.
             TabletMode.OnChanging -= TabletMode_OnChanging;
         }
 
