@@ -1,4 +1,5 @@
 using System;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Xamarin.Forms;
@@ -46,7 +47,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
         }
 
         void UpdatePostDocumentSelection (object sender, EventArgs e) {
-            ViewModel.SelectedPostDocumentOption = sender as string;
+            ViewModel.SelectedPostDocumentOption = ((sender as BindableObject)?.BindingContext as PostDocumentTypeSelectionItemViewModel)?.DocumentType;
         }
     }
 }
