@@ -102,10 +102,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 layout.Children.Add(redeemQuantityLabel);
 
                 var redeemAttributeOptionLabel = new Label();
+                redeemAttributeOptionLabel.SetBinding(IsVisibleProperty, CreateRedeemVisibilityBinding());
                 redeemAttributeOptionLabel.SetBinding(Label.TextProperty, nameof(LineItemViewModel.ProductSelectedAttributeOption));
                 layout.Children.Add(redeemAttributeOptionLabel);
 
                 var totalRedeemPointsLabel = new Label();
+                totalRedeemPointsLabel.SetBinding(IsVisibleProperty, CreateRedeemVisibilityBinding());
                 totalRedeemPointsLabel.SetBinding(Label.TextProperty, nameof(LineItemViewModel.TotalRedeemPointsText));
                 layout.Children.Add(totalRedeemPointsLabel);
 
