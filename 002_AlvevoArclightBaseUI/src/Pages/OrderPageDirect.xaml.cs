@@ -1,3 +1,4 @@
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using MvvmCross.Forms.Presenters.Attributes;
 using System;
@@ -73,8 +74,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         private void UpdatePostDocumentSelection(object sender, EventArgs e)
         {
-            // A non-string sender sets the selection to null.
-            ViewModel.SelectedPostDocumentOption = sender as string;
+            // The sender is the option's row; its binding context is the option item.
+            ViewModel.SelectedPostDocumentOption = ((sender as BindableObject)?.BindingContext as PostDocumentTypeSelectionItemViewModel)?.DocumentType;
         }
     }
 }
