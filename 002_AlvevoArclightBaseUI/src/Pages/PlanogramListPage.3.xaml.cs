@@ -87,9 +87,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
             refreshView.SetBinding(RefreshView.CommandProperty, nameof(PlanogramListViewModel.RefreshCommand));
             TaskListTitleLabel.SetBinding(Label.TextProperty, nameof(PlanogramListViewModel.Title));
             JourneyPlanTaskList.SetBinding(ItemsView.ItemsSourceProperty, nameof(PlanogramListViewModel.JourneyPlanTaskList));
-            // Only the command is bound, not SelectionChangedCommandParameter, so it runs with a
-            // null parameter.
+            // The command runs with the list's selected item as its parameter.
             JourneyPlanTaskList.SetBinding(SelectableItemsView.SelectionChangedCommandProperty, nameof(PlanogramListViewModel.SelectTaskItemCommand));
+            JourneyPlanTaskList.SetBinding(SelectableItemsView.SelectionChangedCommandParameterProperty, new Binding(nameof(SelectableItemsView.SelectedItem), source: JourneyPlanTaskList));
             TaskCommentSendMessage.SetBinding(Button.CommandProperty, nameof(PlanogramListViewModel.ConfirmCommand));
         }
     }
