@@ -38,6 +38,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // Rebuilds the questions whenever the page's ViewModel property changes.
             if (e.PropertyName == $"{nameof (ViewModel)}") {
                 ViewModel.QuestionCell = GetPromoCompliance ();
+                rotator.ItemsSource = ViewModel.QuestionCell;
             }
         }
 
