@@ -126,7 +126,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // This title and description sit inside InitialLoadingPanel, which sits inside
             // alreadyRegisteredPopup. They show only when IsAlreadyRegisteredPopupVisible and
             // IsSuccessfullyRegistered are both true.
-            InitialLoadingPanelBg.SetBinding(VisualElement.IsVisibleProperty, nameof(RegisterViewModel.IsAlreadyRegisteredPopupVisible), BindingMode.TwoWay);
+            InitialLoadingPanelBg.SetBinding(VisualElement.IsVisibleProperty, nameof(RegisterViewModel.IsAlreadyRegisteredPopupVisible));
 
             InitialLoadingPanel = new StackLayout { Children = { InitialLoadingPanelBg, signInButton } };
             // The sign-in button inside this panel also needs IsSuccessfullyRegistered, the popup
