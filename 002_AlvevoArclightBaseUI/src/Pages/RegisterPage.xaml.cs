@@ -36,9 +36,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         private void ShowPopup(bool isVisible)
         {
-            // A true value always shows the panel; a false value flips the current state instead
-            // of forcing it off.
-            _isPanelOn = !_isPanelOn;
+            // A true value always shows the panel; a false value hides it.
+            _isPanelOn = isVisible;
 
             if (isVisible)
             {
