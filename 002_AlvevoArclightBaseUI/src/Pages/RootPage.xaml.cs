@@ -231,7 +231,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             foreach (var item in this.bottomTabView.TabItems)
             {
-                BaseViewModel viewModel = (item as BoTabViewItem).Content.BindingContext as BaseViewModel;
+                BaseViewModel viewModel = (item as BoTabViewItem)?.Content?.BindingContext as BaseViewModel;
                 // Items without a BaseViewModel binding context are skipped.
                 if (viewModel != null)
                     viewModel.ViewDestroy();
