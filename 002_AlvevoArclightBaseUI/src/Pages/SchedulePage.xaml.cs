@@ -32,10 +32,10 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         private void ApplyBindings()
         {
-            // The paths are resolved against each element's BindingContext when it changes, and
+            // Unless a source is given, the paths are resolved against each element's BindingContext when it changes, and
             // nameof keeps them in step with renamed view model properties.
             this.SetBinding(TitleProperty, nameof(ScheduleViewModel.Title));
-            customerDetails.SetBinding(IsVisibleProperty, nameof(ScheduleViewModel.IsPopupVisible));
+            customerDetails.SetBinding(IsVisibleProperty, new Binding(nameof(BindingContext) + "." + nameof(ScheduleViewModel.IsPopupVisible), source: this));
             listView.SetBinding(SfListView.ItemsSourceProperty, nameof(ScheduleViewModel.GroupedItems));
             // This sets the panel's own BindingContext to the chosen customer, so its child
             // bindings resolve against that item.
