@@ -50,7 +50,6 @@ namespace Alvevo.Arclight.Base.UI.Pages {
                 _ = this.BindCommand(ViewModel, vm => vm.GoToP3VerifyItemDamagedCommand, v => v.addItemDamagedPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.GoToP1DamageProductPopupCommand, v => v.addDamageItemBackButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.ConfirmStockCountDetailsItemCommand, v => v.doneAddingPopupButton).DisposeWith(disposables);
-                _ = this.BindCommand(ViewModel, vm => vm.ConfirmStockCountDetailsItemCommand, v => v.editProductPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.ConfirmStockCountDetailsItemCommand, v => v.downgradeItemPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.ConfirmStockCountDetailsItemCommand, v => v.verifyChangesPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.CloseStockCountDetailsItemPopupCommand, v => v.cancelAllDamagePopupButton).DisposeWith(disposables);
@@ -74,7 +73,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
                 _ = this.BindCommand(ViewModel, vm => vm.ReturnToP0PopupCommand, v => v.cancelQuantityPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.ConfirmRemainingQuantityCommand, v => v.confirmQuantityPopupButton).DisposeWith(disposables);
                 _ = this.BindCommand(ViewModel, vm => vm.ReturnToP0PopupCommand, v => v.cancelItemNotFoundPopupButton).DisposeWith(disposables);
-                _ = this.BindCommand(ViewModel, vm => vm.ConfirmRemainingQuantityCommand, v => v.reEnterBarcodePopupButton).DisposeWith(disposables);
+                _ = this.BindCommand(ViewModel, vm => vm.GoToP0ManualBarcodeViewCommand, v => v.reEnterBarcodePopupButton).DisposeWith(disposables);
 
                 // View-to-model, the opposite direction of scanTextEntry. WhenAnyValue emits the
                 // current text at subscription, so every activation overwrites ManualBarcode with
