@@ -124,13 +124,15 @@ namespace Alvevo.Arclight.Base.UI.Pages
                      (Grid)FuncTopToBottomOptionButtonsActions[userChoice](Unit.Default) :
                      (Grid)FuncTopTwoOptionButtonsActions[userChoice](Unit.Default);
 
+                    var handlers = FuncBottomOptionButtonsActions.Values;
                     btn.Children.ForEach(_ =>
                     {
                         if (_ is Button button)
                         {
-                            // Removing before adding keeps each button subscribed at most once
-                            // when the same choice is made again.
-                            button.Clicked -= action;
+                            // Removing every option handler before adding keeps each button
+                            // subscribed only to the current choice, at most once.
+                            foreach (var (handler, _) in handlers)
+                                button.Clicked -= handler;
                             button.Clicked += action;
                             return;
                         }
