@@ -86,7 +86,6 @@ namespace Alvevo.Arclight.Base.UI.Pages
             #region menu template
             var clearCacheTapGestureRecognizer = new TapGestureRecognizer();
             clearCacheTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, nameof(ViewModel.ClearCacheCommand));
-            clearCacheTapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
 
             var menuTemplate = new StackLayout()
             {
