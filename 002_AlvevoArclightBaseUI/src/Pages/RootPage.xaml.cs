@@ -219,6 +219,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
                 // Controls are hidden only after the fade and slide finish. Hiding them earlier
                 // would cut the exit animation off.
+                if (_isPanelOn)
+                    return;
+
                 InitialLoadingPanel.IsVisible = isSynchronizingDataVisible;
                 InitialLoadingPanelBg.IsVisible = isSynchronizingDataVisible;
                 InitialLoadingPanelBgTopBar.IsVisible = isSynchronizingDataVisible;

@@ -163,6 +163,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     ForceUpdatePanelBg.FadeTo(0, _transitionSpeed, Easing.SinOut)
                 );
 
+                if (_isPanelOn)
+                    return;
+
                 ForceUpdatePanel.IsVisible = isUpdatePromptVisible;
                 ForceUpdatePanelBg.IsVisible = isUpdatePromptVisible;
                 ForceUpdatePanelBgTopBar.IsVisible = isUpdatePromptVisible;
