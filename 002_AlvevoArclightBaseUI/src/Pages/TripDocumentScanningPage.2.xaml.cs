@@ -47,17 +47,27 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         }
 
+        int scannerAnimationVersion;
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
             LoadScannerAnimation();
         }
 
+        protected override void OnDisappearing()
+        {
+            scannerAnimationVersion++;
+            ViewExtensions.CancelAnimations(scannerLine);
+            base.OnDisappearing();
+        }
+
         async void LoadScannerAnimation()
         {
-            // The loop has no exit condition, so each call to OnAppearing starts another loop on
-            // the same line.
-            while (true)
+            // The loop runs until the page disappears or another call to OnAppearing starts a
+            // newer loop on the same line.
+            var version = ++scannerAnimationVersion;
+            while (version == scannerAnimationVersion)
             {
                 // Moves the line from the top to the bottom of the scanner view at a constant
                 // speed over 1.5 seconds. For example, a 400-unit-high view and a 2-unit line give

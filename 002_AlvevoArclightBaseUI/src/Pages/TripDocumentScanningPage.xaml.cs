@@ -38,7 +38,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // decoding frames while hidden.
             scannerView.IsScanning = false;
             scannerView.IsAnalyzing = false;
+            scannerAnimationVersion++;
+            ViewExtensions.CancelAnimations(scannerLine);
         }
+
+        int scannerAnimationVersion;
 
         protected override void OnAppearing()
         {
@@ -52,7 +56,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
         /// </summary>
         async void StartScannerLineAnimation()
         {
-            while (true)
+            // The loop runs until the page disappears or another appearance starts a newer loop.
+            var version = ++scannerAnimationVersion;
+            while (version == scannerAnimationVersion)
             {
                 await scannerLine.TranslateTo(0, scannerView.Height - scannerLine.Height, 1500, Easing.Linear);
                 await scannerLine.TranslateTo(0, 0, 0);
