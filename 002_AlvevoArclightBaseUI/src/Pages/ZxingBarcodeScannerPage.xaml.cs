@@ -22,6 +22,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         private readonly IFlashlight _flashlight;
         private readonly IDeviceInfo _deviceInfo;
         bool _isPanelOn;
+        bool _restoreFlashlight;
         public ZxingBarcodeScannerPage()
         {
             _flashlight = Mvx.IoCProvider.Resolve<IFlashlight>();
@@ -76,6 +77,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // Scanning and analysis run only while the page is visible; OnDisappearing stops both.
             scannerView.IsScanning = true;
             scannerView.IsAnalyzing = true;
+            if (_restoreFlashlight)
+            {
+                _restoreFlashlight = false;
+                _ = TurnOnFlashlightAsync();
+            }
         }
 
         protected override void OnDisappearing()
@@ -83,6 +89,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
             base.OnDisappearing();
             scannerView.IsScanning = false;
             scannerView.IsAnalyzing = false; 
+            if (IsFlashlightOn && _deviceInfo.Platform == DevicePlatform.iOS)
+            {
+                _restoreFlashlight = true;
+                _ = TurnOffFlashlightAsync();
+            }
         }
 
         protected override void OnViewModelSet()
