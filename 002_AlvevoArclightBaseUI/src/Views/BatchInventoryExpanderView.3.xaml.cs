@@ -33,10 +33,11 @@ namespace Alvevo.Arclight.Base.UI.Views
         public BatchInventoryExpanderView()
         {
             InitializeComponent();
-            // The XAML bindings resolve against this view's own properties. Because of this, a
-            // binding set on this view without an explicit Source also resolves against the view,
-            // not the parent's context.
-            this.BindingContext = this;
+            // The XAML bindings resolve against this view's own properties, so the children get
+            // this view as their context. A binding set on this view without an explicit Source
+            // still resolves against the parent's context.
+            foreach (var child in Children)
+                child.BindingContext = this;
         }
 
         public ObservableCollection<ProductVariationInventoryItemViewModel> Inventories
