@@ -80,7 +80,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
                         RadiusY=10,
                         HorizontalOptions=Xamarin.Forms.LayoutOptions.FillAndExpand,
                         VerticalOptions=Xamarin.Forms.LayoutOptions.FillAndExpand,
-                        Stroke= (Xamarin.Forms.Brush)Application.Current.Resources["ArcLightBlue"],
+                        Stroke= new Xamarin.Forms.SolidColorBrush((Xamarin.Forms.Color)Application.Current.Resources["ArcLightBlue"]),
                         StrokeLineCap=Xamarin.Forms.Shapes.PenLineCap.Round,
                         StrokeThickness=1,
                         StrokeDashArray = (Xamarin.Forms.DoubleCollection)new Xamarin.Forms.DoubleCollectionConverter().ConvertFromInvariantString("3,4"),
