@@ -10,8 +10,16 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BoCheckoutAddonsControl : ContentView
     {
-        public ObservableCollection<BaseCheckoutAddonItemViewModel> CheckoutAddons { get; set; }
-        public ICommand AddAttachmentCommand { get; set; }
+        public ObservableCollection<BaseCheckoutAddonItemViewModel> CheckoutAddons
+        {
+            get => (ObservableCollection<BaseCheckoutAddonItemViewModel>)GetValue(CheckoutAddonsProperty);
+            set => SetValue(CheckoutAddonsProperty, value);
+        }
+        public ICommand AddAttachmentCommand
+        {
+            get => (ICommand)GetValue(AddAttachmentCommandProperty);
+            set => SetValue(AddAttachmentCommandProperty, value);
+        }
 
         /// <summary>
         /// Bindings default to TwoWay, so a value set on the control is written back to the
