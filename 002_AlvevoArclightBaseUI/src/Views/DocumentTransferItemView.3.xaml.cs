@@ -10,7 +10,7 @@ namespace Alvevo.Arclight.Base.UI.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentTransferItemView : ContentView
     {
-        public string CartLineItemQuantity { get; set; }
+        public string CartLineItemQuantity { get => (string)GetValue(CartLineItemQuantityProperty); set => SetValue(CartLineItemQuantityProperty, value); }
 
         /// <summary>
         /// Registered under nameof(CartLineItemQuantity), so renaming the property also renames the
@@ -20,7 +20,7 @@ namespace Alvevo.Arclight.Base.UI.Views
         public static readonly BindableProperty CartLineItemQuantityProperty =
             BindableProperty.Create(nameof(CartLineItemQuantity), typeof(string), typeof(DocumentTransferItemView), defaultBindingMode: BindingMode.TwoWay);
 
-        public ICommand DismissCommand { get; set; }
+        public ICommand DismissCommand { get => (ICommand)GetValue(DismissCommandProperty); set => SetValue(DismissCommandProperty, value); }
 
         /// <summary>
         /// OneWay: the page supplies the command and the view never pushes one back. With no
@@ -29,14 +29,14 @@ namespace Alvevo.Arclight.Base.UI.Views
         public static readonly BindableProperty DismissCommandProperty =
             BindableProperty.Create(nameof(DismissCommand), typeof(ICommand), typeof(DocumentTransferItemView), propertyChanged: null, propertyChanging: null, defaultValue: null, validateValue: null, coerceValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.OneWay);
 
-        public ICommand GoToCartCommand { get; set; }
+        public ICommand GoToCartCommand { get => (ICommand)GetValue(GoToCartCommandProperty); set => SetValue(GoToCartCommandProperty, value); }
 
         public static readonly BindableProperty GoToCartCommandProperty =
             BindableProperty.Create(nameof(GoToCartCommand), typeof(ICommand), typeof(DocumentTransferItemView), propertyChanged: null, propertyChanging: null, defaultValue: null, validateValue: null, coerceValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.OneWay);
 
         public ICommand FillInRemainingForTransferCommand{
-            get;
-            set;
+            get => (ICommand)GetValue(FillInRemainingForTransferCommandProperty);
+            set => SetValue(FillInRemainingForTransferCommandProperty, value);
         }
 
         /// <summary>
