@@ -4,6 +4,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Reactive.Linq;
+using System.Reactive.Disposables;
 
 namespace Alvevo.Arclight.Base.UI.Views
 {
@@ -16,6 +17,8 @@ namespace Alvevo.Arclight.Base.UI.Views
         public DocumentTransferItemView()
         {
             InitializeComponent();
+
+            var innerSubscriptions = new SerialDisposable();
 
             this.WhenAnyValue(x => x.BindingContext)
                 .WhereNotNull()
@@ -34,7 +37,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                     });
                     // These inner subscriptions are created again for every non-null
                     // BindingContext the view receives.
-                    this.WhenAnyValue(x => x.bodyGrid.BindingContext)
+                    var bodyGridSubscription = this.WhenAnyValue(x => x.bodyGrid.BindingContext)
                     .Subscribe(e =>
                     {
                         var bindingy = bodyGrid.BindingContext as LineItemViewModel;
@@ -50,7 +53,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                         }
                     });
 
-                    this.WhenAnyValue(x => x.lineView.BindingContext)
+                    var lineViewSubscription = this.WhenAnyValue(x => x.lineView.BindingContext)
                     .Subscribe(e =>
                     {
                         var binding = e as LineItemViewModel;
@@ -111,7 +114,7 @@ namespace Alvevo.Arclight.Base.UI.Views
 
                     });
 
-                    this.WhenAnyValue(x => x.pickLabel.BindingContext)
+                    var pickLabelSubscription = this.WhenAnyValue(x => x.pickLabel.BindingContext)
                       .WhereNotNull()
                       .Subscribe(e =>
                       {
@@ -136,7 +139,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                       });
 
 
-                    this.WhenAnyValue(x => x.linePriceGrid.BindingContext)
+                    var linePriceGridSubscription = this.WhenAnyValue(x => x.linePriceGrid.BindingContext)
                       .WhereNotNull()
                       .Subscribe(e =>
                       {
@@ -148,6 +151,8 @@ namespace Alvevo.Arclight.Base.UI.Views
                           // Make PriceInclusiveOfTax visible when showPriceInclusiveOfTax is true
                           this.PriceInclusiveOfTax.IsVisible = binding?.ShouldDisplayPriceInclusiveOfTax == true;
                       });
+
+                    innerSubscriptions.Disposable = new CompositeDisposable(bodyGridSubscription, lineViewSubscription, pickLabelSubscription, linePriceGridSubscription);
                 });
 
 
