@@ -36,9 +36,10 @@ namespace Alvevo.Arclight.Base.UI.Views
                 var shouldForceRaiseEvent = attachObject != null;
                 if (!Equals(attachObject, value))
                 {
+                    var previousObject = attachObject;
                     attachObject = value;
                     if (shouldForceRaiseEvent)
-                        AttachObjectUpdated?.Invoke(this, Tuple.Create(attachObject, value));
+                        AttachObjectUpdated?.Invoke(this, Tuple.Create(previousObject, value));
                 }
                 // This block runs on every set, including when the value is equal to the current
                 // one. Each assignment re-binds all controls to the current object.
