@@ -89,6 +89,8 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
         private void ShowDocumentSegment(int segmentIndex, bool shouldSetUI)
         {
             ViewModel.SelectedDocumentViewGroupIndex = segmentIndex;
+            if (shouldSetUI)
+                documentsSegmentedControl.SelectedIndex = segmentIndex;
         }
     }
 }
