@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Disposables;
 using Alvevo.Arclight.Base.Core.Helpers;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using ReactiveUI;
@@ -17,6 +18,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentPageSegmentView : BaseSimpleContentView
     {
+        readonly SerialDisposable viewModelSubscriptions = new SerialDisposable();
         public PaymentPageSegmentView()
         {
             InitializeComponent();
@@ -26,11 +28,13 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
         void registerListeners()
         {
             // Bindings are attached only once a view model is assigned, and each new view model
-            // adds its own subscriptions without removing earlier ones.
+            // replaces the subscriptions made for the previous one.
             this.WhenAnyValue(v => v.ViewModel).Where(v => v != null).Subscribe(v =>
           {
-              v.WhenAnyValue(v => v.DocumentItemSelectable).Subscribe(v => UIHelper.OnUiThread(() => { ckboxDocItem.IsVisible = v;}));
-              v.WhenAnyValue(v => v.IsSelected).Subscribe(v => ckboxDocItem.IsChecked = v);
+              var vmSubscriptions = new CompositeDisposable();
+              viewModelSubscriptions.Disposable = vmSubscriptions;
+              v.WhenAnyValue(v => v.DocumentItemSelectable).Subscribe(v => UIHelper.OnUiThread(() => { ckboxDocItem.IsVisible = v;})).DisposeWith(vmSubscriptions);
+              v.WhenAnyValue(v => v.IsSelected).Subscribe(v => ckboxDocItem.IsChecked = v).DisposeWith(vmSubscriptions);
               // The command can run only while CanSelect is true, so taps cannot change the
               // selection when selection is disabled.
               ckboxDocItem.ReactiveCommand = ReactiveCommand.Create(() =>
@@ -40,7 +44,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                   if (ckboxDocItem.IsChecked != null)
                       v.IsSelected = ckboxDocItem.IsChecked == true;
               }, v.WhenAnyValue(x => x.CanSelect));
-              v.WhenAnyValue(v => v.CanSelect).Subscribe(v => ckboxDocItem.IsEnabled = v);
+              v.WhenAnyValue(v => v.CanSelect).Subscribe(v => ckboxDocItem.IsEnabled = v).DisposeWith(vmSubscriptions);
               var stream = v.WhenAnyValue(v => v.IsNewPayment, p => p.DocumentNumber, p => p.ExternalDocumentNumber, p => p.IsOverdue,
                   (new_payment, doc_number, external_number, overdue) => (new_payment, doc_number, external_number, overdue));
               // A new payment shows a collect-payment prompt and hides both document number rows;
@@ -61,7 +65,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                           cLoDocNumber.IsVisible = true;
                           lblExtraLine2.IsVisible = true;
                       }
-                  }));
+                  })).DisposeWith(vmSubscriptions);
               
               var overdue_stream = v.WhenAnyValue(v => v.ExternalDocumentNumber,
                   v => v.IsNewPayment);
@@ -79,7 +83,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                       lblExtraLine2.IsVisible = false;
                       cLoDocNumber.IsVisible = false;
                   }
-              }));
+              })).DisposeWith(vmSubscriptions);
               var overdue_2_stream = v.WhenAnyValue(v => v.IsOverdue);
               overdue_2_stream.Subscribe(v => UIHelper.OnUiThread(() =>
               {
@@ -87,7 +91,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                   frmStatus.Background = Color.Firebrick;
                   else
                   frmStatus.Background = Colors.COLOR_PRIMARY;
-              }));
+              })).DisposeWith(vmSubscriptions);
 
               // Item1 is whether the agent code section is visible, Item2 the order's agent code
               // and Item3 the chosen payment method.
@@ -139,7 +143,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                       if (btnRedeemAgentCode.IsVisible)
                           btnRedeemAgentCode.IsVisible = false;
                   }
-              }));
+              })).DisposeWith(vmSubscriptions);
 
               v.Order?.WhenAnyValue(vv => vv.AgentCodeValidity)
               .Where(v => v != null && v == true).Subscribe(async valid =>
@@ -161,24 +165,24 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                       frmPaymentMethodRemarks.IsVisible = false;
                   });
                   await UIHelper.HideLoaderIndicatorAsync();
-              });
+              }).DisposeWith(vmSubscriptions);
 
-              v.WhenAnyValue(v => v.ExternalDocumentItemAvailable).Subscribe(v => UIHelper.OnUiThread(() => cLoExternalDocumentNumber.IsVisible = v));
+              v.WhenAnyValue(v => v.ExternalDocumentItemAvailable).Subscribe(v => UIHelper.OnUiThread(() => cLoExternalDocumentNumber.IsVisible = v)).DisposeWith(vmSubscriptions);
 
               v.WhenAnyValue(v => v.ExternalDocumentNumber).Subscribe(v => UIHelper.OnUiThread(() => {
                   // Empty or null numbers leave the previous label text in place rather than
                   // blanking it.
                   if (!string.IsNullOrEmpty(v))
                       lblExternalDocumentNumber.Text = v;
-              }));
+              })).DisposeWith(vmSubscriptions);
               // Methods that carry their own agent code are left out, so their name does not
               // overwrite the label; a new payment always shows the select prompt.
               v.WhenAnyValue(v => v.IsNewPayment, v => v.PaymentMethod).Where(v =>v.Item2 == null || (v.Item2 != null && string.IsNullOrWhiteSpace(v.Item2.AgentCode)))
-                  .Subscribe(v => UIHelper.OnUiThread(() => lblPaymentMethod.Text = v.Item1 == true ? AppResources.SelectPaymentMethod : v.Item2?.Name));
+                  .Subscribe(v => UIHelper.OnUiThread(() => lblPaymentMethod.Text = v.Item1 == true ? AppResources.SelectPaymentMethod : v.Item2?.Name)).DisposeWith(vmSubscriptions);
 
-              v.WhenAnyValue(v => v.IsNewPayment, v => v.PaymentMethodAvailable).Subscribe(v => UIHelper.OnUiThread(() => cLoPaymentMode.IsVisible = v.Item1 && v.Item2));
+              v.WhenAnyValue(v => v.IsNewPayment, v => v.PaymentMethodAvailable).Subscribe(v => UIHelper.OnUiThread(() => cLoPaymentMode.IsVisible = v.Item1 && v.Item2)).DisposeWith(vmSubscriptions);
 
-              v.WhenAnyValue(v => v.ExpandedViewData).Subscribe(v => UIHelper.OnUiThread(() => SetExpandedState(v)));
+              v.WhenAnyValue(v => v.ExpandedViewData).Subscribe(v => UIHelper.OnUiThread(() => SetExpandedState(v))).DisposeWith(vmSubscriptions);
               var sel_agent_code_visible_obs = v.WhenAnyValue(k => k.IsNewPayment, 
                   k => k.PaymentMethod, k => k.Order.AgentCodeValidity);
               sel_agent_code_visible_obs.Subscribe(v =>
@@ -194,26 +198,26 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                       {
                           frmPaymentMethodRemarks.IsVisible
                           = false; }
-                  }));
+                  })).DisposeWith(vmSubscriptions);
 
               // Any change of selected payment method discards the remarks inputs built for the
               // previous one.
-              v.WhenAnyValue(v => v.SelectedPaymentMethod).Subscribe(v => UIHelper.OnUiThread(() => remarksStack.Children.Clear()));
+              v.WhenAnyValue(v => v.SelectedPaymentMethod).Subscribe(v => UIHelper.OnUiThread(() => remarksStack.Children.Clear())).DisposeWith(vmSubscriptions);
 
               // This block runs each time external document items become available, so every run
               // adds another set of subscriptions and replaces the command.
               v.WhenAnyValue(v => v.ExternalDocumentItemAvailable).Where(v => v).Subscribe(available =>
               {
-                  v.WhenAnyValue(v => v.ExternalDocumentNumber).Subscribe(v => UIHelper.OnUiThread(() => lblExternalDocumentNumber.Text = v));
+                  v.WhenAnyValue(v => v.ExternalDocumentNumber).Subscribe(v => UIHelper.OnUiThread(() => lblExternalDocumentNumber.Text = v)).DisposeWith(vmSubscriptions);
                   ckboxExternalDocumentItem.ReactiveCommand = ReactiveCommand.Create(() => {
                       v.ExternalDocumentItemSelected = ckboxExternalDocumentItem.IsChecked == true;
                   }, v.WhenAnyValue(v => v.CanSelect));
-                  v.WhenAnyValue(v => v.ExternalDocumentItemSelected).Subscribe(v => ckboxExternalDocumentItem.IsChecked = v);
+                  v.WhenAnyValue(v => v.ExternalDocumentItemSelected).Subscribe(v => ckboxExternalDocumentItem.IsChecked = v).DisposeWith(vmSubscriptions);
                   // The status colour is set here once directly, using the same rule as the
                   // overdue stream above.
                   frmStatus.Background = v.IsOverdue ? Color.Firebrick : Colors.COLOR_PRIMARY;
-                  v.WhenAnyValue(v => v.CanSelect).Subscribe(v => ckboxExternalDocumentItem.IsEnabled = v);
-              });
+                  v.WhenAnyValue(v => v.CanSelect).Subscribe(v => ckboxExternalDocumentItem.IsEnabled = v).DisposeWith(vmSubscriptions);
+              }).DisposeWith(vmSubscriptions);
           });
         }
     }
