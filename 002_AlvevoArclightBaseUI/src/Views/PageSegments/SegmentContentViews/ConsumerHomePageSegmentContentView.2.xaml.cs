@@ -13,7 +13,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments.SegmentContentViews
         /// <summary>
         /// Loads the markup at runtime through the Extensions helper.
         /// </summary>
-        private void InitializeComponent() { Extensions.LoadFromXaml(this, typeof(ConsumerHomePageSegmentContentView)); }
+        private void LoadMarkupAtRuntime() { Extensions.LoadFromXaml(this, typeof(ConsumerHomePageSegmentContentView)); }
 
         private sealed partial class ArticleItemTemplate
         {
