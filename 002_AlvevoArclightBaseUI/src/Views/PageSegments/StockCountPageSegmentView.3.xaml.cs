@@ -9,7 +9,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
     {
         private Entry searchEntry;
 
-        public bool HideBackButton { get; set; }
+        public bool HideBackButton { get => (bool)GetValue(HideBackButtonProperty); set => SetValue(HideBackButtonProperty, value); }
 
         public static readonly BindableProperty HideBackButtonProperty = BindableProperty.Create(nameof(HideBackButton), typeof(bool), typeof(StockCountPageSegmentView), default(bool), BindingMode.TwoWay);
 
