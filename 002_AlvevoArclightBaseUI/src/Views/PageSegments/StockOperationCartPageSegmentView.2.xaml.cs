@@ -20,7 +20,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
             // The menu button, supplier name, logo and badge all share this one flag, so the
             // header shows or hides them as a group.
             menuButton.SetBinding(VisualElement.IsVisibleProperty, "IsSupplierLogoNotificationVisible");
-            menuButton.SetBinding(Button.CommandProperty, "ShowMenuCommand");
+            menuButton.SetBinding(ImageButton.CommandProperty, "ShowMenuCommand");
 
             var titleLabel = new Label();
             titleLabel.SetBinding(Label.TextProperty, "PageTitle");
