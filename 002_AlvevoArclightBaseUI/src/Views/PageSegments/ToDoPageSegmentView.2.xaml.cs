@@ -20,11 +20,11 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 
         private void ToDoPageSegmentView_BindingContextChanged(object sender, EventArgs e)
         { 
-            VendorImage.DefaultValueNonMainThread = Device.RuntimePlatform == Device.Android ? ((ToDoListItemViewModel)this.BindingContext)?.VendorImage : null;
-            TaskImage.DefaultValueNonMainThread = Device.RuntimePlatform == Device.Android ? ((ToDoListItemViewModel)this.BindingContext)?.TaskImage : null;
+            VendorImage.DefaultValueNonMainThread = Device.RuntimePlatform == Device.Android ? (this.BindingContext as ToDoListItemViewModel)?.VendorImage : null;
+            TaskImage.DefaultValueNonMainThread = Device.RuntimePlatform == Device.Android ? (this.BindingContext as ToDoListItemViewModel)?.TaskImage : null;
 
 			// For first time initalization. Components need to be initialized before trigger point is activated
-			CheckInTimeTrigger.IsActive = ((ToDoListItemViewModel)this.BindingContext)?.HasCheckedInTime ?? false;
+			CheckInTimeTrigger.IsActive = (this.BindingContext as ToDoListItemViewModel)?.HasCheckedInTime ?? false;
 			// Both are made visible unconditionally, after the trigger state is set.
 			CheckInTimeLabel.IsVisible = true;
 			StatusImage.IsVisible = true;
