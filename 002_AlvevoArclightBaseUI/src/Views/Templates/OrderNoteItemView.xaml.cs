@@ -22,7 +22,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 		/// Defaults to true, so the arrow shows and the note starts collapsed. Setting false hides
 		/// the arrow and forces the note open, and header taps then do nothing.
 		/// </summary>
-		public static readonly BindableProperty IsExpandableProperty = BindableProperty.Create(nameof(IsExpandable), typeof(bool), typeof(OrderNoteItemView), true, defaultBindingMode: BindingMode.OneWayToSource, propertyChanged: IsExpandablePropertyChanged);
+		public static readonly BindableProperty IsExpandableProperty = BindableProperty.Create(nameof(IsExpandable), typeof(bool), typeof(OrderNoteItemView), true, defaultBindingMode: BindingMode.OneWay, propertyChanged: IsExpandablePropertyChanged);
 
 		private static void IsExpandablePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
