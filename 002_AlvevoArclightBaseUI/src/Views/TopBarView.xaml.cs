@@ -310,18 +310,18 @@ namespace Alvevo.Arclight.Base.UI.Views
         }
 
         /// <summary>
-        /// Only acts when the bindable is an SfButton; the BackButtonMargin wrapper sets
+        /// Only acts when the bindable is a TopBarView; the BackButtonMargin wrapper sets
         /// backButton.Margin directly and does not go through this callback.
         /// </summary>
         private static void OnChangingBackButtonMargin(BindableObject bindable, object oldvalue, object newvalue)
         {
             try
             {
-                var backButton = bindable as SfButton;
+                var topBarView = bindable as TopBarView;
 
-                if (backButton != null)
+                if (topBarView != null)
                 {
-                    backButton.Margin = (Thickness)newvalue;
+                    topBarView.backButton.Margin = (Thickness)newvalue;
                 }
             }
             catch (Exception ex)
