@@ -50,8 +50,8 @@ namespace Alvevo.Arclight.Base.UI.Views
 
         private void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
         {
-            UomConversionItem tapped = sender as UomConversionItem;
-            SelectUomCommand.Execute(tapped.UnitOfMeasure);
+            UomConversionItem tapped = (sender as BindableObject)?.BindingContext as UomConversionItem;
+            SelectUomCommand?.Execute(tapped.UnitOfMeasure);
         }
     }
 }
