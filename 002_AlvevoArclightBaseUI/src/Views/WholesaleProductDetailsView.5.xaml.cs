@@ -92,7 +92,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                 };
                 // The name is shown only when there is no picture; the same ancestor-level
                 // HasImage decides it for all tiles.
-                nameLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasImage", converter: (IValueConverter)FindResource("InverseBoolConverter")));
+                nameLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasImage", converter: (IValueConverter)FindResource("InverseBoolConverter"), source: FindProductDetails()));
                 nameLabel.Style = (Style)FindResource("LabelMainBold");
                 // OneTime as well: a renamed option is not picked up by an already created tile.
                 nameLabel.SetBinding(Label.TextProperty, new Binding("GroupAttributeOption", BindingMode.OneTime));
