@@ -26,8 +26,8 @@ namespace Alvevo.Arclight.Inventory.Droid
     {
        
         /// <summary>
-        /// Blocks the calling thread until permission is granted; returns the final granted state,
-        /// also after an exception.
+        /// Blocks a non-UI calling thread until the permission request is answered; returns the final
+        /// granted state, also after an exception.
         /// </summary>
         public override bool RequestBluetoothPermission()
         {
@@ -42,11 +42,12 @@ namespace Alvevo.Arclight.Inventory.Droid
                     ? BluetoothPermissionsVersionTwelve
                     : BluetoothPermissionsVersionEleven;
 
+                bluetoothPermissionRequestAnswered = false;
                 RequestPermissions(permissions, 12001);
 
-                // Polls every 700 ms with no time limit, so a denied request keeps this loop
-                // running.
-                while (!IsBluetoothPermissionGranted())
+                // Polls every 700 ms until the request is answered; the UI thread never waits,
+                // since the answer is delivered on it.
+                while (!MainThread.IsMainThread && !bluetoothPermissionRequestAnswered && !IsBluetoothPermissionGranted())
                     Task.Delay(700).Wait();
             }
             catch (Exception ex)
@@ -60,7 +61,7 @@ namespace Alvevo.Arclight.Inventory.Droid
 
         private bool IsBluetoothPermissionGranted()
         {
-            // Must match the set requested above, or the wait loop could never end.
+            // Must match the set requested above, or the wait loop could only end on the request's answer.
             if (AnalyticsServiceUtil.IsAndroidVersionTwelveAndAbove)
             {
                 var bluetoothConnectPermission = IsPermissionGranted(Manifest.Permission.BluetoothConnect);
@@ -83,12 +84,16 @@ namespace Alvevo.Arclight.Inventory.Droid
         {
             // BluetoothConnect is always appended to the names passed to the base handler, while
             // grantResults keeps its original length.
+            if (requestCode == 12001)
+                bluetoothPermissionRequestAnswered = true;
             permissions ??= new string[0];
             var prmissionLists = permissions.ToList();
             prmissionLists.Add(Manifest.Permission.BluetoothConnect);
             permissions = prmissionLists.ToArray();          
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
+
+        private volatile bool bluetoothPermissionRequestAnswered;
 
         private static readonly string[] BluetoothPermissionsVersionTwelve = new[]
         {

@@ -7,6 +7,9 @@ namespace Xamarin.Essentials
 {
     public static class MainThread
     {
+        /// <summary>Every thread counts as the UI thread, since the host has no other.</summary>
+        public static bool IsMainThread => true;
+
         public static void BeginInvokeOnMainThread(Action action) => action();
 
         public static Task InvokeOnMainThreadAsync(Action action)
