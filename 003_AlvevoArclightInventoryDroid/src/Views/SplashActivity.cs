@@ -24,16 +24,8 @@ namespace Alvevo.Arclight.Inventory.Droid.Views
         /// </summary>
         protected override Task RunAppStartAsync(Bundle bundle)
         {
-            StartActivity(typeof(MainActivity));
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// Push notification extras on the launching intent are copied forward, so the main
-        /// activity receives the notification payload.
-        /// </summary>
-        public override void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState)
-        {
+            // Push notification extras on the launching intent are copied forward, so the main
+            // activity receives the notification payload.
             var intent = new Intent(global::Android.App.Application.Context, typeof(MainActivity));
             if (this.Intent?.Extras != null)
             {
@@ -43,6 +35,15 @@ namespace Alvevo.Arclight.Inventory.Droid.Views
             // a new one.
             intent.SetFlags(ActivityFlags.SingleTop);
             StartActivity(intent);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The persistent-state variant defers to the base start-up, which launches the main activity.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState)
+        {
+            base.OnCreate(savedInstanceState, persistentState);
         }
     }
 }
