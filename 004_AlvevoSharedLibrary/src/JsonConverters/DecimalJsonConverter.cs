@@ -4,7 +4,7 @@ using System;
 namespace Alvevo.SharedLibrary.JsonConverters
 {
     /// <summary>
-    /// Whole decimal, float and double values are written as integers, so 5.0 becomes 5 while 5.25
+    /// Whole decimal, float and double values within the range of long are written as integers, so 5.0 becomes 5 while 5.25
     /// is unchanged; reading is left to the default handling.
     /// </summary>
     public class DecimalJsonConverter : JsonConverter
@@ -26,8 +26,8 @@ namespace Alvevo.SharedLibrary.JsonConverters
         {
             if (IsWholeValue(value))
             {
-                // Whole values outside the range of long, such as 1e20 or infinity, make
-                // Convert.ToInt64 throw an OverflowException.
+                // Whole values outside the range of long, such as 1e20 or infinity, are not
+                // treated as whole, so Convert.ToInt64 does not overflow here.
                 writer.WriteRawValue(JsonConvert.ToString(Convert.ToInt64(value)));
             }
             else
@@ -43,11 +43,11 @@ namespace Alvevo.SharedLibrary.JsonConverters
                 case Decimal d:
                     // Bits 16 to 23 of the fourth element hold the decimal scale; 5.00m has scale
                     // 2 and so is not treated as whole.
-                    return (Decimal.GetBits(d)[3] >> 16 & 0x000000FF) == 0;
+                    return (Decimal.GetBits(d)[3] >> 16 & 0x000000FF) == 0 && d >= long.MinValue && d <= long.MaxValue;
                 case float f:
-                    return f == Math.Truncate(f);
+                    return f == Math.Truncate(f) && f >= long.MinValue && f < long.MaxValue;
                 case double d:
-                    return d == Math.Truncate(d);
+                    return d == Math.Truncate(d) && d >= long.MinValue && d < long.MaxValue;
                 default:
                     return false;
             }
