@@ -43,8 +43,8 @@ namespace Alvevo.SharedLibrary
                 }
 
                 // GetSetMethod() without arguments returns null for a non-public setter, so a
-                // protected or internal setter throws here.
-                if ((destinationProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
+                // protected or internal setter is skipped here.
+                if (destinationProperty.GetSetMethod() == null || (destinationProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
                 {
                     continue;
                 }
@@ -99,7 +99,7 @@ namespace Alvevo.SharedLibrary
                     continue;
                 }
 
-                if ((destinationProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
+                if (destinationProperty.GetSetMethod() == null || (destinationProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
                 {
                     continue;
                 }
