@@ -838,14 +838,14 @@ namespace Alvevo.SharedLibrary.Services
 		}
 
 		/// <summary>
-		/// When the key matches the open project, it is nulled after disposing, so the path
-		/// resolves to the shared file and the shared file is deleted, not the project one.
+		/// When the key matches the open project, its handle is disposed and the cached key is
+		/// cleared before the project file is deleted.
 		/// </summary>
 		public void DeleteProjectDatabases(string projectKey)
 		{
 			if (ProjectKey == projectKey)
 			{
-				projectKey = null; // set project key to null, db file will be the shared database file
+				ProjectKey = null; // clear cached project key, the project file is no longer open
 				if (ProjectDatabase != null)
 				{
 					ProjectDatabase.Dispose();
@@ -884,9 +884,11 @@ namespace Alvevo.SharedLibrary.Services
 			}
 			else
 			{
-				// Switching keys replaces the field without disposing the previous handle.
+				// Switching keys disposes the previous handle before replacing the field.
 				if (ProjectDatabase == null || ProjectKey != projectKey)
 				{
+					if (ProjectDatabase != null)
+						ProjectDatabase.Dispose();
 					// auto create database with isDirectoryAutoCreate: true
 					ProjectDatabase = new LiteDatabase(GetDatabaseFullPath(projectKey, true));
 					ProjectKey = projectKey;
