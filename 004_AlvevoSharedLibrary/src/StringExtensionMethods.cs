@@ -64,10 +64,15 @@ namespace Alvevo.SharedLibrary
             text = text ?? "";
 
             // Repeats until no match is left, so replacements cascade: "aaa" with "aa" replaced by
-            // "a" ends as "a". An empty oldText always matches, and Replace then throws.
+            // "a" ends as "a". When newText contains oldText, only one pass is made. An empty
+            // oldText always matches, and Replace then throws.
             while (text.Contains(oldText, comparer))
             {
                 text = text.Replace(oldText, newText, comparer);
+                if (newText.Contains(oldText, comparer))
+                {
+                    break;
+                }
             }
 
             return text;
