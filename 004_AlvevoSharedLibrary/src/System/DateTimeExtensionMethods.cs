@@ -44,6 +44,11 @@ namespace System
             }
 
             var timeSpan = DateTimeOffset.Now.Offset;
+            // Values that a negative offset would push below DateTime.MinValue are clamped to it.
+            if (utcDate.Ticks + timeSpan.Ticks < DateTime.MinValue.Ticks)
+            {
+                return DateTime.MinValue;
+            }
             // Shifts by the device's current UTC offset, not the offset in force on that date, so
             // a date on the other side of a daylight-saving change can come out an hour off.
             return utcDate.Add(timeSpan);
