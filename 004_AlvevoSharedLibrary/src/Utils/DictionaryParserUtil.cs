@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Alvevo.SharedLibrary.ExtensionMethods;
 
@@ -127,7 +128,7 @@ namespace Alvevo.SharedLibrary.Utils
                 try
                 {
                     // One bad element discards the whole list and gives defaultValue.
-                    return customFields[key].SafeSplit(",").Select(v => decimal.Parse(v)).ToList();
+                    return customFields[key].SafeSplit(",").Select(v => decimal.Parse(v, CultureInfo.InvariantCulture)).ToList();
                 }
                 catch
                 {
@@ -232,9 +233,8 @@ namespace Alvevo.SharedLibrary.Utils
 
         public static void SetDecimalList(IDictionary<string, string> customFields, string key, IEnumerable<decimal> value)
         {
-            // Values are written with the current culture. Where the decimal separator is a comma,
-            // the list no longer splits back correctly.
-            SetString(customFields, key, value?.Select(v => v.ToString()).SafeJoin(","));
+            // Values are written with the invariant culture, so the comma separator stays unambiguous.
+            SetString(customFields, key, value?.Select(v => v.ToString(CultureInfo.InvariantCulture)).SafeJoin(","));
         }
         #endregion
     }
