@@ -8,12 +8,13 @@ namespace Alvevo.SharedLibrary.Utils
     public static class TypeUtil
     {
         /// <summary>
-        /// Every found type needs a public parameterless constructor and must not be abstract, or
-        /// Activator.CreateInstance throws.
+        /// Abstract types are skipped. Every other found type needs a public parameterless
+        /// constructor, or Activator.CreateInstance throws.
         /// </summary>
         public static IList<T> ConstructSubclasses<T>(Assembly assembly = null)
         {
             return GetSubclassTypes<T>(assembly)
+                .Where(t => !t.IsAbstract)
                 .Select(t => (T)Activator.CreateInstance(t))
                 .ToList();
         }
