@@ -88,6 +88,15 @@ namespace Alvevo.Tests.Jobs
             return run;
         }
 
+        /// <summary>A folder holding one more seed file (name, json), for the server's --data, e.g. to change a site's settings.</summary>
+        public static string Seed(string name, string json)
+        {
+            var folder = Path.Combine(TestEnvironment.Root, "seed-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), json);
+            return folder;
+        }
+
         /// <summary>Ends the app (its input closed, then killed if it stays) and starts it again on the same data and server.</summary>
         public void Relaunch(double seconds = 600)
         {

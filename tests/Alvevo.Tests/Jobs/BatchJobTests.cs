@@ -93,6 +93,30 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
+        /// Job 9: the torch lit with the scanning page's flash button is off once the user leaves the page.
+        /// </summary>
+        [Fact]
+        public async Task TheTorchLitOnTheScanningPageIsOffOnceThePageIsLeft()
+        {
+            forms.Application.MainPage = new NavigationPage(new ContentPage());
+            if (FormsHost.Application != forms.Application)
+                FormsHost.Show(forms.Application); // pages appear and disappear as on the device
+            var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+            var closed = navigation.Navigate<NewProductScanningViewModel, NewProductScanningParameter, ScannedProductResult>(
+                new NewProductScanningParameter { OrderLineItemViewModels = new List<InventoryOrderLineItemViewModel>() });
+            var page = Assert.IsType<NewProductScanningPage>(forms.ShownPage);
+            var scanner = page.FindByName<ZXing.Net.Mobile.Forms.ZXingScannerView>("scannerView");
+            page.FindByName<Syncfusion.XForms.Buttons.SfButton>("flashButton").SendClicked();
+            Assert.True(scanner.IsTorchOn);
+
+            // as the page's back button closes it
+            await navigation.Close(page.ViewModel);
+
+            Assert.Null(await closed.WaitAsync(System.TimeSpan.FromSeconds(10)));
+            Assert.False(scanner.IsTorchOn);
+        }
+
+        /// <summary>
         /// Job 10: a count changed on the batch page and then discarded (Cancel, yes to discard) leaves the
         /// product's batches as they were.
         /// </summary>

@@ -99,6 +99,39 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
+        /// Job 7 with stock-in overfulfilment and document transfers on: 9 Soy Sauce received against PO-4012's 7 keep 7
+        /// on the document's line and put the 2 more on a line of their own; confirmed, the goods received document the
+        /// server stores holds both lines.
+        /// </summary>
+        [Fact]
+        public void AQuantityAboveThePurchaseOrdersGoesOnALineOfItsOwnAndIsReceived()
+        {
+            using var run = AppRun.SignedInto(serverArgs: "--data \"" + AppRun.Seed("90-overfulfil.json", "{ \"sites\": { \"" + Site + "\": { \"cloudSettings\": [ { \"id\": \"cloud\", "
+                + "\"settings-stock\": { \"enable_stock_in_overfulfillment\": true }, \"ordering\": { \"enable_document_transfers\": true } } ] } } }") + "\"");
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            Shown(run, "#4012 / PO-4012");
+            run.Send("tap LIST 0");
+            Shown(run, "[chkSelectDocument] on");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Soft Drink Cans | SODA | Piece | 0");
+
+            run.Send("tap lblQuantity 0", "txtQuantity");
+            run.Send("type txtQuantity 9");
+            run.Send("tap btnConfirmQuantity");
+            Shown(run, "Soy Sauce | SOY | Piece | 2  {");
+            Assert.Contains("Soy Sauce | SOY | Piece | 7  {", run.Show());
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock in");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+
+            var received = run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal("goods-received", (string)received["status"]);
+            Assert.Equal(new[] { (2221, 7m), (2221, 2m) }, received["line_items"].Select(l => ((int)l["product_id"], (decimal)l["quantity"])));
+        }
+
+        /// <summary>
         /// Job 7 from and to a location: the transfer requests TR-4001 and TR-4002 picked together on the stock out's
         /// page fill the cart (their Soy Sauce in one row) and are shipped in full: the server keeps both picked by the
         /// manager and stores the pick list with the shipped quantities. Then the transfer note TN-4011 picked on the
@@ -333,6 +366,34 @@ namespace Alvevo.Tests.Jobs
             Shown(run, "[tabHistory] (selected)");
             run.Send("tap LIST 2", Pages + "InventoryOrderDetailsPage");
             Shown(run, "SO-05001");
+        }
+
+        /// <summary>
+        /// Job 16: a user who refuses the Bluetooth permission still gets an answer from Print: the refused request
+        /// ends the wait for it, and the print goes on by the other path.
+        /// </summary>
+        [Fact]
+        public void PrintEndsWhenBluetoothPermissionIsRefused()
+        {
+            Environment.SetEnvironmentVariable("ALVEVO_BLE_DEVICES", "RPP300-Docs");
+            Environment.SetEnvironmentVariable("ALVEVO_DENIED_PERMISSIONS", "android.permission.BLUETOOTH_CONNECT");
+            AppRun run;
+            try
+            {
+                run = AppRun.SignedInto();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALVEVO_DENIED_PERMISSIONS", null);
+            }
+            using (run)
+            {
+                run.Send("tap tabHistory");
+                Shown(run, "#5000 / SO-05000");
+                run.Send("tap LIST 1", Pages + "InventoryOrderDetailsPage");
+                run.Send("tap Print");
+                run.WaitFor("[dialogs] toast Printing complete");
+            }
         }
 
         /// <summary>

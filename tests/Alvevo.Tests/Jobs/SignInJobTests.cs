@@ -15,15 +15,6 @@ namespace Alvevo.Tests.Jobs
         const string SuppliersPage = "[page] Alvevo.Arclight.Base.UI.Pages.SuppliersPage";
         const string SignInPage = "[page] Alvevo.Arclight.Base.UI.Pages.SignInPage";
 
-        /// <summary>A folder holding one more seed file for the server (read after its own).</summary>
-        static string Seed(string name, string json)
-        {
-            var folder = Path.Combine(TestEnvironment.Root, "seed-" + System.Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, name), json);
-            return folder;
-        }
-
         [Fact]
         public void SignInWithEmailedCodeRefusesAWrongCode()
         {
@@ -83,7 +74,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void MinimumVersionAboveTheAppsAsksForTheUpdate()
         {
-            using var run = AppRun.Start("--data \"" + Seed("90-force.json",
+            using var run = AppRun.Start("--data \"" + AppRun.Seed("90-force.json",
                 "{ \"backend\": { \"configuration\": [ { \"id\": \"Inventory_Android_Minimum_Supported_Version\", \"value\": \"9.0.0\" } ] } }") + "\"");
             run.SignIn(Manager);
 
@@ -110,7 +101,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void ASiteRefusingTheKeyIsNotEntered()
         {
-            using var run = AppRun.Start("--data \"" + Seed("90-key.json",
+            using var run = AppRun.Start("--data \"" + AppRun.Seed("90-key.json",
                 "{ \"sites\": { \"northwind.shop.example\": { \"consumerKeys\": [ { \"id\": \"rotated\", \"key\": \"ck_rotated\", \"secret\": \"cs_rotated\" } ] } } }") + "\"");
             run.SignIn(Manager);
             run.Send("tap LIST 1", "[dialogs] toast Unable to load settings");
@@ -121,7 +112,7 @@ namespace Alvevo.Tests.Jobs
         [Fact]
         public void AnAccountHeldByAnotherDeviceIsTakenOverOnContinue()
         {
-            using var run = AppRun.Start("--data \"" + Seed("90-device.json",
+            using var run = AppRun.Start("--data \"" + AppRun.Seed("90-device.json",
                 "{ \"sites\": { \"harbour.shop.example\": { \"users\": [ { \"id\": 201, \"user_metas\": { \"DeviceId\": \"another-device\" } } ] } } }") + "\"");
             run.SignIn(Manager);
             run.Send("tap LIST 0", "[dialog] alert | title: Warning");

@@ -117,6 +117,28 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
+        /// Job 5 with transfers to branch 1102 received directly: a transfer from Northwind HQ to East Depot (102), which
+        /// is not in that list, is still stored as a transfer note.
+        /// </summary>
+        [Fact]
+        public void ATransferToABranchNotListedForDirectTransfersStaysATransferNote()
+        {
+            using var run = AppRun.SignedInto(serverArgs: "--data \"" + AppRun.Seed("90-direct.json",
+                "{ \"sites\": { \"" + Site + "\": { \"cloudSettings\": [ { \"id\": \"cloud\", \"settings-stock\": { \"transfer_stock_directly_branch_ids\": [1102] } } ] } } }") + "\"");
+            run.Send("tap tabOut", "Stock Out");
+            run.Send("tap Please select", Pages + "DestinationsPage");
+            run.Send("tap Resources", "Northwind East Depot");
+            run.Send("tap LIST 0", Pages + "RootPage");
+            run.Send("scan 9550000022317", "Paper Cups | CUP | Piece | 1  {");
+
+            var seeded = run.State(Site, "orders").Count;
+            run.Send("tap btnConfirm", "[dialog] alert | title: Confirm stock out");
+            run.Send("Confirm", Pages + "SuccessfulStockOperationPage");
+            var order = (JObject)run.State(Site, "orders").Skip(seeded).Single();
+            Assert.Equal(("transfer-note", "102"), ((string)order["status"], (string)order["custom_fields"]["To Branch"]));
+        }
+
+        /// <summary>
         /// Job 9 on the stock-in cart from Northwind Farms: the hardware scanner adds a seeded barcode and a second scan
         /// raises its quantity; on the scanning page an unknown barcode gets the app's message, and the same barcode opens
         /// its line at the cart's quantity, raised by one on Confirm; after the catalog search page and a scan whose lookup

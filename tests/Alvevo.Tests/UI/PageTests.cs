@@ -331,5 +331,24 @@ namespace Alvevo.Tests.UI
             if (element is TabView tabs)
                 Assert.NotEmpty(tabs.TabItems); // a tab view shows its tabs (RootPage builds them when bound)
         }
+
+        /// <summary>The schedule's customer details show only while its view model shows the popup, not over the list on opening.</summary>
+        [Fact]
+        public async Task ScheduleCustomerDetailsFollowThePopupFlag()
+        {
+            var background = new BackgroundWork();
+            var viewModel = (ScheduleViewModel)background.Run(() => Mvx.IoCProvider.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest(typeof(ScheduleViewModel)), new ScheduleParemeter(), null));
+            var page = new Alvevo.Arclight.Base.UI.Pages.SchedulePage();
+            ((IMvxPage)page).ViewModel = viewModel;
+            await background.WhenIdleAsync();
+            var customerDetails = page.FindByName<View>("customerDetails");
+
+            Assert.False(viewModel.IsPopupVisible);
+            Assert.False(customerDetails.IsVisible);
+            viewModel.IsPopupVisible = true;
+            Assert.True(customerDetails.IsVisible);
+            viewModel.ViewDestroy(true);
+        }
     }
 }
