@@ -3035,10 +3035,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             Dialog.ShowLoading();
             try
             {
-
                 // Drive builds its summary from the user alone. Other apps need a branch and the
-                // chosen sections. Without a branch the loading spinner is hidden and nothing is
-                // produced.
+                // chosen sections. Without a branch nothing is produced.
                 if (IsDrive)
                 {
                     var pdfStream = await _inventoryReport.GenerateDriveTripSummaryPdfAsync(Session.Supplier, Session.CurrentUser);
@@ -3051,7 +3049,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     if (BranchId == null)
                     {
-                        Dialog.HideLoading();
                         return;
                     }
 
@@ -3102,18 +3099,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             Dialog.ShowLoading();
             try
             {
-
                 if (IsDrive)
                 {
                     await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser);
-
-                    Dialog.HideLoading();
                 }
                 else
                 {
                     if (BranchId == null)
                     {
-                        Dialog.HideLoading();
                         return;
                     }
 
@@ -3123,8 +3116,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         (int)BranchId,
                         TripSummarySelection
                     );
-
-                    Dialog.HideLoading();
                 }
             }
             catch (Exception ex)

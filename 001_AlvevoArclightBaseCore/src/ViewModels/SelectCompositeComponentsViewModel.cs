@@ -441,9 +441,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return SelectedComponentProducts?.Where(p => AreMatching(componentProduct, p)).Sum(p => p.Quantity) ?? decimal.Zero;
         }
 
-        private CatalogItemViewModel GetMatchingSelectedComponentProduct(WpProduct componentProduct)
-            => SelectedComponentProducts?.FirstOrDefault(p => AreMatching(componentProduct, p));
-
         /// <summary>
         /// Products match when their Id is equal. If the component product has an AllowedVariation,
         /// the selected variation Id must also be equal. A null selected variation never matches a

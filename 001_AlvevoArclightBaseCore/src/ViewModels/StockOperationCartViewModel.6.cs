@@ -410,31 +410,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 if (IsGuidedMode)
                 {
-                    //Checks if item exists before adding to the cart to prevent overfulfillment
-                    var matchingItem = Items.FirstOrDefault(x => x?.Product != null && x.Product.Id == newCartItem.Product.Id && x.ProductId == newCartItem.ProductId);
-                    if (matchingItem != null)
-                    {
-                        matchingItem.Quantity += 1.0m;
-                        matchingItem.HasQuantityBadge = matchingItem.Quantity != 0.0m && IsGuidedMode;
-                        CreateNewCartLineItemForOverfulfillment(matchingItem);
-
-                        var cartItem = _cart.GetCartItemById(matchingItem.TemporaryItemId.ToString(), CartName);
-                        cartItem.Quantity += 1.0m;
-                        _cart.UpdateCartItem(cartItem, CartName);
-
-                        matchingItem.RaisePropertyChanged(() => matchingItem.BackgroundColor);
-                        RaisePropertyChanged(() => AllItemsQuantitiesEqualsGuidedModeOrderQuantities);
-                        RaisePropertyChanged(() => CanConfirm);
-
-                        var message = string.Format(AppResource.ProductIsAddedUpdated, CartName.Humanize(LetterCasing.LowerCase));
-                        MessagingCenter.Send<object, string>(this, "ItemIsScannedWithExternalBarcodeScanner", message);
-                        ScrollToItemIndex = Items.IndexOf(matchingItem);
-                        ToScrollToItemIndex = true;
-                    }
-                    else
-                    {
-                        Dialog.Alert(message: AppResource.ScannedItemAbsentMessage, title: AppResource.InvalidCode, okText: AppResource.Close);
-                    }
+                    // A line of the same product and variation was matched above, so in guided mode
+                    // the scanned item is not on the document and is not added.
+                    Dialog.Alert(message: AppResource.ScannedItemAbsentMessage, title: AppResource.InvalidCode, okText: AppResource.Close);
                 }
                 else
                 {

@@ -967,12 +967,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 else
                 {
 
-                    // Without a branch the popup is closed and no PDF is produced. Loading is hidden
-                    // here because the method returns early.
+                    // Without a branch the popup is closed and no PDF is produced.
                     if (!this.BranchId.HasValue)
                     {
                         this.IsPopupVisible = false;
-                        Dialog.HideLoading();
                         return;
                     }
 
@@ -1007,11 +1005,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
 
                     await _inventoryReport.GenerateDriveTripSummaryReceiptAsync(Session.Supplier, Session.CurrentUser, TripSummaryOrder);
-
-
-                    Dialog.HideLoading();
-
-
                 }
                 else
                 {
@@ -1020,7 +1013,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (!this.BranchId.HasValue)
                     {
                         this.IsPopupVisible = false;
-                        Dialog.HideLoading();
                         return;
                     }
 
@@ -1029,9 +1021,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 
                     this.IsPopupVisible = false;
-                    Dialog.HideLoading();
-
-
                 }
             }
             catch (Exception ex)

@@ -469,19 +469,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 var rawProducts = this._productRepository.GetProductsByBarcodeOrSku(supplier, barcode);
                 rawProducts = await this.InvokeApiAndMergeAsync(barcode, rawProducts);
 
-                if (rawProducts.IsNullOrEmpty())
-                {
-                    this.Dialog.Alert(
-                    AppResource.InvalidCodeMessage,
-                    AppResource.ProductDoesntExist,
-                    AppResource.Close);
-                    return;
-                }
-
                 // The first product whose parent SKU, a variation SKU or a barcode matches is
                 // taken. SKUs are compared upper-cased, but barcodes are compared exactly as
-                // scanned.
-                var product = rawProducts.FirstOrDefault(p =>
+                // scanned. No products, or none that matches, means the code is unknown.
+                var product = rawProducts?.FirstOrDefault(p =>
                   p.Sku.Equals(barcode.ToUpper()) ||
                   p.Variations.Any(v => v.Sku == barcode.ToUpper()) ||
                   p.Barcodes.Contains(barcode));

@@ -37,13 +37,5 @@ namespace Alvevo.Arclight.Inventory.Droid.Views
             StartActivity(intent);
             return Task.CompletedTask;
         }
-
-        /// <summary>
-        /// The persistent-state variant defers to the base start-up, which launches the main activity.
-        /// </summary>
-        public override void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState)
-        {
-            base.OnCreate(savedInstanceState, persistentState);
-        }
     }
 }
