@@ -342,7 +342,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         /// <summary>
         /// Opens a row's details. The direct version's own details flow (another framework) is in
-        /// OrderViewModelDirect.4.SelectItem.cs, left out of the build; the row opens through
+        /// OrderViewModelDirect.SelectItemRowDetailsPage.cs, left out of the build; the row opens through
         /// OrderViewModel's item details page instead.
         /// </summary>
         private void SelectItem(LineItemViewModel item) => OnSelectingItem(item);
