@@ -569,7 +569,7 @@ namespace Alvevo.Arclight.Base.Core.Enums
         NoneWithPrice,
         Basic,
         DocumentBinding,
-        // Named by CartViewModel.15 (branch-validated sales returns); nothing sets it in this version.
+        // Named by CartViewModel.SalesReturnAndMinimumStockHolding (branch-validated sales returns); nothing sets it in this version.
         Branch
     }
 

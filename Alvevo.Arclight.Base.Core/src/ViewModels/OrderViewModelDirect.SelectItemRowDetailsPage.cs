@@ -23,7 +23,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
     // Left out of the build (Compile Remove): the direct version's own row-details flow, written
     // for another framework (SelectionProductDetailsPageViewModel, ViewModelNavigationManager,
     // _eventBroker, PerformancePrice, CartItem.FromLineItem). In the build, SelectItem in
-    // OrderViewModelDirect.4.cs opens the row through OrderViewModel.OnSelectingItem instead.
+    // OrderViewModelDirect.LineItemsPrintAndPlaceOrder.cs opens the row through OrderViewModel.OnSelectingItem instead.
     public partial class OrderViewModelDirect
     {
         /// <summary>
