@@ -52,7 +52,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
         }
 
         /// <summary>
-        /// Moves the scanner line from the top to the bottom of the scanner view and snaps it back, pass after pass (as LoadScannerAnimation of TripDocumentScanningPage.2).
+        /// Moves the scanner line from the top to the bottom of the scanner view and snaps it back, pass after pass (as LoadScannerAnimation of TripDocumentScanningPage.ScannerAnimation).
         /// </summary>
         async void StartScannerLineAnimation()
         {
