@@ -64,8 +64,7 @@ namespace Alvevo.Arclight.Inventory.Droid
             // Must match the set requested above, or the wait loop could only end on the request's answer.
             if (AnalyticsServiceUtil.IsAndroidVersionTwelveAndAbove)
             {
-                var bluetoothConnectPermission = IsPermissionGranted(Manifest.Permission.BluetoothConnect);
-                return bluetoothConnectPermission;
+                return IsPermissionGranted(Manifest.Permission.BluetoothConnect);
             }
 
             var bluetoothPermission = IsPermissionGranted(Manifest.Permission.Bluetooth);
@@ -76,8 +75,7 @@ namespace Alvevo.Arclight.Inventory.Droid
 
         private bool IsPermissionGranted(string permission)
         {
-            var result = (ContextCompat.CheckSelfPermission(this, permission) == Permission.Granted);
-            return result;        
+            return ContextCompat.CheckSelfPermission(this, permission) == Permission.Granted;
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
@@ -87,9 +85,9 @@ namespace Alvevo.Arclight.Inventory.Droid
             if (requestCode == 12001)
                 bluetoothPermissionRequestAnswered = true;
             permissions ??= new string[0];
-            var prmissionLists = permissions.ToList();
-            prmissionLists.Add(Manifest.Permission.BluetoothConnect);
-            permissions = prmissionLists.ToArray();          
+            var permissionList = permissions.ToList();
+            permissionList.Add(Manifest.Permission.BluetoothConnect);
+            permissions = permissionList.ToArray();          
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
