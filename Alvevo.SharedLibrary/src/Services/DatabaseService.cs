@@ -804,18 +804,18 @@ namespace Alvevo.SharedLibrary.Services
 
 			// Every direct subfolder of the documents folder is treated as a possible project
 			// cache, whether or not this service created it.
-			var myDocsfPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-			var directories = System.IO.Directory.GetDirectories(myDocsfPath);
+			var myDocsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+			var directories = System.IO.Directory.GetDirectories(myDocsPath);
 
 			if (directories != null)
 				foreach (var directory in directories)
 				{
 					// GetDirectories returns full paths, so Combine keeps the directory path and
 					// ignores the documents folder prefix.
-					var projectDatebaseFullPath = System.IO.Path.Combine(myDocsfPath, directory, DBFILENAME);
-					if (System.IO.File.Exists(projectDatebaseFullPath))
-						System.IO.File.Delete(projectDatebaseFullPath);
-					var projectLogFullPath = System.IO.Path.Combine(myDocsfPath, directory, LOGFILENAME);
+					var projectDatabaseFullPath = System.IO.Path.Combine(myDocsPath, directory, DBFILENAME);
+					if (System.IO.File.Exists(projectDatabaseFullPath))
+						System.IO.File.Delete(projectDatabaseFullPath);
+					var projectLogFullPath = System.IO.Path.Combine(myDocsPath, directory, LOGFILENAME);
 					if (System.IO.File.Exists(projectLogFullPath))
 						System.IO.File.Delete(projectLogFullPath);
 				}

@@ -60,9 +60,9 @@ namespace Alvevo.SharedLibrary.Utils
         {
             // Exact dd/MM/yyyy only. "1/2/2020" fails and gives null.
             if (DateTime.TryParseExact(s, DateStringFormat, CultureInfo.InvariantCulture, DateTimeStyles.None,
-                out var parsededDated))
+                out var parsedDate))
             {
-                return parsededDated;
+                return parsedDate;
             }
 
             return null;
