@@ -34,8 +34,6 @@ namespace System
 
         public static DateTime GetLocalDateFromUtcDate(this DateTime utcDate)
         {
-            utcDate = utcDate;
-
             // Values past MaximumDate are clamped first so that adding a positive offset cannot
             // overflow DateTime.MaxValue.
             if (utcDate > MaximumDate)
