@@ -24,7 +24,7 @@ namespace AndroidLauncher
         {
             var path = Path.GetFullPath(appAssemblyPath ?? Path.Combine(AppContext.BaseDirectory, DefaultAppAssembly));
             if (!File.Exists(path))
-                throw new FileNotFoundException("App assembly not found; build 003 or pass its path.", path);
+                throw new FileNotFoundException("App assembly not found; build Alvevo.Arclight.Inventory.Droid or pass its path.", path);
             var folder = Path.GetDirectoryName(path);
             AssemblyLoadContext.Default.Resolving += (context, name) =>
             {
