@@ -213,7 +213,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         /// <summary>
         /// Template loaders of the three question rows: each builds the row view of the matching
-        /// template of QuestionPage.3 (attachment, text, dropdown).
+        /// template of QuestionPage.QuestionTemplates (attachment, text, dropdown).
         /// </summary>
         private sealed class nd
         {
