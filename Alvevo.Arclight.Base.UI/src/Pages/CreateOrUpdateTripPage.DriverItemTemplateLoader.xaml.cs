@@ -10,7 +10,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class CreateOrUpdateTripPage : BaseContentPage<CreateOrUpdateTripViewModel>
     {
-        private sealed partial class hq
+        private sealed partial class DriverItemTemplateLoader
         {
             internal object[] parentValues;
 

@@ -293,9 +293,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
             return null;
         }
 
-        private object CreateDriverItemView() => new hq { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreateDriverItemView() => new DriverItemTemplateLoader { parentValues = new object[] { this } }.LoadDataTemplate();
 
-        private object CreateDriverItemSelectedView() => new hr { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreateDriverItemSelectedView() => new DriverItemSelectedTemplateLoader { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private static string Translate(string key)
         {

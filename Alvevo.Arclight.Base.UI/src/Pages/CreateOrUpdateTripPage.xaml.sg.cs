@@ -5,7 +5,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
 
     public partial class CreateOrUpdateTripPage : BaseContentPage<global::Alvevo.Arclight.Base.Core.ViewModels.CreateOrUpdateTripViewModel> {
 
-        private sealed partial class hr {
+        private sealed partial class DriverItemSelectedTemplateLoader {
             internal object[] parentValues;
 
 

@@ -7,7 +7,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
     {
         private sealed partial class jg
         {
-            internal sealed partial class jh
+            internal sealed partial class RequirementTemplateLoader
             {
                 /// <summary>
                 /// Builds one requirement row per bound item; the binding context must expose

@@ -10,7 +10,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
     {
         private sealed partial class lo
         {
-            internal sealed partial class lp
+            internal sealed partial class CouponTemplateLoader
             {
                 // The ancestors (nearest first) whose resources FindResource looks in before the application's.
                 internal object[] parentValues = new object[0];

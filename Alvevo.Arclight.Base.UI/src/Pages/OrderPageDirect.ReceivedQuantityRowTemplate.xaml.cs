@@ -6,9 +6,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class OrderPageDirect
     {
-        private sealed partial class lk
+        private sealed partial class LineItemTemplateLoader
         {
-            internal sealed partial class ll
+            internal sealed partial class ReceivedQuantityTemplateLoader
             {
                 /// <summary>
                 /// Builds a fresh element tree on every call; the template returns a new row each

@@ -29,17 +29,17 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             var attachmentQuestionTemplate = new DataTemplate();
             ((Xamarin.Forms.Internals.IDataTemplate)attachmentQuestionTemplate).LoadTemplate =
-                new nd { parentValues = new object[] { attachmentQuestionTemplate, this }, root = this }.LoadDataTemplate;
+                new AttachmentQuestionTemplateLoader { parentValues = new object[] { attachmentQuestionTemplate, this }, root = this }.LoadDataTemplate;
             this.Resources.Add("AttachmentQuestionTemplate", attachmentQuestionTemplate);
 
             var textQuestionTemplate = new DataTemplate();
             ((Xamarin.Forms.Internals.IDataTemplate)textQuestionTemplate).LoadTemplate =
-                new ne { parentValues = new object[] { textQuestionTemplate, this }, root = this }.LoadDataTemplate;
+                new TextQuestionTemplateLoader { parentValues = new object[] { textQuestionTemplate, this }, root = this }.LoadDataTemplate;
             this.Resources.Add("TextQuestionTemplate", textQuestionTemplate);
 
             var dropdownQuestionTemplate = new DataTemplate();
             ((Xamarin.Forms.Internals.IDataTemplate)dropdownQuestionTemplate).LoadTemplate =
-                new nf { parentValues = new object[] { dropdownQuestionTemplate, this }, root = this }.LoadDataTemplate;
+                new DropdownQuestionTemplateLoader { parentValues = new object[] { dropdownQuestionTemplate, this }, root = this }.LoadDataTemplate;
             this.Resources.Add("DropdownQuestionTemplate", dropdownQuestionTemplate);
 
             var questionTemplateSelector = new QuestionTemplateSelector
@@ -215,21 +215,21 @@ namespace Alvevo.Arclight.Base.UI.Pages
         /// Template loaders of the three question rows: each builds the row view of the matching
         /// template of QuestionPage.QuestionTemplates (attachment, text, dropdown).
         /// </summary>
-        private sealed class nd
+        private sealed class AttachmentQuestionTemplateLoader
         {
             internal object[] parentValues;
             internal QuestionPage root;
             internal object LoadDataTemplate() => CreateAttachmentQuestionTemplate().CreateContent();
         }
 
-        private sealed class ne
+        private sealed class TextQuestionTemplateLoader
         {
             internal object[] parentValues;
             internal QuestionPage root;
             internal object LoadDataTemplate() => CreateTextQuestionTemplate().CreateContent();
         }
 
-        private sealed class nf
+        private sealed class DropdownQuestionTemplateLoader
         {
             internal object[] parentValues;
             internal QuestionPage root;

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Alvevo.Arclight.Base.UI.Pages {
     public partial class TripSummaryDetailPage : BaseContentPage<TripSummaryDetailViewModel> {
-        private sealed partial class pp {
+        private sealed partial class OrderRowTemplateLoader {
             internal object LoadDataTemplate() {
                 // Builds one order row: a two-row grid of date, number, status and total, with a
                 // separator underneath. The row's BindingContext is the order item itself.

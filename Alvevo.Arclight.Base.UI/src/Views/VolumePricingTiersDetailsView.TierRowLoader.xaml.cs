@@ -5,7 +5,7 @@ namespace Alvevo.Arclight.Base.UI.Views
 {
     public partial class VolumePricingTiersDetailsView
     {
-        private sealed partial class bu
+        private sealed partial class PricingTierTemplateLoader
         {
             /// <summary>
             /// Builds the visual tree for one pricing-tier row; every binding path resolves against

@@ -9,7 +9,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
 {
     public partial class HistoryPageSegmentView : Alvevo.Arclight.Base.UI.Views.BaseSimpleContentView
     {
-        private sealed partial class qn
+        private sealed partial class ChangeStatusTemplateLoader
         {
             internal object[] parentValues;
 

@@ -7,7 +7,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
 {
     public partial class HistoryPageSegmentView : BaseSimpleContentView
     {
-        private sealed partial class qg
+        private sealed partial class HistoryItemTemplateLoader
         {
             internal object[] parentValues;
             internal object LoadDataTemplate()

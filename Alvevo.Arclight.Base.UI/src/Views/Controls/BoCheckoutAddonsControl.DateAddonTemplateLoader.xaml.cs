@@ -12,7 +12,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
     public partial class BoCheckoutAddonsControl : ContentView
     {
 #pragma warning disable IDE1006, CA1822
-        private sealed partial class fd
+        private sealed partial class DateAddonTemplateLoader
         {
             internal object[] parentValues;
             internal object LoadDataTemplate()

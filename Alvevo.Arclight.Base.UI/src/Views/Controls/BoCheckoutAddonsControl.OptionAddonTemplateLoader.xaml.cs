@@ -6,7 +6,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
 {
 	public partial class BoCheckoutAddonsControl : ContentView
 	{
-		private sealed partial class fc
+		private sealed partial class DropdownAddonTemplateLoader
 		{
 			internal object[] parentValues;
 			/// <summary>

@@ -2,7 +2,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
     public partial class MangoCreditPageSegmentView : Xamarin.Forms.ContentView
     {
-        private sealed partial class dm
+        private sealed partial class LoanTemplateLoader
         {
             internal object[] parentValues;
             /// <summary>

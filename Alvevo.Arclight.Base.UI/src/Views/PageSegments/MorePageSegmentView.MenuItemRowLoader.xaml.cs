@@ -7,7 +7,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
     public partial class MorePageSegmentView : ContentView
     {
-        private sealed partial class dp
+        private sealed partial class SettingMenuItemTemplateLoader
         {
             internal object[] parentValues;
             internal object LoadDataTemplate()

@@ -2,7 +2,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 {
     public partial class StockOperationCartPageSegmentView : global::Alvevo.Arclight.Base.UI.Views.BaseSimpleContentView
     {
-        private sealed partial class eo
+        private sealed partial class DeleteLineTemplateLoader
         {
             internal object LoadDataTemplate()
             {

@@ -10,7 +10,7 @@ namespace Alvevo.Arclight.Base.UI.Views.Templates
 {
 	public partial class EditFinishGoodItemView : ContentView
 	{
-		private sealed partial class cp
+		private sealed partial class AttachmentTemplateLoader
 		{
 			/// <summary>
 			/// Builds one attachment tile; every binding resolves against the attachment item set

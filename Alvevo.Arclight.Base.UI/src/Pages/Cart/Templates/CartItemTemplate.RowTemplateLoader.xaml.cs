@@ -12,7 +12,7 @@ using Xamarin.Forms.Xaml;
 namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates {
     public partial class CartItemTemplate : ContentView {
 
-        private sealed partial class sg
+        private sealed partial class CartLineTemplateLoader
         {
             internal object[] parentValues;
 

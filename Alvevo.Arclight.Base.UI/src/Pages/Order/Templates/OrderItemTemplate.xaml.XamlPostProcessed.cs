@@ -8,7 +8,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Order.Templates
 {
     public partial class OrderItemTemplate : ContentView
     {
-        private sealed partial class qc
+        private sealed partial class OrderLineTemplateLoader
         {
             /// <summary>
             /// Builds the view tree for one order line by hand: separator, product row, optional

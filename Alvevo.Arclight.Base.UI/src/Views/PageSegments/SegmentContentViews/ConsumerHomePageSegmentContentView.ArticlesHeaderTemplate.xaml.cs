@@ -9,7 +9,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments.SegmentContentViews {
 	
 	public partial class ConsumerHomePageSegmentContentView : global::Xamarin.Forms.ContentView {
 		
-		private sealed partial class ex {
+		private sealed partial class ArticlesHeaderTemplateLoader {
 			internal object[] parentValues;
 			
 			internal object LoadDataTemplate() {
