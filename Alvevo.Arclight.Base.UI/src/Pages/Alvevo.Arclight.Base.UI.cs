@@ -238,7 +238,7 @@ namespace Alvevo.Arclight.Base.UI.Pages {
         /// language changes later.
         /// </summary>
         private static string Translate(string key) {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

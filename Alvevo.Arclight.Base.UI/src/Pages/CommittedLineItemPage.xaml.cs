@@ -227,7 +227,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             {
                 Margin = new Thickness(0, 10),
                 Style = FindStaticResource<Style>("LabelMain"),
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "ShippingDetails" }).ProvideValue(null)
+                Text = (string)new TranslateExtension { Text = "ShippingDetails" }.ProvideValue(null)
             };
             shippingLayout.Children.Add(shippingTitleLabel);
 

@@ -110,7 +110,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 var typeLabel = new Label
                 {
                     Style = (Style)FindResource("LabelSecondaryBold"),
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = "LocationType" }).ProvideValue(null),
+                    Text = (string)new TranslateExtension { Text = "LocationType" }.ProvideValue(null),
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.End
                 };

@@ -235,7 +235,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 				var remarkLayout = new SfTextInputLayout
 				{
 					AutomationId = "entryProductRemark",
-					Hint = (string)((IMarkupExtension)new TranslateExtension { Text = "Remark" }).ProvideValue(null),
+					Hint = (string)new TranslateExtension { Text = "Remark" }.ProvideValue(null),
 					ReserveSpaceForAssistiveLabels = false,
 					InputView = remarkEditor
 				};

@@ -26,7 +26,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     FontSize = 20d,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     Style = FindStyle("LabelMain"),
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = "NoDataFound" }).ProvideValue(null),
+                    Text = (string)new TranslateExtension { Text = "NoDataFound" }.ProvideValue(null),
                     VerticalOptions = LayoutOptions.Start
                 };
                 layout.Children.Add(label);

@@ -118,7 +118,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             SearchEntry.Focused += SearchEntry_Focused;
             SearchEntry.SetBinding(IsEnabledProperty, new Binding("IsSearching", converter: (IValueConverter)GetStaticResource("InverseBoolConverter")));
-            SearchEntry.Placeholder = (string)((IMarkupExtension)new TranslateExtension { Text = "Search" }).ProvideValue(null);
+            SearchEntry.Placeholder = (string)new TranslateExtension { Text = "Search" }.ProvideValue(null);
             SearchEntry.SetBinding(Entry.ReturnCommandProperty, new Binding("SearchCommand", BindingMode.OneTime));
             SearchEntry.ReturnType = ReturnType.Search;
             SearchEntry.SetBinding(Entry.TextProperty, "SearchText");

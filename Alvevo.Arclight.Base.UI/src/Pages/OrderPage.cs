@@ -45,7 +45,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 							{
 								Spans =
 								{
-									new Span{ Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Coupon" }).ProvideValue(null) },
+									new Span{ Text = (string)new TranslateExtension { Text = "Coupon" }.ProvideValue(null) },
 									new Span{ Text = " (" },
 									couponCodeSpan,
 									new Span { Text = ")"}

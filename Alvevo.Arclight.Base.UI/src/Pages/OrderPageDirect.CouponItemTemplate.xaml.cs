@@ -39,7 +39,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                     var couponCodeText = new FormattedString();
                     couponCodeText.Spans.Add(new Span
                     {
-                        Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Coupon" }).ProvideValue(null)
+                        Text = (string)new TranslateExtension { Text = "Coupon" }.ProvideValue(null)
                     });
                     couponCodeText.Spans.Add(new Span { Text = " (" });
                     var codeSpan = new Span();

@@ -37,7 +37,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 				HorizontalOptions = LayoutOptions.Center,
 				HorizontalTextAlignment = TextAlignment.Center,
 				Style = labelMain as Style,
-				Text = (string)( (IMarkupExtension)new TranslateExtension { Text = "NoOrderNotes" } ).ProvideValue( null ),
+				Text = (string)new TranslateExtension { Text = "NoOrderNotes" }.ProvideValue( null ),
 				VerticalOptions = LayoutOptions.Center
 			};
 

@@ -271,7 +271,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             private static string Translate(string key)
             {
                 // The cast throws if the extension returns a non-string value.
-                return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = key }.ProvideValue(null);
             }
 
             /// <summary>

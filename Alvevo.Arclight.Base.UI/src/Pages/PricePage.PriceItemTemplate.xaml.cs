@@ -236,7 +236,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                                                                 // the bold figure stands out in the narrow column.
                                                                 FontSize = 10,
                                                                 Style = (Style)Application.Current.Resources["LabelSecondary"],
-                                                                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Order" }).ProvideValue(null)
+                                                                Text = (string)new TranslateExtension { Text = "Order" }.ProvideValue(null)
                                                             },
                                                             new Label
                                                             {
@@ -293,7 +293,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                                                                 // at that moment until rows are recreated.
                                                                 FontSize = 10,
                                                                 Style = (Style)Application.Current.Resources["LabelSecondary"],
-                                                                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Total" }).ProvideValue(null)
+                                                                Text = (string)new TranslateExtension { Text = "Total" }.ProvideValue(null)
                                                             },
                                                             totalPriceLabel
                                                         }

@@ -171,7 +171,7 @@ public partial class SalesReturnDocumentBindingPage : BaseContentPage<SalesRetur
 
 		Entry searchEntry = new Entry
 		{
-			Placeholder = (string)((IMarkupExtension)new TranslateExtension { Text = "Search" }).ProvideValue(null)
+			Placeholder = (string)new TranslateExtension { Text = "Search" }.ProvideValue(null)
 		};
 		searchEntry.SetBinding(Entry.TextProperty, new Binding("SearchText"));
 		searchInputLayout.InputView = searchEntry;

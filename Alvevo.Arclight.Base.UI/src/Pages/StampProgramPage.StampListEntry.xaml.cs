@@ -14,7 +14,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // Calls the markup extension directly so code-built views get the same localized text
             // as XAML; passing a null service provider works only as long as the extension does
             // not need one.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>

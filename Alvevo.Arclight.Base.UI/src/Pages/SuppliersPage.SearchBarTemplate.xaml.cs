@@ -45,7 +45,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // search runs.
             searchEntry.SetBinding(VisualElement.IsEnabledProperty, new Binding(nameof(SuppliersViewModel.IsSearching), converter: (IValueConverter)FindSearchBarResource("InverseBoolConverter")));
             searchEntry.IsTextPredictionEnabled = false;
-            searchEntry.Placeholder = (string)((IMarkupExtension)new TranslateExtension { Text = "Search" }).ProvideValue(null);
+            searchEntry.Placeholder = (string)new TranslateExtension { Text = "Search" }.ProvideValue(null);
             // SearchCommand runs when the keyboard's search key is pressed; the binding is
             // OneTime, so replacing the command later has no effect.
             searchEntry.SetBinding(Entry.ReturnCommandProperty, new Binding(nameof(SuppliersViewModel.SearchCommand), BindingMode.OneTime));

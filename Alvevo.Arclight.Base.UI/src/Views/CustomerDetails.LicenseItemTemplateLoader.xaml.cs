@@ -372,7 +372,7 @@ namespace Alvevo.Arclight.Base.UI.Views
             {
                 // The service provider is passed as null, so this only works while the extension
                 // does not depend on it.
-                return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = text }.ProvideValue(null);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace Alvevo.Arclight.Base.UI.Views
 
         public object Item
         {
-            get { return (object)GetValue(ItemProperty); }
+            get { return GetValue(ItemProperty); }
             set { SetValue(ItemProperty, value); }
         }
 

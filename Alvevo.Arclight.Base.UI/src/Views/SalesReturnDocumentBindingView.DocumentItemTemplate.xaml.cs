@@ -188,7 +188,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
-                    Text = (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = "Returned" }).ProvideValue(null)
+                    Text = (string)new TranslateExtension { Text = "Returned" }.ProvideValue(null)
                 };
                 returnedCaption.SetDynamicResource(VisualElement.StyleProperty, "LabelSecondary");
                 returnedCaption.SetDynamicResource(Label.TextColorProperty, "Gray-500");
@@ -227,7 +227,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
-                    Text = (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = "Remain" }).ProvideValue(null)
+                    Text = (string)new TranslateExtension { Text = "Remain" }.ProvideValue(null)
                 };
                 remainCaption.SetDynamicResource(VisualElement.StyleProperty, "LabelSecondary");
                 remainCaption.SetDynamicResource(Label.TextColorProperty, "Gray-500");
@@ -269,7 +269,7 @@ namespace Alvevo.Arclight.Base.UI.Views
                 // bindings decide which of them is visible for a given line.
                 var batchNumberLayout = new SfTextInputLayout
                 {
-                    Hint = (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = "BatchNumber" }).ProvideValue(null),
+                    Hint = (string)new TranslateExtension { Text = "BatchNumber" }.ProvideValue(null),
                     ContainerType = ContainerType.Filled,
                     OutlineCornerRadius = 28,
                     InputViewPadding = new Thickness(16, 10)
@@ -290,7 +290,7 @@ namespace Alvevo.Arclight.Base.UI.Views
 
                 var serialNumberLayout = new SfTextInputLayout
                 {
-                    Hint = (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = "SerialNumber" }).ProvideValue(null),
+                    Hint = (string)new TranslateExtension { Text = "SerialNumber" }.ProvideValue(null),
                     ContainerType = ContainerType.Filled,
                     OutlineCornerRadius = 28,
                     InputViewPadding = new Thickness(16, 10)

@@ -89,7 +89,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
                 serviceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(line, column)));
 
                 // The cast fails at row creation if the resource under this key is not a Style.
-                return (Style)((IMarkupExtension)new StaticResourceExtension { Key = key }).ProvideValue(serviceProvider);
+                return (Style)new StaticResourceExtension { Key = key }.ProvideValue(serviceProvider);
             }
         }
     }

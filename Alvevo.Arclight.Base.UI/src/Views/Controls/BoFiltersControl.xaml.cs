@@ -247,7 +247,7 @@ public partial class BoFiltersControl : ContentView
                 FiltersCopy.FirstOrDefault(x => x.Name == ListMultipleSelectionContext.Name);
             var index = FiltersCopy.IndexOf(toBereplaced);
             FiltersCopy.Remove(toBereplaced);
-            FiltersCopy.Insert(index, (BaseFilter) ListMultipleSelectionContext.Copy());
+            FiltersCopy.Insert(index, ListMultipleSelectionContext.Copy());
             // Clearing the context leaves the list filter screen without a binding context until
             // the next tap.
             ListMultipleSelectionContext = null;

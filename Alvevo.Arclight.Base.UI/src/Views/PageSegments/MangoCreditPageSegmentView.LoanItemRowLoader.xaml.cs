@@ -45,7 +45,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
                             },
                             new Xamarin.Forms.Span
                             {
-                                Text = (string)((Xamarin.Forms.Xaml.IMarkupExtension)new Alvevo.Arclight.Base.UI.Resources.TranslateExtension { Text = "Overdue" }).ProvideValue(null),
+                                Text = (string)new Alvevo.Arclight.Base.UI.Resources.TranslateExtension { Text = "Overdue" }.ProvideValue(null),
                             },
                             new Xamarin.Forms.Span
                             {

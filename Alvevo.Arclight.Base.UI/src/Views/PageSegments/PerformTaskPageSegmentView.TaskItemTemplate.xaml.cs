@@ -98,7 +98,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
 			var trigger = new DataTrigger(typeof(Label))
 			{
 				Binding = new Binding("GenericName"),
-				Value = ((IMarkupExtension)new TranslateExtension { Text = taskName }).ProvideValue(null)
+				Value = new TranslateExtension { Text = taskName }.ProvideValue(null)
 			};
 			trigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = glyph });
 			icon.Triggers.Add(trigger);

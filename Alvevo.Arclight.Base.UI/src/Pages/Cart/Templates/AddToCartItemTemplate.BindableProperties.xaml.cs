@@ -15,21 +15,21 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates
         /// boxed as decimal because a plain int literal would not match the declared decimal type.
         /// </summary>
         public static readonly BindableProperty ValueProperty =
-          BindableProperty.Create(nameof(Value), typeof(decimal), typeof(AddToCartItemTemplate), (object)0m, BindingMode.TwoWay);
+          BindableProperty.Create(nameof(Value), typeof(decimal), typeof(AddToCartItemTemplate), 0m, BindingMode.TwoWay);
 
         public static readonly BindableProperty MinimumValueProperty =
-            BindableProperty.Create(nameof(MinimumValue), typeof(decimal), typeof(AddToCartItemTemplate), (object)0m, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(MinimumValue), typeof(decimal), typeof(AddToCartItemTemplate), 0m, BindingMode.TwoWay);
 
         /// <summary>
         /// Defaults to decimal.MaxValue, so without a host binding there is no upper limit.
         /// </summary>
         public static readonly BindableProperty MaximumValueProperty =
-            BindableProperty.Create(nameof(MaximumValue), typeof(decimal), typeof(AddToCartItemTemplate), (object)decimal.MaxValue, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(MaximumValue), typeof(decimal), typeof(AddToCartItemTemplate), decimal.MaxValue, BindingMode.TwoWay);
 
         /// <summary>
         /// Defaults to false, so the quantity is editable unless the host sets it.
         /// </summary>
         public static readonly BindableProperty IsReadOnlyProperty =
-            BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(AddToCartItemTemplate), (object)false, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(AddToCartItemTemplate), false, BindingMode.TwoWay);
     }
 }

@@ -315,7 +315,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Cart.Templates {
             /// </summary>
             private static string Translate(string text)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = text }.ProvideValue(null);
             }
         }
     }

@@ -29,7 +29,7 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs.Templates.GalleryTemplates
 
             string Translate(string key)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = key }.ProvideValue(null);
             }
 
             Binding CatalogBinding(string path)
