@@ -55,7 +55,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // Zooming in from rest always uses the centre as the pivot, whatever anchor an earlier
             // pan or pinch left behind.
             zoomableContainer.Content.AnchorX = zoomableContainer.Content.AnchorY = 0.5;
-            zoomableContainer.Content.ScaleTo(3, 250, Easing.CubicInOut);
+            zoomableContainer.Content.ScaleTo(MaxScale, 250, Easing.CubicInOut);
         }
 
         void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
@@ -94,7 +94,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                         }
                         else if (zoomableContainer.Content.Scale < MinScale)
                         {
-                            zoomableContainer.Content.ScaleTo(1, 250, Easing.SpringOut);
+                            zoomableContainer.Content.ScaleTo(MinScale, 250, Easing.SpringOut);
                         }
                     }
 
