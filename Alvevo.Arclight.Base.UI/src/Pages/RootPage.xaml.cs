@@ -148,7 +148,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
         async void BottomTabView_SelectionChangedAsync(object sender, TabSelectionChangedEventArgs e)
         {
-            var ttabView = sender as TabView;
+            var tabView = sender as TabView;
             // PreviousPosition starts at 0, which is the tab loaded eagerly. Reselecting the
             // current tab raises no events.
             if (PreviousPosition != e.NewPosition)
@@ -159,7 +159,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 PreviousPosition = e.NewPosition;
                 // The tab view is loaded before its appear events because those events read its
                 // Content.
-                await (ttabView.TabItems[e.NewPosition] as BoTabViewItem).LoadViewAsync();
+                await (tabView.TabItems[e.NewPosition] as BoTabViewItem).LoadViewAsync();
                 TriggerTabBindingContextAppearEvents(e.NewPosition);
             }
         }

@@ -40,10 +40,10 @@ namespace Alvevo.Arclight.Base.UI.Views
                     var bodyGridSubscription = this.WhenAnyValue(x => x.bodyGrid.BindingContext)
                     .Subscribe(e =>
                     {
-                        var bindingy = bodyGrid.BindingContext as LineItemViewModel;
+                        var lineItem = bodyGrid.BindingContext as LineItemViewModel;
                         // Horizontal padding only when there is neither a visible image nor an
                         // ImageUrl. Otherwise only top padding is applied.
-                        if (bindingy?.IsImageVisible == false && bindingy?.ImageUrl == null)
+                        if (lineItem?.IsImageVisible == false && lineItem?.ImageUrl == null)
                         {
                             this.imageGrid.Padding = new Thickness(10, 0);
                         }

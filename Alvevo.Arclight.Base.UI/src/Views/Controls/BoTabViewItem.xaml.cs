@@ -87,9 +87,9 @@ namespace Alvevo.Arclight.Base.UI.Views.Controls
 			{
 				await LoadViewAsync();
 
-				var loadedviewodel = (this.Content.BindingContext as BaseViewModel);
-				loadedviewodel.ViewAppearing();
-				loadedviewodel.ViewAppeared();
+				var loadedViewModel = (this.Content.BindingContext as BaseViewModel);
+				loadedViewModel.ViewAppearing();
+				loadedViewModel.ViewAppeared();
 			}
 		}
 
