@@ -32,7 +32,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 		{
 			try
 			{
-				var poolListHeight = e.ScrollY;
+				var scrollY = e.ScrollY;
 			}
 			catch (Exception ex)
 			{
@@ -66,8 +66,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
 					return;
 				}
 
-				var lastBodyVisibleLineIndex = e.ScrollState;
-				var poolListHeight = ScrollLineIndex;
+				var scrollState = e.ScrollState;
+				var lastScrollLineIndex = ScrollLineIndex;
 				var scrollingLineIndex = LastScrollingLineIndex;
 				var listItemsCount = ViewModel.FilteredStampList.Count;
 			}
