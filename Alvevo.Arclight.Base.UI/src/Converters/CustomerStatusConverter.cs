@@ -14,12 +14,11 @@ namespace Alvevo.Arclight.Base.UI.Converters
         /// </summary>
         protected override string Convert(CustomerCreditStatus value, Type targetType, object parameter, CultureInfo culture)
         {
-            CustomerCreditStatus status = value;
-            if (status.ToBlock)
+            if (value.ToBlock)
             {
                 return AppResource.Blocked;
             }
-            else if (status.CreditWarning)
+            else if (value.CreditWarning)
             {
                 return AppResource.Warning;
             }

@@ -96,9 +96,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
             // ignored.
             if (e.IsChecked != true) return;
             Guid guid = source.Id;
-            Dictionary<Guid, string> milks = Milks;
             // Buttons wired to this handler but absent from Milks change nothing.
-            if (!milks.ContainsKey(guid)) return;
+            if (!Milks.ContainsKey(guid)) return;
 
             // Each call keeps the source checked and clears the rest, so only one brand stays
             // ticked.
@@ -120,7 +119,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             // Stores the localized display text from AppResource, not an Id. Both values are set
             // before UpdateUi so the refresh sees them.
-            ViewModel.NorrovosMilkBrand = milks[guid];
+            ViewModel.NorrovosMilkBrand = Milks[guid];
             ViewModel.CanSubmit = true;
             ViewModel.UpdateUi();
         }
