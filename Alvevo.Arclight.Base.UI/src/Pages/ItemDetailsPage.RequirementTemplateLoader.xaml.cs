@@ -5,7 +5,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class ItemDetailsPage : BaseContentPage<ItemDetailsViewModel>
     {
-        private sealed partial class jg
+        private sealed partial class RequirementTemplates
         {
             internal sealed partial class RequirementTemplateLoader
             {

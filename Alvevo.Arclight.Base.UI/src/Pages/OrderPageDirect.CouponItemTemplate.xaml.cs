@@ -8,7 +8,7 @@ namespace Alvevo.Arclight.Base.UI.Pages
 {
     public partial class OrderPageDirect : BaseContentPage<OrderViewModelDirect>
     {
-        private sealed partial class lo
+        private sealed partial class CouponTemplates
         {
             internal sealed partial class CouponTemplateLoader
             {
