@@ -12,18 +12,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel
     {
-        private DeliveryAddressItemViewModel gqz;
+        private DeliveryAddressItemViewModel _selectedAddressItem;
         public DeliveryAddressItemViewModel SelectedAddressItem
         {
-            get => gqz;
+            get => _selectedAddressItem;
             set
             {
-                if (Equals(gqz, value))
+                if (Equals(_selectedAddressItem, value))
                 {
                     return;
                 }
 
-                gqz = value;
+                _selectedAddressItem = value;
                 // The command is re-raised with the selection so bindings that depend on the
                 // chosen address refresh.
                 RaisePropertyChanged(() => SelectLineItemDeliveryAddressCommand);
@@ -31,10 +31,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<DeliveryAddressItemViewModel> gra;
+        private ObservableCollection<DeliveryAddressItemViewModel> _deliveryAddresses;
         public ObservableCollection<DeliveryAddressItemViewModel> DeliveryAddresses
         {
-            get => gra;
+            get => _deliveryAddresses;
             private set
             {
                 if (Equals(DeliveryAddresses, value))
@@ -42,7 +42,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gra = value;
+                _deliveryAddresses = value;
                 // The toggle commands capture DeliveryAddresses when building the edit model, so
                 // they are re-raised whenever the list is replaced.
                 RaisePropertyChanged(() => ToggleEditCartItemMainViewCommand);

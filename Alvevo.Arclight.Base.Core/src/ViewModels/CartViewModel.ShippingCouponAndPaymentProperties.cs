@@ -49,7 +49,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsProductTotalStandardVisisble => !IsDocumentTypeGoodsReceivedNote;
 
-        private bool gox;
+        private bool _toOverwriteLineItemsInEditMode;
         #endregion
 
         /// <summary>
@@ -60,15 +60,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </value>
         public bool ToOverwriteLineItemsInEditMode
         {
-            get => this.gox;
+            get => this._toOverwriteLineItemsInEditMode;
             set
             {
-                if (this.gox == value)
+                if (this._toOverwriteLineItemsInEditMode == value)
                 {
                     return;
                 }
 
-                this.gox = value;
+                this._toOverwriteLineItemsInEditMode = value;
                 this.RaisePropertyChanged(nameof(this.ToOverwriteLineItemsInEditMode));
             }
         }
@@ -152,64 +152,64 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <value>The proceed command.</value>
         public ICommand ProceedCommand => new Command(async () => { await this.ProceedAsync(); });
 
-        private bool goy;
+        private bool _isProgressVisible;
         #endregion
 
         #region Progress
 
         public bool IsProgressVisible
         {
-            get => this.goy;
+            get => this._isProgressVisible;
             set
             {
-                if (this.goy == value) return;
+                if (this._isProgressVisible == value) return;
 
-                this.goy = value;
+                this._isProgressVisible = value;
                 this.RaisePropertyChanged(nameof(this.IsProgressVisible));
             }
         }
 
-        private string goz;
+        private string _progressDescriptionText;
         public string ProgressDescriptionText
         {
-            get => this.goz;
+            get => this._progressDescriptionText;
             set
             {
                 // Ordinal comparison, so a change only in letter case still counts as a new value
                 // and raises the change.
-                if (string.Equals(this.goz, value, StringComparison.Ordinal)) return;
+                if (string.Equals(this._progressDescriptionText, value, StringComparison.Ordinal)) return;
 
-                this.goz = value;
+                this._progressDescriptionText = value;
                 this.RaisePropertyChanged(nameof(this.ProgressDescriptionText));
             }
         }
 
-        private decimal gpa;
+        private decimal _progressPercentage;
         public decimal ProgressPercentage
         {
-            get => this.gpa;
+            get => this._progressPercentage;
             set
             {
-                if (decimal.Equals(this.gpa, value)) return;
+                if (decimal.Equals(this._progressPercentage, value)) return;
 
-                this.gpa = value;
+                this._progressPercentage = value;
                 this.RaisePropertyChanged(nameof(this.ProgressPercentage));
             }
         }
 
-        private WpAddress gpb;
+        private WpAddress _deliveryWpAddress;
         #endregion
 
         #region Delivery
 
         public WpAddress DeliveryWpAddress
         {
-            get => this.gpb;
+            get => this._deliveryWpAddress;
             set
             {
-                if (Equals(this.gpb, value)) return;
+                if (Equals(this._deliveryWpAddress, value)) return;
 
-                this.gpb = value;
+                this._deliveryWpAddress = value;
                 // DeliveryAddress is a formatted view of this value, so it is raised alongside the
                 // property.
                 this.RaisePropertyChanged(nameof(this.DeliveryAddress));
@@ -217,15 +217,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool gpc;
+        private bool _hasDeliveryAddress;
         public bool HasDeliveryAddress
         {
-            get => this.gpc;
+            get => this._hasDeliveryAddress;
             set
             {
-                if (this.gpc == value) return;
+                if (this._hasDeliveryAddress == value) return;
 
-                this.gpc = value;
+                this._hasDeliveryAddress = value;
                 this.RaisePropertyChanged(nameof(this.HasDeliveryAddress));
             }
         }
@@ -235,47 +235,47 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string DeliveryAddress => this.DeliveryWpAddress?.ToDisplayDeliveryAddressString();
 
-        private DateTime? gpd;
+        private DateTime? _preferredDeliveryDate;
         public DateTime? PreferredDeliveryDate
         {
-            get => this.gpd;
+            get => this._preferredDeliveryDate;
             set
             {
                 // Nullable comparison, so null to null is no change, and null to a date is a
                 // change.
                 if (this.PreferredDeliveryDate.Equals(value)) return;
 
-                this.gpd = value;
+                this._preferredDeliveryDate = value;
                 this.RaisePropertyChanged(nameof(this.PreferredDeliveryDate));
             }
         }
 
-        private bool gpe;
+        private bool _canSelectDeliveryDate;
         public bool CanSelectDeliveryDate
         {
-            get => this.gpe;
+            get => this._canSelectDeliveryDate;
             set
             {
-                if (this.gpe == value) return;
+                if (this._canSelectDeliveryDate == value) return;
 
-                this.gpe = value;
+                this._canSelectDeliveryDate = value;
                 this.RaisePropertyChanged(nameof(this.CanSelectDeliveryDate));
             }
         }
 
-        private ShippingMethodOption gpf;
+        private ShippingMethodOption _selectedShippingMethodOption;
         #endregion
 
         #region Shipping & Pickup
 
         public ShippingMethodOption SelectedShippingMethodOption
         {
-            get => this.gpf;
+            get => this._selectedShippingMethodOption;
             set
             {
-                if (this.gpf == value) return;
+                if (this._selectedShippingMethodOption == value) return;
 
-                this.gpf = value;
+                this._selectedShippingMethodOption = value;
                 // IsPickupMethodSelected is derived from this value and has no setter of its own,
                 // so it is raised here.
                 this.RaisePropertyChanged(nameof(this.IsPickupMethodSelected));
@@ -283,15 +283,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private WpPointConfiguration gpg;
+        private WpPointConfiguration _pointConguration;
         private WpPointConfiguration PointConguration
         {
-            get => this.gpg;
+            get => this._pointConguration;
             set
             {
-                if (Equals(this.gpg, value)) return;
+                if (Equals(this._pointConguration, value)) return;
 
-                this.gpg = value;
+                this._pointConguration = value;
 
                 // Every command property builds a new Command on each get. Raising its name makes
                 // bound views fetch a fresh instance, which re-evaluates the command's can-execute
@@ -330,28 +330,28 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string PickupDelayHoursLabel => string.Format(AppResource.PickupDateTimeDefaultLabel, this.PickupDelayHours);
 
-        private bool gph;
+        private bool _shouldShowShippingProgressBar;
         public bool ShouldShowShippingProgressBar
         {
-            get => this.gph;
+            get => this._shouldShowShippingProgressBar;
             set
             {
-                if (this.gph == value) return;
+                if (this._shouldShowShippingProgressBar == value) return;
 
-                this.gph = value;
+                this._shouldShowShippingProgressBar = value;
                 this.RaisePropertyChanged(nameof(this.ShouldShowShippingProgressBar));
             }
         }
 
-        private CartProgressStatus gpi;
+        private CartProgressStatus _progressStatus;
         public CartProgressStatus ProgressStatus
         {
-            get => this.gpi;
+            get => this._progressStatus;
             set
             {
-                if (this.gpi == value) return;
+                if (this._progressStatus == value) return;
 
-                this.gpi = value;
+                this._progressStatus = value;
                 this.RaisePropertyChanged(nameof(this.ProgressStatus));
             }
         }
@@ -374,10 +374,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<WpSmFeeMethod> gpj;
+        private IList<WpSmFeeMethod> _shippingLineSelectionOptions;
         public IList<WpSmFeeMethod> ShippingLineSelectionOptions
         {
-            get => this.gpj;
+            get => this._shippingLineSelectionOptions;
             set
             {
                 // Unless the list type overrides Equals, this is a reference comparison. Editing
@@ -385,7 +385,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // assign a new list instance to trigger the updates.
                 if (Equals(this.ShippingLineSelectionOptions, value)) return;
 
-                this.gpj = value;
+                this._shippingLineSelectionOptions = value;
                 // ShippingFee, Total and the discount values all depend on
                 // HasShippingLineSelectionOptions. They are raised here so the displayed totals
                 // are recomputed when the options change.
@@ -403,54 +403,54 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<WpSmFeeMethod> gpk;
+        private IList<WpSmFeeMethod> _flatRateShippingLineSelectionOptions;
         public IList<WpSmFeeMethod> FlatRateShippingLineSelectionOptions
         {
-            get => this.gpk;
+            get => this._flatRateShippingLineSelectionOptions;
             set
             {
                 if (Equals(this.FlatRateShippingLineSelectionOptions, value)) return;
 
-                this.gpk = value;
+                this._flatRateShippingLineSelectionOptions = value;
                 this.RaisePropertyChanged(nameof(this.FlatRateShippingLineSelectionOptions));
             }
         }
 
-        private IList<WpSmFeeMethod> gpl;
+        private IList<WpSmFeeMethod> _tableRateShippingLineSelectionOptions;
         public IList<WpSmFeeMethod> TableRateShippingLineSelectionOptions
         {
-            get => this.gpl;
+            get => this._tableRateShippingLineSelectionOptions;
             set
             {
                 if (Equals(this.TableRateShippingLineSelectionOptions, value)) return;
 
-                this.gpl = value;
+                this._tableRateShippingLineSelectionOptions = value;
                 this.RaisePropertyChanged(nameof(this.TableRateShippingLineSelectionOptions));
             }
         }
 
-        private IList<WpSmFeeMethod> gpm;
+        private IList<WpSmFeeMethod> _freeShippingLineSelectionOptions;
         public IList<WpSmFeeMethod> FreeShippingLineSelectionOptions
         {
-            get => this.gpm;
+            get => this._freeShippingLineSelectionOptions;
             set
             {
                 if (Equals(this.FreeShippingLineSelectionOptions, value)) return;
 
-                this.gpm = value;
+                this._freeShippingLineSelectionOptions = value;
                 this.RaisePropertyChanged(nameof(this.FreeShippingLineSelectionOptions));
             }
         }
 
-        private IList<WpSmFeeMethod> gpn;
+        private IList<WpSmFeeMethod> _cartShippingLines;
         public IList<WpSmFeeMethod> CartShippingLines
         {
-            get => this.gpn;
+            get => this._cartShippingLines;
             set
             {
                 if (Equals(this.CartShippingLines, value)) return;
 
-                this.gpn = value;
+                this._cartShippingLines = value;
                 // Every value derived from the shipping lines is raised before the property
                 // itself. This keeps fee, totals, edit permission and commands in step with the
                 // new lines.
@@ -481,15 +481,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             && this.HasCustomer
             && (this.CartShippingLines != null && this.CartShippingLines.Any());
 
-        private WpSmFeeMethod gpo;
+        private WpSmFeeMethod _selectedShippingLineOption;
         public WpSmFeeMethod SelectedShippingLineOption
         {
-            get => this.gpo;
+            get => this._selectedShippingLineOption;
             set
             {
-                if (Equals(this.gpo, value)) return;
+                if (Equals(this._selectedShippingLineOption, value)) return;
 
-                this.gpo = value;
+                this._selectedShippingLineOption = value;
                 this.RaisePropertyChanged(nameof(this.SelectedShippingLineOption));
             }
         }
@@ -524,15 +524,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public DateTime MinimumPickupDateTime => DateTime.Today.AddHours(DateTime.Now.Hour + 1 + this.PickupDelayHours);
 
-        private Alvevo.Arclight.Base.Core.Models.Alvevo.Pickup gpp;
+        private Alvevo.Arclight.Base.Core.Models.Alvevo.Pickup _cartPickupDetails;
         public Alvevo.Arclight.Base.Core.Models.Alvevo.Pickup CartPickupDetails
         {
-            get => this.gpp;
+            get => this._cartPickupDetails;
             set
             {
-                if (Equals(this.gpp, value)) return;
+                if (Equals(this._cartPickupDetails, value)) return;
 
-                this.gpp = value;
+                this._cartPickupDetails = value;
                 this.RaisePropertyChanged(nameof(this.SelectedBranch));
                 this.RaisePropertyChanged(nameof(this.HasPickupSelectedBranch));
                 this.RaisePropertyChanged(nameof(this.HasSelectedPickupDateTime));
@@ -574,15 +574,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string gpq;
+        private string _couponCode;
         public string CouponCode
         {
-            get => this.gpq;
+            get => this._couponCode;
             set
             {
-                if (string.Equals(this.gpq, value, StringComparison.Ordinal)) return;
+                if (string.Equals(this._couponCode, value, StringComparison.Ordinal)) return;
 
-                this.gpq = value;
+                this._couponCode = value;
                 this.RaisePropertyChanged(nameof(this.HasCouponCode));
                 // The apply command's can-execute depends on HasCouponCode. Raising it here
                 // enables or disables the button as the code is typed.
@@ -596,15 +596,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasCouponCode => !string.IsNullOrWhiteSpace(this.CouponCode);
 
-        private ObservableCollection<CouponItemViewModel> gpr;
+        private ObservableCollection<CouponItemViewModel> _appliedCoupons;
         public ObservableCollection<CouponItemViewModel> AppliedCoupons
         {
-            get => this.gpr;
+            get => this._appliedCoupons;
             set
             {
                 if (Equals(this.AppliedCoupons, value)) return;
 
-                this.gpr = value;
+                this._appliedCoupons = value;
                 this.RaisePropertyChanged(nameof(this.HasAppliedCoupons));
                 this.RaisePropertyChanged(nameof(this.UpdateMixedGroupCartItemsPriceCommand));
                 this.RaisePropertyChanged(nameof(this.ConfirmCommand));
@@ -621,41 +621,41 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             get => !this.IsMinimumStockHoldingCart && this.AppliedCoupons.Any();
         }
 
-        private bool gps;
+        private bool _isCouponApplied;
         public bool IsCouponApplied
         {
-            get => this.gps;
+            get => this._isCouponApplied;
             set
             {
-                if (this.gps == value) return;
+                if (this._isCouponApplied == value) return;
 
-                this.gps = value;
+                this._isCouponApplied = value;
                 this.RaisePropertyChanged(nameof(this.IsCouponApplied));
             }
         }
 
-        private string gpt;
+        private string _applyingCouponMessage;
         public string ApplyingCouponMessage
         {
-            get => this.gpt;
+            get => this._applyingCouponMessage;
             set
             {
-                if (string.Equals(this.gpt, value, StringComparison.Ordinal)) return;
+                if (string.Equals(this._applyingCouponMessage, value, StringComparison.Ordinal)) return;
 
-                this.gpt = value;
+                this._applyingCouponMessage = value;
                 this.RaisePropertyChanged(nameof(this.ApplyingCouponMessage));
             }
         }
 
-        private bool gpu;
+        private bool _isCouponNotificationVisible;
         public bool IsCouponNotificationVisible
         {
-            get => this.gpu;
+            get => this._isCouponNotificationVisible;
             private set
             {
-                if (this.gpu == value) return;
+                if (this._isCouponNotificationVisible == value) return;
 
-                this.gpu = value;
+                this._isCouponNotificationVisible = value;
                 this.RaisePropertyChanged(nameof(this.IsCouponNotificationVisible));
             }
         }
@@ -669,19 +669,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand RemoveAppliedCouponCommand => new Command<CouponItemViewModel>(async (couponItemVm) => await this.RemoveAppliedCouponAsync(couponItemVm));
 
-        private bool gpv;
+        private bool _isPaymentSupported;
         #endregion
 
         #region Payment
 
         public bool IsPaymentSupported
         {
-            get => this.gpv;
+            get => this._isPaymentSupported;
             set
             {
-                if (this.gpv == value) return;
+                if (this._isPaymentSupported == value) return;
 
-                this.gpv = value;
+                this._isPaymentSupported = value;
                 this.RaisePropertyChanged(nameof(this.IsPaymentSupported));
             }
         }
@@ -703,15 +703,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentMethod => this.PaymentMethod != null;
 
-        private DateTime? gpx;
+        private DateTime? _paymentValueDate;
         public DateTime? PaymentValueDate
         {
-            get => this.gpx;
+            get => this._paymentValueDate;
             set
             {
                 if (this.PaymentValueDate.Equals(value)) return;
 
-                this.gpx = value;
+                this._paymentValueDate = value;
                 // HasPaymentValueDate is derived from this value and is raised with it.
                 this.RaisePropertyChanged(nameof(this.HasPaymentValueDate));
                 this.RaisePropertyChanged(nameof(this.PaymentValueDate));
@@ -731,17 +731,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<DocumentItemViewModel> gpy;
+        private IList<DocumentItemViewModel> _multiPaymentMethodItems;
         public IList<DocumentItemViewModel> MultiPaymentMethodItems
         {
-            get => this.gpy;
+            get => this._multiPaymentMethodItems;
             set
             {
                 // Setting this list does not update DisplayMultiPaymentMethodItems. The two are
                 // assigned separately.
                 if (Equals(this.MultiPaymentMethodItems, value)) return;
 
-                this.gpy = value;
+                this._multiPaymentMethodItems = value;
                 this.RaisePropertyChanged(nameof(this.HasPaymentMethodItems));
                 this.RaisePropertyChanged(nameof(this.UpdateMixedGroupCartItemsPriceCommand));
                 this.RaisePropertyChanged(nameof(this.ConfirmCommand));
@@ -749,15 +749,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<DocumentItemViewModel> gpz;
+        private ObservableCollection<DocumentItemViewModel> _displayMultiPaymentMethodItems;
         public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
         {
-            get => this.gpz;
+            get => this._displayMultiPaymentMethodItems;
             set
             {
                 if (Equals(this.DisplayMultiPaymentMethodItems, value)) return;
 
-                this.gpz = value;
+                this._displayMultiPaymentMethodItems = value;
                 this.RaisePropertyChanged(nameof(this.DisplayMultiPaymentMethodItems));
             }
         }
@@ -770,32 +770,32 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </value>
         public bool HasPaymentMethodItems => !this.MultiPaymentMethodItems.IsNullOrEmpty();
 
-        private decimal gqa;
+        private decimal _paymentNeededToPay;
         public decimal PaymentNeededToPay
         {
-            get => this.gqa;
+            get => this._paymentNeededToPay;
             set
             {
-                if (decimal.Equals(this.gqa, value)) return;
+                if (decimal.Equals(this._paymentNeededToPay, value)) return;
 
-                this.gqa = value;
+                this._paymentNeededToPay = value;
                 this.RaisePropertyChanged(nameof(this.PaymentNeededToPay));
             }
         }
 
-        private decimal gqb;
+        private decimal _exceededPaymentAmount;
         /// <summary>
         /// Gets or sets the exceeded payment amount.
         /// </summary>
         /// <value>The exceeded payment amount.</value>
         public decimal ExceededPaymentAmount
         {
-            get => this.gqb;
+            get => this._exceededPaymentAmount;
             set
             {
-                if (decimal.Equals(this.gqb, value)) return;
+                if (decimal.Equals(this._exceededPaymentAmount, value)) return;
 
-                this.gqb = value;
+                this._exceededPaymentAmount = value;
                 this.RaisePropertyChanged(nameof(this.IsPaymentExceeded));
                 this.RaisePropertyChanged(nameof(this.ExceededPaymentAmount));
             }
@@ -812,19 +812,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand RemovePaymentMethodCommand => new Command<DocumentItemViewModel>(async item => await this.RemovePaymentMethodAsync(item));
 
-        private bool gqc;
+        private bool _isTermsConditionsSectionVisible;
         #endregion
 
         #region Term & Condition
 
         public bool IsTermsConditionsSectionVisible
         {
-            get => this.gqc;
+            get => this._isTermsConditionsSectionVisible;
             set
             {
-                if (this.gqc == value) return;
+                if (this._isTermsConditionsSectionVisible == value) return;
 
-                this.gqc = value;
+                this._isTermsConditionsSectionVisible = value;
                 this.RaisePropertyChanged(nameof(this.IsTermsConditionsSectionVisible));
             }
         }

@@ -25,74 +25,74 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class CartViewModel : BasePriceViewModel<CartParameter>, IAddToCartContainer, IPriceEditorConsumer
     {
-        private bool gnw;
+        private bool _isRebuildTriggered;
         /// <summary>
         /// IsRebuildForced depends on this flag and on ViewAppearedCount, so both setters raise it.
         /// </summary>
         public bool IsRebuildTriggered
         {
-            get => gnw;
+            get => _isRebuildTriggered;
             set
             {
-                if (gnw == value)
+                if (_isRebuildTriggered == value)
                 {
                     return;
                 }
 
-                gnw = value;
+                _isRebuildTriggered = value;
                 RaisePropertyChanged(nameof(IsRebuildForced));
                 RaisePropertyChanged(nameof(IsRebuildTriggered));
             }
         }
 
-        private int gnx;
+        private int _viewAppearedCount;
         /// <summary>
         /// A change here raises IsRebuildForced as well as this property.
         /// </summary>
         public int ViewAppearedCount
         {
-            get => gnx;
+            get => _viewAppearedCount;
             set
             {
-                if (gnx == value)
+                if (_viewAppearedCount == value)
                 {
                     return;
                 }
 
-                gnx = value;
+                _viewAppearedCount = value;
                 RaisePropertyChanged(nameof(IsRebuildForced));
                 RaisePropertyChanged(nameof(ViewAppearedCount));
             }
         }
 
-        private bool gny;
+        private bool _shouldPreventInitialize;
         public bool ShouldPreventInitialize
         {
-            get => gny;
+            get => _shouldPreventInitialize;
             set
             {
-                if (gny == value)
+                if (_shouldPreventInitialize == value)
                 {
                     return;
                 }
 
-                gny = value;
+                _shouldPreventInitialize = value;
                 RaisePropertyChanged(nameof(ShouldPreventInitialize));
             }
         }
 
-        private bool gnz;
+        private bool _isSelectedUserChanged;
         public bool IsSelectedUserChanged
         {
-            get => gnz;
+            get => _isSelectedUserChanged;
             set
             {
-                if (gnz == value)
+                if (_isSelectedUserChanged == value)
                 {
                     return;
                 }
 
-                gnz = value;
+                _isSelectedUserChanged = value;
                 RaisePropertyChanged(nameof(IsSelectedUserChanged));
             }
         }
@@ -161,18 +161,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal goa;
+        private decimal _subTotalUi;
         public decimal SubTotalUi
         {
-            get => goa;
+            get => _subTotalUi;
             set
             {
-                if (decimal.Equals(goa, value))
+                if (decimal.Equals(_subTotalUi, value))
                 {
                     return;
                 }
 
-                goa = value;
+                _subTotalUi = value;
                 RaisePropertyChanged(nameof(SubTotalUi));
             }
         }
@@ -195,18 +195,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string gob;
+        private string _currencySymbol;
         public string CurrencySymbol
         {
-            get => gob;
+            get => _currencySymbol;
             set
             {
-                if (string.Equals(gob, value, StringComparison.Ordinal))
+                if (string.Equals(_currencySymbol, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gob = value;
+                _currencySymbol = value;
                 // Each tax row copies CurrencySymbol when it is built, so the summary must be
                 // rebuilt when the symbol changes.
                 RaisePropertyChanged(nameof(TaxNameAndTaxRates));
@@ -214,22 +214,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool goc;
+        private bool _shouldDisplayPriceInclusiveOfTax;
         /// <summary>
         /// Totals, discount flags and the command bindings all depend on this flag, so each of them
         /// is raised when it flips.
         /// </summary>
         public bool ShouldDisplayPriceInclusiveOfTax
         {
-            get => goc;
+            get => _shouldDisplayPriceInclusiveOfTax;
             set
             {
-                if (goc == value)
+                if (_shouldDisplayPriceInclusiveOfTax == value)
                 {
                     return;
                 }
 
-                goc = value;
+                _shouldDisplayPriceInclusiveOfTax = value;
                 RaisePropertyChanged(nameof(TotalText));
                 RaisePropertyChanged(nameof(SubTotal));
                 RaisePropertyChanged(nameof(Total));
@@ -247,18 +247,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal TaxInclusiveTotal => Items.Sum(i => i.TaxInclusiveTotal) + ShippingFee + InsuranceFee;
 
-        private decimal god;
+        private decimal _taxInclusiveTotalAfterDiscount;
         public decimal TaxInclusiveTotalAfterDiscount
         {
-            get => god;
+            get => _taxInclusiveTotalAfterDiscount;
             set
             {
-                if (decimal.Equals(god, value))
+                if (decimal.Equals(_taxInclusiveTotalAfterDiscount, value))
                 {
                     return;
                 }
 
-                god = value;
+                _taxInclusiveTotalAfterDiscount = value;
                 RaisePropertyChanged(nameof(TaxInclusiveTotalAfterDiscount));
             }
         }
@@ -363,52 +363,52 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal goe;
+        private decimal _totalSalesReturn;
         public decimal TotalSalesReturn
         {
-            get => goe;
+            get => _totalSalesReturn;
             set
             {
-                if (decimal.Equals(goe, value))
+                if (decimal.Equals(_totalSalesReturn, value))
                 {
                     return;
                 }
 
-                goe = value;
+                _totalSalesReturn = value;
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(TotalSalesReturn));
             }
         }
 
-        private decimal gof;
+        private decimal _totalSalesReturnAfterRoundingAdjustment;
         public decimal TotalSalesReturnAfterRoundingAdjustment
         {
-            get => gof;
+            get => _totalSalesReturnAfterRoundingAdjustment;
             set
             {
-                if (decimal.Equals(gof, value))
+                if (decimal.Equals(_totalSalesReturnAfterRoundingAdjustment, value))
                 {
                     return;
                 }
 
-                gof = value;
+                _totalSalesReturnAfterRoundingAdjustment = value;
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(TotalSalesReturnAfterRoundingAdjustment));
             }
         }
 
-        private decimal gog;
+        private decimal _totalSalesReturnTaxInclusiveAfterRoundingAdjustment;
         public decimal TotalSalesReturnTaxInclusiveAfterRoundingAdjustment
         {
-            get => gog;
+            get => _totalSalesReturnTaxInclusiveAfterRoundingAdjustment;
             set
             {
-                if (decimal.Equals(gog, value))
+                if (decimal.Equals(_totalSalesReturnTaxInclusiveAfterRoundingAdjustment, value))
                 {
                     return;
                 }
 
-                gog = value;
+                _totalSalesReturnTaxInclusiveAfterRoundingAdjustment = value;
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(TotalSalesReturnTaxInclusiveAfterRoundingAdjustment));
             }
@@ -427,10 +427,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string TotalProductWeightDisplay => $"±{TotalProductWeight}{Settings.SiteMeta.Store.Meta.WeightUnit}";
 
-        private ObservableCollection<OrderDiscountItemViewModel> goh;
+        private ObservableCollection<OrderDiscountItemViewModel> _discountItems;
         public ObservableCollection<OrderDiscountItemViewModel> DiscountItems
         {
-            get => goh;
+            get => _discountItems;
             set
             {
                 // This is a reference comparison. A new collection with the same contents still
@@ -440,25 +440,25 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                goh = value;
+                _discountItems = value;
                 RaisePropertyChanged(nameof(UpdateMixedGroupCartItemsPriceCommand));
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(DiscountItems));
             }
         }
 
-        private bool goi;
+        private bool _isEditingDiscount;
         public bool IsEditingDiscount
         {
-            get => goi;
+            get => _isEditingDiscount;
             set
             {
-                if (goi == value)
+                if (_isEditingDiscount == value)
                 {
                     return;
                 }
 
-                goi = value;
+                _isEditingDiscount = value;
                 RaisePropertyChanged(nameof(IsEditingDiscount));
             }
         }
@@ -471,70 +471,70 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal goj;
+        private decimal _totalAfterDiscount;
         public decimal TotalAfterDiscount
         {
-            get => goj;
+            get => _totalAfterDiscount;
             set
             {
-                if (decimal.Equals(goj, value))
+                if (decimal.Equals(_totalAfterDiscount, value))
                 {
                     return;
                 }
 
-                goj = value;
+                _totalAfterDiscount = value;
                 RaisePropertyChanged(nameof(TotalDiscount));
                 RaisePropertyChanged(nameof(IsDiscounted));
                 RaisePropertyChanged(nameof(TotalAfterDiscount));
             }
         }
 
-        private decimal gok;
+        private decimal _totalTaxInclusiveAfterRoundingAdjustment;
         public decimal TotalTaxInclusiveAfterRoundingAdjustment
         {
-            get => gok;
+            get => _totalTaxInclusiveAfterRoundingAdjustment;
             set
             {
-                if (decimal.Equals(gok, value))
+                if (decimal.Equals(_totalTaxInclusiveAfterRoundingAdjustment, value))
                 {
                     return;
                 }
 
-                gok = value;
+                _totalTaxInclusiveAfterRoundingAdjustment = value;
                 RaisePropertyChanged(nameof(UpdateMixedGroupCartItemsPriceCommand));
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(TotalTaxInclusiveAfterRoundingAdjustment));
             }
         }
 
-        private decimal gol;
+        private decimal _totalTaxExclusiveAfterRoundingAdjustment;
         public decimal TotalTaxExclusiveAfterRoundingAdjustment
         {
-            get => gol;
+            get => _totalTaxExclusiveAfterRoundingAdjustment;
             set
             {
-                if (decimal.Equals(gol, value))
+                if (decimal.Equals(_totalTaxExclusiveAfterRoundingAdjustment, value))
                 {
                     return;
                 }
 
-                gol = value;
+                _totalTaxExclusiveAfterRoundingAdjustment = value;
                 RaisePropertyChanged(nameof(TotalTaxExclusiveAfterRoundingAdjustment));
             }
         }
 
-        private decimal gom;
+        private decimal _roundingAdjustment;
         public decimal RoundingAdjustment
         {
-            get => gom;
+            get => _roundingAdjustment;
             set
             {
-                if (decimal.Equals(gom, value))
+                if (decimal.Equals(_roundingAdjustment, value))
                 {
                     return;
                 }
 
-                gom = value;
+                _roundingAdjustment = value;
                 RaisePropertyChanged(nameof(HasRoundingAdjustment));
                 RaisePropertyChanged(nameof(UpdateMixedGroupCartItemsPriceCommand));
                 RaisePropertyChanged(nameof(ConfirmCommand));
@@ -572,22 +572,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<string> PossibleDocumentTypes => InitializePossibleDocumentTypes();
 
-        private string gon;
+        private string _selectedDocumentType;
         /// <summary>
         /// Every property listed below derives from the document type. A new property that depends
         /// on it needs its own raise here, or the screen keeps showing the old value.
         /// </summary>
         public string SelectedDocumentType
         {
-            get => gon;
+            get => _selectedDocumentType;
             set
             {
-                if (string.Equals(gon, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedDocumentType, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gon = value;
+                _selectedDocumentType = value;
                 RaisePropertyChanged(nameof(IsInvoiceCartMode));
                 RaisePropertyChanged(nameof(IsNormalCartMode));
                 RaisePropertyChanged(nameof(IsDocumentTypeGoodsReceivedNote));
@@ -625,68 +625,68 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool goo;
+        private bool _shouldShowDocumentType;
         public bool ShouldShowDocumentType
         {
-            get => goo;
+            get => _shouldShowDocumentType;
             private set
             {
-                if (goo == value)
+                if (_shouldShowDocumentType == value)
                 {
                     return;
                 }
 
-                goo = value;
+                _shouldShowDocumentType = value;
                 RaisePropertyChanged(nameof(ShouldShowDocumentType));
             }
         }
 
-        private bool gop;
+        private bool _canChangeCartStatus;
         public bool CanChangeCartStatus
         {
-            get => gop;
+            get => _canChangeCartStatus;
             set
             {
-                if (gop == value)
+                if (_canChangeCartStatus == value)
                 {
                     return;
                 }
 
-                gop = value;
+                _canChangeCartStatus = value;
                 // The status-change command binding depends on this flag, so it is raised as well.
                 RaisePropertyChanged(nameof(ChangeCartStatusCommand));
                 RaisePropertyChanged(nameof(CanChangeCartStatus));
             }
         }
 
-        private string goq;
+        private string _cartStatus;
         public string CartStatus
         {
-            get => goq;
+            get => _cartStatus;
             set
             {
-                if (string.Equals(goq, value, StringComparison.Ordinal))
+                if (string.Equals(_cartStatus, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                goq = value;
+                _cartStatus = value;
                 RaisePropertyChanged(nameof(CartStatus));
             }
         }
 
-        private string gor;
+        private string _initialCartStatusSlug;
         public string InitialCartStatusSlug
         {
-            get => gor;
+            get => _initialCartStatusSlug;
             set
             {
-                if (string.Equals(gor, value, StringComparison.Ordinal))
+                if (string.Equals(_initialCartStatusSlug, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gor = value;
+                _initialCartStatusSlug = value;
                 // Save-as-draft visibility and multi-payment availability are derived from the
                 // initial cart status, so both are raised when it changes.
                 RaisePropertyChanged(nameof(IsSaveAsDraftVisible));
@@ -695,26 +695,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool gos;
+        private bool _itemsAutomaticallyAdded;
         public bool ItemsAutomaticallyAdded
         {
-            get => gos;
+            get => _itemsAutomaticallyAdded;
             set
             {
-                if (gos == value)
+                if (_itemsAutomaticallyAdded == value)
                 {
                     return;
                 }
 
-                gos = value;
+                _itemsAutomaticallyAdded = value;
                 RaisePropertyChanged(nameof(ItemsAutomaticallyAdded));
             }
         }
 
-        private ObservableCollection<BaseCheckoutAddonItemViewModel> got;
+        private ObservableCollection<BaseCheckoutAddonItemViewModel> _checkoutAddOns;
         public ObservableCollection<BaseCheckoutAddonItemViewModel> CheckoutAddOns
         {
-            get => got;
+            get => _checkoutAddOns;
             set
             {
                 // This is a reference comparison, as with DiscountItems.
@@ -723,25 +723,25 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                got = value;
+                _checkoutAddOns = value;
                 RaisePropertyChanged(nameof(UpdateMixedGroupCartItemsPriceCommand));
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(CheckoutAddOns));
             }
         }
 
-        private bool gou;
+        private bool _hasCheckoutAddOns;
         public bool HasCheckoutAddOns
         {
-            get => gou;
+            get => _hasCheckoutAddOns;
             set
             {
-                if (gou == value)
+                if (_hasCheckoutAddOns == value)
                 {
                     return;
                 }
 
-                gou = value;
+                _hasCheckoutAddOns = value;
                 RaisePropertyChanged(nameof(IsAdditionalInformationVisible));
                 RaisePropertyChanged(nameof(IsTotalNumberOfItemsVisible));
                 RaisePropertyChanged(nameof(HasCheckoutAddOns));
@@ -753,14 +753,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand ToggleEditDiscountCommand => new Command(ToggleEditDiscount);
 
-        private ObservableCollection<CartItemViewModel> gov;
+        private ObservableCollection<CartItemViewModel> _items;
         /// <summary>
         /// These notifications fire only when the collection instance is replaced. Adding, removing
         /// or editing items inside the same collection does not pass through this setter.
         /// </summary>
         public ObservableCollection<CartItemViewModel> Items
         {
-            get => gov;
+            get => _items;
             set
             {
                 if (Equals(Items, value))
@@ -768,7 +768,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gov = value;
+                _items = value;
                 RaisePropertyChanged(nameof(Total));
                 RaisePropertyChanged(nameof(TotalText));
                 RaisePropertyChanged(nameof(TotalDiscount));
@@ -821,18 +821,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public int LineItemCount => Items.Count();
 
-        private IDisposable gow;
+        private IDisposable _itemsObserver;
         public IDisposable ItemsObserver
         {
-            get => gow;
+            get => _itemsObserver;
             set
             {
-                if (Equals(gow, value))
+                if (Equals(_itemsObserver, value))
                 {
                     return;
                 }
 
-                gow = value;
+                _itemsObserver = value;
                 RaisePropertyChanged(nameof(ConfirmCommand));
                 RaisePropertyChanged(nameof(ItemsObserver));
             }

@@ -1531,41 +1531,41 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool HasSummary => !CartName.Contains("take_count_take_order");
 
 
-        private string gqe;
+        private string _fromBranch;
 
         public string FromBranch
         {
-            get => gqe;
+            get => _fromBranch;
             set
             {
                 // Ordinal comparison avoids raising notifications when the same branch text is set
                 // again. HasFromBranch is raised before FromBranch so bindings on both see the new
                 // value.
-                if (string.Equals(gqe, value, StringComparison.Ordinal))
+                if (string.Equals(_fromBranch, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gqe = value;
+                _fromBranch = value;
                 RaisePropertyChanged(() => HasFromBranch);
                 RaisePropertyChanged(() => FromBranch);
             }
         }
 
 
-        private string gqf;
+        private string _toBranch;
 
         public string ToBranch
         {
-            get => gqf;
+            get => _toBranch;
             set
             {
-                if (string.Equals(gqf, value, StringComparison.Ordinal))
+                if (string.Equals(_toBranch, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gqf = value;
+                _toBranch = value;
                 RaisePropertyChanged(() => HasToBranch);
                 RaisePropertyChanged(() => ToBranch);
             }
@@ -1582,19 +1582,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool HasToBranch => !string.IsNullOrEmpty(ToBranch);
 
 
-        private string gqg;
+        private string _createdBy;
 
         public string CreatedBy
         {
-            get => gqg;
+            get => _createdBy;
             set
             {
-                if (string.Equals(gqg, value, StringComparison.Ordinal))
+                if (string.Equals(_createdBy, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                gqg = value;
+                _createdBy = value;
                 RaisePropertyChanged(() => HasCreatedBy);
                 RaisePropertyChanged(() => CreatedBy);
             }
@@ -1607,11 +1607,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool HasCreatedBy => !string.IsNullOrWhiteSpace(CreatedBy);
 
 
-        private IList<WpSmFeeMethod> gqh;
+        private IList<WpSmFeeMethod> _insuranceLines;
 
         public IList<WpSmFeeMethod> InsuranceLines
         {
-            get => gqh;
+            get => _insuranceLines;
             set
             {
                 // Reference equality for lists: assigning a new list with the same contents still
@@ -1621,7 +1621,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gqh = value;
+                _insuranceLines = value;
                 // Every value derived from the insurance total is re-raised, including the
                 // commands, so their CanExecute is re-evaluated.
                 RaisePropertyChanged(() => InsuranceFee);
@@ -1665,19 +1665,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private WpCloudPdfTemplate gqd;
+        private WpCloudPdfTemplate _selectedTermsConditions;
 
         public WpCloudPdfTemplate SelectedTermsConditions
         {
-            get => gqd;
+            get => _selectedTermsConditions;
             set
             {
-                if (Equals(gqd, value))
+                if (Equals(_selectedTermsConditions, value))
                 {
                     return;
                 }
 
-                gqd = value;
+                _selectedTermsConditions = value;
                 RaisePropertyChanged(() => HasTermsConditions);
                 RaisePropertyChanged(() => SelectedTermConditionsCount);
                 RaisePropertyChanged(() => TermsAndConditionsText);
@@ -1686,19 +1686,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private bool gqn;
+        private bool _canEditPrice;
 
         public bool CanEditPrice
         {
-            get => gqn;
+            get => _canEditPrice;
             private set
             {
-                if (gqn == value)
+                if (_canEditPrice == value)
                 {
                     return;
                 }
 
-                gqn = value;
+                _canEditPrice = value;
                 RaisePropertyChanged(() => CanEditPrice);
             }
         }
@@ -1724,11 +1724,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private IList<PersonalizedProduct> gqi;
+        private IList<PersonalizedProduct> _mixedSkuVolumePricingRules;
 
         public IList<PersonalizedProduct> MixedSkuVolumePricingRules
         {
-            get => gqi;
+            get => _mixedSkuVolumePricingRules;
             set
             {
                 if (Equals(MixedSkuVolumePricingRules, value))
@@ -1736,18 +1736,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gqi = value;
+                _mixedSkuVolumePricingRules = value;
                 RaisePropertyChanged(() => UpdateMixedGroupCartItemsPriceCommand);
                 RaisePropertyChanged(() => MixedSkuVolumePricingRules);
             }
         }
 
 
-        private IList<int> gqj;
+        private IList<int> _mixedGroupTagIds;
 
         public IList<int> MixedGroupTagIds
         {
-            get => gqj;
+            get => _mixedGroupTagIds;
             set
             {
                 if (Equals(MixedGroupTagIds, value))
@@ -1755,7 +1755,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gqj = value;
+                _mixedGroupTagIds = value;
                 RaisePropertyChanged(() => UpdateMixedGroupCartItemsPriceCommand);
                 RaisePropertyChanged(() => MixedGroupTagIds);
             }
@@ -1782,19 +1782,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             ValidationResult.IsFailed || PlaceOrderErrorMessages.Any();
 
 
-        private bool gqk;
+        private bool _isUserFetchedOnceToDoValidation;
 
         public bool IsUserFetchedOnceToDoValidation
         {
-            get => gqk;
+            get => _isUserFetchedOnceToDoValidation;
             set
             {
-                if (gqk == value)
+                if (_isUserFetchedOnceToDoValidation == value)
                 {
                     return;
                 }
 
-                gqk = value;
+                _isUserFetchedOnceToDoValidation = value;
                 RaisePropertyChanged(() => IsUserFetchedOnceToDoValidation);
             }
         }
@@ -1807,19 +1807,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                             && Settings.CloudSettings.Ordering.EnableQuotationCreate;
 
 
-        private AggregatedValidatorResult gql;
+        private AggregatedValidatorResult _validationResult;
 
         public AggregatedValidatorResult ValidationResult
         {
-            get => gql;
+            get => _validationResult;
             set
             {
-                if (Equals(gql, value))
+                if (Equals(_validationResult, value))
                 {
                     return;
                 }
 
-                gql = value;
+                _validationResult = value;
                 RaisePropertyChanged(() => UpdateMixedGroupCartItemsPriceCommand);
                 RaisePropertyChanged(() => IsValidationFailing);
                 RaisePropertyChanged(() => CanProceed);
@@ -1830,11 +1830,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private ObservableCollection<string> gqm;
+        private ObservableCollection<string> _placeOrderErrorMessages;
 
         public ObservableCollection<string> PlaceOrderErrorMessages
         {
-            get => gqm;
+            get => _placeOrderErrorMessages;
             set
             {
                 if (Equals(PlaceOrderErrorMessages, value))
@@ -1842,7 +1842,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gqm = value;
+                _placeOrderErrorMessages = value;
                 RaisePropertyChanged(() => UpdateMixedGroupCartItemsPriceCommand);
                 RaisePropertyChanged(() => IsValidationFailing);
                 RaisePropertyChanged(() => CanProceed);
@@ -1895,30 +1895,30 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             () => !IsEditMode || !IsDocumentTransferAvailable);
 
 
-        private bool gqo;
+        private bool _canApplyDiscount;
 
         public bool CanApplyDiscount
         {
-            get => gqo;
+            get => _canApplyDiscount;
             private set
             {
-                if (gqo == value)
+                if (_canApplyDiscount == value)
                 {
                     return;
                 }
 
-                gqo = value;
+                _canApplyDiscount = value;
                 RaisePropertyChanged(() => CanApplyDiscount);
             }
         }
 
 
 
-        private IList<ProductLicenseTypeModel> gqp;
+        private IList<ProductLicenseTypeModel> _availableProductLicenses;
 
         public IList<ProductLicenseTypeModel> AvailableProductLicenses
         {
-            get => gqp;
+            get => _availableProductLicenses;
             set
             {
                 if (Equals(AvailableProductLicenses, value))
@@ -1926,25 +1926,25 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                gqp = value;
+                _availableProductLicenses = value;
                 RaisePropertyChanged(() => AvailableProductLicenses);
             }
         }
 
 
-        private bool gqq;
+        private bool _isSelectedDeliveryAddressPressed;
 
         public bool IsSelectedDeliveryAddressPressed
         {
-            get => gqq;
+            get => _isSelectedDeliveryAddressPressed;
             set
             {
-                if (gqq == value)
+                if (_isSelectedDeliveryAddressPressed == value)
                 {
                     return;
                 }
 
-                gqq = value;
+                _isSelectedDeliveryAddressPressed = value;
                 RaisePropertyChanged(() => IsSelectedDeliveryAddressPressed);
             }
         }

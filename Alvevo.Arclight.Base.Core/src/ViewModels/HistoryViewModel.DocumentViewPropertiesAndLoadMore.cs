@@ -82,10 +82,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ReadOnlyObservableCollection<HistoryItemViewModel> ItemsRx => _itemsRx;
 
-        private IObservable<IList<WpOrder>> jsh;
+        private IObservable<IList<WpOrder>> _ordersMergedObservable;
         public IObservable<IList<WpOrder>> OrdersMergedObservable
         {
-            get => jsh;
+            get => _ordersMergedObservable;
             private set
             {
                 if (Equals(OrdersMergedObservable, value))
@@ -93,21 +93,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsh = value;
+                _ordersMergedObservable = value;
                 RaisePropertyChanged(() => OrdersMergedObservable);
             }
         }
 
-        private PopupType jsi;
+        private PopupType _currentBottomPopup;
         public PopupType CurrentBottomPopup
         {
-            get => jsi;
+            get => _currentBottomPopup;
             set
             {
-                if (jsi == value)
+                if (_currentBottomPopup == value)
                     return;
 
-                jsi = value;
+                _currentBottomPopup = value;
                 RaisePropertyChanged(() => CurrentBottomPopup);
             }
         }
@@ -118,47 +118,47 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public override string Title => TitleProxy;
 
-        private string jsj;
+        private string _titleProxy;
         public string TitleProxy
         {
-            get => jsj;
+            get => _titleProxy;
             set
             {
-                if (string.Equals(jsj, value, StringComparison.Ordinal))
+                if (string.Equals(_titleProxy, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jsj = value;
+                _titleProxy = value;
                 RaisePropertyChanged(() => Title);
                 RaisePropertyChanged(() => TitleProxy);
             }
         }
 
-        private bool jsk;
+        private bool _hasViewAppeared;
         public bool HasViewAppeared
         {
-            get => jsk;
+            get => _hasViewAppeared;
             set
             {
-                if (jsk == value)
+                if (_hasViewAppeared == value)
                     return;
 
-                jsk = value;
+                _hasViewAppeared = value;
                 RaisePropertyChanged(() => HasViewAppeared);
             }
         }
 
-        private bool jsl;
+        private bool _isInventoryStockOperation;
         public bool IsInventoryStockOperation
         {
-            get => jsl;
+            get => _isInventoryStockOperation;
             set
             {
-                if (jsl == value)
+                if (_isInventoryStockOperation == value)
                     return;
 
-                jsl = value;
+                _isInventoryStockOperation = value;
                 RaisePropertyChanged(() => IsInventoryStockOperation);
             }
         }
@@ -179,10 +179,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<WpUser> jsn;
+        private IList<WpUser> _drivers;
         public IList<WpUser> Drivers
         {
-            get => jsn;
+            get => _drivers;
             private set
             {
                 if (Equals(Drivers, value))
@@ -190,7 +190,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsn = value;
+                _drivers = value;
                 RaisePropertyChanged(() => Drivers);
             }
         }
@@ -211,38 +211,38 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private SelectedUserItemViewModel jsp;
+        private SelectedUserItemViewModel _selectedCustomer;
         /// <summary>
         /// Changing the customer re-raises the email and phone commands, so their can-execute state
         /// is re-read for the new customer.
         /// </summary>
         public SelectedUserItemViewModel SelectedCustomer
         {
-            get => jsp;
+            get => _selectedCustomer;
             set
             {
-                if (Equals(jsp, value))
+                if (Equals(_selectedCustomer, value))
                     return;
 
-                jsp = value;
+                _selectedCustomer = value;
                 RaisePropertyChanged(() => SendEmailCommand);
                 RaisePropertyChanged(() => CallPhoneCommand);
                 RaisePropertyChanged(() => SelectedCustomer);
             }
         }
 
-        private WpUser jsq;
+        private WpUser _currentUser;
         public WpUser CurrentUser
         {
-            get => jsq;
+            get => _currentUser;
             private set
             {
-                if (Equals(jsq, value))
+                if (Equals(_currentUser, value))
                 {
                     return;
                 }
 
-                jsq = value;
+                _currentUser = value;
                 RaisePropertyChanged(() => CurrentUser);
             }
         }
@@ -264,20 +264,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private WpUser jss;
+        private WpUser _userToQuery;
         /// <summary>
         /// The multi-select and apply-filter commands depend on the queried user and are re-raised
         /// with it.
         /// </summary>
         public WpUser UserToQuery
         {
-            get => jss;
+            get => _userToQuery;
             set
             {
-                if (Equals(jss, value))
+                if (Equals(_userToQuery, value))
                     return;
 
-                jss = value;
+                _userToQuery = value;
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
                 RaisePropertyChanged(() => ApplyFiltersCommand);
                 RaisePropertyChanged(() => UserToQuery);
@@ -289,20 +289,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// input to it must do the same.
         /// </summary>
         public bool IsLoadingBarVisible => IsBusy || ShowLoadingBar;
-        private bool jst;
+        private bool _isBusy;
         /// <summary>
         /// Changing busy state re-raises the commands and flags that are disabled while work is
         /// running.
         /// </summary>
         public bool IsBusy
         {
-            get => jst;
+            get => _isBusy;
             set
             {
-                if (jst == value)
+                if (_isBusy == value)
                     return;
 
-                jst = value;
+                _isBusy = value;
                 RaisePropertyChanged(() => IsLoadingBarVisible);
                 RaisePropertyChanged(() => ConfirmSelectedDocumentsCommand);
                 RaisePropertyChanged(() => CanChangeStatus);
@@ -311,26 +311,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool jsu;
+        private bool _showLoadingBar;
         public bool ShowLoadingBar
         {
-            get => jsu;
+            get => _showLoadingBar;
             set
             {
-                if (jsu == value)
+                if (_showLoadingBar == value)
                     return;
 
-                jsu = value;
+                _showLoadingBar = value;
                 RaisePropertyChanged(() => IsLoadingBarVisible);
                 RaisePropertyChanged(() => ConfirmSelectedDocumentsCommand);
                 RaisePropertyChanged(() => ShowLoadingBar);
             }
         }
 
-        private IList<string> jsv;
+        private IList<string> _documentViewGroupNames;
         public IList<string> DocumentViewGroupNames
         {
-            get => jsv;
+            get => _documentViewGroupNames;
             set
             {
                 if (Equals(DocumentViewGroupNames, value))
@@ -338,29 +338,29 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsv = value;
+                _documentViewGroupNames = value;
                 RaisePropertyChanged(() => DocumentViewGroupNames);
             }
         }
 
-        private bool jsw;
+        private bool _isDocumentViewGroupVisible;
         public bool IsDocumentViewGroupVisible
         {
-            get => jsw;
+            get => _isDocumentViewGroupVisible;
             set
             {
-                if (jsw == value)
+                if (_isDocumentViewGroupVisible == value)
                     return;
 
-                jsw = value;
+                _isDocumentViewGroupVisible = value;
                 RaisePropertyChanged(() => IsDocumentViewGroupVisible);
             }
         }
 
-        private List<string> jsx;
+        private List<string> _documentNames;
         public List<string> DocumentNames
         {
-            get => jsx;
+            get => _documentNames;
             set
             {
                 if (Equals(DocumentNames, value))
@@ -368,15 +368,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsx = value;
+                _documentNames = value;
                 RaisePropertyChanged(() => DocumentNames);
             }
         }
 
-        private List<string> jsy;
+        private List<string> _documentCodes;
         private List<string> DocumentCodes
         {
-            get => jsy;
+            get => _documentCodes;
             set
             {
                 if (Equals(DocumentCodes, value))
@@ -384,15 +384,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsy = value;
+                _documentCodes = value;
                 RaisePropertyChanged(() => DocumentCodes);
             }
         }
 
-        private List<DocumentViewGroup> jsz;
+        private List<DocumentViewGroup> _documentViewGroups;
         public List<DocumentViewGroup> DocumentViewGroups
         {
-            get => jsz;
+            get => _documentViewGroups;
             set
             {
                 if (Equals(DocumentViewGroups, value))
@@ -400,7 +400,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsz = value;
+                _documentViewGroups = value;
                 RaisePropertyChanged(() => DocumentViewGroups);
             }
         }
@@ -412,38 +412,38 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public List<WpCloudDocumentView> DocumentViewList => Settings?.CloudSettings?.Ordering?.DocumentViewConfiguration?.DocumentViewList
                                                             ?? new List<WpCloudDocumentView>();
 
-        private int jta;
+        private int _selectedDocumentViewGroupIndex;
         public int SelectedDocumentViewGroupIndex
         {
-            get => jta;
+            get => _selectedDocumentViewGroupIndex;
             set
             {
-                if (jta == value)
+                if (_selectedDocumentViewGroupIndex == value)
                 {
                     return;
                 }
 
-                jta = value;
+                _selectedDocumentViewGroupIndex = value;
                 RaisePropertyChanged(() => SelectedDocumentViewGroupIndex);
             }
         }
 
-        private DocumentViewGroup jtb;
+        private DocumentViewGroup _selectedDocumentViewGroup;
         /// <summary>
         /// Multi-select visibility and the filter and multi-select commands depend on the group, so
         /// they are re-raised with it.
         /// </summary>
         public DocumentViewGroup SelectedDocumentViewGroup
         {
-            get => jtb;
+            get => _selectedDocumentViewGroup;
             set
             {
-                if (Equals(jtb, value))
+                if (Equals(_selectedDocumentViewGroup, value))
                 {
                     return;
                 }
 
-                jtb = value;
+                _selectedDocumentViewGroup = value;
                 RaisePropertyChanged(() => IsMultiSelectVisible);
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
                 RaisePropertyChanged(() => ApplyFiltersCommand);
@@ -451,18 +451,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private int jtc;
+        private int _selectedDocumentIndex;
         public int SelectedDocumentIndex
         {
-            get => jtc;
+            get => _selectedDocumentIndex;
             set
             {
-                if (jtc == value)
+                if (_selectedDocumentIndex == value)
                 {
                     return;
                 }
 
-                jtc = value;
+                _selectedDocumentIndex = value;
                 RaisePropertyChanged(() => SelectedDocumentIndex);
             }
         }
@@ -518,42 +518,42 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsTaskRelatedDocumentView => SelectedDocumentView?.Code != null && WpCloudDocumentView.ActivityTypes.Contains(SelectedDocumentView.Code);
         public bool IsTripRelatedDocumentView => SelectedDocumentView?.Code != null && WpCloudDocumentView.TripTypes.Contains(SelectedDocumentView.Code);
 
-        private string jtf;
+        private string _currencySymbol;
         public string CurrencySymbol
         {
-            get => jtf;
+            get => _currencySymbol;
             set
             {
-                if (string.Equals(jtf, value, StringComparison.Ordinal))
+                if (string.Equals(_currencySymbol, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jtf = value;
+                _currencySymbol = value;
                 RaisePropertyChanged(() => CurrencySymbol);
             }
         }
 
-        private bool jtg;
+        private bool _hasItems;
         public bool HasItems
         {
-            get => jtg;
+            get => _hasItems;
             set
             {
-                if (jtg == value)
+                if (_hasItems == value)
                 {
                     return;
                 }
 
-                jtg = value;
+                _hasItems = value;
                 RaisePropertyChanged(() => HasItems);
             }
         }
 
-        private ReactiveCommand<Unit, IList<WpOrder>> jth;
+        private ReactiveCommand<Unit, IList<WpOrder>> _loadMoreInLoopCommand;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreInLoopCommand
         {
-            get => jth;
+            get => _loadMoreInLoopCommand;
             set
             {
                 if (Equals(LoadMoreInLoopCommand, value))
@@ -561,15 +561,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jth = value;
+                _loadMoreInLoopCommand = value;
                 RaisePropertyChanged(() => LoadMoreInLoopCommand);
             }
         }
 
-        private ReactiveCommand<Unit, IList<WpOrder>> jti;
+        private ReactiveCommand<Unit, IList<WpOrder>> _loadMoreCommand;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreCommand
         {
-            get => jti;
+            get => _loadMoreCommand;
             set
             {
                 if (Equals(LoadMoreCommand, value))
@@ -577,15 +577,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jti = value;
+                _loadMoreCommand = value;
                 RaisePropertyChanged(() => LoadMoreCommand);
             }
         }
 
-        private ReactiveCommand<Unit, IList<WpStockCountEvent>> jtj;
+        private ReactiveCommand<Unit, IList<WpStockCountEvent>> _loadMoreStockCountCommand;
         public ReactiveCommand<Unit, IList<WpStockCountEvent>> LoadMoreStockCountCommand
         {
-            get => jtj;
+            get => _loadMoreStockCountCommand;
             set
             {
                 if (Equals(LoadMoreStockCountCommand, value))
@@ -593,15 +593,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jtj = value;
+                _loadMoreStockCountCommand = value;
                 RaisePropertyChanged(() => LoadMoreStockCountCommand);
             }
         }
 
-        private ReactiveCommand<Unit, IList<WpTask>> jtk;
+        private ReactiveCommand<Unit, IList<WpTask>> _loadMoreTaskHistoryCommand;
         public ReactiveCommand<Unit, IList<WpTask>> LoadMoreTaskHistoryCommand
         {
-            get => jtk;
+            get => _loadMoreTaskHistoryCommand;
             set
             {
                 if (Equals(LoadMoreTaskHistoryCommand, value))
@@ -609,15 +609,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jtk = value;
+                _loadMoreTaskHistoryCommand = value;
                 RaisePropertyChanged(() => LoadMoreTaskHistoryCommand);
             }
         }
 
-        private ReactiveCommand<Unit, Unit> jtl;
+        private ReactiveCommand<Unit, Unit> _firstLoadTaskHistoryCommand;
         public ReactiveCommand<Unit, Unit> FirstLoadTaskHistoryCommand
         {
-            get => jtl;
+            get => _firstLoadTaskHistoryCommand;
             set
             {
                 if (Equals(FirstLoadTaskHistoryCommand, value))
@@ -625,15 +625,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jtl = value;
+                _firstLoadTaskHistoryCommand = value;
                 RaisePropertyChanged(() => FirstLoadTaskHistoryCommand);
             }
         }
 
-        private ReactiveCommand<Unit, IList<WpOrder>> jtm;
+        private ReactiveCommand<Unit, IList<WpOrder>> _loadMoreTripDocumentHistoryCommand;
         public ReactiveCommand<Unit, IList<WpOrder>> LoadMoreTripDocumentHistoryCommand
         {
-            get => jtm;
+            get => _loadMoreTripDocumentHistoryCommand;
             set
             {
                 if (Equals(LoadMoreTripDocumentHistoryCommand, value))
@@ -641,15 +641,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jtm = value;
+                _loadMoreTripDocumentHistoryCommand = value;
                 RaisePropertyChanged(() => LoadMoreTripDocumentHistoryCommand);
             }
         }
 
-        private ReactiveCommand<Unit, Unit> jtn;
+        private ReactiveCommand<Unit, Unit> _firstLoadTripDocumentHistoryCommand;
         public ReactiveCommand<Unit, Unit> FirstLoadTripDocumentHistoryCommand
         {
-            get => jtn;
+            get => _firstLoadTripDocumentHistoryCommand;
             set
             {
                 if (Equals(FirstLoadTripDocumentHistoryCommand, value))
@@ -657,23 +657,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jtn = value;
+                _firstLoadTripDocumentHistoryCommand = value;
                 RaisePropertyChanged(() => FirstLoadTripDocumentHistoryCommand);
             }
         }
 
-        private bool jto;
+        private bool _isLoadMoreVisible;
         public bool IsLoadMoreVisible
         {
-            get => jto;
+            get => _isLoadMoreVisible;
             set
             {
-                if (jto == value)
+                if (_isLoadMoreVisible == value)
                 {
                     return;
                 }
 
-                jto = value;
+                _isLoadMoreVisible = value;
                 RaisePropertyChanged(() => IsLoadMoreVisible);
             }
         }

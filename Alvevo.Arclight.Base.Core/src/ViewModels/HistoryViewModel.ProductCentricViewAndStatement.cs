@@ -28,18 +28,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         : BasePriceViewModelWithResult<HistoryParameter,
             OrdersResult>
     {
-        private int juv;
+        private int _selectedDocumentsCount;
         public int SelectedDocumentsCount
         {
-            get => juv;
+            get => _selectedDocumentsCount;
             set
             {
-                if (juv == value)
+                if (_selectedDocumentsCount == value)
                 {
                     return;
                 }
 
-                juv = value;
+                _selectedDocumentsCount = value;
                 
                 // IsCreatePickListVisible is derived from this count, so it is raised here as
                 // well.
@@ -54,36 +54,36 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsCreatePickListVisible => SelectedDocumentsCount > 1 && SelectedDocumentView.Code != "ready_for_planning";
 
-        private string juw;
+        private string _selectedLocationString;
         public string SelectedLocationString
         {
-            get => juw;
+            get => _selectedLocationString;
             set
             {
-                if (string.Equals(juw, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedLocationString, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                juw = value;
+                _selectedLocationString = value;
                 RaisePropertyChanged(() => SelectedLocationString);
             }
         }
 
         public string CurrentTotalDocumentsCount => ItemsRx.Count.ToString();
 
-        private bool jux;
+        private bool _isSelectAllDocumentSelectionVisible;
         public bool IsSelectAllDocumentSelectionVisible
         {
-            get => jux;
+            get => _isSelectAllDocumentSelectionVisible;
             set
             {
-                if (jux == value)
+                if (_isSelectAllDocumentSelectionVisible == value)
                 {
                     return;
                 }
 
-                jux = value;
+                _isSelectAllDocumentSelectionVisible = value;
                 RaisePropertyChanged(() => IsSelectAllDocumentSelectionVisible);
             }
         }
@@ -157,50 +157,50 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RaisePropertyChanged(() => SelectedDocumentsCount);
         }
 
-        private bool juy;
+        private bool _isProductCentricViewAvailable;
         public bool IsProductCentricViewAvailable
         {
-            get => juy;
+            get => _isProductCentricViewAvailable;
             set
             {
-                if (juy == value)
+                if (_isProductCentricViewAvailable == value)
                 {
                     return;
                 }
 
-                juy = value;
+                _isProductCentricViewAvailable = value;
                 RaisePropertyChanged(() => IsProductCentricViewAvailable);
             }
         }
 
-        private string juz;
+        private string _productCentricViewTitle;
         public string ProductCentricViewTitle
         {
-            get => juz;
+            get => _productCentricViewTitle;
             set
             {
-                if (string.Equals(juz, value, StringComparison.Ordinal))
+                if (string.Equals(_productCentricViewTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                juz = value;
+                _productCentricViewTitle = value;
                 RaisePropertyChanged(() => ProductCentricViewTitle);
             }
         }
 
-        private string jva;
+        private string _productCentricSearchText;
         public string ProductCentricSearchText
         {
-            get => jva;
+            get => _productCentricSearchText;
             set
             {
-                if (string.Equals(jva, value, StringComparison.Ordinal))
+                if (string.Equals(_productCentricSearchText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jva = value;
+                _productCentricSearchText = value;
                 // The search command is rebuilt on each read, so it is raised alongside the text
                 // it captures.
                 RaisePropertyChanged(() => SearchProductCentricViewCommand);
@@ -208,10 +208,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<LineItemViewModel> jvb;
+        private ObservableCollection<LineItemViewModel> _products;
         public ObservableCollection<LineItemViewModel> Products
         {
-            get => jvb;
+            get => _products;
             set
             {
                 if (Equals(Products, value))
@@ -219,7 +219,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jvb = value;
+                _products = value;
 
                 RaisePropertyChanged(() => ClearProductCentricSearchTextCommand);
                 RaisePropertyChanged(() => SearchProductCentricViewCommand);
@@ -228,10 +228,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<LineItemViewModel> jvc;
+        private ObservableCollection<LineItemViewModel> _displayProducts;
         public ObservableCollection<LineItemViewModel> DisplayProducts
         {
-            get => jvc;
+            get => _displayProducts;
             set
             {
                 if (Equals(DisplayProducts, value))
@@ -239,7 +239,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jvc = value;
+                _displayProducts = value;
                 RaisePropertyChanged(() => DisplayProducts);
             }
         }
@@ -448,10 +448,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             });
         }
 
-        private IList<StatementDocument> jvd;
+        private IList<StatementDocument> _statementDocuments;
         public IList<StatementDocument> StatementDocuments
         {
-            get => jvd;
+            get => _statementDocuments;
             set
             {
                 if (Equals(StatementDocuments, value))
@@ -459,55 +459,55 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jvd = value;
+                _statementDocuments = value;
                 RaisePropertyChanged(() => StatementDocuments);
             }
         }
 
-        private bool jve;
+        private bool _ableToSelectUser;
         public bool AbleToSelectUser
         {
-            get => jve;
+            get => _ableToSelectUser;
             set
             {
-                if (jve == value)
+                if (_ableToSelectUser == value)
                 {
                     return;
                 }
 
-                jve = value;
+                _ableToSelectUser = value;
                 RaisePropertyChanged(() => AbleToSelectUser);
             }
         }
 
-        private decimal jvf;
+        private decimal _totalOutstanding;
         public decimal TotalOutstanding
         {
-            get => jvf;
+            get => _totalOutstanding;
             set
             {
-                if (decimal.Equals(jvf, value))
+                if (decimal.Equals(_totalOutstanding, value))
                 {
                     return;
                 }
 
-                jvf = value;
+                _totalOutstanding = value;
                 RaisePropertyChanged(() => TotalOutstanding);
             }
         }
 
-        private DateTime jvg;
+        private DateTime _lastSync;
         public DateTime LastSync
         {
-            get => jvg;
+            get => _lastSync;
             set
             {
-                if (DateTime.Equals(jvg, value))
+                if (DateTime.Equals(_lastSync, value))
                 {
                     return;
                 }
 
-                jvg = value;
+                _lastSync = value;
                 RaisePropertyChanged(() => LastSync);
             }
         }
@@ -528,52 +528,52 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal jvi;
+        private decimal _creditLimit;
         public decimal CreditLimit
         {
-            get => jvi;
+            get => _creditLimit;
             set
             {
-                if (decimal.Equals(jvi, value))
+                if (decimal.Equals(_creditLimit, value))
                 {
                     return;
                 }
 
-                jvi = value;
+                _creditLimit = value;
                 RaisePropertyChanged(() => CreditLimit);
             }
         }
 
-        private string jvj;
+        private string _ageingReportHtml;
         public string AgeingReportHtml
         {
-            get => jvj;
+            get => _ageingReportHtml;
             set
             {
-                if (string.Equals(jvj, value, StringComparison.Ordinal))
+                if (string.Equals(_ageingReportHtml, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jvj = value;
+                _ageingReportHtml = value;
                 RaisePropertyChanged(() => AgeingReportHtml);
             }
         }
 
         public string DirectCustomerDebtorCode => Session.CurrentUser.DebtorCode;
 
-        private decimal jvk;
+        private decimal _totalDirectCustomerOutstanding;
         public decimal TotalDirectCustomerOutstanding
         {
-            get => jvk;
+            get => _totalDirectCustomerOutstanding;
             set
             {
-                if (decimal.Equals(jvk, value))
+                if (decimal.Equals(_totalDirectCustomerOutstanding, value))
                 {
                     return;
                 }
 
-                jvk = value;
+                _totalDirectCustomerOutstanding = value;
                 RaisePropertyChanged(() => TotalDirectCustomerOutstanding);
             }
         }
@@ -582,18 +582,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsDirectCreditTermsAndLimitVisible => false;
 
-        private DateTime jvl;
+        private DateTime _directCustomerLastSync;
         public DateTime DirectCustomerLastSync
         {
-            get => jvl;
+            get => _directCustomerLastSync;
             set
             {
-                if (DateTime.Equals(jvl, value))
+                if (DateTime.Equals(_directCustomerLastSync, value))
                 {
                     return;
                 }
 
-                jvl = value;
+                _directCustomerLastSync = value;
                 RaisePropertyChanged(() => DirectCustomerLastSync);
             }
         }

@@ -140,116 +140,116 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public ICommand SelectItemCommand => new Command<ItemTappedEventArgs>(async item => await SelectItemAsync(item));
 
-        private bool jtp;
+        private bool _isRedemptionCouponPopupVisible;
         public bool IsRedemptionCouponPopupVisible
         {
             // The setter also raises IsPopupBackgroundVisible, so the background follows the
             // coupon popup.
-            get => jtp;
+            get => _isRedemptionCouponPopupVisible;
             private set
             {
-                if (jtp == value) return;
-                jtp = value;
+                if (_isRedemptionCouponPopupVisible == value) return;
+                _isRedemptionCouponPopupVisible = value;
 
                 RaisePropertyChanged(() => IsPopupBackgroundVisible);
                 RaisePropertyChanged(() => IsRedemptionCouponPopupVisible);
             }
         }
 
-        private DateTime jtq;
+        private DateTime _redemptionDate;
         internal DateTime RedemptionDate
         {
-            get => jtq;
+            get => _redemptionDate;
             set
             {
-                if (jtq == value) return;
-                jtq = value;
+                if (_redemptionDate == value) return;
+                _redemptionDate = value;
                 // RedemptionDateText is derived from this date, so it is raised on every change.
                 RaisePropertyChanged(() => RedemptionDateText);
                 RaisePropertyChanged(() => RedemptionDate);
             }
         }
 
-        private string jtr;
+        private string _couponCode;
         public string CouponCode
         {
-            get => jtr;
+            get => _couponCode;
             private set
             {
-                if (string.Equals(jtr, value, StringComparison.Ordinal)) return;
-                jtr = value;
+                if (string.Equals(_couponCode, value, StringComparison.Ordinal)) return;
+                _couponCode = value;
                 RaisePropertyChanged(() => CouponCode);
             }
         }
 
-        private string jts;
+        private string _couponName;
         public string CouponName
         {
-            get => jts;
+            get => _couponName;
             private set
             {
-                if (string.Equals(jts, value, StringComparison.Ordinal)) return;
-                jts = value;
+                if (string.Equals(_couponName, value, StringComparison.Ordinal)) return;
+                _couponName = value;
                 RaisePropertyChanged(() => CouponName);
             }
         }
 
-        private string jtt;
+        private string _dateRangeText;
         public string DateRangeText
         {
-            get => jtt;
+            get => _dateRangeText;
             private set
             {
-                if (string.Equals(jtt, value, StringComparison.Ordinal)) return;
-                jtt = value;
+                if (string.Equals(_dateRangeText, value, StringComparison.Ordinal)) return;
+                _dateRangeText = value;
                 RaisePropertyChanged(() => DateRangeText);
             }
         }
 
-        private string jtu;
+        private string _tileImageUrl;
         public string TileImageUrl
         {
-            get => jtu;
+            get => _tileImageUrl;
             private set
             {
-                if (string.Equals(jtu, value, StringComparison.Ordinal)) return;
-                jtu = value;
+                if (string.Equals(_tileImageUrl, value, StringComparison.Ordinal)) return;
+                _tileImageUrl = value;
                 RaisePropertyChanged(() => TileImageUrl);
             }
         }
 
-        private string jtv;
+        private string _discountText;
         public string DiscountText
         {
-            get => jtv;
+            get => _discountText;
             private set
             {
-                if (string.Equals(jtv, value, StringComparison.Ordinal)) return;
-                jtv = value;
+                if (string.Equals(_discountText, value, StringComparison.Ordinal)) return;
+                _discountText = value;
                 RaisePropertyChanged(() => DiscountText);
             }
         }
 
-        private string jtw;
+        private string _couponStatus;
         public string CouponStatus
         {
-            get => jtw;
+            get => _couponStatus;
             private set
             {
-                if (string.Equals(jtw, value, StringComparison.Ordinal)) return;
-                jtw = value;
+                if (string.Equals(_couponStatus, value, StringComparison.Ordinal)) return;
+                _couponStatus = value;
                 RaisePropertyChanged(() => CouponStatus);
             }
         }
 
-        private string jtx;
+        private string _minimumSpendingText;
         public string MinimumSpendingText
         {
-            get => jtx;
+            get => _minimumSpendingText;
             private set
             {
-                if (string.Equals(jtx, value, StringComparison.Ordinal)) return;
-                jtx = value;
+                if (string.Equals(_minimumSpendingText, value, StringComparison.Ordinal)) return;
+                _minimumSpendingText = value;
                 RaisePropertyChanged(() => MinimumSpendingText);
             }
         }
@@ -309,28 +309,28 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             await RaisePropertyChanged(() => IsRedemptionCouponPopupVisible); // This is for if we need to toggle on / off the popup
         });
 
-        private bool jty;
+        private bool _isMenuButtonVisible;
         public bool IsMenuButtonVisible
         {
-            get => jty;
+            get => _isMenuButtonVisible;
             set
             {
-                if (jty == value) return;
+                if (_isMenuButtonVisible == value) return;
 
-                jty = value;
+                _isMenuButtonVisible = value;
                 RaisePropertyChanged(() => IsMenuButtonVisible);
             }
         }
 
-        private bool jtz;
+        private bool _isMultiSelectToggleEnabled;
         public bool IsMultiSelectToggleEnabled
         {
-            get => jtz;
+            get => _isMultiSelectToggleEnabled;
             set
             {
-                if (jtz == value) return;
+                if (_isMultiSelectToggleEnabled == value) return;
 
-                jtz = value;
+                _isMultiSelectToggleEnabled = value;
                 RaisePropertyChanged(() => IsMultiSelectVisible);
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
                 RaisePropertyChanged(() => IsMultiSelectToggleEnabled);
@@ -344,28 +344,28 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsMultiSelectVisible => IsMultiSelectToggleEnabled &&
             SelectedDocumentViewGroup.Code.Contains("documents", StringComparison.OrdinalIgnoreCase);
 
-        private bool jua;
+        private bool _isSelectedAll;
         public bool IsSelectedAll
         {
-            get => jua;
+            get => _isSelectedAll;
             set
             {
-                if (jua == value) return;
+                if (_isSelectedAll == value) return;
 
-                jua = value;
+                _isSelectedAll = value;
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
                 RaisePropertyChanged(() => IsSelectedAll);
             }
         }
 
-        private bool jub;
+        private bool _multipleStatusesInSelectedOrders;
         public bool MultipleStatusesInSelectedOrders
         {
-            get => jub;
+            get => _multipleStatusesInSelectedOrders;
             set
             {
-                if (jub == value) return;
-                jub = value;
+                if (_multipleStatusesInSelectedOrders == value) return;
+                _multipleStatusesInSelectedOrders = value;
                 RaisePropertyChanged(() => MultipleStatusesInSelectedOrders);
             }
         }
@@ -391,15 +391,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<string> juc;
+        private ObservableCollection<string> _changeStatusErrorMessages;
         public ObservableCollection<string> ChangeStatusErrorMessages
         {
-            get => juc;
+            get => _changeStatusErrorMessages;
             set
             {
                 if (Equals(ChangeStatusErrorMessages, value)) return;
 
-                juc = value;
+                _changeStatusErrorMessages = value;
                 RaisePropertyChanged(() => IsValidationFailing);
                 RaisePropertyChanged(() => CanChangeStatus);
                 RaisePropertyChanged(() => ToggleBulkStatusChangeDetailsCommand);
@@ -408,27 +408,27 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<string> jud;
+        private ObservableCollection<string> _displaySelectedOrderStatuses;
         public ObservableCollection<string> DisplaySelectedOrderStatuses
         {
-            get => jud;
+            get => _displaySelectedOrderStatuses;
             set
             {
                 if (Equals(DisplaySelectedOrderStatuses, value)) return;
-                jud = value;
+                _displaySelectedOrderStatuses = value;
                 RaisePropertyChanged(() => DisplaySelectedOrderStatuses);
             }
         }
 
-        private List<WpOrder> jue;
+        private List<WpOrder> _selectedOrders;
         public List<WpOrder> SelectedOrders
         {
-            get => jue;
+            get => _selectedOrders;
             set
             {
                 if (Equals(SelectedOrders, value)) return;
 
-                jue = value;
+                _selectedOrders = value;
                 RaisePropertyChanged(() => CanChangeStatus);
                 RaisePropertyChanged(() => ToggleBulkStatusChangeDetailsCommand);
                 RaisePropertyChanged(() => DisplayIsSelectedCount);
@@ -436,89 +436,89 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private WpDocumentBulkModel juf;
+        private WpDocumentBulkModel _documentBulkStatusChange;
         public WpDocumentBulkModel DocumentBulkStatusChange
         {
-            get => juf;
+            get => _documentBulkStatusChange;
             set
             {
-                if (Equals(juf, value)) return;
+                if (Equals(_documentBulkStatusChange, value)) return;
 
-                juf = value;
+                _documentBulkStatusChange = value;
                 RaisePropertyChanged(() => DocumentBulkStatusChange);
             }
         }
 
-        private IList<string> jug;
+        private IList<string> _currentErrorMessages;
         public IList<string> CurrentErrorMessages
         {
-            get => jug;
+            get => _currentErrorMessages;
             set
             {
                 if (Equals(CurrentErrorMessages, value)) return;
 
-                jug = value;
+                _currentErrorMessages = value;
                 RaisePropertyChanged(() => CurrentErrorMessages);
             }
         }
 
-        private List<string> juh;
+        private List<string> _blankStatusNameList;
         public List<string> BlankStatusNameList
         {
-            get => juh;
+            get => _blankStatusNameList;
             set
             {
                 if (Equals(BlankStatusNameList, value)) return;
-                juh = value;
+                _blankStatusNameList = value;
                 RaisePropertyChanged(() => BlankStatusNameList);
             }
         }
 
-        private string jui;
+        private string _selectedOrdersOriginalStatusSlug;
         public string SelectedOrdersOriginalStatusSlug
         {
-            get => jui;
+            get => _selectedOrdersOriginalStatusSlug;
             set
             {
-                if (string.Equals(jui, value, StringComparison.Ordinal)) return;
+                if (string.Equals(_selectedOrdersOriginalStatusSlug, value, StringComparison.Ordinal)) return;
 
-                jui = value;
+                _selectedOrdersOriginalStatusSlug = value;
                 RaisePropertyChanged(() => SelectedOrdersOriginalStatusSlug);
             }
         }
 
-        private string juj;
+        private string _selectedNewStatusSlug;
         public string SelectedNewStatusSlug
         {
-            get => juj;
+            get => _selectedNewStatusSlug;
             set
             {
-                if (string.Equals(juj, value, StringComparison.Ordinal)) return;
-                juj = value;
+                if (string.Equals(_selectedNewStatusSlug, value, StringComparison.Ordinal)) return;
+                _selectedNewStatusSlug = value;
                 RaisePropertyChanged(() => SelectedNewStatusSlug);
             }
         }
 
-        private string juk;
+        private string _selectedNewStatus;
         public string SelectedNewStatus
         {
-            get => juk;
+            get => _selectedNewStatus;
             set
             {
-                if (string.Equals(juk, value, StringComparison.Ordinal)) return;
-                juk = value;
+                if (string.Equals(_selectedNewStatus, value, StringComparison.Ordinal)) return;
+                _selectedNewStatus = value;
                 RaisePropertyChanged(() => SelectedNewStatus);
             }
         }
 
-        private string jul;
+        private string _popupSelectedStatus;
         public string PopupSelectedStatus
         {
-            get => jul;
+            get => _popupSelectedStatus;
             set
             {
-                if (string.Equals(jul, value, StringComparison.Ordinal)) return;
-                jul = value;
+                if (string.Equals(_popupSelectedStatus, value, StringComparison.Ordinal)) return;
+                _popupSelectedStatus = value;
                 RaisePropertyChanged(() => PopupSelectedStatus);
             }
         }

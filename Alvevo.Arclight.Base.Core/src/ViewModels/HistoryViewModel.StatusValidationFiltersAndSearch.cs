@@ -298,34 +298,34 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             RaisePropertyChanged(() => DisplayIsSelectedCount);
         }
 
-        private bool jum;
+        private bool _isFilterApplied;
         public bool IsFilterApplied
         {
-            get => jum;
+            get => _isFilterApplied;
             set
             {
-                if (jum == value)
+                if (_isFilterApplied == value)
                 {
                     return;
                 }
 
-                jum = value;
+                _isFilterApplied = value;
                 RaisePropertyChanged(() => IsFilterApplied);
             }
         }
 
-        private bool jun;
+        private bool _isFilterTampered;
         public bool IsFilterTampered
         {
-            get => jun;
+            get => _isFilterTampered;
             set
             {
-                if (jun == value)
+                if (_isFilterTampered == value)
                 {
                     return;
                 }
 
-                jun = value;
+                _isFilterTampered = value;
                 // The commands are re-raised so bound controls re-query CanExecute and pick up the
                 // new filter state.
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
@@ -350,10 +350,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<BaseFilter> jup = new ObservableCollection<BaseFilter>();
+        private ObservableCollection<BaseFilter> _filters = new ObservableCollection<BaseFilter>();
         public ObservableCollection<BaseFilter> Filters
         {
-            get => jup;
+            get => _filters;
             set
             {
                 if (Equals(Filters, value))
@@ -363,7 +363,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                 // The filter lookups below are computed from Filters, so every dependent property
                 // must be re-raised when the collection is replaced.
-                jup = value;
+                _filters = value;
 
                 RaisePropertyChanged(() => ToggleMultiSelectCommand);
                 RaisePropertyChanged(() => ApplyFiltersCommand);
@@ -509,51 +509,51 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsSearchBarVisible => !IsTaskRelatedDocumentView;
 
-        private string jur;
+        private string _searchText;
         public string SearchText
         {
-            get => jur;
+            get => _searchText;
             set
             {
-                if (string.Equals(jur, value, StringComparison.Ordinal))
+                if (string.Equals(_searchText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jur = value;
+                _searchText = value;
                 RaisePropertyChanged(() => ClearSearchCommand);
                 RaisePropertyChanged(() => SearchText);
             }
         }
 
-        private string jus;
+        private string _searchTextForUi;
         public string SearchTextForUi
         {
-            get => jus;
+            get => _searchTextForUi;
             set
             {
-                if (string.Equals(jus, value, StringComparison.Ordinal))
+                if (string.Equals(_searchTextForUi, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jus = value;
+                _searchTextForUi = value;
                 RaisePropertyChanged(() => SearchTextForUi);
             }
         }
 
-        private bool jut;
+        private bool _hasBarcodeButton;
         public bool HasBarcodeButton
         {
-            get => jut;
+            get => _hasBarcodeButton;
             set
             {
-                if (jut == value)
+                if (_hasBarcodeButton == value)
                 {
                     return;
                 }
 
-                jut = value;
+                _hasBarcodeButton = value;
                 RaisePropertyChanged(() => HasBarcodeButton);
             }
         }
@@ -633,18 +633,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             this.Search(SearchText);
         }
 
-        private bool juu;
+        private bool _hasSelectedOrderItems;
         public bool HasSelectedOrderItems
         {
-            get => juu;
+            get => _hasSelectedOrderItems;
             set
             {
-                if (juu == value)
+                if (_hasSelectedOrderItems == value)
                 {
                     return;
                 }
 
-                juu = value;
+                _hasSelectedOrderItems = value;
                 RaisePropertyChanged(() => HasSelectedOrderItems);
             }
         }

@@ -64,18 +64,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return TaxUtil.GetTaxInclusivePrice(ProductUnitPrice, TaxRate);
         }
 
-        private PriceApprovalType lpk;
+        private PriceApprovalType _priceApprovalType;
         public PriceApprovalType PriceApprovalType
         {
-            get => lpk;
+            get => _priceApprovalType;
             set
             {
-                if (lpk == value)
+                if (_priceApprovalType == value)
                 {
                     return;
                 }
 
-                lpk = value;
+                _priceApprovalType = value;
                 RaisePropertyChanged(nameof(PriceApprovalType));
             }
         }
@@ -105,52 +105,52 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             PriceApprovalStatus = InitialParameter?.EditedProductItemDetails?.PriceApprovalStatus;
         }
 
-        private string lpm;
+        private string _batchNumber;
         public string BatchNumber
         {
-            get => lpm;
+            get => _batchNumber;
             set
             {
                 // Ordinal comparison means a change in case alone still counts as a change and
                 // raises a notification.
-                if (string.Equals(lpm, value, StringComparison.Ordinal))
+                if (string.Equals(_batchNumber, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lpm = value;
+                _batchNumber = value;
                 RaisePropertyChanged(nameof(BatchNumber));
             }
         }
 
-        private string lpn;
+        private string _remark;
         public string Remark
         {
-            get => lpn;
+            get => _remark;
             set
             {
-                if (string.Equals(lpn, value, StringComparison.Ordinal))
+                if (string.Equals(_remark, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lpn = value;
+                _remark = value;
                 RaisePropertyChanged(nameof(Remark));
             }
         }
 
-        private string lpo;
+        private string _serialNumber;
         public string SerialNumber
         {
-            get => lpo;
+            get => _serialNumber;
             set
             {
-                if (string.Equals(lpo, value, StringComparison.Ordinal))
+                if (string.Equals(_serialNumber, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lpo = value;
+                _serialNumber = value;
                 RaisePropertyChanged(nameof(SerialNumber));
             }
         }

@@ -36,34 +36,34 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPurchaseLimitRule => HasPurchaseLimit();
 
-        private bool loc;
+        private bool _isPurchaseLimitApprovalNeeded;
         public bool IsPurchaseLimitApprovalNeeded
         {
-            get => loc;
+            get => _isPurchaseLimitApprovalNeeded;
             set
             {
-                if (loc == value)
+                if (_isPurchaseLimitApprovalNeeded == value)
                 {
                     return;
                 }
 
-                loc = value;
+                _isPurchaseLimitApprovalNeeded = value;
                 RaisePropertyChanged(() => IsPurchaseLimitApprovalNeeded);
             }
         }
 
-        private PersonalizedProduct lod;
+        private PersonalizedProduct _appliedPurchaseLimitRule;
         public PersonalizedProduct AppliedPurchaseLimitRule
         {
-            get => lod;
+            get => _appliedPurchaseLimitRule;
             set
             {
-                if (Equals(lod, value))
+                if (Equals(_appliedPurchaseLimitRule, value))
                 {
                     return;
                 }
 
-                lod = value;
+                _appliedPurchaseLimitRule = value;
                 // PurchaseLimitProgress and the rule flags are computed from this rule, so they
                 // are raised here so bound views refresh.
                 RaisePropertyChanged(() => PurchaseLimitResetRemainingDays);
@@ -74,18 +74,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private WpProductTradeAgreementItem loe;
+        private WpProductTradeAgreementItem _productTradeAgreementPurchaseLimitItem;
         public WpProductTradeAgreementItem ProductTradeAgreementPurchaseLimitItem
         {
-            get => loe;
+            get => _productTradeAgreementPurchaseLimitItem;
             set
             {
-                if (Equals(loe, value))
+                if (Equals(_productTradeAgreementPurchaseLimitItem, value))
                 {
                     return;
                 }
 
-                loe = value;
+                _productTradeAgreementPurchaseLimitItem = value;
                 RaisePropertyChanged(() => HasPurchaseLimitRule);
                 RaisePropertyChanged(() => PurchaseLimitProgress);
                 RaisePropertyChanged(() => ProductTradeAgreementPurchaseLimitItem);
@@ -129,18 +129,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return purchaseLimitProgress < 100 ? 1 : 2;
         }
 
-        private string lof;
+        private string _packageParentId;
         public string PackageParentId
         {
-            get => lof;
+            get => _packageParentId;
             set
             {
-                if (string.Equals(lof, value, StringComparison.Ordinal))
+                if (string.Equals(_packageParentId, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lof = value;
+                _packageParentId = value;
                 RaisePropertyChanged(() => PackageParentId);
             }
         }
@@ -151,18 +151,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsPackageChild => InitialParameter?.CartLineItem?.IsChild == true;
 
 
-        private bool loh;
+        private bool _isPricedIndividually;
         public bool IsPricedIndividually
         {
-            get => loh;
+            get => _isPricedIndividually;
             set
             {
-                if (loh == value)
+                if (_isPricedIndividually == value)
                 {
                     return;
                 }
 
-                loh = value;
+                _isPricedIndividually = value;
                 // Individual pricing flips which side of a bundle can be edited, so the edit
                 // visibility and the rebuilt command are raised along with it.
                 RaisePropertyChanged(() => CanEditPriceForNonPackageProduct);
@@ -172,10 +172,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<BundleProductDetailsItemViewModel> loi;
+        private ObservableCollection<BundleProductDetailsItemViewModel> _bundleProductItems;
         public ObservableCollection<BundleProductDetailsItemViewModel> BundleProductItems
         {
-            get => loi;
+            get => _bundleProductItems;
             set
             {
                 // ObservableCollection does not override Equals, so this is a reference check. A
@@ -186,23 +186,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                loi = value;
+                _bundleProductItems = value;
                 RaisePropertyChanged(() => BundleProductItems);
             }
         }
 
-        private bool loj;
+        private bool _isBundleParent;
         public bool IsBundleParent
         {
-            get => loj;
+            get => _isBundleParent;
             private set
             {
-                if (loj == value)
+                if (_isBundleParent == value)
                 {
                     return;
                 }
 
-                loj = value;
+                _isBundleParent = value;
                 RaisePropertyChanged(() => CanEditPriceForNonPackageProduct);
                 RaisePropertyChanged(() => IsEditUnitPriceVisible);
                 RaisePropertyChanged(() => EditUnitPriceCommand);
@@ -210,20 +210,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool lok;
+        private bool _isBundleChild;
         public bool IsBundleChild
         {
-            get => lok;
+            get => _isBundleChild;
             private set
             {
-                if (lok == value)
+                if (_isBundleChild == value)
                 {
                     return;
                 }
 
                 // Bundle children lock quantity and unit of measure as well as price editing, so
                 // all the dependent flags are raised here.
-                lok = value;
+                _isBundleChild = value;
                 RaisePropertyChanged(() => CanChangeQuantity);
                 RaisePropertyChanged(() => CanChangeUom);
                 RaisePropertyChanged(() => CanEditPriceForNonPackageProduct);
@@ -239,10 +239,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsCompositeFlexi => Session.SelectedCustomer != null && Product.IsFlexiCompositeBasedOnCustomer(Session.SelectedCustomer.Id);
 
-        private ObservableCollection<CompositeComponentItemViewModel> lol;
+        private ObservableCollection<CompositeComponentItemViewModel> _compositeComponentItems;
         public ObservableCollection<CompositeComponentItemViewModel> CompositeComponentItems
         {
-            get => lol;
+            get => _compositeComponentItems;
             set
             {
                 if (Equals(CompositeComponentItems, value))
@@ -250,7 +250,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lol = value;
+                _compositeComponentItems = value;
                 RaisePropertyChanged(() => IsCompositeComponentItemsEligible);
                 RaisePropertyChanged(() => CanAddToCart);
                 RaisePropertyChanged(() => AddToCartCommand);
@@ -260,10 +260,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ObservableCollection<CompositeComponentItemViewModel> lom;
+        private ObservableCollection<CompositeComponentItemViewModel> _freeCompositeComponentItems;
         public ObservableCollection<CompositeComponentItemViewModel> FreeCompositeComponentItems
         {
-            get => lom;
+            get => _freeCompositeComponentItems;
             set
             {
                 if (Equals(FreeCompositeComponentItems, value))
@@ -271,7 +271,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lom = value;
+                _freeCompositeComponentItems = value;
                 RaisePropertyChanged(() => FreeCompositeComponentItemsCount);
                 RaisePropertyChanged(() => HasFreeCompositeComponentItems);
                 RaisePropertyChanged(() => CanAddToCart);
@@ -314,10 +314,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsCompositeChild => InitialParameter?.CartLineItem?.IsCompositeChild == true;
 
-        private decimal? lon;
+        private decimal? _compositeDiscountPercentage;
         public decimal? CompositeDiscountPercentage
         {
-            get => lon;
+            get => _compositeDiscountPercentage;
             set
             {
                 // Nullable comparison treats two nulls as equal, so clearing an already-null
@@ -327,7 +327,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lon = value;
+                _compositeDiscountPercentage = value;
                 RaisePropertyChanged(() => ProductDiscountPercentage);
                 RaisePropertyChanged(() => DiscountText);
                 RaisePropertyChanged(() => IsProductDiscounted);
@@ -415,18 +415,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             && CurrentUser.Can("read_price_histories")
             && Session.SelectedCustomer != null;
 
-        private bool loo;
+        private bool _isPriceApprovalNeeded;
         public bool IsPriceApprovalNeeded
         {
-            get => loo;
+            get => _isPriceApprovalNeeded;
             set
             {
-                if (loo == value)
+                if (_isPriceApprovalNeeded == value)
                 {
                     return;
                 }
 
-                loo = value;
+                _isPriceApprovalNeeded = value;
                 RaisePropertyChanged(() => IsPriceApprovalNeeded);
             }
         }
@@ -488,82 +488,82 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool lop;
+        private bool _isPackageProduct;
         public bool IsPackageProduct
         {
-            get => lop;
+            get => _isPackageProduct;
             private set
             {
-                if (lop == value)
+                if (_isPackageProduct == value)
                 {
                     return;
                 }
 
-                lop = value;
+                _isPackageProduct = value;
                 RaisePropertyChanged(() => IsPackageProduct);
             }
         }
 
-        private bool loq;
+        private bool _isPriceEdited;
         public bool IsPriceEdited
         {
-            get => loq;
+            get => _isPriceEdited;
             set
             {
-                if (loq == value)
+                if (_isPriceEdited == value)
                 {
                     return;
                 }
 
-                loq = value;
+                _isPriceEdited = value;
                 RaisePropertyChanged(() => IsPriceEdited);
             }
         }
 
-        private bool lor;
+        private bool _isPriceChangedDisabled;
         public bool IsPriceChangedDisabled
         {
-            get => lor;
+            get => _isPriceChangedDisabled;
             set
             {
-                if (lor == value)
+                if (_isPriceChangedDisabled == value)
                 {
                     return;
                 }
 
-                lor = value;
+                _isPriceChangedDisabled = value;
                 RaisePropertyChanged(() => IsPriceChangedDisabled);
             }
         }
 
-        private string los;
+        private string _taxClass;
         public string TaxClass
         {
-            get => los;
+            get => _taxClass;
             set
             {
-                if (string.Equals(los, value, StringComparison.Ordinal))
+                if (string.Equals(_taxClass, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                los = value;
+                _taxClass = value;
                 RaisePropertyChanged(() => TaxClass);
             }
         }
 
-        private decimal lot;
+        private decimal _taxRate;
         public decimal TaxRate
         {
-            get => lot;
+            get => _taxRate;
             set
             {
-                if (decimal.Equals(lot, value))
+                if (decimal.Equals(_taxRate, value))
                 {
                     return;
                 }
 
-                lot = value;
+                _taxRate = value;
                 // The tax-inclusive prices are computed from the rate on each read, so they are
                 // raised whenever the rate changes.
                 RaisePropertyChanged(() => ProductTaxInclusiveRegularPrice);
@@ -572,18 +572,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string lou;
+        private string _taxName;
         public string TaxName
         {
-            get => lou;
+            get => _taxName;
             set
             {
-                if (string.Equals(lou, value, StringComparison.Ordinal))
+                if (string.Equals(_taxName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lou = value;
+                _taxName = value;
                 RaisePropertyChanged(() => IsTaxNameVisible);
                 RaisePropertyChanged(() => TaxName);
             }
@@ -597,60 +597,60 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public decimal ProductTaxInclusiveRegularPrice => GetProductTaxInclusiveRegularPrice();
 
         public decimal ProductTaxInclusiveUnitPrice => GetProductTaxInclusiveUnitPrice();
-        private decimal lov;
+        private decimal _parentProductTaxInclusiveRegularPrice;
         public decimal ParentProductTaxInclusiveRegularPrice
         {
-            get => lov;
+            get => _parentProductTaxInclusiveRegularPrice;
             set
             {
-                if (decimal.Equals(lov, value))
+                if (decimal.Equals(_parentProductTaxInclusiveRegularPrice, value))
                 {
                     return;
                 }
 
-                lov = value;
+                _parentProductTaxInclusiveRegularPrice = value;
                 RaisePropertyChanged(() => ProductTaxInclusiveRegularPrice);
                 RaisePropertyChanged(() => ParentProductTaxInclusiveRegularPrice);
             }
         }
 
-        private decimal low;
+        private decimal _parentProductTaxInclusiveUnitPrice;
         public decimal ParentProductTaxInclusiveUnitPrice
         {
-            get => low;
+            get => _parentProductTaxInclusiveUnitPrice;
             set
             {
-                if (decimal.Equals(low, value))
+                if (decimal.Equals(_parentProductTaxInclusiveUnitPrice, value))
                 {
                     return;
                 }
 
-                low = value;
+                _parentProductTaxInclusiveUnitPrice = value;
                 RaisePropertyChanged(() => ProductTaxInclusiveUnitPrice);
                 RaisePropertyChanged(() => ParentProductTaxInclusiveUnitPrice);
             }
         }
 
-        private bool lox;
+        private bool _shouldDisplayPriceInclusiveOfTax;
         public bool ShouldDisplayPriceInclusiveOfTax
         {
-            get => lox;
+            get => _shouldDisplayPriceInclusiveOfTax;
             set
             {
-                if (lox == value)
+                if (_shouldDisplayPriceInclusiveOfTax == value)
                 {
                     return;
                 }
 
-                lox = value;
+                _shouldDisplayPriceInclusiveOfTax = value;
                 RaisePropertyChanged(() => ShouldDisplayPriceInclusiveOfTax);
             }
         }
 
-        private ObservableCollection<UomConversionItem> loy;
+        private ObservableCollection<UomConversionItem> _uomConversionItems;
         public ObservableCollection<UomConversionItem> UomConversionItems
         {
-            get => loy;
+            get => _uomConversionItems;
             set
             {
                 if (Equals(UomConversionItems, value))
@@ -658,7 +658,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                loy = value;
+                _uomConversionItems = value;
                 RaisePropertyChanged(() => UomConversionItemsStrings);
                 RaisePropertyChanged(() => SelectAttributeOptionPopupCommand);
                 RaisePropertyChanged(() => UomConversionItems);
@@ -673,10 +673,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             .Select(i => i.UnitOfMeasure)
             .ToObservableCollection();
 
-        private ObservableCollection<UomConversionItem> loz;
+        private ObservableCollection<UomConversionItem> _focUomConversionItems;
         public ObservableCollection<UomConversionItem> FocUomConversionItems
         {
-            get => loz;
+            get => _focUomConversionItems;
             set
             {
                 if (Equals(FocUomConversionItems, value))
@@ -684,23 +684,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                loz = value;
+                _focUomConversionItems = value;
                 RaisePropertyChanged(() => FocUomConversionItems);
             }
         }
 
-        private UomSelectionPopupParameter lpa;
+        private UomSelectionPopupParameter _selectedItem;
         public UomSelectionPopupParameter SelectedItem
         {
-            get => lpa;
+            get => _selectedItem;
             set
             {
-                if (Equals(lpa, value))
+                if (Equals(_selectedItem, value))
                 {
                     return;
                 }
 
-                lpa = value;
+                _selectedItem = value;
                 RaisePropertyChanged(() => SelectAttributeOptionPopupCommand);
                 RaisePropertyChanged(() => SelectAttributeOptionCommand);
                 RaisePropertyChanged(() => SelectedItem);
@@ -744,10 +744,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             GetProductLicenseWarningColor(SelectedProductGroupMatchModel) 
             : Color.Transparent;
 
-        private DateTime? lpb;
+        private DateTime? _productLicenseExpiryDate;
         public DateTime? ProductLicenseExpiryDate
         {
-            get => lpb;
+            get => _productLicenseExpiryDate;
             set
             {
                 if (ProductLicenseExpiryDate == value)
@@ -755,7 +755,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lpb = value;
+                _productLicenseExpiryDate = value;
                 RaisePropertyChanged(() => IsProductLicenseExpiryDateVisible);
                 RaisePropertyChanged(() => IsProductLicenseExpired);
                 RaisePropertyChanged(() => ProductLicenseStatusString);
@@ -766,18 +766,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ProductLicenseModel lpc;
+        private ProductLicenseModel _selectedProductLicense;
         public ProductLicenseModel SelectedProductLicense
         {
-            get => lpc;
+            get => _selectedProductLicense;
             set
             {
-                if (Equals(lpc, value))
+                if (Equals(_selectedProductLicense, value))
                 {
                     return;
                 }
 
-                lpc = value;
+                _selectedProductLicense = value;
                 RaisePropertyChanged(() => SelectedProductLicense);
             }
         }
@@ -837,18 +837,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool lpd;
+        private bool _isProductGroupMatch;
         public bool IsProductGroupMatch
         {
-            get => lpd;
+            get => _isProductGroupMatch;
             set
             {
-                if (lpd == value)
+                if (_isProductGroupMatch == value)
                 {
                     return;
                 }
 
-                lpd = value;
+                _isProductGroupMatch = value;
                 RaisePropertyChanged(() => IsProductLicenseStatusVisible);
                 RaisePropertyChanged(() => IsProductLicenseExpiryDateVisible);
                 RaisePropertyChanged(() => IsProductLicenseWarningVisible);
@@ -858,18 +858,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private ProductLicenseTypeModel lpe;
+        private ProductLicenseTypeModel _selectedProductGroupMatchModel;
         public ProductLicenseTypeModel SelectedProductGroupMatchModel
         {
-            get => lpe;
+            get => _selectedProductGroupMatchModel;
             set
             {
-                if (Equals(lpe, value))
+                if (Equals(_selectedProductGroupMatchModel, value))
                 {
                     return;
                 }
 
-                lpe = value;
+                _selectedProductGroupMatchModel = value;
                 RaisePropertyChanged(() => IsProductLicenseWarningVisible);
                 RaisePropertyChanged(() => ProductLicenseWarningColor);
                 RaisePropertyChanged(() => IsProductLicenseBlocked);
@@ -877,10 +877,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<ProductLicenseTypeModel> lpf;
+        private IList<ProductLicenseTypeModel> _availableProductLicenses;
         public IList<ProductLicenseTypeModel> AvailableProductLicenses
         {
-            get => lpf;
+            get => _availableProductLicenses;
             set
             {
                 if (Equals(AvailableProductLicenses, value))
@@ -888,7 +888,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lpf = value;
+                _availableProductLicenses = value;
                 RaisePropertyChanged(() => AvailableProductLicenses);
             }
         }

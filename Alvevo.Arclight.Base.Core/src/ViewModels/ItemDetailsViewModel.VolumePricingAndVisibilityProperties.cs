@@ -147,7 +147,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
             }
         }
-        private bool lnl;
+        private bool _isPartOfMixedSkuGroup;
         
         /// <summary>
         /// Switching group membership changes which source the table, its visibility and the
@@ -155,15 +155,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsPartOfMixedSkuGroup
         {
-            get => lnl;
+            get => _isPartOfMixedSkuGroup;
             set
             {
-                if (lnl == value)
+                if (_isPartOfMixedSkuGroup == value)
                 {
                     return;
                 }
 
-                lnl = value;
+                _isPartOfMixedSkuGroup = value;
                 RaisePropertyChanged(() => VolumePricingTableContent);
                 RaisePropertyChanged(() => IsVolumePricingTableVisible);
                 RaisePropertyChanged(() => IsVolumePricingAvailable);
@@ -310,20 +310,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string ProductWeightDisplay => $"{ProductWeight}{Settings.SiteMeta.Store.Meta.WeightUnit}";
 
-        private bool lnm;
+        private bool _isWholesaleProduct;
         public bool IsWholesaleProduct
         {
-            get => lnm;
+            get => _isWholesaleProduct;
             // Wholesale products hide branch info and remaining stock and change price editing, so
             // the header count and the edit commands are re-raised.
             set
             {
-                if (lnm == value)
+                if (_isWholesaleProduct == value)
                 {
                     return;
                 }
 
-                lnm = value;
+                _isWholesaleProduct = value;
                 RaisePropertyChanged(() => IsBranchesInfoVisible);
                 RaisePropertyChanged(() => VisibleHeaderCount);
                 RaisePropertyChanged(() => IsProductInformationDetailsVisible);
@@ -335,68 +335,68 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private WholesaleProductDetailsItemViewModel lnn;
+        private WholesaleProductDetailsItemViewModel _wholesaleProductDetailsItemViewModel;
         public WholesaleProductDetailsItemViewModel WholesaleProductDetailsItemViewModel
         {
-            get => lnn;
+            get => _wholesaleProductDetailsItemViewModel;
             set
             {
-                if (Equals(lnn, value))
+                if (Equals(_wholesaleProductDetailsItemViewModel, value))
                 {
                     return;
                 }
 
-                lnn = value;
+                _wholesaleProductDetailsItemViewModel = value;
                 RaisePropertyChanged(() => WholesaleProductDetailsItemViewModel);
             }
         }
 
         public ICommand AddWholesaleProductToCartCommand => new Command<WholesaleProductDetailsItemViewModel>(AddWholesaleProductToCart);
 
-        private decimal lno;
+        private decimal _productStockQuantity;
         public decimal ProductStockQuantity
         {
-            get => lno;
+            get => _productStockQuantity;
             set
             {
-                if (Equals(lno, value))
+                if (Equals(_productStockQuantity, value))
                 {
                     return;
                 }
 
-                lno = value;
+                _productStockQuantity = value;
                 RaisePropertyChanged(() => ProductStockQuantity);
             }
         }
 
-        private StockQuantityModel lnp;
+        private StockQuantityModel _productStockQuantityModel;
         public StockQuantityModel ProductStockQuantityModel
         {
-            get => lnp;
+            get => _productStockQuantityModel;
             set
             {
-                if (Equals(lnp, value))
+                if (Equals(_productStockQuantityModel, value))
                 {
                     return;
                 }
 
-                lnp = value;
+                _productStockQuantityModel = value;
                 RaisePropertyChanged(() => ProductStockQuantityModel);
             }
         }
 
-        private StockQuantityItemViewModel lnq;
+        private StockQuantityItemViewModel _productStockQuantityItemViewModel;
         public StockQuantityItemViewModel ProductStockQuantityItemViewModel
         {
-            get => lnq;
+            get => _productStockQuantityItemViewModel;
             set
             {
-                if (Equals(lnq, value))
+                if (Equals(_productStockQuantityItemViewModel, value))
                 {
                     return;
                 }
 
-                lnq = value;
+                _productStockQuantityItemViewModel = value;
                 RaisePropertyChanged(() => ProductStockQuantityItemViewModel);
             }
         }
@@ -416,18 +416,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool lnr;
+        private bool _isFocVisible;
         public bool IsFocVisible
         {
-            get => lnr;
+            get => _isFocVisible;
             set
             {
-                if (lnr == value)
+                if (_isFocVisible == value)
                 {
                     return;
                 }
 
-                lnr = value;
+                _isFocVisible = value;
                 RaisePropertyChanged(() => FocHeightRequest);
                 RaisePropertyChanged(() => IsFocVisible);
             }
@@ -438,22 +438,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public float FocHeightRequest => IsFocVisible ? 50 : 0;
 
-        private decimal lns;
+        private decimal _focQuantity;
         /// <summary>
         /// The FOC quantity feeds add-to-cart availability, so both cart commands are re-raised
         /// with it.
         /// </summary>
         public decimal FocQuantity
         {
-            get => lns;
+            get => _focQuantity;
             set
             {
-                if (Equals(lns, value))
+                if (Equals(_focQuantity, value))
                 {
                     return;
                 }
 
-                lns = value;
+                _focQuantity = value;
                 RaisePropertyChanged(() => CanAddToCart);
                 RaisePropertyChanged(() => AddToCartCommand);
                 RaisePropertyChanged(() => UpdateItemCommand);
@@ -461,21 +461,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string lnt;
+        private string _focSelectedVisibleAttributeOption;
         public string FocSelectedVisibleAttributeOption
         {
             get
             {
-                return lnt;
+                return _focSelectedVisibleAttributeOption;
             }
             set
             {
-                if (string.Equals(lnt, value, StringComparison.Ordinal))
+                if (string.Equals(_focSelectedVisibleAttributeOption, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lnt = value;
+                _focSelectedVisibleAttributeOption = value;
                 RaisePropertyChanged(() => SelectAttributeOptionPopupCommand);
                 RaisePropertyChanged(() => FocSelectedVisibleAttributeOption);
             }
@@ -529,86 +529,86 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsMustSell => Product.IsMustSell;
 
-        private bool lnu;
+        private bool _showProductPrice;
         public bool ShowProductPrice
         {
-            get => lnu;
+            get => _showProductPrice;
             // Composite price display depends on this, so it is re-raised too.
             protected set
             {
-                if (lnu == value)
+                if (_showProductPrice == value)
                 {
                     return;
                 }
 
-                lnu = value;
+                _showProductPrice = value;
                 RaisePropertyChanged(() => ShouldShowCompositePrice);
                 RaisePropertyChanged(() => ShowProductPrice);
             }
         }
 
-        private bool lnv;
+        private bool _isUomQtyAvailable;
         public bool IsUomQtyAvailable
         {
-            get => lnv;
+            get => _isUomQtyAvailable;
             set
             {
-                if (lnv == value)
+                if (_isUomQtyAvailable == value)
                 {
                     return;
                 }
 
-                lnv = value;
+                _isUomQtyAvailable = value;
                 RaisePropertyChanged(() => IsUomQtyAvailable);
             }
         }
 
-        private bool lnw;
+        private bool _isPriceAvailable;
         public bool IsPriceAvailable
         {
-            get => lnw;
+            get => _isPriceAvailable;
             set
             {
-                if (lnw == value)
+                if (_isPriceAvailable == value)
                 {
                     return;
                 }
 
-                lnw = value;
+                _isPriceAvailable = value;
                 RaisePropertyChanged(() => IsPriceAvailable);
             }
         }
 
 
 
-        private bool lnx;
+        private bool _isUpdateButtonVisible;
         public bool IsUpdateButtonVisible
         {
-            get => lnx;
+            get => _isUpdateButtonVisible;
             set
             {
-                if (lnx == value)
+                if (_isUpdateButtonVisible == value)
                 {
                     return;
                 }
 
-                lnx = value;
+                _isUpdateButtonVisible = value;
                 RaisePropertyChanged(() => IsUpdateButtonVisible);
             }
         }
 
-        private bool lny;
+        private bool _isImagesVisible;
         public bool IsImagesVisible
         {
-            get => lny;
+            get => _isImagesVisible;
             set
             {
-                if (lny == value)
+                if (_isImagesVisible == value)
                 {
                     return;
                 }
 
-                lny = value;
+                _isImagesVisible = value;
                 RaisePropertyChanged(() => IsImagesVisible);
             }
         }
@@ -656,18 +656,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal RewardRate => Settings.SiteMeta.Store.Meta.Loyalty.EarnPointsPerDollar.GetValueOrDefault();
 
-        private bool loa;
+        private bool _isRewardAvailable;
         public bool IsRewardAvailable
         {
-            get => loa;
+            get => _isRewardAvailable;
             protected set
             {
-                if (loa == value)
+                if (_isRewardAvailable == value)
                 {
                     return;
                 }
 
-                loa = value;
+                _isRewardAvailable = value;
                 RaisePropertyChanged(() => IsRewardAvailable);
             }
         }
@@ -700,20 +700,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal lob;
+        private decimal _currentPurchasedValue;
         public decimal CurrentPurchasedValue
         {
-            get => lob;
+            get => _currentPurchasedValue;
             // The purchase-limit progress is derived from this value and must be refreshed with
             // it.
             set
             {
-                if (Equals(lob, value))
+                if (Equals(_currentPurchasedValue, value))
                 {
                     return;
                 }
 
-                lob = value;
+                _currentPurchasedValue = value;
                 RaisePropertyChanged(() => PurchaseLimitProgress);
                 RaisePropertyChanged(() => CurrentPurchasedValue);
             }
@@ -722,20 +722,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         
         public ICommand ShowAllVolumePricingDetailsCommand => new Xamarin.Forms.Command(() => this.ShowAllVolumePricingDetails());
 
-        private VolumePricingTiersDetailsItemViewModel lng;
+        private VolumePricingTiersDetailsItemViewModel _volumePricingGroupItems;
         public VolumePricingTiersDetailsItemViewModel VolumePricingGroupItems
         {
-            get => lng;
+            get => _volumePricingGroupItems;
             // The table's contents, its visibility and the command all read this group, so each is
             // re-raised when it changes.
             private set
             {
-                if (Equals(lng, value))
+                if (Equals(_volumePricingGroupItems, value))
                 {
                     return;
                 }
 
-                lng = value;
+                _volumePricingGroupItems = value;
                 RaisePropertyChanged(() => VolumePricingItems);
                 RaisePropertyChanged(() => VolumePricingTableContent);
                 RaisePropertyChanged(() => IsVolumePricingTableVisible);
@@ -745,20 +745,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private VolumePricingTiersDetailsItemViewModel lnh;
+        private VolumePricingTiersDetailsItemViewModel _selectedVolumePricingTiersDetailsItem;
         public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItem
         {
-            get => lnh;
+            get => _selectedVolumePricingTiersDetailsItem;
             set
             {
-                if (Equals(lnh, value))
+                if (Equals(_selectedVolumePricingTiersDetailsItem, value))
                 {
                     return;
                 }
 
                 // Only table-related dependents are raised. The mixed-group table reads the group
                 // collection, not this selection.
-                lnh = value;
+                _selectedVolumePricingTiersDetailsItem = value;
                 RaisePropertyChanged(() => VolumePricingTableContent);
                 RaisePropertyChanged(() => IsVolumePricingTableVisible);
                 RaisePropertyChanged(() => IsVolumePricingAvailable);
@@ -766,35 +766,35 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private VolumePricingTiersDetailsItemViewModel lni;
+        private VolumePricingTiersDetailsItemViewModel _selectedMixedSkuVolumePricingTiersDetailsItem;
         public VolumePricingTiersDetailsItemViewModel SelectedMixedSkuVolumePricingTiersDetailsItem
 
         {
-            get => lni;
+            get => _selectedMixedSkuVolumePricingTiersDetailsItem;
             set
             {
-                if (Equals(lni, value))
+                if (Equals(_selectedMixedSkuVolumePricingTiersDetailsItem, value))
                 {
                     return;
                 }
 
-                lni = value;
+                _selectedMixedSkuVolumePricingTiersDetailsItem = value;
                 RaisePropertyChanged(() => SelectedMixedSkuVolumePricingTiersDetailsItem);
             }
         }
 
-        private VolumePricingTiersDetailsItemViewModel lnj;
+        private VolumePricingTiersDetailsItemViewModel _selectedVolumePricingTiersDetailsItemForPopup;
         public VolumePricingTiersDetailsItemViewModel SelectedVolumePricingTiersDetailsItemForPopup
         {
-            get => lnj;
+            get => _selectedVolumePricingTiersDetailsItemForPopup;
             set
             {
-                if (Equals(lnj, value))
+                if (Equals(_selectedVolumePricingTiersDetailsItemForPopup, value))
                 {
                     return;
                 }
 
-                lnj = value;
+                _selectedVolumePricingTiersDetailsItemForPopup = value;
                 RaisePropertyChanged(() => SelectedVolumePricingTiersDetailsItemForPopup);
             }
         }
@@ -806,10 +806,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public ObservableCollection<VolumePricingListItemViewModel> VolumePricingItems => VolumePricingGroupItems?.VolumePricingItems ??
                      new ObservableCollection<VolumePricingListItemViewModel>();
 
-        private ObservableCollection<VolumePricingTiersDetailsItemViewModel> lnk;
+        private ObservableCollection<VolumePricingTiersDetailsItemViewModel> _mixedSkuVolumePricingGroupItems;
         public ObservableCollection<VolumePricingTiersDetailsItemViewModel> MixedSkuVolumePricingGroupItems
         {
-            get => lnk;
+            get => _mixedSkuVolumePricingGroupItems;
             set
             {
                 // Equality is reference-based for collections, so swapping in a different instance
@@ -819,7 +819,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                lnk = value;
+                _mixedSkuVolumePricingGroupItems = value;
                 RaisePropertyChanged(() => IsMixedSkuVolumePricingTableVisible);
 
                 RaisePropertyChanged(() => ShowAllVolumePricingDetailsCommand);

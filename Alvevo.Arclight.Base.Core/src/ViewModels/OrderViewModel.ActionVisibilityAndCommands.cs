@@ -32,32 +32,32 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 
 	public bool HasPaymentMethod => PaymentMethod != null;
 
-	private ObservableCollection<DocumentItemViewModel> oam;
+	private ObservableCollection<DocumentItemViewModel> _displayMultiPaymentMethodItems;
 	public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
 	{
 		get
 		{
-			return oam;
+			return _displayMultiPaymentMethodItems;
 		}
 		set
 		{
 			if (Equals(DisplayMultiPaymentMethodItems, value)) return;
-			oam = value;
+			_displayMultiPaymentMethodItems = value;
 			RaisePropertyChanged(() => DisplayMultiPaymentMethodItems);
 		}
 	}
 
-	private IList<DocumentItemViewModel> oan;
+	private IList<DocumentItemViewModel> _multiPaymentMethodItems;
 	public IList<DocumentItemViewModel> MultiPaymentMethodItems
 	{
 		get
 		{
-			return oan;
+			return _multiPaymentMethodItems;
 		}
 		set
 		{
 			if (Equals(MultiPaymentMethodItems, value)) return;
-			oan = value;
+			_multiPaymentMethodItems = value;
 			RaisePropertyChanged(() => HasMultiPaymentMethodItems);
 			RaisePropertyChanged(() => MultiPaymentMethodItems);
 		}
@@ -82,17 +82,17 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 
 	public string TermsAndConditionsText => string.Format("{0} section contents", SelectedTermConditionsCount);
 
-	private WpCloudPdfTemplate oao;
+	private WpCloudPdfTemplate _selectedTermsConditions;
 	public WpCloudPdfTemplate SelectedTermsConditions
 	{
 		get
 		{
-			return oao;
+			return _selectedTermsConditions;
 		}
 		set
 		{
-			if (Equals(oao, value)) return;
-			oao = value;
+			if (Equals(_selectedTermsConditions, value)) return;
+			_selectedTermsConditions = value;
 			RaisePropertyChanged(() => HasTermsConditions);
 			RaisePropertyChanged(() => SelectedTermConditionsCount);
 			RaisePropertyChanged(() => TermsAndConditionsText);
@@ -190,22 +190,22 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		&& InitialParameter.Order.IsPendingOrder is false
 		&& InitialParameter.Order.IsDraftOrder is false;
 
-	private bool oap;
+	private bool _isEpodEnabled;
 	public virtual bool IsEpodEnabled
 	{
 		get
 		{
-			return oap;
+			return _isEpodEnabled;
 		}
 		private set
 		{
-			if (oap == value) return;
-			oap = value;
+			if (_isEpodEnabled == value) return;
+			_isEpodEnabled = value;
 			RaisePropertyChanged(() => IsEpodEnabled);
 		}
 	}
 
-	private bool oaq;
+	private bool _isPayNowButtonVisible;
 	/// <summary>
 	/// This flag feeds several visibility getters, so each dependent property is raised here. A new
 	/// getter that reads IsPayNowButtonVisible must be added to this list too, or the view keeps
@@ -215,12 +215,12 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	{
 		get
 		{
-			return oaq;
+			return _isPayNowButtonVisible;
 		}
 		set
 		{
-			if (oaq == value) return;
-			oaq = value;
+			if (_isPayNowButtonVisible == value) return;
+			_isPayNowButtonVisible = value;
 			RaisePropertyChanged(() => IsPlaceThisOrderAgainVisible);
 			RaisePropertyChanged(() => IsEditOrderButtonVisible);
 			RaisePropertyChanged(() => IsEditOrderPayNowButtonVisible);
@@ -246,50 +246,50 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private string oar;
+	private string _selectedPostDocumentOption;
 	public string SelectedPostDocumentOption
 	{
 		get
 		{
-			return oar;
+			return _selectedPostDocumentOption;
 		}
 		set
 		{
-			if (string.Equals(oar, value, StringComparison.Ordinal)) return;
-			oar = value;
+			if (string.Equals(_selectedPostDocumentOption, value, StringComparison.Ordinal)) return;
+			_selectedPostDocumentOption = value;
 			// Raised so the binding picks up a fresh command instance after the selection changes.
 			RaisePropertyChanged(() => ConfirmPostDocumentSelectionChangeCommand);
 			RaisePropertyChanged(() => SelectedPostDocumentOption);
 		}
 	}
 
-	private bool oas;
+	private bool _isPostDocumentOptionVisible;
 	public bool IsPostDocumentOptionVisible
 	{
 		get
 		{
-			return oas;
+			return _isPostDocumentOptionVisible;
 		}
 		set
 		{
-			if (oas == value) return;
-			oas = value;
+			if (_isPostDocumentOptionVisible == value) return;
+			_isPostDocumentOptionVisible = value;
 			RaisePropertyChanged(() => IsCustomerDetailsVisible);
 			RaisePropertyChanged(() => IsPostDocumentOptionVisible);
 		}
 	}
 
-	private string oat;
+	private string _cartBadgeQuantity;
 	public string CartBadgeQuantity
 	{
 		get
 		{
-			return oat;
+			return _cartBadgeQuantity;
 		}
 		set
 		{
-			if (string.Equals(oat, value, StringComparison.Ordinal)) return;
-			oat = value;
+			if (string.Equals(_cartBadgeQuantity, value, StringComparison.Ordinal)) return;
+			_cartBadgeQuantity = value;
 			RaisePropertyChanged(() => CartBadgeQuantity);
 		}
 	}
@@ -315,17 +315,17 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private bool oau;
+	private bool _isDocumentTransferVisible;
 	public bool IsDocumentTransferVisible
 	{
 		get
 		{
-			return oau;
+			return _isDocumentTransferVisible;
 		}
 		set
 		{
-			if (oau == value) return;
-			oau = value;
+			if (_isDocumentTransferVisible == value) return;
+			_isDocumentTransferVisible = value;
 			RaisePropertyChanged(() => IsCustomerDetailsVisible);
 			RaisePropertyChanged(() => IsDocumentTransferVisible);
 		}
@@ -339,32 +339,32 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	public bool IsDocumentTransferFooterVisible => IsSalesOrder && IsRestoreDraftOrderVisible is false && IsDocumentTransferEnable;
 	public bool IsPurchaseOrderDocumentTransferEnabled => IsPurchaseOrder && IsRestoreDraftOrderVisible is false && IsDocumentTransferEnable;
 
-	private bool oav;
+	private bool _isFullyTransferVisible;
 	public bool IsFullyTransferVisible
 	{
 		get
 		{
-			return oav;
+			return _isFullyTransferVisible;
 		}
 		set
 		{
-			if (oav == value) return;
-			oav = value;
+			if (_isFullyTransferVisible == value) return;
+			_isFullyTransferVisible = value;
 			RaisePropertyChanged(() => IsFullyTransferVisible);
 		}
 	}
 
-	private bool oaw;
+	private bool _isCartEmpty;
 	public bool IsCartEmpty
 	{
 		get
 		{
-			return oaw;
+			return _isCartEmpty;
 		}
 		set
 		{
-			if (oaw == value) return;
-			oaw = value;
+			if (_isCartEmpty == value) return;
+			_isCartEmpty = value;
 			RaisePropertyChanged(() => IsCartEmpty);
 		}
 	}
@@ -380,47 +380,47 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private string oax;
+	private string _documentTransferDeclinedTitle;
 	public string DocumentTransferDeclinedTitle
 	{
 		get
 		{
-			return oax;
+			return _documentTransferDeclinedTitle;
 		}
 		set
 		{
-			if (string.Equals(oax, value, StringComparison.Ordinal)) return;
-			oax = value;
+			if (string.Equals(_documentTransferDeclinedTitle, value, StringComparison.Ordinal)) return;
+			_documentTransferDeclinedTitle = value;
 			RaisePropertyChanged(() => DocumentTransferDeclinedTitle);
 		}
 	}
 
-	private string oay;
+	private string _documentTransferDeclinedMessage;
 	public string DocumentTransferDeclinedMessage
 	{
 		get
 		{
-			return oay;
+			return _documentTransferDeclinedMessage;
 		}
 		set
 		{
-			if (string.Equals(oay, value, StringComparison.Ordinal)) return;
-			oay = value;
+			if (string.Equals(_documentTransferDeclinedMessage, value, StringComparison.Ordinal)) return;
+			_documentTransferDeclinedMessage = value;
 			RaisePropertyChanged(() => DocumentTransferDeclinedMessage);
 		}
 	}
 
-	private ObservableCollection<PostDocumentTypeSelectionItemViewModel> oaz;
+	private ObservableCollection<PostDocumentTypeSelectionItemViewModel> _postDocumentOptions;
 	public ObservableCollection<PostDocumentTypeSelectionItemViewModel> PostDocumentOptions
 	{
 		get
 		{
-			return oaz;
+			return _postDocumentOptions;
 		}
 		set
 		{
 			if (Equals(PostDocumentOptions, value)) return;
-			oaz = value;
+			_postDocumentOptions = value;
 			RaisePropertyChanged(() => PostDocumentSelectionCommand);
 			RaisePropertyChanged(() => ShowPostDocumentCommand);
 			RaisePropertyChanged(() => PostDocumentOptions);
@@ -608,17 +608,17 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private bool obb;
+	private bool _isEarlyPaymentDiscountVisible;
 	public bool IsEarlyPaymentDiscountVisible
 	{
 		get
 		{
-			return obb;
+			return _isEarlyPaymentDiscountVisible;
 		}
 		set
 		{
-			if (obb == value) return;
-			obb = value;
+			if (_isEarlyPaymentDiscountVisible == value) return;
+			_isEarlyPaymentDiscountVisible = value;
 			RaisePropertyChanged(() => IsCustomerDetailsVisible);
 			RaisePropertyChanged(() => IsEarlyPaymentDiscountVisible);
 		}
@@ -655,7 +655,7 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private bool obc;
+	private bool _canChangeOrderStatus;
 	/// <summary>
 	/// Editing rights are derived from this flag and CanUserRoleEditThisOrder
 	/// (CanEditOrderPartially needs both). Each setter therefore re-raises every getter built on
@@ -665,12 +665,12 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	{
 		get
 		{
-			return obc;
+			return _canChangeOrderStatus;
 		}
 		set
 		{
-			if (obc == value) return;
-			obc = value;
+			if (_canChangeOrderStatus == value) return;
+			_canChangeOrderStatus = value;
 			RaisePropertyChanged(() => CanEditOrderPartially);
 			RaisePropertyChanged(() => CanEditThisOrder);
 			RaisePropertyChanged(() => IsPlaceThisOrderAgainVisible);
@@ -683,17 +683,17 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 		}
 	}
 
-	private bool obd;
+	private bool _canUserRoleEditThisOrder;
 	public bool CanUserRoleEditThisOrder
 	{
 		get
 		{
-			return obd;
+			return _canUserRoleEditThisOrder;
 		}
 		set
 		{
-			if (obd == value) return;
-			obd = value;
+			if (_canUserRoleEditThisOrder == value) return;
+			_canUserRoleEditThisOrder = value;
 			RaisePropertyChanged(() => CanEditOrderPartially);
 			RaisePropertyChanged(() => CanEditThisOrder);
 			RaisePropertyChanged(() => IsPlaceThisOrderAgainVisible);

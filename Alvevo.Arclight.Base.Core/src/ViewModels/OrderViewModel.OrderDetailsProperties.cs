@@ -26,18 +26,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParameter, bool>, IAddToCartContainer
     {
-        private string nyw;
+        private string _createdAt;
         #region Propeties
 
         public string CreatedAt
         {
-            get { return nyw; }
+            get { return _createdAt; }
             set
             {
-                if (string.Equals(nyw, value, StringComparison.Ordinal))
+                if (string.Equals(_createdAt, value, StringComparison.Ordinal))
                     return;
 
-                nyw = value;
+                _createdAt = value;
                 // The dependent flag is raised before the value itself, and the other setters keep
                 // the same order.
                 RaisePropertyChanged(() => HasCreatedAt);
@@ -72,16 +72,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public string TotalProductWeightDisplay =>
             string.Format("±{0}{1}", TotalProductWeight, Settings.SiteMeta.Store.Meta.WeightUnit);
 
-        private string nyx;
+        private string _signatureImageUrl;
         public string SignatureImageUrl
         {
-            get { return nyx; }
+            get { return _signatureImageUrl; }
             set
             {
-                if (string.Equals(nyx, value, StringComparison.Ordinal))
+                if (string.Equals(_signatureImageUrl, value, StringComparison.Ordinal))
                     return;
 
-                nyx = value;
+                _signatureImageUrl = value;
                 RaisePropertyChanged(() => HasSignature);
                 RaisePropertyChanged(() => SignatureImageUrl);
             }
@@ -89,19 +89,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasSignature => !string.IsNullOrEmpty(SignatureImageUrl);
 
-        private string nyy;
+        private string _bonusLinkNumber;
         public string BonusLinkNumber
         {
             get
             {
-                return nyy;
+                return _bonusLinkNumber;
             }
             set
             {
-                if (string.Equals(nyy, value, StringComparison.Ordinal))
+                if (string.Equals(_bonusLinkNumber, value, StringComparison.Ordinal))
                     return;
 
-                nyy = value;
+                _bonusLinkNumber = value;
                 RaisePropertyChanged(() => HasBonuslinkNumber);
                 RaisePropertyChanged(() => BonusLinkNumber);
             }
@@ -113,24 +113,24 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasBonuslinkNumber => !string.IsNullOrWhiteSpace(BonusLinkNumber) && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
-        private bool nyz;
+        private bool _isViewAllAvailable;
         public bool IsViewAllAvailable
         {
-            get { return nyz; }
+            get { return _isViewAllAvailable; }
             set
             {
-                if (nyz == value)
+                if (_isViewAllAvailable == value)
                     return;
 
-                nyz = value;
+                _isViewAllAvailable = value;
                 RaisePropertyChanged(() => IsViewAllAvailable);
             }
         }
 
-        private ObservableCollection<OrderNoteItemViewModel> nza;
+        private ObservableCollection<OrderNoteItemViewModel> _orderNotesMini;
         public ObservableCollection<OrderNoteItemViewModel> OrderNotesMini
         {
-            get { return nza; }
+            get { return _orderNotesMini; }
             set
             {
                 // Equals here compares references, so assigning a different collection with the
@@ -138,7 +138,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (Equals(OrderNotesMini, value))
                     return;
 
-                nza = value;
+                _orderNotesMini = value;
                 RaisePropertyChanged(() => OrderNotesMini);
             }
         }
@@ -157,44 +157,44 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private int nzc;
+        private int _orderNotesCount;
         public int OrderNotesCount
         {
-            get { return nzc; }
+            get { return _orderNotesCount; }
             set
             {
-                if (nzc == value)
+                if (_orderNotesCount == value)
                     return;
 
-                nzc = value;
+                _orderNotesCount = value;
                 RaisePropertyChanged(() => OrderNotesCount);
             }
         }
 
-        private string nzd;
+        private string _selectedDocumentType;
         public string SelectedDocumentType
         {
-            get { return nzd; }
+            get { return _selectedDocumentType; }
             set
             {
-                if (string.Equals(nzd, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedDocumentType, value, StringComparison.Ordinal))
                     return;
 
-                nzd = value;
+                _selectedDocumentType = value;
                 RaisePropertyChanged(() => SelectedDocumentType);
             }
         }
 
-        private bool nze;
+        private bool _shouldShowDocumentType;
         public bool ShouldShowDocumentType
         {
-            get { return nze; }
+            get { return _shouldShowDocumentType; }
             set
             {
-                if (nze == value)
+                if (_shouldShowDocumentType == value)
                     return;
 
-                nze = value;
+                _shouldShowDocumentType = value;
                 RaisePropertyChanged(() => ShouldShowDocumentType);
             }
         }
@@ -210,31 +210,31 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpCouponLineItem> CouponLineItems => InitialParameter.Order.CouponLineItems;
 
-        private bool nzf;
+        private bool _isSalesReturnOrder;
         public bool IsSalesReturnOrder
         {
-            get { return nzf; }
+            get { return _isSalesReturnOrder; }
             set
             {
-                if (nzf == value)
+                if (_isSalesReturnOrder == value)
                     return;
 
-                nzf = value;
+                _isSalesReturnOrder = value;
                 RaisePropertyChanged(() => IsRewardAvailable);
                 RaisePropertyChanged(() => IsSalesReturnOrder);
             }
         }
 
-        private bool nzg;
+        private bool _isSalesOrder;
         public bool IsSalesOrder
         {
-            get { return nzg; }
+            get { return _isSalesOrder; }
             set
             {
-                if (nzg == value)
+                if (_isSalesOrder == value)
                     return;
 
-                nzg = value;
+                _isSalesOrder = value;
                 // Each of these visibility flags and commands depends on IsSalesOrder. The
                 // commands are re-announced as well, so the view fetches a fresh command and
                 // re-queries whether it can run.
@@ -255,22 +255,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool IsGoodsReceivedNoteOrder => GetIsGoodsReceivedNoteOrder(InitialParameter?.Order);
 
-        private bool nzh;
+        private bool _isPriceAvailableSalesReturn;
         public bool IsPriceAvailableSalesReturn
         {
             get
             {
-                return nzh;
+                return _isPriceAvailableSalesReturn;
             }
             protected set
             {
-                if (nzh == value)
+                if (_isPriceAvailableSalesReturn == value)
                     return;
 
                 // Shipping, insurance and payment visibility and the price sections all read this
                 // flag. They are re-announced so that sales returns without prices hide every
                 // amount at once.
-                nzh = value;
+                _isPriceAvailableSalesReturn = value;
                 RaisePropertyChanged(() => IsViewingRedeemHistory);
                 RaisePropertyChanged(() => IsFooterVisible);
                 RaisePropertyChanged(() => ShouldShowPricesRelatedInformation);
@@ -281,65 +281,65 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool nzi;
+        private bool _showTotalPriceInListing;
         public bool ShowTotalPriceInListing
         {
             get
             {
-                return nzi;
+                return _showTotalPriceInListing;
             }
             private set
             {
-                if (nzi == value)
+                if (_showTotalPriceInListing == value)
                     return;
 
-                nzi = value;
+                _showTotalPriceInListing = value;
                 RaisePropertyChanged(() => ShowTotalPriceInListing);
             }
         }
 
-        private bool nzj;
+        private bool _showPriceInListing;
         public bool ShowPriceInListing
         {
             get
             {
-                return nzj;
+                return _showPriceInListing;
             }
             private set
             {
-                if (nzj == value)
+                if (_showPriceInListing == value)
                     return;
 
-                nzj = value;
+                _showPriceInListing = value;
                 RaisePropertyChanged(() => ShowPriceInListing);
             }
         }
 
-        private string nzk;
+        private string _fromBranch;
         public string FromBranch
         {
-            get => nzk;
+            get => _fromBranch;
             set
             {
-                if (string.Equals(nzk, value, StringComparison.Ordinal))
+                if (string.Equals(_fromBranch, value, StringComparison.Ordinal))
                     return;
 
-                nzk = value;
+                _fromBranch = value;
                 RaisePropertyChanged(() => HasFromBranch);
                 RaisePropertyChanged(() => FromBranch);
             }
         }
 
-        private string nzl;
+        private string _toBranch;
         public string ToBranch
         {
-            get => nzl;
+            get => _toBranch;
             set
             {
-                if (string.Equals(nzl, value, StringComparison.Ordinal))
+                if (string.Equals(_toBranch, value, StringComparison.Ordinal))
                     return;
 
-                nzl = value;
+                _toBranch = value;
                 RaisePropertyChanged(() => HasToBranch);
                 RaisePropertyChanged(() => ToBranch);
             }
@@ -349,16 +349,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasToBranch => !string.IsNullOrEmpty(ToBranch);
 
-        private bool nzm;
+        private bool _isCashLabelVisible;
         public bool IsCashLabelVisible
         {
-            get { return nzm; }
+            get { return _isCashLabelVisible; }
             private set
             {
-                if (nzm == value)
+                if (_isCashLabelVisible == value)
                     return;
 
-                nzm = value;
+                _isCashLabelVisible = value;
                 RaisePropertyChanged(() => IsCashLabelVisible);
             }
         }
@@ -394,16 +394,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsTotalNumberOfItemsVisible => ShouldShowAdditionalInformation && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
-        private string nzn;
+        private string _packedAt;
         public string PackedAt
         {
-            get { return nzn; }
+            get { return _packedAt; }
             set
             {
-                if (string.Equals(nzn, value, StringComparison.Ordinal))
+                if (string.Equals(_packedAt, value, StringComparison.Ordinal))
                     return;
 
-                nzn = value;
+                _packedAt = value;
                 RaisePropertyChanged(() => HasPackedAt);
                 RaisePropertyChanged(() => PackedAt);
             }
@@ -411,16 +411,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPackedAt => !string.IsNullOrEmpty(PackedAt);
 
-        private string nzo;
+        private string _packedByName;
         public string PackedByName
         {
-            get { return nzo; }
+            get { return _packedByName; }
             set
             {
-                if (string.Equals(nzo, value, StringComparison.Ordinal))
+                if (string.Equals(_packedByName, value, StringComparison.Ordinal))
                     return;
 
-                nzo = value;
+                _packedByName = value;
                 RaisePropertyChanged(() => HasPackedByName);
                 RaisePropertyChanged(() => PackedByName);
             }
@@ -428,10 +428,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPackedByName => !string.IsNullOrEmpty(PackedByName);
 
-        private ObservableCollection<LineItemViewModel> nzp = new ObservableCollection<LineItemViewModel>();
+        private ObservableCollection<LineItemViewModel> _items = new ObservableCollection<LineItemViewModel>();
         public ObservableCollection<LineItemViewModel> Items
         {
-            get { return nzp; }
+            get { return _items; }
             set
             {
                 if (Equals(Items, value))
@@ -441,7 +441,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 // one is re-announced here when the collection is replaced. A new derived member
                 // that reads Items must be added to this list. Changes inside the same collection
                 // raise none of these notices.
-                nzp = value;
+                _items = value;
 
                 RaisePropertyChanged(() => Total);
                 RaisePropertyChanged(() => TotalDiscount);
@@ -479,16 +479,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal ItemCount => Items.Sum(i => i.Quantity);
 
-        private IEnumerable<WpLineItem> nzq;
+        private IEnumerable<WpLineItem> _childItems;
         public IEnumerable<WpLineItem> ChildItems
         {
-            get { return nzq; }
+            get { return _childItems; }
             set
             {
                 if (Equals(ChildItems, value))
                     return;
 
-                nzq = value;
+                _childItems = value;
                 RaisePropertyChanged(() => ChildItems);
             }
         }
@@ -551,19 +551,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string nzu;
+        private string _deliveredByName;
         public string DeliveredByName
         {
             get
             {
-                return nzu;
+                return _deliveredByName;
             }
             set
             {
-                if (string.Equals(nzu, value, StringComparison.Ordinal))
+                if (string.Equals(_deliveredByName, value, StringComparison.Ordinal))
                     return;
 
-                nzu = value;
+                _deliveredByName = value;
                 RaisePropertyChanged(() => IsDeliveredByNameVisible);
                 RaisePropertyChanged(() => DeliveredByName);
             }
@@ -575,30 +575,30 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool IsDeliveredByNameVisible => string.IsNullOrEmpty(DeliveredByName);
 
-        private string nzv;
+        private string _documentNumber;
         public string DocumentNumber
         {
-            get => nzv;
+            get => _documentNumber;
             set
             {
-                if (string.Equals(nzv, value, StringComparison.Ordinal))
+                if (string.Equals(_documentNumber, value, StringComparison.Ordinal))
                     return;
 
-                nzv = value;
+                _documentNumber = value;
                 RaisePropertyChanged(() => DocumentNumber);
             }
         }
 
-        private string nzw;
+        private string _externalDocumentNumber;
         public string ExternalDocumentNumber
         {
-            get => nzw;
+            get => _externalDocumentNumber;
             set
             {
-                if (string.Equals(nzw, value, StringComparison.Ordinal))
+                if (string.Equals(_externalDocumentNumber, value, StringComparison.Ordinal))
                     return;
 
-                nzw = value;
+                _externalDocumentNumber = value;
                 RaisePropertyChanged(() => ExternalDocumentNumber);
             }
         }
@@ -609,44 +609,44 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool DeliveryDateVisibility => Settings.CloudSettings.Ordering.EnableDeliveryDateSelect && !IsPurchaseOrder && !IsGoodsReceivedNoteOrder;
 
-        private DateTime? nzx;
+        private DateTime? _pickupDateTime;
         public DateTime? PickupDateTime
         {
-            get { return nzx; }
+            get { return _pickupDateTime; }
             set
             {
                 if (Nullable.Equals(PickupDateTime, value))
                     return;
 
-                nzx = value;
+                _pickupDateTime = value;
                 RaisePropertyChanged(() => PickupDateTime);
             }
         }
 
-        private string nzy;
+        private string _pickupBranch;
         public string PickupBranch
         {
-            get { return nzy; }
+            get { return _pickupBranch; }
             set
             {
-                if (string.Equals(nzy, value, StringComparison.Ordinal))
+                if (string.Equals(_pickupBranch, value, StringComparison.Ordinal))
                     return;
 
-                nzy = value;
+                _pickupBranch = value;
                 RaisePropertyChanged(() => PickupBranch);
             }
         }
 
-        private bool nzz;
+        private bool _isPickupMethodSelected;
         public bool IsPickupMethodSelected
         {
-            get { return nzz; }
+            get { return _isPickupMethodSelected; }
             set
             {
-                if (nzz == value)
+                if (_isPickupMethodSelected == value)
                     return;
 
-                nzz = value;
+                _isPickupMethodSelected = value;
                 RaisePropertyChanged(() => IsPickupMethodSelected);
             }
         }
@@ -672,16 +672,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasDriverName => !string.IsNullOrWhiteSpace(DriverName);
 
-        private string oab;
+        private string _driverPhoneNumber;
         public string DriverPhoneNumber
         {
-            get { return oab; }
+            get { return _driverPhoneNumber; }
             set
             {
-                if (string.Equals(oab, value, StringComparison.Ordinal))
+                if (string.Equals(_driverPhoneNumber, value, StringComparison.Ordinal))
                     return;
 
-                oab = value;
+                _driverPhoneNumber = value;
                 RaisePropertyChanged(() => HasDriverPhoneNumber);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 // CallDriverCommand is rebuilt on every read. Raising it makes the view pick up a
@@ -696,16 +696,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool HasDeliveryDetails =>
             HasDriverName || HasDriverPhoneNumber || HasEstimatedTimeOfArrival || HasTrackingUrl || HasVehicleNumber;
 
-        private DateTime? oac;
+        private DateTime? _estimatedTimeOfArrival;
         public DateTime? EstimatedTimeOfArrival
         {
-            get { return oac; }
+            get { return _estimatedTimeOfArrival; }
             set
             {
                 if (Nullable.Equals(EstimatedTimeOfArrival, value))
                     return;
 
-                oac = value;
+                _estimatedTimeOfArrival = value;
                 RaisePropertyChanged(() => HasEstimatedTimeOfArrival);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 RaisePropertyChanged(() => EstimatedTimeOfArrival);
@@ -732,16 +732,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasVehicleNumber => !string.IsNullOrWhiteSpace(VehicleNumber);
 
-        private string oae;
+        private string _trackingUrl;
         public string TrackingUrl
         {
-            get { return oae; }
+            get { return _trackingUrl; }
             set
             {
-                if (string.Equals(oae, value, StringComparison.Ordinal))
+                if (string.Equals(_trackingUrl, value, StringComparison.Ordinal))
                     return;
 
-                oae = value;
+                _trackingUrl = value;
                 RaisePropertyChanged(() => HasTrackingUrl);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 // TrackOrderCommand is raised here for the same reason as the driver call command:
@@ -804,16 +804,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasShippingLine => SelectedShippingLine != null;
 
-        private WpOrderFeeLine oag;
+        private WpOrderFeeLine _selectedShippingLine;
         public WpOrderFeeLine SelectedShippingLine
         {
-            get { return oag; }
+            get { return _selectedShippingLine; }
             set
             {
-                if (Equals(oag, value))
+                if (Equals(_selectedShippingLine, value))
                     return;
 
-                oag = value;
+                _selectedShippingLine = value;
 
                 // HasShippingLine is raised alongside the line so that the view can hide the
                 // shipping row when the line becomes null.
@@ -822,16 +822,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal oah;
+        private decimal _insuranceFee;
         public decimal InsuranceFee
         {
-            get { return oah; }
+            get { return _insuranceFee; }
             set
             {
-                if (oah == value)
+                if (_insuranceFee == value)
                     return;
 
-                oah = value;
+                _insuranceFee = value;
 
                 RaisePropertyChanged(() => TotalDiscount);
                 RaisePropertyChanged(() => IsDiscounted);
@@ -839,16 +839,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool oai;
+        private bool _hasInsuranceLines;
         public bool HasInsuranceLines
         {
-            get { return oai; }
+            get { return _hasInsuranceLines; }
             set
             {
-                if (oai == value)
+                if (_hasInsuranceLines == value)
                     return;
 
-                oai = value;
+                _hasInsuranceLines = value;
 
                 // Setting or clearing insurance lines can change insurance visibility even when
                 // the fee itself stays the same.
@@ -876,16 +876,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IPaymentMethod oaj;
+        private IPaymentMethod _paymentMethod;
         public IPaymentMethod PaymentMethod
         {
-            get { return oaj; }
+            get { return _paymentMethod; }
             set
             {
-                if (Equals(oaj, value))
+                if (Equals(_paymentMethod, value))
                     return;
 
-                oaj = value;
+                _paymentMethod = value;
                 // HasPaymentMethod is re-announced so the view refreshes whether a payment method
                 // is shown whenever one is set or cleared.
                 RaisePropertyChanged(() => HasPaymentMethod);
@@ -893,16 +893,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private DateTime? oak;
+        private DateTime? _paymentValueDate;
         public DateTime? PaymentValueDate
         {
-            get { return oak; }
+            get { return _paymentValueDate; }
             set
             {
                 if (Nullable.Equals(PaymentValueDate, value))
                     return;
 
-                oak = value;
+                _paymentValueDate = value;
 
                 // A null value date hides its row. Any set date, including the minimum date, shows
                 // it.
@@ -913,16 +913,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentValueDate => PaymentValueDate.HasValue;
 
-        private decimal oal;
+        private decimal _paymentFee;
         public decimal PaymentFee
         {
-            get { return oal; }
+            get { return _paymentFee; }
             set
             {
-                if (oal == value)
+                if (_paymentFee == value)
                     return;
 
-                oal = value;
+                _paymentFee = value;
 
                 RaisePropertyChanged(() => HasPaymentFee);
                 RaisePropertyChanged(() => PaymentFee);

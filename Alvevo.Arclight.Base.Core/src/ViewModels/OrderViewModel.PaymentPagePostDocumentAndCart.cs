@@ -71,15 +71,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public string AddToCartIcon => BaseCatalogProductItemViewModel.GetAddToCartIcon(this);
 
-        private bool obh;
+        private bool _isEditingOrder;
         private bool IsEditingOrder
         {
-            get => obh;
+            get => _isEditingOrder;
             set
             {
-                if (obh == value)
+                if (_isEditingOrder == value)
                     return;
-                obh = value;
+                _isEditingOrder = value;
                 RaisePropertyChanged(() => IsEditingOrder);
             }
         }

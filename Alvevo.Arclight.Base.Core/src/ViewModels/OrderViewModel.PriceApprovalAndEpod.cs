@@ -285,16 +285,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return true;
         }
 
-        private UiEpodModel obu;
+        private UiEpodModel _epodModel;
         public UiEpodModel EpodModel
         {
-            get => this.obu;
+            get => this._epodModel;
             set
             {
                 // Reassigning the same model raises no change notifications.
-                if (Equals(this.obu, value))
+                if (Equals(this._epodModel, value))
                     return;
-                this.obu = value;
+                this._epodModel = value;
                 // IsEpodExists is derived from EpodModel, so it is raised along with it.
                 this.RaisePropertyChanged(() => this.IsEpodExists);
                 this.RaisePropertyChanged(() => this.EpodModel);

@@ -344,13 +344,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return taxNameAndTaxRatesMap;
         }
 
-        private List<CreditApprovalDataItemViewModel> obi;
+        private List<CreditApprovalDataItemViewModel> _creditApprovalItemData;
         public List<CreditApprovalDataItemViewModel> CreditApprovalItemData {
-            get => obi;
+            get => _creditApprovalItemData;
             set
             {
                 if (Equals(CreditApprovalItemData, value)) return;
-                obi = value;
+                _creditApprovalItemData = value;
                 // Raised together with the data because the tap command reads
                 // CreditApprovalItemData by index.
                 RaisePropertyChanged(() => SelectCreditApprovalItemCommand);
@@ -369,92 +369,92 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string obl;
+        private string _creditLimitText;
         public string CreditLimitText {
-            get => obl;
+            get => _creditLimitText;
             set
             {
-                if (string.Equals(obl, value, StringComparison.Ordinal)) return;
-                obl = value;
+                if (string.Equals(_creditLimitText, value, StringComparison.Ordinal)) return;
+                _creditLimitText = value;
                 RaisePropertyChanged(() => CreditLimitText);
             }
         }
-        private string obm;
+        private string _creditTermText;
         
         public string CreditTermText {
-            get => obm;
+            get => _creditTermText;
             set
             {
-                if (string.Equals(obm, value, StringComparison.Ordinal)) return;
-                obm = value;
+                if (string.Equals(_creditTermText, value, StringComparison.Ordinal)) return;
+                _creditTermText = value;
                 RaisePropertyChanged(() => CreditTermText);
             }
         }
-        private string obn;
+        private string _exceededCreditLimit;
         
         public string ExceededCreditLimit {
-            get => obn;
+            get => _exceededCreditLimit;
             set
             {
-                if (string.Equals(obn, value, StringComparison.Ordinal)) return;
-                obn = value;
+                if (string.Equals(_exceededCreditLimit, value, StringComparison.Ordinal)) return;
+                _exceededCreditLimit = value;
                 RaisePropertyChanged(() => ExceededCreditLimit);
             }
         }
-        private string obo;
+        private string _averagePaymentTimelinessText;
         
         public string AveragePaymentTimelinessText {
-            get => obo;
+            get => _averagePaymentTimelinessText;
             set
             {
-                if (string.Equals(obo, value, StringComparison.Ordinal)) return;
-                obo = value;
+                if (string.Equals(_averagePaymentTimelinessText, value, StringComparison.Ordinal)) return;
+                _averagePaymentTimelinessText = value;
                 RaisePropertyChanged(() => AveragePaymentTimelinessText);
             }
         }
-        private bool obp;
+        private bool _isAveragePaymentTimelinessLate;
         
         public bool IsAveragePaymentTimelinessLate {
-            get => obp;
+            get => _isAveragePaymentTimelinessLate;
             set
             {
-                if (obp == value) return;
-                obp = value;
+                if (_isAveragePaymentTimelinessLate == value) return;
+                _isAveragePaymentTimelinessLate = value;
                 RaisePropertyChanged(() => IsAveragePaymentTimelinessLate);
             }
         }
 
-        private bool obq;
+        private bool _isCreditApprovalLoading;
         public bool IsCreditApprovalLoading {
-            get => obq;
+            get => _isCreditApprovalLoading;
             set
             {
-                if (obq == value) return;
-                obq = value;
+                if (_isCreditApprovalLoading == value) return;
+                _isCreditApprovalLoading = value;
                 RaisePropertyChanged(() => IsCreditApprovalLoading);
             }
         }
 
-        private bool obr;
+        private bool _isCreditLimitCollapsing;
         public bool IsCreditLimitCollapsing {
-            get => obr;
+            get => _isCreditLimitCollapsing;
             set
             {
-                if (obr == value) return;
-                obr = value;
+                if (_isCreditLimitCollapsing == value) return;
+                _isCreditLimitCollapsing = value;
                 // The toggle command is raised again so its binding follows the collapsed state.
                 RaisePropertyChanged(() => ToggleLocationVisibilityCommand);
                 RaisePropertyChanged(() => IsCreditLimitCollapsing);
             }
         }
 
-        private bool obs;
+        private bool _isExceededCreditLimitExceeded;
         public bool IsExceededCreditLimitExceeded {
-            get => obs;
+            get => _isExceededCreditLimitExceeded;
             set
             {
-                if (obs == value) return;
-                obs = value;
+                if (_isExceededCreditLimitExceeded == value) return;
+                _isExceededCreditLimitExceeded = value;
                 RaisePropertyChanged(() => IsExceededCreditLimitExceeded);
             }
         }
@@ -571,16 +571,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return lineItemList;
         }
 
-        private OrderViewModelBottomPopup obt;
+        private OrderViewModelBottomPopup _currentBottomPopup;
         public OrderViewModelBottomPopup CurrentBottomPopup
         {
-            get => obt;
+            get => _currentBottomPopup;
             set
             {
-                if (obt == value)
+                if (_currentBottomPopup == value)
                     return;
 
-                obt = value;
+                _currentBottomPopup = value;
                 // Raised again so the close command's binding follows the active popup.
                 RaisePropertyChanged(() => CloseAllOrderViewsPageCommand);
                 RaisePropertyChanged(() => CurrentBottomPopupString);

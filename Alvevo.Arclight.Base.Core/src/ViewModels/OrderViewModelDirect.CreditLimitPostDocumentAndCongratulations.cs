@@ -510,19 +510,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public string ButtonTwoText => AppResource.Done;
 
-        private WpOrder oww;
+        private WpOrder _successfulOrder;
         private WpOrder SuccessfulOrder
         {
-            get => oww;
+            get => _successfulOrder;
             set
             {
                 // Skipping equal values avoids raising PropertyChanged when nothing changed.
-                if (Equals(oww, value))
+                if (Equals(_successfulOrder, value))
                 {
                     return;
                 }
 
-                oww = value;
+                _successfulOrder = value;
                 RaisePropertyChanged(() => SuccessfulOrder);
             }
         }

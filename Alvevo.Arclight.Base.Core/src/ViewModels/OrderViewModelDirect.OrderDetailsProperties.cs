@@ -19,28 +19,28 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class OrderViewModelDirect : OrderViewModel, IAddToCartContainer, ICongratulationPageConsumer
     {
-        private int ovi;
-        public int OrderNotesCount { get => ovi; set => SetProperty(ref ovi, value); }
+        private int _orderNotesCount;
+        public int OrderNotesCount { get => _orderNotesCount; set => SetProperty(ref _orderNotesCount, value); }
 
-        private string ovj;
+        private string _selectedDocumentType;
         public string SelectedDocumentType
         {
-            get => ovj;
+            get => _selectedDocumentType;
             set
             {
                 // Ordinal comparison, so values that differ only in case or culture still count as
                 // a change and raise a notification.
-                if (string.Equals(ovj, value, StringComparison.Ordinal)) return;
-                ovj = value;
+                if (string.Equals(_selectedDocumentType, value, StringComparison.Ordinal)) return;
+                _selectedDocumentType = value;
                 this.RaisePropertyChanged(nameof(SelectedDocumentType));
             }
         }
 
-        private bool ovk;
+        private bool _shouldShowDocumentType;
         public bool ShouldShowDocumentType
         {
-            get => ovk;
-            set => SetProperty(ref ovk, value);
+            get => _shouldShowDocumentType;
+            set => SetProperty(ref _shouldShowDocumentType, value);
         }
 
         /// <summary>
@@ -50,30 +50,30 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public IList<WpCouponLineItem> CouponLineItems => InitialParameter.Order.CouponLineItems;
 
-        private bool ovl;
+        private bool _isSalesReturnOder;
         public bool IsSalesReturnOder
         {
-            get => ovl;
+            get => _isSalesReturnOder;
             set
             {
-                if (ovl == value) return;
-                ovl = value;
+                if (_isSalesReturnOder == value) return;
+                _isSalesReturnOder = value;
                 // Reward availability depends on this flag, so it is raised as well.
                 RaisePropertyChanged(nameof(IsRewardAvailable));
                 RaisePropertyChanged(nameof(IsSalesReturnOder));
             }
         }
 
-        private bool ovm;
+        private bool _isPriceAvailableSalesReturn;
         public bool IsPriceAvailableSalesReturn
         {
-            get => ovm;
+            get => _isPriceAvailableSalesReturn;
             // Several price and footer related values depend on this flag. All of them are raised
             // before the property itself.
             protected set
             {
-                if (ovm == value) return;
-                ovm = value;
+                if (_isPriceAvailableSalesReturn == value) return;
+                _isPriceAvailableSalesReturn = value;
                 RaisePropertyChanged(nameof(IsViewingRedeemHistory));
                 RaisePropertyChanged(nameof(IsFooterVisible));
                 RaisePropertyChanged(nameof(ShouldShowPricesRelatedInformation));
@@ -84,42 +84,42 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool ovn;
+        private bool _showTotalPriceInListing;
         public bool ShowTotalPriceInListing
         {
-            get => ovn;
-            private set => SetProperty(ref ovn, value);
+            get => _showTotalPriceInListing;
+            private set => SetProperty(ref _showTotalPriceInListing, value);
         }
 
-        private bool ovo;
+        private bool _showPriceInListing;
         public bool ShowPriceInListing
         {
-            get => ovo;
-            private set => SetProperty(ref ovo, value);
+            get => _showPriceInListing;
+            private set => SetProperty(ref _showPriceInListing, value);
         }
 
-        private string ovp;
+        private string _fromBranch;
         public string FromBranch
         {
-            get => ovp;
+            get => _fromBranch;
             private set
             {
-                if (string.Equals(ovp, value, StringComparison.Ordinal)) return;
-                ovp = value;
+                if (string.Equals(_fromBranch, value, StringComparison.Ordinal)) return;
+                _fromBranch = value;
                 // HasFromBranch is derived from this value, so it is raised first.
                 this.RaisePropertyChanged(nameof(HasFromBranch));
                 this.RaisePropertyChanged(nameof(FromBranch));
             }
         }
 
-        private string ovq;
+        private string _toBranch;
         public string ToBranch
         {
-            get => ovq;
+            get => _toBranch;
             set
             {
-                if (string.Equals(ovq, value, StringComparison.Ordinal)) return;
-                ovq = value;
+                if (string.Equals(_toBranch, value, StringComparison.Ordinal)) return;
+                _toBranch = value;
                 // HasToBranch is derived from this value, so it is raised first.
                 this.RaisePropertyChanged(nameof(HasToBranch));
                 this.RaisePropertyChanged(nameof(ToBranch));
@@ -146,7 +146,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasAttachment => InitialParameter?.Order?.Attachments?.Any() == true;
 
-        private ObservableCollection<LineItemViewModel> ovr;
+        private ObservableCollection<LineItemViewModel> _items;
         /// <summary>
         /// Every total, discount, weight, count and pending-product value is derived from Items, so
         /// replacing the collection raises all of them. The check is reference equality. Adding or
@@ -155,11 +155,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ObservableCollection<LineItemViewModel> Items
         {
-            get => ovr;
+            get => _items;
             set
             {
                 if (Equals(Items, value)) return;
-                ovr = value;
+                _items = value;
 
                 RaisePropertyChanged(nameof(Total));
                 RaisePropertyChanged(nameof(TotalText));
@@ -189,14 +189,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public decimal ItemCount => Items.Sum(i => i.Quantity);
 
-        private IEnumerable<WpLineItem> ovs;
+        private IEnumerable<WpLineItem> _childItems;
         public IEnumerable<WpLineItem> ChildItems
         {
-            get => ovs;
+            get => _childItems;
             set
             {
                 if (Equals(ChildItems, value)) return;
-                ovs = value;
+                _childItems = value;
                 RaisePropertyChanged(nameof(ChildItems));
             }
         }
@@ -204,14 +204,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public ICommand SelectItemCommand => new Command<LineItemViewModel>((item) => SelectItem(item));
 
 
-        private string ovt;
+        private string _deliveryAddress;
         public string DeliveryAddress
         {
-            get => ovt;
+            get => _deliveryAddress;
             set
             {
-                if (string.Equals(ovt, value, StringComparison.Ordinal)) return;
-                ovt = value;
+                if (string.Equals(_deliveryAddress, value, StringComparison.Ordinal)) return;
+                _deliveryAddress = value;
                 this.RaisePropertyChanged(nameof(DeliveryAddress));
             }
         }
@@ -245,50 +245,50 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool DeliveryDateVisibility => !IsDirectB2C && Settings.CloudSettings.Ordering.EnableDeliveryDateSelect;
 
-        private DateTime? ovv;
+        private DateTime? _pickupDateTime;
         public DateTime? PickupDateTime
         {
-            get => ovv;
+            get => _pickupDateTime;
             set
             {
                 if (Equals(PickupDateTime, value)) return;
-                ovv = value;
+                _pickupDateTime = value;
                 this.RaisePropertyChanged(nameof(PickupDateTime));
             }
         }
 
-        private string ovw;
+        private string _pickupBranch;
         public string PickupBranch
         {
-            get => ovw;
+            get => _pickupBranch;
             set
             {
-                if (string.Equals(ovw, value, StringComparison.Ordinal)) return;
-                ovw = value;
+                if (string.Equals(_pickupBranch, value, StringComparison.Ordinal)) return;
+                _pickupBranch = value;
                 this.RaisePropertyChanged(nameof(PickupBranch));
             }
         }
 
-        private bool ovx;
+        private bool _isPickupMethodSelected;
         public bool IsPickupMethodSelected
         {
-            get => ovx;
+            get => _isPickupMethodSelected;
             set
             {
-                if (ovx == value) return;
-                ovx = value;
+                if (_isPickupMethodSelected == value) return;
+                _isPickupMethodSelected = value;
                 this.RaisePropertyChanged(nameof(IsPickupMethodSelected));
             }
         }
 
-        private string ovy;
+        private string _driverName;
         public string DriverName
         {
-            get => ovy;
+            get => _driverName;
             set
             {
-                if (string.Equals(ovy, value, StringComparison.Ordinal)) return;
-                ovy = value;
+                if (string.Equals(_driverName, value, StringComparison.Ordinal)) return;
+                _driverName = value;
                 this.RaisePropertyChanged(nameof(HasDriverName));
                 this.RaisePropertyChanged(nameof(HasDeliveryDetails));
                 this.RaisePropertyChanged(nameof(DriverName));
@@ -300,14 +300,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasDriverName => !string.IsNullOrWhiteSpace(DriverName);
 
-        private string ovz;
+        private string _driverPhoneNumber;
         public string DriverPhoneNumber
         {
-            get => ovz;
+            get => _driverPhoneNumber;
             set
             {
-                if (string.Equals(ovz, value, StringComparison.Ordinal)) return;
-                ovz = value;
+                if (string.Equals(_driverPhoneNumber, value, StringComparison.Ordinal)) return;
+                _driverPhoneNumber = value;
                 this.RaisePropertyChanged(nameof(HasDriverPhoneNumber));
                 this.RaisePropertyChanged(nameof(HasDeliveryDetails));
                 // The command is created anew on every read. Raising it here makes bindings fetch
@@ -325,14 +325,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasDeliveryDetails => HasDriverName || HasDriverPhoneNumber || HasEstimatedTimeOfArrival || HasTrackingUrl || HasVehicleNumber;
 
-        private DateTime? owa;
+        private DateTime? _estimatedTimeOfArrival;
         public DateTime? EstimatedTimeOfArrival
         {
-            get => owa;
+            get => _estimatedTimeOfArrival;
             set
             {
                 if (Equals(EstimatedTimeOfArrival, value)) return;
-                owa = value;
+                _estimatedTimeOfArrival = value;
                 this.RaisePropertyChanged(nameof(HasEstimatedTimeOfArrival));
                 this.RaisePropertyChanged(nameof(HasDeliveryDetails));
                 this.RaisePropertyChanged(nameof(EstimatedTimeOfArrival));
@@ -344,14 +344,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasEstimatedTimeOfArrival => EstimatedTimeOfArrival.HasValue;
 
-        private string owb;
+        private string _vehicleNumber;
         public string VehicleNumber
         {
-            get => owb;
+            get => _vehicleNumber;
             set
             {
-                if (string.Equals(owb, value, StringComparison.Ordinal)) return;
-                owb = value;
+                if (string.Equals(_vehicleNumber, value, StringComparison.Ordinal)) return;
+                _vehicleNumber = value;
                 this.RaisePropertyChanged(nameof(HasVehicleNumber));
                 this.RaisePropertyChanged(nameof(HasDeliveryDetails));
                 this.RaisePropertyChanged(nameof(VehicleNumber));
@@ -360,14 +360,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasVehicleNumber => !string.IsNullOrWhiteSpace(VehicleNumber);
 
-        private string owc;
+        private string _trackingUrl;
         public string TrackingUrl
         {
-            get => owc;
+            get => _trackingUrl;
             set
             {
-                if (string.Equals(owc, value, StringComparison.Ordinal)) return;
-                owc = value;
+                if (string.Equals(_trackingUrl, value, StringComparison.Ordinal)) return;
+                _trackingUrl = value;
                 this.RaisePropertyChanged(nameof(HasTrackingUrl));
                 this.RaisePropertyChanged(nameof(HasDeliveryDetails));
                 // Raised so bindings fetch a fresh command after the tracking URL changes.
@@ -413,14 +413,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasShippingLine => SelectedShippingLine != null;
 
-        private WpOrderFeeLine owe;
+        private WpOrderFeeLine _selectedShippingLine;
         public WpOrderFeeLine SelectedShippingLine
         {
-            get => owe;
+            get => _selectedShippingLine;
             set
             {
-                if (Equals(owe, value)) return;
-                owe = value;
+                if (Equals(_selectedShippingLine, value)) return;
+                _selectedShippingLine = value;
                 this.RaisePropertyChanged(nameof(HasShippingLine));
                 this.RaisePropertyChanged(nameof(SelectedShippingLine));
             }
@@ -441,14 +441,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool owg;
+        private bool _hasInsuranceLines;
         public bool HasInsuranceLines
         {
-            get => owg;
+            get => _hasInsuranceLines;
             set
             {
-                if (owg == value) return;
-                owg = value;
+                if (_hasInsuranceLines == value) return;
+                _hasInsuranceLines = value;
                 this.RaisePropertyChanged(nameof(HasInsuranceFee));
                 this.RaisePropertyChanged(nameof(HasInsuranceLines));
             }
@@ -460,27 +460,27 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool HasInsuranceFee => ShouldShowPricesRelatedInformation && (Settings.CloudSettings.Ordering.EnableInsuranceFee || HasInsuranceLines) && IsPriceAvailableSalesReturn;
 
-        private IPaymentMethod owh;
+        private IPaymentMethod _paymentMethod;
         public IPaymentMethod PaymentMethod
         {
-            get => owh;
+            get => _paymentMethod;
             set
             {
-                if (Equals(owh, value)) return;
-                owh = value;
+                if (Equals(_paymentMethod, value)) return;
+                _paymentMethod = value;
                 this.RaisePropertyChanged(nameof(HasPaymentMethod));
                 this.RaisePropertyChanged(nameof(PaymentMethod));
             }
         }
 
-        private DateTime? owi;
+        private DateTime? _paymentValueDate;
         public DateTime? PaymentValueDate
         {
-            get => owi;
+            get => _paymentValueDate;
             set
             {
                 if (Equals(PaymentValueDate, value)) return;
-                owi = value;
+                _paymentValueDate = value;
                 this.RaisePropertyChanged(nameof(HasPaymentValueDate));
                 this.RaisePropertyChanged(nameof(PaymentValueDate));
             }
@@ -488,14 +488,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentValueDate => PaymentValueDate.HasValue;
 
-        private decimal owj;
+        private decimal _paymentFee;
         public decimal PaymentFee
         {
-            get => owj;
+            get => _paymentFee;
             set
             {
-                if (Equals(owj, value)) return;
-                owj = value;
+                if (Equals(_paymentFee, value)) return;
+                _paymentFee = value;
                 this.RaisePropertyChanged(nameof(HasPaymentFee));
                 this.RaisePropertyChanged(nameof(PaymentFee));
             }
@@ -508,26 +508,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasPaymentMethod => PaymentMethod != null;
 
-        private ObservableCollection<DocumentItemViewModel> owk;
+        private ObservableCollection<DocumentItemViewModel> _displayMultiPaymentMethodItems;
         public ObservableCollection<DocumentItemViewModel> DisplayMultiPaymentMethodItems
         {
-            get => owk;
+            get => _displayMultiPaymentMethodItems;
             set
             {
                 if (Equals(DisplayMultiPaymentMethodItems, value)) return;
-                owk = value;
+                _displayMultiPaymentMethodItems = value;
                 this.RaisePropertyChanged(nameof(DisplayMultiPaymentMethodItems));
             }
         }
 
-        private IList<DocumentItemViewModel> owl;
+        private IList<DocumentItemViewModel> _multiPaymentMethodItems;
         public IList<DocumentItemViewModel> MultiPaymentMethodItems
         {
-            get => owl;
+            get => _multiPaymentMethodItems;
             set
             {
                 if (Equals(MultiPaymentMethodItems, value)) return;
-                owl = value;
+                _multiPaymentMethodItems = value;
                 this.RaisePropertyChanged(nameof(HasMultiPaymentMethodItems));
                 this.RaisePropertyChanged(nameof(MultiPaymentMethodItems));
             }
@@ -548,14 +548,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public string TermsAndConditionsText => $"{SelectedTermConditionsCount} section contents";
 
-        private WpCloudPdfTemplate owm;
+        private WpCloudPdfTemplate _selectedTermsConditions;
         public WpCloudPdfTemplate SelectedTermsConditions
         {
-            get => owm;
+            get => _selectedTermsConditions;
             set
             {
-                if (Equals(owm, value)) return;
-                owm = value;
+                if (Equals(_selectedTermsConditions, value)) return;
+                _selectedTermsConditions = value;
                 this.RaisePropertyChanged(nameof(HasTermsConditions));
                 this.RaisePropertyChanged(nameof(SelectedTermConditionsCount));
                 this.RaisePropertyChanged(nameof(TermsAndConditionsText));
@@ -619,52 +619,52 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                                  && !InitialParameter.Order.IsPendingOrder
                                                  && !InitialParameter.Order.IsDraftOrder;
 
-        private bool own;
+        private bool _isEpodEnabled;
         public bool IsEpodEnabled
         {
-            get => own;
+            get => _isEpodEnabled;
             set
             {
-                if (own == value) return;
-                own = value;
+                if (_isEpodEnabled == value) return;
+                _isEpodEnabled = value;
                 this.RaisePropertyChanged(nameof(IsEpodEnabled));
             }
         }
 
-        private bool owo;
+        private bool _isPayNowButtonVisible;
         public bool IsPayNowButtonVisible
         {
-            get => owo;
+            get => _isPayNowButtonVisible;
             set
             {
-                if (owo == value) return;
-                owo = value;
+                if (_isPayNowButtonVisible == value) return;
+                _isPayNowButtonVisible = value;
                 this.RaisePropertyChanged(nameof(IsPayNowButtonVisible));
             }
         }
 
-        private string owp;
+        private string _selectedPostDocumentOption;
         public string SelectedPostDocumentOption
         {
-            get => owp;
+            get => _selectedPostDocumentOption;
             set
             {
-                if (string.Equals(owp, value, StringComparison.Ordinal)) return;
-                owp = value;
+                if (string.Equals(_selectedPostDocumentOption, value, StringComparison.Ordinal)) return;
+                _selectedPostDocumentOption = value;
                 // Raised so bindings fetch a fresh command after the selection changes.
                 this.RaisePropertyChanged(nameof(ConfirmPostDocumentSelectionChangeCommand));
                 this.RaisePropertyChanged(nameof(SelectedPostDocumentOption));
             }
         }
 
-        private bool owq;
+        private bool _isPostDocumentOptionVisible;
         public bool IsPostDocumentOptionVisible
         {
-            get => owq;
+            get => _isPostDocumentOptionVisible;
             set
             {
-                if (owq == value) return;
-                owq = value;
+                if (_isPostDocumentOptionVisible == value) return;
+                _isPostDocumentOptionVisible = value;
                 // Customer details visibility depends on this flag, so it is raised too.
                 this.RaisePropertyChanged(nameof(IsCustomerDetailsVisible));
                 this.RaisePropertyChanged(nameof(IsPostDocumentOptionVisible));
@@ -672,14 +672,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private ObservableCollection<PostDocumentTypeSelectionItemViewModel> owr;
+        private ObservableCollection<PostDocumentTypeSelectionItemViewModel> _postDocumentOptions;
         public ObservableCollection<PostDocumentTypeSelectionItemViewModel> PostDocumentOptions
         {
-            get => owr;
+            get => _postDocumentOptions;
             set
             {
                 if (Equals(PostDocumentOptions, value)) return;
-                owr = value;
+                _postDocumentOptions = value;
                 // Both commands are re-raised so bindings pick them up again when the option list
                 // is replaced.
                 this.RaisePropertyChanged(nameof(PostDocumentSelectionCommand));

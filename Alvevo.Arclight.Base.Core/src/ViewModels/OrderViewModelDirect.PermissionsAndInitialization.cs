@@ -36,17 +36,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                  => new Command<PostDocumentTypeSelectionItemViewModel>(item 
                      => PostDocumentSelection(item));
         public ICommand ShowPostDocumentCommand => new Command(ShowPostDocument);
-        private ObservableCollection<EarlyPaymentDiscountItemViewModel>? ows;
+        private ObservableCollection<EarlyPaymentDiscountItemViewModel>? _earlyPaymentDiscountItems;
         public ObservableCollection<EarlyPaymentDiscountItemViewModel>? EarlyPaymentDiscountItems
         {
-            get => ows;
+            get => _earlyPaymentDiscountItems;
             set
             {
                 // Reference equality on the collection, so changing the contents of the same
                 // instance raises nothing.
                 if (Equals(EarlyPaymentDiscountItems, value)) return;
                 
-                ows = value;
+                _earlyPaymentDiscountItems = value;
                 
                 RaisePropertyChanged(nameof(HasEarlyPaymentDiscount));
                 RaisePropertyChanged(nameof(SelectedEarlyPaymentDiscountItem));
@@ -54,17 +54,17 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(nameof(EarlyPaymentDiscountItems));
             }
         }
-        private bool owt;
+        private bool _isEarlyPaymentDiscountVisible;
         
         public bool IsEarlyPaymentDiscountVisible
         {
-            get => owt;
+            get => _isEarlyPaymentDiscountVisible;
             set
             {
-                if (owt == value)
+                if (_isEarlyPaymentDiscountVisible == value)
                     return;
 
-                owt = value;
+                _isEarlyPaymentDiscountVisible = value;
 
                 RaisePropertyChanged(nameof(IsCustomerDetailsVisible));;
                 RaisePropertyChanged(nameof(IsEarlyPaymentDiscountVisible));;
@@ -93,7 +93,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             => Settings.SettingsPortal.CustomOrderStatuses
                    .Where(s => s.ItemEditingEnabled)
                    .Any(s => s.Name == InitialParameter?.Order.Status);
-        private bool owu;
+        private bool _canChangeOrderStatus;
         
         /// <summary>
         /// Dependent visibility properties are raised explicitly because they are computed from
@@ -101,13 +101,13 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool CanChangeOrderStatus
         {
-            get => owu;
+            get => _canChangeOrderStatus;
             set
             {
-                if (owu == value)
+                if (_canChangeOrderStatus == value)
                     return;
 
-                owu = value;
+                _canChangeOrderStatus = value;
 
                 RaisePropertyChanged(nameof(CanEditOrderPartially));;
                 RaisePropertyChanged(nameof(CanEditThisOrder));;
@@ -119,20 +119,20 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool owv;
+        private bool _canUserRoleEditThisOrder;
         /// <summary>
         /// Raises the same dependent properties as CanChangeOrderStatus, since
         /// CanEditOrderPartially needs both flags.
         /// </summary>
         public bool CanUserRoleEditThisOrder
         {
-            get => owv;
+            get => _canUserRoleEditThisOrder;
             set
             {
-                if (owv == value)
+                if (_canUserRoleEditThisOrder == value)
                     return;
 
-                owv = value;
+                _canUserRoleEditThisOrder = value;
 
                 RaisePropertyChanged(nameof(CanEditOrderPartially));;
                 RaisePropertyChanged(nameof(CanEditThisOrder));;

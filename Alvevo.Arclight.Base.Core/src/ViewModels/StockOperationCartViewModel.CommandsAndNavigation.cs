@@ -24,12 +24,12 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 {
     public partial class StockOperationCartViewModel : BaseInventoryCartViewModel<StockOperationCartParameter, InventoryOrderLineItemViewModel>, IEditInventoryOrderLineItemViewModelParent
     {
-        private ObservableCollection<BaseFilter> tvj;
+        private ObservableCollection<BaseFilter> _filters;
         #region Public Properties
 
         public ObservableCollection<BaseFilter> Filters
         {
-            get => tvj;
+            get => _filters;
             set
             {
                 if (Equals(Filters, value))
@@ -37,7 +37,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                tvj = value;
+                _filters = value;
                 // The command getter builds a new command each time, so raising it lets bound
                 // views pick up a fresh instance.
                 RaisePropertyChanged(() => ApplyFiltersCommand);
@@ -46,18 +46,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private bool tvg;
+        private bool _isSingleDocumentSelected;
         public bool IsSingleDocumentSelected
         {
-            get => tvg;
+            get => _isSingleDocumentSelected;
             private set
             {
-                if (tvg == value)
+                if (_isSingleDocumentSelected == value)
                 {
                     return;
                 }
 
-                tvg = value;
+                _isSingleDocumentSelected = value;
                 RaisePropertyChanged(() => CanConfirm);
                 RaisePropertyChanged(() => IsSerialNumberFieldVisible);
                 RaisePropertyChanged(() => CanChangeOrderStatus);
@@ -72,35 +72,35 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public bool CanChangeOrderStatus => IsGuidedMode && IsSingleDocumentSelected && !GetPossibleStatusesToChangeTo().IsNullOrEmpty();
 
-        private bool tvh;
+        private bool _isSingleInvoiceDocumentSelected;
         public bool IsSingleInvoiceDocumentSelected
         {
-            get => tvh;
+            get => _isSingleInvoiceDocumentSelected;
             set
             {
-                if (tvh == value)
+                if (_isSingleInvoiceDocumentSelected == value)
                 {
                     return;
                 }
 
-                tvh = value;
+                _isSingleInvoiceDocumentSelected = value;
                 RaisePropertyChanged(() => IsSingleInvoiceDocumentSelected);
             }
         }
 
-        private bool tvi;
+        private bool _areFiltersVisible;
         public bool AreFiltersVisible
         {
-            get => tvi;
+            get => _areFiltersVisible;
 
             set
             {
-                if (tvi == value)
+                if (_areFiltersVisible == value)
                 {
                     return;
                 }
 
-                tvi = value;
+                _areFiltersVisible = value;
                 RaisePropertyChanged(() => AreFiltersVisible);
             }
         }

@@ -301,22 +301,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
 
-        private EditInventoryLineItemMode tvk;
+        private EditInventoryLineItemMode _editInventoryLineItemMode;
         #endregion
 
         #region IEditInventoryOrderLineItemViewModelParent implementation
 
         public EditInventoryLineItemMode EditInventoryLineItemMode
         {
-            get => tvk;
+            get => _editInventoryLineItemMode;
             set
             {
-                if (tvk == value)
+                if (_editInventoryLineItemMode == value)
                 {
                     return;
                 }
 
-                tvk = value;
+                _editInventoryLineItemMode = value;
 
                 RaisePropertyChanged(() => ConfirmInventoryOrderLineItemCommand);
                 RaisePropertyChanged(() => EditInventoryLineItemMode);
@@ -347,36 +347,36 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 return isEnabled;
             }
         }        
-        private string tvl;
+        private string _addedBatch;
 
         public string AddedBatch
         {
-            get => tvl;
+            get => _addedBatch;
             set
             {
-                if (string.Equals(tvl, value, StringComparison.Ordinal))
+                if (string.Equals(_addedBatch, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                tvl = value;
+                _addedBatch = value;
                 RaisePropertyChanged(() => AddBatchCommand);
                 RaisePropertyChanged(() => AddedBatch);
             }
         }
 
-        private decimal tvm;
+        private decimal _addedBatchQuantity;
         public decimal AddedBatchQuantity
         {
-            get => tvm;
+            get => _addedBatchQuantity;
             set
             {
-                if (tvm.Equals(value))
+                if (_addedBatchQuantity.Equals(value))
                 {
                     return;
                 }
 
-                tvm = value;
+                _addedBatchQuantity = value;
                 RaisePropertyChanged(() => AddBatchCommand);
                 RaisePropertyChanged(() => AddedBatchQuantity);
             }
@@ -388,10 +388,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public decimal TotalItemsCount => SelectedBatchItems.Sum(item => item.Count);
 
-        private ObservableCollection<BatchItem> tvn;
+        private ObservableCollection<BatchItem> _selectedBatchItems;
         public ObservableCollection<BatchItem> SelectedBatchItems
         {
-            get => tvn;
+            get => _selectedBatchItems;
             set
             {
                 if (Equals(SelectedBatchItems, value))
@@ -399,7 +399,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                tvn = value;
+                _selectedBatchItems = value;
 
                 RaisePropertyChanged(() => AddBatchCommand);
                 RaisePropertyChanged(() => TotalItemsCount);
