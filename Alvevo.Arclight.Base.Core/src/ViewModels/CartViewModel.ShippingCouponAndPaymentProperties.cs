@@ -686,15 +686,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IPaymentMethod gpw;
+        private IPaymentMethod _paymentMethodValue;
         public IPaymentMethod PaymentMethod
         {
-            get => this.gpw;
+            get => this._paymentMethodValue;
             set
             {
-                if (Equals(this.gpw, value)) return;
+                if (Equals(this._paymentMethodValue, value)) return;
 
-                this.gpw = value;
+                this._paymentMethodValue = value;
                 // HasPaymentMethod is derived from this value and is raised with it.
                 this.RaisePropertyChanged(nameof(this.HasPaymentMethod));
                 this.RaisePropertyChanged(nameof(this.PaymentMethod));

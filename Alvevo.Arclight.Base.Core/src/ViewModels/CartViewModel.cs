@@ -1953,19 +1953,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsIncotermEnable => IsIncotermEnabled();
 
 
-        private IncotermSelectionBarViewModel gqr;
+        private IncotermSelectionBarViewModel _incotermSelectionBarViewModelValue;
 
         public IncotermSelectionBarViewModel IncotermSelectionBarViewModel
         {
-            get => gqr;
+            get => _incotermSelectionBarViewModelValue;
             set
             {
-                if (Equals(gqr, value))
+                if (Equals(_incotermSelectionBarViewModelValue, value))
                 {
                     return;
                 }
 
-                gqr = value;
+                _incotermSelectionBarViewModelValue = value;
                 RaisePropertyChanged(() => IncotermSelectionBarViewModel);
             }
         }

@@ -163,10 +163,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<WpUser> jsm;
+        private IList<WpUser> _representativesValue;
         public IList<WpUser> Representatives
         {
-            get => jsm;
+            get => _representativesValue;
             set
             {
                 if (Equals(Representatives, value))
@@ -174,7 +174,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jsm = value;
+                _representativesValue = value;
                 RaisePropertyChanged(() => Representatives);
             }
         }
@@ -195,10 +195,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<IPaymentMethod> jso;
+        private IList<IPaymentMethod> _paymentMethodsValue;
         public IList<IPaymentMethod> PaymentMethods
         {
-            get => jso;
+            get => _paymentMethodsValue;
             set
             {
                 if (Equals(PaymentMethods, value))
@@ -206,7 +206,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jso = value;
+                _paymentMethodsValue = value;
                 RaisePropertyChanged(() => PaymentMethods);
             }
         }
@@ -247,18 +247,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool jsr;
+        private bool _hasSelectedCustomerValue;
         public bool HasSelectedCustomer
         {
-            get => jsr;
+            get => _hasSelectedCustomerValue;
             set
             {
-                if (jsr == value)
+                if (_hasSelectedCustomerValue == value)
                 {
                     return;
                 }
 
-                jsr = value;
+                _hasSelectedCustomerValue = value;
                 RaisePropertyChanged(() => HasSelectedCustomer);
             }
         }
@@ -467,22 +467,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private CloudDocumentViewItemViewModel jtd;
+        private CloudDocumentViewItemViewModel _selectedDocumentViewValue;
         /// <summary>
         /// Every property derived from the selected view's code is re-raised here. A new derived
         /// flag has to be added to this list or bound views will go stale.
         /// </summary>
         public CloudDocumentViewItemViewModel SelectedDocumentView
         {
-            get => jtd;
+            get => _selectedDocumentViewValue;
             private set
             {
-                if (Equals(jtd, value))
+                if (Equals(_selectedDocumentViewValue, value))
                 {
                     return;
                 }
 
-                jtd = value;
+                _selectedDocumentViewValue = value;
 
                 RaisePropertyChanged(() => IsTaskRelatedDocumentView);
                 RaisePropertyChanged(() => IsSearchBarVisible);
@@ -495,10 +495,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private List<string> jte;
+        private List<string> _selectedDocumentStatusesValue;
         public List<string> SelectedDocumentStatuses
         {
-            get => jte;
+            get => _selectedDocumentStatusesValue;
             set
             {
                 if (Equals(SelectedDocumentStatuses, value))
@@ -506,7 +506,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                jte = value;
+                _selectedDocumentStatusesValue = value;
                 RaisePropertyChanged(() => SelectedDocumentStatuses);
             }
         }

@@ -512,18 +512,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string jvh;
+        private string _creditTermsValue;
         public string CreditTerms
         {
-            get => jvh;
+            get => _creditTermsValue;
             set
             {
-                if (string.Equals(jvh, value, StringComparison.Ordinal))
+                if (string.Equals(_creditTermsValue, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jvh = value;
+                _creditTermsValue = value;
                 RaisePropertyChanged(() => CreditTerms);
             }
         }

@@ -334,18 +334,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool juo;
+        private bool _hasFiltersValue;
         public bool HasFilters
         {
-            get => juo;
+            get => _hasFiltersValue;
             set
             {
-                if (juo == value)
+                if (_hasFiltersValue == value)
                 {
                     return;
                 }
 
-                juo = value;
+                _hasFiltersValue = value;
                 RaisePropertyChanged(() => HasFilters);
             }
         }
@@ -489,18 +489,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool juq;
+        private bool _isSearchingValue;
         public bool IsSearching
         {
-            get => juq;
+            get => _isSearchingValue;
             set
             {
-                if (juq == value)
+                if (_isSearchingValue == value)
                 {
                     return;
                 }
 
-                juq = value;
+                _isSearchingValue = value;
                 RaisePropertyChanged(() => ScanBarcodeCommand);
                 RaisePropertyChanged(() => IsSearching);
 

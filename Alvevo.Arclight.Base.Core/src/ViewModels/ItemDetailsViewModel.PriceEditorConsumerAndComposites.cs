@@ -80,18 +80,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private PriceApprovalStatusModel lpl;
+        private PriceApprovalStatusModel _priceApprovalStatusValue;
         public PriceApprovalStatusModel PriceApprovalStatus
         {
-            get => lpl;
+            get => _priceApprovalStatusValue;
             set
             {
-                if (Equals(lpl, value))
+                if (Equals(_priceApprovalStatusValue, value))
                 {
                     return;
                 }
 
-                lpl = value;
+                _priceApprovalStatusValue = value;
                 RaisePropertyChanged(nameof(PriceApprovalStatus));
             }
         }

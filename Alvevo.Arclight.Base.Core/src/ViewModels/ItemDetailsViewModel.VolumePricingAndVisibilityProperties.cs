@@ -222,23 +222,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string lne;
+        private string _visibleAttributeOptionNameValue;
         public string VisibleAttributeOptionName
         {
             get
             {
-                return lne;
+                return _visibleAttributeOptionNameValue;
             }
             set
             {
                 // The comparison is ordinal, so a change in letter case alone counts as a new
                 // value and re-raises every dependent.
-                if (string.Equals(lne, value, StringComparison.Ordinal))
+                if (string.Equals(_visibleAttributeOptionNameValue, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                lne = value;
+                _visibleAttributeOptionNameValue = value;
                 // Dependents are raised first and the property itself last, matching the other
                 // setters in this class.
                 RaisePropertyChanged(() => SelectedVariation);
@@ -260,23 +260,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string lnf;
+        private string _selectedVisibleAttributeOptionValue;
         public string SelectedVisibleAttributeOption
         {
             get
             {
-                return lnf;
+                return _selectedVisibleAttributeOptionValue;
             }
             set
             {
-                if (string.Equals(lnf, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedVisibleAttributeOptionValue, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
                 // Same ordering as VisibleAttributeOptionName. The popup command is also re-raised
                 // so it picks up the new option.
-                lnf = value;
+                _selectedVisibleAttributeOptionValue = value;
                 RaisePropertyChanged(() => SelectedVariation);
                 RaisePropertyChanged(() => IsProductBaseUnitPriceVisible);
                 RaisePropertyChanged(() => SalesRemainingDays);
@@ -635,18 +635,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsBranchesInfoVisible =>
             CurrentUser.Can("read_inventory_details") && ProductVariationInventoryItems.Any() && !IsWholesaleProduct;
 
-        private decimal lnz;
+        private decimal _rewardPointsValue;
         public decimal RewardPoints
         {
-            get => lnz;
+            get => _rewardPointsValue;
             set
             {
-                if (Equals(lnz, value))
+                if (Equals(_rewardPointsValue, value))
                 {
                     return;
                 }
 
-                lnz = value;
+                _rewardPointsValue = value;
                 RaisePropertyChanged(() => RewardPoints);
             }
         }

@@ -588,19 +588,19 @@ public partial class OrderViewModel : BasePriceWithResultViewModel<OrderParamete
 	}
 
 
-	private ObservableCollection<EarlyPaymentDiscountItemViewModel> oba;
+	private ObservableCollection<EarlyPaymentDiscountItemViewModel> _earlyPaymentDiscountItemsValue;
 	#endregion
 
 	public ObservableCollection<EarlyPaymentDiscountItemViewModel> EarlyPaymentDiscountItems
 	{
 		get
 		{
-			return oba;
+			return _earlyPaymentDiscountItemsValue;
 		}
 		set
 		{
 			if (Equals(EarlyPaymentDiscountItems, value)) return;
-			oba = value;
+			_earlyPaymentDiscountItemsValue = value;
 			RaisePropertyChanged(() => HasEarlyPaymentDiscount);
 			RaisePropertyChanged(() => SelectedEarlyPaymentDiscountItem);
 			RaisePropertyChanged(() => HasAppliedEarlyPaymendDiscount);

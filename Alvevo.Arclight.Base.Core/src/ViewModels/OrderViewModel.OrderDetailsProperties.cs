@@ -143,16 +143,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private List<OrderNoteItemViewModel> nzb;
+        private List<OrderNoteItemViewModel> _orderNotesValue;
         public List<OrderNoteItemViewModel> OrderNotes
         {
-            get { return nzb; }
+            get { return _orderNotesValue; }
             set
             {
                 if (Equals(OrderNotes, value))
                     return;
 
-                nzb = value;
+                _orderNotesValue = value;
                 RaisePropertyChanged(() => OrderNotes);
             }
         }
@@ -504,26 +504,26 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand ViewItemPriceHistoryCommand => new Command<LineItemViewModel>(async (item) => await ViewItemPriceHistoryAsync(item));
 
-        private string nzr;
+        private string _deliveryAddressValue;
         public string DeliveryAddress
         {
-            get { return nzr; }
+            get { return _deliveryAddressValue; }
             set
             {
-                if (string.Equals(nzr, value, StringComparison.Ordinal))
+                if (string.Equals(_deliveryAddressValue, value, StringComparison.Ordinal))
                     return;
 
-                nzr = value;
+                _deliveryAddressValue = value;
                 RaisePropertyChanged(() => DeliveryAddress);
             }
         }
 
         public bool ShouldShowDeliveryAddress => GetShouldShowDeliveryAddress();
 
-        private DateTime? nzs;
+        private DateTime? _deliveryDateValue;
         public DateTime? DeliveryDate
         {
-            get { return nzs; }
+            get { return _deliveryDateValue; }
             set
             {
                 // Nullable.Equals treats two nulls as equal, so clearing an already empty date
@@ -531,21 +531,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (Nullable.Equals(DeliveryDate, value))
                     return;
 
-                nzs = value;
+                _deliveryDateValue = value;
                 RaisePropertyChanged(() => DeliveryDate);
             }
         }
 
-        private DateTime? nzt;
+        private DateTime? _deliveredAtValue;
         public DateTime? DeliveredAt
         {
-            get { return nzt; }
+            get { return _deliveredAtValue; }
             set
             {
                 if (Nullable.Equals(DeliveredAt, value))
                     return;
 
-                nzt = value;
+                _deliveredAtValue = value;
                 RaisePropertyChanged(() => DeliveredAtDateTimeString);
                 RaisePropertyChanged(() => DeliveredAt);
             }
@@ -651,19 +651,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string oaa;
+        private string _driverNameValue;
         public string DriverName
         {
-            get { return oaa; }
+            get { return _driverNameValue; }
             set
             {
-                if (string.Equals(oaa, value, StringComparison.Ordinal))
+                if (string.Equals(_driverNameValue, value, StringComparison.Ordinal))
                     return;
 
                 // HasDeliveryDetails combines five fields. Each of their setters raises it, so the
                 // delivery block shows as soon as any one of them has content and hides only when
                 // all five are empty.
-                oaa = value;
+                _driverNameValue = value;
                 RaisePropertyChanged(() => HasDriverName);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 RaisePropertyChanged(() => DriverName);
@@ -714,16 +714,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasEstimatedTimeOfArrival => EstimatedTimeOfArrival.HasValue;
 
-        private string oad;
+        private string _vehicleNumberValue;
         public string VehicleNumber
         {
-            get { return oad; }
+            get { return _vehicleNumberValue; }
             set
             {
-                if (string.Equals(oad, value, StringComparison.Ordinal))
+                if (string.Equals(_vehicleNumberValue, value, StringComparison.Ordinal))
                     return;
 
-                oad = value;
+                _vehicleNumberValue = value;
                 RaisePropertyChanged(() => HasVehicleNumber);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 RaisePropertyChanged(() => VehicleNumber);
@@ -777,16 +777,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
-        private decimal oaf;
+        private decimal _shippingFeeValue;
         public decimal ShippingFee
         {
-            get { return oaf; }
+            get { return _shippingFeeValue; }
             set
             {
-                if (oaf == value)
+                if (_shippingFeeValue == value)
                     return;
 
-                oaf = value;
+                _shippingFeeValue = value;
                 // Shipping feeds the tax inclusive total and the discount figures, so both are
                 // re-announced here. InsuranceFee re-announces only the discount figures.
                 RaisePropertyChanged(() => TaxInclusiveTotal);

@@ -357,14 +357,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => CreditApprovalItemData);
             }
         }
-        private ObservableCollection<CreditApprovalItemViewModel> obk;
+        private ObservableCollection<CreditApprovalItemViewModel> _creditApprovalItemsValue;
         
         public ObservableCollection<CreditApprovalItemViewModel> CreditApprovalItems {
-            get => obk;
+            get => _creditApprovalItemsValue;
             set
             {
                 if (Equals(CreditApprovalItems, value)) return;
-                obk = value;
+                _creditApprovalItemsValue = value;
                 RaisePropertyChanged(() => CreditApprovalItems);
             }
         }

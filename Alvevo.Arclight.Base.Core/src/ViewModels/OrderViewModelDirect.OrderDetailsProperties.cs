@@ -227,14 +227,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private DateTime? ovu;
+        private DateTime? _deliveryDateValue;
         public DateTime? DeliveryDate
         {
-            get => ovu;
+            get => _deliveryDateValue;
             set
             {
                 if (Equals(DeliveryDate, value)) return;
-                ovu = value;
+                _deliveryDateValue = value;
                 this.RaisePropertyChanged(nameof(DeliveryDate));
             }
         }
@@ -388,14 +388,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
-        private decimal owd;
+        private decimal _shippingFeeValue;
         public decimal ShippingFee
         {
-            get => owd;
+            get => _shippingFeeValue;
             set
             {
-                if (Equals(owd, value)) return;
-                owd = value;
+                if (Equals(_shippingFeeValue, value)) return;
+                _shippingFeeValue = value;
                 // Shipping feeds the tax-inclusive total and the discount figures, so those are
                 // raised along with it.
                 this.RaisePropertyChanged(nameof(TaxInclusiveTotal));
@@ -426,14 +426,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal owf;
+        private decimal _insuranceFeeValue;
         public decimal InsuranceFee
         {
-            get => owf;
+            get => _insuranceFeeValue;
             set
             {
-                if (Equals(owf, value)) return;
-                owf = value;
+                if (Equals(_insuranceFeeValue, value)) return;
+                _insuranceFeeValue = value;
                 // Insurance affects the discount figures, so they are re-raised here.
                 this.RaisePropertyChanged(nameof(TotalDiscount));
                 this.RaisePropertyChanged(nameof(IsDiscounted));
