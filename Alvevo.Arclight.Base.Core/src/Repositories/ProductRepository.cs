@@ -1788,7 +1788,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 // Uses the session's selected customer; a customer passed in by the caller is not
                 // used.
-                if (!_personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, (IList<WpProductVisibility>)applicableProductVisibilities, isDefaultVisibility))
+                if (!_personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, applicableProductVisibilities, isDefaultVisibility))
                 {
                     products.RemoveAt(i);
                 }
@@ -1908,7 +1908,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 bool isDraftProduct = IsDraftProduct(product);
                 bool isProductNotValidNow = !product.IsValidNow();
                 bool isProductNotVisibleToUser = !product.IsVisibleToUser(_session.SelectedCustomer);
-                bool isProductNotVisibleToUserBasedOnTag = !_personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, (IList<WpProductVisibility>)applicableProductVisibilities, isDefaultVisibility);
+                bool isProductNotVisibleToUserBasedOnTag = !_personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, applicableProductVisibilities, isDefaultVisibility);
 
                 if (isDraftProduct || isProductNotValidNow || isProductNotVisibleToUser || isProductNotVisibleToUserBasedOnTag)
                 {
@@ -1999,7 +1999,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 
                 var applicableProductVisibilities = productVisibilities.Where(x => x.Id == Convert.ToInt32(searchResult.Id) || productTags.Contains(x.Id))?.SelectMany(x => x.Items)?.ToList();
                 applicableProductVisibilities = applicableProductVisibilities ?? new List<WpProductVisibility>();
-                bool isProductIsVisibleToUser = _personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, (IList<WpProductVisibility>)applicableProductVisibilities, isDefaultVisibility);
+                bool isProductIsVisibleToUser = _personalizedCatalog.IsProductVisibleToUser(_session.SelectedCustomer, applicableProductVisibilities, isDefaultVisibility);
                 // An empty supplier-code list on the user allows every supplier. Otherwise the
                 // result's SupplierCode must be in the list.
                 bool isProductSupplierCodesValid = suppliers.IsNullOrEmpty() || (!suppliers.IsNullOrEmpty() && suppliers.Contains(searchResult.SupplierCode));

@@ -270,15 +270,15 @@ namespace Alvevo.Arclight.Base.Core.Services
             var daysColumnHeading = invoiceTable.Rows.First().Cells[daysColumnIndex].TextContent.Trim();
 
             // Start processing from index 1 to skip the table header
-            var rowsToProcess = invoiceTable.Rows.Skip(1).Where(r => r.ChildElementCount != 1 && !string.IsNullOrWhiteSpace(((IElement)r.Cells[documentNumberColumnIndex]).TextContent.RemoveHtmlAndNewlineAndDecode()));
+            var rowsToProcess = invoiceTable.Rows.Skip(1).Where(r => r.ChildElementCount != 1 && !string.IsNullOrWhiteSpace(r.Cells[documentNumberColumnIndex].TextContent.RemoveHtmlAndNewlineAndDecode()));
             foreach (var row in rowsToProcess)
             {
                 // Dates are tried in the listed formats. Text matching none of them falls back to
                 // DateTime.MinValue, which would group the row into its own month.
-                var date = ((IElement)row.Cells[dateColumnIndex]).TextContent.Trim().Parse(DateTime.MinValue, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value;
-                var documentNumber = ((IElement)row.Cells[documentNumberColumnIndex]).TextContent.Trim();
-                var amount = ((IElement)row.Cells[amountColumnIndex]).TextContent.Trim().GetValueFromStringWithCurrency();
-                var daysText = ((IElement)row.Cells[daysColumnIndex]).TextContent.Trim();
+                var date = row.Cells[dateColumnIndex].TextContent.Trim().Parse(DateTime.MinValue, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value;
+                var documentNumber = row.Cells[documentNumberColumnIndex].TextContent.Trim();
+                var amount = row.Cells[amountColumnIndex].TextContent.Trim().GetValueFromStringWithCurrency();
+                var daysText = row.Cells[daysColumnIndex].TextContent.Trim();
                 var days = 0;
                 try
                 {
@@ -290,7 +290,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 {
                     if (toShowDayBug || toShowDayBugIdentifier)
                     {
-                        days = (((IElement)row.Cells[daysColumnIndex]).TextContent.Trim().Parse(DateTime.MinValue, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value.Date - date.Date).Days;
+                        days = (row.Cells[daysColumnIndex].TextContent.Trim().Parse(DateTime.MinValue, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value.Date - date.Date).Days;
                     }
 
 
@@ -300,13 +300,13 @@ namespace Alvevo.Arclight.Base.Core.Services
                 }
                 // A row counts as overdue only when the date cell's markup contains "red", in any
                 // case. This relies on how the source report colours overdue rows.
-                var isOverdue = ((IElement)row.Cells[dateColumnIndex]).OuterHtml.Contains("red", StringComparison.OrdinalIgnoreCase);
+                var isOverdue = row.Cells[dateColumnIndex].OuterHtml.Contains("red", StringComparison.OrdinalIgnoreCase);
                 var remark = string.Empty;
                 // Some source tables have no remark column. Reading a missing cell throws, and the
                 // remark stays empty.
                 try
                 {
-                    remark = ((IElement)row.Cells[remarkColumnIndex]).TextContent.Trim();
+                    remark = row.Cells[remarkColumnIndex].TextContent.Trim();
                 }
                 catch
                 {

@@ -426,11 +426,11 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                                     if (!isTaxInclusive)
                                     {
-                                        productDiscountedPrice = _tax.GetPriceAfterTax((decimal)productDiscountedPrice, product1);
+                                        productDiscountedPrice = _tax.GetPriceAfterTax(productDiscountedPrice, product1);
                                     }
                                     else
                                     {
-                                        productDiscountedPrice = _tax.GetTaxInclusivePrice((decimal)productDiscountedPrice, product1.TaxClass);
+                                        productDiscountedPrice = _tax.GetTaxInclusivePrice(productDiscountedPrice, product1.TaxClass);
                                     }
 
                                     var subTotalPricePerProduct = productDiscountedPrice * qtyAfterDifferentItemFreeQty;
@@ -438,8 +438,8 @@ namespace Alvevo.Arclight.Base.Core.Services
                                     // contributes its cheapest option. For example, options at 12
                                     // and 9 with a quantity of 2 add 18.
                                     minSubTotalPricePerProduct = isFirstLoop
-                                        ? (decimal)subTotalPricePerProduct
-                                        : Math.Min((decimal)subTotalPricePerProduct, minSubTotalPricePerProduct);
+                                        ? subTotalPricePerProduct
+                                        : Math.Min(subTotalPricePerProduct, minSubTotalPricePerProduct);
                                     isFirstLoop = false;
                                 }
                             }

@@ -521,7 +521,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     }
 
                     // The chosen status replaces any existing status entry in the line's meta.
-                    var newLineItemMeta = GetNewLineItemMeta(item, (LineItemStatus)selectedItem.Status);
+                    var newLineItemMeta = GetNewLineItemMeta(item, selectedItem.Status);
                     item.Meta = new List<WpLineItemMeta>(newLineItemMeta);
                 }
 

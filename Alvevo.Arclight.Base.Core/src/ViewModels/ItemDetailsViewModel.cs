@@ -1226,7 +1226,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // SecondRatio instead of the component's own minimum. A missing ratio counts as 0,
             // which disables preselection.
             var dynamicMinimumQuantityExists = IsCompositeFlexi && component.IsComponentFree()
-                ? (decimal)Product.SecondRatio.GetValueOrDefault()
+                ? Product.SecondRatio.GetValueOrDefault()
                 : component.MinimumQuantity;
 
             var hasMinimumVisibleQuantitySelectable = dynamicMinimumQuantityExists > 0;

@@ -38,7 +38,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         set
         {
             // Reselecting the same item does nothing, so no culture change or toast is repeated.
-            if (object.Equals((object)this._selectedLanguage, (object)value))
+            if (object.Equals(this._selectedLanguage, value))
                 return;
             this._selectedLanguage = value;
             this.RaisePropertyChanged(nameof(SelectedLanguage));
@@ -131,10 +131,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private void SelectCurrentlySelectedLanguage() 
         {
             string savedCulture = Session.LanguageCulture;
-            this.Languages.ForEach<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>((Action<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>)(l => l.IsSelected = l.Culture == savedCulture));
+            this.Languages.ForEach<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>(l => l.IsSelected = l.Culture == savedCulture);
             // When nothing matches, such as a saved culture of a B2B-only language in a non-B2B
             // session, the first item is marked instead.
-            this._selectedLanguage = this.Languages.FirstOrDefault<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>((Func<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel, bool>)(l => l.IsSelected));
+            this._selectedLanguage = this.Languages.FirstOrDefault<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>(l => l.IsSelected);
             if (this._selectedLanguage == null)
             {
                 this._selectedLanguage = this.Languages.First<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>();
@@ -156,7 +156,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
           CultureInfo.DefaultThreadCurrentUICulture = cultureInfo;
           this.SelectCurrentlySelectedLanguage();
           // The message format comes from resources that may already follow the new UI culture.
-          this.ShowToast(string.Format(AppResource.LanguageChangedMessage, (object) this.SelectedLanguage.Language), new TimeSpan?());
+          this.ShowToast(string.Format(AppResource.LanguageChangedMessage, this.SelectedLanguage.Language), new TimeSpan?());
         }
 
         public ObservableCollection<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel> Languages { get; } = new ObservableCollection<Alvevo.Arclight.Base.Core.ItemViewModels.LanguageItemViewModel>();

@@ -44,7 +44,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             // Returns a new command on each get; the property raises below make the view fetch it
             // again.
-            return (ICommand) new Command(new Action(this.Search));
+            return new Command(new Action(this.Search));
         } }
 
         public List<Alvevo.Arclight.Base.Core.Models.Alvevo.LuceneSearchResult> LuceneResults
@@ -55,7 +55,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             set
             {
-                if (object.Equals((object)this.LuceneResults, (object)value))
+                if (object.Equals(this.LuceneResults, value))
                     return;
                 this._luceneResults = value;
                 this.RaisePropertyChanged(nameof(SerchCommand));
@@ -71,7 +71,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
             set
             {
-                if (object.Equals((object)this.SearchResults, (object)value))
+                if (object.Equals(this.SearchResults, value))
                     return;
                 this._searchResults = value;
                 this.RaisePropertyChanged(nameof(SearchResults));
@@ -140,7 +140,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 resultList = this._lucene.SearchWithHighlight(this.LuceneSearchText, (IList<Alvevo.Arclight.Base.Core.Enums.SearchFilterOption>) null).ToList<Alvevo.Arclight.Base.Core.Models.Alvevo.LuceneSearchResult>();
             // Categories and items use different labels, so the two kinds can be told apart in the
             // output.
-            IEnumerable<string> source = resultList.Select<Alvevo.Arclight.Base.Core.Models.Alvevo.LuceneSearchResult, string>((Func<Alvevo.Arclight.Base.Core.Models.Alvevo.LuceneSearchResult, string>) (x => !x.IsCategory ? "<p>ID: " + x.Id + "</p><p>NAME: " + x.Name + "</p><p>DESC: " + x.Description + "</p><p>ANCEST: " + x.AncestorIds + "</p>" : "<p>CAT-ID: " + x.Id + " </p><p>CAT-NAME: " + x.Name + " </p><p>ANCEST: " + x.AncestorIds + " </p>"));
+            IEnumerable<string> source = resultList.Select<Alvevo.Arclight.Base.Core.Models.Alvevo.LuceneSearchResult, string>(x => !x.IsCategory ? "<p>ID: " + x.Id + "</p><p>NAME: " + x.Name + "</p><p>DESC: " + x.Description + "</p><p>ANCEST: " + x.AncestorIds + "</p>" : "<p>CAT-ID: " + x.Id + " </p><p>CAT-NAME: " + x.Name + " </p><p>ANCEST: " + x.AncestorIds + " </p>");
             // A new collection is assigned so the view rebinds in one change.
             this.SearchResults = new ObservableCollection<string>(source);
         }

@@ -635,7 +635,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // product.
                         var wpProduct = Force.DeepCloner.DeepClonerExtensions.DeepClone(ableToFreeComponents[i].Product);
                         freeComponentProducts.Add(GetFreeComponentProduct(wpProduct, 
-                            (decimal)differentSkuFreeQuantity));
+                            differentSkuFreeQuantity));
                         differentSkuFreeQuantity = 0;
                     }
                 }

@@ -224,7 +224,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             {
                 ProductId = item.ProductId.Value,
                 VariationId = item.VariationId.GetValueOrDefault(),
-                Quantity = (decimal)item.Quantity.GetValueOrDefault(),
+                Quantity = item.Quantity.GetValueOrDefault(),
             };
         }
     }

@@ -633,7 +633,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 cartViewModel.SelectedVisibleAttributeOption = GetVariationBySku(SelectedProduct, DocumentLine).GetAttributeOption("UOM");
 
                 var cartItem = cartViewModel.ToCartItem();
-                ((CartLineItem)cartItem).IsBypassingDocumentBinding = Settings.CloudSettings.Ordering.SalesReturnValidationMode == "document_binding";
+                cartItem.IsBypassingDocumentBinding = Settings.CloudSettings.Ordering.SalesReturnValidationMode == "document_binding";
 
                 // Each warranty return is one unit carrying the scanned serial number.
                 cartItem = AutomateEditScannedItem(cartItem, SerialNumber);

@@ -77,14 +77,14 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
         protected override bool IsCompleted(PlanogramTask task)
         {
             // A missing ScheduledDate is compared as the date of DateTime.MinValue.
-            return _taskRepository.IsTaskCompleted(_session.Supplier, (int)_session.CurrentUser.Id, task.VisiteeId,
+            return _taskRepository.IsTaskCompleted(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId,
                 task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId,
                 task.ScheduledDate.GetValueOrDefault().Date, task.TaskType, null);
         }
 
         protected override bool IsPendingUpload(PlanogramTask task)
         {
-            return _taskRepository.IsTaskPendingUpload(_session.Supplier, (int)_session.CurrentUser.Id, task.VisiteeId,
+            return _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId,
                 task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId,
                 task.ScheduledDate.GetValueOrDefault().Date, task.TaskType, null);
         }

@@ -242,7 +242,7 @@ public class TaskManager : ITaskManager
 			}
 			taskExecutor.MarkTaskAsSubmitted(task);
 			MessagingCenter.Send<object>(this, "UpdateTaskHistoryPageUi");
-			MessagingCenter.Send<object, ITask>(this, "PendingTaskSubmittedToCloud", (ITask)task);
+			MessagingCenter.Send<object, ITask>(this, "PendingTaskSubmittedToCloud", task);
 			return true;
 		}
 
@@ -254,7 +254,7 @@ public class TaskManager : ITaskManager
 			_taskRepository.MarkPendingTaskAsFailed(supplier, task, failureReason);
 			taskExecutor.UncommitFromLocalDatabase(task);
 			MessagingCenter.Send<object>(this, "UpdateTaskHistoryPageUi");
-			MessagingCenter.Send<object, ITask>(this, "PendingTaskFailedToBeSubmittedToCloud", (ITask)task);
+			MessagingCenter.Send<object, ITask>(this, "PendingTaskFailedToBeSubmittedToCloud", task);
 		}
 
 		return false;

@@ -316,8 +316,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
 
             var mode = InitialParameter?.Mode;
             var cartName = CartName ?? "";
-            var isSelectingFinishGood = (CatalogMode?)mode == CatalogMode.SelectFinishGood;
-            var isSelectingRawMaterial = (CatalogMode?)mode == CatalogMode.SelectRawMaterial;
+            var isSelectingFinishGood = mode == CatalogMode.SelectFinishGood;
+            var isSelectingRawMaterial = mode == CatalogMode.SelectRawMaterial;
 
             if (isSelectingFinishGood)
             {
@@ -360,7 +360,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
                 };
             }
 
-            var isSelectingMode = (CatalogMode?)mode == CatalogMode.Selection;
+            var isSelectingMode = mode == CatalogMode.Selection;
             if (isSelectingMode)
             {
                 // Selection mode hands the item to subscribers instead of the cart; the screen

@@ -307,7 +307,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels.Catalogs
 
             if (IsTradeAgreementV2Enabled == false)
             {
-                return (decimal)_tradeAgreementService.GetMinimumStockHoldingQuantity(product, variationId, 0);
+                return _tradeAgreementService.GetMinimumStockHoldingQuantity(product, variationId, 0);
             }
 
             return GetMinimumStockHoldingQuantityV2(product, selectedVariation, 0);

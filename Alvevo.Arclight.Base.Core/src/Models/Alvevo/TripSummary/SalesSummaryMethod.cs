@@ -111,9 +111,9 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary
             // than the minimum width. For example, $12,345.67 is 10 characters, giving 13.
             int a4Width = vanSalesItems.Select(i => $"{currencySymbol}{i.TotalSalesAmount:N2}".Length).Concat(new[] { vanTotalAmount.Length, finalSalesAmount.Length, creditSalesAmount.Length }).Max() + 3;
             a4Width = Math.Max(a4Width, ReceiptAmountColumnWidth);
-            int b3Width = (int)vanSalesItems.Select(i => i.TotalSalesQuantity.ToString().Length).DefaultIfEmpty(0).Max() + 1;
+            int b3Width = vanSalesItems.Select(i => i.TotalSalesQuantity.ToString().Length).DefaultIfEmpty(0).Max() + 1;
             b3Width = Math.Max(b3Width, ReceiptQuantityColumnWidth);
-            int b4Width = (int)vanSalesItems.Select(i => i.ProductBaseUom.Length).DefaultIfEmpty(0).Max() + 1;
+            int b4Width = vanSalesItems.Select(i => i.ProductBaseUom.Length).DefaultIfEmpty(0).Max() + 1;
             b4Width = Math.Max(b4Width, ReceiptUOMColumnWidth);
             // The product column takes whatever remains of the 48 characters. With all three other
             // columns at their minimum of 10, that leaves 18.

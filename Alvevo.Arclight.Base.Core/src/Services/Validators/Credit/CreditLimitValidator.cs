@@ -30,7 +30,7 @@ namespace Alvevo.Arclight.Base.Core.Services.Validators.Credit
         {
             // For example, outstanding 800, total 500 and paid 100 gives 1200. With a limit of
             // 1000 it fails and shows -200 remaining.
-            var orderAmount = (decimal)(order.User.Outstanding + (order.GetTotalAfterDiscount() - order.PaidAmount));
+            var orderAmount = order.User.Outstanding + (order.GetTotalAfterDiscount() - order.PaidAmount);
             var failed = orderAmount > order.User.CreditLimit;
             var remainingCreditLimit = order.User.CreditLimit - orderAmount;
             var errorMessage = failed ? string.Format(AppResource.CreditLimitViolationError, CurrencyUtil.GetValueWithCurrency(remainingCreditLimit, _settings.CurrencySymbol)) : null;
