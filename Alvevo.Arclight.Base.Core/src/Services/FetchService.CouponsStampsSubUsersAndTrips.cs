@@ -341,8 +341,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 // in the customer container.
                 var payload = new UpdateDeviceContainer(new UpdateDeviceCustomerContainer(new UpdateDeviceUserMetas(deviceId), updated.Email));
 
-                var result = await endpoint.PostUpdateDeviceId(customerId, payload);
-                return result;
+                return await endpoint.PostUpdateDeviceId(customerId, payload);
             }
             catch (Exception ex)
             {
@@ -379,16 +378,14 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             // A null deserialization result, such as from an empty or "null" body, becomes an
             // empty plan list.
-            var data = await GetDeserializeApiResponseAsync<LvJourneyPlanList>(_journeyPlanMockDataUrl, _journeyPlanMockDataApiKey) ?? new LvJourneyPlanList();
-            return data;
+            return await GetDeserializeApiResponseAsync<LvJourneyPlanList>(_journeyPlanMockDataUrl, _journeyPlanMockDataApiKey) ?? new LvJourneyPlanList();
         }
         
         public async Task<LvJourneyPlanList> FetchCustomerToVisitTripMockData()
         {
             // This source is called with an empty API key, which is still sent as the x-api-key
             // header.
-            var data = await GetDeserializeApiResponseAsync<LvJourneyPlanList>(_customerToVisitTripMockUrl, string.Empty) ?? new LvJourneyPlanList();
-            return data;
+            return await GetDeserializeApiResponseAsync<LvJourneyPlanList>(_customerToVisitTripMockUrl, string.Empty) ?? new LvJourneyPlanList();
         }
 
         #endregion

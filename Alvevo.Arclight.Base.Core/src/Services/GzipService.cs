@@ -42,8 +42,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                 dezipped = outputms.ToArray();
 
-                var str = System.Text.Encoding.UTF8.GetString(dezipped, 0, dezipped.Length);
-                return str;
+                return System.Text.Encoding.UTF8.GetString(dezipped, 0, dezipped.Length);
             }
         }
         
@@ -64,8 +63,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                 dezipped = outputms.ToArray();
 
-                var str = System.Text.Encoding.UTF8.GetString(dezipped, 0, dezipped.Length);
-                return str;
+                return System.Text.Encoding.UTF8.GetString(dezipped, 0, dezipped.Length);
             }
         }
 

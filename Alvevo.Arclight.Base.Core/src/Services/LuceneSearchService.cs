@@ -259,8 +259,7 @@ namespace Alvevo.Arclight.Base.Core.Services
         /// </summary>
         private string AddWildcardToText(string text)
         {
-            var newText = "*" + text + "*";
-            return newText;
+            return "*" + text + "*";
         }
 
         /// <summary>

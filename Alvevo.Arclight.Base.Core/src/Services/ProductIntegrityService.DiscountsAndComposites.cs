@@ -55,16 +55,14 @@ namespace Alvevo.Arclight.Base.Core.Services
 
         public string GetDiscountPercentText(decimal percent)
         {
-            var text = string.Format(EffectiveDiscountPercentageFormat, percent);
-            return text;
+            return string.Format(EffectiveDiscountPercentageFormat, percent);
         }
         string EffectiveDiscountPercentageFormat
         {
             get
             {
                 var defaultNumberFormat = DefaultNumberFormat;
-                var format = "{0:" + defaultNumberFormat + "}%";
-                return format;
+                return "{0:" + defaultNumberFormat + "}%";
             }
         }
         /// <summary>
@@ -93,8 +91,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             var priceText = price.ToString(PriceDisplayFormat);
             var discountListText = GetDiscountListText(currency, discounts, productDiscountPercentage, compositeDiscountPercentage);
-            var result = $"{currency}{priceText} {discountListText}";
-            return result;
+            return $"{currency}{priceText} {discountListText}";
         }
 
         /// <summary>

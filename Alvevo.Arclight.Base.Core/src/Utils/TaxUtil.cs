@@ -18,8 +18,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
             // Inverse of GetTaxInclusivePrice with no rounding, e.g. 110 at rate 0.1 gives 100.
             // taxRate is a fraction, not a percent. A rate of -1 divides by zero and throws
             // DivideByZeroException.
-            var result = taxInclusivePrice / (1 + taxRate);
-            return result;
+            return taxInclusivePrice / (1 + taxRate);
         }
 
         /// <summary>
@@ -40,8 +39,7 @@ namespace Alvevo.Arclight.Base.Core.Utils
         /// </summary>
         public static decimal GetTaxInclusivePrice(this decimal taxExclusivePrice, decimal taxRate)
         {
-            var result = taxExclusivePrice * (1 + taxRate);
-            return result;
+            return taxExclusivePrice * (1 + taxRate);
         }
 
         /// <summary>

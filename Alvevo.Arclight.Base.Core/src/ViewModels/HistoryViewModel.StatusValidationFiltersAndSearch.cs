@@ -285,8 +285,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             var validator = new CheckoutAddonValidator(Settings, _orderRepository, Session);
 
-            var result = validator.Validate(order);
-            return result;
+            return validator.Validate(order);
         }
 
         private void UpdateBulkStatusChangeUi()

@@ -227,8 +227,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 cartItems.Add(updatedCartItem);
             }
             var cartItemsArray = cartItems.ToArray();
-            var success = _cart.UpdateCartItems(cartItemsArray, CartName);
-            return success;
+            return _cart.UpdateCartItems(cartItemsArray, CartName);
         }
 
         async Task GoToPushNotificationsAsync()

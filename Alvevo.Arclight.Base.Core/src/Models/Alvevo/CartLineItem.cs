@@ -189,8 +189,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo
                 return total;
             }
 
-            var total2 = (ProductUnitPrice * quantity);
-            return total2;
+            return ProductUnitPrice * quantity;
         }
 
         public decimal GetTotalTax(bool isChildLineItem = false)

@@ -140,8 +140,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
             // upload read TaskAnswers.Answers.
             task.SetAnswerData(task.PlanogramTaskList);
 
-            var success = ObtainDeviceId(task);
-            return success;
+            return ObtainDeviceId(task);
         }
 
         private bool ObtainDeviceId(PlanogramTask task)

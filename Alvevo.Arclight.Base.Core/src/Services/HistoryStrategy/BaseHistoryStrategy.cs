@@ -103,22 +103,19 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
                     canViewOrderPrice = false;
                 }
 
-                var result = new HistoryOrderItemViewModel(wpOrder, representative, statusColor, annotationValue1, annotationValue2, annotationKey1, annotationKey2, isDebtorNameVisible, currencySymbol, canViewOrderPrice, isBulkStatusChange, this.IsSelectAll);
-                return result;
+                return new HistoryOrderItemViewModel(wpOrder, representative, statusColor, annotationValue1, annotationValue2, annotationKey1, annotationKey2, isDebtorNameVisible, currencySymbol, canViewOrderPrice, isBulkStatusChange, this.IsSelectAll);
             }
             else if (historyDataItem is WpTask wpTask)
             {
                 // Requires CustomerUserId to have a value, since .Value is read directly. An
                 // unknown user gives a null name instead.
-                var result = new HistoryTaskItemViewModel(wpTask, this.UserRepository.GetUser(this.Session.Supplier, wpTask.CustomerUserId.Value)?.ToString(), this.Navigation);
-                return result;
+                return new HistoryTaskItemViewModel(wpTask, this.UserRepository.GetUser(this.Session.Supplier, wpTask.CustomerUserId.Value)?.ToString(), this.Navigation);
             }
             else
             {
                 // Any item that is neither an order nor a task is treated as a stock count event.
                 // The "as" cast yields null for any other type.
-                var result = new HistoryStockEventItemViewModel(historyDataItem as WpStockCountEvent);
-                return result;
+                return new HistoryStockEventItemViewModel(historyDataItem as WpStockCountEvent);
             }
         }
 

@@ -172,8 +172,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
             else
             {
                 var representativeId = Session.CurrentUser.Id;
-                var result = await OrderRepository.FetchAndCacheRepresentativeOrdersBasedOnDocumentNumberFromCachedApiV4Async(supplier, representativeId, statuses, documentNumber);
-                return result;
+                return await OrderRepository.FetchAndCacheRepresentativeOrdersBasedOnDocumentNumberFromCachedApiV4Async(supplier, representativeId, statuses, documentNumber);
             }
         }
 
