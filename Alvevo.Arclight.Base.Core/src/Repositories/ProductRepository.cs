@@ -1019,7 +1019,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                     await _cooldown.Run(supplier, $"fetch_cache_all_products", async () =>
                     {
                         await FetchAndCacheProductsAsync(supplier, true);
-                    }, 720);
+                    }, ICooldownService.HalfDayCooldownInMinutes);
 
                     // The current list is filtered and priced, so only visible items are replaced
                     // in the bulk swap.
@@ -1040,7 +1040,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
                 await _cooldown.Run(supplier, $"fetch_cache_all_products", async () =>
                 {
                     await FetchAndCacheProductsAsync(supplier, true);
-                }, 720);
+                }, ICooldownService.HalfDayCooldownInMinutes);
 
                 return CaculateAndPopulateFrequentlyPurchasedProduct(supplier, fetchLineItems, customerId.Value, minimumFrequentlyPurchasedProductsTimes, currentData).ToList();
             }

@@ -360,7 +360,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             // isForced bypasses that wait.
             return await _cooldown.Run(supplier, "representative_users", async () =>
             {
-                var fetchedData = await _fetch.GetRepresentativeUsersFromCachedApiV4Async(supplier, representativeId, 0, -1, IncludeCustomerProductLicenses);
+                var fetchedData = await _fetch.GetRepresentativeUsersFromCachedApiV4Async(supplier, representativeId, CustomerPageIndex, CustomerPageSize, IncludeCustomerProductLicenses);
 
                 // An empty response returns early so an outage that yields no users does not wipe
                 // the stored table through ReplaceAll.

@@ -217,7 +217,7 @@ public class PhotoService : IPhotoService
 
         for (var i = 0; i < watermarkText.Length; i++)
         {
-            canvas.DrawText(watermarkText[i], WatermarkPositionX, bitmap.Height - 20 * (i + 1), paint);
+            canvas.DrawText(watermarkText[i], WatermarkPositionX, bitmap.Height - WatermarkPositionMarginY * (i + 1), paint);
         }
 
         return SKBitmap.FromImage(surface.Snapshot());

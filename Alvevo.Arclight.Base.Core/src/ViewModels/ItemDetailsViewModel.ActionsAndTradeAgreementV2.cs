@@ -533,7 +533,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// Quantity input counts as rapid typing while under 450 ms have passed on
         /// quantityTypingStopWatch.
         /// </summary>
-        public bool IsRapidlyTypingQuantity => quantityTypingStopWatch.ElapsedMilliseconds < 450;
+        public bool IsRapidlyTypingQuantity => quantityTypingStopWatch.ElapsedMilliseconds < TypingInterval;
 
         private static List<Photo> GetPhotos(IList<WpImage> images)
         {

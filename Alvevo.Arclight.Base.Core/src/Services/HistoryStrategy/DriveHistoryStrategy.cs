@@ -344,7 +344,7 @@ namespace Alvevo.Arclight.Base.Core.Services.HistoryStrategy
 			if (shouldFetchTrips is false)
 				return wpOrders;
 
-			var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id, 30);
+			var trips = await TripService.FetchAndCacheTripsAndDriversAsync(supplier, Session.CurrentUser.Id, LvTrip.TripFetchingLimitForHistoryPage);
 			// Trips are fetched for the current user even when a customer is selected, and the
 			// orders are annotated in place.
 			TripAnnotationService.AnnotateOrdersWithTrip(supplier, wpOrders, trips);
