@@ -18,7 +18,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         public const string FrequentlyPurchasedCategoryName = "Frequently Purchased";
 
         /// <summary>
-        /// Need to set to a const because this is used as a LiteBD key
+        /// Need to set to a const because this is used as a LiteDB key
         /// </summary>
         public const int FrequentlyPurchasedCategoryId = -2;
 
@@ -34,7 +34,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress
         public const string MustSellCategoryName = "Must Sell";
 
         /// <summary>
-        /// Need to set to a const because this is used as a LiteBD key
+        /// Need to set to a const because this is used as a LiteDB key
         /// </summary>
         public const int MustSellCategoryId = -1;
 
