@@ -127,8 +127,8 @@ namespace Alvevo.Arclight.Base.Core.Services
         public void UpdateCartItemPurchaseLimitStatus(CartItemViewModel cartItemViewModel)
         {
             string cartName = cartItemViewModel.CartName;
-            TradeAgreementDependentVariableModel ilvm = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
-            WpProductTradeAgreementItem purchaseLimitItem = _tradeAgreementV2Service.GetProductTradeAgreementPurchaseLimitItem(ilvm);
+            TradeAgreementDependentVariableModel tradeAgreementDependentVariableModel = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
+            WpProductTradeAgreementItem purchaseLimitItem = _tradeAgreementV2Service.GetProductTradeAgreementPurchaseLimitItem(tradeAgreementDependentVariableModel);
 
             // With no purchase-limit agreement, the status and the label are both left untouched.
             if (purchaseLimitItem == null)
@@ -147,7 +147,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 purchaseLimitMode,
                 cartItemViewModel.CartItemId
             );
-            currentPurchasedValue += _tradeAgreementV2Service.GetCurrentPurchaseLimitValue(ilvm);
+            currentPurchasedValue += _tradeAgreementV2Service.GetCurrentPurchaseLimitValue(tradeAgreementDependentVariableModel);
 
             LineItemStatus status = _tradeAgreementV2Service.GetPurchaseLimitStatusForLineItem(
                 cartItemViewModel,
@@ -191,20 +191,20 @@ namespace Alvevo.Arclight.Base.Core.Services
             var newQuantity = quantity ?? cartItemViewModel.Quantity;
             var specificProductTradeAgreementItem = cartItemViewModel.CartItemRelatedModel.SpecificProductTradeAgreementItem;
 
-            var ilvm = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
-            ilvm.Quantity = newQuantity;
-            ilvm.SpecificProductTradeAgreementItem = specificProductTradeAgreementItem;
+            var tradeAgreementDependentVariableModel = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
+            tradeAgreementDependentVariableModel.Quantity = newQuantity;
+            tradeAgreementDependentVariableModel.SpecificProductTradeAgreementItem = specificProductTradeAgreementItem;
 
             if (_settings.CloudSettings?.Site?.TradeAgreement?.IsNonBaseUomHandled == true)
             {
                 // A quantity argument means the call came from a non-base unit-of-measure product.
                 // Cross-line agreements take priority only when that quantity goes up.
                 bool isQuantityTriggeredFromNonBaseUomProduct = quantity != null;
-                ilvm.IsNonBaseUomHandled = isQuantityTriggeredFromNonBaseUomProduct;
-                ilvm.IsCrossLineItemTradeAgreementPrioritized = isQuantityTriggeredFromNonBaseUomProduct && quantity > oldQuantity;
+                tradeAgreementDependentVariableModel.IsNonBaseUomHandled = isQuantityTriggeredFromNonBaseUomProduct;
+                tradeAgreementDependentVariableModel.IsCrossLineItemTradeAgreementPrioritized = isQuantityTriggeredFromNonBaseUomProduct && quantity > oldQuantity;
             }
 
-            var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(ilvm);
+            var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(tradeAgreementDependentVariableModel);
 
             if (isPriceEditedUpdatable)
             {
@@ -248,11 +248,11 @@ namespace Alvevo.Arclight.Base.Core.Services
             var newQuantity = quantity ?? cartItemViewModel.Quantity;
             var specificProductTradeAgreementItem = cartItemViewModel.CartItemRelatedModel.SpecificProductTradeAgreementItem;
 
-            var ilvm = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
-            ilvm.Quantity = newQuantity;
-            ilvm.SpecificProductTradeAgreementItem = specificProductTradeAgreementItem;
+            var tradeAgreementDependentVariableModel = _tradeAgreementV2Service.ToTradeAgreementDependentVariableModel(cartItemViewModel);
+            tradeAgreementDependentVariableModel.Quantity = newQuantity;
+            tradeAgreementDependentVariableModel.SpecificProductTradeAgreementItem = specificProductTradeAgreementItem;
 
-            var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(ilvm);
+            var priceInfo = _tradeAgreementV2Service.GetTradeAgreementPriceInfo(tradeAgreementDependentVariableModel);
 
             if (isPriceEditedUpdatable)
             {
