@@ -1491,19 +1491,19 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             }
         }
 
-        private bool _priceChangedEnabled;
+        private bool _isPriceChangedDisabled;
 
         public bool IsPriceChangedDisabled
         {
-            get => _priceChangedEnabled;
+            get => _isPriceChangedDisabled;
             set
             {
-                if (_priceChangedEnabled == value)
+                if (_isPriceChangedDisabled == value)
                 {
                     return;
                 }
 
-                _priceChangedEnabled = value;
+                _isPriceChangedDisabled = value;
                 RaisePropertyChanged(() => IsPriceChangedDisabled);
             }
         }

@@ -416,7 +416,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// <summary>
         /// The setter is private, and the event is raised only when the value actually changes.
         /// </summary>
-        public bool MyProperty
+        public bool IsRebuildRequired
         {
             get => _isRebuildRequired;
             private set
@@ -427,7 +427,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 }
 
                 _isRebuildRequired = value;
-                RaisePropertyChanged(() => MyProperty);
+                RaisePropertyChanged(() => IsRebuildRequired);
 
             }
         }
