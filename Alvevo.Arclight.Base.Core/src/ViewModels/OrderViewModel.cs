@@ -506,17 +506,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private List<OrderNoteItemViewModel> _filteredOrderNotes = new List<OrderNoteItemViewModel>();
-
         private ObservableCollection<OrderNoteItemViewModel> _orderNotes = new ObservableCollection<OrderNoteItemViewModel>();
-
-        private ObservableCollection<LineItemViewModel> _salesReturnItems = new ObservableCollection<LineItemViewModel>();
-
-        private ObservableCollection<DocumentItemViewModel> _documentLines = new ObservableCollection<DocumentItemViewModel>();
-
-        private IList<DocumentItemViewModel> _selectedItems = new List<DocumentItemViewModel>();
-
-        private ObservableCollection<PostDocumentTypeSelectionItemViewModel> _selectedPostDocumentTypes = new ObservableCollection<PostDocumentTypeSelectionItemViewModel>();
 
         private ObservableCollection<EarlyPaymentDiscountItemViewModel> _earlyPaymentDiscountItems = new ObservableCollection<EarlyPaymentDiscountItemViewModel>();
 
@@ -538,10 +528,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// Without a parameter or cart name, the main cart is used.
         /// </summary>
         public virtual string CartName => InitialParameter?.CartName ?? "MainCart";
-
-        private List<CreditApprovalDataItemViewModel> _creditApprovalItems = new List<CreditApprovalDataItemViewModel>();
-
-        private ObservableCollection<CreditApprovalItemViewModel> _selectedPaymentMethods = new ObservableCollection<CreditApprovalItemViewModel>();
 
         /// <summary>
         /// The order's own user takes precedence, and the session's selected customer is the
@@ -566,140 +552,25 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private WpOrderFeeLine _shippingFee;
-
-
-        private decimal _specialOrderDeposit;
-
-        private bool _displayPrice = true;
-
-        private DateTime? _printDate;
-
         /// <summary>
         /// Customer details are hidden while any of the early-payment, post-document or transfer
         /// panels is shown.
         /// </summary>
         public bool IsCustomerDetailsVisible => !IsEarlyPaymentDiscountVisible && !IsPostDocumentOptionVisible && !IsDocumentTransferVisible;
 
-        private IPaymentMethod _selectedPayment;
-
-        private DateTime? _deliveredAt;
-
-        private decimal _feeAmount;
-
         private bool _isOrderInstallmentOrderPurchase;
-
-        private bool _isOrderInstallmentSalesOrder;
-
-        private decimal _invoiceAmount;
-
-        private WpCloudPdfTemplate _orderRelatedPdfPrintTemplate;
-
-        private bool _shouldOpenWhatsAppOnPrintAttachedStatus;
-
-        private bool _documentRequestedOnPostDocument;
-
-        private string _documentFileUrl;
-
-        private bool _isFromMassUpload;
-
-        private bool _useCashFallback;
-
-        private string _customDocRef;
-
-        private string _overrideDocumentPdfTemplate;
-
-        private bool _showAuthenticator;
-
-        private string _selectedDocumentPath;
-
-        private bool _pdfSigningOnGoing;
-
-        private bool _useMobileLayoutForPdf;
-
-        private string _filePath;
-
-        private bool _sendPdfDirectly;
-
-        private string _messageHeader;
-
-        private string _messageBody;
-
-        private bool _isEarlyPaymentDiscountSelected;
-
-        private bool _useEpod;
-
-        private bool _isSpecialOrder;
-
-        private string _creditLimitUsedMessage;
-
-        private bool _hasPendingAnnouncement;
-
-        private string _printingDocumentNo;
-
-        private bool _isBottomPopupVisible;
-
-        private bool _isBottomPopupSliderVisible;
-
-        private bool _isPrintReceiptVisible = false;
-
-        private OrderViewModelBottomPopup _bottomPopupState;
-
-        private UiEpodModel _uiEpodModel;
-
-        private string _paymentMethodTitle;
-
-        private string _billingAddress;
 
         private string _shippingAddress;
 
-        private bool _hasShippingAddress;
-
         private int _totalNumberOfItems;
-
-        private string _orderNote;
-
-        private bool _isOrderNotesExpanded;
-
-        private bool _isPrivateNote;
-
-        private bool _hasOrderNotes;
-
-        private bool _isSalesReturnAvailable;
-
-        private string _customerPhoneNumber;
-
-        private string _customerEmail;
-
-        private string _salesPersonName;
 
         private string _branchName;
 
-        private IEnumerable<WpLineItem> _originalLineItems;
-
         private string _deliveryAddress;
-
-        private DateTime? _deliveryDate;
-
-        private string _referenceNumber;
 
         private DateTime? _dueDate;
 
-        private string _paymentTerm;
-
         private DateTime? _expiryDate;
-
-        private string _earlyPaymentDiscountMessage;
-
-        private string _transferToBranch;
-
-        private string _transferRemark;
-
-        private string _postDocumentType;
-
-        private bool _isCreditApprovalRequired;
-
-        private string _creditApprovalRemark;
 
         private string _tripName;
 
