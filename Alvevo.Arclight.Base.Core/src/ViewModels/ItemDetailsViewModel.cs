@@ -89,70 +89,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private string _visibleAttributeOptionName;
         private string _selectedVisibleAttributeOption;
-        private VolumePricingTiersDetailsItemViewModel _cartLineVolumeDiscountDetails = new VolumePricingTiersDetailsItemViewModel();
-        private VolumePricingTiersDetailsItemViewModel _cartLineCompositeDiscountDetails = new VolumePricingTiersDetailsItemViewModel();
-        private VolumePricingTiersDetailsItemViewModel _quantityVolumeDiscountDetails = new VolumePricingTiersDetailsItemViewModel();
-        private VolumePricingTiersDetailsItemViewModel _quantityCompositeDiscountDetails = new VolumePricingTiersDetailsItemViewModel();
-        private ObservableCollection<VolumePricingTiersDetailsItemViewModel> _volumePricingTierDetailsItems = new ObservableCollection<VolumePricingTiersDetailsItemViewModel>();
-        private bool _isVolumePricingVisible;
-        private bool _isWholesaleVisible;
-        private WholesaleProductDetailsItemViewModel _wholesaleProductDetails;
-        private decimal _wholesalePrice;
         private StockQuantityModel _stockQuantity;
-        private StockQuantityItemViewModel _stockQuantityItem;
-        private bool _isStockQuantityVisible;
         private decimal _availableStock;
-        private string _stockStatus;
-        private bool _isQuantityValid;
-        private bool _isPriceLoaded;
-        private bool _isPersonalizable;
-        private bool _canEditQuantity = true;
-        private bool _isPointsEnabled;
-        private decimal _points;
-        private bool _isRewardProduct;
         private decimal _rewardPoints;
-        private bool _isPersonalizedProduct;
-        private PersonalizedProduct _personalizedProduct;
-        private WpProductTradeAgreementItem _productTradeAgreementItem;
-        private string _tradeAgreementText;
-        private bool _isBundleProduct;
-        private ObservableCollection<BundleProductDetailsItemViewModel> _bundleProducts = new ObservableCollection<BundleProductDetailsItemViewModel>();
-        private bool _isCompositeProduct;
-        private bool _isCompositeExpanded;
-        private ObservableCollection<CompositeComponentItemViewModel> _compositeComponents = new ObservableCollection<CompositeComponentItemViewModel>();
-        private ObservableCollection<CompositeComponentItemViewModel> _visibleCompositeComponents = new ObservableCollection<CompositeComponentItemViewModel>();
-        private decimal? _minQuantity;
-        private bool _isPersonalizationVisible;
         private bool _isLicenseRequired;
         private bool _isDirectPurchase;
-        private bool _isQuantityHighlighted;
-        private string _clickedComponentProductName;
-        private decimal _salesMarginPrice;
-        private string _productResponse;
-        /// <summary>
-        /// -1 marks that no composite price range has been calculated yet; a real range is never
-        /// negative, so code can tell "unset" apart from a price of zero.
-        /// </summary>
-        private decimal _maxCompositePrice = -1;
-        private decimal _minCompositePrice = -1;
-        private bool _showCompositePrice;
         private ObservableCollection<UomConversionItem> _uomItems = new ObservableCollection<UomConversionItem>();
-        private ObservableCollection<UomConversionItem> _availableUomItems = new ObservableCollection<UomConversionItem>();
-        private UomSelectionPopupParameter _uomSelectionPopupParameter;
-        private DateTime? _serviceEndDate;
         private ProductLicenseModel _productLicense;
         private bool _isRemoveLicenseEnabled;
         private ProductLicenseTypeModel _productLicenseInfo;
         private IList<ProductLicenseTypeModel> _productLicenseTypes = new List<ProductLicenseTypeModel>();
-        private ObservableCollection<Tuple<string, string>> _lineItemDetails = new ObservableCollection<Tuple<string, string>>();
-        private TradeAgreementValidationModel _tradeAgreementValidationInfo;
-        private bool _isOverriden;
         private WpPointConfiguration _pointConfiguration;
         private PriceApprovalType _priceApprovalStatus;
-        private PriceApprovalStatusModel _priceApprovalStatusModel;
-        private string _lineItemUnobtainiumData;
-        private string _agentPriceLevel;
-        private string _customerPriceLevel;
 
         public ItemDetailsViewModel(ICartService cart, ISharingService share, IProductIntegrityService productIntegrity,
             IProductRepository productRepository, IBranchRepository branchRepository, ILineItemPriceExecutor lineItemPriceExecutor, 
