@@ -90,18 +90,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         ObservableCollection<LineItemViewModel> _lineItems = new ObservableCollection<LineItemViewModel>();
         ObservableCollection<DocumentItemViewModel> _payments = new ObservableCollection<DocumentItemViewModel>();
 
-        IList<DocumentItemViewModel> _selectedRedemptions = new List<DocumentItemViewModel>();
-        ObservableCollection<PostDocumentTypeSelectionItemViewModel> _postDocumentTypeSelectionListViewModel = new ObservableCollection<PostDocumentTypeSelectionItemViewModel>();
-
-        bool _deliveryDateVisibility;
-        bool _isStoreAdminByAssignDateAndTimeAppEnabled;
-
         bool _isBusy;
 
         string _sortingMethod;
         bool _shouldDisplayPriceInclusiveOfTax;
-
-        string _selectedDeliveryDate;
 
         decimal _totalAfterDiscount;
 
@@ -118,49 +110,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         string _signatureImageUrl;
         string _bonusLinkNumber;
 
-        bool _hasProductWeight;
         bool _isViewAllAvailable;
 
         int _selectedIndex;
         bool _isInitialized;
         bool _isRefreshing;
-        bool _isPrinting;
-        bool _hasPayments;
-        bool _isDocumentSelectionMode;
 
-        IEnumerable<WpLineItem> _lineItemOrigin;
-        string _additionalNote;
-        string _invoiceNo;
-        DateTime? _fromDate;
-        DateTime? _toDate;
-        string _fromDateText;
-        string _toDateText;
-        bool _applyTax;
         string _description;
-        string _selectedAccount;
 
         DateTime? _date = DateTime.Now;
-        decimal _shippingFee;
-        WpOrderFeeLine _feeSelectedItem;
         decimal _insuranceFee;
-        bool _concatAddress;
-        IPaymentMethod _paymentMethodSelectedItem;
-        DateTime? _deliveryDate;
-        decimal _withholdingTax;
-        WpCloudPdfTemplate _hardcopyTemplateSelectedItem;
-        bool _isClearSelection;
-
-        string _externalNote;
-
-        string _internalNote;
-        string _customField1;
-
-        bool _isReturnedOrderMode;
-        bool _shouldUpdateTotal;
 
         WpOrder _order;
-
-        ObservableCollection<EarlyPaymentDiscountItemViewModel> _earlyPaymentDiscountList = new ObservableCollection<EarlyPaymentDiscountItemViewModel>();
 
         public override string Title
         {
