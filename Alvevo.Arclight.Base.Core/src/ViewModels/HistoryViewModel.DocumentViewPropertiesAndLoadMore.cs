@@ -163,10 +163,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<WpUser> _representativesValue;
+        private IList<WpUser> _representatives;
         public IList<WpUser> Representatives
         {
-            get => _representativesValue;
+            get => _representatives;
             set
             {
                 if (Equals(Representatives, value))
@@ -174,7 +174,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                _representativesValue = value;
+                _representatives = value;
                 RaisePropertyChanged(() => Representatives);
             }
         }
@@ -195,10 +195,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IList<IPaymentMethod> _paymentMethodsValue;
+        private IList<IPaymentMethod> _paymentMethods;
         public IList<IPaymentMethod> PaymentMethods
         {
-            get => _paymentMethodsValue;
+            get => _paymentMethods;
             set
             {
                 if (Equals(PaymentMethods, value))
@@ -206,7 +206,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                _paymentMethodsValue = value;
+                _paymentMethods = value;
                 RaisePropertyChanged(() => PaymentMethods);
             }
         }
@@ -247,18 +247,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool _hasSelectedCustomerValue;
+        private bool _hasSelectedCustomer;
         public bool HasSelectedCustomer
         {
-            get => _hasSelectedCustomerValue;
+            get => _hasSelectedCustomer;
             set
             {
-                if (_hasSelectedCustomerValue == value)
+                if (_hasSelectedCustomer == value)
                 {
                     return;
                 }
 
-                _hasSelectedCustomerValue = value;
+                _hasSelectedCustomer = value;
                 RaisePropertyChanged(() => HasSelectedCustomer);
             }
         }
@@ -467,22 +467,22 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private CloudDocumentViewItemViewModel _selectedDocumentViewValue;
+        private CloudDocumentViewItemViewModel _selectedDocumentView;
         /// <summary>
         /// Every property derived from the selected view's code is re-raised here. A new derived
         /// flag has to be added to this list or bound views will go stale.
         /// </summary>
         public CloudDocumentViewItemViewModel SelectedDocumentView
         {
-            get => _selectedDocumentViewValue;
+            get => _selectedDocumentView;
             private set
             {
-                if (Equals(_selectedDocumentViewValue, value))
+                if (Equals(_selectedDocumentView, value))
                 {
                     return;
                 }
 
-                _selectedDocumentViewValue = value;
+                _selectedDocumentView = value;
 
                 RaisePropertyChanged(() => IsTaskRelatedDocumentView);
                 RaisePropertyChanged(() => IsSearchBarVisible);
@@ -495,10 +495,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private List<string> _selectedDocumentStatusesValue;
+        private List<string> _selectedDocumentStatuses;
         public List<string> SelectedDocumentStatuses
         {
-            get => _selectedDocumentStatusesValue;
+            get => _selectedDocumentStatuses;
             set
             {
                 if (Equals(SelectedDocumentStatuses, value))
@@ -506,7 +506,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     return;
                 }
 
-                _selectedDocumentStatusesValue = value;
+                _selectedDocumentStatuses = value;
                 RaisePropertyChanged(() => SelectedDocumentStatuses);
             }
         }

@@ -512,18 +512,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string _creditTermsValue;
+        private string _creditTerms;
         public string CreditTerms
         {
-            get => _creditTermsValue;
+            get => _creditTerms;
             set
             {
-                if (string.Equals(_creditTermsValue, value, StringComparison.Ordinal))
+                if (string.Equals(_creditTerms, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                _creditTermsValue = value;
+                _creditTerms = value;
                 RaisePropertyChanged(() => CreditTerms);
             }
         }

@@ -333,18 +333,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool _hasFiltersValue;
+        private bool _hasFilters;
         public bool HasFilters
         {
-            get => _hasFiltersValue;
+            get => _hasFilters;
             set
             {
-                if (_hasFiltersValue == value)
+                if (_hasFilters == value)
                 {
                     return;
                 }
 
-                _hasFiltersValue = value;
+                _hasFilters = value;
                 RaisePropertyChanged(() => HasFilters);
             }
         }
