@@ -520,10 +520,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool ShouldShowDeliveryAddress => GetShouldShowDeliveryAddress();
 
-        private DateTime? _deliveryDateValue;
+        private DateTime? _deliveryDate;
         public DateTime? DeliveryDate
         {
-            get { return _deliveryDateValue; }
+            get { return _deliveryDate; }
             set
             {
                 // Nullable.Equals treats two nulls as equal, so clearing an already empty date
@@ -531,21 +531,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (Nullable.Equals(DeliveryDate, value))
                     return;
 
-                _deliveryDateValue = value;
+                _deliveryDate = value;
                 RaisePropertyChanged(() => DeliveryDate);
             }
         }
 
-        private DateTime? _deliveredAtValue;
+        private DateTime? _deliveredAt;
         public DateTime? DeliveredAt
         {
-            get { return _deliveredAtValue; }
+            get { return _deliveredAt; }
             set
             {
                 if (Nullable.Equals(DeliveredAt, value))
                     return;
 
-                _deliveredAtValue = value;
+                _deliveredAt = value;
                 RaisePropertyChanged(() => DeliveredAtDateTimeString);
                 RaisePropertyChanged(() => DeliveredAt);
             }
@@ -777,16 +777,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
-        private decimal _shippingFeeValue;
+        private decimal _shippingFee;
         public decimal ShippingFee
         {
-            get { return _shippingFeeValue; }
+            get { return _shippingFee; }
             set
             {
-                if (_shippingFeeValue == value)
+                if (_shippingFee == value)
                     return;
 
-                _shippingFeeValue = value;
+                _shippingFee = value;
                 // Shipping feeds the tax inclusive total and the discount figures, so both are
                 // re-announced here. InsuranceFee re-announces only the discount figures.
                 RaisePropertyChanged(() => TaxInclusiveTotal);

@@ -357,14 +357,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 RaisePropertyChanged(() => CreditApprovalItemData);
             }
         }
-        private ObservableCollection<CreditApprovalItemViewModel> _creditApprovalItemsValue;
+        private ObservableCollection<CreditApprovalItemViewModel> _creditApprovalItems;
         
         public ObservableCollection<CreditApprovalItemViewModel> CreditApprovalItems {
-            get => _creditApprovalItemsValue;
+            get => _creditApprovalItems;
             set
             {
                 if (Equals(CreditApprovalItems, value)) return;
-                _creditApprovalItemsValue = value;
+                _creditApprovalItems = value;
                 RaisePropertyChanged(() => CreditApprovalItems);
             }
         }
