@@ -227,14 +227,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private DateTime? _deliveryDateValue;
+        private DateTime? _deliveryDate;
         public DateTime? DeliveryDate
         {
-            get => _deliveryDateValue;
+            get => _deliveryDate;
             set
             {
                 if (Equals(DeliveryDate, value)) return;
-                _deliveryDateValue = value;
+                _deliveryDate = value;
                 this.RaisePropertyChanged(nameof(DeliveryDate));
             }
         }
@@ -388,14 +388,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public IList<WpSmFeeZone> ShippingFeeZones => _feeService.GetSortedEnabledZones(FeeLinesType.Shipping);
 
-        private decimal _shippingFeeValue;
+        private decimal _shippingFee;
         public decimal ShippingFee
         {
-            get => _shippingFeeValue;
+            get => _shippingFee;
             set
             {
-                if (Equals(_shippingFeeValue, value)) return;
-                _shippingFeeValue = value;
+                if (Equals(_shippingFee, value)) return;
+                _shippingFee = value;
                 // Shipping feeds the tax-inclusive total and the discount figures, so those are
                 // raised along with it.
                 this.RaisePropertyChanged(nameof(TaxInclusiveTotal));
