@@ -85,10 +85,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private bool _isSalesReturnDocumentBindingMode;
         private SalesReturnValidationMode _salesReturnValidationMode;
         private bool _isPriceAvailableSalesReturn;
-        private int _count;
-        private WpAddress _deliveryAddress;
-        private WpPointConfiguration _pointConfiguration;
-        private IPaymentMethod _paymentMethod;
         private readonly ICouponService _coupon;
         private readonly ICartService _cart;
         private readonly IProductRepository _productRepository;
@@ -126,8 +122,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private readonly IPaymentService _paymentService;
         private IList<ProductLicenseTypeModel> _productLicenseTypes = new List<ProductLicenseTypeModel>();
         private IncotermSelectionBarViewModel _incotermSelectionBarViewModel = new IncotermSelectionBarViewModel();
-        private DeliveryAddressItemViewModel _selectedDeliveryAddress;
-        private ObservableCollection<DeliveryAddressItemViewModel> _addresses;
 
         public CartViewModel(ICouponService coupon, ICartService cart, IProductRepository productRepository,
             IProductIntegrityService productIntegrity, ITransactionValidationService validation,

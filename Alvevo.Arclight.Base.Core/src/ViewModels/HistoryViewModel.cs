@@ -72,17 +72,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private readonly SourceCache<IHistoryData, string> _sourceCache =
                  new SourceCache<IHistoryData, string>(x => x.HistoryComboId);
 
-        private WpUser _selectedUser;
-
-        private string _date;
-        private string _name;
         public const string StatusKey = "status";
         public const string StatusType = "field";
-        private bool _isSearching;
-        private bool _isFiltering;
         private bool isSelectAllDocumentSelectionActive;
-        private DateTime _paymentDate;
-        private decimal _outstandingAmount;
         /// <summary>
         /// Disposed subscriptions stop the pipelines above, and the item view models are disposed
         /// through DisposeMany.

@@ -87,11 +87,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         private Stopwatch quantityTypingStopWatch = new Stopwatch();
 
-        private string _visibleAttributeOptionName;
-        private string _selectedVisibleAttributeOption;
-        private StockQuantityModel _stockQuantity;
-        private decimal _availableStock;
-        private decimal _rewardPoints;
         private bool _isLicenseRequired;
         private bool _isDirectPurchase;
         private ObservableCollection<UomConversionItem> _uomItems = new ObservableCollection<UomConversionItem>();
@@ -100,7 +95,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         private ProductLicenseTypeModel _productLicenseInfo;
         private IList<ProductLicenseTypeModel> _productLicenseTypes = new List<ProductLicenseTypeModel>();
         private WpPointConfiguration _pointConfiguration;
-        private PriceApprovalType _priceApprovalStatus;
 
         public ItemDetailsViewModel(ICartService cart, ISharingService share, IProductIntegrityService productIntegrity,
             IProductRepository productRepository, IBranchRepository branchRepository, ILineItemPriceExecutor lineItemPriceExecutor, 

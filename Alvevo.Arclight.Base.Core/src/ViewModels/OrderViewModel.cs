@@ -560,22 +560,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         private bool _isOrderInstallmentOrderPurchase;
 
-        private string _shippingAddress;
-
-        private int _totalNumberOfItems;
-
-        private string _branchName;
-
-        private string _deliveryAddress;
-
-        private DateTime? _dueDate;
-
         private DateTime? _expiryDate;
-
-        private string _tripName;
-
-        private string _driverName;
-
-        private string _vehicleNumber;
     }
 }

@@ -112,16 +112,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         bool _isViewAllAvailable;
 
-        int _selectedIndex;
-        bool _isInitialized;
-        bool _isRefreshing;
-
-        string _description;
-
         DateTime? _date = DateTime.Now;
-        decimal _insuranceFee;
-
-        WpOrder _order;
 
         public override string Title
         {
