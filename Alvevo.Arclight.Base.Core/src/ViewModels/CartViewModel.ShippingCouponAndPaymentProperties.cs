@@ -686,15 +686,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private IPaymentMethod _paymentMethodValue;
+        private IPaymentMethod _paymentMethod;
         public IPaymentMethod PaymentMethod
         {
-            get => this._paymentMethodValue;
+            get => this._paymentMethod;
             set
             {
-                if (Equals(this._paymentMethodValue, value)) return;
+                if (Equals(this._paymentMethod, value)) return;
 
-                this._paymentMethodValue = value;
+                this._paymentMethod = value;
                 // HasPaymentMethod is derived from this value and is raised with it.
                 this.RaisePropertyChanged(nameof(this.HasPaymentMethod));
                 this.RaisePropertyChanged(nameof(this.PaymentMethod));

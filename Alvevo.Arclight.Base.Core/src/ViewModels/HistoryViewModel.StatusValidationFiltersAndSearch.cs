@@ -488,18 +488,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private bool _isSearchingValue;
+        private bool _isSearching;
         public bool IsSearching
         {
-            get => _isSearchingValue;
+            get => _isSearching;
             set
             {
-                if (_isSearchingValue == value)
+                if (_isSearching == value)
                 {
                     return;
                 }
 
-                _isSearchingValue = value;
+                _isSearching = value;
                 RaisePropertyChanged(() => ScanBarcodeCommand);
                 RaisePropertyChanged(() => IsSearching);
 

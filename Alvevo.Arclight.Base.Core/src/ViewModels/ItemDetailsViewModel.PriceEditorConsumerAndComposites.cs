@@ -80,18 +80,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private PriceApprovalStatusModel _priceApprovalStatusValue;
+        private PriceApprovalStatusModel _priceApprovalStatus;
         public PriceApprovalStatusModel PriceApprovalStatus
         {
-            get => _priceApprovalStatusValue;
+            get => _priceApprovalStatus;
             set
             {
-                if (Equals(_priceApprovalStatusValue, value))
+                if (Equals(_priceApprovalStatus, value))
                 {
                     return;
                 }
 
-                _priceApprovalStatusValue = value;
+                _priceApprovalStatus = value;
                 RaisePropertyChanged(nameof(PriceApprovalStatus));
             }
         }

@@ -222,23 +222,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string _visibleAttributeOptionNameValue;
+        private string _visibleAttributeOptionName;
         public string VisibleAttributeOptionName
         {
             get
             {
-                return _visibleAttributeOptionNameValue;
+                return _visibleAttributeOptionName;
             }
             set
             {
                 // The comparison is ordinal, so a change in letter case alone counts as a new
                 // value and re-raises every dependent.
-                if (string.Equals(_visibleAttributeOptionNameValue, value, StringComparison.Ordinal))
+                if (string.Equals(_visibleAttributeOptionName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                _visibleAttributeOptionNameValue = value;
+                _visibleAttributeOptionName = value;
                 // Dependents are raised first and the property itself last, matching the other
                 // setters in this class.
                 RaisePropertyChanged(() => SelectedVariation);
@@ -260,23 +260,23 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string _selectedVisibleAttributeOptionValue;
+        private string _selectedVisibleAttributeOption;
         public string SelectedVisibleAttributeOption
         {
             get
             {
-                return _selectedVisibleAttributeOptionValue;
+                return _selectedVisibleAttributeOption;
             }
             set
             {
-                if (string.Equals(_selectedVisibleAttributeOptionValue, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedVisibleAttributeOption, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
                 // Same ordering as VisibleAttributeOptionName. The popup command is also re-raised
                 // so it picks up the new option.
-                _selectedVisibleAttributeOptionValue = value;
+                _selectedVisibleAttributeOption = value;
                 RaisePropertyChanged(() => SelectedVariation);
                 RaisePropertyChanged(() => IsProductBaseUnitPriceVisible);
                 RaisePropertyChanged(() => SalesRemainingDays);
@@ -635,18 +635,18 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         public bool IsBranchesInfoVisible =>
             CurrentUser.Can("read_inventory_details") && ProductVariationInventoryItems.Any() && !IsWholesaleProduct;
 
-        private decimal _rewardPointsValue;
+        private decimal _rewardPoints;
         public decimal RewardPoints
         {
-            get => _rewardPointsValue;
+            get => _rewardPoints;
             set
             {
-                if (Equals(_rewardPointsValue, value))
+                if (Equals(_rewardPoints, value))
                 {
                     return;
                 }
 
-                _rewardPointsValue = value;
+                _rewardPoints = value;
                 RaisePropertyChanged(() => RewardPoints);
             }
         }

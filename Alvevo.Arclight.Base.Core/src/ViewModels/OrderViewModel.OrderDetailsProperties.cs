@@ -504,16 +504,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         /// </summary>
         public ICommand ViewItemPriceHistoryCommand => new Command<LineItemViewModel>(async (item) => await ViewItemPriceHistoryAsync(item));
 
-        private string _deliveryAddressValue;
+        private string _deliveryAddress;
         public string DeliveryAddress
         {
-            get { return _deliveryAddressValue; }
+            get { return _deliveryAddress; }
             set
             {
-                if (string.Equals(_deliveryAddressValue, value, StringComparison.Ordinal))
+                if (string.Equals(_deliveryAddress, value, StringComparison.Ordinal))
                     return;
 
-                _deliveryAddressValue = value;
+                _deliveryAddress = value;
                 RaisePropertyChanged(() => DeliveryAddress);
             }
         }
@@ -651,19 +651,19 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private string _driverNameValue;
+        private string _driverName;
         public string DriverName
         {
-            get { return _driverNameValue; }
+            get { return _driverName; }
             set
             {
-                if (string.Equals(_driverNameValue, value, StringComparison.Ordinal))
+                if (string.Equals(_driverName, value, StringComparison.Ordinal))
                     return;
 
                 // HasDeliveryDetails combines five fields. Each of their setters raises it, so the
                 // delivery block shows as soon as any one of them has content and hides only when
                 // all five are empty.
-                _driverNameValue = value;
+                _driverName = value;
                 RaisePropertyChanged(() => HasDriverName);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 RaisePropertyChanged(() => DriverName);
@@ -714,16 +714,16 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         public bool HasEstimatedTimeOfArrival => EstimatedTimeOfArrival.HasValue;
 
-        private string _vehicleNumberValue;
+        private string _vehicleNumber;
         public string VehicleNumber
         {
-            get { return _vehicleNumberValue; }
+            get { return _vehicleNumber; }
             set
             {
-                if (string.Equals(_vehicleNumberValue, value, StringComparison.Ordinal))
+                if (string.Equals(_vehicleNumber, value, StringComparison.Ordinal))
                     return;
 
-                _vehicleNumberValue = value;
+                _vehicleNumber = value;
                 RaisePropertyChanged(() => HasVehicleNumber);
                 RaisePropertyChanged(() => HasDeliveryDetails);
                 RaisePropertyChanged(() => VehicleNumber);

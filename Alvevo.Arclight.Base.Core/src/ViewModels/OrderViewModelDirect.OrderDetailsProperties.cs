@@ -426,14 +426,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        private decimal _insuranceFeeValue;
+        private decimal _insuranceFee;
         public decimal InsuranceFee
         {
-            get => _insuranceFeeValue;
+            get => _insuranceFee;
             set
             {
-                if (Equals(_insuranceFeeValue, value)) return;
-                _insuranceFeeValue = value;
+                if (Equals(_insuranceFee, value)) return;
+                _insuranceFee = value;
                 // Insurance affects the discount figures, so they are re-raised here.
                 this.RaisePropertyChanged(nameof(TotalDiscount));
                 this.RaisePropertyChanged(nameof(IsDiscounted));
