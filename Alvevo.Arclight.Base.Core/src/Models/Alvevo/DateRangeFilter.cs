@@ -196,9 +196,8 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo
             if (EndDate == null)
                 return;
 
-            // Moves the end to exactly the limit after the new start. For example, a start of 1st
-            // with 7 days gives the 8th.
-            EndDate = startDate.AddDays(DaysBetweenStartDateAndEndDate);
+            // Pulls the end back when the range would exceed the limit. For example, a start of
+            // 1st with 7 days gives a maximum of the 8th.
             DateTime maxDate = startDate.AddDays(DaysBetweenStartDateAndEndDate);
             if (EndDate > maxDate)
                 EndDate = maxDate;
