@@ -290,13 +290,16 @@ namespace Alvevo.Arclight.Base.Core.Services
                 {
                     if (toShowDayBug || toShowDayBugIdentifier)
                     {
-                        days = (row.Cells[daysColumnIndex].TextContent.Trim().Parse(DateTime.MinValue, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value.Date - date.Date).Days;
+                        // A debit note counts the days up to the date in its days cell; a cell
+                        // that holds no date counts up to today, as other documents do.
+                        days = (row.Cells[daysColumnIndex].TextContent.Trim().Parse(DateTime.Now, "dd/MM/yyyy", "yyyy-MM-dd", "dd MM yyyy", "dd-MM-yyyy")!.Value.Date - date.Date).Days;
                     }
-
-
-                    // When the days cell is not an integer, the value used is the number of whole
-                    // days from the document date to today.
-                    days = (DateTime.Now.Date - date.Date).Days;
+                    else
+                    {
+                        // For other documents whose days cell is not an integer, the value used is
+                        // the number of whole days from the document date to today.
+                        days = (DateTime.Now.Date - date.Date).Days;
+                    }
                 }
                 // A row counts as overdue only when the date cell's markup contains "red", in any
                 // case. This relies on how the source report colours overdue rows.
