@@ -46,12 +46,14 @@ namespace Alvevo.Arclight.Base.Core.Services
         }
 
         /// <summary>
-        /// The filters parameter is passed by value, so assigning it here never changes the
-        /// caller's list. Use GetFilters and its return value to get the built filters.
+        /// Replaces the contents of the caller's list with the filters GetFilters builds; the list
+        /// is left empty when GetFilters returns null.
         /// </summary>
         public void SetBaseFilters(IList<BaseFilter> filters, string documentViewGroupCodeStatus, DateTime? filterFrom, DateTime? filterTo)
         {
-            filters = GetFilters(documentViewGroupCodeStatus, filterFrom, filterTo);
+            filters.Clear();
+            foreach (var filter in GetFilters(documentViewGroupCodeStatus, filterFrom, filterTo) ?? new List<BaseFilter>())
+                filters.Add(filter);
         }
 
         /// <summary>

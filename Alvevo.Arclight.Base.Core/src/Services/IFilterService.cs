@@ -8,12 +8,12 @@ namespace Alvevo.Arclight.Base.Core.Services
 	public interface IFilterService
 	{
 		/// <summary>
-		/// Filters are stored per document view status group and date range, so a later get with
-		/// the same arguments returns them.
+		/// Fills the caller's list with the filters that GetFilters builds for these arguments.
 		/// </summary>
 		void SetBaseFilters(IList<BaseFilter> filters, string documentViewGroupCodeStatus, DateTime? filterFrom, DateTime? filterTo);
 		/// <summary>
-		/// Reads back the filters stored for this status group and date range.
+		/// Builds the filters of the document view in this status group, with the date range as
+		/// defaults.
 		/// </summary>
 		IList<BaseFilter> GetFilters(string documentViewGroupCodeStatus, DateTime? filterFrom, DateTime? filterTo);
 		/// <summary>
