@@ -96,13 +96,13 @@ namespace Alvevo.Arclight.Base.Core.Services
 
                     if (tradeAgreementPriceBookItem != null)
                     {
-                        variation.RegularPrice = tradeAgreementPriceBookItem.UnitPrice;
-                        // The first price ever seen is kept as the pre-discount reference, and
-                        // later runs never overwrite it.
+                        // The regular price before the first agreement price is kept as the
+                        // pre-discount reference, and later runs never overwrite it.
                         if (variation.RegularPriceBeforeDiscount == null)
                         {
                             variation.RegularPriceBeforeDiscount = variation.RegularPrice;
                         }
+                        variation.RegularPrice = tradeAgreementPriceBookItem.UnitPrice;
                         variation.SalePrice = tradeAgreementPriceBookItem.SaleUnitPrice;
                         variation.DateOnSaleFrom = tradeAgreementPriceBookItem.StartDate;
                         variation.DateOnSaleTo = tradeAgreementPriceBookItem.EndDate;
