@@ -39,12 +39,10 @@ namespace Alvevo.Arclight.Base.Core.Services {
                 return price;
 
             string taxClasss = product.TaxClass;
-            // An explicit taxRate takes precedence over the rate looked up by tax class.
+            // An explicit taxRate takes precedence over the rate looked up by tax class. Only the
+            // given price is converted, so the product-wide flag is left to ExcludeTax.
             decimal priceAfterTax = taxRate == null ? GetTaxExclusivePrice(price, taxClasss) :
                                                       price.GetTaxExclusivePrice(taxRate.Value);
-            // This sets the product-wide flag, so later calls without the bypass return the price
-            // unchanged.
-            product.IsTaxExclusionCalculated = true;
             return priceAfterTax;
         }
 
