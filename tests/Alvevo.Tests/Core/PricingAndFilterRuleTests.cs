@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Alvevo.Arclight.Base.Core.Models.Alvevo;
+using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
+using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
+using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
+using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Inventory.Droid.Services;
+using Alvevo.Tests.UI;
+using Xamarin.Essentials.Implementation;
+using Xunit;
+
+namespace Alvevo.Tests.Core
+{
+    /// <summary>
+    /// Answers every call of the interface T with what the given function returns for the method's name (null for
+    /// the calls a rule under test does not make).
+    /// </summary>
+    public class Answering<T> : DispatchProxy
+    {
+        Func<string, object[], object> answer;
+
+        public static T With(Func<string, object[], object> answer)
+        {
+            var proxy = Create<T, Answering<T>>();
+            ((Answering<T>)(object)proxy).answer = answer;
+            return proxy;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args) => answer(method.Name, args);
+    }
+
+    /// <summary>
+    /// Rules under the ageing report, the history filters and the prices: the days of a debit note, the document view
+    /// filters handed to a caller's list, and the taxes taken off a product's prices.
+    /// </summary>
+    public class PricingAndFilterRuleTests
+    {
+        /// <summary>A debit note whose days cell holds a date counts the days from the document date to that date.</summary>
+        [Fact]
+        public async Task ADebitNoteCountsItsDaysUpToTheDateInItsDaysCell()
+        {
+            var html = "<table><tr><td>Date</td><td>Debit Note</td><td>Amount</td><td>Due Date</td><td>Remark</td></tr>"
+                       + "<tr><td>01/03/2026</td><td>DN-0001</td><td>RM 50.00</td><td>11/03/2026</td><td></td></tr></table>";
+
+            var documents = await new AgeingReportService(null, null, null, null, null, null).GetStatementDocumentsAsync(html);
+
+            var debitNote = Assert.Single(documents);
+            Assert.Equal(("Debit Note", 10), (debitNote.DocumentType, debitNote.DocumentDays));
+        }
+
+        /// <summary>SetBaseFilters fills the caller's list with the filters of the status group's document view.</summary>
+        [Fact]
+        public void BaseFiltersAreSetOnTheCallersList()
+        {
+            var session = CoreContainer.NewSession("filters-" + Guid.NewGuid().ToString("N"));
+            var settings = CoreContainer.NewSettings(session);
+            var view = new WpCloudDocumentView
+            {
+                Code = "open-orders", Statuses = new List<WpCloudDocumentViewStatus>(),
+                Filters = new List<WpCloudDocumentViewAnnotation> { new WpCloudDocumentViewAnnotation { Name = "Pack Status", DisplayType = "pack_status_multi_select" } },
+            };
+            settings.SetCloudSettings(null, new WpCloudSettings { SettingsCatalog = new WpCloudSettingsCatalog(), Ordering = new WpCloudOrdering
+            {
+                DocumentViewConfiguration = new WpCloudDocumentViewConfiguration
+                {
+                    DocumentViewGroups = new List<WpCloudDocumentViewGroup> { new WpCloudDocumentViewGroup { Code = "open", DocumentViewCodes = new List<string> { "open-orders" } } },
+                    DocumentViewList = new List<WpCloudDocumentView> { view },
+                },
+            } });
+            var payments = Answering<IPaymentService>.With((name, args) => new List<IPaymentMethod>());
+            var service = new FilterService(session, settings, null, payments, new AppConfigurationService());
+            var filters = new List<BaseFilter>();
+
+            service.SetBaseFilters(filters, "open", null, null);
+
+            Assert.Equal(new[] { "Pack Status" }, filters.Select(f => f.Name));
+        }
+
+        /// <summary>
+        /// With prices stored including tax, each price GetPriceAfterTax is given has the tax taken off, and the
+        /// product's own prices still get theirs taken off by ExcludeTax afterwards.
+        /// </summary>
+        [Fact]
+        public void PricesAfterTaxLeaveTheProductsOwnPricesToExcludeTax()
+        {
+            var session = CoreContainer.NewSession("tax-" + Guid.NewGuid().ToString("N"));
+            var preferences = new FastPreferencesService(new PreferencesImplementation());
+            var settings = new SettingsService(session, preferences, null, null, null, null);
+            settings.SetCloudSettings(null, new WpCloudSettings { SettingsWooCommerce = new WpSettingsWooCommerce { Taxes = new List<WpTax> { new WpTax { Class = "standard", RateInPercentage = 10 } } } });
+            preferences.SetObject("SiteMeta-" + session.Supplier.Subdomain, new WpSiteMeta { Store = new WpSmStore { Meta = new WpSmStoreMeta { AreProductPricesInclusiveOfTax = true } } });
+            var tax = new TaxService(settings);
+            var product = new WpProduct { TaxClass = "standard", RegularPrice = 220, Variations = new List<WpVariation> { new WpVariation { RegularPrice = 330 } } };
+
+            Assert.Equal((100m, 50m), (tax.GetPriceAfterTax(110, product), tax.GetPriceAfterTax(55, product)));
+            tax.ExcludeTax(product);
+
+            Assert.Equal(new decimal?[] { 200, 300 }, new[] { product.RegularPrice, product.Variations[0].RegularPrice });
+        }
+    }
+
+    /// <summary>
+    /// The date range filter's day limit and the pre-discount price of an agreement-priced variation: their code takes
+    /// services from the container (the main thread, the session), which the Forms fixture sets up.
+    /// </summary>
+    [Collection("Forms")]
+    public class PricingAndFilterRuleWithAppTests
+    {
+        public PricingAndFilterRuleWithAppTests(FormsFixture forms)
+        {
+        }
+
+        /// <summary>Picking a new start keeps an end already within the day limit (the date dialog answers 3 March).</summary>
+        [Fact]
+        public void ANewStartKeepsAnEndWithinTheDayLimit()
+        {
+            var end = new DateTime(2026, 3, 5, 23, 59, 59, DateTimeKind.Local);
+            var filter = new DateRangeFilter { DaysBetweenStartDateAndEndDate = 7, StartDate = new DateTime(2026, 3, 1), EndDate = end };
+            typeof(DateRangeFilter).GetProperty("Dialog", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filter,
+                Answering<IUserDialogs>.With((name, args) => Task.FromResult(new DatePromptResult(true, new DateTime(2026, 3, 3)))));
+
+            filter.SelectStartDateCommand.Execute(null);
+
+            Assert.Equal(new DateTime(2026, 3, 3), filter.StartDate);
+            Assert.Equal(end, filter.EndDate);
+        }
+
+        /// <summary>A variation priced by a trade agreement keeps its regular price from before the agreement as the pre-discount price.</summary>
+        [Fact]
+        public void AnAgreementPriceKeepsTheRegularPriceBeforeItAsThePreDiscountPrice()
+        {
+            var agreements = Answering<ITradeAgreementService>.With((name, args) => name switch
+            {
+                nameof(ITradeAgreementService.GetTradeAgreementPricingsBasedOnVariationAndUser) => new List<PersonalizedProduct> { new PersonalizedProduct() },
+                nameof(ITradeAgreementService.GetDynamicTradeAgreementPrice) => new WpTradeAgreementPrice { UnitPrice = 80 },
+                _ => null,
+            });
+            var catalog = new PersonalizedCatalogService(Answering<IPersonalizedCatalogRepository>.With((name, args) => null), agreements, null, null);
+            var variation = new WpVariation { Id = 70, RegularPrice = 100 };
+            var product = new WpProduct { Id = 7, Type = WpProduct.VariableType, Variations = new List<WpVariation> { variation } };
+
+            catalog.UpdateProductPriceFromPriceBook(new Supplier { Subdomain = "catalog" }, product, new WpUser { Id = 5 });
+
+            Assert.Equal(new decimal?[] { 80, 100 }, new[] { variation.RegularPrice, variation.RegularPriceBeforeDiscount });
+        }
+    }
+}
