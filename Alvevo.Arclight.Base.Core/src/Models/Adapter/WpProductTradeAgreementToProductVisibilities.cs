@@ -38,7 +38,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Adapter
                             IsRepRole = isRole
                         };
 
-                        if (rule.Product.KeyType == IdKey)
+                        if (rule.Product.KeyType == IdKey || rule.Product.KeyType == WpRuleDetail.VariationIdKey)
                         {
                             productVisibility.ProductId = Int32.Parse(rule.Product.Key);
                         }
@@ -47,8 +47,8 @@ namespace Alvevo.Arclight.Base.Core.Models.Adapter
                             productVisibility.GroupTagId = Int32.Parse(rule.Product.Key);
                         }
 
-                        // Requires the product key type to be "id" or "tag_id"; any other type
-                        // leaves both null and .Value throws.
+                        // Requires the product key type to be "id", "variation_id" or "tag_id"; any
+                        // other type leaves both null and .Value throws.
                         productVisibility.Id = productVisibility.ProductId ?? productVisibility.GroupTagId.Value;
 
                         if (user.KeyType == IdKey)
