@@ -80,7 +80,7 @@ namespace Alvevo.Arclight.Base.Core.Models.Endpoint
         /// limit 20 and page 3 ask for the third set of twenty.
         /// </summary>
         [Get("/representatives/{representativeId}/tasks")]
-        Task<IList<WpTask>> GetTaskHistoryForLvJourneyPlan(int representativeId, [AliasAs("customer_id")] int customerId, [AliasAs("type")] string taskType, [AliasAs("from_timestamp")] string fromTimestamp, [AliasAs("to_timestamp")] string toTimestamp, [AliasAs("from_timestamp_scheduled")] string fromTimestampScheduled, [AliasAs("to_timestamp_scheduled")] string toTimestampScheduled, [AliasAs("order_by")] string orderBy, [AliasAs("order")] string order, [AliasAs("limit")] int limit, [AliasAs("page")] int page);
+        Task<IList<WpTask>> GetTaskHistoryForLvJourneyPlan(int representativeId, [AliasAs("customer_user_id")] int customerId, [AliasAs("type")] string taskType, [AliasAs("from_timestamp")] string fromTimestamp, [AliasAs("to_timestamp")] string toTimestamp, [AliasAs("from_timestamp_scheduled")] string fromTimestampScheduled, [AliasAs("to_timestamp_scheduled")] string toTimestampScheduled, [AliasAs("order_by")] string orderBy, [AliasAs("order")] string order, [AliasAs("limit")] int limit, [AliasAs("page")] int page);
         #endregion
 
         #region POST
