@@ -38,6 +38,8 @@ namespace Alvevo.Arclight.Base.Core.Models.Tasks
                     }
                 },
                 IsUploaded = IsUploaded,
+                JourneyPlanId = JourneyPlanId,
+                JourneyPlanTaskId = JourneyPlanTaskId,
                 IsFromCloud = ShouldSuppressPopup
             };
             if (IsPartOfJourneyPlan)
