@@ -71,7 +71,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings
         /// [json=submerchant_fpx_payment_method_rate]
         /// </summary>
         [Newtonsoft.Json.JsonProperty("submerchant_fpx_payment_method_rate")]
-        public decimal? SubmerchantFpxPaymentMethodAmount { get; set; }
+        public string SubmerchantFpxPaymentMethodRate { get; set; }
 
         /// <summary>
         /// */[doc->checkbox]
@@ -87,7 +87,7 @@ namespace Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings
         /// [json=submerchant_corporate_fpx_payment_method_rate]
         /// </summary>
         [Newtonsoft.Json.JsonProperty("submerchant_corporate_fpx_payment_method_rate")]
-        public decimal? SubmerchantCorporateFpxPaymentMethodAmount { get; set; }
+        public string SubmerchantCorporateFpxPaymentMethodRate { get; set; }
         
 
         /// <summary>

@@ -23,12 +23,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment.Razer
 		public override string Slug => "submerchant_corporate_fpx";
 
 		/// <summary>
-		/// The fee is a fixed configured amount that does not depend on the order amount. If it is
-		/// unset, the fee is zero.
+		/// The fee comes from the configured rate string, which may be a percentage or a fixed
+		/// amount.
 		/// </summary>
 		public override decimal GetCharges(decimal amount)
 		{
-			return PaymentSettings.SubmerchantCorporateFpxPaymentMethodAmount.GetValueOrDefault();
+			return base.GetCharges(amount, PaymentSettings.SubmerchantCorporateFpxPaymentMethodRate);
 		}
 
 		public override bool IsAvailableFor(PaymentMode mode, WpUser user)

@@ -23,12 +23,12 @@ namespace Alvevo.Arclight.Base.Core.Models.Alvevo.Payment.Razer
 		public override string Slug => "submerchant_fpx";
 
 		/// <summary>
-		/// The fee is a flat configured amount, or zero when it is unset; the order amount is
-		/// ignored.
+		/// The fee comes from the configured rate string, which may be a percentage or a fixed
+		/// amount.
 		/// </summary>
 		public override decimal GetCharges(decimal amount)
 		{
-			return PaymentSettings.SubmerchantFpxPaymentMethodAmount.GetValueOrDefault();
+			return base.GetCharges(amount, PaymentSettings.SubmerchantFpxPaymentMethodRate);
 		}
 
 		public override bool IsAvailableFor(PaymentMode mode, WpUser user)
