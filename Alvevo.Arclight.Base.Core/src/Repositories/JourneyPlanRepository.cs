@@ -150,7 +150,7 @@ namespace Alvevo.Arclight.Base.Core.Repositories
 	        var customerToVisitDate = DateTime.Now;
 	        var customerToVisitId = selectedCustomer?.Id ?? 0;
 
-	        var journeyPlans = await FetchAndCacheJourneyPlanTasksAndRulesAsync(supplier, customerToVisitId, new[] { customerToVisitDate }, isForced);
+	        var journeyPlans = await FetchAndCacheJourneyPlanTasksAndRulesAsync(supplier, _sessionService.CurrentUser.Id, new[] { customerToVisitDate }, isForced);
 
 	        //Filter journey plan list
 	        if (isAdhoc)
