@@ -78,20 +78,18 @@ namespace Alvevo.Arclight.Base.Core.Services.Tasks
         protected override bool IsPendingUpload(ShareOfShelfTask task) => _taskRepository.IsTaskPendingUpload(_session.Supplier, _session.CurrentUser.Id, task.VisiteeId, task.IsPartOfJourneyPlan, task.JourneyPlanId, task.JourneyPlanTaskId, fromTimestamp: task.ScheduledDate.GetValueOrDefault().Date, taskType: task.TaskType);
 
         /// <summary>
-        /// The navigation result is not checked, so this always returns true. ToWpTask dereferences
-        /// TaskData, so it must be set before the local save.
+        /// The screen fills TaskData and returns true on a save; any other close returns false, so
+        /// nothing is saved. ToWpTask dereferences TaskData, so it must be set before the local save.
         /// </summary>
         protected override async Task<bool> PerformAsync(ShareOfShelfTask task)
         {
-            await _navigation.Navigate<ShareOfShelfTaskViewModel, IdParameter>(new IdParameter {
-                Id = task.VisiteeId
-            });
+            var result = await _navigation.Navigate<ShareOfShelfViewModel, ShareOfShelfTask, bool>(task);
 
             // The device id is captured after the screen closes and is sent in both the cloud and
             // local records.
             task.DeviceId = _device.GetId();
 
-            return true;
+            return result;
         }
     }
 }
