@@ -224,8 +224,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
         /// <summary>
         /// Exact permission shows the number; rough permission shows a configured band and falls
-        /// back to the number when no band matches; otherwise only "in stock". CurrentUser must be
-        /// non-null when the quantity is positive and exact reading is off.
+        /// back to the number when no band matches; otherwise only "in stock". Without a signed-in
+        /// user a positive quantity shows only "in stock".
         /// </summary>
         string ToText(decimal stockQuantity, bool isBackorderAllowed)
         {
@@ -240,7 +240,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     return GetInStockText(stockQuantity);
                 }
 
-                if (user.Can("read_rough_stock_quantities"))
+                if (user != null && user.Can("read_rough_stock_quantities"))
                 {
                     var roughQuantity = GetRoughQuantity(stockQuantity);
 

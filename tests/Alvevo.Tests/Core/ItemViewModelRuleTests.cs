@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.Models.WordPress;
+using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
+using Alvevo.Arclight.Base.Core.Resources;
+using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Executors;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Tests.UI;
+using MvvmCross;
+using Xunit;
+
+namespace Alvevo.Tests.Core
+{
+    /// <summary>
+    /// Rules of the catalog rows and the monthly statement list, built as their screens build them, with the
+    /// services of the app's container (the signed-in user and company of the Forms fixture).
+    /// </summary>
+    [Collection("Forms")]
+    public class ItemViewModelRuleTests
+    {
+        public ItemViewModelRuleTests(FormsFixture forms)
+        {
+        }
+
+        static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+        /// <summary>A variable product whose one variation (unit "Box") holds 5 at branch 101; the parent manages no stock and is out of stock.</summary>
+        static WpProduct VariableProduct(decimal price, string conversionRate = "1") => new WpProduct
+        {
+            Id = 7, Type = WpProduct.VariableType, Name = "Boxed tea", ManageStock = false, InStock = false,
+            Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "Unit", Options = new List<string> { "Box" } } },
+            Variations = new List<WpVariation> { new WpVariation { Id = 70, RegularPrice = price, ManageStock = true, InStock = true,
+                Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "Unit", Option = "Box" } },
+                CustomFields = new Dictionary<string, string> { ["conversionrate"] = conversionRate },
+                Inventory = new List<WpProductInventory> { new WpProductInventory { BranchId = 101, SellableStockQuantity = 5, PhysicalStockQuantity = 5 } } } },
+        };
+
+        static OrderPromptingCatalogItemViewModel OrderPromptingRow(WpProduct product, IList<WpOrderPromptHistory> histories) =>
+            new OrderPromptingCatalogItemViewModel(null, product, Resolve<ISettingsService>().CloudSettings, "RM", 101, new WpUser { Id = 2 }, false, false,
+                histories, false, Resolve<IProductIntegrityService>(), Resolve<ILineItemPriceExecutor>(), Resolve<ITaxService>(),
+                Resolve<ISettingsService>(), Resolve<ISessionService>(), Resolve<ICartService>());
+
+        [Fact]
+        public void WithoutASignedInUserAManagedProductInStockReadsInStock()
+        {
+            var settings = Resolve<ISettingsService>();
+
+            var label = new StockQuantityItemViewModel(5m, false, true, false, false, CoreContainer.NewSession("no-user-" + Guid.NewGuid().ToString("N")), settings);
+
+            Assert.Equal(AppResource.InStock, label.Text);
+        }
+    }
+}
