@@ -685,8 +685,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
 
         /// <summary>
         /// Needs SelectedVariation and VisibleAttributeOptions to be non-null, since both are
-        /// dereferenced. The cart line's unit price is taken from ProductBaseUnitPrice, not
-        /// ProductUnitPrice.
+        /// dereferenced.
         /// </summary>
         public CartLineItem ToCartItem(bool isFocItem = false) => new CartLineItem
         {
@@ -705,7 +704,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
             IsBundleParent = false,
             IsBundleChild = false,
             Discounts = Discounts,
-            ProductUnitPrice = ProductBaseUnitPrice
+            ProductUnitPrice = ProductUnitPrice
         };
 
         #endregion

@@ -46,6 +46,17 @@ namespace Alvevo.Tests.Core
                 Resolve<ISettingsService>(), Resolve<ISessionService>(), Resolve<ICartService>());
 
         [Fact]
+        public void ACartLineFromAProductSelectionRowTakesTheUnitPriceOfAVariationOfSeveralBaseUnits()
+        {
+            var parent = (NewProductSelectionViewModel)Mvx.IoCProvider.IoCConstruct(typeof(NewProductSelectionViewModel));
+            var row = new NewProductSelectionItemViewModel(parent, VariableProduct(24, "12"), Resolve<ISettingsService>(), "RM", 101, new WpUser { Id = 2 },
+                Resolve<IProductIntegrityService>(), Resolve<ILineItemPriceExecutor>(), Resolve<ITaxService>(), Resolve<ISessionService>(), Resolve<ICartService>());
+
+            Assert.Equal(24m, row.ProductUnitPrice);
+            Assert.Equal(24m, row.ToCartItem().ProductUnitPrice);
+        }
+
+        [Fact]
         public void WithoutASignedInUserAManagedProductInStockReadsInStock()
         {
             var settings = Resolve<ISettingsService>();
