@@ -1014,7 +1014,7 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                     var netout = stockEventOrderItems.LineItems.Where(i => i.ProductId == productId);
                     if (netout.Any())
                     {
-                        netOutValue = netout.Sum(i => i.Quantity);
+                        netOutValue += netout.Sum(i => i.Quantity);
                     }
                 }
             }

@@ -57,6 +57,18 @@ namespace Alvevo.Tests.Core
         }
 
         [Fact]
+        public void AHistoryRowSumsTheProductOverEveryOrderOfTheEvent()
+        {
+            WpOrder Order(decimal quantity) => new WpOrder { LineItems = new List<WpLineItem> { new WpLineItem { ProductId = 7, Quantity = quantity } } };
+            var history = new WpOrderPromptHistory { StartedAt = new DateTime(2024, 3, 1), StockCountEventItems = new List<WpStockCountEventItem>(),
+                StockEventOrderItems = new List<WpOrder> { Order(2), Order(3) } };
+
+            var row = OrderPromptingRow(VariableProduct(10), new List<WpOrderPromptHistory> { history });
+
+            Assert.Equal(5m, Assert.Single(row.OrderPromptHistoryCatalogItems).OrderHistoryQuantity);
+        }
+
+        [Fact]
         public void WithoutASignedInUserAManagedProductInStockReadsInStock()
         {
             var settings = Resolve<ISettingsService>();
