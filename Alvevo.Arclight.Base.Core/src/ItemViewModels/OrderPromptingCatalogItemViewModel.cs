@@ -878,14 +878,16 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels
                 // forced on and backorder selection off.
                 ProductStockQuantityItemViewModel = new StockQuantityItemViewModel(ProductStockQuantity, SelectedVariation.BackordersAllowed, manageStock: true, inStock: false, backorderAllowedValueIsOverwritten: false, _sessionService, _settingsService);
                 // When counts are prefilled, the counted quantity starts at the branch stock of
-                // the counted variation. The method then returns before the product-level figures
-                // below are applied.
+                // the counted variation.
                 if (IsStockCountQuantityPopulated)
                 {
                     StockCountQuantity = _productIntegrity.GetStockQuantityBasedOnBranchId(StockCountSelectedVariation, BranchId, _cloudSettings.SettingsCatalog.ShareBranchIdsInventoryDuringOrdering);
 
                     return;
                 }
+            }
+            else
+            {
                 // A product that does not manage stock reports 0. Its display takes the product's
                 // own backorder, stock-management and in-stock flags.
                 var productStockQuantity = Product.ManageStock ? _productIntegrity.GetStockQuantityBasedOnBranchId(Product, BranchId, _cloudSettings.SettingsCatalog.ShareBranchIdsInventoryDuringOrdering) : 0;

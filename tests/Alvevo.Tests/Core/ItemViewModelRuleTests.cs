@@ -69,6 +69,15 @@ namespace Alvevo.Tests.Core
         }
 
         [Fact]
+        public void AnOrderPromptingRowOfAVariableProductShowsTheStockOfItsVariation()
+        {
+            var row = OrderPromptingRow(VariableProduct(10), null);
+
+            Assert.Equal(5m, row.ProductStockQuantity);
+            Assert.Equal(AppResource.InStock, row.ProductStockQuantityItemViewModel.Text);
+        }
+
+        [Fact]
         public void WithoutASignedInUserAManagedProductInStockReadsInStock()
         {
             var settings = Resolve<ISettingsService>();
