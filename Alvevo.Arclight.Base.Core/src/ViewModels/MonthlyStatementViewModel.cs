@@ -125,11 +125,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             if (attachment.Key == "LiveStatementOfAccount")
                 return "Live";
 
-            // Every attachment other than the live one is labelled as last month, counted from
-            // today's date and not from the attachment. Opened on 15 March, it reads "February"
-            // plus the year in the current culture's month name. Two such attachments would
-            // therefore share one label.
-            return DateTime.Today.AddMonths(-1).ToString("MMMM yyyy");
+            // Every attachment other than the live one is labelled with the month before its own
+            // date. One dated 1 March reads "February" plus the year in the current culture's
+            // month name.
+            return attachment.Date.AddMonths(-1).ToString("MMMM yyyy");
         }
 
         void SelectCurrentlySelectedItem()
@@ -163,8 +162,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         /// <summary>
         /// Same as the database-cache lookup, but it reloads the user from the files cache. The
-        /// match is by period label, so any attachment that isn't the live statement maps to last
-        /// month's label.
+        /// match is by period label.
         /// </summary>
         async Task<string> FetchLatestUserAttachmentUrlFromFilesApiCacheAsync()
         {

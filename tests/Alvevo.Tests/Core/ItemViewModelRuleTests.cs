@@ -86,5 +86,20 @@ namespace Alvevo.Tests.Core
 
             Assert.Equal(AppResource.InStock, label.Text);
         }
+
+        [Fact]
+        public async Task EachMonthlyStatementIsLabelledWithThePeriodOfItsOwnDate()
+        {
+            WpAttachment Statement(int month) => new WpAttachment { Key = WpAttachment.StatementOfAccountKey, Date = new DateTime(2024, month, 1), Url = $"https://files.example.test/{month}.pdf" };
+            var background = new BackgroundWork();
+            var screen = (MonthlyStatementViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MonthlyStatementViewModel));
+            screen.Prepare(new MonthlyStatementParameter(new WpUser { Id = 2, Attachments = new List<WpAttachment> { Statement(2), Statement(3) } }));
+
+            await background.Run(() => screen.Initialize());
+            await background.WhenIdleAsync();
+
+            Assert.Equal(new[] { new DateTime(2024, 1, 1), new DateTime(2024, 2, 1) }.Select(d => d.ToString("MMMM yyyy")),
+                screen.MonthlyStatements.Select(s => s.MonthlyStatementPeriod));
+        }
     }
 }
