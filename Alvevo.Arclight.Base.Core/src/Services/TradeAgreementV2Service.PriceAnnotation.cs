@@ -140,9 +140,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                     if (!cartItemRelatedItems.Any(i => i.CartItemRelationshipType == CartItemRelationshipType.VolumePricing
                                 && i.CartItem.CartItemId == relatedCartItemId))
                     {
-                        matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem = null;
                         matchedCartItem.CartItemRelatedModel.PreviousSpecificProductTradeAgreementItem =
                             matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem;
+                        matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem = null;
                     }
                     else
                     {
@@ -166,9 +166,9 @@ namespace Alvevo.Arclight.Base.Core.Services
                             }
                         }
 
-                        matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem = null;
                         matchedCartItem.CartItemRelatedModel.PreviousSpecificProductTradeAgreementItem =
                             matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem;
+                        matchedCartItem.CartItemRelatedModel.SpecificProductTradeAgreementItem = null;
 
                         // A specific agreement is set only when at least two lines share the
                         // volume pricing. A group of one keeps it null.
