@@ -141,7 +141,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             // Prices must be recomputed for the new customer before coupons are applied, because
             // coupons are applied on top of the cart item prices.
-            UpdateSameSKUCartItemsPriceAsync(false, false, false);
+            await UpdateSameSKUCartItemsPriceAsync(false, false, false);
             InitializeMixedGroupVolumePricing();
             UpdateCartItemsBasedOnCartItemRelatedModel(true);
             InitializeMultiPaymentMethods();

@@ -258,7 +258,7 @@ namespace  Alvevo.Arclight.Base.Core.ViewModels
             }
         }
 
-        public async void UpdateSameSKUCartItemsPriceAsync(
+        public async Task UpdateSameSKUCartItemsPriceAsync(
             bool isPriceAndTradeAgreementInfoChecked = false,
             bool isPriceChangeDisabledEnabled = false,
             bool isCouponChecked = false)
@@ -266,8 +266,7 @@ namespace  Alvevo.Arclight.Base.Core.ViewModels
             if (IsTradeAgreementV2Enabled)
                 return;
             // Waits briefly before repricing, presumably so pending quantity changes land in Items
-            // first. The method is async void, so callers cannot await it and exceptions are not
-            // returned to them.
+            // first.
             await Task.Delay(200);
             
             foreach (var item in Items)
