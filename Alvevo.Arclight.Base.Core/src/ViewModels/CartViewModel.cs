@@ -644,8 +644,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         /// <summary>
         /// The chosen date keeps the current pickup time of day, or the minimum pickup time when
-        /// none is set; pickup dates cannot fall before the minimum pickup time and delivery dates
-        /// cannot fall before today.
+        /// none is set or the result would fall before it; delivery dates cannot fall before today.
         /// </summary>
         public async Task SelectPickupOrDeliveryDate()
         {
@@ -659,6 +658,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     var time = this.CartPickupDetails?.PickupDateTime?.TimeOfDay ?? this.MinimumPickupDateTime.TimeOfDay;
                     var date = dateResult.Value.Date;
                     var dateWithTime = new DateTime(date.Year, date.Month, date.Day) + time;
+                    if (dateWithTime < this.MinimumPickupDateTime) dateWithTime = this.MinimumPickupDateTime;
                     if (dateResult.IsSuccessful)
                     {
                         if (store?.ClosesOn != null)

@@ -34,6 +34,41 @@ namespace Alvevo.Tests.Core
         }
 
         /// <summary>
+        /// A pickup kept at 00:00 and moved to the first pickup day is stored no earlier than the minimum pickup
+        /// time. In the last hour of the day a pickup delay of one hour keeps that minimum off midnight.
+        /// </summary>
+        [Fact]
+        public async Task PickingTheFirstPickupDayKeepsThePickupTimeNoEarlierThanTheMinimum()
+        {
+            var cart = Load<CartViewModel>();
+            var ordering = Mvx.IoCProvider.Resolve<ISettingsService>().CloudSettings.Ordering;
+            var delay = ordering.PickupDelayHours;
+            ordering.PickupDelayHours = DateTime.Now.Hour == 23 ? 1 : 0;
+            if (forms.Application.MainPage == null)
+                forms.Application.MainPage = new ContentPage();
+            if (FormsHost.Application != forms.Application)
+                FormsHost.Show(forms.Application);
+            var previous = FormsHost.DialogAnswerer;
+            try
+            {
+                cart.SelectedShippingMethodOption = ShippingMethodOption.SelfPickUp;
+                var minimum = cart.MinimumPickupDateTime;
+                cart.CartPickupDetails = new Pickup { PickupDateTime = minimum.Date.AddDays(1) };
+                FormsHost.DialogAnswerer = request => request.Answer(minimum.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+
+                await cart.SelectPickupOrDeliveryDate();
+
+                Assert.Equal(minimum.Date, cart.CartPickupDetails.PickupDateTime?.Date);
+                Assert.True(cart.CartPickupDetails.PickupDateTime >= minimum);
+            }
+            finally
+            {
+                FormsHost.DialogAnswerer = previous;
+                ordering.PickupDelayHours = delay;
+            }
+        }
+
+        /// <summary>
         /// A line that matches a mixed-group agreement but is not taken into its group keeps its earlier specific
         /// agreement as the previous one when that agreement is cleared.
         /// </summary>
