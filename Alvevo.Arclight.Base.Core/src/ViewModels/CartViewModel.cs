@@ -2021,15 +2021,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     RunInBackground(async () =>
                     {
-                        IsLoading = true;
-                        // The rebuild flag is only true while the catalog reload message is sent
-                        // and SelectedUser is re-raised.
-                        IsRebuildTriggered = isRebuildForced;
+                        try
+                        {
+                            IsLoading = true;
+                            // The rebuild flag is only true while the catalog reload message is sent
+                            // and SelectedUser is re-raised.
+                            IsRebuildTriggered = isRebuildForced;
 
-                        MessagingCenter.Send<object>(this, "CatalogReload");
-                        await RaisePropertyChanged(() => SelectedUser);
-
-                        IsRebuildTriggered = false;
+                            MessagingCenter.Send<object>(this, "CatalogReload");
+                            await RaisePropertyChanged(() => SelectedUser);
+                        }
+                        finally
+                        {
+                            IsLoading = false;
+                            IsRebuildTriggered = false;
+                        }
                     });
                 }
                 catch

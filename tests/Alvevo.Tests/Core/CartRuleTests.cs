@@ -94,5 +94,18 @@ namespace Alvevo.Tests.Core
             Assert.Null(line.CartItemRelatedModel.SpecificProductTradeAgreementItem);
             Assert.Same(earlier, line.CartItemRelatedModel.PreviousSpecificProductTradeAgreementItem);
         }
+
+        /// <summary>The spinner shown while the selected customer is reloaded goes off once the reload has run.</summary>
+        [Fact]
+        public async Task ReloadingTheSelectedCustomerEndsTheLoadingState()
+        {
+            var cart = Load<CartViewModel>();
+            var background = new BackgroundWork();
+
+            background.Run(() => { MessagingCenter.Send<object, bool>(this, "CartSelectedCustomerReload", false); return 0; });
+            await background.WhenIdleAsync();
+
+            Assert.False(cart.IsLoading);
+        }
     }
 }
