@@ -995,8 +995,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// A user is valid when it has at least one role and its status is not "Deleted". A missing
-        /// user counts as having no roles.
+        /// A user is valid when it has at least one role and its status is not "Deleted"; an invalid
+        /// user is signed out. A user that could not be read (offline and not stored) is left signed
+        /// in.
         /// </summary>
         private async Task ValidateCurrentUserAsync(Supplier currentSupplier, WpUser currentUser)
         {
@@ -1012,7 +1013,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 return;
             }
 
-            if (currentUser != null)
+            if (user == null)
             {
                 return;
             }

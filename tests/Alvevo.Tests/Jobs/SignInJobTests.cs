@@ -109,6 +109,16 @@ namespace Alvevo.Tests.Jobs
             Assert.DoesNotContain("[page] Alvevo.Arclight.Base.UI.Pages.RootPage", run.Output);
         }
 
+        /// <summary>Job 3 for a user whom the company's site has marked deleted: entering signs the user out.</summary>
+        [Fact]
+        public void AUserTheSiteDeletedIsSignedOutOnEntering()
+        {
+            using var run = AppRun.Start("--data \"" + AppRun.Seed("90-deleted.json",
+                "{ \"sites\": { \"northwind.shop.example\": { \"users\": [ { \"id\": 101, \"user_metas\": { \"Status\": \"Deleted\" } } ] } } }") + "\"");
+            run.SignIn(Manager);
+            run.Send("tap LIST 1", SignInPage);
+        }
+
         [Fact]
         public void AnAccountHeldByAnotherDeviceIsTakenOverOnContinue()
         {
