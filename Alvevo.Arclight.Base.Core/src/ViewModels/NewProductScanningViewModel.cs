@@ -394,7 +394,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     }
 
                     // Copies quantity, batches and guided original quantity from the existing
-                    // order line. It also picks batch mode when that line has batches.
+                    // order line. It also picks batch mode when that line has batches. The count
+                    // scanned so far is kept first, so a repeat scan adds to it.
+                    var scannedQuantity = ProductQuantity;
                     OnChangedSelectedItemProperty(Products.FirstOrDefault(), existingItem);
 
                     if (CanModifyQuantity == false)
@@ -404,7 +406,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         // shows the alert and the count is set back to 3.
                         if (SelectedProduct != null && SelectedProduct.Id == selectedProduct.Id)
                         {
-                            ProductQuantity++;
+                            ProductQuantity = scannedQuantity + 1;
                             var cartItems = inventoryOrderLineItems?.Where(i => i.Product.Id == selectedProduct.Id);
                             // The original quantities of every order line for this product are
                             // added up, since one product can appear on several lines.

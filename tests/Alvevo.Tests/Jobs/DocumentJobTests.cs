@@ -132,6 +132,31 @@ namespace Alvevo.Tests.Jobs
         }
 
         /// <summary>
+        /// Jobs 7 and 9 with scanning forced during pickup: PO-4012 picked on the stock in's documents page, its Soy Sauce
+        /// scanned three times on the scanning page counts up to 3 in the popup, and Confirm puts 3 on its row.
+        /// </summary>
+        [Fact]
+        public void RepeatedScansOfADocumentsProductAddUpWhenScanningIsForced()
+        {
+            using var run = AppRun.SignedInto(serverArgs: "--data \"" + AppRun.Seed("90-force-scanning.json", "{ \"sites\": { \"" + Site + "\": { \"cloudSettings\": [ { \"id\": \"cloud\", "
+                + "\"settings-stock\": { \"force_scanning_during_pickup\": true } } ] } } }") + "\"");
+            run.Send("tap tabIn", "Stock In");
+            run.Send("tap Document");
+            run.Send("tap documentField", Pages + "History.HistoryPage");
+            Shown(run, "#4012 / PO-4012");
+            run.Send("tap LIST 0");
+            Shown(run, "[chkSelectDocument] on");
+            run.Send("tap btnConfirmDocuments", Pages + "RootPage");
+            Shown(run, "Soy Sauce | SOY | Piece | 0");
+
+            run.Send("tap Scan", Pages + "NewProductScanningPage");
+            foreach (var count in new[] { 1, 2, 3 })
+                run.Send("scan 9550000022218", $"\"Soy Sauce SOY {count}\" [Popup");
+            run.Send("tap btnConfirm", Pages + "RootPage");
+            Shown(run, "Soy Sauce | SOY | Piece | 3");
+        }
+
+        /// <summary>
         /// Job 7 from and to a location: the transfer requests TR-4001 and TR-4002 picked together on the stock out's
         /// page fill the cart (their Soy Sauce in one row) and are shipped in full: the server keeps both picked by the
         /// manager and stores the pick list with the shipped quantities. Then the transfer note TN-4011 picked on the
