@@ -192,7 +192,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IsPayNowButtonVisible = Mode != Mode.PaymentView &&
                                     Mode != Mode.Confirmation &&
                                     IsPaymentButtonVisibleBasedOnPendingPaymentStatus() &&
-                                    !WpOrderStatuses.SalesOrderStatusSlugs.Equals(orderStatus) &&
+                                    !WpOrderStatuses.SalesOrderStatusSlugs.Contains(orderStatus) &&
                                     ((WpOrderStatuses.InvoiceStatusSlugs.Contains(orderStatus) ||
                                       "proforma-invoice".Contains(orderStatus)) &&
                                      order.Outstanding > 0 ||
