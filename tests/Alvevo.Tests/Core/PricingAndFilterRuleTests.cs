@@ -20,24 +20,6 @@ using Xunit;
 namespace Alvevo.Tests.Core
 {
     /// <summary>
-    /// Answers every call of the interface T with what the given function returns for the method's name (null for
-    /// the calls a rule under test does not make).
-    /// </summary>
-    public class Answering<T> : DispatchProxy
-    {
-        Func<string, object[], object> answer;
-
-        public static T With(Func<string, object[], object> answer)
-        {
-            var proxy = Create<T, Answering<T>>();
-            ((Answering<T>)(object)proxy).answer = answer;
-            return proxy;
-        }
-
-        protected override object Invoke(MethodInfo method, object[] args) => answer(method.Name, args);
-    }
-
-    /// <summary>
     /// Rules under the ageing report, the history filters and the prices: the days of a debit note, the document view
     /// filters handed to a caller's list, and the taxes taken off a product's prices.
     /// </summary>
@@ -75,7 +57,7 @@ namespace Alvevo.Tests.Core
                     DocumentViewList = new List<WpCloudDocumentView> { view },
                 },
             } });
-            var payments = Answering<IPaymentService>.With((name, args) => new List<IPaymentMethod>());
+            var payments = Fake<IPaymentService>.Of((method, args) => new List<IPaymentMethod>());
             var service = new FilterService(session, settings, null, payments, new AppConfigurationService());
             var filters = new List<BaseFilter>();
 
@@ -124,7 +106,7 @@ namespace Alvevo.Tests.Core
             var end = new DateTime(2026, 3, 5, 23, 59, 59, DateTimeKind.Local);
             var filter = new DateRangeFilter { DaysBetweenStartDateAndEndDate = 7, StartDate = new DateTime(2026, 3, 1), EndDate = end };
             typeof(DateRangeFilter).GetProperty("Dialog", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filter,
-                Answering<IUserDialogs>.With((name, args) => Task.FromResult(new DatePromptResult(true, new DateTime(2026, 3, 3)))));
+                Fake<IUserDialogs>.Of((method, args) => Task.FromResult(new DatePromptResult(true, new DateTime(2026, 3, 3)))));
 
             filter.SelectStartDateCommand.Execute(null);
 
@@ -136,13 +118,13 @@ namespace Alvevo.Tests.Core
         [Fact]
         public void AnAgreementPriceKeepsTheRegularPriceBeforeItAsThePreDiscountPrice()
         {
-            var agreements = Answering<ITradeAgreementService>.With((name, args) => name switch
+            var agreements = Fake<ITradeAgreementService>.Of((method, args) => method.Name switch
             {
                 nameof(ITradeAgreementService.GetTradeAgreementPricingsBasedOnVariationAndUser) => new List<PersonalizedProduct> { new PersonalizedProduct() },
                 nameof(ITradeAgreementService.GetDynamicTradeAgreementPrice) => new WpTradeAgreementPrice { UnitPrice = 80 },
                 _ => null,
             });
-            var catalog = new PersonalizedCatalogService(Answering<IPersonalizedCatalogRepository>.With((name, args) => null), agreements, null, null);
+            var catalog = new PersonalizedCatalogService(Fake<IPersonalizedCatalogRepository>.Of((method, args) => null), agreements, null, null);
             var variation = new WpVariation { Id = 70, RegularPrice = 100 };
             var product = new WpProduct { Id = 7, Type = WpProduct.VariableType, Variations = new List<WpVariation> { variation } };
 

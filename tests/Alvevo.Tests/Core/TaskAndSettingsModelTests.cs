@@ -23,6 +23,22 @@ using Xunit;
 
 namespace Alvevo.Tests.Core
 {
+    /// <summary>A stand-in for an interface: each call goes to the given function (a value type's default for null).</summary>
+    public class Fake<T> : DispatchProxy
+    {
+        Func<MethodInfo, object[], object> on;
+
+        public static T Of(Func<MethodInfo, object[], object> on)
+        {
+            var fake = DispatchProxy.Create<T, Fake<T>>();
+            ((Fake<T>)(object)fake).on = on;
+            return fake;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+            => on(method, args) ?? (method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null);
+    }
+
     /// <summary>
     /// Models read from the site and the local records built from tasks: a visibility trade agreement, the payment
     /// settings' FPX rates, a journey plan task's local record, the journey plan fetch and the task history query.
@@ -30,22 +46,6 @@ namespace Alvevo.Tests.Core
     /// </summary>
     public class TaskAndSettingsModelTests
     {
-        /// <summary>A stand-in for an interface: each call goes to the given function.</summary>
-        public class Fake<T> : DispatchProxy
-        {
-            Func<MethodInfo, object[], object> on;
-
-            public static T Of(Func<MethodInfo, object[], object> on)
-            {
-                var fake = DispatchProxy.Create<T, Fake<T>>();
-                ((Fake<T>)(object)fake).on = on;
-                return fake;
-            }
-
-            protected override object Invoke(MethodInfo method, object[] args)
-                => on(method, args) ?? (method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null);
-        }
-
         class Recorder : HttpMessageHandler
         {
             public Uri Uri;
