@@ -92,11 +92,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
     public object SelectedAttributeState(OrderPromptingCatalogItemViewModel viewModel) => viewModel;
 
-    public string SelectedAttribute(OrderPromptingCatalogItemViewModel viewModel) => viewModel is { StockCountSelectedVisibleAttributeOption: var attribute } ? attribute : default;
+    public string SelectedAttribute(OrderPromptingCatalogItemViewModel viewModel) => viewModel is { SelectedVisibleAttributeOption: var attribute } ? attribute : default;
 
     public void SetSelectedAttribute(OrderPromptingCatalogItemViewModel viewModel, string value)
     {
-      if (viewModel != null) viewModel.StockCountSelectedVisibleAttributeOption = value;
+      if (viewModel != null) viewModel.SelectedVisibleAttributeOption = value;
     }
 
     public object StockCountQuantityViewModel(OrderPromptingCatalogItemViewModel viewModel) => viewModel;
@@ -146,11 +146,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
     public object StockCountSelectedAttributeState(OrderPromptingCatalogItemViewModel viewModel) => viewModel;
 
-    public string StockCountSelectedAttribute(OrderPromptingCatalogItemViewModel viewModel) => viewModel is { SelectedVisibleAttributeOption: var attribute } ? attribute : default;
+    public string StockCountSelectedAttribute(OrderPromptingCatalogItemViewModel viewModel) => viewModel is { StockCountSelectedVisibleAttributeOption: var attribute } ? attribute : default;
 
     public void SetStockCountSelectedAttribute(OrderPromptingCatalogItemViewModel viewModel, string value)
     {
-      if (viewModel != null) viewModel.SelectedVisibleAttributeOption = value;
+      if (viewModel != null) viewModel.StockCountSelectedVisibleAttributeOption = value;
     }
 
     public object ProductStockQuantityViewModel(OrderPromptingCatalogItemViewModel viewModel) => viewModel;
