@@ -90,11 +90,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
             warningDivider.Bind(this, x => x.ViewModel?.IsWarningMessageVisible, "IsVisible");
 
             var approvalWarningLabel = new Label();
-            approvalWarningLabel.Bind(this, x => x.ViewModel?.RequiresApprovalForPriceBelowMinimum, "IsVisible");
-            approvalWarningLabel.Bind(this, x => x.ViewModel?.WarningMessageMinimumPrice, "Text");
+            approvalWarningLabel.Bind(this, x => x.ViewModel?.IsMimimumPriceApprovalRequired, "IsVisible");
+            approvalWarningLabel.Text = Core.Resources.AppResource.ApprovalRequired;
 
             var minimumPriceWarningLabel = new Label();
-            minimumPriceWarningLabel.Bind(this, x => x.ViewModel?.RequiresApprovalForPriceBelowMinimum, "IsVisible");
+            minimumPriceWarningLabel.Bind(this, x => x.ViewModel?.IsWarningMessageVisible, "IsVisible");
             minimumPriceWarningLabel.Bind(this, x => x.ViewModel?.WarningMessageMinimumPrice, "Text");
 
             var newPriceLabel = new PriceLabel();
