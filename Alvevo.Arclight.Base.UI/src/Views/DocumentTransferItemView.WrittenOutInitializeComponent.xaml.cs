@@ -192,6 +192,12 @@ namespace Alvevo.Arclight.Base.UI.Views
                 IsVisible = false,
                 Children = { noDataImage, noDataLabel, returnManuallyLabel, bypassButton }
             };
+            noDataStack.Triggers.Add(new DataTrigger(typeof(StackLayout))
+            {
+                Binding = new Binding("TransferItems.Count"),
+                Value = 0,
+                Setters = { new Setter { Property = VisualElement.IsVisibleProperty, Value = true } }
+            });
 
             var contentStack = new StackLayout
             {
