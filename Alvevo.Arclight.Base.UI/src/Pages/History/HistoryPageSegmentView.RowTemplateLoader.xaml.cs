@@ -49,11 +49,11 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
                 idLabel.SetBinding(Label.TextProperty, "IdText");
                 content.Children.Add(idLabel);
 
-                var secondaryDateLabel = new Label();
-                secondaryDateLabel.SetBinding(Label.TextProperty, "DateText");
-                Grid.SetRow(secondaryDateLabel, 2);
-                secondaryDateLabel.Style = (Style)GetStaticResource("LabelSecondary");
-                content.Children.Add(secondaryDateLabel);
+                var documentTypeLabel = new Label();
+                documentTypeLabel.SetBinding(Label.TextProperty, "DocumentTypeText");
+                Grid.SetRow(documentTypeLabel, 2);
+                documentTypeLabel.Style = (Style)GetStaticResource("LabelSecondary");
+                content.Children.Add(documentTypeLabel);
 
                 var customerLabel = new Label();
                 customerLabel.SetBinding(VisualElement.IsVisibleProperty, "IsCustomerTextVisible");
