@@ -50,7 +50,8 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs
         {
             TopPlaceholderContentProperty =
                 BindableProperty.Create(nameof(TopPlaceholderContent), typeof(View),
-                    typeof(PellaDexCatalogView), null, BindingMode.TwoWay);
+                    typeof(PellaDexCatalogView), null, BindingMode.TwoWay,
+                    propertyChanged: (bindable, oldValue, newValue) => ((PellaDexCatalogView)bindable).topBarView.TopBarContent = newValue as View);
 
             // Every setting binds TwoWay by default, so a value the view sets on itself flows back
             // to the bound source without extra binding markup.
