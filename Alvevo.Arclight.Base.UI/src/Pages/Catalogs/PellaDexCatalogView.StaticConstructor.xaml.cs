@@ -90,7 +90,8 @@ namespace Alvevo.Arclight.Base.UI.Pages.Catalogs
 
             ViewToggleAvailableProperty =
                 BindableProperty.Create(nameof(ViewToggleAvailable), typeof(bool),
-                    typeof(PellaDexCatalogView), true, BindingMode.TwoWay);
+                    typeof(PellaDexCatalogView), true, BindingMode.TwoWay,
+                    propertyChanged: (bindable, oldValue, newValue) => ((PellaDexCatalogView)bindable).ButtonViewToggle.IsVisible = (bool)newValue);
 
             SortingAvailableProperty =
                 BindableProperty.Create(nameof(SortingAvailable), typeof(bool),
