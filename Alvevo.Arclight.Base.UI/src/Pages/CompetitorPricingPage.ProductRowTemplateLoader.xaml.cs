@@ -122,11 +122,13 @@ namespace Alvevo.Arclight.Base.UI.Pages {
                 referencePriceLabel.Triggers.Add(discountedTrigger);
                 referencePriceLayout.Children.Add(referencePriceLabel);
 
-                // The struck-through price has no price binding of its own. It is shown only while
-                // IsReferencePriceDiscounted is true.
+                // The struck-through price shows ReferencePrice too (the tax flag is off, so it
+                // reads the tax-exclusive price). It is shown only while IsReferencePriceDiscounted
+                // is true.
                 var originalPriceLabel = new PriceLabel();
                 originalPriceLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsReferencePriceDiscounted"));
                 originalPriceLabel.SetBinding(PriceLabel.CurrencySymbolProperty, CurrencySymbolBinding());
+                originalPriceLabel.SetBinding(PriceLabel.TaxExclusivePriceProperty, new Binding("ReferencePrice"));
                 originalPriceLabel.FontSize = 10;
                 originalPriceLabel.Style = (Style)StaticResource("LabelSecondary");
                 originalPriceLabel.TextDecorations = TextDecorations.Strikethrough;
