@@ -57,11 +57,11 @@ namespace Alvevo.Arclight.Base.UI.Pages.History
                     Orientation = StackOrientation.Horizontal,
                     Children = { totalCurrencyLabel, totalPriceLabel }
                 };
-                // This reuses the unit-price visibility flag, the currency converter and the unit
-                // price value, so this pair always matches the unit price pair above.
+                // This reuses the unit-price visibility flag and the currency converter, so this
+                // pair shows and hides with the unit price pair above; the value is the line total.
                 totalPriceLayout.SetBinding(VisualElement.IsVisibleProperty, LineItemBinding(nameof(LineItemViewModel.IsUnitPriceVisible), "GetUnitPriceVisibility"));
                 totalCurrencyLabel.SetBinding(Label.TextProperty, LineItemBinding(nameof(LineItemViewModel.CurrencySymbol), "GetCurrencyPosition"));
-                totalPriceLabel.SetBinding(Label.TextProperty, LineItemBinding(nameof(LineItemViewModel.ProductUnitPrice), "GetFormattedAmount"));
+                totalPriceLabel.SetBinding(Label.TextProperty, LineItemBinding(nameof(LineItemViewModel.Total), "GetFormattedAmount"));
 
                 var quantityLabel = new Label();
                 // Quantity goes through the same converter as the prices and is shown with the
