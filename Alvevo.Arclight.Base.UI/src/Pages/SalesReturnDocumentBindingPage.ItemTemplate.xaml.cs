@@ -31,6 +31,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
             documentNumberLabel.SetBinding(Label.TextProperty, nameof(SalesReturnDocumentBindingItemViewModel.DocumentNumber));
 
             var itemTapGestureRecognizer = new TapGestureRecognizer();
+            itemTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(SalesReturnDocumentBindingViewModel.ShowOrderCommand),
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(SalesReturnDocumentBindingViewModel))));
             // "." binds the parameter to the binding context itself, so a tap passes the whole
             // line item view model rather than one of its fields.
             itemTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
