@@ -34,9 +34,9 @@ namespace Alvevo.Arclight.Base.UI.Pages
 
             #region --[Binding]--
 
-            // Each value the LoadGuide observable emits runs the LoadGuide command on the UI
-            // thread. The subscription is disposed with the other view model bindings.
-            this.WhenAnyObservable(x => x.ViewModel.LoadGuide)
+            // Each view model the page gets runs the LoadGuide command once on the UI thread. The
+            // subscription is disposed with the other view model bindings.
+            this.WhenAnyValue(x => x.ViewModel).Select(_ => Unit.Default)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .InvokeCommand(this, x => x.ViewModel.LoadGuide)
                 .DisposeWith(ViewModelDisposables);
