@@ -2,6 +2,7 @@ using ReactiveUI;
 using Xamarin.Forms.Xaml;
 using System.Reactive.Linq;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;
 
@@ -39,6 +40,8 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
             option.Children.Add(name);
 
             var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(NewHomeViewModel.SelectSupplierCommand),
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(NewHomeViewModel))));
             // The parameter is the whole supplier item.
             tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, supplierPath);
             option.GestureRecognizers.Add(tap);
