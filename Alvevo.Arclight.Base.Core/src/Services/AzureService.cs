@@ -239,15 +239,15 @@ namespace Alvevo.Arclight.Base.Core.Services
                 return _signedInUser;
             }
             // A forced reload, or an empty cache, reads the first row of the local User table. The
-            // result, possibly null, overwrites both the in-memory user and the preference.
+            // result overwrites both the in-memory user and the preference.
             if (isForced || _signedInUser == null)
             {
                 await InitializeLocalDatabaseAsync();
                 var userData = await GetDataFromTableAsync<User>();
-                var user = userData?.FirstOrDefault();
+                // A read that returns no user (the server cannot be reached, e.g. offline) keeps
+                // the user already held in memory or in the preference.
+                var user = userData?.FirstOrDefault() ?? _signedInUser ?? SignedInUserInPreference;
 
-                // Unlikely to happen but that would mean we have an authenticated user
-                // that does not exist in the local database
                 _signedInUser = user;
                 _fastPreferencesService.SetObject(UserKey, user);
             }

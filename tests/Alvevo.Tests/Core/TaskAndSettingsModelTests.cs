@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Adapter;
+using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment.Razer;
 using Alvevo.Arclight.Base.Core.Models.Endpoint;
 using Alvevo.Arclight.Base.Core.Models.Tasks;
@@ -19,6 +20,7 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.SharedLibrary.Services;
 using Newtonsoft.Json;
 using Refit;
+using Xamarin.Essentials.Interfaces;
 using Xunit;
 
 namespace Alvevo.Tests.Core
@@ -41,7 +43,8 @@ namespace Alvevo.Tests.Core
 
     /// <summary>
     /// Models read from the site and the local records built from tasks: a visibility trade agreement, the payment
-    /// settings' FPX rates, a journey plan task's local record, the journey plan fetch and the task history query.
+    /// settings' FPX rates, a journey plan task's local record, the journey plan fetch, the task history query and the
+    /// signed-in user's reload.
     /// Services a rule under test does not touch are passed as null (or answer defaults through Fake).
     /// </summary>
     public class TaskAndSettingsModelTests
@@ -122,6 +125,23 @@ namespace Alvevo.Tests.Core
             await endpoint.GetTaskHistoryForLvJourneyPlan(5, 9, "price_check", null, null, null, null, "date", "desc", 20, 1);
 
             Assert.Contains("customer_user_id=9", recorder.Uri.Query);
+        }
+
+        /// <summary>
+        /// A forced reload of the signed-in user that cannot reach the backend (offline) keeps the user held, in memory
+        /// and in the preferences a restart reads.
+        /// </summary>
+        [Fact]
+        public async Task AForcedReloadOfTheSignedInUserOfflineKeepsTheUser()
+        {
+            var preferences = new FastPreferencesService(Fake<IPreferences>.Of((m, a) => null));
+            preferences.SetObject("UserKey", new User { Email = "manager@alvevo.example" });
+            var azure = new AzureService(new SessionService(preferences), null, null, null, preferences, null);
+
+            var user = await azure.GetSignedInUser(true);
+
+            Assert.Equal("manager@alvevo.example", user?.Email);
+            Assert.Equal("manager@alvevo.example", preferences.GetObject<User>("UserKey", null)?.Email);
         }
     }
 }
