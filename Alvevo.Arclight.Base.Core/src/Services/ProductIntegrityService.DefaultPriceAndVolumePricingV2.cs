@@ -346,7 +346,7 @@ namespace Alvevo.Arclight.Base.Core.Services
                 return;
             }
 
-            // The filtered list is computed but the loop below walks the unfiltered related items.
+            // Only related lines of the current line's SKU grouping are priced with it.
             var filteredRelatedCartItemModels =
                 GetFilteredRelatedVolumePricingCartItems(cartItemViewModel, relatedCartItemModels);
 
@@ -358,7 +358,7 @@ namespace Alvevo.Arclight.Base.Core.Services
 
             // Sorts the related lines into those that share a volume tier and those that must be
             // repriced on their own quantity. Lines no longer in the cart are skipped.
-            foreach (var relatedCartItemModel in relatedCartItemModels)
+            foreach (var relatedCartItemModel in filteredRelatedCartItemModels)
             {
                 var relatedCartItemIndex = relatedCartItemModel.CartItemIndex;
                 var relatedCartItemId = relatedCartItemModel.CartItem.CartItemId;

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Alvevo.Arclight.Base.Core.Enums;
+using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
@@ -12,8 +14,11 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
 using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
+using Alvevo.Arclight.Base.Core.ViewModels;
+using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Inventory.Droid.Services;
 using Alvevo.Tests.UI;
+using MvvmCross;
 using Xamarin.Essentials.Implementation;
 using Xunit;
 
@@ -89,8 +94,9 @@ namespace Alvevo.Tests.Core
     }
 
     /// <summary>
-    /// The date range filter's day limit and the pre-discount price of an agreement-priced variation: their code takes
-    /// services from the container (the main thread, the session), which the Forms fixture sets up.
+    /// The date range filter's day limit, the pre-discount price of an agreement-priced variation and the quantity a
+    /// cart line's volume price is looked up at: their code takes services from the container (the main thread, the
+    /// session, the cart), which the Forms fixture sets up.
     /// </summary>
     [Collection("Forms")]
     public class PricingAndFilterRuleWithAppTests
@@ -131,6 +137,51 @@ namespace Alvevo.Tests.Core
             catalog.UpdateProductPriceFromPriceBook(new Supplier { Subdomain = "catalog" }, product, new WpUser { Id = 5 });
 
             Assert.Equal(new decimal?[] { 80, 100 }, new[] { variation.RegularPrice, variation.RegularPriceBeforeDiscount });
+        }
+
+        /// <summary>
+        /// A line of a mixed-SKU group is priced at its own quantity when its only other related line is of the similar-SKU
+        /// grouping: that line's quantity is not pooled into the tier (the agreement service records the quantities asked).
+        /// </summary>
+        [Fact]
+        public void AMixedSkuLineIsNotPricedWithARelatedLineOfAnotherGrouping()
+        {
+            var quantities = new List<decimal>();
+            var agreements = Fake<ITradeAgreementV2Service>.Of((method, args) =>
+            {
+                if (method.Name == nameof(ITradeAgreementV2Service.GetTradeAgreementPriceInfo))
+                    quantities.Add(((TradeAgreementDependentVariableModel)args[0]).Quantity);
+                return method.Name switch
+                {
+                    nameof(ITradeAgreementV2Service.ToTradeAgreementDependentVariableModel) => new TradeAgreementDependentVariableModel(),
+                    nameof(ITradeAgreementV2Service.IsIncotermMatched) => true,
+                    _ => null,
+                };
+            });
+            var settings = Mvx.IoCProvider.Resolve<ISettingsService>();
+            var pricing = new ProductIntegrityService(null, settings, null, null, null, null, agreements, null);
+            var cart = FormsFixture.Load<CartViewModel>();
+            cart.AvailableProductLicenses = new List<ProductLicenseTypeModel>();
+            CartItemViewModel Line(string id, int index, decimal quantity)
+            {
+                var product = new WpProduct { Id = 7 + index, Type = WpProduct.VariableType, Variations = new List<WpVariation> { new WpVariation { Id = 70 + index } } };
+                return new CartItemViewModel(cart, null, null, product, new CartLineItem { Id = id, ProductId = 70 + index, Quantity = quantity, Product = product }, "$",
+                    false, 0, cart.CartName, Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Fake<ICartService>.Of((method, args) => null),
+                    Mvx.IoCProvider.Resolve<ILineItemPriceExecutor>(), settings, Mvx.IoCProvider.Resolve<IRewardService>(), Mvx.IoCProvider.Resolve<ITaxService>(),
+                    Mvx.IoCProvider.Resolve<ILineItemDiscountService>(), Mvx.IoCProvider.Resolve<ISessionService>().CurrentUser) { IndexNumber = index };
+            }
+            var mixed = Line("line-a", 0, 3);
+            var other = Line("line-b", 1, 8);
+            mixed.IsPartOfMixedSkuGroup = true;
+            mixed.CartItemRelatedModel = new CartItemRelatedModel { RelatedCartItems = new List<CartItemRelatedItemModel>
+            {
+                new CartItemRelatedItemModel { CartItem = mixed, CartItemIndex = 0, CartItemRelationshipType = CartItemRelationshipType.VolumePricing, TradeAgreementVolumePricingType = TradeAgreementVolumePricingType.MixedSku },
+                new CartItemRelatedItemModel { CartItem = other, CartItemIndex = 1, CartItemRelationshipType = CartItemRelationshipType.VolumePricing, TradeAgreementVolumePricingType = TradeAgreementVolumePricingType.SimilarSku },
+            } };
+
+            pricing.UpdateProductPrice(mixed, new List<CartItemViewModel> { mixed, other });
+
+            Assert.Equal(new[] { 3m }, quantities);
         }
     }
 }
