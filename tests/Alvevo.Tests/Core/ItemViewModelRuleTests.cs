@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
+using Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.StockCount;
 using Alvevo.Arclight.Base.Core.Resources;
@@ -10,6 +11,7 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.SharedLibrary.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
 using Xunit;
@@ -75,6 +77,30 @@ namespace Alvevo.Tests.Core
 
             Assert.Equal(5m, row.ProductStockQuantity);
             Assert.Equal(AppResource.InStock, row.ProductStockQuantityItemViewModel.Text);
+        }
+
+        /// <summary>
+        /// A count-and-order row of a flexi composite preselects the one product of a free component whose minimum is
+        /// unset at the composite's second ratio, the quantity its preselection check reads.
+        /// </summary>
+        [Fact]
+        public void AFlexiCompositeRowPreselectsAFreeComponentAtTheSecondRatio()
+        {
+            var cup = VariableProduct(10);
+            cup.AllowedVariationsId = new[] { 70 };
+            var component = new WpCompositeComponent { DiscountPercentage = 100, Products = new List<WpProduct> { cup } };
+            var product = new WpProduct
+            {
+                Id = 7, Type = WpProduct.CompositeType, Name = "Tea gift set", CustomFields = new Dictionary<string, string> { ["ratio_1"] = "1", ["ratio_2"] = "4" },
+                CompositeProductDetails = new WpCompositeProductDetails { CompositeComponents = new List<WpCompositeComponent> { component } },
+            };
+
+            var row = new CatalogCountOrderItemViewModel(product, 101, new WpUser { Id = 2 }, false, false, false, false, null, Resolve<ITaxService>(),
+                Resolve<ILineItemPriceExecutor>(), Resolve<IRewardService>(), Resolve<ISettingsService>(), Resolve<ITradeAgreementService>(),
+                Resolve<IProductIntegrityService>(), Resolve<IProductManagerService>(), Resolve<ICartIntegrityService>(), Resolve<ICartService>(),
+                Resolve<ISessionService>(), Resolve<IDatabaseService>(), "CountOrder", null);
+
+            Assert.Equal(4m, Assert.Single(Assert.Single(row.FreeCompositeComponentItems).SelectedComponentProducts).Quantity);
         }
 
         [Fact]

@@ -607,7 +607,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
             // quantity.
             var isSelectionOnlyOneOption = component.Products.Count() == 1;
             {
-                var quantityMoreThanZero = (IsCompositeFlexi && component.IsComponentFree() ? Product.SecondRatio : component.MinimumQuantity) > default(decimal);
+                var requiredQuantity = IsCompositeFlexi && component.IsComponentFree() ? Product.SecondRatio : component.MinimumQuantity;
+                var quantityMoreThanZero = requiredQuantity > default(decimal);
                 if (!isSelectionOnlyOneOption || !quantityMoreThanZero)
                 {
                     return;
@@ -615,9 +616,8 @@ namespace Alvevo.Arclight.Base.Core.ItemViewModels.CatalogItemViewModels
 
                 var componentProduct = component.Products.First();
                 var discountPercentage = component.DiscountPercentage;
-                // The preselected quantity reads MinimumQuantity.Value even when SecondRatio
-                // passed the check, so a null minimum throws here.
-                var quantity = component.MinimumQuantity.Value;
+                // The preselected quantity is the required quantity the check above passed.
+                var quantity = requiredQuantity.Value;
                 var catalogItemViewModel = new CatalogItemViewModel(
                     null, discountPercentage, component.FixedPrice, component.DiscountAmount, componentProduct, component.DiscountOnRegularPrice,
                     Settings, CurrencySymbol, branchId, SelectedUser, quantity, ProductIntegrity, LineItemPriceExecutor, CartIntegrityService,
