@@ -411,7 +411,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             MessagingCenter.Unsubscribe<object>(this, "PushNotificationUpdated");
             MessagingCenter.Unsubscribe<object, CartLineItem>(this, "ItemAddedToCart");
             MessagingCenter.Unsubscribe<object>(this, "ShouldCloseViewsAfterPlacingOrder");
-            MessagingCenter.Unsubscribe<object>(this, "ItemIsScannedWithExternalBarcodeScanner");
+            MessagingCenter.Unsubscribe<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner");
         }
 
         public override void ViewDisappeared()

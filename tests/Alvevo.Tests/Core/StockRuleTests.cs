@@ -9,11 +9,13 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.UI.Pages;
 using Alvevo.Tests.UI;
 using MvvmCross;
 using MvvmCross.Navigation;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Alvevo.Tests.Core
@@ -74,6 +76,46 @@ namespace Alvevo.Tests.Core
             {
                 user.Capabilities = capabilities;
             }
+        }
+
+        /// <summary>Job 9: a scan result sent to the stock carts no longer reaches a stock in cart that has been closed.</summary>
+        [Fact]
+        public async Task AClosedStockInCartNoLongerHandlesScanResults()
+        {
+            if (forms.Application.MainPage == null)
+                forms.Application.MainPage = new ContentPage();
+            if (FormsHost.Application != forms.Application)
+                FormsHost.Show(forms.Application);
+            var background = new BackgroundWork();
+            var cart = background.Run(() =>
+            {
+                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            cart.ViewDestroy();
+            var shown = new List<string>();
+            System.Action<DialogRequest> record = request => shown.Add(request.Message);
+            FormsHost.DialogShown += record;
+            try
+            {
+                background.Run(() =>
+                {
+                    MessagingCenter.Send<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner",
+                        new ExternalBarcodeScannerResult { IsStockInOperation = true, ErrorMessage = "Unknown code 42" });
+                    return 0;
+                });
+                await background.WhenIdleAsync();
+                await Task.Delay(500);
+            }
+            finally
+            {
+                FormsHost.DialogShown -= record;
+            }
+
+            Assert.DoesNotContain("Unknown code 42", shown);
         }
 
         /// <summary>Job 11: typed serials are listed once each (a repeated one is dropped, a blank one ignored) and handed back on confirm.</summary>
