@@ -207,9 +207,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             decimal productPrice = _productIntegrity.GetBasePrice(cartItem.Product, selectedVariation.Id);
 
-            // A line saved without photos keeps DamagedItemPhotos null here rather than an empty
-            // collection.
-            var productImages = stockCountCartItem.DamagedItemPhotos?.Select(i => MediaAttachmentItemViewModel.ToMediaAttachmentItemViewModel(i)).ToObservableCollection();
+            // A line saved without photos gets an empty collection here.
+            var productImages = stockCountCartItem.DamagedItemPhotos?.Select(i => MediaAttachmentItemViewModel.ToMediaAttachmentItemViewModel(i)).ToObservableCollection()
+                ?? new ObservableCollection<MediaAttachmentItemViewModel>();
 
             return new StockCountCartItemViewModel
             {

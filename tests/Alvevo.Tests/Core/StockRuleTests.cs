@@ -118,6 +118,36 @@ namespace Alvevo.Tests.Core
             Assert.DoesNotContain("Unknown code 42", shown);
         }
 
+        /// <summary>The details of a counted line the cart saved without damage photos open, listing no photos.</summary>
+        [Fact]
+        public async Task ACountedLineSavedWithoutDamagePhotosOpensItsDetails()
+        {
+            var product = Product(7, 5);
+            var branch = new WpBranch { Id = 100 + new System.Random().Next(100000) };
+            Mvx.IoCProvider.Resolve<ICartService>().AddToCart(new StockCountCartItem { Product = product, ProductId = 70, ProductAttributeOptions = new List<string>(), StockCountQuantity = 2 },
+                Cart.StockCountCartName + "." + branch.Id);
+            var background = new BackgroundWork();
+            var count = background.Run(() =>
+            {
+                var viewModel = (StockCountCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockCountCartViewModel));
+                viewModel.Prepare(new StockCountCartParameter { Branch = branch });
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                count.ShowItemDetailsCommand.Execute(Assert.Single(count.Items));
+
+                Assert.True(count.IsItemDetailsVisible);
+                Assert.Empty(count.DamagedSelectedItemImages);
+            }
+            finally
+            {
+                count.ViewDestroy();
+            }
+        }
+
         /// <summary>Job 11: typed serials are listed once each (a repeated one is dropped, a blank one ignored) and handed back on confirm.</summary>
         [Fact]
         public async Task ARepeatedSerialIsDroppedAndTheRestAreHandedBack()
