@@ -1811,7 +1811,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
 
         public ICommand SwitchUsersCommand => new Command(() => { SwitchUser(); },
-            () => !IsEditMode || !IsDocumentTransferAvailable);
+            () => !IsEditMode && !IsDocumentTransferAvailable);
 
 
         private bool _canApplyDiscount;

@@ -10,6 +10,7 @@ using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Tests.UI;
 using MvvmCross;
 using Xamarin.Forms;
@@ -21,7 +22,8 @@ namespace Alvevo.Tests.Core
 {
     /// <summary>
     /// Rules of the sales cart (CartViewModel, loaded as navigation loads it): the mixed-group agreement of a line,
-    /// the pickup date chosen and the loading state around a reload of the selected customer.
+    /// the pickup date chosen, the loading state around a reload of the selected customer and when the customer may
+    /// be switched.
     /// </summary>
     [Collection("Forms")]
     public class CartRuleTests
@@ -106,6 +108,16 @@ namespace Alvevo.Tests.Core
             await background.WhenIdleAsync();
 
             Assert.False(cart.IsLoading);
+        }
+
+        /// <summary>A cart editing an order keeps the order's customer: switching customer is not offered.</summary>
+        [Fact]
+        public void ACartEditingAnOrderDoesNotOfferToSwitchTheCustomer()
+        {
+            var cart = (CartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(CartViewModel));
+            cart.Prepare(new CartParameter(Mode.Edit));
+
+            Assert.False(cart.SwitchUsersCommand.CanExecute(null));
         }
     }
 }
