@@ -514,7 +514,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
 
             SelectedUser = SelectedUserItemViewModel.FromWpUser(this, Session?.SelectedCustomer, false, false, CanSwitchUsers);
-            allInvoiceTypePriceHistoryItems = await GetItems();
+            allInvoiceTypePriceHistoryItems = SelectedUser.User == null ? new List<WpPriceHistoryItem>() : await GetItems();
         }
 
         //Initialize Source Cache With Observer Pattern For Sales Catalog Page

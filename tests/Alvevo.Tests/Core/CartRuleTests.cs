@@ -22,8 +22,8 @@ namespace Alvevo.Tests.Core
 {
     /// <summary>
     /// Rules of the sales cart (CartViewModel, loaded as navigation loads it): the mixed-group agreement of a line,
-    /// the pickup date chosen, the loading state around a reload of the selected customer and when the customer may
-    /// be switched.
+    /// the pickup date chosen, the loading state around a reload of the selected customer, when the customer may be
+    /// switched, and the sales return's invoice choice.
     /// </summary>
     [Collection("Forms")]
     public class CartRuleTests
@@ -118,6 +118,26 @@ namespace Alvevo.Tests.Core
             cart.Prepare(new CartParameter(Mode.Edit));
 
             Assert.False(cart.SwitchUsersCommand.CanExecute(null));
+        }
+
+        /// <summary>
+        /// A sales return's invoice choice for a product opens while no customer is selected (on appearing it asks for one).
+        /// </summary>
+        [Fact]
+        public async Task TheSalesReturnInvoiceChoiceOpensWithNoCustomerSelected()
+        {
+            var documents = (SalesReturnDocumentBindingViewModel)Mvx.IoCProvider.IoCConstruct(typeof(SalesReturnDocumentBindingViewModel));
+            documents.Prepare(new SalesReturnDocumentBindingParameter(new WpProduct { Id = 7, Name = "Soy Sauce", Sku = "SOY" }, "SalesReturn"));
+            try
+            {
+                await documents.Initialize();
+
+                Assert.Null(documents.SelectedUser.User);
+            }
+            finally
+            {
+                documents.ViewDestroy();
+            }
         }
     }
 }
