@@ -466,8 +466,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         }
 
         /// <summary>
-        /// The navigation flag is set before the product checks, so the early returns for a missing
-        /// product id, an unknown product or a zero quantity leave it in progress.
+        /// The navigation flag is set before the product checks and cleared again by the early
+        /// returns for a missing product id, an unknown product or a zero quantity, and once the
+        /// navigation has ended.
         /// </summary>
         protected virtual void OnSelectingItem(LineItemViewModel item)
         {
@@ -483,18 +484,21 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 int? productId = item.ProductId;
                 if (!productId.HasValue)
                 {
+                    NavigationState = NavigationState.None;
                     return;
                 }
 
                 WpProduct? product = _productRepository.GetProduct(Session.Supplier, item.ProductId.Value);
                 if (product == null || item.Quantity == 0)
                 {
+                    NavigationState = NavigationState.None;
                     return;
                 }
 
                 IList<WpBranch>? branches = _branchRepository.GetBranches(CurrentSupplier);
                 var cartItemParam = new ItemDetailsParameter { Product = product, Mode = Mode };
                 await Navigation.Navigate<ItemDetailsViewModel, ItemDetailsParameter>(cartItemParam);
+                NavigationState = NavigationState.None;
             });
         }
 
