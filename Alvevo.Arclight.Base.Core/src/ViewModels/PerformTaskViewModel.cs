@@ -2007,6 +2007,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             HasPromoComplianceTask = false;
             HasQuestionTask = false;
             HasShareOfShelfTask = false;
+            HasStockCountTask = false;
             HasStockCountAdvancedTask = false;
             HasPriceCheckTask = false;
             HasVanSalesReportTask = false;
