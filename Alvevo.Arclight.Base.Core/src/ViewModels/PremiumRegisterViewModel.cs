@@ -26,6 +26,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IFetchService fetchService)
         {
             _addOn = new WpCheckoutAddOn();
+            _pdfExecutor = Mvx.IoCProvider.Resolve<IPdfExecutor>();
+            _filePickingService = Mvx.IoCProvider.Resolve<IFilePickingService>();
 
             // Each document slot gets its own file item, named after its field, all sharing one
             // add-on model.
@@ -34,8 +36,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             _filePassport = CreateCheckoutAddon(nameof(_filePassport), photo, media, camera);
 
             _fetchService = fetchService;
-            _pdfExecutor = Mvx.IoCProvider.Resolve<IPdfExecutor>();
-            _filePickingService = Mvx.IoCProvider.Resolve<IFilePickingService>();
 
             // Any change to the number, terms or address re-raises CanSubmit through
             // UpdateUiPhotoUploader with no photo slot.
