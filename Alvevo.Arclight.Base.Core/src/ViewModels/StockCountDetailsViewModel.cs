@@ -624,7 +624,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 		protected override void UnsubscribeFromEvents()
 		{
 			base.UnsubscribeFromEvents();
-			MessagingCenter.Unsubscribe<object>(this, "ItemIsScannedWithExternalBarcodeScanner");
+			MessagingCenter.Unsubscribe<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner");
 		}
 
 		/// <summary>
