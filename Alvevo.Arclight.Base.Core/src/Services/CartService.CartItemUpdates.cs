@@ -313,7 +313,7 @@ namespace Alvevo.Arclight.Base.Core.Services
             var quantity = cartItemViewModel.Quantity;
             var cartItemRelationshipTypes = new List<CartItemRelationshipType> { CartItemRelationshipType.VolumePricing, CartItemRelationshipType.ExcludedVolumePricing };
             var relatedCartItems = GetRelatedCartItems(cartItemRelationshipTypes, cartItemViewModel);
-            GetFilteredRelatedVolumePricingCartItems(cartItemViewModel,relatedCartItems);
+            relatedCartItems = GetFilteredRelatedVolumePricingCartItems(cartItemViewModel,relatedCartItems);
             var allMatchingRelatedCartItems = new List<CartItemViewModel>();
             var filteredExcludedCartItems = new List<CartItemViewModel>();
             foreach (var relatedCartItem in relatedCartItems)

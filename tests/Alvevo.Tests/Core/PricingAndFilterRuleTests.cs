@@ -161,12 +161,40 @@ namespace Alvevo.Tests.Core
             var settings = Mvx.IoCProvider.Resolve<ISettingsService>();
             var pricing = new ProductIntegrityService(null, settings, null, null, null, null, agreements, null);
             var cart = FormsFixture.Load<CartViewModel>();
+            var (mixed, other) = MixedSkuLineBesideAnotherGrouping(cart, cart.CartName);
+
+            pricing.UpdateProductPrice(mixed, new List<CartItemViewModel> { mixed, other });
+
+            Assert.Equal(new[] { 3m }, quantities);
+        }
+
+        /// <summary>
+        /// The cart service's lookup of the lines a mixed-SKU line is volume-priced with (both lines saved in the cart) keeps
+        /// the line alone when its only other related line is of the similar-SKU grouping.
+        /// </summary>
+        [Fact]
+        public void TheCartServiceLooksUpNoRelatedLineOfAnotherGroupingForAMixedSkuLine()
+        {
+            var cartService = Mvx.IoCProvider.Resolve<ICartService>();
+            var (mixed, other) = MixedSkuLineBesideAnotherGrouping(FormsFixture.Load<CartViewModel>(), "volume-" + Guid.NewGuid().ToString("N"));
+            cartService.AddToCart(new List<CartLineItem> { mixed.CartLineItem, other.CartLineItem }, mixed.CartName);
+
+            Assert.Same(mixed, Assert.Single(cartService.GetRelatedVolumePricingCartItems(mixed).RelatedCartItems));
+        }
+
+        /// <summary>
+        /// A line of a mixed-SKU group (quantity 3) in the named cart whose related lines are itself and a line of the
+        /// similar-SKU grouping (quantity 8).
+        /// </summary>
+        static (CartItemViewModel Mixed, CartItemViewModel Other) MixedSkuLineBesideAnotherGrouping(CartViewModel cart, string cartName)
+        {
+            var settings = Mvx.IoCProvider.Resolve<ISettingsService>();
             cart.AvailableProductLicenses = new List<ProductLicenseTypeModel>();
             CartItemViewModel Line(string id, int index, decimal quantity)
             {
                 var product = new WpProduct { Id = 7 + index, Type = WpProduct.VariableType, Variations = new List<WpVariation> { new WpVariation { Id = 70 + index } } };
                 return new CartItemViewModel(cart, null, null, product, new CartLineItem { Id = id, ProductId = 70 + index, Quantity = quantity, Product = product }, "$",
-                    false, 0, cart.CartName, Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Fake<ICartService>.Of((method, args) => null),
+                    false, 0, cartName, Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Fake<ICartService>.Of((method, args) => null),
                     Mvx.IoCProvider.Resolve<ILineItemPriceExecutor>(), settings, Mvx.IoCProvider.Resolve<IRewardService>(), Mvx.IoCProvider.Resolve<ITaxService>(),
                     Mvx.IoCProvider.Resolve<ILineItemDiscountService>(), Mvx.IoCProvider.Resolve<ISessionService>().CurrentUser) { IndexNumber = index };
             }
@@ -178,10 +206,7 @@ namespace Alvevo.Tests.Core
                 new CartItemRelatedItemModel { CartItem = mixed, CartItemIndex = 0, CartItemRelationshipType = CartItemRelationshipType.VolumePricing, TradeAgreementVolumePricingType = TradeAgreementVolumePricingType.MixedSku },
                 new CartItemRelatedItemModel { CartItem = other, CartItemIndex = 1, CartItemRelationshipType = CartItemRelationshipType.VolumePricing, TradeAgreementVolumePricingType = TradeAgreementVolumePricingType.SimilarSku },
             } };
-
-            pricing.UpdateProductPrice(mixed, new List<CartItemViewModel> { mixed, other });
-
-            Assert.Equal(new[] { 3m }, quantities);
+            return (mixed, other);
         }
     }
 }
