@@ -1188,9 +1188,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             var productCurrencySymbol = CurrencySymbol;
             var branchId1 = branchId;
             var user = SelectedUser.User;
-            // The catalog line is created with the component's own minimum quantity, even when the
-            // free-flexi ratio decided that preselection applies.
-            var minimumQuantity = component.MinimumQuantity.Value;
+            // The catalog line is created with the minimum quantity the check above passed.
+            var minimumQuantity = dynamicMinimumQuantityExists.Value;
             var catalogItemViewModel = new CatalogItemViewModel((SelectCompositeComponentsViewModel)null, discountPercentage, fixedPrice, discountAmount, wpProduct, discountOnRegularPrice, settingsService, productCurrencySymbol, branchId1, user, minimumQuantity, _productIntegrity, _lineItemPriceExecutor, _cartIntegrity, _tax, _rewardService, _productManager, CanViewPrice, CartName, PointConfiguration);
             compositeComponentItemViewModel.SelectedComponentProducts = new List<CatalogItemViewModel> { catalogItemViewModel };
         }

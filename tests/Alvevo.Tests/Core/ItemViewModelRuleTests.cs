@@ -14,12 +14,13 @@ using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.SharedLibrary.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
+using MvvmCross.ViewModels;
 using Xunit;
 
 namespace Alvevo.Tests.Core
 {
     /// <summary>
-    /// Rules of the catalog rows and the monthly statement list, built as their screens build them, with the
+    /// Rules of the catalog rows, the item details screen and the monthly statement list, built as their screens build them, with the
     /// services of the app's container (the signed-in user and company of the Forms fixture).
     /// </summary>
     [Collection("Forms")]
@@ -86,21 +87,51 @@ namespace Alvevo.Tests.Core
         [Fact]
         public void AFlexiCompositeRowPreselectsAFreeComponentAtTheSecondRatio()
         {
-            var cup = VariableProduct(10);
-            cup.AllowedVariationsId = new[] { 70 };
-            var component = new WpCompositeComponent { DiscountPercentage = 100, Products = new List<WpProduct> { cup } };
-            var product = new WpProduct
-            {
-                Id = 7, Type = WpProduct.CompositeType, Name = "Tea gift set", CustomFields = new Dictionary<string, string> { ["ratio_1"] = "1", ["ratio_2"] = "4" },
-                CompositeProductDetails = new WpCompositeProductDetails { CompositeComponents = new List<WpCompositeComponent> { component } },
-            };
-
-            var row = new CatalogCountOrderItemViewModel(product, 101, new WpUser { Id = 2 }, false, false, false, false, null, Resolve<ITaxService>(),
+            var row = new CatalogCountOrderItemViewModel(FlexiCompositeWithAFreeComponent(), 101, new WpUser { Id = 2 }, false, false, false, false, null, Resolve<ITaxService>(),
                 Resolve<ILineItemPriceExecutor>(), Resolve<IRewardService>(), Resolve<ISettingsService>(), Resolve<ITradeAgreementService>(),
                 Resolve<IProductIntegrityService>(), Resolve<IProductManagerService>(), Resolve<ICartIntegrityService>(), Resolve<ICartService>(),
                 Resolve<ISessionService>(), Resolve<IDatabaseService>(), "CountOrder", null);
 
             Assert.Equal(4m, Assert.Single(Assert.Single(row.FreeCompositeComponentItems).SelectedComponentProducts).Quantity);
+        }
+
+        /// <summary>
+        /// The item details screen of a flexi composite, opened as navigation opens it while a customer is selected,
+        /// preselects the one product of a free component whose minimum is unset at the composite's second ratio.
+        /// </summary>
+        [Fact]
+        public async Task TheItemDetailsScreenOfAFlexiCompositePreselectsAFreeComponentAtTheSecondRatio()
+        {
+            var session = Resolve<ISessionService>();
+            var customer = session.SelectedCustomer;
+            var background = new BackgroundWork();
+            session.SetSelectedCustomer(new WpUser { Id = 2 });
+            try
+            {
+                var screen = (ItemDetailsViewModel)background.Run(() => Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(ItemDetailsViewModel)),
+                    new ItemDetailsParameter { Product = FlexiCompositeWithAFreeComponent() }, null));
+                await background.WhenIdleAsync();
+                screen.ViewDestroy(true);
+
+                Assert.Equal(4m, Assert.Single(Assert.Single(screen.FreeCompositeComponentItems).SelectedComponentProducts).Quantity);
+            }
+            finally
+            {
+                session.SetSelectedCustomer(customer);
+            }
+        }
+
+        /// <summary>A flexi composite (ratios 1 to 4) whose one component is free, offers one product and has no minimum.</summary>
+        static WpProduct FlexiCompositeWithAFreeComponent()
+        {
+            var cup = VariableProduct(10);
+            cup.AllowedVariationsId = new[] { 70 };
+            var component = new WpCompositeComponent { DiscountPercentage = 100, Products = new List<WpProduct> { cup } };
+            return new WpProduct
+            {
+                Id = 7, Type = WpProduct.CompositeType, Name = "Tea gift set", CustomFields = new Dictionary<string, string> { ["ratio_1"] = "1", ["ratio_2"] = "4" },
+                CompositeProductDetails = new WpCompositeProductDetails { CompositeComponents = new List<WpCompositeComponent> { component } },
+            };
         }
 
         [Fact]
