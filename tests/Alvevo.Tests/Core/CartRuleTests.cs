@@ -46,10 +46,7 @@ namespace Alvevo.Tests.Core
             var ordering = Mvx.IoCProvider.Resolve<ISettingsService>().CloudSettings.Ordering;
             var delay = ordering.PickupDelayHours;
             ordering.PickupDelayHours = DateTime.Now.Hour == 23 ? 1 : 0;
-            if (forms.Application.MainPage == null)
-                forms.Application.MainPage = new ContentPage();
-            if (FormsHost.Application != forms.Application)
-                FormsHost.Show(forms.Application);
+            forms.Show();
             var previous = FormsHost.DialogAnswerer;
             try
             {

@@ -82,10 +82,7 @@ namespace Alvevo.Tests.Core
         [Fact]
         public async Task AClosedStockInCartNoLongerHandlesScanResults()
         {
-            if (forms.Application.MainPage == null)
-                forms.Application.MainPage = new ContentPage();
-            if (FormsHost.Application != forms.Application)
-                FormsHost.Show(forms.Application);
+            forms.Show();
             var background = new BackgroundWork();
             var cart = background.Run(() =>
             {

@@ -34,10 +34,7 @@ namespace Alvevo.Tests.Jobs
         /// <summary>Shows a page as the host would if the app has none, then answers every alert with its OK (others cancel).</summary>
         async Task<List<DialogRequest>> WithUserSayingYesAsync(Func<Task> act)
         {
-            if (forms.Application.MainPage == null)
-                forms.Application.MainPage = new ContentPage();
-            if (FormsHost.Application != forms.Application)
-                FormsHost.Show(forms.Application);
+            forms.Show();
             var asked = new List<DialogRequest>();
             var previous = FormsHost.DialogAnswerer;
             FormsHost.DialogAnswerer = request =>

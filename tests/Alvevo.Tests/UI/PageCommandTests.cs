@@ -61,10 +61,7 @@ namespace Alvevo.Tests.UI
             Tree(page).OfType<SfListView>().Single().ItemsSource = new[] { line };
             var header = Tree(page).OfType<StackLayout>().Single(s => s.BindingContext == line && s.Children.OfType<Label>().Any(l => l.Text == "INV-42"));
 
-            if (forms.Application.MainPage == null)
-                forms.Application.MainPage = new ContentPage();
-            if (FormsHost.Application != forms.Application)
-                FormsHost.Show(forms.Application);
+            forms.Show();
             var alerts = new List<string>();
             var previous = FormsHost.DialogAnswerer;
             FormsHost.DialogAnswerer = request =>

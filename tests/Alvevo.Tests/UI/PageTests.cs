@@ -28,6 +28,7 @@ using MvvmCross.Forms.Views;
 using MvvmCross.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Alvevo.Tests.UI
@@ -62,6 +63,15 @@ namespace Alvevo.Tests.UI
                 var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
                 return top is NavigationPage navigation ? navigation.CurrentPage : top;
             }
+        }
+
+        /// <summary>Shows the application in the Forms host (on a blank main page if it has none), so its dialogs reach the host.</summary>
+        public void Show()
+        {
+            if (Application.MainPage == null)
+                Application.MainPage = new ContentPage();
+            if (FormsHost.Application != Application)
+                FormsHost.Show(Application);
         }
 
         /// <summary>Loads a view model as navigation loads it, without a parameter, and waits for the work its Initialize started.</summary>
