@@ -1,3 +1,4 @@
+using Alvevo.Callalor.Base.Core.Resources;
 using Alvevo.Callalor.Base.Core.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,7 +18,7 @@ namespace Alvevo.Callalor.Base.UI.Pages
             // the property names checked at compile time.
             this.SetBinding(TitleProperty, nameof(ViewModel.Title));
             this.SetBinding(IsPopupVisibleProperty, nameof(ViewModel.IsPopupVisible));
-            DeleteAddressButton.SetBinding(Button.TextProperty, nameof(ViewModel.Title));
+            DeleteAddressButton.Text = AppResource.Delete;
             // The delete button shows only while the view model allows deleting shipping
             // addresses.
             DeleteAddressButton.SetBinding(IsVisibleProperty, nameof(ViewModel.IsUserAllowedToDeleteShippingAddresses));
