@@ -140,9 +140,11 @@ namespace Alvevo.Arclight.Base.UI.Pages
         }
         private void FilterUsageBasisSwitch_Switched(object sender, EventArgs e)
         {
-            // Clearing the binding context detaches every binding on this page when the switch
-            // changes.
+            // Clearing and restoring the binding context makes every binding on this page read
+            // the view model again when the switch changes.
+            var viewModel = this.BindingContext;
             this.BindingContext = null;
+            this.BindingContext = viewModel;
         }
         #endregion
     }
