@@ -46,6 +46,7 @@ namespace Alvevo.Arclight.Base.UI.Views.PageSegments
             listView.SetBinding(SfListView.ItemsSourceProperty, nameof(StockCountViewModel.Items), BindingMode.TwoWay);
             listView.SetBinding(SfListView.TapCommandProperty, nameof(StockCountViewModel.SelectItemCommand));
             listView.SetBinding(SfListView.IsBusyProperty, nameof(StockCountViewModel.IsBusy), BindingMode.TwoWay);
+            listView.ItemTemplate = new DataTemplate(new em { parentValues = new object[] { this } }.LoadDataTemplate);
 
             refreshView.Content = listView;
 
