@@ -643,9 +643,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             }
 
             IList<WpPriceHistoryItem> items = await FetchAndCacheItemsAsync(isForced: true);
-            // AddOrUpdate only adds or replaces rows. Rows the server no longer returns stay in
-            // the cache.
-            _sourceCache.AddOrUpdate(items);
+            // The cache is replaced, so rows of a previously selected customer, or rows the
+            // server no longer returns, leave the list.
+            allInvoiceTypePriceHistoryItems = items;
+            _sourceCache.Edit(cache =>
+            {
+                cache.Clear();
+                cache.AddOrUpdate(items);
+            });
         }
 
         private ObservableCollection<BaseFilter> CreateFilters()

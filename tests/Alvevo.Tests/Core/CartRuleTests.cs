@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
+using Alvevo.Arclight.Base.Core.Repositories;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -23,7 +25,7 @@ namespace Alvevo.Tests.Core
     /// <summary>
     /// Rules of the sales cart (CartViewModel, loaded as navigation loads it): the mixed-group agreement of a line,
     /// the pickup date chosen, the loading state around a reload of the selected customer, when the customer may be
-    /// switched, and the sales return's invoice choice.
+    /// switched, and the sales return's invoice choice (its documents per customer).
     /// </summary>
     [Collection("Forms")]
     public class CartRuleTests
@@ -130,6 +132,44 @@ namespace Alvevo.Tests.Core
                 await documents.Initialize();
 
                 Assert.Null(documents.SelectedUser.User);
+            }
+            finally
+            {
+                documents.ViewDestroy();
+            }
+        }
+
+        /// <summary>The sales return's invoice choice, reloaded for another customer, lists only that customer's documents.</summary>
+        [Fact]
+        public async Task SwitchingTheSalesReturnCustomerListsOnlyTheNewCustomersDocuments()
+        {
+            var orders = Fake<IOrderRepository>.Of((method, args) => method.Name == nameof(IOrderRepository.FetchAndCachePriceHistoryAsync)
+                ? Task.FromResult<IList<WpPriceHistoryItem>>(new List<WpPriceHistoryItem>
+                {
+                    new WpPriceHistoryItem { DebtorCode = (string)args[1], DocumentNumber = "INV-" + args[1], DocumentType = "invoice", DocumentDate = DateTime.Today, LineItemProductSku = "SOAP", LineItemQuantity = 3, LineItemUomCode = "PCS" },
+                })
+                : null);
+            var documents = new SalesReturnDocumentBindingViewModel(Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Mvx.IoCProvider.Resolve<IProductRepository>(),
+                orders, Mvx.IoCProvider.Resolve<ICartService>(), Mvx.IoCProvider.Resolve<ITaxService>());
+            documents.Prepare(new SalesReturnDocumentBindingParameter(new WpProduct
+            {
+                Id = 5, Name = "Soap", Sku = "SOAP", Type = WpProduct.VariableType,
+                Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "uom", Options = new List<string> { "PCS" }, Visible = true, IsVariation = true } },
+                Variations = new List<WpVariation> { new WpVariation { Id = 6, Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "uom", Option = "PCS" } } } },
+            }, "SalesReturn"));
+            try
+            {
+                await documents.Initialize();
+                foreach (var debtor in new[] { "A", "B" })
+                {
+                    var background = new BackgroundWork();
+                    background.Run(() => { MessagingCenter.Send<object, WpUser>(this, "SelectedUserChanged", new WpUser { Id = debtor[0], DebtorCode = debtor }); return 0; });
+                    await background.WhenIdleAsync();
+                }
+                for (var i = 0; i < 100 && !documents.ItemsRx.Any(d => d.DocumentNumber == "INV-B"); i++)
+                    await Task.Delay(20);
+
+                Assert.Equal(new[] { "INV-B" }, documents.ItemsRx.Select(d => d.DocumentNumber));
             }
             finally
             {
