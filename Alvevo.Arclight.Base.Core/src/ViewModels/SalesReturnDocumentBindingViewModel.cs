@@ -711,10 +711,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             int orderId = item.OrderId;
             Supplier supplier = Session.Supplier;
 
-            // async void is run through RunInForeground, so exceptions thrown after an await are
-            // not returned to this caller. The order is read from the local cache first and
-            // fetched only when the cache has no copy.
-            async void openSalesDraftCreationAsync()
+            // Run on the main thread through RunInBackground, which handles a failed fetch (a lost
+            // connection is reported to the user). The order is read from the local cache first
+            // and fetched only when the cache has no copy.
+            async Task openSalesDraftCreationAsync()
             {
                 WpOrder order = _orderRepository.GetOrder(supplier, orderId);
 
@@ -744,7 +744,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 MessagingCenter.Send<object, CartLineItem>(this, "EditSalesReturnCartItemFromSalesReturnDocumentBindingItemViewModel", cartItem);
             }
 
-            RunInForeground(openSalesDraftCreationAsync);
+            RunInBackground(() => Device.InvokeOnMainThreadAsync(openSalesDraftCreationAsync), true, true);
         }
 
         protected void UpdateCartBadgeQuantity()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
@@ -9,6 +10,7 @@ using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -25,7 +27,7 @@ namespace Alvevo.Tests.Core
     /// <summary>
     /// Rules of the sales cart (CartViewModel, loaded as navigation loads it): the mixed-group agreement of a line,
     /// the pickup date chosen, the loading state around a reload of the selected customer, when the customer may be
-    /// switched, and the sales return's invoice choice (its documents per customer).
+    /// switched, and the sales return's invoice choice (its documents per customer, adding a line to the cart).
     /// </summary>
     [Collection("Forms")]
     public class CartRuleTests
@@ -175,6 +177,51 @@ namespace Alvevo.Tests.Core
             {
                 documents.ViewDestroy();
             }
+        }
+
+        /// <summary>
+        /// Adding a document line to the sales return while its order is neither held on the device nor reachable tells
+        /// the user the connection failed.
+        /// </summary>
+        [Fact]
+        public async Task AddingADocumentLineWhoseOrderCannotBeFetchedReportsTheFailedConnection()
+        {
+            var orders = Fake<IOrderRepository>.Of((method, args) => method.Name == nameof(IOrderRepository.FetchAndCacheOrderAsync)
+                ? Task.FromException<WpOrder>(new HttpRequestException("No such host is known")) : null);
+            var documents = new SalesReturnDocumentBindingViewModel(Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Mvx.IoCProvider.Resolve<IProductRepository>(),
+                orders, Mvx.IoCProvider.Resolve<ICartService>(), Mvx.IoCProvider.Resolve<ITaxService>());
+            var product = new WpProduct
+            {
+                Id = 5, Name = "Soap", Sku = "SOAP", Type = WpProduct.VariableType,
+                Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "uom", Options = new List<string> { "PCS" }, Visible = true, IsVariation = true } },
+                Variations = new List<WpVariation> { new WpVariation { Id = 6, Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "uom", Option = "PCS" } } } },
+            };
+            documents.Prepare(new SalesReturnDocumentBindingParameter(product, "SalesReturn"));
+            var history = new WpPriceHistoryItem { OrderId = 42, DocumentNumber = "INV-42", DocumentType = "invoice", LineItemQuantity = 3, LineItemQuantityUntransferred = 3, LineItemUnitPrice = 2, LineItemTotal = 6, LineItemUomCode = "PCS" };
+            var line = new SalesReturnDocumentBindingItemViewModel(product, history, Mvx.IoCProvider.Resolve<ISettingsService>(), Mvx.IoCProvider.Resolve<IProductIntegrityService>(),
+                Mvx.IoCProvider.Resolve<ITaxService>(), new List<WpPriceHistoryItem> { history }, false);
+            forms.Show();
+            var alerts = new List<string>();
+            var previous = FormsHost.DialogAnswerer;
+            FormsHost.DialogAnswerer = request =>
+            {
+                alerts.Add(request.Message);
+                request.Cancel();
+            };
+            try
+            {
+                await documents.Initialize();
+                var background = new BackgroundWork();
+                background.Run(() => { documents.AddToCartCommand.Execute(line); return 0; });
+                await background.WhenIdleAsync();
+            }
+            finally
+            {
+                FormsHost.DialogAnswerer = previous;
+                documents.ViewDestroy();
+            }
+
+            Assert.Equal(new[] { AppResource.NoInternetConnectionMessage }, alerts);
         }
     }
 }
