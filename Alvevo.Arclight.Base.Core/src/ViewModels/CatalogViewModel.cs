@@ -246,9 +246,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 {
                     var cartLineItem = item.ToCartItem();
 
-                    // selectedVariation is dereferenced here and must not be null once a non-zero
-                    // quantity has been entered.
-                    if (ProductIntegrity.IsVariationBaseVariation(product, selectedVariation.Id))
+                    // A bundle has no selected variation and is never a base variation, so the
+                    // mixed SKU check is skipped for it.
+                    if (selectedVariation != null && ProductIntegrity.IsVariationBaseVariation(product, selectedVariation.Id))
                     {
                         // Trade agreement needs to be performed in order for the IsMixedSkuGroup() check to be properly working.
                         TradeAgreement.GetDynamicTradeAgreementPrice(product, selectedVariation, item.Quantity);

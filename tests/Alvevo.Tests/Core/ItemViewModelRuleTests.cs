@@ -134,6 +134,32 @@ namespace Alvevo.Tests.Core
             };
         }
 
+        /// <summary>A bundle, which has no selected variation, entered at a quantity on the catalog screen goes into that screen's cart.</summary>
+        [Fact]
+        public async Task ABundleAddedFromTheCatalogGoesIntoTheCart()
+        {
+            var cart = Resolve<ICartService>();
+            var cartName = "catalog-" + Guid.NewGuid().ToString("N");
+            var background = new BackgroundWork();
+            var screen = (CatalogViewModel)Mvx.IoCProvider.IoCConstruct(typeof(CatalogViewModel));
+            screen.Prepare(new CatalogParameter { CartName = cartName });
+            var tea = VariableProduct(10);
+            tea.AllowedVariationsId = new[] { 70 };
+            tea.Variations[0].BackordersAllowed = true;
+            tea.Images = new List<WpImage> { new WpImage() };
+            var product = new WpProduct { Id = 8, Type = WpProduct.BundleType, Name = "Tea set", InStock = true,
+                BundleProductDetails = new WpBundleProductDetails { BundleProducts = new[] { new WpBundleProduct { Product = tea, MinimumQuantity = 1 } } } };
+            var row = new CatalogItemViewModel(screen, product, Resolve<ISettingsService>(), "RM", 101, new WpUser { Id = 2 }, false, false, false, false,
+                Resolve<IProductIntegrityService>(), Resolve<ILineItemPriceExecutor>(), Resolve<ICartIntegrityService>(), Resolve<ITaxService>(), Resolve<IRewardService>(),
+                Resolve<IAppConfigurationService>(), Resolve<IProductManagerService>(), Resolve<ISessionService>(), true, cartName, null, cart) { Quantity = 2 };
+
+            background.Run(() => { row.AddToCartCommand.Execute(null); return 0; });
+            await background.WhenIdleAsync();
+
+            Assert.Equal((8, 2m), Assert.Single(cart.GetCartItems(cartName).Select(l => (l.ProductId, l.Quantity))));
+            cart.RemoveCart(cartName);
+        }
+
         [Fact]
         public void WithoutASignedInUserAManagedProductInStockReadsInStock()
         {
