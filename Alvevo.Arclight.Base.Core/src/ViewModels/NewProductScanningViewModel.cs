@@ -466,6 +466,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                         selectedVariationToFind.IsSelected = true;
                     }
                 }
+                else
+                {
+                    // The units of an earlier scan must not be confirmed for this one.
+                    SelectedProductVariations = null;
+                }
 
                 IsPopupVisible = true;
             });
@@ -631,8 +636,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             IsPopupVisible = false;
             ScannedInput = string.Empty;
             SelectedProduct = null;
-            // This leaves SelectedProductVariations null, so anything that reads it before the
-            // next scan or selection will throw.
+            // This leaves SelectedProductVariations null until the next scan or selection, so
+            // Confirm does nothing meanwhile.
             SelectedProductVariations = null;
         }
 
@@ -640,10 +645,11 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
         {
             RunInBackground(async () =>
             {
-                // First throws if no variation is selected. Every path that fills
-                // SelectedProductVariations selects one first.
-                var selectedVariationOption = SelectedProductVariations
-                    .First(variation => variation.IsSelected).Name;
+                // Nothing is confirmed while no unit is selected, as when several products
+                // matched and none has been chosen yet.
+                var selectedVariationOption = SelectedProductVariations?
+                    .FirstOrDefault(variation => variation.IsSelected)?.Name;
+                if (selectedVariationOption == null) return;
 
                 // Guided mode also checks the chosen unit option against the order, not only the
                 // product.

@@ -11,10 +11,14 @@ using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
+using Alvevo.Arclight.Base.Core.ViewModels.Results;
+using Alvevo.Arclight.Base.UI.Pages;
 using Alvevo.SharedLibrary.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
+using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Alvevo.Tests.Core
@@ -26,8 +30,11 @@ namespace Alvevo.Tests.Core
     [Collection("Forms")]
     public class ItemViewModelRuleTests
     {
+        readonly FormsFixture forms;
+
         public ItemViewModelRuleTests(FormsFixture forms)
         {
+            this.forms = forms;
         }
 
         static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
@@ -158,6 +165,54 @@ namespace Alvevo.Tests.Core
 
             Assert.Equal((8, 2m), Assert.Single(cart.GetCartItems(cartName).Select(l => (l.ProductId, l.Quantity))));
             cart.RemoveCart(cartName);
+        }
+
+        /// <summary>
+        /// On the scanning screen, after a scan of one product, a code matching two products opens the popup with no
+        /// product chosen; Confirm then returns nothing, not the product of the earlier scan.
+        /// </summary>
+        [Fact]
+        public async Task ConfirmingAScanOfSeveralProductsWithNoneChosenReturnsNoEarlierProduct()
+        {
+            var green = VariableProduct(10);
+            green.Id = 21;
+            green.Variations[0].Sku = "GRN-TEA";
+            green.Variations[0].CustomFields["variation_barcode"] = "9550000000021";
+            var black = VariableProduct(10);
+            black.Id = 22;
+            black.Variations[0].Sku = "BLK-TEA";
+            black.Variations[0].CustomFields["variation_barcode"] = "9550000000022";
+            var database = Resolve<IDatabaseService>();
+            var subdomain = Resolve<ISessionService>().Supplier.Subdomain;
+            database.Upsert(subdomain, new[] { green, black });
+            forms.Application.MainPage = new NavigationPage(new ContentPage());
+            forms.Show();
+            var background = new BackgroundWork();
+            var navigation = Resolve<IMvxNavigationService>();
+            try
+            {
+                var closed = navigation.Navigate<NewProductScanningViewModel, NewProductScanningParameter, ScannedProductResult>(
+                    new NewProductScanningParameter { BranchId = 101, OrderLineItemViewModels = new List<InventoryOrderLineItemViewModel>() });
+                var screen = Assert.IsType<NewProductScanningPage>(forms.ShownPage).ViewModel;
+                foreach (var code in new[] { "GRN-TEA", "TEA" })
+                {
+                    screen.ScannedInput = code;
+                    background.Run(() => { screen.ShowProductDetailsPopupCommand.Execute(null); return 0; });
+                    await background.WhenIdleAsync();
+                }
+                Assert.Equal(2, screen.Products.Count);
+
+                background.Run(() => { screen.ConfirmInventoryOrderLineItemCommand.Execute(screen.SelectedItem); return 0; });
+                await background.WhenIdleAsync();
+
+                Assert.False(closed.IsCompleted);
+                await navigation.Close(screen);
+                Assert.Null(await closed.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                database.Delete(subdomain, new[] { green, black });
+            }
         }
 
         [Fact]
