@@ -123,9 +123,9 @@ namespace Alvevo.Arclight.Base.Core.Services
         {
             var result = new List<WpProductTableRatePricingItem>();
             int? required = requiredVolumePricingInformationCount;
-            // The path depends on whether TradeAgreementPricings is non-null, not on whether it
-            // has entries. A product with an empty agreement list never reaches its price books.
-            if (product.TradeAgreementPricings != null)
+            // A product with agreement pricings takes the agreement path; one whose agreement
+            // list is null or empty uses its price books.
+            if (!product.TradeAgreementPricings.IsNullOrEmpty())
             {
                 var variation = product.Variations.FirstOrDefault(i => i.Id == variationId);
                 // A dynamic price for this quantity takes precedence. The first price of the

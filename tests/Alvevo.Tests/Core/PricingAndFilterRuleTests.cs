@@ -26,7 +26,7 @@ namespace Alvevo.Tests.Core
 {
     /// <summary>
     /// Rules under the ageing report, the history filters and the prices: the days of a debit note, the document view
-    /// filters handed to a caller's list, and the taxes taken off a product's prices.
+    /// filters handed to a caller's list, the taxes taken off a product's prices and the volume tiers of a product.
     /// </summary>
     public class PricingAndFilterRuleTests
     {
@@ -90,6 +90,23 @@ namespace Alvevo.Tests.Core
             tax.ExcludeTax(product);
 
             Assert.Equal(new decimal?[] { 200, 300 }, new[] { product.RegularPrice, product.Variations[0].RegularPrice });
+        }
+
+        /// <summary>A product whose agreement list is empty gets its volume tiers from its price book.</summary>
+        [Fact]
+        public void AnEmptyAgreementListLeavesTheVolumeTiersToThePriceBook()
+        {
+            var tiers = new List<WpProductTableRatePricingItem> { new WpProductTableRatePricingItem { MinimumQuantityString = "1" }, new WpProductTableRatePricingItem { MinimumQuantityString = "10" } };
+            var product = new WpProduct
+            {
+                Id = 7, Type = WpProduct.VariableType, Variations = new List<WpVariation> { new WpVariation { Id = 70 } }, TradeAgreementPricings = new List<PersonalizedProduct>(),
+                PriceBooks = new List<WpProductPriceBook> { new WpProductPriceBook { VariationId = 70, TableRatePricings = tiers } },
+            };
+            var agreements = Fake<ITradeAgreementService>.Of((method, args) => null);
+
+            var volumePricings = new ProductIntegrityService(null, null, null, agreements, null, null, null, null).GetNextVolumePricingsForVariation(product, 70, 5, 3);
+
+            Assert.Equal(tiers, volumePricings);
         }
     }
 
