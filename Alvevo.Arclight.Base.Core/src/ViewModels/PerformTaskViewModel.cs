@@ -2253,8 +2253,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             else
             {
                 // With no selected customer in the session, one empty item is added per enabled
-                // task type. This only makes TaskItems non-empty, which the stock count prompt
-                // after ending a trip relies on.
+                // task type. This only makes TaskItems non-empty; the empty items hold no stock
+                // count task, so the stock count prompt after ending a trip reports a missing branch.
                 foreach (var taskType in _taskRepository.GetAvailableEnabledTask())
                 {
                     IsTaskVisibleBasedOnTaskType(taskType.TaskType, isVisible: true);
@@ -3331,9 +3331,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
                         if (takeCountConfirm == true)
                         {
-                            // A stock count runs only when the list has items. An empty list is
-                            // reported as a missing branch.
-                            if (TaskItems.Count > 0)
+                            // A stock count runs only when the list has a stock count task. A list
+                            // without one is reported as a missing branch.
+                            if (StockCountTaskItem != null)
                             {
                                 PerformStockCountTaskCommand.Execute(null);
                             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -8,11 +9,13 @@ using Alvevo.Arclight.Base.Core.Enums;
 using Alvevo.Arclight.Base.Core.ItemViewModels;
 using Alvevo.Arclight.Base.Core.Models.Alvevo;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment;
+using Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary;
 using Alvevo.Arclight.Base.Core.Models.WordPress;
 using Alvevo.Arclight.Base.Core.Models.WordPress.CloudSettings;
 using Alvevo.Arclight.Base.Core.Models.WordPress.ProductTradeAgreement;
 using Alvevo.Arclight.Base.Core.Models.WordPress.SiteMeta;
 using Alvevo.Arclight.Base.Core.Repositories;
+using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
@@ -20,6 +23,7 @@ using Alvevo.Arclight.Inventory.Droid.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
 using Xamarin.Essentials.Implementation;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Alvevo.Tests.Core
@@ -111,9 +115,9 @@ namespace Alvevo.Tests.Core
     }
 
     /// <summary>
-    /// The date range filter's day limit, the pre-discount price of an agreement-priced variation and the quantity a
-    /// cart line's volume price is looked up at: their code takes services from the container (the main thread, the
-    /// session, the cart), which the Forms fixture sets up.
+    /// The date range filter's day limit, the pre-discount price of an agreement-priced variation, the stock count asked
+    /// for at a trip's end and the quantity a cart line's volume price is looked up at: their code takes services from
+    /// the container (the main thread, the session, the popups, the cart), which the Forms fixture sets up.
     /// </summary>
     [Collection("Forms")]
     public class PricingAndFilterRuleWithAppTests
@@ -154,6 +158,42 @@ namespace Alvevo.Tests.Core
             catalog.UpdateProductPriceFromPriceBook(new Supplier { Subdomain = "catalog" }, product, new WpUser { Id = 5 });
 
             Assert.Equal(new decimal?[] { 80, 100 }, new[] { variation.RegularPrice, variation.RegularPriceBeforeDiscount });
+        }
+
+        /// <summary>
+        /// A trip ended while the task list holds tasks but no stock count, with the stock count asked for, answers with the
+        /// missing branch (every popup is confirmed).
+        /// </summary>
+        [Fact]
+        public async Task AStockCountAskedForAtATripsEndWithoutAStockCountTaskFindsNoBranch()
+        {
+            var session = Mvx.IoCProvider.Resolve<ISessionService>();
+            var trips = Mvx.IoCProvider.Resolve<ITripSummaryRepository>();
+            session.CurrentUser.AgentCodes = new List<string> { "AG1" };
+            trips.UpsertLocalStartEndTripSummary(session.Supplier, new StartEndTripSummaryModel { TripID = $"AG1-{DateTime.Now:yyyyMMdd}-1", TripStartDateTime = DateTime.Now, IsTripIdAvailable = true });
+            var popups = Mvx.IoCProvider.Resolve<IPopupService>();
+            var messages = new List<string>();
+            MessagingCenter.Subscribe<object, PopupModel>(this, "CreatePopup", (sender, popup) => messages.Add(popup.Message));
+            MessagingCenter.Subscribe<object>(this, "PopupShow", sender => popups.IsConfirm());
+            try
+            {
+                var background = new BackgroundWork();
+                var tasks = background.Run(() => (PerformTaskViewModel)Mvx.IoCProvider.IoCConstruct(typeof(PerformTaskViewModel)));
+                tasks.TaskItems = new ObservableCollection<TaskItemViewModel> { new TaskItemViewModel { GenericName = AppResource.TakePhoto } };
+                tasks.IsStartTrip = true;
+
+                await background.Run(() => tasks.StartEndTripCommandFunction());
+                await background.WhenIdleAsync();
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<object, PopupModel>(this, "CreatePopup");
+                MessagingCenter.Unsubscribe<object>(this, "PopupShow");
+                session.CurrentUser.AgentCodes = new List<string>();
+                trips.DeleteAllLocalStartEndTripSummary(session.Supplier);
+            }
+
+            Assert.Equal(AppResource.BranchDoesntExist, messages.LastOrDefault());
         }
 
         /// <summary>
