@@ -44,6 +44,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             return Task.CompletedTask;
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            // The timer started in Initialize stops with the screen, so no codes are built after it.
+            StopExistingTimer();
+
+            base.ViewDestroy(viewFinishing);
+        }
+
         public ICommand RefreshQrCodeCommand => new Command(RefreshQrCode);
         public ICommand ShareQrCodeCommand => new Command(async () => await ShareQrCodeAsync());
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Alvevo.Arclight.Base.Core.Enums;
@@ -116,8 +118,9 @@ namespace Alvevo.Tests.Core
 
     /// <summary>
     /// The date range filter's day limit, the pre-discount price of an agreement-priced variation, the stock count asked
-    /// for at a trip's end and the quantity a cart line's volume price is looked up at: their code takes services from
-    /// the container (the main thread, the session, the popups, the cart), which the Forms fixture sets up.
+    /// for at a trip's end, the ePOD QR screen's refresh timer and the quantity a cart line's volume price is looked up at:
+    /// their code takes services from the container (the main thread, the session, the settings, the popups, the cart),
+    /// which the Forms fixture sets up.
     /// </summary>
     [Collection("Forms")]
     public class PricingAndFilterRuleWithAppTests
@@ -194,6 +197,32 @@ namespace Alvevo.Tests.Core
             }
 
             Assert.Equal(AppResource.BranchDoesntExist, messages.LastOrDefault());
+        }
+
+        /// <summary>The ePOD QR screen, once left, stops its refresh timer, which then no longer keeps the screen's view model alive.</summary>
+        [Fact]
+        public void ALeftQrScreenIsNoLongerKeptAliveByItsRefreshTimer()
+        {
+            Mvx.IoCProvider.Resolve<ISettingsService>().CloudSettings.Ordering.EpodQrCodeValidityDurationInMinutes = 5;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            WeakReference LeaveScreen()
+            {
+                var built = 0;
+                var background = new BackgroundWork();
+                var screen = background.Run(() => new EpodQrViewModel(null, Fake<IEpodService>.Of((method, args) => { Interlocked.Increment(ref built); return null; })));
+                screen.Initialize();
+                background.WhenIdleAsync().GetAwaiter().GetResult();
+                SpinWait.SpinUntil(() => built > 0, 5000);
+                screen.ViewDestroy(true);
+                return new WeakReference(screen);
+            }
+
+            var left = LeaveScreen();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.False(left.IsAlive);
         }
 
         /// <summary>
