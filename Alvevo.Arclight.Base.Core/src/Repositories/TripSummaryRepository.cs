@@ -102,9 +102,10 @@ namespace Alvevo.Arclight.Base.Core.Repositories
             var startEndTripModelSelected = startEndTripModel.Where(i => i.Id == 1).FirstOrDefault() ?? startEndTripModel.FirstOrDefault();
             var previousTripIDNumber = GetTripIDNumber(startEndTripModelSelected.TripID);
             var fetchCloudTripSummary = await FetchCloudTripSummaryBasedOnTripIDAsync(supplier, startEndTripModelSelected.TripID);
-            // The number advances only if the previous trip ID has online orders. A trip that
-            // ended without orders gives its number to the next trip.
-            var newTripIDNumber = fetchCloudTripSummary.Count > 0 ? previousTripIDNumber + 1 : previousTripIDNumber;
+            // A previous trip of another agent or day restarts the numbering at 1. Otherwise the
+            // number advances only if the previous trip ID has online orders; a trip that ended
+            // without orders gives its number to the next trip.
+            var newTripIDNumber = startEndTripModelSelected.TripID?.Contains(tripIDWithoutIndex) != true ? 1 : fetchCloudTripSummary.Count > 0 ? previousTripIDNumber + 1 : previousTripIDNumber;
             modelToBeReturn = new StartEndTripSummaryModel { Id = 0, TripID = $"{agentCode}-{tripStartDateTimeString}-{newTripIDNumber.ToString()}", TripStartDateTime = tripStartDateTime };
             // Only one start/end record is kept per supplier, so the old one is removed before the
             // new one is stored.

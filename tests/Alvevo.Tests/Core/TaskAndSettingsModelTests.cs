@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Alvevo.Arclight.Base.Core.Models.Adapter;
+using Alvevo.Arclight.Base.Core.Models.Alvevo.TripSummary;
 using Alvevo.Arclight.Base.Core.Models.Azure;
 using Alvevo.Arclight.Base.Core.Models.Alvevo.Payment.Razer;
 using Alvevo.Arclight.Base.Core.Models.Endpoint;
@@ -43,8 +44,8 @@ namespace Alvevo.Tests.Core
 
     /// <summary>
     /// Models read from the site and the local records built from tasks: a visibility trade agreement, the payment
-    /// settings' FPX rates, a journey plan task's local record, the journey plan fetch, the task history query and the
-    /// signed-in user's reload.
+    /// settings' FPX rates, a journey plan task's local record, the number of a new trip, the journey plan fetch, the task
+    /// history query and the signed-in user's reload.
     /// Services a rule under test does not touch are passed as null (or answer defaults through Fake).
     /// </summary>
     public class TaskAndSettingsModelTests
@@ -98,6 +99,20 @@ namespace Alvevo.Tests.Core
 
             Assert.Equal(31, record.JourneyPlanId);
             Assert.Equal(32, record.JourneyPlanTaskId);
+        }
+
+        /// <summary>A trip started today after one that ended on an earlier day (with orders) is today's first trip.</summary>
+        [Fact]
+        public async Task ATripStartedAfterOneOfAnEarlierDayIsNumberedOne()
+        {
+            var now = DateTime.Now;
+            var ended = new StartEndTripSummaryModel { Id = 1, TripID = $"AG1-{now.AddDays(-1):yyyyMMdd}-2", TripStartDateTime = now.AddDays(-1) };
+            var database = Fake<IDatabaseService>.Of((m, a) => m.Name == nameof(IDatabaseService.GetAll) ? new List<StartEndTripSummaryModel> { ended } : null);
+            var fetch = Fake<IFetchService>.Of((m, a) => m.Name == nameof(IFetchService.GetOrdersByTripIdAsync) ? Task.FromResult<IList<WpOrder>>(new List<WpOrder> { new WpOrder() }) : null);
+
+            var trip = await new TripSummaryRepository(database, null, fetch, null, null, null).GetLocalStartEndTripSummary(CoreContainer.NewSession("trips-" + Guid.NewGuid().ToString("N")).Supplier, new[] { "AG1" }, now);
+
+            Assert.Equal($"AG1-{now:yyyyMMdd}-1", trip.TripID);
         }
 
         [Fact]
