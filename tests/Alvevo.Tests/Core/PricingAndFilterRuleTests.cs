@@ -213,6 +213,7 @@ namespace Alvevo.Tests.Core
                 screen.Initialize();
                 background.WhenIdleAsync().GetAwaiter().GetResult();
                 SpinWait.SpinUntil(() => built > 0, 5000);
+                Thread.Sleep(100); // lets the first callback return before the screen is left
                 screen.ViewDestroy(true);
                 return new WeakReference(screen);
             }
