@@ -350,8 +350,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     if (result.IsStockInOperation == IsStockInOperation)
                     {
                         IsExternalBarcodeScanning = true;
-                        await HandleExternalBarcodeScanningResultAsync(result);
-                        IsExternalBarcodeScanning = false;
+                        try
+                        {
+                            await HandleExternalBarcodeScanningResultAsync(result);
+                        }
+                        finally
+                        {
+                            IsExternalBarcodeScanning = false;
+                        }
                     }
                 }, false, false)
             );

@@ -115,6 +115,46 @@ namespace Alvevo.Tests.Core
             Assert.DoesNotContain("Unknown code 42", shown);
         }
 
+        /// <summary>
+        /// Job 9: a stock in cart sent a document scanned on the documents page, whose product is not on the device and
+        /// cannot be fetched (no connection), still takes the next hardware scans once the failure is handled.
+        /// </summary>
+        [Fact]
+        public async Task AScannedDocumentThatFailsToLoadLeavesTheCartTakingScans()
+        {
+            var background = new BackgroundWork();
+            var cart = background.Run(() =>
+            {
+                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                var document = new WpOrder { Id = 5001, StatusSlug = "purchase-order", User = new WpUser { BillingAddress = new WpAddress { Company = "Northwind Farms" } },
+                    LineItems = new List<WpLineItem> { new WpLineItem { ProductId = 990001, Quantity = 2, Meta = new List<WpLineItemMeta>() } } };
+                background.Run(() =>
+                {
+                    MessagingCenter.Send<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner", new ExternalBarcodeScannerResult
+                    {
+                        IsStockInOperation = true,
+                        OrdersResult = new OrdersResult { SelectedOrders = new List<WpOrder> { document }, LocationType = LocationType.Supplier },
+                    });
+                    return 0;
+                });
+                await background.WhenIdleAsync();
+
+                Assert.False(cart.IsExternalBarcodeScanning);
+            }
+            finally
+            {
+                cart.ViewDestroy();
+                Mvx.IoCProvider.Resolve<ICartService>().ResetCart("StockIn", false);
+            }
+        }
+
         /// <summary>The details of a counted line the cart saved without damage photos open, listing no photos.</summary>
         [Fact]
         public async Task ACountedLineSavedWithoutDamagePhotosOpensItsDetails()
