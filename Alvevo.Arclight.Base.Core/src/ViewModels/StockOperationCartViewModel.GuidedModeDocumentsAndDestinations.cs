@@ -507,9 +507,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 if (existingItem != null)
                 {
                     existingItem.OriginalGuidedModeQuantity += lineItem.UntransferredQuantity;
-                    // This matches on product id only, so it updates the first order line with
-                    // that product even when the options differ.
-                    var item = GuidedModeOrder.LineItems.First(i => i.ProductId == lineItem.ProductId);
+                    // The order line is the one the merged row was made from, so its option
+                    // matches the row's.
+                    var item = GuidedModeOrder.LineItems.First(i => i.LineItemId.ToString() == existingItem.TemporaryItemId);
                     item.NullableUntransferredQuantity += lineItem.UntransferredQuantity;
                     return;
                 }

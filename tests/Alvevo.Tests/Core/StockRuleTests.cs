@@ -155,6 +155,54 @@ namespace Alvevo.Tests.Core
             }
         }
 
+        /// <summary>
+        /// Job 5 guided by two documents: their lines of one product in the same unit are merged into one row, a line in
+        /// another unit keeps its own; each row picked at its document quantity matches the documents' lines, as a guided
+        /// stock out needs to be confirmed.
+        /// </summary>
+        [Fact]
+        public async Task TwoDocumentsWithAProductInTwoUnitsMatchWhenEachUnitIsPicked()
+        {
+            static WpLineItem Line(int id, string unit, decimal quantity) => new WpLineItem { LineItemId = id, ProductId = 77, Sku = "generic-product", Quantity = quantity,
+                NullableUntransferredQuantity = quantity, Meta = new List<WpLineItemMeta> { new WpLineItemMeta { Key = "pa_uom", Label = "pa_uom", Value = unit } } };
+            var customer = new WpUser { BillingAddress = new WpAddress { Company = "Harbour Cafe" } };
+            var background = new BackgroundWork();
+            var cart = background.Run(() =>
+            {
+                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockOut));
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                background.Run(() =>
+                {
+                    MessagingCenter.Send<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner", new ExternalBarcodeScannerResult
+                    {
+                        OrdersResult = new OrdersResult { LocationType = LocationType.Customer, SelectedOrders = new List<WpOrder>
+                        {
+                            new WpOrder { Id = 6001, User = customer, LineItems = new List<WpLineItem> { Line(61, "Box", 2), Line(62, "Piece", 3) } },
+                            new WpOrder { Id = 6002, User = customer, LineItems = new List<WpLineItem> { Line(63, "Piece", 4) } },
+                        } },
+                    });
+                    return 0;
+                });
+                await background.WhenIdleAsync();
+                foreach (var row in cart.Items)
+                    row.Quantity = row.OriginalGuidedModeQuantity;
+
+                Assert.Equal(new[] { ("Box", 2m), ("Piece", 7m) }, cart.Items.Select(i => (i.SelectedAttributeOption, i.Quantity)));
+                Assert.True(cart.AllItemsQuantitiesEqualsGuidedModeOrderQuantities);
+            }
+            finally
+            {
+                cart.ViewDestroy();
+                Mvx.IoCProvider.Resolve<ICartService>().ResetCart("StockOut", false);
+            }
+        }
+
         /// <summary>The details of a counted line the cart saved without damage photos open, listing no photos.</summary>
         [Fact]
         public async Task ACountedLineSavedWithoutDamagePhotosOpensItsDetails()
