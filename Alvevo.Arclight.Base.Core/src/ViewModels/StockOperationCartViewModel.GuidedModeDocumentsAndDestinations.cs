@@ -323,9 +323,9 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
             // For stock in, the source is a branch user's company or the order's customer company.
             // An Id is set only for a branch.
             var isBranch = LocationType == LocationType.Branch;
-            // GetBranchUser is dereferenced without a null check here, unlike the destination
+            // Without a branch user the name comes from the branch record, as in the destination
             // lookups below.
-            var name = isBranch ? _userRepository.GetBranchUser(CurrentSupplier, order.FromBranchId).CompanyName :
+            var name = isBranch ? _userRepository.GetBranchUser(CurrentSupplier, order.FromBranchId)?.CompanyName ?? _branchRepository.GetBranch(CurrentSupplier, order.FromBranchId)?.Name :
                 order.User.CompanyName;
             FromBranch = new WpBranch()
             {

@@ -11,6 +11,7 @@ using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Base.Core.ViewModels.Results;
 using Alvevo.Arclight.Base.UI.Pages;
+using Alvevo.SharedLibrary.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
 using MvvmCross.Navigation;
@@ -200,6 +201,48 @@ namespace Alvevo.Tests.Core
             {
                 cart.ViewDestroy();
                 Mvx.IoCProvider.Resolve<ICartService>().ResetCart("StockOut", false);
+            }
+        }
+
+        /// <summary>
+        /// Job 9 with a transfer document scanned into a stock in cart: its source branch, which has no branch user on
+        /// the device, becomes the cart's source under the branch's own name.
+        /// </summary>
+        [Fact]
+        public async Task AScannedTransferFromABranchWithoutABranchUserSetsTheSource()
+        {
+            var session = Mvx.IoCProvider.Resolve<ISessionService>();
+            Mvx.IoCProvider.Resolve<IDatabaseService>().Insert(session.Supplier.Subdomain, new[] { new WpBranch { Id = 1101, Name = "Northwind West Depot" } });
+            var background = new BackgroundWork();
+            var cart = background.Run(() =>
+            {
+                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                var transfer = new WpOrder { Id = 7001, StatusSlug = "transfer-note", FromBranchId = 1101, LineItems = new List<WpLineItem> { new WpLineItem { LineItemId = 71, ProductId = 77,
+                    Sku = "generic-product", Quantity = 2, Meta = new List<WpLineItemMeta> { new WpLineItemMeta { Key = "pa_uom", Label = "pa_uom", Value = "Box" } } } } };
+                background.Run(() =>
+                {
+                    MessagingCenter.Send<object, ExternalBarcodeScannerResult>(this, "ItemIsScannedWithExternalBarcodeScanner", new ExternalBarcodeScannerResult
+                    {
+                        IsStockInOperation = true,
+                        OrdersResult = new OrdersResult { SelectedOrders = new List<WpOrder> { transfer }, LocationType = LocationType.Branch },
+                    });
+                    return 0;
+                });
+                await background.WhenIdleAsync();
+
+                Assert.Equal((1101, "Northwind West Depot"), (cart.FromBranch?.Id, cart.FromBranch?.Name));
+            }
+            finally
+            {
+                cart.ViewDestroy();
+                Mvx.IoCProvider.Resolve<ICartService>().ResetCart("StockIn", false);
             }
         }
 
