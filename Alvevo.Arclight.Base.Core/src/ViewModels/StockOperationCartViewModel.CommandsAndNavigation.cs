@@ -293,6 +293,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                 else
                 {
                     FromBranch = _cart.HasFromBranch(CartName) ? _branchRepository.GetBranch(CurrentSupplier, _cart.GetCartFromBranchId(CartName)) : _branchRepository.GetBranch(CurrentSupplier, orderFromCart.FromBranchId);
+                    Customer = orderFromCart.User;
                     // When the cart has no destination, a customer that is not a branch becomes a
                     // temporary branch built from its company name. A missing customer is handled
                     // as a branch.
@@ -302,7 +303,6 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                     IsStockIssueReceiveOperation = LocationType == LocationType.NoWhere;
                     IsDocumentFieldToggleButtonVisible = !IsStockIssueReceiveOperation;
                     LoadDataFromLocalDatabase();
-                    Customer = orderFromCart.User;
                 }
             }
 

@@ -246,6 +246,32 @@ namespace Alvevo.Tests.Core
             }
         }
 
+        /// <summary>A stock out cart saved with a customer (not a branch) as its destination reopens with that customer as the destination.</summary>
+        [Fact]
+        public async Task AStockOutSavedToACustomerReopensWithTheCustomerAsDestination()
+        {
+            var carts = Mvx.IoCProvider.Resolve<ICartService>();
+            carts.UpdateCartCustomer(new WpUser { Id = 4242, BillingAddress = new WpAddress { Company = "Harbour Cafe" } }, "StockOut");
+            var background = new BackgroundWork();
+            var cart = background.Run(() =>
+            {
+                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockOut));
+                viewModel.Initialize();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                Assert.Equal("Harbour Cafe", cart.ToBranch?.Name);
+            }
+            finally
+            {
+                cart.ViewDestroy();
+                carts.ResetCart("StockOut", false);
+            }
+        }
+
         /// <summary>The details of a counted line the cart saved without damage photos open, listing no photos.</summary>
         [Fact]
         public async Task ACountedLineSavedWithoutDamagePhotosOpensItsDetails()
