@@ -614,8 +614,14 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 					  if (!IsExternalBarcodeScanning)
 					  {
 						  IsExternalBarcodeScanning = true;
-						  HandleExternalBarcodeScanningResult(result);
-						  IsExternalBarcodeScanning = false;
+						  try
+						  {
+							  HandleExternalBarcodeScanningResult(result);
+						  }
+						  finally
+						  {
+							  IsExternalBarcodeScanning = false;
+						  }
 					  }
 				  });
 			  });
@@ -721,9 +727,15 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 							RunInBackground(async () =>
 							    {
 								    IsExternalBarcodeScanning = true;
-								    var result = await _externalBarcodeScannerService.GetProductScannedAsync(CurrentSupplier, barcodeText, Branch?.Id ?? 0, CartName);
-								    HandleExternalBarcodeScanningResult(result);
-								    IsExternalBarcodeScanning = false;
+								    try
+								    {
+									    var result = await _externalBarcodeScannerService.GetProductScannedAsync(CurrentSupplier, barcodeText, Branch?.Id ?? 0, CartName);
+									    HandleExternalBarcodeScanningResult(result);
+								    }
+								    finally
+								    {
+									    IsExternalBarcodeScanning = false;
+								    }
 							    });
 						}
 					});

@@ -302,6 +302,45 @@ namespace Alvevo.Tests.Core
             }
         }
 
+        /// <summary>
+        /// A stock count's hardware scan whose lookup fails (the scanned hamper's variation has no barcode) leaves the
+        /// count taking the next scans.
+        /// </summary>
+        [Fact]
+        public async Task AStockCountScanWhoseLookupFailsLeavesTheCountTakingScans()
+        {
+            Mvx.IoCProvider.Resolve<IDatabaseService>().Insert(Mvx.IoCProvider.Resolve<ISessionService>().Supplier.Subdomain, new[] { new WpProduct { Id = 880,
+                Sku = "HAMPER-PC", Type = WpProduct.VariableType, Variations = new List<WpVariation> { new WpVariation { Id = 8801, Sku = "HAMPER-PC-1" } } } });
+            var scanner = (Alvevo.Arclight.Base.Droid.Services.ExternalBarcodeScannerSubscriber)Mvx.IoCProvider.Resolve<IExternalBarcodeScannerSubscriber>();
+            var background = new BackgroundWork();
+            var count = background.Run(() =>
+            {
+                var viewModel = (StockCountDetailsViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockCountDetailsViewModel));
+                viewModel.Prepare(new StockCountDetailsParameter { Branch = new WpBranch { Id = 100 + new System.Random().Next(100000) } });
+                viewModel.Initialize();
+                viewModel.ViewAppearing();
+                return viewModel;
+            });
+            await background.WhenIdleAsync();
+            try
+            {
+                background.Run(() =>
+                {
+                    foreach (var key in "HAMPER-PC")
+                        scanner.OnKeyEvent(new Android.Views.KeyEvent(Android.Views.KeyEventActions.Down, Android.Views.Keycode.Unknown, key));
+                    return scanner.OnKeyEvent(new Android.Views.KeyEvent(Android.Views.KeyEventActions.Down, Android.Views.Keycode.Enter));
+                });
+                await background.WhenIdleAsync();
+
+                Assert.False(count.IsExternalBarcodeScanning);
+            }
+            finally
+            {
+                count.ViewDisappearing();
+                count.ViewDestroy();
+            }
+        }
+
         /// <summary>Job 11: typed serials are listed once each (a repeated one is dropped, a blank one ignored) and handed back on confirm.</summary>
         [Fact]
         public async Task ARepeatedSerialIsDroppedAndTheRestAreHandedBack()
