@@ -35,6 +35,15 @@ namespace Alvevo.Tests.Core
             this.forms = forms;
         }
 
+        /// <summary>Opens a stock cart in the given mode on the background work's main thread.</summary>
+        static StockOperationCartViewModel OpenStockCart(BackgroundWork background, InventoryMode mode) => background.Run(() =>
+        {
+            var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
+            viewModel.Prepare(new StockOperationCartParameter(null, mode));
+            viewModel.Initialize();
+            return viewModel;
+        });
+
         static WpProduct Product(int id, decimal stockAtBranch) => new WpProduct
         {
             Id = id, Type = WpProduct.VariableType, ManageStock = true, InStock = true,
@@ -85,13 +94,7 @@ namespace Alvevo.Tests.Core
         {
             forms.Show();
             var background = new BackgroundWork();
-            var cart = background.Run(() =>
-            {
-                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
-                viewModel.Initialize();
-                return viewModel;
-            });
+            var cart = OpenStockCart(background, InventoryMode.StockIn);
             await background.WhenIdleAsync();
             cart.ViewDestroy();
             var shown = new List<string>();
@@ -124,13 +127,7 @@ namespace Alvevo.Tests.Core
         public async Task AScannedDocumentThatFailsToLoadLeavesTheCartTakingScans()
         {
             var background = new BackgroundWork();
-            var cart = background.Run(() =>
-            {
-                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
-                viewModel.Initialize();
-                return viewModel;
-            });
+            var cart = OpenStockCart(background, InventoryMode.StockIn);
             await background.WhenIdleAsync();
             try
             {
@@ -168,13 +165,7 @@ namespace Alvevo.Tests.Core
                 NullableUntransferredQuantity = quantity, Meta = new List<WpLineItemMeta> { new WpLineItemMeta { Key = "pa_uom", Label = "pa_uom", Value = unit } } };
             var customer = new WpUser { BillingAddress = new WpAddress { Company = "Harbour Cafe" } };
             var background = new BackgroundWork();
-            var cart = background.Run(() =>
-            {
-                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockOut));
-                viewModel.Initialize();
-                return viewModel;
-            });
+            var cart = OpenStockCart(background, InventoryMode.StockOut);
             await background.WhenIdleAsync();
             try
             {
@@ -214,13 +205,7 @@ namespace Alvevo.Tests.Core
             var session = Mvx.IoCProvider.Resolve<ISessionService>();
             Mvx.IoCProvider.Resolve<IDatabaseService>().Insert(session.Supplier.Subdomain, new[] { new WpBranch { Id = 1101, Name = "Northwind West Depot" } });
             var background = new BackgroundWork();
-            var cart = background.Run(() =>
-            {
-                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockIn));
-                viewModel.Initialize();
-                return viewModel;
-            });
+            var cart = OpenStockCart(background, InventoryMode.StockIn);
             await background.WhenIdleAsync();
             try
             {
@@ -253,13 +238,7 @@ namespace Alvevo.Tests.Core
             var carts = Mvx.IoCProvider.Resolve<ICartService>();
             carts.UpdateCartCustomer(new WpUser { Id = 4242, BillingAddress = new WpAddress { Company = "Harbour Cafe" } }, "StockOut");
             var background = new BackgroundWork();
-            var cart = background.Run(() =>
-            {
-                var viewModel = (StockOperationCartViewModel)Mvx.IoCProvider.IoCConstruct(typeof(StockOperationCartViewModel));
-                viewModel.Prepare(new StockOperationCartParameter(null, InventoryMode.StockOut));
-                viewModel.Initialize();
-                return viewModel;
-            });
+            var cart = OpenStockCart(background, InventoryMode.StockOut);
             await background.WhenIdleAsync();
             try
             {
