@@ -141,6 +141,23 @@ namespace Alvevo.Tests.Core
             }
         }
 
+        /// <summary>A product sold in pieces, with one variation.</summary>
+        static WpProduct Soap() => new WpProduct
+        {
+            Id = 5, Name = "Soap", Sku = "SOAP", Type = WpProduct.VariableType,
+            Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "uom", Options = new List<string> { "PCS" }, Visible = true, IsVariation = true } },
+            Variations = new List<WpVariation> { new WpVariation { Id = 6, Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "uom", Option = "PCS" } } } },
+        };
+
+        /// <summary>The sales return's invoice choice for the product, over the given orders and the app's other services.</summary>
+        static SalesReturnDocumentBindingViewModel SalesReturnDocuments(IOrderRepository orders, WpProduct product)
+        {
+            var documents = new SalesReturnDocumentBindingViewModel(Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Mvx.IoCProvider.Resolve<IProductRepository>(),
+                orders, Mvx.IoCProvider.Resolve<ICartService>(), Mvx.IoCProvider.Resolve<ITaxService>());
+            documents.Prepare(new SalesReturnDocumentBindingParameter(product, "SalesReturn"));
+            return documents;
+        }
+
         /// <summary>The sales return's invoice choice, reloaded for another customer, lists only that customer's documents.</summary>
         [Fact]
         public async Task SwitchingTheSalesReturnCustomerListsOnlyTheNewCustomersDocuments()
@@ -151,14 +168,7 @@ namespace Alvevo.Tests.Core
                     new WpPriceHistoryItem { DebtorCode = (string)args[1], DocumentNumber = "INV-" + args[1], DocumentType = "invoice", DocumentDate = DateTime.Today, LineItemProductSku = "SOAP", LineItemQuantity = 3, LineItemUomCode = "PCS" },
                 })
                 : null);
-            var documents = new SalesReturnDocumentBindingViewModel(Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Mvx.IoCProvider.Resolve<IProductRepository>(),
-                orders, Mvx.IoCProvider.Resolve<ICartService>(), Mvx.IoCProvider.Resolve<ITaxService>());
-            documents.Prepare(new SalesReturnDocumentBindingParameter(new WpProduct
-            {
-                Id = 5, Name = "Soap", Sku = "SOAP", Type = WpProduct.VariableType,
-                Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "uom", Options = new List<string> { "PCS" }, Visible = true, IsVariation = true } },
-                Variations = new List<WpVariation> { new WpVariation { Id = 6, Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "uom", Option = "PCS" } } } },
-            }, "SalesReturn"));
+            var documents = SalesReturnDocuments(orders, Soap());
             try
             {
                 await documents.Initialize();
@@ -188,15 +198,8 @@ namespace Alvevo.Tests.Core
         {
             var orders = Fake<IOrderRepository>.Of((method, args) => method.Name == nameof(IOrderRepository.FetchAndCacheOrderAsync)
                 ? Task.FromException<WpOrder>(new HttpRequestException("No such host is known")) : null);
-            var documents = new SalesReturnDocumentBindingViewModel(Mvx.IoCProvider.Resolve<IProductIntegrityService>(), Mvx.IoCProvider.Resolve<IProductRepository>(),
-                orders, Mvx.IoCProvider.Resolve<ICartService>(), Mvx.IoCProvider.Resolve<ITaxService>());
-            var product = new WpProduct
-            {
-                Id = 5, Name = "Soap", Sku = "SOAP", Type = WpProduct.VariableType,
-                Attributes = new List<WpProductAttribute> { new WpProductAttribute { Name = "uom", Options = new List<string> { "PCS" }, Visible = true, IsVariation = true } },
-                Variations = new List<WpVariation> { new WpVariation { Id = 6, Attributes = new List<WpVariationAttribute> { new WpVariationAttribute { Name = "uom", Option = "PCS" } } } },
-            };
-            documents.Prepare(new SalesReturnDocumentBindingParameter(product, "SalesReturn"));
+            var product = Soap();
+            var documents = SalesReturnDocuments(orders, product);
             var history = new WpPriceHistoryItem { OrderId = 42, DocumentNumber = "INV-42", DocumentType = "invoice", LineItemQuantity = 3, LineItemQuantityUntransferred = 3, LineItemUnitPrice = 2, LineItemTotal = 6, LineItemUomCode = "PCS" };
             var line = new SalesReturnDocumentBindingItemViewModel(product, history, Mvx.IoCProvider.Resolve<ISettingsService>(), Mvx.IoCProvider.Resolve<IProductIntegrityService>(),
                 Mvx.IoCProvider.Resolve<ITaxService>(), new List<WpPriceHistoryItem> { history }, false);
