@@ -339,14 +339,15 @@ namespace Alvevo.Arclight.Base.UI.Pages
                 if (CategoryItemGrid.ColumnDefinitions.Count > 0)
                 {
                     // When the measured free width differs from the display width less the cart
-                    // request and two margins, column 0 is shrunk by 250 star units, floored at 0.
+                    // request and two margins, column 0 is set to that measured width less 250
+                    // units, floored at 0.
                     if ((CategoryItemGrid.Width - OrderWrapper.Width) !=
                         DeviceDisplay.MainDisplayInfo.Width - OrderWrapper.WidthRequest - 2 * 24)
                     {
-                        var currentWidth = CategoryItemGrid.ColumnDefinitions[0].Width;
+                        var currentWidth = CategoryItemGrid.Width - OrderWrapper.Width;
 
                         CategoryItemGrid.ColumnDefinitions[0].Width = new GridLength(
-                            Math.Max(currentWidth.Value - 250, 0), GridUnitType.Star);
+                            Math.Max(currentWidth - 250, 0), GridUnitType.Absolute);
                     }
                     else if ((CategoryItemGrid.Width - OrderWrapper.Width) >=
                              DeviceDisplay.MainDisplayInfo.Width - OrderWrapper.WidthRequest - 3 * 24)
