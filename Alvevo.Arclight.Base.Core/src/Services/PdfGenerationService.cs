@@ -123,9 +123,8 @@ namespace Alvevo.Arclight.Base.Core.Services
             var couponLineItems = order.CouponLineItems;
             string currencySymbol = _settings.CurrencySymbol;
 
-            // This is a substring test on the literal "redemption", so any slug contained in that
-            // word matches, including an empty slug. Contains throws when StatusSlug is null.
-            bool isRedemption = "redemption".Contains(order.StatusSlug);
+            // Only the "redemption" status marks a redemption; an order without a status is none.
+            bool isRedemption = order.StatusSlug == "redemption";
 
             decimal totalShippingAmount = order.GetShippingLinesTotal();
             decimal totalInsuranceAmount = order.GetInsuranceLinesTotal();

@@ -194,7 +194,7 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
                                     IsPaymentButtonVisibleBasedOnPendingPaymentStatus() &&
                                     !WpOrderStatuses.SalesOrderStatusSlugs.Contains(orderStatus) &&
                                     ((WpOrderStatuses.InvoiceStatusSlugs.Contains(orderStatus) ||
-                                      "proforma-invoice".Contains(orderStatus)) &&
+                                      orderStatus == "proforma-invoice") &&
                                      order.Outstanding > 0 ||
                                      orderStatus == "pending");
 

@@ -145,9 +145,10 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
         /// <summary>
         /// This is a substring match on the status slug, so any slug containing "redemption" turns
-        /// on redeem mode. It throws if the parameter is set but its Order or StatusSlug is null.
+        /// on redeem mode; an order without a status is not in it. It throws if the parameter is
+        /// set but its Order is null.
         /// </summary>
-        public bool IsRedeemMode => InitialParameter != null && InitialParameter.Order.StatusSlug.Contains("redemption");
+        public bool IsRedeemMode => InitialParameter != null && InitialParameter.Order.StatusSlug?.Contains("redemption") == true;
 
         public bool IsOrderStatusVisible => Mode != Mode.Confirmation;
 

@@ -21,6 +21,7 @@ using Alvevo.Arclight.Base.Core.Resources;
 using Alvevo.Arclight.Base.Core.Services;
 using Alvevo.Arclight.Base.Core.ViewModels;
 using Alvevo.Arclight.Base.Core.ViewModels.Executors;
+using Alvevo.Arclight.Base.Core.ViewModels.Parameters;
 using Alvevo.Arclight.Inventory.Droid.Services;
 using Alvevo.Tests.UI;
 using MvvmCross;
@@ -118,8 +119,8 @@ namespace Alvevo.Tests.Core
 
     /// <summary>
     /// The date range filter's day limit, the pre-discount price of an agreement-priced variation, the stock count asked
-    /// for at a trip's end, the ePOD QR screen's refresh timer and the quantity a cart line's volume price is looked up at:
-    /// their code takes services from the container (the main thread, the session, the settings, the popups, the cart),
+    /// for at a trip's end, a document without a status, the ePOD QR screen's refresh timer and the quantity a cart
+    /// line's volume price is looked up at: their code takes services from the container (the main thread, the session, the settings, the popups, the cart),
     /// which the Forms fixture sets up.
     /// </summary>
     [Collection("Forms")]
@@ -197,6 +198,23 @@ namespace Alvevo.Tests.Core
             }
 
             Assert.Equal(AppResource.BranchDoesntExist, messages.LastOrDefault());
+        }
+
+        /// <summary>A document without a status opens, with no pay button, and builds its PDF.</summary>
+        [Fact]
+        public async Task ADocumentWithoutAStatusOpensAndBuildsItsPdf()
+        {
+            var order = new WpOrder { Id = 11, User = new WpUser() };
+            var background = new BackgroundWork();
+            var document = background.Run(() => (InventoryOrderDetailsViewModel)Mvx.IoCProvider.IoCConstruct(typeof(InventoryOrderDetailsViewModel)));
+            document.Prepare(new OrderParameter(order, isInventoryRelatedOrder: true));
+
+            await background.Run(() => document.Initialize());
+            await background.WhenIdleAsync();
+            var pdf = await Mvx.IoCProvider.Resolve<IPdfGenerationService>().GenerateOrderPdfAsync(order, new List<LineItemViewModel>(), false);
+
+            Assert.False(document.IsPayNowButtonVisible);
+            Assert.True(pdf.Length > 0);
         }
 
         /// <summary>The ePOD QR screen, once left, stops its refresh timer, which then no longer keeps the screen's view model alive.</summary>
