@@ -34,12 +34,12 @@ namespace Alvevo.Arclight.Base.UI.Pages
       if (pdfViewerControlAlternativeView.IsVisible && CanPrintStreamAlternativ())
         await Share.RequestAsync(new ShareFileRequest
         {
-          File = new ShareFile(Path.GetTempFileName())
+          File = new ShareFile(this.ViewModel.AlternativeFilePath)
         });
       else if (pdfViewerControlStandardView.IsVisible && CanPrintStreamStandard())
         await Share.RequestAsync(new ShareFileRequest
         {
-          File = new ShareFile(Path.GetTempFileName())
+          File = new ShareFile(this.ViewModel.StandardFilePath)
         });
     }
 
