@@ -29,8 +29,8 @@ namespace Alvevo.Arclight.Base.UI.Pages
             this.SetBinding(TitleProperty, nameof(RegisterViewModel.Title));
 
             var root = new Grid();
-            // The whole page, form and overlays alike, is shown only while IsPopupVisible is true.
-            root.SetBinding(VisualElement.IsVisibleProperty, nameof(RegisterViewModel.IsPopupVisible), BindingMode.TwoWay);
+            // The page's popup flag follows the view model's IsPopupVisible both ways.
+            this.SetBinding(IsPopupVisibleProperty, nameof(RegisterViewModel.IsPopupVisible), BindingMode.TwoWay);
 
             var titleLabel = new Label();
             titleLabel.SetBinding(Label.TextProperty, nameof(RegisterViewModel.Title));
