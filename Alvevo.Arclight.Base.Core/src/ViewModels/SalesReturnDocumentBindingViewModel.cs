@@ -765,8 +765,8 @@ namespace Alvevo.Arclight.Base.Core.ViewModels
 
             async Task showOrderAsync()
             {
-                // HideLoading runs only after navigation, or the not-found alert, has finished. An
-                // exception inside would leave the loading indicator showing.
+                // HideLoading runs only after navigation, or the not-found alert, has finished.
+                // EnsureSingleNavigationAsync catches an exception inside, so HideLoading runs then too.
                 Dialog.ShowLoading();
 
                 await EnsureSingleNavigationAsync(async () =>
