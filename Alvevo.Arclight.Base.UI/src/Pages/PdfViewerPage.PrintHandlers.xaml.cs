@@ -1,6 +1,5 @@
 namespace Alvevo.Arclight.Base.UI.Pages
 {
-  using System.IO;
   using Alvevo.Arclight.Base.Core.ViewModels;
   using Xamarin.Essentials;
   using Xamarin.Forms;
